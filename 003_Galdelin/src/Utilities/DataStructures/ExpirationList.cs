@@ -1,0 +1,66 @@
+/*
+ * Holds a list of values that each expire CacheExpirationTimeMinutes after they are added. Every
+ * accessor except GetAll and Clear first drops expired items, so GetValues, Any, Contains and
+ * Remove see only live values. Contains and Remove match by Equals on the stored value, and Remove
+ * deletes every match.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Utilities.DataStructures
+{
+    public class ExpirationList<T>
+    {
+        private readonly List<ExpirationItem<T>> _storage = new List<ExpirationItem<T>>();
+
+        /// <summary>
+        /// Returns the internal list itself without a sweep, so it can include expired items, and
+        /// any change to it changes this list.
+        /// </summary>
+        public List<ExpirationItem<T>> GetAll()
+        {
+            return _storage;
+        }
+
+        public List<T> GetValues()
+        {
+            RemoveExpired();
+            return _storage.Select(x => x.Value).ToList();
+        }
+
+        public void Add(T value, int expirationTimeMinutes = PersonalAreaConstants.CacheExpirationTimeMinutes)
+        {
+            RemoveExpired();
+            _storage.Add(new ExpirationItem<T> { Value = value });
+        }
+
+        public bool Any()
+        {
+            RemoveExpired();
+            return _storage.Any(x => x.IsValid());
+        }
+
+        public bool Contains(T item)
+        {
+            RemoveExpired();
+            return _storage.Any(t => t.Value.Equals(item));
+        }
+        public void Clear()
+        {
+            _storage.Clear();
+        }
+        public void Remove(T item)
+        {
+            RemoveExpired();
+            _storage.RemoveAll(v => v.Value.Equals(item));
+        }
+
+        private void RemoveExpired()
+        {
+            _storage.RemoveAll(x => !x.IsValid());
+        }
+
+
+    }
+}

@@ -1,0 +1,9 @@
+/*
+ * Certificate kinds: only PaymentSign is defined, at 1, so 0 has no name.
+ */
+namespace Galdelin.Kiosk.Data.Enums;
+
+public enum CertificateType
+{
+    PaymentSign = 1,
+}

@@ -1,0 +1,12 @@
+/*
+ * Collector kinds numbered 1 to 4, with no member at 0.
+ */
+namespace Galdelin.Kiosk.Data.Enums;
+
+public enum Collector
+{
+    Technician = 1,
+    Encashmentor = 2,
+    Norvilia = 3,
+    Pumb = 4
+}

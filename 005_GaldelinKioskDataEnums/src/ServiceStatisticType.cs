@@ -1,0 +1,17 @@
+/*
+ * Powers of two from 1 to 128, but without [Flags], so ToString on a sum such as 130 prints the
+ * number.
+ */
+namespace Galdelin.Kiosk.Data.Enums;
+
+public enum ServiceStatisticType
+{
+    FromMainMenu = 1,
+    FromSearch = 2,
+    FromTopButton = 4,
+    FromBigButton = 8,
+    FromNewServices = 16,
+    ErrorValidateStatusCode = 32,
+    ErrorValidateCommunication = 64,
+    ErrorValidate = 128
+}

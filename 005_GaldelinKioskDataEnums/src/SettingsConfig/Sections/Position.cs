@@ -1,0 +1,14 @@
+/*
+ * Layout positions numbered 0 to 4, so Left is the default. This enum is unrelated to the flags
+ * enum Position.
+ */
+namespace SettingsConfig.Sections;
+
+public enum Position
+{
+    Left,
+    Top,
+    Right,
+    Bottom,
+    Center
+}

@@ -1,0 +1,20 @@
+/*
+ * Registers the certificate accessor, importer and terminal-id accessor as singletons, so each
+ * container shares one instance and TerminalIdAccessor keeps its cached id for the app's lifetime.
+ */
+using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
+using Galdelin.Kiosk.Processing.Interfaces.Certificates;
+
+namespace Microsoft.Extensions.DependencyInjection
+{
+    public static class Bootstrap
+    {
+        public static IServiceCollection AddCertificatesCommon(this IServiceCollection services)
+        {
+            return services
+                .AddSingleton<ICertificateAccessor, CertificateAccessor>()
+                .AddSingleton<ICertificateImporter, CertificateImporter>()
+                .AddSingleton<ITerminalIdAccessor, TerminalIdAccessor>();
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using Galdelin.Kiosk.Modules.Downloaders.Implementations;
+using Galdelin.Kiosk.Modules.Downloaders.Implementations.Installers;
+using Galdelin.Kiosk.Modules.Downloaders.Interfaces;
+using Galdelin.Kiosk.Modules.Downloaders.Interfaces.Installers;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Microsoft.Extensions.DependencyInjection
+{
+    public static class Bootstrap
+    {
+        public static IServiceCollection AddDownloaders(this IServiceCollection services)
+        {
+            services.AddHttpClient<IContentDownloader, ContentDownloader>(
+                client => client.BaseAddress = new Uri("http://content.example/images/"));
+            services.AddHttpClient<IKioskAppUpdatesDownloader, KioskAppUpdatesDownloader>();
+            services.AddHttpClient<IWatchdogAppUpdatesDownloader, WatchdogAppUpdatesDownloader>();
+            services.AddSingleton<IRuntimeInstaller, DotnetRuntimeInstaller>();
+            return services;
+        }
+    }
+}

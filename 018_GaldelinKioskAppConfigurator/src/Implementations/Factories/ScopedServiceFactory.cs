@@ -1,0 +1,35 @@
+/*
+ * Resolves a requested service from a fresh dependency scope, created on each call from the
+ * injected provider.
+ */
+using Galdelin.Kiosk.Intefaces.Factories;
+using Microsoft.Extensions.DependencyInjection;
+using System;
+
+namespace Galdelin.Kiosk.AppConfigurator.Implementations.Factories
+{
+	internal class ScopedServiceFactory : IScopedServiceFactory
+	{
+		private IServiceProvider _serviceProvider;
+
+		public ScopedServiceFactory(IServiceProvider serviceProvider)
+		{
+			_serviceProvider = serviceProvider;
+		}
+
+		public T Resolve<T>() where T : class
+		{
+			if (_serviceProvider == null)
+			{
+				throw new InvalidOperationException("ServiceProvider не ініціалізований!");
+			}
+
+			// The scope is disposed as soon as Resolve returns, which ends the lifetime of
+			// whatever that scope owns.
+			using (var scope = _serviceProvider.CreateScope())
+			{
+				return scope.ServiceProvider.GetRequiredService<T>();
+			}
+		}
+	}
+}

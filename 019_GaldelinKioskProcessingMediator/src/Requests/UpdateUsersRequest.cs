@@ -1,0 +1,20 @@
+/*
+ * Mediator request carrying a server KioskCommand; the parameterless constructor passes no command
+ * to BaseRequest.
+ */
+using Garvifen.BusinessObjects.Kiosk;
+
+namespace Galdelin.Kiosk.Processing.Mediator.Requests;
+
+public class UpdateUsersRequest : BaseRequest
+{
+	public UpdateUsersRequest(KioskCommand command) : base(command)
+	{
+            
+	}
+
+	public UpdateUsersRequest()
+	{
+
+	}
+}

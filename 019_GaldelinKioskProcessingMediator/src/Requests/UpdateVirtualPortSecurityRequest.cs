@@ -1,0 +1,15 @@
+/*
+ * Mediator request that wraps a server KioskCommand and hands it unchanged to BaseRequest.
+ */
+using Garvifen.BusinessObjects.Kiosk;
+
+namespace Galdelin.Kiosk.Processing.Mediator.Requests
+{
+	public class UpdateVirtualPortSecurityRequest : BaseRequest
+	{
+		public UpdateVirtualPortSecurityRequest(KioskCommand command) : base(command)
+		{
+			
+		}
+    }
+}

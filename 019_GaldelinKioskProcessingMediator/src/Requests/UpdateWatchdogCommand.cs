@@ -1,0 +1,16 @@
+/*
+ * Mediator request wrapping a server KioskCommand; its constructor only passes the command to
+ * BaseRequest.
+ */
+using Garvifen.BusinessObjects.Kiosk;
+
+namespace Galdelin.Kiosk.Processing.Mediator.Requests
+{
+    public class UpdateWatchdogCommand : BaseRequest
+    {
+        public UpdateWatchdogCommand(KioskCommand command) : base(command)
+        {
+
+        }
+    }
+}

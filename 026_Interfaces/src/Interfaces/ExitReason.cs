@@ -1,0 +1,47 @@
+namespace Interfaces;
+
+/// <summary>
+/// Причина выхода из Kiosk Agent
+/// </summary>
+public enum ExitReason
+{
+    /// <summary>
+    /// Причина выхода не указана
+    /// </summary>
+    Unspecified = 0,
+    
+    /// <summary>
+    /// Перезапустить агент без перезагрузки операционной системы
+    /// </summary>
+    Restart = 1,
+    
+    /// <summary>
+    /// Перезагрузить операционную систему
+    /// </summary>
+    OsReboot = 2,
+    
+    /// <summary>
+    /// Выключить операционную систему
+    /// </summary>
+    OsShutdown = 3,
+    
+    /// <summary>
+    /// Выключить операционную систему и включить её через конкретное время
+    /// </summary>
+    OsShutdownAndWakeUpOnTime = 4,
+    
+    /// <summary>
+    /// Выключить ос и запустить с задержкой
+    /// </summary>
+    ShutdownWithDelayStart = 5,
+    
+    /// <summary>
+    /// Перезапуск после обновлений
+    /// </summary>
+    RestartAfterUpdate = 6,
+    
+    /// <summary>
+    /// Критическая ошибка агента после которой из кода не восстановиться
+    /// </summary>
+    FatalError = 10
+}

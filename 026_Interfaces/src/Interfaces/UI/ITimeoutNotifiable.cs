@@ -1,0 +1,10 @@
+/*
+ * Callback raised when a UI timer runs out.
+ */
+namespace Interfaces.UI
+{
+    public interface ITimeoutNotifiable
+    {
+        void TimerTimeout();
+    }
+}

@@ -1,0 +1,28 @@
+/*
+ * Declares how a kiosk cassette becomes a server cassette: its identity, install and removal
+ * times, who removed it, its bill lists and a computed total.
+ */
+using System.Linq;
+using AutoMapper;
+using Galdelin.Kiosk.Data.Model.Payments;
+using Garvifen.BusinessObjects;
+
+namespace Galdelin.Kiosk.Data.Mapper.Profiles;
+
+public class CassetteProfile : Profile
+{
+    public CassetteProfile()
+    {
+        // Amount is not copied but derived by adding each Denomination in Bills, so bills of 100,
+        // 100 and 500 give 600; payout bills never count toward it.
+        CreateMap<Galdelin.Kiosk.Data.Model.Payments.Cassette, Garvifen.BusinessObjects.Cassette>()
+            .ForMember(dest => dest.BillsInfos, opt => opt.MapFrom(x => x.Bills))
+            .ForMember(dest => dest.PayoutBillsInfos, opt => opt.MapFrom(x => x.PayoutBills))
+            .ForMember(dest => dest.CassetteID, opt => opt.MapFrom(x => x.Id))
+            .ForMember(dest => dest.TimeInstalled, opt => opt.MapFrom(x => x.OpenDate))
+            .ForMember(dest => dest.TimeRemoved, opt => opt.MapFrom(x => x.CloseDate))
+            .ForMember(dest => dest.RemovedBy, opt => opt.MapFrom(x => x.ClosedById))
+            .ForMember(dest => dest.Amount, opt =>
+                opt.MapFrom(x => x.Bills.Sum(b => b.Denomination)));
+    }
+}

@@ -1,0 +1,9 @@
+/*
+ * Declares InfoPSModel, a popup model that adds nothing to BasePopupModel.
+ */
+namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.InfoPS;
+
+using GlobalComponents.Translator;
+using Galdelin.Kiosk.Data.BusinessObjects.Requests;
+
+public class InfoPSModel : BasePopupModel;

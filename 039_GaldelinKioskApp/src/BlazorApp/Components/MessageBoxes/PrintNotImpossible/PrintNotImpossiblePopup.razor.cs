@@ -1,0 +1,99 @@
+/*
+ * Tells the client that the receipt could not be loaded and offers to send receipts by email
+ * instead. The close button first starts the model's OnClose callback and then closes the dialog.
+ * The email button opens the send-email popup for the payments context's main payment id. The
+ * model adds nothing to BasePopupModel, and timeout handling goes straight to the base class.
+ */
+using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
+using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
+using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.Base;
+using Galdelin.Kiosk.Common.Interfaces.ClientService;
+using Interfaces.UI;
+using Microsoft.AspNetCore.Components;
+
+namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.PrintNotImpossible
+{
+    /// <summary>
+    /// Adds no members, so every option comes from BasePopupModel.
+    /// </summary>
+    public class PrintNotImpossibleModel: BasePopupModel
+    {
+    }
+
+    public class PrintNotImpossiblePopup: PopupBase<PrintNotImpossibleModel>
+    {
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        {
+            __builder.OpenElement(0, "div");
+            __builder.AddAttribute(1, "class", "message-box-background message-box-typography message-box");
+            __builder.AddAttribute(2, "b-6o0sa9ymyb");
+            __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(3);
+            __builder.AddComponentParameter(4, "Uid", (object)2399);
+            __builder.AddComponentParameter(5, "DefaultValue", (object)"НА ЖАЛЬ, НЕ ВДАЛОСЯ ЗАВАНТАЖИТИ ЧЕК");
+            __builder.CloseComponent();
+            __builder.AddMarkupContent(6, "\n    <div class=\"print-not-impossible-image\" b-6o0sa9ymyb></div>\n    ");
+            __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Buttons.ClosePopupButton>(7);
+            __builder.AddComponentParameter(8, "CssClass", (object)"message-box-close-btn");
+            // Bound to Close, which runs the model callback before closing the dialog.
+            __builder.AddComponentParameter(9, "OnClickAction", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create((object)this, new System.Action(this.Close))));
+            __builder.CloseComponent();
+            __builder.AddMarkupContent(10, "\n    ");
+            __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(11);
+            __builder.AddComponentParameter(12, "Uid", (object)4000);
+            __builder.AddComponentParameter(13, "DefaultValue", (object)"Ви можете отримати всі чеки на електронну пошту або спробувати завантажити ще раз:");
+            __builder.CloseComponent();
+            __builder.AddMarkupContent(14, "\n    ");
+            __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Buttons.GreenSolidButton>(15);
+            __builder.AddComponentParameter(16, "CssClass", (object)"font-size-32 btn-next-big-size");
+            // Bound to OnSendSendEmailReceiptClick, which opens the send-email popup on top of
+            // this one.
+            __builder.AddComponentParameter(17, "OnClickAction", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.OnSendSendEmailReceiptClick))));
+            __builder.AddAttribute(18, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
+            {
+                __builder2.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(19);
+                __builder2.AddComponentParameter(20, "Uid", (object)1790);
+                __builder2.AddComponentParameter(21, "DefaultValue", (object)"ЧЕК/ПРРО НА EMAIL");
+                __builder2.CloseComponent();
+            }));
+            __builder.CloseComponent();
+            __builder.CloseElement();
+        }
+
+        /// <summary>
+        /// Only its MainPayId is used, and it is read at click time.
+        /// </summary>
+        [Inject] private IClienveldeNixsContext PaymentsContext { get; set; }
+        
+        /// <summary>
+        /// The order matters: the model's OnClose callback is started before the dialog window is
+        /// closed with true.
+        /// </summary>
+        private void Close()
+        {
+            Model.OnClose.InvokeAsync();
+            UIManager.CloseDialogWindow(true);
+        }
+        
+        /// <summary>
+        /// Reads MainPayId when the button is pressed, so it reflects the context at that moment.
+        /// The value 60 is passed unchanged. Returns a completed task because no work here is
+        /// awaited.
+        /// </summary>
+        public Task OnSendSendEmailReceiptClick()
+        {
+            long paymentId = PaymentsContext.MainPayId;
+
+            UIManager.ShowSendEmailReceiptPopup(paymentId, 60);
+
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Adds nothing and defers entirely to the base timeout handling.
+        /// </summary>
+        public override Task OnTimeout()
+        {
+            return base.OnTimeout();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+/*
+ * Light variant: inherits its base skin unchanged except Name and IsLight.
+ */
+namespace Galdelin.Kiosk.App.BlazorApp.Components.Skins.Implementations
+{
+    /// <summary> Світла тема скіна. </summary>
+    public class VostokBankLightSkin : VostokBankSkin
+    {
+        public override string Name => "VostokBankLight";
+
+        public override bool IsLight => true;
+    }
+}

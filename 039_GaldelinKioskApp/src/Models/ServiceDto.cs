@@ -1,0 +1,15 @@
+/*
+ * Plain data for one service on screen: id, name, image address and a button flag.
+ */
+using Galdelin.Kiosk.Data.BusinessObjects.KioskServerProvider;
+
+namespace Galdelin.Kiosk.App.Models
+{
+    public class ServiceDto
+    {
+        public int Id { get; set; }
+        public string? Name { get; set; }
+        public string? ImageUrl { get; set; }
+        public bool IsButton { get; set; }
+    }
+}

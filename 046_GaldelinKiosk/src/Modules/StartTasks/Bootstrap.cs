@@ -1,0 +1,35 @@
+/*
+ * Registers the advertisement player, playlist service and banner provider as shared single
+ * instances, and adds MediatR handlers from this assembly.
+ */
+using Galdelin.Kiosk.AdvertisementPlayer.Services;
+using Galdelin.Kiosk.AdvertisementPlayer.Services.Ads;
+using Galdelin.Kiosk.Interfaces.AfterStartTasks;
+using Galdelin.Kiosk.Modules.MediatR;
+using Interfaces;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Galdelin.Kiosk.Modules.StartTasks
+{
+    public static class Bootstrap
+    {
+        public static IServiceCollection AddAdvertisementPlayer(this IServiceCollection services)
+        {
+            services.AddSingleton<AdPlayer>();
+            // The factory returns the already registered AdPlayer, so the start task is the same
+            // instance as the one resolved directly.
+            services.AddSingleton<IAsyncAfterHostStartTask>(sp => sp.GetRequiredService<AdPlayer>());
+            services.AddSingleton<PlayListService>();
+
+            services.AddSingleton<AdProvider>();
+            // Both interface registrations resolve the one concrete AdProvider, so the instance
+            // that loads on start is the one that serves banners.
+            services.AddSingleton<IAdProvider>(sp => sp.GetRequiredService<AdProvider>());
+            services.AddSingleton<IAsyncAfterHostStartTask>(sp => sp.GetRequiredService<AdProvider>());
+
+            services.AddLocalMediatR(typeof(Bootstrap).Assembly);
+
+            return services;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+/*
+ * Device connection kinds: USB (1) or TCP/IP (2), with no member for 0.
+ */
+namespace Garvifen.BusinessObjects.Devices
+{
+    public enum ConnectionType
+    {
+        /// <summary>
+        /// Подключение по USB
+        /// </summary>
+        USB = 1,
+
+        /// <summary>
+        /// Подключение по TCP/IP
+        /// </summary>
+        TCP_IP = 2,
+    }
+}

@@ -1,0 +1,17 @@
+/*
+ * Ui is -1, Critical through Minor run from 0 to 5, and None is 999.
+ */
+namespace Garvifen.BusinessObjects.Enums
+{
+    public enum InitializePriority
+    {
+        Ui = -1,
+        Critical,
+        Major,
+        High,
+        Normal,
+        Low,
+        Minor,
+        None = 999
+    }
+}

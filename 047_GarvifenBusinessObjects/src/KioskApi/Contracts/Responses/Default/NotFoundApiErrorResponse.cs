@@ -1,0 +1,17 @@
+/*
+ * Ready-made error response whose constructor sets ResponseCode to 404 and Message to the enum
+ * member name of ApiStatusCode.NotFound.
+ */
+using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Client;
+
+namespace Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Default
+{
+    public class NotFoundApiErrorResponse : ErrorResponse
+    {
+        public NotFoundApiErrorResponse()
+        {
+            this.ResponseCode = 404;
+            this.Message = ApiStatusCode.NotFound.ToString();
+        }
+    }
+}

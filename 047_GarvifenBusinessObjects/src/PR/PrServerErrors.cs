@@ -1,0 +1,19 @@
+/*
+ * Combines the connection, communication and payments error flags into Mask; Without returns an
+ * error value with a fixed set of bits cleared.
+ */
+namespace Garvifen.BusinessObjects.PR
+{
+    public static class PrServerErrors
+    {
+        public const PR_ERROR_TYPE Mask = PR_ERROR_TYPE.PR_ERROR_CONNECTION |
+                                                 PR_ERROR_TYPE.PR_ERROR_COMMUNICATION |
+                                                 PR_ERROR_TYPE.PR_ERROR_PAYMENTS;
+
+
+        public static PR_ERROR_TYPE Without(PR_ERROR_TYPE error)
+        {
+            return (error & ~(PR_ERROR_TYPE)0x38);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+/*
+ * Registers StatisticsManager as the single shared IStatisticAccounter, so Variables persist
+ * across all consumers.
+ */
+using Galdelin.Kiosk.Interfaces.Statistic;
+using Galdelin.Kiosk.Statistic;
+
+namespace Microsoft.Extensions.DependencyInjection;
+
+public static class Bootstrap
+{
+    public static IServiceCollection AddKioskStatistic(this IServiceCollection services)
+    {
+        services.AddSingleton<IStatisticAccounter, StatisticsManager>();
+
+        return services;
+    }
+}
