@@ -11,7 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Galdelin.Kiosk.Modules.StartTasks
 {
-    public static class Bootstrap
+    public static partial class Bootstrap
     {
         public static IServiceCollection AddAdvertisementPlayer(this IServiceCollection services)
         {

@@ -7,7 +7,7 @@ using Galdelin.Kiosk.Services.Implementations;
 
 namespace Microsoft.Extensions.DependencyInjection;
 
-public static class Bootstrap
+public static partial class Bootstrap
 {
     public static IServiceCollection AddKioskServices(this IServiceCollection services)
     {

@@ -7,7 +7,7 @@ using Galdelin.Kiosk.Processing.Interfaces.Certificates;
 
 namespace Microsoft.Extensions.DependencyInjection
 {
-    public static class Bootstrap
+    public static partial class Bootstrap
     {
         public static IServiceCollection AddCertificatesCommon(this IServiceCollection services)
         {

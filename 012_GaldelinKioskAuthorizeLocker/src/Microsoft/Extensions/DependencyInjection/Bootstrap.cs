@@ -9,7 +9,7 @@ using Galdelin.Kiosk.AuthorizeLocker;
 using Galdelin.Kiosk.AuthorizeLocker.ServiceCards;
 using Interfaces.Authorizer;
 
-public static class Bootstrap
+public static partial class Bootstrap
 {
     public static IServiceCollection AddAuthorizeLocker( this IServiceCollection services )
     {

@@ -7,7 +7,7 @@ using Garvifen.Dispatcher.Infrastructure.Features;
 
 namespace Microsoft.Extensions.DependencyInjection
 {
-    public static class Bootstrap
+    public static partial class Bootstrap
     {
         public static IServiceCollection AddDomainFeatures(this IServiceCollection services)
         {

@@ -17,7 +17,7 @@ using SettingsConfig.Sections;
 
 namespace Microsoft.Extensions.DependencyInjection
 {
-    public static class Bootstrap
+    public static partial class Bootstrap
     {
         public static IServiceCollection AddEncashmentManager(this IServiceCollection services)
         {

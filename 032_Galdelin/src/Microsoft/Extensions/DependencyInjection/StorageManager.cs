@@ -27,7 +27,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Microsoft.Extensions.DependencyInjection
 {
-    public static class Bootstrap
+    public static partial class Bootstrap
     {
         /// <summary>
         /// Реєструє сервіс керування локальним сховищем (<see cref="StorageManager"/>).

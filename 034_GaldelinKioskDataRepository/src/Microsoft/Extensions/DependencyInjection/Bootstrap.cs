@@ -40,7 +40,7 @@ using Interfaces.DB;
 
 namespace Microsoft.Extensions.DependencyInjection;
 
-public static class Bootstrap
+public static partial class Bootstrap
 {
     public static IServiceCollection AddDatabase(this IServiceCollection services, IConfiguration configuration)
     {

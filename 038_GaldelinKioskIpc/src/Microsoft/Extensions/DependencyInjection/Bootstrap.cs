@@ -11,7 +11,7 @@ using Microsoft.Extensions.Hosting;
 
 namespace Microsoft.Extensions.DependencyInjection;
 
-public static class Bootstrap
+public static partial class Bootstrap
 {
     /// <summary>
     /// Watchdog side: registers the client that talks to the kiosk.

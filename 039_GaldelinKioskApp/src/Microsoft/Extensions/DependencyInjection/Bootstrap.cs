@@ -55,7 +55,7 @@ using Microsoft.AspNetCore.SignalR;
 
 namespace Microsoft.Extensions.DependencyInjection
 {
-    public static class Bootstrap
+    public static partial class Bootstrap
     {
         public static IServiceCollection AddBlazorServices(this IServiceCollection services)
         {

@@ -13,7 +13,7 @@ using Galdelin.Kiosk.Processing.Certificates.HostedServices;
 
 namespace Microsoft.Extensions.DependencyInjection
 {
-    public static class Bootstrap
+    public static partial class Bootstrap
     {
     }
 }

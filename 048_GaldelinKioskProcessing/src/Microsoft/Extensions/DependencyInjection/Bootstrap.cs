@@ -11,7 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Microsoft.Extensions.DependencyInjection;
 
-public static class Bootstrap
+public static partial class Bootstrap
 {
     public static IServiceCollection AddClientContext(this IServiceCollection services)
         => services.AddSingleton<IClientServicesContext, ClientServicesContext>()

@@ -7,7 +7,7 @@ using Galdelin.Kiosk.Statistic;
 
 namespace Microsoft.Extensions.DependencyInjection;
 
-public static class Bootstrap
+public static partial class Bootstrap
 {
     public static IServiceCollection AddKioskStatistic(this IServiceCollection services)
     {

@@ -6,7 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Galdelin.Kiosk.Modules.StartTasks
 {
-    public static class Bootstrap
+    public static partial class Bootstrap
     {
         public static IServiceCollection AddMappers(this IServiceCollection services)
         {

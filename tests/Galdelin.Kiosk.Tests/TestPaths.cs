@@ -1,0 +1,36 @@
+using System.Net;
+using System.Net.Sockets;
+
+namespace Galdelin.Kiosk.Tests;
+
+/// <summary>Folders and a free port of the test's own, passed to the program as configuration.</summary>
+public static class TestPaths
+{
+    public static string NewRoot()
+    {
+        string root = Path.Combine(Path.GetTempPath(), "kiosk-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(root);
+        return root;
+    }
+
+    public static string FreeUrl()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return $"http://localhost:{port}";
+    }
+
+    public static string[] Args(string root, string url) =>
+    [
+        $"--Kestrel:Url={url}",
+        $"--KioskApplication:LogPath={root}/logs/",
+        $"--KioskApplication:PosLogPath={root}/pos/",
+        $"--KioskApplication:AppPath={root}/app/",
+        $"--KioskApplication:StartScriptPath={root}/app/start.sh",
+        $"--KioskApplication:ContentPath={root}/content/",
+        $"--KioskApplication:MediaPath={root}/Media/",
+        $"--Database:DbPath={root}/kiosk.db",
+    ];
+}
