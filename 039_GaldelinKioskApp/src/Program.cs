@@ -45,7 +45,41 @@ public static class Program
         IServiceCollection services = builder.Services;
         IConfiguration configuration = builder.Configuration;
 
+        // Each part's registrations, in the order the code implies. Singletons that also handle
+        // MediatR messages come before the MediatR scan.
+
+        // utilities (issue 5)
+
+        // settings, integration API, encashment (issue 7)
+
+        // contracts, factories (issue 3)
+
+        // mapping (issue 4)
+
+        // database (issue 6)
+
+        // certificates, service cards, to-do, kiosk services and providers (issue 14)
+
+        // network and downloads (issue 10)
+
+        // printers (issue 12)
+
+        // cash validators, domain features (issue 11)
+
+        // POS, NFC, cash desk (issue 13)
+
+        // start tasks, system tasks, IPC, ad player (issue 9)
+
+        // payments and remote control (issue 8)
+
+        // app shell (issue 15)
+
+        // MediatR scan, once (issue 6)
+
         WebApplication app = builder.Build();
+
+        // request pipeline (issue 15)
+
         return app;
     }
 }
