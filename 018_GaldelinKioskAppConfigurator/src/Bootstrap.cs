@@ -3,7 +3,7 @@
  * returns the collection so calls can chain.
  */
 using Galdelin.Kiosk.AppConfigurator.Implementations.Factories;
-using Galdelin.Kiosk.Intefaces.Factories;
+using Intefaces.Factories;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -9,7 +9,8 @@
  */
 namespace Galdelin.Kiosk.Devices.CardReaders.NfcBankCardReader
 {
-    using Galdelin.Kiosk.Interfaces;
+    using global::Interfaces;
+    using Interfaces = global::Interfaces;
 
     using PCSC;
 

@@ -33,6 +33,7 @@ using Galdelin.Kiosk.Interfaces.Providers;
 using Galdelin.Kiosk.Utilities.Common.DI.Resolvers;
 using Interfaces;
 using Interfaces.CashValidator.Enums;
+using Interfaces.ClientService;
 using Interfaces.Languages;
 using Interfaces.UI;
 using MediatR;

@@ -12,8 +12,8 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Galdelin.Kiosk.Interfaces.Printers;
-using Galdelin.Kiosk.Interfaces.Printers.Enum;
+using Interfaces.Printers;
+using Interfaces.Printers.Enum;
 using Serilog;
 
 namespace PrintersManager

@@ -163,7 +163,7 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
         /// Runs on the validator's SmartEmptied event. It unsubscribes itself so later events do
         /// not touch the reset event, then releases the wait in Handle.
         /// </summary>
-        private void Validator_SmartEmptied(object sender, Interfaces.CashValidator.Events.DispensingBillEventArgs e)
+        private void Validator_SmartEmptied(object sender, global::Interfaces.CashValidator.Events.DispensingBillEventArgs e)
         {
             Logger.LogInformation("Проведення інкасації...");
             var validator = _paymentsReceiver?.Validator;

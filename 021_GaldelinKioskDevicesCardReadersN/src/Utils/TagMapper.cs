@@ -4,7 +4,7 @@
  * through Util.BytesToString. The two date tags are decoded from packed decimal into
  * year-month-day text through Util.BytesToDate.
  */
-using Galdelin.Kiosk.Devices.CardReaders.NfcBankCardReader.Interfaces;
+using Interfaces;
 using Galdelin.Kiosk.Devices.CardReaders.NfcBankCardReader.Models;
 
 namespace Galdelin.Kiosk.Devices.CardReaders.NfcBankCardReader.Utils;

@@ -2,7 +2,7 @@
  * Resolves a requested service from a fresh dependency scope, created on each call from the
  * injected provider.
  */
-using Galdelin.Kiosk.Intefaces.Factories;
+using Intefaces.Factories;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 

@@ -38,6 +38,7 @@ using Microsoft.Extensions.Logging;
 using Tmds.DBus;
 using Utilities;
 using static Interfaces.Network.Enums.NetworkStatus;
+using Interfaces.Network.Enums;
 using static Interfaces.Network.Enums.InterfaceType;
 using static System.IO.Ports.SerialPort;
 using NetworkState = Galdelin.Kiosk.Modules.Connection.DBus.Services.NetworkManager.NetworkState;

@@ -2,7 +2,7 @@
  * Request that returns a bool and carries either a client payment or a next-page callback, with
  * both left null when the parameterless constructor is used.
  */
-using Common.Interfaces.ClientService;
+using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using MediatR;
 
 namespace Galdelin.Kiosk.App.MediatR.Commands;

@@ -4,6 +4,7 @@
  * other fields are copied as they are.
  */
 using Galdelin.Kiosk.Common.Annotations;
+using Galdelin.Kiosk.Common.Interfaces.Inputs;
 using Galdelin.Kiosk.Controls;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

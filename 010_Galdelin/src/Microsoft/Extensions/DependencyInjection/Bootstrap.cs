@@ -3,7 +3,7 @@
  * container shares one instance and TerminalIdAccessor keeps its cached id for the app's lifetime.
  */
 using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
-using Galdelin.Kiosk.Processing.Interfaces.Certificates;
+using Interfaces.Certificates;
 
 namespace Microsoft.Extensions.DependencyInjection
 {

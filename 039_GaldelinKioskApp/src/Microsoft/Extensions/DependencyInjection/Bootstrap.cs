@@ -44,6 +44,7 @@ using Galdelin.Kiosk.Common.Interfaces.Health;
 using Galdelin.Kiosk.Common.Interfaces.Providers;
 using Galdelin.Kiosk.Common.Interfaces.Theme;
 using Galdelin.Kiosk.Common.Interfaces.Watchdog;
+using IWatchdogService = Galdelin.Kiosk.Common.Interfaces.Watchdog.IWatchdogService;
 using Galdelin.Kiosk.Interfaces.Skins;
 using Galdelin.Kiosk.Interfaces.UI.UserActivity;
 using Interfaces;

@@ -2,7 +2,7 @@
  * Registers StatisticsManager as the single shared IStatisticAccounter, so Variables persist
  * across all consumers.
  */
-using Galdelin.Kiosk.Interfaces.Statistic;
+using Interfaces.Statistic;
 using Galdelin.Kiosk.Statistic;
 
 namespace Microsoft.Extensions.DependencyInjection;

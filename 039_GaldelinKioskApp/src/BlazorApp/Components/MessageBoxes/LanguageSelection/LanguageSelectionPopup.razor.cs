@@ -12,7 +12,7 @@ using GlobalComponents.Translator;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Objects;
 using Galdelin.Kiosk.Data.Handlers.Requests.Kiosks;
-using Interfaces.Languages;
+using global::Interfaces.Languages;
 using MediatR;
 using Microsoft.AspNetCore.Components;
 

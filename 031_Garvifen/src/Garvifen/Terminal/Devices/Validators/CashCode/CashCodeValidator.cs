@@ -11,8 +11,8 @@
 using Galdelin.Kiosk.Data.BusinessObjects;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Objects.Results.Settings;
-using Galdelin.Kiosk.Interfaces.CashValidator.Enums;
-using Galdelin.Kiosk.Interfaces.CashValidator.Events;
+using Interfaces.CashValidator.Enums;
+using Interfaces.CashValidator.Events;
 using Galdelin.Kiosk.Modules.LocalStorage;
 using Galdelin.Kiosk.Utilities;
 using Galdelin.Kiosk.Utilities.Common.DI;

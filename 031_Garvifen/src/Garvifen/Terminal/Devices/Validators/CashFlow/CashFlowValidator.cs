@@ -11,8 +11,8 @@
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Requests.Kiosks;
-using Galdelin.Kiosk.Interfaces.CashValidator.Enums;
-using Galdelin.Kiosk.Interfaces.CashValidator.Events;
+using Interfaces.CashValidator.Enums;
+using Interfaces.CashValidator.Events;
 
 using MediatR;
 
@@ -23,7 +23,7 @@ using Serilog;
 
 using Utilities = Galdelin.Kiosk.Utilities;
 using Validator = Galdelin.Kiosk.Interfaces.Exceptions.ValidatorException;
-using ValidatorBNFState = Galdelin.Kiosk.Interfaces.CashValidator.Enums.ValidatorBNFState;
+using ValidatorBNFState = Interfaces.CashValidator.Enums.ValidatorBNFState;
 
 namespace Garvifen.Terminal.Devices.Validators.CashFlow
 {

@@ -6,8 +6,8 @@
  * Any failure calls afterError and moves to the next candidate. When none opens, it throws
  * ValidatorException with NotFound.
  */
-using Galdelin.Kiosk.Interfaces.CashValidator;
-using Galdelin.Kiosk.Interfaces.CashValidator.Enums;
+using Interfaces.CashValidator;
+using Interfaces.CashValidator.Enums;
 using Galdelin.Kiosk.Interfaces.Exceptions;
 using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Utilities.Common.DI;
@@ -18,7 +18,7 @@ using System;
 
 namespace Garvifen.Terminal.Devices.Validators.CashValidator
 {
-    using Validators = Galdelin.Kiosk.Interfaces.CashValidator.Enums.Validators;
+    using Validators = global::Interfaces.CashValidator.Enums.Validators;
 
     /// <summary>
     /// Класс загрузчик. Осуществляет поиск и создание экземпляра приемника купюр.

@@ -5,14 +5,14 @@
  * lookup and table methods return defaults, and its polling and table methods do nothing.
  */
 using Garvifen.Terminal.Devices.Validators;
-using Galdelin.Kiosk.Interfaces.CashValidator;
-using Galdelin.Kiosk.Interfaces.CashValidator.Enums;
-using Galdelin.Kiosk.Interfaces.CashValidator.Events;
+using Interfaces.CashValidator;
+using Interfaces.CashValidator.Enums;
+using Interfaces.CashValidator.Events;
 using Galdelin.Kiosk.Interfaces.Exceptions;
 
 namespace Garvifen.Terminal.Devices.Validators.CashValidator
 {
-    using Validators = Galdelin.Kiosk.Interfaces.CashValidator.Enums.Validators;
+    using Validators = global::Interfaces.CashValidator.Enums.Validators;
 
     /// <summary>
     /// Null - приемник. Используется для работы без приемника.

@@ -19,7 +19,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.NewCertifica
     using Galdelin.Kiosk.Processing.Certificates.Common.Helpers;
     using Galdelin.Kiosk.Utilities;
 
-    using Interfaces.Certificates;
+    using global::Interfaces.Certificates;
 
     using Microsoft.AspNetCore.Components;
     using Microsoft.Extensions.Logging;
@@ -50,7 +50,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.NewCertifica
         public IDbCryptoService DbCryptoService { get; set; }
 
         [Inject]
-        public Interfaces.IEncashmentManager EncashmentManager { get; set; }
+        public global::Interfaces.IEncashmentManager EncashmentManager { get; set; }
 
         /// <summary>
         /// Null when the accessor holds no certificate; OnInitialized then prefills an empty

@@ -5,7 +5,7 @@
  * store.
  */
 using Galdelin.Kiosk.Processing.Certificates.Common.Exceptions;
-using Galdelin.Kiosk.Processing.Interfaces.Certificates;
+using Interfaces.Certificates;
 using Microsoft.Extensions.Logging;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;

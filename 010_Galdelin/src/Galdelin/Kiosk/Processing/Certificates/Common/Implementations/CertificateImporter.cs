@@ -4,7 +4,7 @@
  * store. The method returns the last private-key certificate it saw, or null if the bundle had
  * none.
  */
-using Galdelin.Kiosk.Processing.Interfaces.Certificates;
+using Interfaces.Certificates;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 

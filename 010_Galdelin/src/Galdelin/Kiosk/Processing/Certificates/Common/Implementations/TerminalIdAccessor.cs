@@ -4,7 +4,7 @@
  * helper, but it returns null instead of -1 and never throws on a non-numeric id.
  */
 using Galdelin.Kiosk.Processing.Certificates.Common.Exceptions;
-using Galdelin.Kiosk.Processing.Interfaces.Certificates;
+using Interfaces.Certificates;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using System;
