@@ -13,7 +13,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Galdelin.Kiosk.Data.Repository.Others
 {
-    public class AddressesRepository : BaseRepository
+    public class AddressesRepository : BaseRepository, global::Interfaces.DB.IDBServerAddressManager
     {
         public AddressesRepository(IKioskDbContextFactory kioskDbContextFactory) : base(kioskDbContextFactory)
         {
