@@ -9,7 +9,7 @@ using Galdelin.Kiosk.Interfaces;
 using Galdelin.Kiosk.Processing.Domain.Features;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Update;
-using Garvifen.Dispatcher.Interfaces.DB;
+using Interfaces.DB;
 using Utilities.ExtensionHelpers;
 
 namespace Garvifen.Dispatcher.Infrastructure.Features
