@@ -31,6 +31,7 @@ using Galdelin.Kiosk.Data.BusinessObjects;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Events;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
 using Galdelin.Kiosk.Interfaces.DB;
+using Interfaces.DB;
 using Galdelin.Kiosk.Integration.Api;
 using Tmds.DBus;
 using Serilog;

@@ -9,6 +9,7 @@
 using Galdelin.Kiosk.Data.BusinessObjects.Statistic;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Interfaces.DB;
+using Interfaces.DB;
 using Interfaces.Statistic;
 using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Modules.SettingsConfig.Sections;

@@ -12,6 +12,7 @@ using Galdelin.Kiosk.Common.Interfaces.Commissions;
 using Galdelin.Kiosk.Data.BusinessObjects.Details;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Model.Services;
+using Commission = Galdelin.Kiosk.Data.Model.Services.Commission;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.CommunalProperties;
 using Garvifen.BusinessObjects.KioskApi.Data.Receipt;
