@@ -36,6 +36,7 @@ using CashBalance = CashDesk.Bridge.CashBalance;
 using PaymentStatus = CashDesk.Bridge.PaymentStatus;
 using TerminalStatus = CashDesk.Bridge.TerminalStatus;
 using WithdrawalResult = CashDesk.Bridge.WithdrawalResult;
+using Cassette = Galdelin.Kiosk.Data.Model.Payments.Cassette;
 
 namespace Galdelin.Kiosk.Processing.CashDeskGateway;
 

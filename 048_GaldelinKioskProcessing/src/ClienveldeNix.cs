@@ -46,6 +46,7 @@ using Utilities;
 using Utilities.Common;
 using Utilities.ExtensionHelpers;
 using PaymentMethodEnum = Galdelin.Kiosk.Data.Enums.PaymentMethod;
+using Commission = Galdelin.Kiosk.Data.Model.Services.Commission;
 
 namespace Galdelin.Kiosk.Processing;
 

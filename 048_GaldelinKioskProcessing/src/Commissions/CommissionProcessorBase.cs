@@ -10,6 +10,7 @@ namespace Galdelin.Kiosk.Processing.Commissions;
 
 using Galdelin.Kiosk.Data.Model.Services;
 using Garvifen.BusinessObjects;
+using Commission = Galdelin.Kiosk.Data.Model.Services.Commission;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,7 @@
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Data.Model.Services;
 using Garvifen.BusinessObjects.Service;
+using Service = Galdelin.Kiosk.Data.Model.Services.Service;
 
 namespace Galdelin.Kiosk.Interfaces.DB;
 

@@ -17,6 +17,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects;
+using Commission = Galdelin.Kiosk.Data.Model.Services.Commission;
 using System.ComponentModel;
 using System.Text;
 using Utilities;

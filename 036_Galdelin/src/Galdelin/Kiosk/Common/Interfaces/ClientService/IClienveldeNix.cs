@@ -16,6 +16,7 @@ using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.CommunalProperties;
 using Garvifen.BusinessObjects.KioskApi.Data.Receipt;
 using Garvifen.BusinessObjects.Payments;
+using Commission = Galdelin.Kiosk.Data.Model.Services.Commission;
 using System.ComponentModel;
 
 namespace Galdelin.Kiosk.Common.Interfaces.ClientService;

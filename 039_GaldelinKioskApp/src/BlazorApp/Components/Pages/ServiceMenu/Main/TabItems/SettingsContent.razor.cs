@@ -33,6 +33,7 @@ using Galdelin.Kiosk.App.BlazorApp.Converters;
 using Galdelin.Kiosk.Interfaces.UI;
 using Microsoft.Extensions.Logging;
 using SettingsConfig.Sections;
+using Position = SettingsConfig.Sections.Position;
 using Settings = Garvifen.Settings.Settings;
 using Galdelin.Kiosk.Data.Enums.Settings;
 using Galdelin.Kiosk.Utilities.Common.Settings.Sections.DriverSections;
