@@ -75,18 +75,18 @@ namespace Garvifen.BusinessObjects
         /// DataContractSerializer does not run this constructor when reading, so these defaults do
         /// not apply to deserialized objects.
         /// </summary>
-        public InValidateArgs(long payId, int serviceId, Dictionary<string, string> props, string requestType = "ValidateAccount", string currentLanguage = "uk-UA", int payMethodId = 1, Utm utm = null, string operationId = null, long? parentPayId = null, int? validationTimeout = null)
+        public InValidateArgs(long payId, int serviceId, Dictionary<string, string> props, string requestType = "ValidateAccount", string currentLanguage = "uk-UA", int paymentMethod = 1, Utm utm = null, string operationId = null, long? parentPayId = null, int? isForcedValidation = null)
         {
             this.payId = payId;
             this.serviceId = serviceId;
             this.requestType = requestType;
             this.currentLanguage = currentLanguage;
-            this.payMethodId = payMethodId;
+            this.payMethodId = paymentMethod;
             this.properties = props;
             this.utm = utm;
             OperationId = operationId;
             ParentPayID = parentPayId;
-            Timeout = validationTimeout;
+            Timeout = isForcedValidation;
         }
 
         public long PayID { get => payId; set => payId = value; }

@@ -4,7 +4,7 @@
  * it with communal-service details.
  */
 using Garvifen.BusinessObjects.CommunalProperties;
-using Garvifen.BusinessObjects.Property;
+using Garvifen.BusinessObjects.GenericPageProperties.Properties;
 using System.Collections.Generic;
 
 namespace Garvifen.BusinessObjects.Client

@@ -1,5 +1,7 @@
 /*
  * Sources of a file change: startup, modification while running, or changed settings.
+ * OnStartup, SettingIsChangedExternally and SettingChanged are the names the settings watcher
+ * uses for the same three values.
  */
 namespace Garvifen.BusinessObjects.Files
 {
@@ -9,6 +11,12 @@ namespace Garvifen.BusinessObjects.Files
 
         FileModifiedWhileRunning = 2,
 
-        ChangedSettings = 3
+        ChangedSettings = 3,
+
+        OnStartup = Startup,
+
+        SettingIsChangedExternally = FileModifiedWhileRunning,
+
+        SettingChanged = ChangedSettings
     }
 }

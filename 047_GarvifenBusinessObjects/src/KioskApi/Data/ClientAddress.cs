@@ -2,7 +2,7 @@
  * Holds a client's address as a Place plus street and house strings, linked to its owner by
  * ClientId; marked Serializable.
  */
-using Garvifen.BusinessObjects.Plz;
+using Garvifen.BusinessObjects;
 
 namespace Garvifen.BusinessObjects.KioskApi.Data
 {

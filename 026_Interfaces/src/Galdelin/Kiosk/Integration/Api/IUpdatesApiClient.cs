@@ -10,7 +10,7 @@ using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Ad;
 using Garvifen.BusinessObjects.Bigmir;
 using Garvifen.BusinessObjects.Bills;
-using Garvifen.BusinessObjects.Button;
+using ButtonType = Garvifen.BusinessObjects.Kiosk.KioskButtonType;
 using Garvifen.BusinessObjects.CellData;
 using Garvifen.BusinessObjects.Files;
 using Garvifen.BusinessObjects.KioskApi;
