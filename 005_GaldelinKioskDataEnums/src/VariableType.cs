@@ -10,6 +10,8 @@ namespace Galdelin.Kiosk.Data.Enums;
 public enum VariableType
 {
     [EnumMember]
+    Undefined = -1,
+    [EnumMember]
     Temporary = 0,
     [EnumMember]
     UserInput = 1,

@@ -25,7 +25,7 @@ using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
 using Galdelin.Kiosk.Devices.Utilities;
 using Galdelin.Kiosk.Extensions.Reactive;
 using Galdelin.Kiosk.Interfaces.DB;
-using Galdelin.Kiosk.Interfaces.DB.Enums;
+using Interfaces.DB.Enums;
 using Garvifen.BusinessObjects.Enums;
 using DotRas;
 using Microsoft.Win32;

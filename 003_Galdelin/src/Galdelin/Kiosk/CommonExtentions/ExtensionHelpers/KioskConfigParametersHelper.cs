@@ -4,7 +4,7 @@
  */
 using Galdelin.Kiosk.CommonExtentions;
 using Galdelin.Kiosk.Data.Enums;
-using Galdelin.Kiosk.Interfaces.DB.Enums;
+using Interfaces.DB.Enums;
 
 namespace Galdelin.Kiosk.CommonExtentions.ExtensionHelpers
 {
