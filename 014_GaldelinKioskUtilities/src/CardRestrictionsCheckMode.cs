@@ -3,11 +3,7 @@
  * therefore the default.
  */
 using Galdelin.Kiosk.CommonExtentions;
-using Galdelin.Kiosk.Data.BusinessObjects.Models.API.Inputs.V2;
-using Galdelin.Kiosk.Data.BusinessObjects.Models.Context;
-using Galdelin.Kiosk.Data.BusinessObjects.Models.Payments;
 using Galdelin.Kiosk.Interfaces;
-using Galdelin.Kiosk.Modules.SettingsConfig.Models;
 
 namespace Galdelin.Kiosk.Utilities;
 

@@ -9,13 +9,12 @@
  */
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Interfaces;
-using Kiosk.Interfaces.Peripheral.Controllers;
 using Microsoft.Extensions.Hosting;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using SettingsConfig;
 using System.Runtime.InteropServices;
 using Utilities;
-using Utilities.Helpers.Extenders.PeripheralDispatcherController;
 using Galdelin.Kiosk.Common.Interfaces.Providers;
 using Galdelin.Kiosk.Common.Interfaces.Watchdog;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
@@ -46,7 +45,7 @@ public static class DispatcherController
         ExitReason exitCode,
         bool needWaiveldeNixProcessing = true)
     {
-        // Only the first request wins. For example, OsShutdown followed by AppRestart still ends
+        // Only the first request wins. For example, OsShutdown followed by Restart still ends
         // in OsShutdown.
         if (_exitCode is not null)
         {
@@ -81,11 +80,11 @@ public static class DispatcherController
         // The coordinator receives callbacks rather than performing them here, so the UI shutdown
         // and the StopApplication call happen under its control, with a 15-second delay.
         _appShutdownCoordinator.InitiateShutdown(
-            shutdownUi: () =>
+            triggerUiAction: () =>
             {
                 _windowManager.TriggerShutdownUi();
             },
-            stopApplication: () =>
+            fallbackAction: () =>
             {
                 _appLifetime.StopApplication();
             },
@@ -105,7 +104,7 @@ public static class DispatcherController
         }
         switch (_exitCode)
         {
-            case ExitReason.AppRestart:
+            case ExitReason.Restart:
                 Logger.Information("Kiosk.App перезапуск ПЗ...");
                 try
                 {
@@ -120,7 +119,7 @@ public static class DispatcherController
 
                 break;
 
-            case ExitReason.AppUpdate:
+            case ExitReason.RestartAfterUpdate:
                 Logger.Information("Kiosk.App перезапуск ПЗ після оновлення...");
                 try
                 {
@@ -133,7 +132,7 @@ public static class DispatcherController
 
                 break;
 
-            case ExitReason.OsRestart:
+            case ExitReason.OsReboot:
                 Logger.Information("Kiosk.App перезавантаження ОС...");
                 // The reboot request is followed by backstops, because the process may keep
                 // running if the OS has not rebooted yet.
@@ -146,7 +145,7 @@ public static class DispatcherController
                 SystemController.ExitSystem(RestartOptions.ShutDown, true);
                 break;
 
-            case ExitReason.OsWakeUp:
+            case ExitReason.OsShutdownAndWakeUpOnTime:
                 // Counts minutes from local midnight today, so 1500 minutes gives 01:00 tomorrow
                 // and 300 gives 05:00 today.
                 var wakeUpDateTime =
@@ -159,7 +158,7 @@ public static class DispatcherController
                 SystemController.ExitSystem(RestartOptions.ShutDown, true);
                 break;
 
-            case ExitReason.DelayStart:
+            case ExitReason.ShutdownWithDelayStart:
                 Logger.Information("Вимкнення терміналу з відкладеним запуском через 30хв...");
                 // The branch logs a 30-minute delay. That figure comes from RunDelayStart's
                 // 1800-second restarter timeout or from the watchdog pause.
@@ -180,8 +179,8 @@ public static class DispatcherController
                 break;
         }
 
-        // A null reason is reported as AppRestart, so Electron is told to relaunch.
-        SendElecronSignal(_exitCode ?? ExitReason.AppRestart);
+        // A null reason is reported as Restart, so Electron is told to relaunch.
+        SendElecronSignal(_exitCode ?? ExitReason.Restart);
 
         Logger.Information("Kiosk.App завершив роботу.");
 
@@ -236,15 +235,15 @@ public static class DispatcherController
     /// </summary>
     private static void SendElecronSignal(ExitReason exitCode)
     {
-        // AppUpdate and FatalError print no Electron line. OsWakeUp and DelayStart are reported as
-        // a shutdown, not a relaunch.
+        // RestartAfterUpdate and FatalError print no Electron line. OsShutdownAndWakeUpOnTime and
+        // ShutdownWithDelayStart are reported as a shutdown, not a relaunch.
         switch (exitCode)
         {
-            case ExitReason.AppRestart:
+            case ExitReason.Restart:
                 Console.WriteLine("Electron: app.relaunch");
                 break;
 
-            case ExitReason.OsRestart or ExitReason.OsShutdown or ExitReason.OsWakeUp or ExitReason.DelayStart:
+            case ExitReason.OsReboot or ExitReason.OsShutdown or ExitReason.OsShutdownAndWakeUpOnTime or ExitReason.ShutdownWithDelayStart:
                 Console.WriteLine("Electron: app.shut_down");
                 break;
         }

@@ -6,6 +6,7 @@
  * command line for each OS.
  */
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using Galdelin.Kiosk.Common.Interfaces.Watchdog;
@@ -40,7 +41,7 @@ public static class RestartHelper
 
     public static void RunRestartWatcher(int startTimeout, ExitReason? exitCode = null)
     {
-        // The timeout and the enum name become two arguments, for example "5 AppRestart". A null
+        // The timeout and the enum name become two arguments, for example "5 Restart". A null
         // exitCode leaves only the timeout followed by a space.
         string args = $"{startTimeout} {exitCode}";
 
@@ -132,7 +133,7 @@ public static class RestartHelper
         {
             Logger.Information("В системі не запущено запущено WatchDog, запускаємо RestartWatcher на 30хв.");
             // 1800 seconds gives the 30-minute delay.
-            RunRestartWatcher(1800, ExitReason.DelayStart);
+            RunRestartWatcher(1800, ExitReason.ShutdownWithDelayStart);
         }
         catch (Exception e)
         {

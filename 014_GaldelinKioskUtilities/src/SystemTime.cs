@@ -8,6 +8,7 @@
  */
 using Galdelin.Kiosk.Utilities.Common;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -16,7 +16,7 @@ using System.Security.Cryptography;
 
 namespace Galdelin.Kiosk.MSBuildTasks
 {
-    public class GenerateManifest : Task
+    public class GenerateManifest : Microsoft.Build.Utilities.Task
     {
         [Required]
         public string OutputPath { get; set; }

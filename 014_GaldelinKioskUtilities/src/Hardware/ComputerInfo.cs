@@ -10,6 +10,7 @@
 using Hardware.Info;
 using Garvifen.BusinessObjects.HardwareInfo;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -237,7 +238,7 @@ namespace Galdelin.Kiosk.Utilities.Hardware
         /// Refreshes only the memory status and returns its own tuple, without taking the semaphore
         /// or touching the cached array.
         /// </summary>
-        public (ulong TotalMB, ulong AvailableMB, ulong UsedMB, double UsedPercent) GetRamInfo()
+        public (ulong TotalMB, ulong AvailableMB, ulong UsedMB, double UsagePercent) GetRamInfo()
         {
             _hardwareInfo.RefreshMemoryStatus(); // швидкий виклик
             var memory = _hardwareInfo.MemoryStatus;

@@ -39,7 +39,7 @@ namespace Galdelin.Kiosk.Utilities.Hardware
         public Task<string> MotherBoardName(CancellationToken token = default)
             => _hardwareInformation.MotherBoardName(token);
 
-        public Task<(string OsManufacturer, string OsConfiguration)> OsInfo(CancellationToken token = default)
+        public Task<(string Os, string Version)> OsInfo(CancellationToken token = default)
             => _hardwareInformation.OsInfo(token);
 
         public Task<string> ProcessorId(CancellationToken token = default)

@@ -27,5 +27,5 @@ public interface IHardwareInformation
 
     Task<string> RAMSerial(CancellationToken token = default);
 
-    Task<(string osName, string osVersion)> OsInfo(CancellationToken token = default);
+    Task<(string Os, string Version)> OsInfo(CancellationToken token = default);
 }

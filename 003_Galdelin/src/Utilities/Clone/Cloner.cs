@@ -15,6 +15,7 @@ using System.Runtime.CompilerServices;
 using System.Text.Json;
 using AutoMapper;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Utilities.Clone
 {

@@ -10,6 +10,7 @@
 using Galdelin.Kiosk.Utilities.ExtensionHelpers;
 using Hardware.Info;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System.Runtime.InteropServices;
 
 namespace Galdelin.Kiosk.Utilities.Hardware.Implementation;
@@ -193,7 +194,7 @@ public class HardwareInformationService : IHardwareInformation
     /// Skips the library entirely; if the probe throws, the caller receives default, a tuple whose
     /// Name and Version are both null.
     /// </summary>
-    public Task<(string Name, string Version)> OsInfo(CancellationToken token = default)
+    public Task<(string Os, string Version)> OsInfo(CancellationToken token = default)
         => SafeGetAsync(() => _hardwareInformation.OsInfo(token));
 
     /// <summary>

@@ -195,7 +195,7 @@ public class LinuxHardwareInformation : IHardwareInformation {
     /// </summary>
     /// <param name="token">Cancellation token for async operation.</param>
     /// <returns>Tuple of OS version and product key.</returns>
-    public async Task<(string? OsVersion, string? ProductKey)> OsInfo(CancellationToken token = default) {
+    public async Task<(string? Os, string? Version)> OsInfo(CancellationToken token = default) {
         var machineIdOutput = await BashHelper.BashGetOutputAsync("hostnamectl", token);
         // Both values come from one hostnamectl call, and the Machine ID value fills the
         // product-key slot of the tuple. Either value is empty when its line is missing.

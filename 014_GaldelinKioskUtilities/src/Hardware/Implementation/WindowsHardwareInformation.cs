@@ -115,10 +115,10 @@ public class WindowsHardwareInformation : IHardwareInformation {
     /// </summary>
     /// <param name="token">Cancellation token for async operation.</param>
     /// <returns>Tuple of OS version and product key.</returns>
-    public Task<(string? OsVersion, string? ProductKey)> OsInfo(CancellationToken token = default) {
+    public Task<(string? Os, string? Version)> OsInfo(CancellationToken token = default) {
         // Both tuple values are computed when OsInfo is called, before the completed task is
         // returned.
-        return Task.FromResult<(string? OsVersion, string? ProductKey)>((GetOsInfo(), Win32Helper.WindowsProductKey));
+        return Task.FromResult<(string? Os, string? Version)>((GetOsInfo(), Win32Helper.WindowsProductKey));
     }
 
     /// <summary>

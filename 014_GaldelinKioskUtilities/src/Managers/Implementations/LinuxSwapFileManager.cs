@@ -7,7 +7,6 @@
  * it with mkswap and enables it. When a partition exists the file gets a lower priority than the
  * partition, and with persist set a matching /etc/fstab line is appended if none exists yet.
  */
-using Galdelin.Kiosk.Utilities.Managers.Utils;
 using System;
 using System.Globalization;
 using System.Linq;

@@ -7,6 +7,7 @@
  */
 using System.Threading.Channels;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Galdelin.Kiosk.CommonExtentions.EventChannels;
 

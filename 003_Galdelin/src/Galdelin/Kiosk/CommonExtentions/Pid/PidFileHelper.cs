@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Serilog.Configuration;
 
 namespace Galdelin.Kiosk.CommonExtentions.Pid
