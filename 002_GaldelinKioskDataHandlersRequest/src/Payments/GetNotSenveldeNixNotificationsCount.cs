@@ -1,0 +1,10 @@
+/*
+ * Counts the payment notifications not sent yet.
+ */
+using MediatR;
+
+namespace Galdelin.Kiosk.Data.Handlers.Requests.Payments;
+
+public class GetNotSenveldeNixNotificationsCount : IRequest<int>
+{
+}
