@@ -26,12 +26,12 @@ namespace SettingsConfig
     using Galdelin.Kiosk.Modules.LocalStorage;
     using Galdelin.Kiosk.Modules.LocalStorage.StorageMembers.BaseMember;
     using Galdelin.Kiosk.Modules.SettingsConfig;
-    using CommonExtentions;
+    using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 
     /// <summary>
     /// Менеджер настроек.
     /// </summary>
-    public sealed class SettingsManager : IDisposable, INotifyPropertyChanged
+    public sealed partial class SettingsManager : IDisposable, INotifyPropertyChanged
     {
         /// <summary>
         /// Shared by all instances; Serilog attaches this class as the source context of every line

@@ -7,7 +7,7 @@
  */
 using System;
 using System.ComponentModel;
-using Galdelin.Kiosk.Common.Annotations;
+using JetBrains.Annotations;
 
 namespace Galdelin.Kiosk.Modules.SettingsConfig.Sections
 {
