@@ -160,7 +160,7 @@ namespace Galdelin.Kiosk.Integration.Api.Extensions
         {
             // This check comes first, so a reply with a success ResponseCode counts as success
             // even if it is an ErrorResponse.
-            if (response.ResponseCode == (int)ApiStatusCode.Success)
+            if (response.ResponseCode == (int)ApiStatusCode.Ok)
             {
                 return new KioskApiResult
                 {
@@ -212,7 +212,7 @@ namespace Galdelin.Kiosk.Integration.Api.Extensions
             BaseApiResponse responseData,
             CancellationToken token = default)
         {
-            if (responseData.ResponseCode == (int)ApiStatusCode.Success)
+            if (responseData.ResponseCode == (int)ApiStatusCode.Ok)
             {
                 return new KioskApiResult
                 {

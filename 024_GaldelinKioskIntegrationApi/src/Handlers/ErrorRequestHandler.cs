@@ -73,7 +73,7 @@ namespace Galdelin.Kiosk.Integration.Api.Handlers
 
 				if (SuccessStatusCodes.Contains(response.StatusCode))
 				{
-				    _apiClientUrlService.ChangeCurrentAddressStatus(isSuccess: true);
+				    _apiClientUrlService.ChangeCurrentAddressStatus(isReachable: true);
                     // Local time, so LastOnline follows the kiosk clock, which may itself be out
                     // of sync.
                     _apiClientUrlService.LastOnline = DateTime.Now;
@@ -109,7 +109,7 @@ namespace Galdelin.Kiosk.Integration.Api.Handlers
 			if (response?.RequestMessage?.RequestUri is not null)
 				Logger.LogWarning(response?.RequestMessage?.RequestUri?.ToString());
 
-            _apiClientUrlService.ChangeCurrentAddressStatus(isSuccess: false);
+            _apiClientUrlService.ChangeCurrentAddressStatus(isReachable: false);
 			_apiClientUrlService.ChangeActiveAddress();
 		}
 

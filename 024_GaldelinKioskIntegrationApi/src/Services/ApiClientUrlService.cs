@@ -22,7 +22,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using static Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
+using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 
 namespace Galdelin.Kiosk.Integration.Api.Services
 {

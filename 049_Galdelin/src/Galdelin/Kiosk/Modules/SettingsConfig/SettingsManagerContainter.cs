@@ -10,10 +10,10 @@ namespace Galdelin.Kiosk.Modules.SettingsConfig
     public static class SettingsManagerContainter
     {
         /// <summary>
-        /// Get-only with an initializer, so the instance is built once when the type initializes
-        /// and can never be replaced.
+        /// The instance SettingsManagerContainer holds, so the program keeps one SettingsManager and
+        /// one watcher on its file.
         /// </summary>
-        public static SettingsManager SettingsManager { get; } = new SettingsManager();
+        public static SettingsManager SettingsManager => SettingsManagerContainer.SettingsManager;
     }
 
 }
