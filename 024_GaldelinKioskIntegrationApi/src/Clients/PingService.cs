@@ -6,6 +6,7 @@
  */
 using Garvifen.BusinessObjects.Exceptions;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System;
 using System.Net.Http;
 using System.ServiceModel;
@@ -14,7 +15,7 @@ using System.Threading.Tasks;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Integration.Api.Clients.Base;
 using Galdelin.Kiosk.Integration.Api.Services;
-using HttpClientExtensions = System.Net.Http.HttpClientExtensions;
+using HttpClientExtensions = System.Net.Http.Json.HttpClientJsonExtensions;
 
 namespace Galdelin.Kiosk.Integration.Api.Clients
 {

@@ -12,7 +12,7 @@ using System;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using HttpClientExtensions = System.Net.Http.HttpClientExtensions;
+using HttpClientExtensions = System.Net.Http.Json.HttpClientJsonExtensions;
 
 namespace Galdelin.Kiosk.Integration.Api.Clients
 {

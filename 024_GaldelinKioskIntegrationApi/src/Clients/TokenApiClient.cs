@@ -10,14 +10,14 @@ using System.Threading.Tasks;
 using Galdelin.Kiosk.Integration.Api.Clients.Base;
 using Galdelin.Kiosk.Integration.Api.Services;
 using Galdelin.Kiosk.Processing.Certificates.Common.Exceptions;
-using GP.Common.Utils.Aes;
+using Galdelin.Kiosk.Integration.Api.Encryption;
 using Interfaces.Certificates;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects;
 using System.Net.Http;
 using System.Threading;
 using Galdelin.Kiosk.Integration.Api.Extensions;
-using HttpClientExtensions = System.Net.Http.HttpClientExtensions;
+using HttpClientExtensions = System.Net.Http.Json.HttpClientJsonExtensions;
 
 namespace Galdelin.Kiosk.Integration.Api.Clients;
 

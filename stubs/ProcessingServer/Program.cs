@@ -1,0 +1,103 @@
+/*
+ * Stand-in for the kiosk's processing server, which is not part of this repository. A small
+ * ASP.NET Core program on 127.0.0.1 that answers the routes the kiosk's API clients (part 024)
+ * call, under the base address http://127.0.0.1:5080/api/ (the kiosk's ApiOptions:Host). It keeps
+ * every body the kiosk sends (payments, notifications, cassettes, events, logs, devices,
+ * certificates, command statuses), by route, and answers from what it keeps:
+ *   POST token                          -> {"token": a new guid, ".expires": in one hour}
+ *   GET  .../Update/Ping                -> -1;  GET .../Update/SynchronizeTime -> the server's time
+ *   GET  .../Update/CommandsCount       -> how many remote commands wait in the queue
+ *   GET  .../Update/Command             -> the next queued command (null when none)
+ *   GET  .../Payment/Info?payId=N       -> the last delivered payment whose Id is N
+ *   GET  .../Payment/EncashmentCheck    -> the text of the last cassette closed
+ *   Verification and other replies with a ResponseCode -> {"ResponseCode":100}
+ *   any other GET -> [] for a list route, {} otherwise;  any other POST -> {"ResponseCode":100}
+ * Its own routes, for a run or a test:
+ *   POST /stub/commands        queue a remote command (a KioskCommand as JSON; Id given if absent)
+ *   GET  /stub/commands/status the statuses the kiosk sent back (Update/CommandStatus)
+ *   GET  /stub/received?route=Payment/Delivery  the bodies kept for routes ending with that text
+ * Start: dotnet run --project stubs/ProcessingServer [-- --urls http://127.0.0.1:5080]
+ */
+using System.Collections.Concurrent;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+var builder = WebApplication.CreateBuilder(args);
+builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
+var app = builder.Build();
+
+var received = new ConcurrentQueue<(string Route, string Body)>();
+var commands = new ConcurrentQueue<JsonObject>();
+var statuses = new ConcurrentQueue<JsonNode>();
+int nextCommandId = 0;
+JsonObject Ok() => new() { ["ResponseCode"] = 100 };
+
+app.MapPost("/stub/commands", async (HttpRequest request) =>
+{
+    var command = (await JsonNode.ParseAsync(request.Body))?.AsObject() ?? new JsonObject();
+    command["Id"] ??= Interlocked.Increment(ref nextCommandId);
+    commands.Enqueue(command);
+    return Results.Json(command);
+});
+app.MapGet("/stub/commands/status", () => Results.Json(statuses.ToArray()));
+app.MapGet("/stub/received", (string route) => Results.Json(received
+    .Where(r => r.Route.EndsWith(route, StringComparison.OrdinalIgnoreCase))
+    .Select(r => r.Body).ToArray()));
+
+app.Map("/api/{**route}", async (HttpContext context, string route) =>
+{
+    var request = context.Request;
+    route = route.Trim('/');
+    string body = null;
+    if (!HttpMethods.IsGet(request.Method))
+    {
+        using var reader = new StreamReader(request.Body);
+        body = await reader.ReadToEndAsync();
+        received.Enqueue((route, body));
+        app.Logger.LogInformation("{Method} {Route}: {Length} bytes kept", request.Method, route, body.Length);
+    }
+
+    bool Is(string tail) => route.EndsWith(tail, StringComparison.OrdinalIgnoreCase);
+
+    if (Is("token"))
+        return Results.Json(new JsonObject { ["token"] = Guid.NewGuid().ToString(), [".expires"] = DateTime.Now.AddHours(1) });
+    if (Is("Update/CommandStatus"))
+    {
+        statuses.Enqueue(JsonNode.Parse(string.IsNullOrEmpty(body) ? "null" : body));
+        return Results.Json(Ok());
+    }
+    if (body != null)
+        return Results.Json(Ok());
+
+    if (Is("Update/Ping")) return Results.Json(-1);
+    if (Is("Update/SynchronizeTime")) return Results.Json(DateTime.Now);
+    if (Is("Update/CommandsCount")) return Results.Json(commands.Count);
+    if (Is("Update/Command")) return commands.TryDequeue(out var command) ? Results.Json(command) : Results.Json<object>(null);
+    if (Is("Payment/Info") && long.TryParse(request.Query["payId"], out var payId))
+        return Results.Json(received.Reverse()
+            .Where(r => r.Route.Contains("Payment/Delivery", StringComparison.OrdinalIgnoreCase))
+            .Select(r => TryParse(r.Body))
+            .SelectMany(n => n is JsonArray a ? a.AsEnumerable() : new[] { n })
+            .FirstOrDefault(n => n is JsonObject o && o["Id"]?.GetValue<JsonElement>().ToString() == payId.ToString()));
+    if (Is("Payment/EncashmentCheck"))
+        return Results.Json(received.Reverse().FirstOrDefault(r => r.Route.Contains("Cassette/Close", StringComparison.OrdinalIgnoreCase)).Body ?? string.Empty);
+    if (route.Contains("Verification/", StringComparison.OrdinalIgnoreCase) || Is("PaymentMethods/Types"))
+        return Results.Json(Ok());
+    return Results.Json(IsList(route) ? new JsonArray() : new JsonObject());
+});
+
+app.Run();
+
+static JsonNode TryParse(string body)
+{
+    try { return JsonNode.Parse(body); }
+    catch (JsonException) { return null; }
+}
+
+// GET routes whose reply is a collection (the clients read IEnumerable<...> from them).
+static bool IsList(string route) => new[]
+{
+    "ServicesInfo", "ButtonsInfo", "ButtonsType", "StatisticsTypes", "Setting/User", "PlayList", "GetCurrencyRates",
+    "News", "Weather", "AddressTable", "Languages", "BillAcceptInfos", "KioskListForSite", "SurveyQuestions",
+    "SurveyProfileQuestions", "GetKioskToDoItems", "Payment/ServiceParameters"
+}.Any(t => route.EndsWith(t, StringComparison.OrdinalIgnoreCase));
