@@ -3,6 +3,7 @@
  * host (Kestrel on http://localhost:5000, the address the ad player is bound to), the parts'
  * registrations, the built provider handed to the service locator, and the window.
  */
+using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.KioskConsts.PathData;
 using Serilog;
 
@@ -51,6 +52,7 @@ public static class Program
         // utilities (issue 5)
 
         // settings, integration API, encashment (issue 7)
+        services.AddSettings();
 
         // contracts, factories (issue 3)
 

@@ -26,7 +26,6 @@ namespace SettingsConfig
     using Galdelin.Kiosk.Modules.LocalStorage;
     using Galdelin.Kiosk.Modules.LocalStorage.StorageMembers.BaseMember;
     using Galdelin.Kiosk.Modules.SettingsConfig;
-    using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 
     /// <summary>
     /// Менеджер настроек.

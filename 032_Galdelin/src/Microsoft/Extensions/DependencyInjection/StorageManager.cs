@@ -9,7 +9,6 @@ using Galdelin.Kiosk.Modules.LocalStorage;
 using Galdelin.Kiosk.Modules.LocalStorage.Interfaces;
 using Galdelin.Kiosk.Modules.LocalStorage.StorageMembers;
 using Galdelin.KioskConsts.PathData;
-using Galdelin.KioskConsts.StandartConsts;
 using Serilog;
 using System;
 using System.Collections.Generic;
