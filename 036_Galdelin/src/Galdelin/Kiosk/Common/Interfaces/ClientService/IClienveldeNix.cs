@@ -12,11 +12,11 @@ using Galdelin.Kiosk.Common.Interfaces.Commissions;
 using Galdelin.Kiosk.Data.BusinessObjects.Details;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Model.Services;
-using Commission = Galdelin.Kiosk.Data.Model.Services.Commission;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.CommunalProperties;
 using Garvifen.BusinessObjects.KioskApi.Data.Receipt;
 using Garvifen.BusinessObjects.Payments;
+using Commission = Galdelin.Kiosk.Data.Model.Services.Commission;
 using System.ComponentModel;
 
 namespace Galdelin.Kiosk.Common.Interfaces.ClientService;
