@@ -3,6 +3,8 @@
  * host (Kestrel on http://localhost:5000, the address the ad player is bound to), the parts'
  * registrations, the built provider handed to the service locator, and the window.
  */
+using Galdelin.Kiosk.Utilities.Common.DI;
+using Galdelin.Kiosk.Utilities.Common.DI.Resolvers;
 using Galdelin.KioskConsts.PathData;
 using Serilog;
 
@@ -49,6 +51,8 @@ public static class Program
         // MediatR messages come before the MediatR scan.
 
         // utilities (issue 5)
+        services.AddTransient(typeof(Lazy<>), typeof(LazyResolver<>));
+        services.AddLocalStorage();
 
         // settings, integration API, encashment (issue 7)
 
@@ -77,6 +81,7 @@ public static class Program
         // MediatR scan, once (issue 6)
 
         WebApplication app = builder.Build();
+        DependencyManager.ServiceProvider = app.Services;
 
         // request pipeline (issue 15)
 

@@ -157,7 +157,7 @@ namespace Galdelin.Kiosk.Utilities.Hardware
                 resultList.Add(new HardwareData
                 {
                     Name = cpu.Name.Trim(),
-                    HardwareType = HardwareType.Cpu,
+                    HardwareType = HardwareType.CPU,
                     Sensors = [
                         new() { Name = "Cores", Value = cpu.NumberOfCores, SensorType = SensorType.Throughput },
                         new() { Name = "Threads", Value = cpu.NumberOfLogicalProcessors, SensorType = SensorType.Throughput },
@@ -175,7 +175,7 @@ namespace Galdelin.Kiosk.Utilities.Hardware
             resultList.Add(new HardwareData
             {
                 Name = "Physical Memory",
-                HardwareType = HardwareType.Ram,
+                HardwareType = HardwareType.RAM,
                 Sensors = [
                     new() { Name = "Total (MB)", Value = memory.TotalPhysical / 1024 / 1024, SensorType = SensorType.Throughput },
                     new() { Name = "Available (MB)", Value = memory.AvailablePhysical / 1024 / 1024, SensorType = SensorType.Throughput },
@@ -187,13 +187,13 @@ namespace Galdelin.Kiosk.Utilities.Hardware
             foreach (var gpu in _hardwareInfo.VideoControllerList)
             {
                 // Any manufacturer string that does not contain NVIDIA, in any letter case, is
-                // labelled GpuAmd.
+                // labelled GpuAti.
                 resultList.Add(new HardwareData
                 {
                     Name = gpu.Name,
                     HardwareType = gpu.Manufacturer.Contains("NVIDIA", StringComparison.OrdinalIgnoreCase)
                         ? HardwareType.GpuNvidia
-                        : HardwareType.GpuAmd,
+                        : HardwareType.GpuAti,
                     Sensors = [
                         new() { Name = "Memory (MB)", Value = gpu.AdapterRAM / 1024 / 1024, SensorType = SensorType.Throughput }
                     ]
@@ -223,7 +223,7 @@ namespace Galdelin.Kiosk.Utilities.Hardware
                 resultList.Add(new HardwareData
                 {
                     Name = $"{mb.Manufacturer} {mb.Product}",
-                    HardwareType = HardwareType.Motherboard,
+                    HardwareType = HardwareType.Mainboard,
                     Sensors = []
                 });
             }
