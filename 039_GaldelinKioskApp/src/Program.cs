@@ -3,6 +3,7 @@
  * host (Kestrel on http://localhost:5000, the address the ad player is bound to), the parts'
  * registrations, the built provider handed to the service locator, and the window.
  */
+using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Galdelin.Kiosk.Utilities.Common.DI.Resolvers;
 using Galdelin.KioskConsts.PathData;
@@ -55,6 +56,7 @@ public static class Program
         services.AddLocalStorage();
 
         // settings, integration API, encashment (issue 7)
+        services.AddSettings();
 
         // contracts, factories (issue 3)
 
