@@ -9,4 +9,5 @@ public enum BillMoveType
     MoveToStackerFromPayout,
     MoveToStackerFromPayoutDuringEncash,
     MoveToStackerFromPayoutDuringEmptyCass,
+    Stacker,
 }

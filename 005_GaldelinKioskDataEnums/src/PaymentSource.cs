@@ -42,4 +42,6 @@ public enum PaymentSource
     AdBanner = 2048,
     [EnumMember]
     NFC = 4096,
+    [EnumMember]
+    Local = 8192,
 }

@@ -185,6 +185,10 @@ namespace Galdelin.Kiosk.Data.Repository
             modelBuilder.OnTranslationModelCreating();
             modelBuilder.OnKioskToDoModelCreating();
             modelBuilder.OnAdvertisementModelCreating();
+            modelBuilder.OnPaymentModelCreating();
+            modelBuilder.OnEventLogModelCreating();
+            modelBuilder.OnKioskDeviceModelCreating();
+            modelBuilder.OnCommissionModelCreating();
 
             // The base implementation is called after all custom configuration.
             base.OnModelCreating(modelBuilder);

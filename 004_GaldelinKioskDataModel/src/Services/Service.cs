@@ -184,4 +184,12 @@ public class Service
     /// </summary>
     [NotMapped]
     public bool IsDefaultFallback { get; set; } = false;
+
+    /// <summary>
+    /// How much of a service a query loads; Full loads every column.
+    /// </summary>
+    public enum FetchStrategies
+    {
+        Full
+    }
 }

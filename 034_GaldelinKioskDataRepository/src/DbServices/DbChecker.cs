@@ -7,9 +7,6 @@
 using Microsoft.Extensions.DependencyInjection;
 
 using Galdelin.Kiosk.Data.Enums;
-using Galdelin.Kiosk.Data.Repository.Migration.Event;
-using Galdelin.Kiosk.Data.Repository.Scripts;
-using Galdelin.Kiosk.Data.Model.Events;
 
 namespace Galdelin.Kiosk.Data.Repository.DbServices
 {

@@ -8,10 +8,8 @@
  * operation has a blocking and an async form that behave the same.
  */
 using Galdelin.Kiosk.Data.BusinessObjects;
-using Galdelin.Kiosk.Data.Model.Base;
 using Galdelin.Kiosk.Data.Model.Details;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
-using Galdelin.Kiosk.Interfaces.Database;
 using Interfaces.DB;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Internal;

@@ -11,7 +11,6 @@ using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Model.Kiosks;
 using Galdelin.Kiosk.Data.Repository.Base;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
-using Galdelin.Kiosk.Utilities.Common.SystemCall;
 using Interfaces.DB;
 using Microsoft.EntityFrameworkCore;
 using System.Runtime.CompilerServices;

@@ -13,7 +13,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Galdelin.Kiosk.Data.Repository.Base;
-using Galdelin.Kiosk.Data.Repository.Helpers.Extensions;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
 
 namespace Galdelin.Kiosk.Data.Repository.Kiosks

@@ -5,29 +5,23 @@
  * services with their parameters in one query, then filters them in memory, running a commission
  * query per service when a payment method is given.
  */
-using Galdelin.Kiosk.Data.BusinessObjects.Services;
 using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Data.Repository.Base;
 using Galdelin.Kiosk.Data.Repository.Interfaces;
-using CacheManager.Core;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;
-using Template = Galdelin.Kiosk.Data.Model.Services.Template;
 using Microsoft.Extensions.Logging;
 using Galdelin.Kiosk.Modules.SettingsConfig;
-using Galdelin.Kiosk.Modules.SettingsConfig.Base;
 using DbServices = Galdelin.Kiosk.Interfaces.DB.IDBServices;
 using Galdelin.Kiosk.Data.BusinessObjects;
 using Galdelin.Kiosk.Interfaces.DB;
 using Galdelin.Kiosk.Data.Enums;
-using Unit = Galdelin.Kiosk.Data.Model.Services.Unit;
-using Galdelin.Kiosk.Common.Patterns;
 
 
 namespace Galdelin.Kiosk.Data.Repository.Services
 {
-    public partial class ServicesRepository : BaseRepository, IServicesRepository, DbServices
+    public partial class ServicesRepository : BaseRepository, IServicesRepository, IDBServices
     {
         public async Task<Service?> GetDefaultFallbackServiceAsync(int withoutPayMethod = 0, CancellationToken token = default)
         {

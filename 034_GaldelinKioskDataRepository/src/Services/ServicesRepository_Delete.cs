@@ -8,7 +8,6 @@ using Galdelin.Kiosk.Data.BusinessObjects;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Model;
 using Galdelin.Kiosk.Data.Model.Services;
-using Galdelin.Kiosk.Data.Repository.Exceptions;
 using Galdelin.Kiosk.Data.Repository.Interfaces;
 using Galdelin.Kiosk.Data.Repository.Base;
 using Galdelin.Kiosk.Interfaces.DB;

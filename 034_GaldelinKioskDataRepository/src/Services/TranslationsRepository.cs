@@ -7,7 +7,6 @@
  * rows, UpsertNameTranslationsAsync inserts or updates "Name" rows, and
  * DeleteUnusedNameTranslationsAsync removes name rows that no service or button points at.
  */
-using Galdelin.Kiosk.Common.Services;
 using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Data.Repository.Base;
 using Galdelin.Kiosk.Data.Repository.Context;

@@ -2,7 +2,6 @@
  * Wraps the EF Core context factory behind IKioskDbContextFactory, so other code can get
  * KioskDbContext instances without depending on the EF interface.
  */
-using Galdelin.Kiosk.Interfaces.Context;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galdelin.Kiosk.Data.Repository.Context.Factory;

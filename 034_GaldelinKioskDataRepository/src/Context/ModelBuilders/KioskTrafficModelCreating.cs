@@ -4,7 +4,6 @@
  */
 using Microsoft.EntityFrameworkCore;
 
-using Galdelin.Kiosk.Data.Model.KioskTrafficStatistics;
 
 
 namespace Galdelin.Kiosk.Data.Repository.Context.ModelBuilders;

@@ -2,7 +2,6 @@
  * Makes no change to the model and returns the builder unchanged, so it can be chained like the
  * others.
  */
-using Galdelin.Kiosk.Data.Model.Ratings;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galdelin.Kiosk.Data.Repository.Context.ModelBuilders;
