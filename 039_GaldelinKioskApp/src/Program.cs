@@ -4,6 +4,8 @@
  * registrations, the built provider handed to the service locator, and the window.
  */
 using Galdelin.Kiosk.Modules.SettingsConfig;
+using Galdelin.Kiosk.Utilities.Common.DI;
+using Galdelin.Kiosk.Utilities.Common.DI.Resolvers;
 using Galdelin.KioskConsts.PathData;
 using Serilog;
 
@@ -50,6 +52,8 @@ public static class Program
         // MediatR messages come before the MediatR scan.
 
         // utilities (issue 5)
+        services.AddTransient(typeof(Lazy<>), typeof(LazyResolver<>));
+        services.AddLocalStorage();
 
         // settings, integration API, encashment (issue 7)
         services.AddSettings();
@@ -79,6 +83,7 @@ public static class Program
         // MediatR scan, once (issue 6)
 
         WebApplication app = builder.Build();
+        DependencyManager.ServiceProvider = app.Services;
 
         // request pipeline (issue 15)
 
