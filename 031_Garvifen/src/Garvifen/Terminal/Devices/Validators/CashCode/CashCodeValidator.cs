@@ -35,7 +35,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
     /// Slots are keyed 0 to 23 in m_MapBillTab. Each BillInfo there holds the enable, escrow and
     /// security flags this driver last sent or read back from the device.
     /// </summary>
-    public class CashCodeValidator : BaseValidator
+    public partial class CashCodeValidator : BaseValidator
     {
         private static readonly ILogger Logger = Log.ForContext<CashCodeValidator>();
         /// <summary>
