@@ -45,7 +45,7 @@ using Interfaces.Diagnostic;
 using Interfaces.DB;
 using Interfaces.DB.Enums;
 using Interfaces.Enum;
-using Interfaces.Exceptions;
+using Galdelin.Kiosk.Interfaces.Exceptions;
 using Interfaces.Modules;
 using Interfaces.PaymentReceiver.Event;
 using Interfaces.Printers;

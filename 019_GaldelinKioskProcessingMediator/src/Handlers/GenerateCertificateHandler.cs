@@ -24,7 +24,7 @@ using Galdelin.Kiosk.Utilities;
 using Galdelin.Kiosk.Utilities.Hardware;
 using Interfaces;
 using Interfaces.Certificates;
-using Interfaces.Exceptions;
+using Galdelin.Kiosk.Interfaces.Exceptions;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects.Certificates;

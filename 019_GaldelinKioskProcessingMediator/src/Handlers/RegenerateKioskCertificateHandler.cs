@@ -20,7 +20,7 @@ using Galdelin.Kiosk.Utilities.Hardware;
 using Interfaces;
 using Interfaces.CashValidator;
 using Interfaces.Certificates;
-using Interfaces.Exceptions;
+using Galdelin.Kiosk.Interfaces.Exceptions;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects.Certificates;

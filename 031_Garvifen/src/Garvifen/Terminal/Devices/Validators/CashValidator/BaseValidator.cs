@@ -16,7 +16,7 @@ using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;
 using Interfaces.CashValidator.Events;
 using Interfaces.CashValidator.Objects;
-using Interfaces.Exceptions;
+using Galdelin.Kiosk.Interfaces.Exceptions;
 using Garvifen.BusinessObjects;
 using Serilog;
 using SettingsConfig;

@@ -19,7 +19,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 
 	using Interfaces.CashValidator.Enums;
 	using Interfaces.CashValidator.Events;
-	using Interfaces.Exceptions;
+	using Galdelin.Kiosk.Interfaces.Exceptions;
 	using Garvifen.Terminal.Devices.Validators.CashValidator;
 
 	#endregion Using Directives

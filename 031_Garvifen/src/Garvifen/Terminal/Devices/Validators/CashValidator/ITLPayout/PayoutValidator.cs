@@ -27,7 +27,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
     using Interfaces.CashValidator.Enums;
     using Interfaces.CashValidator.Events;
     using Interfaces.CashValidator.Objects;
-    using Interfaces.Exceptions;
+    using Galdelin.Kiosk.Interfaces.Exceptions;
     using Utilities;
 
 	/// <summary>

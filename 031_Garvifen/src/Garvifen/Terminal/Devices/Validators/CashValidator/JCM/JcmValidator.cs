@@ -21,7 +21,7 @@ using Utilities;
 using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;
 using Interfaces.CashValidator.Events;
-using Interfaces.Exceptions;
+using Galdelin.Kiosk.Interfaces.Exceptions;
 
 namespace Garvifen.Terminal.Devices.Validators.CashValidator.JCM
 {
