@@ -19,6 +19,24 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator
         }
 
         /// <summary>
+        /// Two bytes from index, low byte first.
+        /// </summary>
+        public static short ConvertBytesToInt16(byte[] data, int index)
+        {
+            return BinaryPrimitives.ReadInt16LittleEndian(data.AsSpan(index, 2));
+        }
+
+        /// <summary>
+        /// Four bytes, low byte first, as a command's value parameter.
+        /// </summary>
+        public static byte[] ConvertIntToBytes(int value)
+        {
+            var bytes = new byte[4];
+            BinaryPrimitives.WriteInt32LittleEndian(bytes, value);
+            return bytes;
+        }
+
+        /// <summary>
         /// Four bytes from index, high byte first; -1 when the array is too short.
         /// </summary>
         public static int ConvertByteArrayToUInt32(byte[] data, int index)
@@ -28,6 +46,11 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator
                 return -1;
             }
             return BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(index, 4));
+        }
+
+        public static byte[] ConvertAsciiStrToByteArray(string text)
+        {
+            return Encoding.ASCII.GetBytes(text);
         }
 
         public static string ConvertByteArrayToAsciiStr(byte[] data, int index, int count)
