@@ -18,6 +18,7 @@ using Galdelin.Kiosk.Utilities;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Garvifen.Terminal.Devices.Validators.CashValidator;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -31,6 +32,8 @@ using Galdelin.Kiosk.Modules.SettingsConfig;
 
 namespace Garvifen.Terminal.Devices.Validators.CashCode
 {
+    using Validators = global::Interfaces.CashValidator.Enums.Validators;
+
     /// <summary>
     /// Slots are keyed 0 to 23 in m_MapBillTab. Each BillInfo there holds the enable, escrow and
     /// security flags this driver last sent or read back from the device.

@@ -20,6 +20,7 @@ using MPOST;
 
 using Garvifen.Terminal.Devices.Validators.CashValidator;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 using Utilities = Galdelin.Kiosk.Utilities;
 using Validator = Galdelin.Kiosk.Interfaces.Exceptions.ValidatorException;
@@ -27,6 +28,8 @@ using ValidatorBNFState = Interfaces.CashValidator.Enums.ValidatorBNFState;
 
 namespace Garvifen.Terminal.Devices.Validators.CashFlow
 {
+    using Validators = global::Interfaces.CashValidator.Enums.Validators;
+
     /// <summary>
     /// Several handlers call the acceptor's Raise...Event methods, which feed back into other
     /// handlers here, so changing one handler can alter a chain: cassette attached, jam cleared and

@@ -31,6 +31,8 @@ using Galdelin.Kiosk.Modules.LocalStorage.StorageMembers;
 
 namespace Garvifen.Terminal.Devices.Validators.CashValidator
 {
+    using Validators = global::Interfaces.CashValidator.Enums.Validators;
+
     /// <summary>
     /// Dispose is the IDisposable entry point; it does everything Close does and also tears down
     /// the synchronization context, so an instance should not be reopened after Dispose.

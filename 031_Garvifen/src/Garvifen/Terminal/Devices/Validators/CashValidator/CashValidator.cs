@@ -12,8 +12,9 @@ using Galdelin.Kiosk.Interfaces.Exceptions;
 using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout;
-using Garvifen.Terminal.Devices.Validators.CashValidator.Utilities;
+using Utilities;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System;
 
 namespace Garvifen.Terminal.Devices.Validators.CashValidator

@@ -17,6 +17,7 @@ using System.IO.Ports;
 using System.Runtime.InteropServices;
 
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Utilities.ExtensionHelpers;
@@ -1179,7 +1180,8 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                 {
                     Name = "SmartPayoutValidator"
                 };
-                m_PollThread.SetApartmentState(ApartmentState.STA);
+                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                    m_PollThread.SetApartmentState(ApartmentState.STA);
                 m_PollThread.Start();
             }
         }

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System.ComponentModel;
 using System.IO.Ports;
 using System.Runtime.InteropServices;
