@@ -16,7 +16,7 @@ using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;
 using Interfaces.CashValidator.Events;
 using Interfaces.CashValidator.Objects;
-using Interfaces.Exceptions;
+using Galdelin.Kiosk.Interfaces.Exceptions;
 using Garvifen.BusinessObjects;
 using Serilog;
 using SettingsConfig;
@@ -31,6 +31,8 @@ using Galdelin.Kiosk.Modules.LocalStorage.StorageMembers;
 
 namespace Garvifen.Terminal.Devices.Validators.CashValidator
 {
+    using Validators = global::Interfaces.CashValidator.Enums.Validators;
+
     /// <summary>
     /// Dispose is the IDisposable entry point; it does everything Close does and also tears down
     /// the synchronization context, so an instance should not be reopened after Dispose.

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System.ComponentModel;
 using System.IO.Ports;
 using System.Runtime.InteropServices;
@@ -21,7 +22,7 @@ using Utilities;
 using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;
 using Interfaces.CashValidator.Events;
-using Interfaces.Exceptions;
+using Galdelin.Kiosk.Interfaces.Exceptions;
 
 namespace Garvifen.Terminal.Devices.Validators.CashValidator.JCM
 {
