@@ -16,9 +16,8 @@ using System.IO.Ports;
 using System.Runtime.InteropServices;
 using Interfaces.Printers.Enum;
 using Galdelin.Kiosk.Utilities.Common.DI;
-using Gma.QrCodeNet.Encoding;
-using Gma.QrCodeNet.Encoding.Windows.Render;
 using QRCoder;
+using Gma.QrCodeNet.Encoding;
 using SettingsConfig;
 using SettingsConfig.Sections;
 using SkiaSharp;
@@ -55,18 +54,17 @@ public static class PrinterHelpers
     /// </summary>
     public static SKBitmap QrCodeFromText(string text)
     {
-        QrEncoder encoder = new QrEncoder(PrintersSettings.QrErrorCorrectionLevel);
-        QrCode qrcode = encoder.Encode(text);
-        using (var stream = new MemoryStream())
+        QRCodeData qrData = new QRCodeGenerator().CreateQrCode(text, MapToECCLevel(PrintersSettings.QrErrorCorrectionLevel));
+        // QRCoder draws a four-module quiet zone or none, so the code is drawn without one and
+        // the two modules (20 pixels) are added around it.
+        using var code = SKBitmap.Decode(new PngByteQRCode(qrData).GetGraphic(10, false));
+        var skBitmap = new SKBitmap(code.Width + 40, code.Height + 40);
+        using (var canvas = new SKCanvas(skBitmap))
         {
-            GraphicsRenderer renderer = new GraphicsRenderer(new FixedModuleSize(10, QuietZoneModules.Two));
-            renderer.WriteToStream(qrcode.Matrix, System.Drawing.Imaging.ImageFormat.Png, stream);
-            // The renderer leaves the stream positioned at its end, so it is rewound before
-            // decoding.
-            stream.Position = 0;
-            var skBitmap = SKBitmap.Decode(stream);
-            return skBitmap;
+            canvas.Clear(SKColors.White);
+            canvas.DrawBitmap(code, 20, 20);
         }
+        return skBitmap;
     }
 
     public static SKBitmap GenerateQrCode(string data)

@@ -108,7 +108,12 @@ namespace Interfaces.Printers.Enum
     public enum CoverState
     {
         CoverStateClose,
-        CoverStateOpen
+        CoverStateOpen,
+        // The names the drivers and the payment receiver use.
+        Close = CoverStateClose,
+        Closed = CoverStateClose,
+        Open = CoverStateOpen,
+        Opened = CoverStateOpen
     }
 
     /// <summary>
@@ -121,7 +126,17 @@ namespace Interfaces.Printers.Enum
         PaperSensorStateNormal = 0,
         PaperSensorStatePaperNearEnd = 1,
         PaperSensorStatePaperOut = 2,
-        PaperSensorStatePaperInPresenter = 4
+        PaperSensorStatePaperInPresenter = 4,
+        // The names the drivers use; Corrupted is a paper fault of its own.
+        None = PaperSensorStateNormal,
+        Ok = PaperSensorStateNormal,
+        More = PaperSensorStateNormal,
+        NearEnd = PaperSensorStatePaperNearEnd,
+        Low = PaperSensorStatePaperNearEnd,
+        End = PaperSensorStatePaperOut,
+        NoPaper = PaperSensorStatePaperOut,
+        Out = PaperSensorStatePaperOut,
+        Corrupted = 8
     }
 
     /// <summary>
@@ -131,7 +146,19 @@ namespace Interfaces.Printers.Enum
     {
         PrinterStateIndefinite,
         PrinterStateOnline,
-        PrinterStateOffline
+        PrinterStateOffline,
+        // The names the drivers, the payment receiver and the service menu use: a printer that
+        // can print is Online under every name, Error and Alarm are states of their own.
+        Unknown = PrinterStateIndefinite,
+        Undefined = PrinterStateIndefinite,
+        None = PrinterStateIndefinite,
+        Ready = PrinterStateOnline,
+        Normal = PrinterStateOnline,
+        Online = PrinterStateOnline,
+        WORKING = PrinterStateOnline,
+        NotReady = PrinterStateOffline,
+        Error = 3,
+        Alarm = 4
     }
 
     /// <summary>
@@ -141,7 +168,12 @@ namespace Interfaces.Printers.Enum
     {
         AlignTypeLeft,
         AlignTypeCenter,
-        AlignTypeRight
+        AlignTypeRight,
+        // The names the drivers use; the value is the ESC a argument.
+        Left = AlignTypeLeft,
+        Center = AlignTypeCenter,
+        Centre = AlignTypeCenter,
+        Right = AlignTypeRight
     }
 
     /// <summary>
@@ -155,7 +187,24 @@ namespace Interfaces.Printers.Enum
         ErrorTypeAutoCutter = 0x1,
         ErrorTypePresenter = 0x2,
         ErrorTypeUnrecoverable = 0x4,
-        ErrorTypeAutoRecovery = 0x8
+        ErrorTypeAutoRecovery = 0x8,
+        // The names the drivers use, and the faults that have no bit above.
+        NoError = ErrorTypeIndefinite,
+        None = ErrorTypeIndefinite,
+        NO = ErrorTypeIndefinite,
+        AutoCutterError = ErrorTypeAutoCutter,
+        Cutter = ErrorTypeAutoCutter,
+        RequestedCutter = ErrorTypeAutoCutter,
+        PresenterError = ErrorTypePresenter,
+        UnrecoverableError = ErrorTypeUnrecoverable,
+        FatalError = ErrorTypeUnrecoverable,
+        AutoRecoveryError = ErrorTypeAutoRecovery,
+        Jam = 0x10,
+        PaperJam = Jam,
+        MechanismE = 0x20,
+        OverVoltageChangeReset = 0x40,
+        RequestedNVMemory = 0x80,
+        ComunicationFailure = 0x100
     }
 
     public enum StatusCode
@@ -169,7 +218,17 @@ namespace Interfaces.Printers.Enum
         StatusTimeout = 4,
         StatusSyntaxError,
         StatusCrcError,
-        StatusInvalidParam
+        StatusInvalidParam,
+        // The codes the printer drivers and ports raise.
+        PortOpenError,
+        CLOSE_PORT,
+        READ_RESPONSE,
+        WRITE_TO_PORT,
+        PARAM_CANT_BE_NULL,
+        CharacterSpacingOutOfRange,
+        CommandIsEmpty,
+        NoPaper,
+        NotInstalled
     }
 
     /// <summary>
