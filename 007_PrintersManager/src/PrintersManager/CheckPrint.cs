@@ -15,15 +15,14 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
-using Galdelin.Kiosk.Interfaces.Cassettes;
-using Galdelin.Kiosk.Interfaces.Exceptions;
 using Interfaces.Printers;
 using Interfaces.Printers.Enum;
 using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Utilities;
 using Galdelin.Kiosk.Utilities.Common.DI;
-using Printers.Other;
+using PrintersManager.Printers.Other;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using SkiaSharp;
 
 namespace PrintersManager

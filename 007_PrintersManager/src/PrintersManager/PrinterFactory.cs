@@ -17,8 +17,9 @@ using Interfaces.Printers.Enum;
 using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Utilities;
 using Garvifen.BusinessObjects.Printers;
-using Printers.Other;
+using PrintersManager.Printers.Other;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace PrintersManager
 {

@@ -21,6 +21,8 @@ namespace Garvifen.BusinessObjects.Printers
         WindowsPrinter,
         Seika,
         Eclipse,
-        Zebra
+        Zebra,
+        // A settings entry that names no printer; the printer search skips it.
+        NoPrinter
     }
 }

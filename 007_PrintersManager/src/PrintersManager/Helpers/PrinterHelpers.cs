@@ -194,7 +194,7 @@ public static class PrinterHelpers
     /// <summary>
     /// Uses 0x7C, the ASCII '|', as the separator.
     /// </summary>
-    public static List<byte[]> SplitCommand(IEnumerable<byte> response)
+    public static List<byte[]> SplitCommand(this IEnumerable<byte> response)
     {
         return SplitCommand(response, 0x7C);
     }
@@ -242,7 +242,7 @@ public static class PrinterHelpers
     /// <summary>
     /// Bits come least significant first, so 0x05 gives [1, 0, 1, 0, 0, 0, 0, 0].
     /// </summary>
-    public static List<int> GetBits(byte asb)
+    public static List<int> GetBits(this byte asb)
     {
         return new List<int>
         {
@@ -254,7 +254,7 @@ public static class PrinterHelpers
     /// <summary>
     /// Pads both sides up to a multiple of i, so a 100x50 image with i = 8 gives 104x56.
     /// </summary>
-    public static SKPointI GetImageSize(SKBitmap image, int i)
+    public static SKPointI GetImageSize(SKBitmap image, int i = 8)
     {
         // SKBitmap имеет Width и Height напрямую
         return new SKPointI(Round(image.Width, i), Round(image.Height, i));
@@ -264,7 +264,7 @@ public static class PrinterHelpers
     /// Packs pixels row by row into bytes, with the most significant bit first and a set bit
     /// meaning dark. Every row starts a new byte.
     /// </summary>
-    public static byte[] ImageToArray(SKBitmap image, int i)
+    public static byte[] ImageToArray(SKBitmap image, int i = 8)
     {
         var originalWidth = image.Width;
         var originalHeight = image.Height;

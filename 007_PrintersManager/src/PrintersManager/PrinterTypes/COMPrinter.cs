@@ -189,7 +189,7 @@ public class COMPrinter : IPrinterPort, IDisposable
         throw new PrinterException(StatusCode.CLOSE_PORT, "port.IsOpen == false");
     }
 
-    public string ReadLineFromPort(string newLine)
+    public string ReadLineFromPort(string newLine = "\0")
     {
         if (port.IsOpen)
         {

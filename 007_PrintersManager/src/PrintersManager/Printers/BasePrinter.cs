@@ -16,6 +16,7 @@ using PrintersManager.Helpers;
 using PrintersManager.PrinterTypes;
 using PrintersManager.Printers.Other;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using SkiaSharp;
 using Utilities;
 using Utilities.ExtensionHelpers;

@@ -232,10 +232,12 @@ namespace Interfaces.Printers.Enum
     }
 
     /// <summary>
-    /// Codes run from 1 to 19, so 0 has no name; PaperOut is 5 and Offline is 8.
+    /// Codes run from 1 to 19, and 0 is Unknown, the state of a printer not yet queried;
+    /// PaperOut is 5 and Offline is 8.
     /// </summary>
     public enum WinPrinterState
     {
+        Unknown = 0,
         Paused = 1,
         Error = 2,
         PendingDeletion = 3,

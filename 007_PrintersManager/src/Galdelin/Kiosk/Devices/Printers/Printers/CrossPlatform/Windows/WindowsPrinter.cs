@@ -9,9 +9,6 @@
  * CheckPrinter and a background thread that Init starts and Dispose stops through exitEvent. The
  * expected call order is construction, Open, Init, printing, then Dispose.
  */
-using Galdelin.Kiosk.Data.BusinessObjects.Other;
-using Galdelin.Kiosk.Interfaces.Abstractions.Devices.Printer;
-using Interfaces.Devices.Printer.Utilities.Common;
 using Interfaces.Printers;
 using Interfaces.Printers.Enum;
 using PrintersManager.Helpers;
@@ -27,6 +24,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using Utilities;
+using GenCode128 = Utilities.GenCode128;
 
 namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
 {
@@ -526,7 +524,7 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                     return;
                 }
 
-                var bmp = image.ResizeBitmap(this._maxWidth);
+                var bmp = image.ResizeBitmap(_maxWidth);
                 var bitmap = bmp.ToBitmap();
                 SendImage(bitmap, sendToBuffer: true, cuttPaper: false);
             }
@@ -557,7 +555,7 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                     return;
                 }
 
-                var bmp = image.ResizeBitmap(this._maxWidth);
+                var bmp = image.ResizeBitmap(_maxWidth);
                 var bitmap = bmp.ToBitmap();
                 SendImage(bitmap, sendToBuffer: true, cuttPaper: false);
             }
@@ -602,14 +600,14 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
             {
                 // maxWidth caps the rendered barcode width at _maxWidth, and the text is placed
                 // before the bars and centered.
-                using (var img = GenCode128.Code128Rendering.GetBarcode128AsImage(text, beforeText: true, align: AlignType.Center, dpi: 90f, scale: 0.15f, maxWidth: this._maxWidth))
+                using (var img = GenCode128.Code128Rendering.GetBarcode128AsImage(text, beforeText: true, align: AlignType.Center, dpi: 90f, scale: 0.15f, maxWidth: _maxWidth))
                 {
                     PrintImage(img);
                 }
             }
             else
             {
-                using (var skBmp = GenCode128.Code128Rendering.GetBarcode128AsImage(text, beforeText: true, align: AlignType.Center, dpi: 90f, scale: 0.15f, maxWidth: this._maxWidth))
+                using (var skBmp = GenCode128.Code128Rendering.GetBarcode128AsImage(text, beforeText: true, align: AlignType.Center, dpi: 90f, scale: 0.15f, maxWidth: _maxWidth))
                 {
                     if (skBmp == null)
                     {
