@@ -69,6 +69,7 @@ public static class Program
         // network and downloads (issue 10)
 
         // printers (issue 12)
+        services.AddPrinters();
 
         // cash validators, domain features (issue 11)
 

@@ -1,0 +1,78 @@
+using System.Diagnostics;
+using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.Interfaces.Printers;
+using Interfaces.Printers;
+using PrintersManager.Printers.Other;
+
+namespace Galdelin.Kiosk.Tests.Printers;
+
+/// <summary>
+/// The Linux printer side over a real CUPS with the cups-pdf queue "PDF" (.ci/run starts both):
+/// the installed-printer list and the queue cleaner as the program registers them, and files
+/// handed to a queue. One class, so the tests never share the queue at once.
+/// </summary>
+public class CupsPrinterTests
+{
+    private static readonly string PdfFolder = Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/root", "PDF");
+
+    [Fact]
+    public async Task Installed_queues_are_listed_and_a_held_queue_s_jobs_are_listed_and_cancelled()
+    {
+        WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()));
+        var installed = app.Services.GetRequiredService<IInstalledPrinterProvider>();
+        var cleaner = app.Services.GetRequiredService<IPrintQueueCleaner>();
+        Assert.Contains(installed.AvailablePrinters, p => p.Name == "PDF");
+        Assert.Equal("PDF", InstalledPrinter.GetPrinter(" PDF ").Name);
+        Assert.Null(InstalledPrinter.GetPrinter("NoSuchQueue"));
+
+        Run("cupsdisable", "PDF");
+        try
+        {
+            string receipt = Path.Combine(TestPaths.NewRoot(), "receipt.txt");
+            File.WriteAllText(receipt, "Receipt 1\nReceipt 2\n");
+            InstalledPrinter.Print("PDF", receipt);
+            InstalledPrinter.Print("PDF", receipt);
+            var jobs = await WaitFor(() => cleaner.ListJobsAsync(), j => j.Count(id => id.StartsWith("PDF-")) >= 2);
+            Assert.True(jobs.Count(id => id.StartsWith("PDF-")) >= 2, string.Join(",", jobs));
+
+            await cleaner.CancelAllForPrinterAsync("NoSuchQueue");
+            Assert.Equal(jobs.Count(), (await cleaner.ListJobsAsync()).Count());
+
+            await cleaner.CancelAllForPrinterAsync("PDF");
+            Assert.DoesNotContain(await cleaner.ListJobsAsync(), id => id.StartsWith("PDF-"));
+        }
+        finally
+        {
+            Run("cupsenable", "PDF");
+        }
+    }
+
+    [Fact]
+    public async Task A_file_handed_to_the_PDF_queue_comes_out_as_a_PDF()
+    {
+        string name = "receipt-" + Guid.NewGuid().ToString("N")[..8];
+        string receipt = Path.Combine(TestPaths.NewRoot(), name + ".txt");
+        File.WriteAllText(receipt, "Service: Mobile\nSum: 100.00\nCommission: 2.00\n");
+        InstalledPrinter.Print("PDF", receipt);
+        var pdfs = await WaitFor(() => Task.FromResult(Directory.Exists(PdfFolder) ? Directory.GetFiles(PdfFolder, name + "*") : []), f => f.Length > 0);
+        Assert.Single(pdfs);
+        Assert.StartsWith("%PDF", File.ReadAllText(pdfs[0])[..4]);
+    }
+
+    private static async Task<T> WaitFor<T>(Func<Task<T>> read, Func<T, bool> done)
+    {
+        T value = await read();
+        for (int i = 0; i < 60 && !done(value); i++)
+        {
+            await Task.Delay(250);
+            value = await read();
+        }
+        return value;
+    }
+
+    private static void Run(string command, string argument)
+    {
+        using var process = Process.Start(command, argument);
+        process.WaitForExit();
+    }
+}
