@@ -29,7 +29,7 @@ public static class TagMapper
             var tag = 0;
             foreach (var b in value)
             {
-                var i = b;
+                int i = b;
                 if (i < 0)
                 {
                     i += 256;

@@ -14,12 +14,10 @@ using Interfaces.Device.Builders;
 using Interfaces.PosTerminal;
 using Microsoft.Extensions.DependencyInjection;
 using PosTerminal;
-using Galdelin.Kiosk.Data.Model.Config.DevicesConfig;
 using System;
 using System.Collections.Generic;
 using PosTerminal.PAX;
-using Galdelin.Kiosk.Data.Model.Config;
-using Galdelin.Kiosk.Data.Model.Config.DevicesConfig.Bases;
+using PosConnectionType = Garvifen.BusinessObjects.Devices.ConnectionType;
 using SettingsConfig;
 
 namespace Galdelin.Kiosk.DeviceManager.Installers;
@@ -52,9 +50,9 @@ public static partial class PosInstaller
             {
                 return method switch
                 {
-                    PaymentMethod.ingenico => provider.GetRequiredService<PosIngenico>(),
-                    PaymentMethod.verifone => provider.GetRequiredService<PosVerifone>(),
-                    PaymentMethod.pax => provider.GetRequiredService<PosPAX>(),
+                    PaymentMethod.Pos => provider.GetRequiredService<PosIngenico>(),
+                    PaymentMethod.PosVerifone => provider.GetRequiredService<PosVerifone>(),
+                    PaymentMethod.PAX => provider.GetRequiredService<PosPAX>(),
                     _ => throw new InvalidOperationException($"Unknown payment method: {method}")
                 };
             };
