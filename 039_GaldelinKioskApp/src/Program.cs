@@ -59,6 +59,10 @@ public static class Program
         services.AddSettings();
 
         // contracts, factories (issue 3)
+        Galdelin.Kiosk.AppConfigurator.Bootstrap.AddFactories(services, configuration);
+        services.AddSingleton<Galdelin.Kiosk.Interfaces.DBus.Notifiers.ITimeChangeNotifier, Galdelin.Kiosk.Interfaces.DBus.Notifiers.TimeChangeNotifier>();
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.DI.IServiceResolver, Galdelin.Kiosk.Common.DI.ServiceResolver>();
+        services.AddSingleton<global::Interfaces.Statistic.ICryptoSystem, global::Interfaces.Statistic.CryptoSystem>();
 
         // mapping (issue 4)
 
