@@ -4,6 +4,7 @@
  * comes in a blocking and an async form.
  */
 using System;
+using Garvifen.BusinessObjects.Payments;
 using Interfaces.PosTerminal.Events;
 using Interfaces.PosTerminal.Models;
 

@@ -5,6 +5,7 @@
  */
 using Galdelin.Kiosk.Data.Enums;
 using Interfaces.Device;
+using Garvifen.BusinessObjects.Payments;
 using Interfaces.PosTerminal.Events;
 using Interfaces.PosTerminal.Models;
 using System;
