@@ -1,0 +1,100 @@
+using System.Diagnostics;
+using Galdelin.Kiosk.CommonExtentions.EventChannels;
+using Galdelin.Kiosk.CommonExtentions.FileSystemHelpers;
+using Galdelin.Kiosk.CommonExtentions.Pid;
+using Galdelin.Kiosk.CommonExtentions.TimerHelpers;
+using Utilities;
+using Utilities.ExtensionHelpers;
+
+namespace Galdelin.Kiosk.Tests.Utilities;
+
+/// <summary>The shared helpers of parts 003 and 011.</summary>
+public class CommonHelpersTests
+{
+    private event EventHandler<int> Numbers;
+
+    [Fact]
+    public void Properties_string_parses_into_pairs_with_escaped_separators()
+    {
+        var pairs = "account=123;name=a%3Bb;flag;account=456".StringToDictionary();
+        Assert.Equal("456", pairs["account"]);
+        Assert.Equal("a;b", pairs["name"]);
+        Assert.Equal(string.Empty, pairs["flag"]);
+        Assert.Equal(7, "x7".GetValueOrDefault<int>(7));
+    }
+
+    [Fact]
+    public async Task Event_queue_runs_handlers_one_after_another_and_survives_a_failing_one()
+    {
+        using var manager = new EventQueueManager(CancellationToken.None);
+        var seen = new List<int>();
+        var done = new TaskCompletionSource();
+        manager.Subscribe<int>(this, h => Numbers += h, h => Numbers -= h, async (_, n) =>
+        {
+            await Task.Delay(10);
+            if (n == 2) throw new InvalidOperationException("fails");
+            seen.Add(n);
+            if (n == 3) done.SetResult();
+        }, CancellationToken.None);
+
+        Numbers?.Invoke(this, 1);
+        Numbers?.Invoke(this, 2);
+        Numbers?.Invoke(this, 3);
+        await done.Task.WaitAsync(TimeSpan.FromSeconds(5));
+        Assert.Equal([1, 3], seen);
+
+        manager.Unsubscribe(this);
+        Assert.Null(Numbers);
+    }
+
+    [Fact]
+    public async Task Periodic_timer_repeats_until_stopped_and_file_watcher_reports_changed_size()
+    {
+        int ticks = 0;
+        await using (var timer = new AsyncPeriodicTimer(TimeSpan.FromMilliseconds(20), () => { Interlocked.Increment(ref ticks); throw new InvalidOperationException(); }, null))
+        {
+            await Task.Delay(200);
+            timer.Stop();
+        }
+        int stoppedAt = Volatile.Read(ref ticks);
+        Assert.True(stoppedAt > 1);
+        await Task.Delay(100);
+        Assert.InRange(Volatile.Read(ref ticks), stoppedAt, stoppedAt + 1);
+
+        string file = Path.Combine(TestPaths.NewRoot(), "app.log");
+        var changes = new List<string>();
+        using var watcher = new FilePollingWatcher(() => file, TimeSpan.FromMilliseconds(20), CancellationToken.None);
+        watcher.FileChangedAsync += path => { lock (changes) changes.Add(path); return Task.CompletedTask; };
+        watcher.Start();
+        await Task.Delay(100);
+        File.WriteAllText(file, "one");
+        await Task.Delay(150);
+        File.AppendAllText(file, "two");
+        await Task.Delay(150);
+        Assert.Equal(2, changes.Count);
+    }
+
+    [Fact]
+    public void Pid_file_kills_its_process_and_a_missing_file_kills_nothing()
+    {
+        string pidFile = Path.Combine(TestPaths.NewRoot(), "sleep.pid");
+        using var sleeper = Process.Start("sleep", "30");
+        File.WriteAllText(pidFile, sleeper.Id.ToString());
+
+        Assert.True(PidKiller.KillProcessFromPidFile(pidFile));
+        Assert.True(sleeper.WaitForExit(5000));
+        Assert.False(PidKiller.KillProcessFromPidFile(pidFile + ".missing"));
+    }
+
+    [Fact]
+    public void Serial_port_is_reserved_by_one_device_until_released()
+    {
+        string port = "/dev/ttyTEST" + Environment.ProcessId;
+        Assert.True(SerialPortManager.ReservePort(port));
+        Assert.False(SerialPortManager.ReservePort(port));
+        Assert.False(SerialPortManager.IsPortAvailable(port));
+        Assert.True(SerialPortManager.ReleasePort(port));
+        Assert.False(SerialPortManager.ReleasePort(port));
+        Assert.True(SerialPortManager.IsPortAvailable(port));
+    }
+}
