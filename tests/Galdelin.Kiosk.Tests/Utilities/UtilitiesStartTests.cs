@@ -60,3 +60,11 @@ public class UtilitiesStartTests
         storage.Save();
     }
 }
+
+/// <summary>
+/// Run after the parallel tests, so that a start here never moves the paths of another test's start.
+/// </summary>
+[CollectionDefinition("Utilities host", DisableParallelization = true)]
+public class UtilitiesHostCollection
+{
+}
