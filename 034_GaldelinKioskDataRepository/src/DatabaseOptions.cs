@@ -16,6 +16,11 @@ public class DatabaseOptions
     /// ConnectionString for all of them.
     /// </summary>
     private static string _cryptoDatabasePassword;
+
+    /// <summary>
+    /// SQLite3 Multiple Ciphers reads and writes the file in SQLCipher 4's format (URI parameters).
+    /// </summary>
+    private const string SqlCipherFormat = "cipher=sqlcipher&legacy=4";
     
     public string DbPath { get; set; }
     
@@ -26,7 +31,7 @@ public class DatabaseOptions
             string dbPath = DbPath;
 
             // Build connection string
-            var connectionStringBuilder = new SqliteConnectionStringBuilder($"Data Source={dbPath};Foreign Keys=False;")
+            var connectionStringBuilder = new SqliteConnectionStringBuilder($"Data Source=file:{dbPath}?{SqlCipherFormat};Foreign Keys=False;")
             {
                 Mode = SqliteOpenMode.ReadWriteCreate
             };
@@ -51,7 +56,7 @@ public class DatabaseOptions
             string dbPath = DbPath;
 
             // Build connection string
-            var connectionStringBuilder = new SqliteConnectionStringBuilder($"Data Source={dbPath};Foreign Keys=False;")
+            var connectionStringBuilder = new SqliteConnectionStringBuilder($"Data Source=file:{dbPath}?{SqlCipherFormat};Foreign Keys=False;")
             {
                 Mode = SqliteOpenMode.ReadWriteCreate
             };

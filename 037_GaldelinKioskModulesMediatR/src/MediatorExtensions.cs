@@ -17,6 +17,8 @@ namespace Galdelin.Kiosk.Modules.MediatR;
 
 public static class MediatorExtensions
 {
+    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<IServiceCollection, System.Collections.Generic.HashSet<System.Reflection.TypeInfo>> ScannedTypes = new();
+
     public static IServiceCollection AddMediatR(this IServiceCollection services)
     {
         services.AddSingleton<IMediator, KioskMediator>();
@@ -42,8 +44,16 @@ public static class MediatorExtensions
     public static IServiceCollection AddMediatRHandlers(this IServiceCollection services,
             System.Collections.Generic.IEnumerable<System.Reflection.TypeInfo> classTypes)
     {
+        // In one assembly every scan finds the same classes: each class is registered once per
+        // collection, however many scans run.
+        var scanned = ScannedTypes.GetOrCreateValue(services);
         foreach (var type in classTypes)
         {
+            if (!scanned.Add(type))
+            {
+                continue;
+            }
+
             // Only registrations added before this runs are seen, and only the first matching
             // descriptor is used. If a class is already registered, its handler interfaces resolve
             // that registration's ServiceType with the same lifetime instead of creating a new

@@ -70,9 +70,9 @@ class DbService : IDbService
 	static DbService()
 	{
 		Logger = Log.ForContext<DbService>();
-		// Selects the SQLCipher build of SQLite before any connection is created, and freezing it
+		// Selects SQLite3 Multiple Ciphers (SQLCipher's format, see DatabaseOptions) before any connection is created, and freezing it
 		// stops later code from swapping the provider.
-		raw.SetProvider(new SQLite3Provider_e_sqlcipher());
+		raw.SetProvider(new SQLite3Provider_sqlite3mc());
 		raw.FreezeProvider();
 	}
 
