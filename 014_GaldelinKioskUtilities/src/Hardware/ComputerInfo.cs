@@ -10,6 +10,7 @@
 using Hardware.Info;
 using Garvifen.BusinessObjects.HardwareInfo;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -156,7 +157,7 @@ namespace Galdelin.Kiosk.Utilities.Hardware
                 resultList.Add(new HardwareData
                 {
                     Name = cpu.Name.Trim(),
-                    HardwareType = HardwareType.Cpu,
+                    HardwareType = HardwareType.CPU,
                     Sensors = [
                         new() { Name = "Cores", Value = cpu.NumberOfCores, SensorType = SensorType.Throughput },
                         new() { Name = "Threads", Value = cpu.NumberOfLogicalProcessors, SensorType = SensorType.Throughput },
@@ -174,7 +175,7 @@ namespace Galdelin.Kiosk.Utilities.Hardware
             resultList.Add(new HardwareData
             {
                 Name = "Physical Memory",
-                HardwareType = HardwareType.Ram,
+                HardwareType = HardwareType.RAM,
                 Sensors = [
                     new() { Name = "Total (MB)", Value = memory.TotalPhysical / 1024 / 1024, SensorType = SensorType.Throughput },
                     new() { Name = "Available (MB)", Value = memory.AvailablePhysical / 1024 / 1024, SensorType = SensorType.Throughput },
@@ -186,13 +187,13 @@ namespace Galdelin.Kiosk.Utilities.Hardware
             foreach (var gpu in _hardwareInfo.VideoControllerList)
             {
                 // Any manufacturer string that does not contain NVIDIA, in any letter case, is
-                // labelled GpuAmd.
+                // labelled GpuAti.
                 resultList.Add(new HardwareData
                 {
                     Name = gpu.Name,
                     HardwareType = gpu.Manufacturer.Contains("NVIDIA", StringComparison.OrdinalIgnoreCase)
                         ? HardwareType.GpuNvidia
-                        : HardwareType.GpuAmd,
+                        : HardwareType.GpuAti,
                     Sensors = [
                         new() { Name = "Memory (MB)", Value = gpu.AdapterRAM / 1024 / 1024, SensorType = SensorType.Throughput }
                     ]
@@ -222,7 +223,7 @@ namespace Galdelin.Kiosk.Utilities.Hardware
                 resultList.Add(new HardwareData
                 {
                     Name = $"{mb.Manufacturer} {mb.Product}",
-                    HardwareType = HardwareType.Motherboard,
+                    HardwareType = HardwareType.Mainboard,
                     Sensors = []
                 });
             }
@@ -237,7 +238,7 @@ namespace Galdelin.Kiosk.Utilities.Hardware
         /// Refreshes only the memory status and returns its own tuple, without taking the semaphore
         /// or touching the cached array.
         /// </summary>
-        public (ulong TotalMB, ulong AvailableMB, ulong UsedMB, double UsedPercent) GetRamInfo()
+        public (ulong TotalMB, ulong AvailableMB, ulong UsedMB, double UsagePercent) GetRamInfo()
         {
             _hardwareInfo.RefreshMemoryStatus(); // швидкий виклик
             var memory = _hardwareInfo.MemoryStatus;

@@ -25,7 +25,12 @@ using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
 using Galdelin.Kiosk.Devices.Utilities;
 using Galdelin.Kiosk.Extensions.Reactive;
 using Galdelin.Kiosk.Interfaces.DB;
+<<<<<<< HEAD
+using Interfaces.DB;
+using Galdelin.Kiosk.Interfaces.DB.Enums;
+=======
 using Interfaces.DB.Enums;
+>>>>>>> issue-4-models
 using Garvifen.BusinessObjects.Enums;
 using DotRas;
 using Microsoft.Win32;
