@@ -57,6 +57,9 @@ public class UtilitiesStartTests
         Assert.Null(fresh.Storage.Settings.GetValue<string>(key));
         Assert.Equal(Storage.CurrentVersion, fresh.Storage.Version);
 
+        // The kiosk's own storage file gets back the values it had, less this test's key.
+        storage.Storage.Settings.RemoveValue(key);
+        storage.Storage.AfterStart.CompletedSingleRunTasks.Remove(key);
         storage.Save();
     }
 }
