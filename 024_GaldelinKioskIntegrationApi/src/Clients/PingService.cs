@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Integration.Api.Clients.Base;
 using Galdelin.Kiosk.Integration.Api.Services;
+using Galdelin.Kiosk.Integration.Api.Extensions;
 using HttpClientExtensions = System.Net.Http.Json.HttpClientJsonExtensions;
 
 namespace Galdelin.Kiosk.Integration.Api.Clients

@@ -51,16 +51,16 @@ namespace Galdelin.Kiosk.Integration.Api.Clients
         {
             // The payment id travels as the payId query parameter, so only that field of the
             // request reaches the server.
-            var url = GetUrl("v1.0/Kiosk/Messages/MessagePoll/GetClientConfirmationMessage")
+            var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Messages/MessagePoll/GetClientConfirmationMessage")
                 .Query("payId", request.PayId);
 
-            return await GetAsync<ClientConfirmationMessage>(url, token: token);
+            return await GetAsync<ClientConfirmationMessage>(url, cancellationToken: token);
         }
 
         public async Task<TelegramIdentifcationResponse> Poll(TelegramIdentifcationRequest request,
            CancellationToken token = default)
         {
-            var url = GetUrl("v1.0/Kiosk/Messages/MessagePoll/CheckTelegramIdentifcation");
+            var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Messages/MessagePoll/CheckTelegramIdentifcation");
 
             // Unlike the confirmation poll, this sends the whole request object as the JSON body.
             return await PostAsJsonAsync<TelegramIdentifcationRequest, TelegramIdentifcationResponse>(url, request, token);
@@ -69,7 +69,7 @@ namespace Galdelin.Kiosk.Integration.Api.Clients
         public async Task<MonoPushResponse> Poll(MonoPushRequest request,
             CancellationToken token = default)
         {
-            var url = GetUrl("v1.0/Kiosk/Messages/MessagePoll/CheckMonoPushResponse");
+            var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Messages/MessagePoll/CheckMonoPushResponse");
 
             // Same POST pattern as the Telegram poll; only the path and the request and response
             // types differ.
@@ -79,7 +79,7 @@ namespace Galdelin.Kiosk.Integration.Api.Clients
         public async Task<TelriRenPushResponse> Poll(TelriRenPushRequest request,
            CancellationToken token = default)
         {
-            var url = GetUrl("v1.0/Kiosk/Messages/MessagePoll/CheckTelriRenPushResponse");
+            var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Messages/MessagePoll/CheckTelriRenPushResponse");
 
             return await PostAsJsonAsync<TelriRenPushRequest, TelriRenPushResponse>(url, request, token);
         }
@@ -88,7 +88,7 @@ namespace Galdelin.Kiosk.Integration.Api.Clients
         public async Task<BankVostokPushResponse> Poll(BankVostokPushRequest request,
            CancellationToken token = default)
         {
-            var url = GetUrl("v1.0/Kiosk/Messages/MessagePoll/CheckBankVostokPushResponse");
+            var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Messages/MessagePoll/CheckBankVostokPushResponse");
 
             return await PostAsJsonAsync<BankVostokPushRequest, BankVostokPushResponse>(url, request, token);
         }
@@ -99,7 +99,7 @@ namespace Galdelin.Kiosk.Integration.Api.Clients
         {
             // The generic bank push poll sits beside the bank-specific ones, and a caller reaches
             // this endpoint only by passing a BankPushRequest.
-            var url = GetUrl("v1.0/Kiosk/Messages/MessagePoll/CheckBankPushResponse");
+            var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Messages/MessagePoll/CheckBankPushResponse");
 
             return await PostAsJsonAsync<BankPushRequest, BankPushResponse>(url, request, token);
         }

@@ -31,7 +31,7 @@ namespace Galdelin.Kiosk.Integration.Api.Clients
         public async Task<RefundPaymentsResponse> RefundPaymentAsync(RefundPaymentsRequest request,
             CancellationToken token = default)
         {
-            var url = GetUrl("v1.0/Kiosk/Payment/Refund/RefundPayment");
+            var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Payment/Refund/RefundPayment");
 
             // No status check is made here, and any handling of a failed status is left to
             // ReadJsonAsync.
@@ -44,7 +44,7 @@ namespace Galdelin.Kiosk.Integration.Api.Clients
         public async Task<RefundSmsConfirmResponse> RefundPaymentSmsConfirmAsync(RefundSmsConfirmRequest request,
             CancellationToken token = default)
         {
-            var url = GetUrl("v1.0/Kiosk/Payment/Refund/RefundPaymentSmsConfirm");
+            var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Payment/Refund/RefundPaymentSmsConfirm");
 
             // Posts to its own path but otherwise works the same way as RefundPaymentAsync.
             var response = await HttpClient.PostAsJsonAsync(url, request, token);

@@ -31,7 +31,7 @@ internal class ServiceCardApiClient(
         ServiceCardRegistration registration,
         CancellationToken cancellationToken = default)
     {
-        var url = GetUrl("v1.0/Kiosk/Setting/ServiceCard/Register/Zip");
+        var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Setting/ServiceCard/Register/Zip");
 
         // The registration is archived before sending, and the archive itself is posted as the
         // JSON body.
@@ -49,7 +49,7 @@ internal class ServiceCardApiClient(
     {
         // The query key comes from nameof(version), so renaming the parameter also renames the key
         // the server receives.
-        var url = GetUrl("v1.0/Kiosk/Setting/ServiceCard/Zip")
+        var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Setting/ServiceCard/Zip")
             .Query(nameof(version), version);
 
         var response = await HttpClient.GetAsync(url, cancellationToken);
@@ -60,7 +60,7 @@ internal class ServiceCardApiClient(
 
     public async Task<List<ServiceCardInfo>> LookupAsync(string cardHash, CancellationToken cancellationToken = default)
     {
-        var url = GetUrl("v1.0/Kiosk/Setting/ServiceCard/Lookup");
+        var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Setting/ServiceCard/Lookup");
 
         // The hash goes in the POST body, not in the URL.
         var request = new ServiceCardLookupRequest { CardHash = cardHash };
@@ -73,7 +73,7 @@ internal class ServiceCardApiClient(
 
     public async Task<string> GetPepperAsync(CancellationToken cancellationToken = default)
     {
-        var url = GetUrl("v1.0/Kiosk/Setting/ServiceCard/Pepper");
+        var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Setting/ServiceCard/Pepper");
         var response = await HttpClient.GetAsync(url, cancellationToken);
         var dto = await response.ReadJsonAsync<ServiceCardPepperResponse>(cancellationToken);
         // Returns null when the reply deserializes to null, instead of throwing.

@@ -31,7 +31,7 @@ namespace Galdelin.Kiosk.Integration.Api.Clients
 
         public async Task<IEnumerable<SurveyQuestion>> GetQuestionsAsync(CancellationToken token = default)
         {
-            var url = GetUrl("v1.0/Kiosk/Update/SurveyQuestions");
+            var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Update/SurveyQuestions");
 
             // No status check happens before ReadJsonAsync reads the reply; the other two
             // downloads behave the same way.
@@ -43,7 +43,7 @@ namespace Galdelin.Kiosk.Integration.Api.Clients
 
         public async Task<IEnumerable<SurveyProfiles>> GetProfilesAsync(CancellationToken token = default)
         {
-            var url = GetUrl("v1.0/Kiosk/Update/SurveyProfile");
+            var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Update/SurveyProfile");
 
             var response = await HttpClient.GetAsync(url, token);
             var data = await response.ReadJsonAsync<IEnumerable<SurveyProfiles>>(token);
@@ -54,7 +54,7 @@ namespace Galdelin.Kiosk.Integration.Api.Clients
         public async Task<IEnumerable<SurveyProfileQuestion>> GetProfileQuestionsAsync(CancellationToken token = default)
         {
             // Same pattern as the other two downloads; only the path and the element type differ.
-            var url = GetUrl("v1.0/Kiosk/Update/SurveyProfileQuestions");
+            var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Update/SurveyProfileQuestions");
 
             var response = await HttpClient.GetAsync(url, token);
             var data = await response.ReadJsonAsync<IEnumerable<SurveyProfileQuestion>>(token);

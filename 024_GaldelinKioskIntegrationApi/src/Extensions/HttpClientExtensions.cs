@@ -112,7 +112,7 @@ namespace Galdelin.Kiosk.Integration.Api.Extensions
                 }
             }
             var response = await httpClient.SendAsync(request, cancellationToken);
-            return await response.ReadJsonAsync<TResponse>(cancellationToken: cancellationToken);
+            return await response.ReadJsonAsync<TResponse>(cancellationToken);
         }
 
         /// <summary>

@@ -3,7 +3,8 @@
  * outside 2xx (with the body as message), and otherwise reads the body with Newtonsoft.Json, which
  * honours the JsonProperty names of the business objects (ShortToken's "token" and ".expires").
  * ReadKioskApiResultJsonAsync reads a typed reply that carries a ResponseCode: success gives Data,
- * an ErrorResponse gives ErrorInfo. ArchiveObject packs an object in the archived ("Zip") form.
+ * an ErrorResponse gives ErrorInfo. ArchiveObject packs an object in the archived ("Zip") form, and
+ * ReadArchiveAsync reads a reply in that form (a JSON base64 byte array) back into the object.
  */
 using System.Net;
 using Garvifen.BusinessObjects.Archiver;
@@ -50,6 +51,12 @@ namespace Galdelin.Kiosk.Integration.Api.Extensions
 
             var error = json.ToObject<ErrorResponse>();
             return new KioskApiResult<T>(await response.GetBaseKioskApiResultAsync(error, cancellationToken));
+        }
+
+        public static async Task<T> ReadArchiveAsync<T>(this HttpResponseMessage response, CancellationToken token = default)
+        {
+            var bytes = await response.ReadJsonAsync<byte[]>(token);
+            return bytes == null ? default : ArchiverSerializer.ExtractObject<T>(bytes);
         }
 
         public static byte[] ArchiveObject<T>(this T value) => ArchiverSerializer.ArchiveObject(value);
