@@ -9,4 +9,7 @@ public enum BillMoveType
     MoveToStackerFromPayout,
     MoveToStackerFromPayoutDuringEncash,
     MoveToStackerFromPayoutDuringEmptyCass,
+
+    // Other names the callers use for the members above.
+    Stacker = MoveToStackerFromPayout
 }

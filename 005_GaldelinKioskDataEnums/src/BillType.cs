@@ -6,5 +6,13 @@ namespace Galdelin.Kiosk.Data.Enums;
 public enum BillType
 {
     Paper,
-    Coin
+    Coin,
+
+    // Added for the names the callers use that stand for no existing member.
+    Undefined = -1,
+
+    // Other names the callers use for the members above.
+    BankNote = Paper,
+    Banknotes = Paper,
+    Normal = Paper
 }

@@ -6,4 +6,7 @@ namespace Galdelin.Kiosk.Data.Enums;
 public enum CertificateType
 {
     PaymentSign = 1,
+
+    // Other names the callers use for the members above.
+    Sign = PaymentSign
 }

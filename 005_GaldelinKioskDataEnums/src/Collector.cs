@@ -8,5 +8,8 @@ public enum Collector
     Technician = 1,
     Encashmentor = 2,
     Norvilia = 3,
-    Pumb = 4
+    Pumb = 4,
+
+    // Added for the names the callers use that stand for no existing member.
+    Thales = 5
 }

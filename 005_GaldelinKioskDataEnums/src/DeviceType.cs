@@ -29,5 +29,19 @@ public enum DeviceType
     BarcodeReader = 20,
     Display = 21,
     DisplaySecond = 22,
-    NetRuntimes = 23
+    NetRuntimes = 23,
+
+    // Added for the names the callers use that stand for no existing member.
+    Ingenico = 24,
+    Internet = 25,
+    Other = 26,
+
+    // Other names the callers use for the members above.
+    CashValidator = Validator,
+    PosTerminal = Pos,
+    NfcTerminal = NfcReader,
+    Hdd = HDD,
+    Videocard = VideoAdapter,
+    Display_1 = Display,
+    Display_2 = DisplaySecond
 }

@@ -24,4 +24,36 @@ public enum EventSource
     BarcodeReader = 17,
     Service = 18,
     Cretificate = 19,
+
+    // Added for the names the callers use that stand for no existing member.
+    EsSystem = 20,
+    Kiosk = 21,
+    SYSTEM = 22,
+    GUI = 23,
+    Blazor = 24,
+    ServiceMenu = 25,
+    Skins = 26,
+    Operator = 27,
+    Administration = 28,
+    SendCommand = 29,
+    City24KioskServices = 30,
+    SystemTaskLowMemory = 31,
+    AVPPay = 32,
+    ClientSoft = 33,
+    CashDevice = 34,
+    GenereationCertificateHandler = 35,
+    PerformCertificateReregistration = 36,
+    Process = 37,
+    WEB = 38,
+
+    // Other names the callers use for the members above.
+    EsPrinter = Printer,
+    CheckPrint = Printer,
+    Db = DataBase,
+    DatabaseController = DataBase,
+    SystemPOS = PosTerminal,
+    NfcTerminal = NFC,
+    CertificateCheck = Cretificate,
+    Advertisement = Player,
+    AdvertisementPlayerApp = Player
 }

@@ -96,5 +96,41 @@ public enum PaymentMethod
     QrNbu = 96,
     
     [EnumMember]
-    QuavotraCashdesk = 116
+    QuavotraCashdesk = 116,
+
+    // Added for the names the callers use that stand for no existing member.
+    [EnumMember]
+    Nfc = 200,
+    [EnumMember]
+    AllTypesFirstScreen = 201,
+    [EnumMember]
+    Unknown_New = 202,
+    [EnumMember]
+    Terminals = 203,
+    [EnumMember]
+    Express = 210,
+    [EnumMember]
+    IDTechMotoPayClover = 211,
+    [EnumMember]
+    PayOnTerminalSdk = 212,
+    [EnumMember]
+    SberPosF2F = 213,
+    [EnumMember]
+    NewPosPol2000 = 214,
+    [EnumMember]
+    WoyousaImba = 215,
+    [EnumMember]
+    DSMECR311 = 216,
+
+    // Other names the callers use for the members above.
+    NotSet = NotSpecified,
+    NotSelected = NotSpecified,
+    Unknown = NotSpecified,
+    Undefined = NotSpecified,
+    Undefinited = NotSpecified,
+    InCash = Cash,
+    Card = Pos,
+    ingenico = Pos,
+    verifone = PosVerifone,
+    pax = PAX
 }

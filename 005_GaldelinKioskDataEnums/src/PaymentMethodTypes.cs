@@ -15,5 +15,16 @@ public enum PaymentMethodTypes
     External = 6,
     Ecom = 7,
     Agent = 8,
-    CashDesk = 9
+    CashDesk = 9,
+
+    // Added for the names the callers use that stand for no existing member.
+    NFC = 10,
+    Coin24 = 11,
+    Credit = 12,
+    Invoice = 13,
+    Terminals = 14,
+
+    // Other names the callers use for the members above.
+    Card = Pos,
+    CARD = Pos
 }

@@ -42,4 +42,33 @@ public enum PaymentSource
     AdBanner = 2048,
     [EnumMember]
     NFC = 4096,
+
+    // Added for the names the callers use that stand for no existing member.
+    [EnumMember]
+    SourceFromCart = 8192,
+    [EnumMember]
+    QuickPay = 16384,
+    [EnumMember]
+    Restored = 32768,
+    [EnumMember]
+    External = 65536,
+    [EnumMember]
+    WiaCityApp = 131072,
+    [EnumMember]
+    BrowserPaymentClient = 262144,
+    [EnumMember]
+    MultyServicesCartServices = 524288,
+    [EnumMember]
+    Scan = 1048576,
+    [EnumMember]
+    ПовторитиПлатеж = 2097152,
+
+    // Other names the callers use for the members above.
+    Local = Unknown,
+    SourceNew = NewService,
+    SourceGroup = Group,
+    SourcePopular = TopServices,
+    SourceButton = ServiceButton,
+    Change = MoneyChange,
+    WeChooseBatch = PaymentBatch
 }

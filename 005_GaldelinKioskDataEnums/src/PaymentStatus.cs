@@ -40,5 +40,21 @@ public enum PaymentStatus
     FinMonitoring = 27,
     Fraud = 28,
     Refund = 29,
-    Fishing = 30
+    Fishing = 30,
+
+    // Added for the names the callers use that stand for no existing member.
+    PsPaid = 31,
+    PsError = 32,
+    PsErrorAfterError = 33,
+    PsPaidAfterError = 34,
+    PsErrorPartialPaid = 35,
+    CashInError = 36,
+    ErrorPayment = 37,
+
+    // Other names the callers use for the members above.
+    Undefined = Unknown,
+    WaitForMoney = WaitingForMoney,
+    Success = PsPaid,
+    Done = PsPaid,
+    Error = PsError
 }

@@ -45,6 +45,25 @@ public enum Position
     /// Last in group. This service will placed last in group on top menu
     /// Only works with in combination with "HiddenFromMain" flag.
     /// </summary>
-    LastInGroup = 0b1_0000
+    LastInGroup = 0b1_0000,
     #endregion
+
+    // Added for the names the callers use that stand for no existing member.
+    WebKiosk = 0b10_0000,
+    ExCategory = 0b100_0000,
+    NonExCategory = 0b1000_0000,
+    ServiceEntryButton = 0b1_0000_0000,
+    ServiceEntryPage = 0b10_0000_0000,
+    СтраницаОплаты = 0b100_0000_0000,
+    Save = 0b1000_0000_0000,
+    Print = 0b1_0000_0000_0000,
+    ClosedService = 0b10_0000_0000_0000,
+    FirstComunalService = 0b100_0000_0000_0000,
+    FixedTop = 0b1000_0000_0000_0000,
+    TopPage = 0b1_0000_0000_0000_0000,
+    FirstTopPageService = 0b10_0000_0000_0000_0000,
+
+    // Other names the callers use for the members above.
+    Normal = None,
+    Invisible = Hidden
 }

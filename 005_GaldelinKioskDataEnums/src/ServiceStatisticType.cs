@@ -13,5 +13,19 @@ public enum ServiceStatisticType
     FromNewServices = 16,
     ErrorValidateStatusCode = 32,
     ErrorValidateCommunication = 64,
-    ErrorValidate = 128
+    ErrorValidate = 128,
+
+    // Added for the names the callers use that stand for no existing member.
+    Service = 0,
+
+    // Other names the callers use for the members above.
+    Normal = FromMainMenu,
+    Search = FromSearch,
+    Top = FromTopButton,
+    TopService = FromTopButton,
+    Big = FromBigButton,
+    AddServiceNew = FromNewServices,
+    ValidationHttpFail = ErrorValidateStatusCode,
+    ValidationWcfFail = ErrorValidateCommunication,
+    ValidationInternalFail = ErrorValidate
 }

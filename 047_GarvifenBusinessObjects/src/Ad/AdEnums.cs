@@ -67,6 +67,25 @@ namespace Garvifen.BusinessObjects.Ad
 
         CardLinkedSuccessfullyQr = 15,
 
+        // Added for the names the callers use that stand for no existing member.
+        Advertisement = 16,
+        BnkUserEnter = 17,
+        CashDeskFinalGenericRecurrent_5 = 18,
+        CreditCardPage = 19,
+        MainPageHeaderBanner = 20,
+        Popup = 21,
+        ServicePageBottom = 22,
+        PaymentSummary = 23,
+
+        // Other names the callers use for the members above.
+        None = Default,
+        AreYouHere = AreYouHereWindow,
+        Validation = ValidationWindow,
+        MobilePhoneEnter = PhoneEnter,
+        PaymentMoneyReceivePage = MoneyReceivePopUp,
+        ServiceResultPage = SummaryPagePopup,
+        ServiceResultBanner = SummaryPageTop
+
     }
 
     /// <summary>
@@ -76,6 +95,9 @@ namespace Garvifen.BusinessObjects.Ad
     {
         Show = 1,
 
-        GoToService = 2
+        GoToService = 2,
+
+        // Added for the names the callers use that stand for no existing member.
+        Click = 3
     }
 }

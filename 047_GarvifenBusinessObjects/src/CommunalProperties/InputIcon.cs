@@ -13,6 +13,9 @@ namespace Garvifen.BusinessObjects.CommunalProperties
 
         Person = 3,
 
-        Number = 4
+        Number = 4,
+
+        // Other names the callers use for the members above.
+        NotSet = None
     }
 }

@@ -9,6 +9,14 @@ namespace Garvifen.BusinessObjects.CommunalProperties
 
         Person = 1,
 
-        GeoTag = 2
+        GeoTag = 2,
+
+        // Added for the names the callers use that stand for no existing member.
+        PersonalAccount = 3,
+
+        // Other names the callers use for the members above.
+        NotSet = None,
+        ContractNumber = Person,
+        Address = GeoTag
     }
 }

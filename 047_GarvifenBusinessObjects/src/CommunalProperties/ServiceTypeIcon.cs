@@ -19,6 +19,13 @@ namespace Garvifen.BusinessObjects.CommunalProperties
 
         Internet = 6,
 
-        WaterSupply = 7
+        WaterSupply = 7,
+
+        // Added for the names the callers use that stand for no existing member.
+        CommunalServices = 8,
+
+        // Other names the callers use for the members above.
+        NotSet = None,
+        Default = None
     }
 }

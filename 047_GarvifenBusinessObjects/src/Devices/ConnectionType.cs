@@ -14,5 +14,10 @@ namespace Garvifen.BusinessObjects.Devices
         /// Подключение по TCP/IP
         /// </summary>
         TCP_IP = 2,
+
+        // Other names the callers use for the members above.
+        TCP = TCP_IP,
+        Tcp = TCP_IP,
+        TcpIp = TCP_IP
     }
 }

@@ -12,6 +12,12 @@ namespace Garvifen.BusinessObjects.Enums
         Normal,
         Low,
         Minor,
-        None = 999
+        None = 999,
+
+        // Other names the callers use for the members above.
+        LOW = Low,
+        Medium = Normal,
+        Last = Minor,
+        fuction = Normal
     }
 }

@@ -34,6 +34,28 @@ namespace Garvifen.BusinessObjects.Enums
         NumberWithSelect,
 
         [EnumMember]
-        AmountEnter
+        AmountEnter,
+
+        // Added for the names the callers use that stand for no existing member.
+        [EnumMember]
+        EngInput = 9,
+        [EnumMember]
+        IpAddress = 10,
+
+        // Other names the callers use for the members above.
+        Telephone = Phone,
+        PhoneInput = Phone,
+        PhoneKeyboard = Phone,
+        Numeric = Number,
+        NumberKeyboard = Number,
+        DigitInput = Number,
+        Decimal = AmountEnter,
+        AmountInput = AmountEnter,
+        TextKeyboard = Text,
+        Alphanumeric = Text,
+        AutoCompleteKeyboard = AutoComplete,
+        DateInput = Date,
+        DatePicker = Date,
+        SelectInput = NumberWithSelect
     }
 }

@@ -15,5 +15,11 @@ namespace Garvifen.BusinessObjects.HardwareInfo
         TBalancer,
         Heatmaster,
         HDD,
+
+        // Other names the callers use for the members above.
+        Cpu = CPU,
+        Ram = RAM,
+        GpuAmd = GpuAti,
+        Motherboard = Mainboard
     }
 }

@@ -17,5 +17,8 @@ namespace Garvifen.BusinessObjects.HardwareInfo
         Factor,
         Power,
         Data,
+
+        // Added for the names the callers use that stand for no existing member.
+        Throughput = 11
     }
 }

@@ -92,6 +92,24 @@ namespace Garvifen.BusinessObjects.KioskApi
         /// These values fall outside HTTP status meanings despite the HTTP-like numbers above them.
         /// </summary>
         VerificationDataDoesNotMatch = 700,
-        DocumentsNotFound = 800
+        DocumentsNotFound = 800,
+
+        // Added for the names the callers use that stand for no existing member.
+        EmptyResult = 900,
+        ObjectFoundInOurLocalDb = 901,
+        CheckRestrictionsCanPay = 902,
+        CheckRestrictionsRestrictionOrError = 903,
+        NotFoundOrContractIsBlocked = 904,
+        ObjectIsInBlacklist = 905,
+        LockForChangeExpressColumn_AnotherClientDoingTheSameAction = 906,
+        ValidationFailed = 907,
+        BusinessLogicInterrupted = 908,
+
+        // Other names the callers use for the members above.
+        Success = Ok,
+        IncorrectRequestStructure = BadRequestData,
+        ForbiddenKioskApi = AuthenticationFailed,
+        NotFoundApi = NotFound,
+        ServerApiError = InternalServerError
     }
 }

@@ -19,6 +19,10 @@ namespace Garvifen.BusinessObjects.PR
         [EnumMember]
         PR_ERROR_POS = 2,
         [EnumMember]
-        PR_ERROR_COIN_ACCEPTOR = 4
+        PR_ERROR_COIN_ACCEPTOR = 4,
+
+        // Other names the callers use for the members above.
+        PR_DEVICE_ERROR_ALL = PR_ERROR_ALL,
+        PR_DEVICE_ERROR_TYPE_POS = PR_ERROR_POS
     }
 }

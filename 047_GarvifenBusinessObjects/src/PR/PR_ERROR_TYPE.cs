@@ -38,6 +38,40 @@ namespace Garvifen.BusinessObjects.PR
         [EnumMember]
         PR_ERROR_CassetteFull = 512,
         [EnumMember]
-        PR_ERROR_FloatingEncashCass = 1024
+        PR_ERROR_FloatingEncashCass = 1024,
+
+        // Added for the names the callers use that stand for no existing member.
+        [EnumMember]
+        PR_ERROR_LIMIT = 2048,
+        [EnumMember]
+        PR_ERROR_PAYOUT_IN_PROGRESS = 4096,
+        [EnumMember]
+        CYCLE_NOT_PERFORMED = 8192,
+        [EnumMember]
+        PR_ERR_IDLE_TIMEOUT = 16384,
+
+        // Other names the callers use for the members above.
+        NONE = PR_ERROR_OK,
+        PR_ERROR_NO_ERROR = PR_ERROR_OK,
+        PRINTER_ERROR = PR_ERROR_PRINTER,
+        CASH_VALIDATOR_ERROR = PR_ERROR_PAYMENT_RECEIVER,
+        PR_ERROR_VALIDATOR = PR_ERROR_PAYMENT_RECEIVER,
+        PR_ERR_DEVICE = PR_ERROR_PAYMENT_RECEIVER,
+        APPLICATION_ERROR = PR_ERROR_SOFTWARE,
+        CONNECTION_ERROR = PR_ERROR_CONNECTION,
+        PR_ERROR_NETWORK = PR_ERROR_CONNECTION,
+        COMMUNICATION_ERROR = PR_ERROR_COMMUNICATION,
+        PR_ERROR_SERVER = PR_ERROR_COMMUNICATION,
+        PR_ERR_COMUNICATION = PR_ERROR_COMMUNICATION,
+        PAYMENT_MODULE_ERROR = PR_ERROR_PAYMENTS,
+        LOW_FREE_SPACE = PR_ERROR_FREE_SPACE,
+        PR_ERROR_LACK_DISKSPACE = PR_ERROR_FREE_SPACE,
+        DATABASE_ERROR = PR_ERROR_DataBase,
+        PR_ERROR_DATABASE = PR_ERROR_DataBase,
+        PR_ERROR_SQL = PR_ERROR_DataBase,
+        SECURITY_ERROR = PR_ERROR_Security,
+        COMMON_CASSET_IS_FULL = PR_ERROR_CassetteFull,
+        CASETTE_FULL = PR_ERROR_CassetteFull,
+        ENCASHMENT_CASSET = PR_ERROR_FloatingEncashCass
     }
 }

@@ -21,6 +21,15 @@ namespace Garvifen.BusinessObjects.Printers
         WindowsPrinter,
         Seika,
         Eclipse,
-        Zebra
+        Zebra,
+
+        // Added for the names the callers use that stand for no existing member.
+        Alpha4T = 16,
+        PapirusKube2 = 17,
+        PapirusError = 18,
+
+        // Other names the callers use for the members above.
+        NoPrinter = Unknown,
+        Windows = WindowsPrinter
     }
 }

@@ -27,5 +27,16 @@ namespace Garvifen.BusinessObjects.Statistic
         MultiServiceButton,
         //MULTI SERVICE START
         MultiServicePayment,
+
+        // Added for the names the callers use that stand for no existing member.
+        CartSearch = 13,
+        CartButtonPress = 14,
+        CashPageShow = 15,
+
+        // Other names the callers use for the members above.
+        BillReturnedByValidator = ReturnedBills,
+        Validations = ValidationError,
+        SearchPage = ServiceSearch,
+        ServiceOpen = ServiceEnter
     }
 }

@@ -7,6 +7,19 @@ namespace Garvifen.BusinessObjects.SystemEvent
     {
         Interval,
         Periodical,
-        JustInTime
+        JustInTime,
+
+        // Added for the names the callers use that stand for no existing member.
+        Manual = 3,
+        Disabled = 4,
+        Monitoring = 5,
+
+        // Other names the callers use for the members above.
+        Periodic = Periodical,
+        Period = Periodical,
+        Daily = JustInTime,
+        Scheduled = JustInTime,
+        TimeWindow = Interval,
+        ExecuteInSpecifiedTimeInterval = Interval
     }
 }

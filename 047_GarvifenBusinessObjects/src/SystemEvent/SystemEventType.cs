@@ -11,6 +11,13 @@ namespace Garvifen.BusinessObjects.SystemEvent
         LowMemory,
         ScreenTurnOff,
         RebootOnNoClick,
-        Reboot
+        Reboot,
+
+        // Other names the callers use for the members above.
+        ShutDown = Shutdown,
+        Sleep = Suspend,
+        ScreenOff = ScreenTurnOff,
+        RebootWithoutClick = RebootOnNoClick,
+        DailyReboot = Reboot
     }
 }

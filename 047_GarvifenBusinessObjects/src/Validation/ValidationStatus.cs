@@ -7,6 +7,9 @@ namespace Garvifen.BusinessObjects.Validation
     {
         Completed,
         Failed,
-        Error
+        Error,
+
+        // Other names the callers use for the members above.
+        Success = Completed
     }
 }

@@ -10,5 +10,8 @@ public enum Position
     Top,
     Right,
     Bottom,
-    Center
+    Center,
+
+    // Added for the names the callers use that stand for no existing member.
+    Undefined = 5
 }
