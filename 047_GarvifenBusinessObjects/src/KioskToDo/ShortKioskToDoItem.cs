@@ -15,8 +15,8 @@ namespace Garvifen.BusinessObjects.KioskToDo
         [DataMember]
         public int ToDoStatusId { get; set; }
 
-        [DataMember]
-        public long UserId { get; set; }
+        [DataMember(EmitDefaultValue = false)]
+        public long? UserId { get; set; }
 
         [DataMember]
         public DateTime ExecutionTime { get; set; }
