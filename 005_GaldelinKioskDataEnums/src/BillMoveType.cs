@@ -9,5 +9,11 @@ public enum BillMoveType
     MoveToStackerFromPayout,
     MoveToStackerFromPayoutDuringEncash,
     MoveToStackerFromPayoutDuringEmptyCass,
+<<<<<<< HEAD
     Stacker,
+=======
+
+    // Other names the callers use for the members above.
+    Stacker = MoveToStackerFromPayout
+>>>>>>> issue-4-models
 }
