@@ -9,11 +9,7 @@ public enum BillMoveType
     MoveToStackerFromPayout,
     MoveToStackerFromPayoutDuringEncash,
     MoveToStackerFromPayoutDuringEmptyCass,
-<<<<<<< HEAD
-    Stacker,
-=======
 
     // Other names the callers use for the members above.
     Stacker = MoveToStackerFromPayout
->>>>>>> issue-4-models
 }

@@ -42,10 +42,6 @@ public enum PaymentSource
     AdBanner = 2048,
     [EnumMember]
     NFC = 4096,
-<<<<<<< HEAD
-    [EnumMember]
-    Local = 8192,
-=======
 
     // Added for the names the callers use that stand for no existing member.
     [EnumMember]
@@ -75,5 +71,4 @@ public enum PaymentSource
     SourceButton = ServiceButton,
     Change = MoneyChange,
     WeChooseBatch = PaymentBatch
->>>>>>> issue-4-models
 }

@@ -22,10 +22,6 @@ namespace Garvifen.BusinessObjects.Printers
         Seika,
         Eclipse,
         Zebra,
-<<<<<<< HEAD
-        // A settings entry that names no printer; the printer search skips it.
-        NoPrinter
-=======
 
         // Added for the names the callers use that stand for no existing member.
         Alpha4T = 16,
@@ -35,6 +31,5 @@ namespace Garvifen.BusinessObjects.Printers
         // Other names the callers use for the members above.
         NoPrinter = Unknown,
         Windows = WindowsPrinter
->>>>>>> issue-4-models
     }
 }
