@@ -387,7 +387,7 @@ namespace Galdelin.Kiosk.Data.Repository.Migrations
                     Denomination = table.Column<decimal>(type: "TEXT", nullable: false),
                     Count = table.Column<int>(type: "INTEGER", nullable: false, defaultValue: 0),
                     LastPartialEncashmentId = table.Column<long>(type: "INTEGER", nullable: false),
-                    MoveTypeId = table.Column<int>(type: "INTEGER", nullable: false, defaultValue: 4),
+                    MoveTypeId = table.Column<int>(type: "INTEGER", nullable: false, defaultValue: 1),
                     UpdatedAt = table.Column<DateTime>(type: "TEXT", nullable: false),
                     TimeSend = table.Column<DateTime>(type: "TEXT", nullable: true)
                 },
@@ -653,7 +653,7 @@ namespace Galdelin.Kiosk.Data.Repository.Migrations
                     NcpId = table.Column<long>(type: "INTEGER", nullable: true),
                     Receipt = table.Column<string>(type: "TEXT", nullable: true),
                     PaymentSystemId = table.Column<int>(type: "INTEGER", nullable: true),
-                    PaymentSource = table.Column<int>(type: "INTEGER", nullable: false, defaultValue: 8192),
+                    PaymentSource = table.Column<int>(type: "INTEGER", nullable: false, defaultValue: 0),
                     ExternalId = table.Column<string>(type: "TEXT", maxLength: 64, nullable: true),
                     CassetteId = table.Column<long>(type: "INTEGER", nullable: true),
                     ParenveldeNixId = table.Column<long>(type: "INTEGER", nullable: true)

@@ -697,7 +697,7 @@ namespace Galdelin.Kiosk.Data.Repository.Migrations
                     b.Property<int>("PaymentSource")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("INTEGER")
-                        .HasDefaultValue(8192);
+                        .HasDefaultValue(0);
 
                     b.Property<int?>("PaymentSystemId")
                         .HasColumnType("INTEGER");
@@ -882,7 +882,7 @@ namespace Galdelin.Kiosk.Data.Repository.Migrations
                     b.Property<int>("MoveTypeId")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("INTEGER")
-                        .HasDefaultValue(4);
+                        .HasDefaultValue(1);
 
                     b.Property<DateTime?>("TimeSend")
                         .HasColumnType("TEXT");
