@@ -13,9 +13,9 @@ public class PartialEncashment
 
     public long CassId { get; set; }
 
-    public int RemovedBy { get; set; }
+    public int? RemovedBy { get; set; }
 
-    public DateTime TimeRemoved { get; set; }
+    public DateTime? TimeRemoved { get; set; }
 
-    public DateTime? TimeSent { get; set; }
+    public DateTime? TimeRemovedSent { get; set; }
 }

@@ -240,15 +240,15 @@ namespace Galdelin.Kiosk.Data.Repository.Migrations
                     b.Property<long>("CassId")
                         .HasColumnType("INTEGER");
 
-                    b.Property<int>("RemovedBy")
+                    b.Property<int?>("RemovedBy")
                         .HasColumnType("INTEGER");
 
-                    b.Property<DateTime>("TimeRemoved")
+                    b.Property<DateTime?>("TimeRemoved")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("TEXT")
                         .HasDefaultValueSql("CURRENT_TIMESTAMP");
 
-                    b.Property<DateTime?>("TimeSent")
+                    b.Property<DateTime?>("TimeRemovedSent")
                         .HasColumnType("TEXT");
 
                     b.HasKey("Id");

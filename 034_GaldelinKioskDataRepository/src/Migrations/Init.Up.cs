@@ -335,9 +335,9 @@ namespace Galdelin.Kiosk.Data.Repository.Migrations
                     Id = table.Column<long>(type: "INTEGER", nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
                     CassId = table.Column<long>(type: "INTEGER", nullable: false),
-                    RemovedBy = table.Column<int>(type: "INTEGER", nullable: false),
-                    TimeRemoved = table.Column<DateTime>(type: "TEXT", nullable: false, defaultValueSql: "CURRENT_TIMESTAMP"),
-                    TimeSent = table.Column<DateTime>(type: "TEXT", nullable: true)
+                    RemovedBy = table.Column<int>(type: "INTEGER", nullable: true),
+                    TimeRemoved = table.Column<DateTime>(type: "TEXT", nullable: true, defaultValueSql: "CURRENT_TIMESTAMP"),
+                    TimeRemovedSent = table.Column<DateTime>(type: "TEXT", nullable: true)
                 },
                 constraints: table =>
                 {
