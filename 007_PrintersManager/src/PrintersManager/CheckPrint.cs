@@ -18,6 +18,7 @@ using System.Xml;
 using Interfaces.Printers;
 using Interfaces.Printers.Enum;
 using Galdelin.Kiosk.Modules.SettingsConfig;
+using SettingsConfig;
 using Galdelin.Kiosk.Utilities;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using PrintersManager.Printers.Other;

@@ -15,6 +15,7 @@ using Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows;
 using Interfaces.Printers;
 using Interfaces.Printers.Enum;
 using Galdelin.Kiosk.Modules.SettingsConfig;
+using SettingsConfig;
 using Galdelin.Kiosk.Utilities;
 using Garvifen.BusinessObjects.Printers;
 using PrintersManager.Printers.Other;

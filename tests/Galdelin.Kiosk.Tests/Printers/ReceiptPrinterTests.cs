@@ -1,0 +1,60 @@
+using System.Collections.Specialized;
+using System.Text;
+using Galdelin.Kiosk.App;
+using Garvifen.BusinessObjects.Printers;
+using Interfaces.Printers;
+using Interfaces.Printers.Enum;
+using SettingsConfig;
+
+namespace Galdelin.Kiosk.Tests.Printers;
+
+/// <summary>
+/// The printer manager as the program joins it: the configured printers are searched and opened by
+/// the registered factory, and a receipt template is printed by the registered receipt printer on
+/// the serial printer stand-in.
+/// </summary>
+[Collection("Settings")]
+public class ReceiptPrinterTests
+{
+    private const string Receipt = "<check><font align=\"center\">%service%</font>\n<b>Sum: %sum%</b>\nCommission: %commission%\n<barcode>%number%</barcode>\n</check>";
+
+    [Fact]
+    public void Configured_printers_are_found_opened_and_print_a_receipt()
+    {
+        string root = TestPaths.NewRoot();
+        using var standIn = new SerialPrinterStandIn(root);
+        WebApplication app = Program.BuildApp(TestPaths.Args(root, TestPaths.FreeUrl()));
+        var printers = app.Services.GetRequiredService<SettingsManager>().Settings.PrintersSettings.Printers;
+        printers.Clear();
+        printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.NoPrinter) });
+        printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.Epson), Port = "/dev/ttyNoSuchPrinter" });
+        printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.Epson), Port = standIn.Port, CutAfterPrint = true });
+
+        List<IPrinter> found = app.Services.GetRequiredService<IPrinterFactory>().SearchPrinters().ToList();
+        IPrinter printer = Assert.Single(found);
+        try
+        {
+            Assert.Equal(standIn.Port, printer.PortName);
+            printer.Init();
+            for (int i = 0; i < 50 && printer.PrinterState != PrinterState.Ready; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(PrinterState.Ready, printer.PrinterState);
+
+            var parameters = new StringDictionary { ["service"] = "Mobile top-up", ["sum"] = "100.00", ["commission"] = "2.00", ["number"] = "123456" };
+            app.Services.GetRequiredService<ICheckPrint>().PrintCheck(found, Receipt, parameters, fullCutt: true);
+            string printed = Encoding.GetEncoding(1251).GetString(standIn.Printed());
+            Assert.Contains("Mobile top-up", printed);
+            Assert.Contains("Sum: 100.00", printed);
+            Assert.Contains("Commission: 2.00", printed);
+            Assert.Contains("123456", printed);
+            string cut = Encoding.GetEncoding(1251).GetString(((PrintersManager.Printers.BasePrinter)printer).CuttCommand);
+            Assert.Contains(cut, printed[printed.IndexOf("123456")..]);
+        }
+        finally
+        {
+            printer.Close();
+        }
+    }
+}
