@@ -54,9 +54,9 @@ public class CupsPrinterTests
         string receipt = Path.Combine(TestPaths.NewRoot(), name + ".txt");
         File.WriteAllText(receipt, "Service: Mobile\nSum: 100.00\nCommission: 2.00\n");
         InstalledPrinter.Print("PDF", receipt);
-        var pdfs = await WaitFor(() => Task.FromResult(Directory.Exists(PdfFolder) ? Directory.GetFiles(PdfFolder, name + "*") : []), f => f.Length > 0);
+        var pdfs = await WaitFor(() => Task.FromResult(Directory.Exists(PdfFolder) ? Directory.GetFiles(PdfFolder, name + "*") : []), f => f.Length > 0 && new FileInfo(f[0]).Length > 4);
         Assert.Single(pdfs);
-        Assert.StartsWith("%PDF", File.ReadAllText(pdfs[0])[..4]);
+        Assert.StartsWith("%PDF", File.ReadAllText(pdfs[0]));
     }
 
     private static async Task<T> WaitFor<T>(Func<Task<T>> read, Func<T, bool> done)
