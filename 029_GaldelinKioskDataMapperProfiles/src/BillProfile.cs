@@ -4,10 +4,11 @@
  */
 using AutoMapper;
 using Models = Galdelin.Kiosk.Data.Model.Payments;
-using BusinessObjects = Garvifen.BusinessObjects;
 
 namespace Galdelin.Kiosk.Data.Mapper.Profiles
 {
+    using BusinessObjects = Garvifen.BusinessObjects;
+
     public class BillProfile : Profile
     {
         public BillProfile()

@@ -14,7 +14,8 @@ public class CassetteProfile : Profile
     public CassetteProfile()
     {
         // Amount is not copied but derived by adding each Denomination in Bills, so bills of 100,
-        // 100 and 500 give 600; payout bills never count toward it.
+        // 100 and 500 give 600; payout bills never count toward it. PayoutBillsSum adds the payout
+        // bills the same way.
         CreateMap<Galdelin.Kiosk.Data.Model.Payments.Cassette, Garvifen.BusinessObjects.Cassette>()
             .ForMember(dest => dest.BillsInfos, opt => opt.MapFrom(x => x.Bills))
             .ForMember(dest => dest.PayoutBillsInfos, opt => opt.MapFrom(x => x.PayoutBills))
@@ -23,6 +24,13 @@ public class CassetteProfile : Profile
             .ForMember(dest => dest.TimeRemoved, opt => opt.MapFrom(x => x.CloseDate))
             .ForMember(dest => dest.RemovedBy, opt => opt.MapFrom(x => x.ClosedById))
             .ForMember(dest => dest.Amount, opt =>
-                opt.MapFrom(x => x.Bills.Sum(b => b.Denomination)));
+                opt.MapFrom(x => x.Bills.Sum(b => b.Denomination)))
+            .ForMember(dest => dest.PayoutBillsSum, opt =>
+                opt.MapFrom(x => x.PayoutBills.Sum(b => b.Denomination)))
+            .ForMember(dest => dest.CassetteRefill, opt => opt.Ignore());
+
+        // The cassette's bill moves travel with it, under the server's names.
+        CreateMap<Galdelin.Kiosk.Data.Model.Payouts.PayoutBillsMoveHistory, Garvifen.BusinessObjects.Payouts.BillMoveHistory>()
+            .ForMember(dest => dest.PayoutBillsMoveHistoryId, opt => opt.MapFrom(x => x.Id));
     }
 }

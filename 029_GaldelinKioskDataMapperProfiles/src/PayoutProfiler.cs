@@ -32,6 +32,13 @@ namespace Galdelin.Kiosk.Data.Mapper.Profiles
                 .ForMember(dest => dest.TimeSent, opt => opt.MapFrom(x => x.TimeSent))
                 .ForMember(dest => dest.Cassette, opt => opt.MapFrom(x => x.Cassette))
                 .ForMember(dest => dest.PayoutBills, opt => opt.MapFrom(x => x.PayoutBills));
+
+            // Each paid-out bill goes with its payout, cassette and type id.
+            CreateMap<Model.Payments.Bill, PayoutBillInfo>()
+                .ForMember(dest => dest.BillId, opt => opt.MapFrom(x => x.Id))
+                .ForMember(dest => dest.PayoutID, opt => opt.MapFrom(x => x.PayoutId ?? 0))
+                .ForMember(dest => dest.CassId, opt => opt.MapFrom(x => x.CassetteId))
+                .ForMember(dest => dest.BillTypeId, opt => opt.MapFrom(x => (int)x.Type));
         }
     }
 }

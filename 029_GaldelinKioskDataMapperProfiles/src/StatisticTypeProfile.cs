@@ -5,6 +5,7 @@
 using AutoMapper;
 using Galdelin.Kiosk.Data.Model.Statistic;
 using Garvifen.BusinessObjects.Statistic;
+using StatisticTypes = Galdelin.Kiosk.Data.Model.Statistic.StatisticTypes;
 
 namespace Galdelin.Kiosk.Data.Mapper.Profiles
 {

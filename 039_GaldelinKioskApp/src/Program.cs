@@ -57,6 +57,7 @@ public static class Program
         // contracts, factories (issue 3)
 
         // mapping (issue 4)
+        Galdelin.Kiosk.Modules.StartTasks.Bootstrap.AddMappers(services);
 
         // database (issue 6)
 
