@@ -7,7 +7,6 @@
 using Galdelin.Kiosk.Data.Enums;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.KioskApi;
-using Garvifen.BusinessObjects.KioskApi.Contracts.Enum;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Card;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.ClienveldeNix;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.ClienveldeNixTemplate;

@@ -1,7 +1,7 @@
 /*
  * A saved payment of the bank's client, as its "name=value;" property string.
  */
-namespace Garvifen.BusinessObjects.MyBnk
+namespace Garvifen.BusinessObjects.MyBnk.Data
 {
     public class BnkServiceTemplate
     {
