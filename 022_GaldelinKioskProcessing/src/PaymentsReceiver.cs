@@ -77,6 +77,8 @@ using System.Text;
 using System.Threading;
 using Utilities.ExtensionHelpers;
 using PrinterErrorType = Interfaces.Printers.Enum.ErrorType;
+using Payment = Galdelin.Kiosk.Data.Model.Payments.Payment;
+using PaymentNotification = Galdelin.Kiosk.Data.Model.Payments.PaymentNotification;
 
 namespace Galdelin.Kiosk.Processing;
 

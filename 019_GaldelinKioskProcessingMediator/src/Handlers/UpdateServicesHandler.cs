@@ -20,6 +20,7 @@ using MediatR;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects.Service;
 using Garvifen.Common.BusinessObjects;
+using Service = Galdelin.Kiosk.Data.Model.Services.Service;
 
 /// <summary>
 /// Обработчик запроса обновления сервисов с сервера.

@@ -12,6 +12,7 @@ using Interfaces.DB;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects.Statistic;
+using StatisticTypes = Galdelin.Kiosk.Data.Model.Statistic.StatisticTypes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
