@@ -4,6 +4,8 @@
  * registrations, the built provider handed to the service locator, and the window.
  */
 using Galdelin.Kiosk.Modules.SettingsConfig;
+using Galdelin.Kiosk.Utilities.Common.DI;
+using Galdelin.Kiosk.Utilities.Common.DI.Resolvers;
 using Galdelin.KioskConsts.PathData;
 using Serilog;
 
@@ -50,11 +52,17 @@ public static class Program
         // MediatR messages come before the MediatR scan.
 
         // utilities (issue 5)
+        services.AddTransient(typeof(Lazy<>), typeof(LazyResolver<>));
+        services.AddLocalStorage();
 
         // settings, integration API, encashment (issue 7)
         services.AddSettings();
 
         // contracts, factories (issue 3)
+        Galdelin.Kiosk.AppConfigurator.Bootstrap.AddFactories(services, configuration);
+        services.AddSingleton<Galdelin.Kiosk.Interfaces.DBus.Notifiers.ITimeChangeNotifier, Galdelin.Kiosk.Interfaces.DBus.Notifiers.TimeChangeNotifier>();
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.DI.IServiceResolver, Galdelin.Kiosk.Common.DI.ServiceResolver>();
+        services.AddSingleton<global::Interfaces.Statistic.ICryptoSystem, global::Interfaces.Statistic.CryptoSystem>();
 
         // mapping (issue 4)
         Galdelin.Kiosk.Modules.StartTasks.Bootstrap.AddMappers(services);
@@ -66,6 +74,7 @@ public static class Program
         // network and downloads (issue 10)
 
         // printers (issue 12)
+        services.AddPrinters();
 
         // cash validators, domain features (issue 11)
 
@@ -80,6 +89,7 @@ public static class Program
         // MediatR scan, once (issue 6)
 
         WebApplication app = builder.Build();
+        DependencyManager.ServiceProvider = app.Services;
 
         // request pipeline (issue 15)
 

@@ -3,10 +3,10 @@ using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Repository;
 using Galdelin.Kiosk.Data.Repository.Providers;
 using Galdelin.Kiosk.Interfaces.Certificates;
-using Galdelin.Kiosk.Utilities.Common.Certificates;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Options;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using SQLitePCL;
 using System.Data;
 using DependencyManager = Galdelin.Kiosk.Utilities.Common.DI.DependencyManager;
@@ -70,9 +70,9 @@ class DbService : IDbService
 	static DbService()
 	{
 		Logger = Log.ForContext<DbService>();
-		// Selects the SQLCipher build of SQLite before any connection is created, and freezing it
+		// Selects SQLite3 Multiple Ciphers (SQLCipher's format, see DatabaseOptions) before any connection is created, and freezing it
 		// stops later code from swapping the provider.
-		raw.SetProvider(new SQLite3Provider_e_sqlcipher());
+		raw.SetProvider(new SQLite3Provider_sqlite3mc());
 		raw.FreezeProvider();
 	}
 
