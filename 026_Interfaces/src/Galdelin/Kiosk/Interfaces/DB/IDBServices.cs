@@ -2,7 +2,6 @@ using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Data.Model.Services;
 using Service = Galdelin.Kiosk.Data.Model.Services.Service;
 using Garvifen.BusinessObjects.Service;
-using Service = Galdelin.Kiosk.Data.Model.Services.Service;
 
 namespace Galdelin.Kiosk.Interfaces.DB;
 
