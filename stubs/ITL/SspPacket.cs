@@ -14,7 +14,7 @@ using System.Security.Cryptography;
 
 namespace Garvifen.Terminal.Devices.Validators.CashValidator
 {
-    public static class SspPacket
+    internal static class SspPacket
     {
         public const byte Stx = 0x7F;
         public const byte EncryptedMarker = 0x7E;
