@@ -1,6 +1,6 @@
 /*
  * Subsystems that raise events, numbered 1 to 19 with 5 unused. Printer is 1 and Validator is 2,
- * as in DeviceType.
+ * as in DeviceType. ClientSoft, the kiosk's software as a validator driver names it, is Software.
  */
 namespace Galdelin.Kiosk.Data.Enums;
 
@@ -24,4 +24,5 @@ public enum EventSource
     BarcodeReader = 17,
     Service = 18,
     Cretificate = 19,
+    ClientSoft = Software,
 }

@@ -9,6 +9,7 @@ namespace Interfaces.CashValidator.Enums
 		NotEnoughValueInDevice,
 		CannotPayExactAmount,
 		DeviceBusy,
-		DeviceDisabled
+		DeviceDisabled,
+		GeneralError
 	}
 }

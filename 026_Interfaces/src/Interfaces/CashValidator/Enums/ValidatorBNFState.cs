@@ -1,5 +1,6 @@
 /*
- * Values read through ICashValidator.BNFState; Unknown is 0 and so the default.
+ * Values read through ICashValidator.BNFState; Unknown is 0 and so the default. None and BNF_NONE
+ * (no note feeder) are Unknown's value, BNF (a feeder that works) is OK's.
  */
 namespace Interfaces.CashValidator.Enums
 {
@@ -8,6 +9,9 @@ namespace Interfaces.CashValidator.Enums
 		Unknown,
 		OK,
 		NotAttached,
-		Error
+		Error,
+		None = Unknown,
+		BNF_NONE = Unknown,
+		BNF = OK
 	}
 }

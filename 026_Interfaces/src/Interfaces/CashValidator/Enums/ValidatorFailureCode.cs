@@ -1,6 +1,8 @@
 /*
  * Failure codes passed to GetFailureCodeDescr, in separate numeric blocks: 0x50–0x5F, 0xA2–0xB3
- * and 0x01–0x0D, split by the inner comments, with no overlaps.
+ * and 0x01–0x0D, split by the inner comments, with no overlaps. The drivers' own names are second
+ * names of the code they mean; the transport motor names are the CashCode codes. NFC (a failure
+ * the kiosk reports itself) has a value of its own.
  */
 namespace Interfaces.CashValidator.Enums
 {
@@ -17,6 +19,18 @@ namespace Interfaces.CashValidator.Enums
 		OpticSensor = 0x55,
 		MagneticSensor = 0x56,
 		CapacitanceSensor = 0x5f,
+		DropCassetteMotorFailure = StackMotor,
+		TransportMotorSpeedFailure = TranspMotorSpeed,
+		TransportSpeedMotorFailure = TranspMotorSpeed,
+		TransportMotorFailure = TranspMotor,
+		AligningMotorFailure = AlignMotor,
+		InitialCassetteStatusFailure = CassetteStatus,
+		OpticSensorsFailure = OpticSensor,
+		OpticCanFailure = OpticSensor,
+		InductiveSensorFailure = MagneticSensor,
+		IndutionSensorFailure = MagneticSensor,
+		CapacitanceSensorFailure = CapacitanceSensor,
+		CapSensorFailure = CapacitanceSensor,
 
 		// jcm
 		JcmStackMotor = 0xA2,
@@ -29,6 +43,13 @@ namespace Interfaces.CashValidator.Enums
 		JcmExternalRom = 0xB1,
 		JcmRom = 0xB2,
 		JcmExternalRomWriting = 0xB3,
+		StackMotorFailure = JcmStackMotor,
+		CashBoxNotReady = JcmCashbox,
+		WrongValidatorHeadTypeInstalled = JcmValidatorRemoved,
+		BootRomFailure = JcmBootRom,
+		ExternalRomFailure = JcmExternalRom,
+		RomFailure = JcmRom,
+		ExternalRomWritingFailure = JcmExternalRomWriting,
 
 		// safe
 		PayoutFlapSensor = 0x01,
@@ -46,6 +67,7 @@ namespace Interfaces.CashValidator.Enums
 		/// Max follows ExitSensorError2 and so equals 0x0E, which is smaller than every value in
 		/// the 0x50 and 0xA2 blocks.
 		/// </summary>
-		Max
+		Max,
+		NFC = 0xF0
 	}
 }

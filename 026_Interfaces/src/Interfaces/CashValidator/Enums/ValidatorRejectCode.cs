@@ -1,7 +1,9 @@
 /*
  * Reject reasons mapped to text by GetRejectCodeDescr, laid out in blocks: 0x00–0x1A, 0x60–0x6D,
  * 0x71–0x7E and 0x92–0x95. Zero is NoteAccepted, so default(ValidatorRejectCode) reads as
- * accepted.
+ * accepted. The drivers' own names are second names of the code they mean (the CashCode and
+ * CashFlow ones in the cc and cashflow blocks, the JCM ones in the jcm block); InsertionError,
+ * OperationError and LengthError are the JCM codes.
  */
 namespace Interfaces.CashValidator.Enums
 {
@@ -51,6 +53,9 @@ namespace Interfaces.CashValidator.Enums
 		ABillWasDetectedAtTheWrongTime = 0x7C,
 		LengthError = 0x7D,
 		ColorPatternError = 0x7E,
+		RemainingBillInHead = SensorDetectedSomething,
+		InhibitError = BillWasDisabled,
+		WrongTiming = ABillWasDetectedAtTheWrongTime,
 
 		// cc
 		Insertion = 0x60,
@@ -70,6 +75,23 @@ namespace Interfaces.CashValidator.Enums
 		/// </summary>
 		Length = 0x6C,
 		Uv = 0x6D,
+		InsertError = Insertion,
+		DielectricError = Magnetic,
+		PreviouslyInsertedBillRemainsInHeader = Remained,
+		PreviousBillInHead = Remained,
+		CompensationErrorMultiplyingFactorError = Multiplying,
+		CompensationError = Multiplying,
+		BillTransportError = Conveying,
+		IdentificationError = Identification,
+		VerificationError = Verification,
+		OpticSensorError = Optic,
+		OpticError = Optic,
+		RejectByInhibitDenominationError = Inhibit,
+		InhibitedDenominationError = Inhibit,
+		CapacitanceError = Capacity,
+		CapacityError = Capacity,
+		BanknoteUvPropertiesDoNotMeetThePredefinedCriteria = Uv,
+		UVError = Uv,
 
 		// cashflow
 		Barcode = 0x92,
@@ -77,6 +99,14 @@ namespace Interfaces.CashValidator.Enums
 		BarcodeData = 0x93,
 		BarcodeStart = 0x94,
 		BarcodeStop = 0x95,
+		BillTakenWasTreatedAsABarcodeButNoReliableDataCanBeReadFromIt = Barcode,
+		NoiseErrorOnBarcode = Barcode,
+		BarcodeDataWasReadButIsInconsistent = BarcodeData,
+		DataInconsistenceErrorOnBarcode = BarcodeData,
+		BarcodeWasNotReadAsNoSynchronizationWasEstablished = BarcodeStart,
+		SyncOrEndMarkerErrorOnBarcode = BarcodeStart,
+		BarcodeWasReadButTrailingDataIsCorrupt = BarcodeStop,
+		TrailDataErrorOnBarcode = BarcodeStop,
 		/// <summary>
 		/// Max is set to 0x96, one above BarcodeStop, so it is larger than every named reject code.
 		/// </summary>

@@ -1,5 +1,6 @@
 /*
- * Maps an integer to the defined enum member with that value, or to null when none is defined.
+ * Maps an integer to the defined enum member with that value, or to null when none is defined, and
+ * a member's name to the member.
  */
 using System;
 #nullable enable
@@ -12,5 +13,8 @@ namespace Galdelin.Kiosk.CommonExtentions.ExtensionHelpers
         Enum.IsDefined(typeof(TEnum), id)
             ? (TEnum)(object)id
             : null;
+
+        public static bool TryParseEnum<TEnum>(string name, out TEnum value) where TEnum : struct, Enum =>
+            Enum.TryParse(name, out value);
     }
 }

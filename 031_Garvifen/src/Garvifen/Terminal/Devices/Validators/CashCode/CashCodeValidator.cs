@@ -10,7 +10,6 @@
  */
 using Galdelin.Kiosk.Data.BusinessObjects;
 using Galdelin.Kiosk.Data.Enums;
-using Galdelin.Kiosk.Data.Handlers.Objects.Results.Settings;
 using Interfaces.CashValidator.Enums;
 using Interfaces.CashValidator.Events;
 using Galdelin.Kiosk.Modules.LocalStorage;
@@ -18,6 +17,7 @@ using Galdelin.Kiosk.Utilities;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Garvifen.Terminal.Devices.Validators.CashValidator;
 using Serilog;
+using Utilities;
 using ILogger = Serilog.ILogger;
 using System;
 using System.Collections.Generic;
@@ -27,7 +27,6 @@ using System.IO.Ports;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
-using SettingsConfig = Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Modules.SettingsConfig;
 
 namespace Garvifen.Terminal.Devices.Validators.CashCode

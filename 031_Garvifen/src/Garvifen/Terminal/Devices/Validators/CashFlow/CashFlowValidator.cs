@@ -22,7 +22,8 @@ using Garvifen.Terminal.Devices.Validators.CashValidator;
 using Serilog;
 using ILogger = Serilog.ILogger;
 
-using Utilities = Galdelin.Kiosk.Utilities;
+using Galdelin.Kiosk.Utilities.Common.DI;
+using Utilities;
 using Validator = Galdelin.Kiosk.Interfaces.Exceptions.ValidatorException;
 using ValidatorBNFState = Interfaces.CashValidator.Enums.ValidatorBNFState;
 
@@ -50,7 +51,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashFlow
         /// Power-up mode passed to every Acceptor.Open call, both for a named port in Open and for
         /// each port tried by Detect.
         /// </summary>
-        public PowerUp PupMode = PowerUp.A;
+        public PowerUp PupMode = MPOST.PowerUp.A;
 
         /// <summary>
         /// Written by Identify and returned by SerialNumber; it is empty when the device cannot
@@ -124,7 +125,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashFlow
         /// Resolved from the dependency manager on first use and then cached; Open reaches the
         /// mediator only through this property.
         /// </summary>
-        protected IMediator Mediator => _mediator ??= Utilities.Common.DI.DependencyManager.Resolve<IMediator>();
+        protected IMediator Mediator => _mediator ??= DependencyManager.Resolve<IMediator>();
 
         /// <summary>
         /// Joins the internal part number and SoftwareInfo, e.g. "CashFlow X AppPart P7/A1, VarPart

@@ -10,6 +10,7 @@ using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;
 using Galdelin.Kiosk.Interfaces.Exceptions;
 using Galdelin.Kiosk.Modules.SettingsConfig;
+using SettingsConfig;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout;
 using Utilities;

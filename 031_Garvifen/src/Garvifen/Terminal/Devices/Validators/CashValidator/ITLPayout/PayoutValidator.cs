@@ -30,6 +30,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
     using Interfaces.CashValidator.Objects;
     using Galdelin.Kiosk.Interfaces.Exceptions;
     using Utilities;
+    using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 
 	/// <summary>
 	/// Implementations of validator with enabled smart payout functions.
