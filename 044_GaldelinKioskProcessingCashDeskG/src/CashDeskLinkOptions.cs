@@ -27,7 +27,7 @@ public static class CashDeskLinkOptions
 
         switch (settings.ConnectionType)
         {
-            case CashDeskConnectionType.Com:
+            case CashDeskConnectionType.ComPort:
                 if (string.IsNullOrWhiteSpace(settings.ComPort))
                 {
                     error = "COM-порт каси не задано";

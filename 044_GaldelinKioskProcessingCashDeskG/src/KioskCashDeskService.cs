@@ -262,22 +262,22 @@ public sealed class KioskCashDeskService : ICashDeskService, IStartupWarmup, INo
         var validator = _paymentsReceiver.Validator;
         var (state, code, description) = MapReceiver(receiverState, errorType, validator);
 
-        if (state == TerminalState.OK)
+        if (state == TerminalState.Ready)
         {
             if (CheckUiLoaded() is { } reason)
             {
-                state = TerminalState.Fault; code = reason.Code; description = reason.Description;
+                state = TerminalState.Error; code = reason.Code; description = reason.Description;
             }
             else if (_starting || !_payments.Value.IsDefaultState)
             {
                 // Busy is checked before the service settings, so an active payment reports
                 // BusyState even if the service was disabled in the meantime.
-                state = TerminalState.BusyState;
+                state = TerminalState.Busy;
             }
             else if (CheckCashDeskService(CashDeskService(), out var loaded) is { } unavailable && loaded)
             {
                 // Поки сервіс каси ще завантажується, стан терміналу не змінюється.
-                state = TerminalState.Fault; code = unavailable.Code; description = unavailable.Description;
+                state = TerminalState.Error; code = unavailable.Code; description = unavailable.Description;
             }
         }
 
@@ -712,7 +712,7 @@ public sealed class KioskCashDeskService : ICashDeskService, IStartupWarmup, INo
     {
         var (state, code, description) = MapReceiver();
 
-        if (state == TerminalState.OK)
+        if (state == TerminalState.Ready)
         {
             if (CheckUiLoaded() is { } reason)
             {
@@ -722,10 +722,10 @@ public sealed class KioskCashDeskService : ICashDeskService, IStartupWarmup, INo
 
         switch (state)
         {
-            case TerminalState.OK when payments.IsDefaultState && !_starting:
+            case TerminalState.Ready when payments.IsDefaultState && !_starting:
                 return;
 
-            case TerminalState.Fault:
+            case TerminalState.Error:
                 throw new CashDeskServiceException(code, description);
         }
 
@@ -764,7 +764,7 @@ public sealed class KioskCashDeskService : ICashDeskService, IStartupWarmup, INo
             // as Cancelled.
             return started.State switch
             {
-                StartState.Starting => new PaymentStatus(CashDesk.Bridge.PaymentState.Waiting, started.Requested, 0, 0),
+                StartState.Starting => new PaymentStatus(CashDesk.Bridge.PaymentState.InProgress, started.Requested, 0, 0),
                 StartState.Failed => new PaymentStatus(CashDesk.Bridge.PaymentState.Error, started.Requested, 0, 0),
                 _ => new PaymentStatus(CashDesk.Bridge.PaymentState.Cancelled, started.Requested, 0, 0),
             };
@@ -784,10 +784,10 @@ public sealed class KioskCashDeskService : ICashDeskService, IStartupWarmup, INo
         // Cancelled; accepted 0 is always Cancelled.
         if (!isClosed)
         {
-            var failed = MapReceiver().State == TerminalState.Fault;
+            var failed = MapReceiver().State == TerminalState.Error;
 
             return new CashDesk.Bridge.PaymentStatus(
-                failed ? CashDesk.Bridge.PaymentState.Error : CashDesk.Bridge.PaymentState.Waiting, requested, accepted, 0);
+                failed ? CashDesk.Bridge.PaymentState.Error : CashDesk.Bridge.PaymentState.InProgress, requested, accepted, 0);
         }
 
         if (accepted > 0 && accepted >= requested)

@@ -106,7 +106,7 @@ public static class TerminalStateMapper
             PrState.SEARCH_PAYMENT_SYSTEM or PrState.SEARCH_SERVICE or PrState.PAYMENT =>
                 (TerminalState.Busy, "0000", string.Empty),
             PrState.PAYMENT_IN or PrState.PAYMENT_ACCEPTED or PrState.PAYMENT_COMPLETED =>
-                (TerminalState.Money, "0000", string.Empty),
+                (TerminalState.Busy, "0000", string.Empty),
             _ => (TerminalState.Error, NotReady.Code, NotReady.Description),
         };
     }

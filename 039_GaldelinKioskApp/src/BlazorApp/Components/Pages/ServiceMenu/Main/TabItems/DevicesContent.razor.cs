@@ -705,7 +705,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
 
             // The two branches use separate sequence ranges, 16 to 29 and 30 to 81, so switching
             // the type makes Blazor replace the block rather than patch one layout into the other.
-            if (CashDeskSettings.ConnectionType == CashDeskConnectionType.Com)
+            if (CashDeskSettings.ConnectionType == CashDeskConnectionType.ComPort)
                 {
                 builder.OpenElement(16, "div");
                 builder.AddAttribute(17, "class", "two-column-grid-auto");
