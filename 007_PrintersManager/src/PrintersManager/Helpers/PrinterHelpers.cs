@@ -16,9 +16,8 @@ using System.IO.Ports;
 using System.Runtime.InteropServices;
 using Interfaces.Printers.Enum;
 using Galdelin.Kiosk.Utilities.Common.DI;
-using Gma.QrCodeNet.Encoding;
-using Gma.QrCodeNet.Encoding.Windows.Render;
 using QRCoder;
+using Gma.QrCodeNet.Encoding;
 using SettingsConfig;
 using SettingsConfig.Sections;
 using SkiaSharp;
@@ -55,18 +54,17 @@ public static class PrinterHelpers
     /// </summary>
     public static SKBitmap QrCodeFromText(string text)
     {
-        QrEncoder encoder = new QrEncoder(PrintersSettings.QrErrorCorrectionLevel);
-        QrCode qrcode = encoder.Encode(text);
-        using (var stream = new MemoryStream())
+        QRCodeData qrData = new QRCodeGenerator().CreateQrCode(text, MapToECCLevel(PrintersSettings.QrErrorCorrectionLevel));
+        // QRCoder draws a four-module quiet zone or none, so the code is drawn without one and
+        // the two modules (20 pixels) are added around it.
+        using var code = SKBitmap.Decode(new PngByteQRCode(qrData).GetGraphic(10, false));
+        var skBitmap = new SKBitmap(code.Width + 40, code.Height + 40);
+        using (var canvas = new SKCanvas(skBitmap))
         {
-            GraphicsRenderer renderer = new GraphicsRenderer(new FixedModuleSize(10, QuietZoneModules.Two));
-            renderer.WriteToStream(qrcode.Matrix, System.Drawing.Imaging.ImageFormat.Png, stream);
-            // The renderer leaves the stream positioned at its end, so it is rewound before
-            // decoding.
-            stream.Position = 0;
-            var skBitmap = SKBitmap.Decode(stream);
-            return skBitmap;
+            canvas.Clear(SKColors.White);
+            canvas.DrawBitmap(code, 20, 20);
         }
+        return skBitmap;
     }
 
     public static SKBitmap GenerateQrCode(string data)
@@ -196,7 +194,7 @@ public static class PrinterHelpers
     /// <summary>
     /// Uses 0x7C, the ASCII '|', as the separator.
     /// </summary>
-    public static List<byte[]> SplitCommand(IEnumerable<byte> response)
+    public static List<byte[]> SplitCommand(this IEnumerable<byte> response)
     {
         return SplitCommand(response, 0x7C);
     }
@@ -244,7 +242,7 @@ public static class PrinterHelpers
     /// <summary>
     /// Bits come least significant first, so 0x05 gives [1, 0, 1, 0, 0, 0, 0, 0].
     /// </summary>
-    public static List<int> GetBits(byte asb)
+    public static List<int> GetBits(this byte asb)
     {
         return new List<int>
         {
@@ -256,7 +254,7 @@ public static class PrinterHelpers
     /// <summary>
     /// Pads both sides up to a multiple of i, so a 100x50 image with i = 8 gives 104x56.
     /// </summary>
-    public static SKPointI GetImageSize(SKBitmap image, int i)
+    public static SKPointI GetImageSize(SKBitmap image, int i = 8)
     {
         // SKBitmap имеет Width и Height напрямую
         return new SKPointI(Round(image.Width, i), Round(image.Height, i));
@@ -266,7 +264,7 @@ public static class PrinterHelpers
     /// Packs pixels row by row into bytes, with the most significant bit first and a set bit
     /// meaning dark. Every row starts a new byte.
     /// </summary>
-    public static byte[] ImageToArray(SKBitmap image, int i)
+    public static byte[] ImageToArray(SKBitmap image, int i = 8)
     {
         var originalWidth = image.Width;
         var originalHeight = image.Height;
