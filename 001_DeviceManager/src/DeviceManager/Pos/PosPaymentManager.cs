@@ -16,6 +16,7 @@ using Interfaces.Device;
 using Interfaces.PosTerminal;
 using Interfaces.PosTerminal.Events;
 using Interfaces.PosTerminal.Models;
+using Garvifen.BusinessObjects.Payments;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using SettingsConfig;

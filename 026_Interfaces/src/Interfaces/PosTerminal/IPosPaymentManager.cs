@@ -6,6 +6,7 @@
 using System;
 using Interfaces.PosTerminal.Events;
 using Interfaces.PosTerminal.Models;
+using Garvifen.BusinessObjects.Payments;
 
 namespace Interfaces.PosTerminal
 {

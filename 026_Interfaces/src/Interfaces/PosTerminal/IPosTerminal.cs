@@ -7,6 +7,7 @@ using Galdelin.Kiosk.Data.Enums;
 using Interfaces.Device;
 using Interfaces.PosTerminal.Events;
 using Interfaces.PosTerminal.Models;
+using Garvifen.BusinessObjects.Payments;
 using System;
 
 namespace Interfaces.PosTerminal
