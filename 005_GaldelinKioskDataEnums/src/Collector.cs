@@ -1,5 +1,5 @@
 /*
- * Collector kinds numbered 1 to 4, with no member at 0.
+ * Collector kinds numbered 1 to 5, with no member at 0.
  */
 namespace Galdelin.Kiosk.Data.Enums;
 

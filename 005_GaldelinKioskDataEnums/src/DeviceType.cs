@@ -1,5 +1,5 @@
 /*
- * Identifies kiosk hardware and system components by the codes 1 to 23, with None at 0. Some codes
+ * Identifies kiosk hardware and system components by the codes 1 to 26, with None at 0. Some codes
  * name a general kind of device and others one particular model.
  */
 namespace Galdelin.Kiosk.Data.Enums;

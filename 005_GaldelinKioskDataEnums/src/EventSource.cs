@@ -1,5 +1,5 @@
 /*
- * Subsystems that raise events, numbered 1 to 19 with 5 unused. Printer is 1 and Validator is 2,
+ * Subsystems that raise events, numbered 1 to 38 with 5 unused. Printer is 1 and Validator is 2,
  * as in DeviceType. ClientSoft, the kiosk's software as a validator driver names it, is Software.
  */
 namespace Galdelin.Kiosk.Data.Enums;

@@ -1,6 +1,6 @@
 /*
- * Names the kiosk settings by integer key. The keys run from 0 to 145, and each number is written
- * out and used exactly once, so a new key takes 146 and no existing key moves. Keys are grouped
+ * Names the kiosk settings by integer key. The keys run from 0 to 229, and each number is written
+ * out and used exactly once, so a new key takes 230 and no existing key moves. Keys are grouped
  * loosely by feature rather than by number, and related keys often sit side by side.
  */
 namespace Galdelin.Kiosk.Data.Enums;

@@ -1,5 +1,5 @@
 /*
- * Broad kinds of payment method, numbered 0 to 9. PaymentMethodTypesData counts Cash and CashDesk
+ * Broad kinds of payment method, numbered 0 to 14. PaymentMethodTypesData counts Cash and CashDesk
  * as cash.
  */
 namespace Galdelin.Kiosk.Data.Enums;

@@ -1,6 +1,7 @@
 /*
  * Payment states with the same names and numbers as StatusCodes, from Unknown at -1 to Fishing at
- * 30, so a cast through int maps each member to the one of the same name.
+ * 30, so a cast through int maps each member to the one of the same name. The kiosk's own closing
+ * states (PsPaid to ErrorPayment, 31 to 37) have no StatusCodes counterpart.
  */
 namespace Galdelin.Kiosk.Data.Enums;
 

@@ -1,6 +1,6 @@
 /*
- * Powers of two from 1 to 128, but without [Flags], so ToString on a sum such as 130 prints the
- * number.
+ * Powers of two from 1 to 128 (and Service at 0), but without [Flags], so ToString on a sum such
+ * as 130 prints the number.
  */
 namespace Galdelin.Kiosk.Data.Enums;
 

@@ -1,6 +1,7 @@
 /*
  * Input keyboard kinds serialized by member name through EnumMember. The values are implicit from
- * None = 0 to AmountEnter = 8.
+ * None = 0 to AmountEnter = 8, then EngInput
+ * and IpAddress are 9 and 10.
  */
 namespace Garvifen.BusinessObjects.Enums
 {

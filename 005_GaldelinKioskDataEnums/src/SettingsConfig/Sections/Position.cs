@@ -1,5 +1,5 @@
 /*
- * Layout positions numbered 0 to 4, so Left is the default. This enum is unrelated to the flags
+ * Layout positions numbered 0 to 5, so Left is the default. This enum is unrelated to the flags
  * enum Position.
  */
 namespace SettingsConfig.Sections;
