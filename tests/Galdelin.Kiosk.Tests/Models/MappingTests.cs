@@ -6,11 +6,15 @@ using Model = Galdelin.Kiosk.Data.Model;
 
 namespace Galdelin.Kiosk.Tests.Models;
 
-/// <summary>The data mapper as the program's start registers it (AddMappers).</summary>
+/// <summary>
+/// The data mapper as the program's start registers it (Program.BuildApp calls AddMappers); built
+/// here from that registration alone, so these tests leave the start's static paths alone.
+/// </summary>
 public class MappingTests
 {
     private static IMapper ProgramMapper() =>
-        Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl())).Services.GetRequiredService<IMapper>();
+        Galdelin.Kiosk.Modules.StartTasks.Bootstrap.AddMappers(new ServiceCollection())
+            .BuildServiceProvider().GetRequiredService<IMapper>();
 
     [Fact]
     public void Data_mapper_profiles_the_program_loads_pass_the_configuration_check()
