@@ -9,7 +9,6 @@
  */
 using Galdelin.Kiosk.Modules.Connection.DBus.Services.NetworkManager;
 using Galdelin.Kiosk.Modules.Connection.DBus.Services.Utility;
-using Galdelin.Kiosk.Modules.Connection.Modules.Devices.DeviceWrappers;
 using Interfaces.Network.Enums;
 using Microsoft.Extensions.Logging;
 using SettingsConfig;
@@ -438,7 +437,7 @@ namespace Galdelin.Kiosk.Modules.Connection.Modules.Devices
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        public SettingsConfig.PPPSettings.GprsSetting? GetGPRSSettings(string MCCMNC)
+        public global::SettingsConfig.PPPSettings.GprsSetting? GetGPRSSettings(string MCCMNC)
         {
             if (GprsSettings.Settings != null)
             {

@@ -12,6 +12,7 @@
  */
 using System.Reactive.Disposables;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
+using Galdelin.Kiosk.Modules.Connection.DBus.Services.Utility;
 using Tmds.DBus;
 
 namespace Galdelin.Kiosk.Modules.Connection.DBus.Services.NetworkManager

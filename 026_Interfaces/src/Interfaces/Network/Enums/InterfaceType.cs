@@ -7,6 +7,7 @@ namespace Interfaces.Network.Enums
     {
         Undefined,
         Lan,
-        Modem
+        Modem,
+        Primary
     }
 }

@@ -15,6 +15,20 @@ namespace Interfaces.Network.Enums
         Disconnected,
         Disconnecting,
         Connecting,
-        Connected
+        Connected,
+        // States the network device managers report (020)
+        None,
+        Establishing,
+        Established,
+        Enabling,
+        Enabled,
+        Disabling,
+        Disabled,
+        Active,
+        Online,
+        Error,
+        Initialized,
+        DeviceNotSupported,
+        WaitingForConnection
     }
 }
