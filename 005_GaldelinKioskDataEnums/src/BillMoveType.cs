@@ -9,5 +9,7 @@ public enum BillMoveType
     MoveToStackerFromPayout,
     MoveToStackerFromPayoutDuringEncash,
     MoveToStackerFromPayoutDuringEmptyCass,
-    Stacker,
+
+    // Other names the callers use for the members above.
+    Stacker = MoveToStackerFromPayout
 }
