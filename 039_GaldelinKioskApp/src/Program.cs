@@ -72,6 +72,11 @@ public static class Program
         // certificates, service cards, to-do, kiosk services and providers (issue 14)
 
         // network and downloads (issue 10)
+        services.Configure<Galdelin.Kiosk.Common.AppOptions>(configuration.GetSection(Galdelin.Kiosk.Common.AppOptions.SectionName));
+        services.Configure<Galdelin.Kiosk.Common.Options.KioskAppOptions>(configuration.GetSection(Galdelin.Kiosk.Common.AppOptions.SectionName));
+        services.Configure<Galdelin.Kiosk.Common.Options.WatchdogOptions>(configuration.GetSection(Galdelin.Kiosk.Common.Options.WatchdogOptions.SectionName));
+        services.Configure<Galdelin.Kiosk.Common.Options.AppUpdateOptions>(configuration.GetSection(Galdelin.Kiosk.Common.Options.AppUpdateOptions.SectionName));
+        services.AddDownloaders();
 
         // printers (issue 12)
         services.AddPrinters();

@@ -16,6 +16,8 @@
  *   POST /stub/commands        queue a remote command (a KioskCommand as JSON; Id given if absent)
  *   GET  /stub/commands/status the statuses the kiosk sent back (Update/CommandStatus)
  *   GET  /stub/received?route=Payment/Delivery  the bodies kept for routes ending with that text
+ * Files of the kiosk's downloaders (updates, content) are served from the folder --files (default
+ * $TMPDIR/kiosk-server-files) under /files/, e.g. /files/updates/kiosk/StableVersion.txt.
  * Start: dotnet run --project stubs/ProcessingServer [-- --urls http://127.0.0.1:5080]
  */
 using System.Collections.Concurrent;
@@ -25,6 +27,13 @@ using System.Text.Json.Nodes;
 var builder = WebApplication.CreateBuilder(args);
 builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
 var app = builder.Build();
+string files = Directory.CreateDirectory(builder.Configuration["files"] ?? Path.Combine(Path.GetTempPath(), "kiosk-server-files")).FullName;
+app.UseFileServer(new FileServerOptions
+{
+    RequestPath = "/files",
+    FileProvider = new Microsoft.Extensions.FileProviders.PhysicalFileProvider(files),
+    StaticFileOptions = { ServeUnknownFileTypes = true }
+});
 
 var received = new ConcurrentQueue<(string Route, string Body)>();
 var commands = new ConcurrentQueue<JsonObject>();

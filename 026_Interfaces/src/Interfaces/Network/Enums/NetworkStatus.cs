@@ -19,9 +19,7 @@ namespace Interfaces.Network.Enums
         // States the network device managers report (020)
         None,
         Establishing,
-        Established,
         Enabling,
-        Enabled,
         Disabling,
         Disabled,
         Active,
@@ -29,6 +27,12 @@ namespace Interfaces.Network.Enums
         Error,
         Initialized,
         DeviceNotSupported,
-        WaitingForConnection
+        WaitingForConnection,
+
+        // Other names 020 uses for a connection that is up: a Linux device writes Enabled when it is
+        // activated and the Linux manager writes Established when NetworkManager is connected,
+        // while the manager looks for an Established device and the modem for a Connected one.
+        Established = Connected,
+        Enabled = Connected
     }
 }
