@@ -21,7 +21,7 @@ public class AddKioskDevice : IRequest<bool>
     public bool CheckLastNonEmptySerialNumber { get; }
     public string ExtraParams { get; }
 
-    public AddKioskDevice(DeviceType deviceType, string deviceModel, string deviceSerial, string deviceDescription, bool сheckLastNonEmptySerialNumber = false, string extraParams = null)
+    public AddKioskDevice(DeviceType deviceType, string deviceModel, string deviceSerial = null, string deviceDescription = null, bool сheckLastNonEmptySerialNumber = false, string extraParams = null)
     {
         DeviceType = deviceType;
         DeviceModel = deviceModel;

@@ -1,6 +1,6 @@
 /*
- * Declares restart options with explicit, non-sequential values, where Suspend and Hibernate are
- * negative. It also declares the Win32 privilege structures, packed byte-tight, in which
+ * Declares restart options with explicit, non-sequential values, where Suspend, Hibernate and
+ * ProcessRestart are negative. It also declares the Win32 privilege structures, packed byte-tight, in which
  * TOKEN_PRIVILEGES holds exactly one privilege.
  */
 using System.Management;
@@ -15,7 +15,12 @@ public enum RestartOptions
     Reboot = 2,
     ShutDown = 1,
     Suspend = -1,
-    Hibernate = -2
+    Hibernate = -2,
+
+    // Added for the names the callers use: another name of ShutDown, and a restart of the kiosk
+    // process alone (the operating system keeps running).
+    Shutdown = ShutDown,
+    ProcessRestart = -3
 }
 
 // Структури Windows API

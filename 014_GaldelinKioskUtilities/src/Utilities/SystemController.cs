@@ -1,5 +1,6 @@
 /*
- * Asks the operating system to reboot, power off, log off, suspend or hibernate. On Linux it runs
+ * Asks the operating system to reboot, power off, log off, suspend or hibernate, or restarts the
+ * kiosk process alone (ProcessRestart). On Linux it runs
  * systemctl (loginctl for log-off) through `sudo -n`; quick adds -f to reboot and power-off, so
  * they do not wait for services to stop. On Windows it calls ExitWindowsEx with the shutdown
  * privilege (quick forces applications closed) or SetSuspendState.
@@ -22,10 +23,33 @@ public static class SystemController
     public static void ExitSystem(RestartOptions option = RestartOptions.Reboot, bool quick = false)
     {
         Logger.Information("ExitSystem: {Option}, quick: {Quick}", option, quick);
-        if (OperatingSystem.IsLinux())
+        if (option == RestartOptions.ProcessRestart)
+            RestartProcess(quick);
+        else if (OperatingSystem.IsLinux())
             ExitLinux(option, quick);
         else if (OperatingSystem.IsWindows())
             ExitWindows(option, quick);
+    }
+
+    /// <summary>
+    /// The kiosk's restarter starts the app again, as after the dispatcher's Restart, and this
+    /// process ends: at once when quick (a hung shutdown is not waited for), else through a normal
+    /// exit.
+    /// </summary>
+    private static void RestartProcess(bool quick)
+    {
+        try
+        {
+            Galdelin.Kiosk.Utilities.RestartHelper.RunRestartWatcher(5, global::Interfaces.ExitReason.Restart);
+        }
+        catch (Exception e)
+        {
+            Logger.Error(e, "ExitSystem: the restarter did not start");
+        }
+        if (quick)
+            System.Diagnostics.Process.GetCurrentProcess().Kill();
+        else
+            Environment.Exit(0);
     }
 
     private static void ExitLinux(RestartOptions option, bool quick)

@@ -61,8 +61,8 @@ public class LowMemorySystemTask(ITimeChangeNotifier notifier,
                 Logger.LogInformation("Перезавантаження комп'ютера по завданню LowMemory. Ліміт: {0} MB, доступно: {1} MB", MemoryLimit, stats.AvailableMB);
                 // Order matters: wait for the default page, write the event log entry with a
                 // timeout, then exit, so the record is written before the system goes down.
-                await DefaultPageWaiter.WaitAsync(timeOutInSeconds: 5, ct: Token);
-                await _eventLogService.AddToEventLogWithTimeoutAsync(EventSource.SystemTaskLowMemory, EventCode.SystemTaskLowMemoryReason, "reason=LowRAMMemory", defaultTimeout: 15);
+                await DefaultPageWaiter.WaitAsync(TimeSpan.FromSeconds(5), ct: Token);
+                await _eventLogService.AddToEventLogWithTimeoutAsync(EventSource.SystemTaskLowMemory, EventCode.SystemTaskLowMemoryReason, "reason=LowRAMMemory", timeoutSeconds: 15);
                 SystemController.ExitSystem(); // на кіосках де ми запускаємо контейнер, Core працює як windows service. Тому всі процеси дочірні нього будуть завершені. 
             }
         }

@@ -19,6 +19,11 @@ public enum ExitReason
     /// Перезагрузить операционную систему
     /// </summary>
     OsReboot = 2,
+
+    /// <summary>
+    /// Other name of OsReboot (reboot after a long loss of the server connection)
+    /// </summary>
+    ReloadRequest = OsReboot,
     
     /// <summary>
     /// Выключить операционную систему
@@ -29,6 +34,11 @@ public enum ExitReason
     /// Выключить операционную систему и включить её через конкретное время
     /// </summary>
     OsShutdownAndWakeUpOnTime = 4,
+
+    /// <summary>
+    /// Other name of OsShutdownAndWakeUpOnTime (the BIOS restart after a loss of connection)
+    /// </summary>
+    RestartBIOS = OsShutdownAndWakeUpOnTime,
     
     /// <summary>
     /// Выключить ос и запустить с задержкой

@@ -6,6 +6,7 @@
  */
 using Galdelin.Kiosk.Interfaces.AfterStartTasks;
 using Galdelin.Kiosk.Modules.LocalStorage;
+using StorageMembers = Galdelin.Kiosk.Modules.LocalStorage.StorageMembers;
 using Galdelin.Kiosk.Utilities.Managers;
 using Microsoft.Extensions.Logging;
 

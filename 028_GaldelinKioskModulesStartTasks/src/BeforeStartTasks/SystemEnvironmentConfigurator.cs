@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 using Galdelin.Kiosk.Utilities;
 using Galdelin.KioskConsts;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Galdelin.KioskConsts.PathData;
 
 namespace Galdelin.Kiosk.Modules.StartTasks.BeforeStartTasks;

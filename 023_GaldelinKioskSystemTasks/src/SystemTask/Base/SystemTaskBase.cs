@@ -182,7 +182,7 @@ public abstract class SystemTaskBase : IDisposable
 		    RestartIntervalTimer();
 
 	    if (NeedWaitDefaultPage)
-		    await DefaultPageWaiter.WaitAsync(cancellationToken: Token);
+		    await DefaultPageWaiter.WaitAsync(ct: Token);
 
 	    await EventStartedAsync();
     }

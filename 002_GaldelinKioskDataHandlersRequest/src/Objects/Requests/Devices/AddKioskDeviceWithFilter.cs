@@ -6,7 +6,7 @@ using MediatR;
 
 namespace Galdelin.Kiosk.Data.Handlers.Objects.Requests.Devices;
 
-public class AddKioskDeviceWithFilter : IRequest<(bool, int)>
+public class AddKioskDeviceWithFilter : IRequest<(bool, int DeviceTypeInt)>
 {
     public DeviceType DeviceType { get; }
 
