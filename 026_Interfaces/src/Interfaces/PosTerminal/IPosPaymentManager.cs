@@ -7,6 +7,7 @@ using System;
 using Garvifen.BusinessObjects.Payments;
 using Interfaces.PosTerminal.Events;
 using Interfaces.PosTerminal.Models;
+using Garvifen.BusinessObjects.Payments;
 
 namespace Interfaces.PosTerminal
 {
