@@ -6,7 +6,6 @@
  * page.
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Skins;
-using Galdelin.Kiosk.Data.Skins;
 using Microsoft.AspNetCore.Http;
 
 namespace Galdelin.Kiosk.App.Middlewares

@@ -15,9 +15,11 @@ using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Modules.SettingsConfig.Sections;
 using Galdelin.Kiosk.Utilities;
 using Galdelin.Kiosk.Utilities.Common.DI;
+using DI = Galdelin.Kiosk.Utilities.Common.DI;
 using Interfaces;
 using Photino.NET;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using SettingsConfig;
 using SettingsConfig.Sections;
 using System.ComponentModel;
@@ -493,8 +495,8 @@ namespace Galdelin.Kiosk.App.PhotinoUI
                     windowCreationTimeout, windowCreationRestartType);
 
                 ExitReason exitReason = windowCreationRestartType == Galdelin.Kiosk.Interfaces.BarcodeReader.Enums.RestartType.Full
-                    ? global::Interfaces.ExitReason.ComputerShutdown
-                    : global::Interfaces.ExitReason.AppRestart;
+                    ? global::Interfaces.ExitReason.OsReboot
+                    : global::Interfaces.ExitReason.Restart;
 
                 // The stop request is best effort: a failure is logged and the process is still
                 // terminated below.

@@ -4,8 +4,6 @@
  * header, footer, clock or section outlets, so content a page sends to a section id has nowhere to
  * appear here.
  */
-using Galdelin.Kiosk.App.BlazorApp.Common.Extensions;
-using Galdelin.Kiosk.App.BlazorApp.Components.Headers;
 using Galdelin.Kiosk.Data.Model;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -7,6 +7,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Galdelin.Kiosk.App.BlazorApp.Components.Base;
+using CascadingParameters = Galdelin.Kiosk.App.BlazorApp.Components.Base.CascadingParameters;
 using Microsoft.AspNetCore.Components;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Layout.Base;

@@ -14,7 +14,7 @@ using Microsoft.Extensions.Logging;
 
 namespace Galdelin.Kiosk.App.BlazorApp.State.Implementations.Timeout;
 
-public class TimeoutService : ITimeoutService, IDisposable
+public class TimeoutService : ITimeoutService, IDisposable, Galdelin.Kiosk.Controls.ITimeoutContext
 {
     protected readonly IUserActivityTracker UserActivityTracker;
 
