@@ -8,6 +8,7 @@ using Interfaces.Device;
 using Garvifen.BusinessObjects.Payments;
 using Interfaces.PosTerminal.Events;
 using Interfaces.PosTerminal.Models;
+using Garvifen.BusinessObjects.Payments;
 using System;
 
 namespace Interfaces.PosTerminal
