@@ -87,6 +87,11 @@ internal class SerialPortFixerLinux : IDisposable
         _handle = null;
     }
 
+    /// <summary>
+    /// Sized as glibc's struct termios (60 bytes on Linux), which tcgetattr fills whole; c_cflag
+    /// sits at its offset 8.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 60)]
     public struct Termios
     {
         public uint c_cc1 { get; set; }

@@ -57,6 +57,8 @@ public abstract class Device : IDisposable
     {
         Link = link;
         string devicePath = link + ".device";
+        File.Delete(link);
+        File.Delete(devicePath);
         socat = Process.Start(new ProcessStartInfo("socat", $"pty,link={link},raw,echo=0 pty,link={devicePath},raw,echo=0")
         {
             UseShellExecute = false,
@@ -81,14 +83,26 @@ public abstract class Device : IDisposable
     public void Dispose()
     {
         stopping = true;
-        thread?.Join();
-        port?.Close();
-        if (socat != null && !socat.HasExited)
+        try
         {
-            socat.Kill();
-            socat.WaitForExit();
+            thread?.Join();
+            port?.Close();
         }
-        socat?.Dispose();
+        finally
+        {
+            if (socat != null)
+            {
+                if (!socat.HasExited)
+                {
+                    socat.Kill();
+                    socat.WaitForExit();
+                }
+                socat.Dispose();
+                socat = null;
+                File.Delete(Link);
+                File.Delete(Link + ".device");
+            }
+        }
         GC.SuppressFinalize(this);
     }
 

@@ -5,8 +5,9 @@
  * the setup request (9 channels holding the note table's first nine values, protocol version 8),
  * protocol version (up to 8), inhibits, enable, disable, reset, serial number, display, the last
  * reject code, the payout enable/disable and level requests, and the poll: disabled, note read
- * (channel 0 while reading, then the channel in escrow), stacking, credit and stacked, rejecting
- * and rejected. A poll while a note is in escrow accepts it; reject-banknote returns it.
+ * (channel 0 while reading, then the channel in escrow), stacking, credit and stacked; a note it
+ * does not know is reported read and rejecting in one poll, then rejected. A poll while a note is
+ * in escrow accepts it; reject-banknote returns it (rejecting, then rejected).
  */
 using System.Buffers.Binary;
 using System.IO.Ports;
@@ -209,24 +210,24 @@ public sealed class EsspDevice : Device
                 }
                 else if (TryTakeNote(out note))
                 {
-                    phase = Phase.Reading;
+                    channel = (byte)(NoteIndex(note) + 1);
                     events.AddRange(new byte[] { 0xEF, 0x00 });
+                    if (channel >= 1 && channel <= Channels && (inhibitMask >> (channel - 1) & 1) != 0)
+                    {
+                        phase = Phase.Reading;
+                    }
+                    else
+                    {
+                        phase = Phase.Rejected;
+                        lastRejectCode = 0x02;
+                        events.Add(0xED);
+                        NoteOut("rejected", note);
+                    }
                 }
                 break;
             case Phase.Reading:
-                bool known = channel >= 1 && channel <= Channels && (inhibitMask >> (channel - 1) & 1) != 0;
-                if (known)
-                {
-                    phase = Phase.Escrow;
-                    events.AddRange(new byte[] { 0xEF, channel });
-                }
-                else
-                {
-                    phase = Phase.Rejected;
-                    lastRejectCode = 0x02;
-                    events.Add(0xED);
-                    NoteOut("rejected", note);
-                }
+                phase = Phase.Escrow;
+                events.AddRange(new byte[] { 0xEF, channel });
                 break;
             case Phase.Escrow:
                 phase = Phase.Stacking;

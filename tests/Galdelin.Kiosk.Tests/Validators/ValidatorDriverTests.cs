@@ -1,0 +1,137 @@
+using System.Collections.Concurrent;
+using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.Interfaces.Exceptions;
+using Galdelin.Kiosk.Utilities.Common.DI;
+using Interfaces.CashValidator;
+using Interfaces.CashValidator.Enums;
+using Interfaces.CashValidator.Events;
+using SettingsConfig;
+using ValidatorDevice;
+using Factory = Garvifen.Terminal.Devices.Validators.CashValidator.CashValidator;
+
+namespace Galdelin.Kiosk.Tests.Validators;
+
+using Settings = global::SettingsConfig.Settings;
+using Validators = global::Interfaces.CashValidator.Enums.Validators;
+
+/// <summary>
+/// Each driver, made by the factory as PaymentsReceiver makes it, against the validator device
+/// stand-in on a pseudo-terminal: a 50 and a 100 go into escrow and are stacked on the EscrowBill
+/// event (as PaymentsReceiver does), and a note the device does not know is rejected.
+/// </summary>
+[Collection("Validators")]
+public class ValidatorDriverTests
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+
+    [Theory]
+    [InlineData("cashcode", Validators.CashCode, "/dev/ttyS91")]
+    [InlineData("jcm", Validators.Jcm, "/dev/ttyS92")]
+    [InlineData("nv9", Validators.NV9, "/dev/ttyS93")]
+    [InlineData("smartpayout", Validators.SmartPayout, "/dev/ttyS94")]
+    [InlineData("cashflow", Validators.CashFlow, "/dev/ttyS95")]
+    public void Driver_stacks_the_inserted_notes_and_reports_the_rejected_one(string protocol, Validators type, string port)
+    {
+        ValidatorHost.Settings.ValidatorSettings.AllowWorkWithOutValidator = false;
+        using Device device = Device.Create(protocol);
+        device.Start(port);
+        var events = new BlockingCollection<string>();
+        ICashValidator validator = ValidatorHost.Create(type, port, events);
+        try
+        {
+            Assert.Equal(port, validator.PortName);
+            var until = DateTime.UtcNow + Wait;
+            // Acceptance is switched on once the device has reported itself initialized or disabled,
+            // as a payment does.
+            while (events.TryTake(out string e, until - DateTime.UtcNow) && e != "initializing" && e != "disabled")
+            {
+            }
+            validator.Enable(true);
+            device.Insert(50);
+            device.Insert(100);
+            device.InsertRejected();
+
+            var stacked = new List<string>();
+            bool rejected = false;
+            while ((stacked.Count < 2 || !rejected) && events.TryTake(out string e, until - DateTime.UtcNow))
+            {
+                if (e.StartsWith("stacked "))
+                    stacked.Add(e);
+                rejected |= e == "rejecting";
+            }
+            Assert.Equal(new[] { "stacked 50", "stacked 100" }, stacked);
+            Assert.True(rejected, "no RejectingBill event");
+            Assert.Equal(new[] { 50, 100 }, device.Stacked);
+        }
+        finally
+        {
+            validator.Close();
+        }
+    }
+}
+
+/// <summary>
+/// The kiosk's host, built once as the program builds it, so that the drivers find the settings and
+/// the local storage through DependencyManager.
+/// </summary>
+internal static class ValidatorHost
+{
+    private static readonly Lazy<WebApplication> App = new(() =>
+        Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl())));
+
+    public static Settings Settings
+    {
+        get
+        {
+            _ = App.Value;
+            return DependencyManager.Resolve<SettingsManager>().Settings;
+        }
+    }
+
+    /// <summary>
+    /// Runs the factory on a thread of its own, since each driver installs its event context on the
+    /// thread that makes it, and stacks every note the driver reports in escrow.
+    /// </summary>
+    public static ICashValidator Create(Validators type, string port, BlockingCollection<string> events)
+    {
+        _ = App.Value;
+        ICashValidator validator = null;
+        Exception error = null;
+        var thread = new Thread(() =>
+        {
+            try
+            {
+                validator = Factory.Create(type, port, v => Subscribe(v, events));
+            }
+            catch (Exception ex)
+            {
+                error = ex;
+            }
+        });
+        thread.Start();
+        thread.Join();
+        if (error != null)
+            throw error;
+        return validator;
+    }
+
+    private static void Subscribe(ICashValidator validator, BlockingCollection<string> events)
+    {
+        validator.EscrowBill += (_, e) =>
+        {
+            events.Add($"escrow {e.Denomination}");
+            validator.StackBill();
+        };
+        validator.BillStacked += (_, e) => events.Add($"stacked {e.Denomination}");
+        validator.RejectingBill += (_, _) => events.Add("rejecting");
+        validator.BillReturned += (_, _) => events.Add("returned");
+        validator.Initializing += (_, _) => events.Add("initializing");
+        validator.Disabled += (_, _) => events.Add("disabled");
+        validator.Idling += (_, _) => events.Add("idling");
+    }
+}
+
+[CollectionDefinition("Validators", DisableParallelization = true)]
+public class ValidatorsCollection
+{
+}
