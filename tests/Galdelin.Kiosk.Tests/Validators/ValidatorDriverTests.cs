@@ -92,7 +92,7 @@ internal static class ValidatorHost
     /// Runs the factory on a thread of its own, since each driver installs its event context on the
     /// thread that makes it, and stacks every note the driver reports in escrow.
     /// </summary>
-    public static ICashValidator Create(Validators type, string port, BlockingCollection<string> events)
+    public static ICashValidator Create(Validators type, string port, BlockingCollection<string> events, Action<ICashValidator> afterError = null)
     {
         _ = App.Value;
         ICashValidator validator = null;
@@ -101,7 +101,7 @@ internal static class ValidatorHost
         {
             try
             {
-                validator = Factory.Create(type, port, v => Subscribe(v, events));
+                validator = Factory.Create(type, port, v => Subscribe(v, events), afterError);
             }
             catch (Exception ex)
             {
