@@ -1,6 +1,5 @@
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Data.Model.Services;
-using Service = Galdelin.Kiosk.Data.Model.Services.Service;
 using Garvifen.BusinessObjects.Service;
 
 namespace Galdelin.Kiosk.Interfaces.DB;
