@@ -1,5 +1,5 @@
 /*
- * Collector kinds numbered 1 to 4, with no member at 0.
+ * Collector kinds numbered 1 to 5, with no member at 0.
  */
 namespace Galdelin.Kiosk.Data.Enums;
 
@@ -8,5 +8,8 @@ public enum Collector
     Technician = 1,
     Encashmentor = 2,
     Norvilia = 3,
-    Pumb = 4
+    Pumb = 4,
+
+    // Added for the names the callers use that stand for no existing member.
+    Thales = 5
 }

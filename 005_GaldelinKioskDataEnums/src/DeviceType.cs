@@ -1,5 +1,5 @@
 /*
- * Identifies kiosk hardware and system components by the codes 1 to 23, with None at 0. Some codes
+ * Identifies kiosk hardware and system components by the codes 1 to 26, with None at 0. Some codes
  * name a general kind of device and others one particular model.
  */
 namespace Galdelin.Kiosk.Data.Enums;
@@ -29,5 +29,19 @@ public enum DeviceType
     BarcodeReader = 20,
     Display = 21,
     DisplaySecond = 22,
-    NetRuntimes = 23
+    NetRuntimes = 23,
+
+    // Added for the names the callers use that stand for no existing member.
+    Ingenico = 24,
+    Internet = 25,
+    Other = 26,
+
+    // Other names the callers use for the members above.
+    CashValidator = Validator,
+    PosTerminal = Pos,
+    NfcTerminal = NfcReader,
+    Hdd = HDD,
+    Videocard = VideoAdapter,
+    Display_1 = Display,
+    Display_2 = DisplaySecond
 }

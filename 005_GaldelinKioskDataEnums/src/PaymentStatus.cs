@@ -1,6 +1,7 @@
 /*
  * Payment states with the same names and numbers as StatusCodes, from Unknown at -1 to Fishing at
- * 30, so a cast through int maps each member to the one of the same name.
+ * 30, so a cast through int maps each member to the one of the same name. The kiosk's own closing
+ * states (PsPaid to ErrorPayment, 31 to 37) have no StatusCodes counterpart.
  */
 namespace Galdelin.Kiosk.Data.Enums;
 
@@ -40,5 +41,21 @@ public enum PaymentStatus
     FinMonitoring = 27,
     Fraud = 28,
     Refund = 29,
-    Fishing = 30
+    Fishing = 30,
+
+    // Added for the names the callers use that stand for no existing member.
+    PsPaid = 31,
+    PsError = 32,
+    PsErrorAfterError = 33,
+    PsPaidAfterError = 34,
+    PsErrorPartialPaid = 35,
+    CashInError = 36,
+    ErrorPayment = 37,
+
+    // Other names the callers use for the members above.
+    Undefined = Unknown,
+    WaitForMoney = WaitingForMoney,
+    Success = PsPaid,
+    Done = PsPaid,
+    Error = PsError
 }

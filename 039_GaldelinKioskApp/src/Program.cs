@@ -65,6 +65,7 @@ public static class Program
         services.AddSingleton<global::Interfaces.Statistic.ICryptoSystem, global::Interfaces.Statistic.CryptoSystem>();
 
         // mapping (issue 4)
+        Galdelin.Kiosk.Modules.StartTasks.Bootstrap.AddMappers(services);
 
         // database (issue 6)
 
