@@ -1,6 +1,6 @@
 /*
  * Subsystems that raise events, numbered 1 to 19 with 5 unused. Printer is 1 and Validator is 2,
- * as in DeviceType.
+ * as in DeviceType. ClientSoft, the kiosk's software as a validator driver names it, is Software.
  */
 namespace Galdelin.Kiosk.Data.Enums;
 
@@ -39,7 +39,6 @@ public enum EventSource
     City24KioskServices = 30,
     SystemTaskLowMemory = 31,
     AVPPay = 32,
-    ClientSoft = 33,
     CashDevice = 34,
     GenereationCertificateHandler = 35,
     PerformCertificateReregistration = 36,
@@ -55,5 +54,6 @@ public enum EventSource
     NfcTerminal = NFC,
     CertificateCheck = Cretificate,
     Advertisement = Player,
-    AdvertisementPlayerApp = Player
+    AdvertisementPlayerApp = Player,
+    ClientSoft = Software
 }
