@@ -77,6 +77,7 @@ public static class Program
         services.AddPrinters();
 
         // cash validators, domain features (issue 11)
+        services.AddDomainFeatures();
 
         // POS, NFC, cash desk (issue 13)
 

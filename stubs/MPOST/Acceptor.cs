@@ -118,7 +118,7 @@ namespace MPOST
         /// <summary>
         /// Milliseconds the link waits for the first byte of a reply.
         /// </summary>
-        public int TransactionTimeout { get; set; } = 200;
+        public int TransactionTimeout { get; set; } = 500;
 
         public bool Connected { get; private set; }
         public string DevicePortName { get; private set; }
