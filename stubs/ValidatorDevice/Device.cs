@@ -57,8 +57,8 @@ public abstract class Device : IDisposable
     {
         Link = link;
         string devicePath = link + ".device";
-        File.Delete(link);
-        File.Delete(devicePath);
+        DeleteLink(link);
+        DeleteLink(devicePath);
         socat = Process.Start(new ProcessStartInfo("socat", $"pty,link={link},raw,echo=0 pty,link={devicePath},raw,echo=0")
         {
             UseShellExecute = false,
@@ -99,8 +99,8 @@ public abstract class Device : IDisposable
                 }
                 socat.Dispose();
                 socat = null;
-                File.Delete(Link);
-                File.Delete(Link + ".device");
+                DeleteLink(Link);
+                DeleteLink(Link + ".device");
             }
         }
         GC.SuppressFinalize(this);
@@ -150,6 +150,17 @@ public abstract class Device : IDisposable
             }
         }
         return (ushort)crc;
+    }
+
+    /// <summary>
+    /// Removes a link left by an earlier run; anything else at that path stays.
+    /// </summary>
+    private static void DeleteLink(string path)
+    {
+        if (new FileInfo(path).LinkTarget != null)
+        {
+            File.Delete(path);
+        }
     }
 
     private void ServeLoop()

@@ -1,10 +1,8 @@
 using System.Collections.Concurrent;
 using Galdelin.Kiosk.App;
-using Galdelin.Kiosk.Interfaces.Exceptions;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;
-using Interfaces.CashValidator.Events;
 using SettingsConfig;
 using ValidatorDevice;
 using Factory = Garvifen.Terminal.Devices.Validators.CashValidator.CashValidator;
@@ -41,9 +39,10 @@ public class ValidatorDriverTests
         {
             Assert.Equal(port, validator.PortName);
             var until = DateTime.UtcNow + Wait;
+            TimeSpan Left() => until > DateTime.UtcNow ? until - DateTime.UtcNow : TimeSpan.Zero;
             // Acceptance is switched on once the device has reported itself initialized or disabled,
             // as a payment does.
-            while (events.TryTake(out string e, until - DateTime.UtcNow) && e != "initializing" && e != "disabled")
+            while (events.TryTake(out string e, Left()) && e != "initializing" && e != "disabled")
             {
             }
             validator.Enable(true);
@@ -53,7 +52,7 @@ public class ValidatorDriverTests
 
             var stacked = new List<string>();
             bool rejected = false;
-            while ((stacked.Count < 2 || !rejected) && events.TryTake(out string e, until - DateTime.UtcNow))
+            while ((stacked.Count < 2 || !rejected) && events.TryTake(out string e, Left()))
             {
                 if (e.StartsWith("stacked "))
                     stacked.Add(e);
