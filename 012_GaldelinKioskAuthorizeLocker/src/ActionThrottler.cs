@@ -5,7 +5,7 @@
 namespace Galdelin.Kiosk.AuthorizeLocker;
 
 using global::Interfaces.Authorizer;
-using Utilities.DataStructures;
+using global::Utilities.DataStructures;
 
 public class ActionThrottler : IActionThrottler
 {

@@ -69,6 +69,8 @@ public static class Program
         // database (issue 6)
 
         // certificates, service cards, to-do, kiosk services and providers (issue 14)
+        services.AddCertificatesCommon();
+        services.AddAuthorizeLocker();
 
         // network and downloads (issue 10)
 

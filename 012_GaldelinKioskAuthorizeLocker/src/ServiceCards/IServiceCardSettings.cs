@@ -35,7 +35,17 @@ public enum ServiceCardCheckResult
     /// <summary>Card is found, but not approved yet.</summary>
     NotActive,
     /// <summary>Approval is expired.</summary>
-    Expired
+    Expired,
+    /// <summary>Card is registered on this kiosk, but the server has not approved it within the
+    /// unapproved login window.</summary>
+    Unapproved,
+
+    // Other names the login page uses for the members above.
+    Valid = Ok,
+    NotFound = Unknown,
+    Revoked = NotActive,
+    PepperUnavailable = PepperMissing,
+    SyncFailed = Unapproved
 }
 
 /// <summary>

@@ -371,13 +371,11 @@ namespace Galdelin.Kiosk.Processing.Certificates
                     ResendPaymentSignCert();
                 }
                 Logger.LogWarning("Сертифікат підпису платежів в порядку.");
-                // msg stays null unless a key was generated during this check, and it is logged
-                // with owerwriteOnFound set to false.
+                // msg stays null unless a key was generated during this check.
                 _mediator.Send(new AddEventLog(
                         EventSource.CertificateCheck,
                         EventCode.PaymentsSignCertificateOk,
-                        msg,
-                        owerwriteOnFound: false
+                        msg
                     )).RunSync();
                 return true;
             }

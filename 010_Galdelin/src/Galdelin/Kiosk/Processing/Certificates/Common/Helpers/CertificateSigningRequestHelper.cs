@@ -97,7 +97,7 @@ namespace Galdelin.Kiosk.Processing.Certificates.Common.Helpers
 
         public static byte[] AddPrivateKeyToCertificate(this byte[] rawData, string password, CSR csr)
         {
-            Org.BouncyCastle.Pkcs.Pkcs12Store store = new Org.BouncyCastle.Pkcs.Pkcs12Store();
+            Org.BouncyCastle.Pkcs.Pkcs12Store store = new Org.BouncyCastle.Pkcs.Pkcs12StoreBuilder().Build();
 
             using (var ms = new MemoryStream(rawData))
             {
