@@ -59,5 +59,10 @@ public enum ServiceCardRegisterResult
     PepperMissing,
     Token,
     EmptyCard,
-    InvalidPin
+    InvalidPin,
+
+    // Other names the registration page uses for the members above.
+    Success = Ok,
+    NotConfigured = PepperMissing,
+    Forbidden = Token
 }
