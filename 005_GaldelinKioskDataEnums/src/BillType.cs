@@ -1,5 +1,6 @@
 /*
- * Bill media: Paper is 0 and the default, and Coin is 1.
+ * Bill media: Paper is 0 and the default, and Coin is 1. The validator drivers' names for a paper
+ * note (BankNote, Banknotes, Normal, and Undefined where a driver does not tell) are Paper's value.
  */
 namespace Galdelin.Kiosk.Data.Enums;
 
@@ -7,12 +8,8 @@ public enum BillType
 {
     Paper,
     Coin,
-
-    // Added for the names the callers use that stand for no existing member.
-    Undefined = -1,
-
-    // Other names the callers use for the members above.
     BankNote = Paper,
     Banknotes = Paper,
-    Normal = Paper
+    Normal = Paper,
+    Undefined = Paper
 }
