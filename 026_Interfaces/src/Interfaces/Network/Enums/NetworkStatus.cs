@@ -15,6 +15,24 @@ namespace Interfaces.Network.Enums
         Disconnected,
         Disconnecting,
         Connecting,
-        Connected
+        Connected,
+        // States the network device managers report (020)
+        None,
+        Establishing,
+        Enabling,
+        Disabling,
+        Disabled,
+        Active,
+        Online,
+        Error,
+        Initialized,
+        DeviceNotSupported,
+        WaitingForConnection,
+
+        // Other names 020 uses for a connection that is up: a Linux device writes Enabled when it is
+        // activated and the Linux manager writes Established when NetworkManager is connected,
+        // while the manager looks for an Established device and the modem for a Connected one.
+        Established = Connected,
+        Enabled = Connected
     }
 }
