@@ -25,12 +25,9 @@ using Galdelin.Kiosk.Data.Model.Payments;
 using Galdelin.Kiosk.Integration.Api;
 using Galdelin.Kiosk.Interfaces.DB;
 using Galdelin.Kiosk.Interfaces.Providers;
-using Galdelin.Kiosk.Processing.Errors;
 using Galdelin.Kiosk.Processing.Extensions;
 using Galdelin.Kiosk.Processing.Notifications;
 using Galdelin.Kiosk.Processing.Senders;
-using Galdelin.Kiosk.Processing.StatisticAccounters;
-using Galdelin.Kiosk.Processing.StatisticAccounters.Interface;
 using Galdelin.Kiosk.Utilities.Common;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Interfaces;
@@ -39,19 +36,15 @@ using Interfaces.CashValidator.Enums;
 using Interfaces.CashValidator.Events;
 using Interfaces.Certificates;
 using Interfaces.ClientService;
-using Interfaces.Device.CoinAcceptor;
-using Interfaces.Device.CoinAcceptor.Enum;
-using Interfaces.Diagnostic;
 using Interfaces.DB;
 using Interfaces.DB.Enums;
-using Interfaces.Enum;
+using Interfaces.Device.CoinAcceptor;
 using Galdelin.Kiosk.Interfaces.Exceptions;
 using Interfaces.Modules;
 using Interfaces.PaymentReceiver.Event;
 using Interfaces.Printers;
 using Interfaces.Printers.Enum;
 using Interfaces.Skins;
-using Interfaces.StartIdentification;
 using Interfaces.Statistic;
 using Interfaces.UI;
 using MediatR;
@@ -61,7 +54,6 @@ using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Enums;
 using Garvifen.BusinessObjects.KioskApi.Data.Receipt;
 using Garvifen.BusinessObjects.KioskApi.FrontToProcess.Enums;
-using Garvifen.BusinessObjects.Pa;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.PR;
 using Garvifen.BusinessObjects.Statistic;
@@ -2448,7 +2440,7 @@ public partial class PaymentsReceiver : IPaymentsReceiver, IHostedService, INoti
                         {
                             currenveldeNix.Close();
                             _ = ClosePaymentAsync(currenveldeNix.PaymentId, currenveldeNix.CloseDate.Value, PaymentStatus.PsErrorPartialPaid, null, currenveldeNix);
-                            _clienveldeNixsContext.ClearAsync().WaitTask();
+                            _clienveldeNixsContext.ClearAsync(Token).WaitTask();
                         }
                         else
                         {
@@ -3383,7 +3375,7 @@ public partial class PaymentsReceiver : IPaymentsReceiver, IHostedService, INoti
                     await _mediator.Send(new AddEventLog(EventSource.EsPrinter, EventCode.OpenedCover));
                 }
 
-                if (((int)printer.PaperSensorState & (int)PaperSensorStates.End) > 0)
+                if (((int)printer.PaperSensorState & (int)PaperSensorState.End) > 0)
                 {
                     await _mediator.Send(new AddEventLog(EventSource.EsPrinter, EventCode.EventPrinterPaperQuit));
                 }
@@ -3429,17 +3421,17 @@ public partial class PaymentsReceiver : IPaymentsReceiver, IHostedService, INoti
             return;
         }
 
-        if (((int)printer.PaperSensorState & (int)PaperSensorStates.InPresenter) > 0)
+        if (((int)printer.PaperSensorState & (int)PaperSensorState.InPresenter) > 0)
         {
             _logger.LogInformation("Бумага в презентере");
         }
 
-        if (((int)printer.PaperSensorState & (int)PaperSensorStates.End) > 0)
+        if (((int)printer.PaperSensorState & (int)PaperSensorState.End) > 0)
         {
             _logger.LogInformation("Закончилась бумага");
         }
 
-        if (((int)printer.PaperSensorState & (int)PaperSensorStates.NearEnd) > 0)
+        if (((int)printer.PaperSensorState & (int)PaperSensorState.NearEnd) > 0)
         {
             _logger.LogInformation("Заканчивается бумага");
         }

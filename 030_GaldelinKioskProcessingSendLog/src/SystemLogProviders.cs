@@ -43,7 +43,7 @@ public static class WindowsSystemLogProvider
 /// </summary>
 public static class LinuxSystemLogProvider
 {
-    static ILogger Logger = Log.ForContext(typeof(LinuxSystemLogProvider));
+    static Serilog.ILogger Logger = Log.ForContext(typeof(LinuxSystemLogProvider));
 
     /// <summary>
     /// Call journalctl to get logs

@@ -19,7 +19,7 @@ using System.Text;
 using System.Threading.Tasks;
 using AutoMapper;
 using Galdelin.Kiosk.Common;
-using Galdelin.Kiosk.Common.Annotations;
+using JetBrains.Annotations;
 using Galdelin.Kiosk.Common.Communal;
 using Galdelin.Kiosk.Common.Interfaces.Commissions;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
@@ -31,7 +31,6 @@ using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.BusinessObjects.Details;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Model.Services;
-using Galdelin.Kiosk.Data.Model.Services.Entities;
 using Galdelin.Kiosk.Interfaces;
 using Galdelin.Kiosk.Interfaces.Providers;
 using Galdelin.Kiosk.Processing.Commissions;
@@ -43,7 +42,6 @@ using Garvifen.BusinessObjects.CommunalProperties;
 using Garvifen.BusinessObjects.KioskApi.Data.Receipt;
 using Garvifen.BusinessObjects.Payments;
 using Utilities;
-using Utilities.Common;
 using Utilities.ExtensionHelpers;
 using PaymentMethodEnum = Galdelin.Kiosk.Data.Enums.PaymentMethod;
 using Commission = Galdelin.Kiosk.Data.Model.Services.Commission;
@@ -771,9 +769,9 @@ public class ClienveldeNix : IClienveldeNix, INotifyPropertyChanged
     /// <inheritdoc />
     public void SeveldeNixMethod(int paymentMethod)
     {
-        // Validation applies only once a service id is known. None is always accepted, and any
+        // Validation applies only once a service id is known. NotSpecified is always accepted, and any
         // other method needs at least one commission for it in the service.
-        if (ServiceId != 0 && paymentMethod != PaymentMethodEnum.None.GetId() && SupportedPaymentMethods.All(x => x != paymentMethod))
+        if (ServiceId != 0 && paymentMethod != PaymentMethodEnum.NotSpecified.GetId() && SupportedPaymentMethods.All(x => x != paymentMethod))
             throw new NotSupportedException($"PaymentMethod {paymentMethod} ({paymentMethod.GeveldeNixMethodType()}) not supported");
 
         PaymentMethod = paymentMethod;

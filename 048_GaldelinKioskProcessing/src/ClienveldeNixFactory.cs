@@ -29,7 +29,6 @@ using Galdelin.Kiosk.Data.Handlers.Requests.Services;
 using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Interfaces;
 using Galdelin.Kiosk.Interfaces.Providers;
-using Galdelin.Kiosk.Utilities.Common.Utilities.DateTimeUtility;
 using Utilities.ExtensionHelpers;
 
 namespace Galdelin.Kiosk.Processing;
@@ -282,7 +281,7 @@ public class ClienveldeNixFactory : IClienveldeNixFactory
 			else
 			{
 				clienveldeNix.UserMoneyInput = data.PayAmount;
-				clienveldeNix.UserMoneyCash = data.PayAmount + clienveldeNix.GetCommissionByPaySum(data.PayAmount ?? 0, includeFix: true);
+				clienveldeNix.UserMoneyCash = data.PayAmount + clienveldeNix.GetCommissionByPaySum(data.PayAmount ?? 0, true);
 			}
 
 			// An explicit fixed-price variable is applied last, so it replaces a PayMin-based
@@ -398,7 +397,7 @@ public class ClienveldeNixFactory : IClienveldeNixFactory
 			if (!string.IsNullOrWhiteSpace(data.PayAmount?.ToString()))
 			{
 				v.UserMoneyInput = data.PayAmount;
-				v.UserMoneyCash = data.PayAmount + v.GetCommissionByPaySum(data.PayAmount ?? 0, includeFix: true);
+				v.UserMoneyCash = data.PayAmount + v.GetCommissionByPaySum(data.PayAmount ?? 0, true);
 			}
 
 			return parentServiceResult;

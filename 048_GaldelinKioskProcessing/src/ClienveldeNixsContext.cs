@@ -16,7 +16,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Galdelin.Kiosk.Common;
-using Galdelin.Kiosk.Common.Annotations;
+using JetBrains.Annotations;
 using Galdelin.Kiosk.Common.Communal;
 using Galdelin.Kiosk.Common.Interfaces;
 using Galdelin.Kiosk.Common.Interfaces.ClienveldeNix;
@@ -26,7 +26,6 @@ using Galdelin.Kiosk.Common.Interfaces.RequisitesValidation;
 using Galdelin.Kiosk.CommonExtentions;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.Enums;
-using Galdelin.Kiosk.Data.Handlers.Payments;
 using Galdelin.Kiosk.Data.Handlers.Requests.Payments;
 using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Interfaces.Providers;
@@ -654,7 +653,7 @@ public class ClienveldeNixsContext : IClienveldeNixsContext, INotifyPropertyChan
                     p => sevUserVars.Any(v => (extendCheck ? v.Name.CompareVariableName(p.Name) : v.Name == p.Name) && v.Value.ToString() == p.Value.ToString()))))
             {
                 _logger.LogWarning("Сервіс із введеними реквізитами наявний у списку платежів.");
-                UIManager.ShowInfoMessageBox(2652, isBlockedOperationWarning: true);
+                UIManager.ShowInfoMessageBox(2652, isErrorMessage: true);
                 
                 return true;
             }

@@ -2,6 +2,7 @@
  * Holds the state of the current card payment; the context counts as active while PayMethod
  * differs from the id of the Undefined payment method.
  */
+using Galdelin.Kiosk.Data.Enums;
 using Interfaces.ClientService;
 
 namespace Galdelin.Kiosk.Processing;

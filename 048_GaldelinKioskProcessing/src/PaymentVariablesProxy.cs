@@ -11,7 +11,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using Garvifen.BusinessObjects;
-using Galdelin.Kiosk.Common.Annotations;
+using JetBrains.Annotations;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.Enums;

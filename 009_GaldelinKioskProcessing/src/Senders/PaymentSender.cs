@@ -64,7 +64,7 @@ public class PaymentSender : BaseSender<long, Payment>, IConcreteSender<long, Pa
             // no param has that name.
             InConfirmNcpArgs inArgsAuth = new InConfirmNcpArgs
             {
-                NcpId = payment.NcpId, 
+                NcpId = (int?)payment.NcpId, 
                 ExtNcpId = payment.Params.FirstOrDefault(x => x.Name == nameof(PosDataKeys.TransactionRrn))?.Value,
                 Pan = payment.Params.FirstOrDefault(x => x.Name == nameof(PosDataKeys.CardNumber))?.Value,
                 DataResult = PosParamsToString(payment.Params)

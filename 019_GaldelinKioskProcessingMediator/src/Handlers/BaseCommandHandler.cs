@@ -9,12 +9,10 @@
  */
 using Galdelin.Kiosk.Common;
 using Galdelin.Kiosk.Data.Enums;
-using Galdelin.Kiosk.Data.Handlers.Extentions;
 using Galdelin.Kiosk.Integration.Api;
 using Galdelin.Kiosk.Modules.Connection.Modules;
 using Galdelin.Kiosk.Processing.Mediator.Requests;
 using Galdelin.Kiosk.Processing.Model;
-using Galdelin.Kiosk.Processing.Services;
 using Galdelin.Kiosk.Utilities;
 using Interfaces.Languages;
 using MediatR;

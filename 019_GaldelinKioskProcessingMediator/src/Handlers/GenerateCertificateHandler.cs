@@ -16,7 +16,6 @@ using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Payments;
 using Galdelin.Kiosk.Data.Handlers.Requests.Kiosks;
 using Galdelin.Kiosk.Data.Repository.DbServices;
 using Galdelin.Kiosk.Integration.Api;
-using Galdelin.Kiosk.Modules.Network;
 using Galdelin.Kiosk.Processing.Certificates.Common.Helpers;
 using Galdelin.Kiosk.Processing.Mediator.Requests;
 using Galdelin.Kiosk.Processing.SendLog;

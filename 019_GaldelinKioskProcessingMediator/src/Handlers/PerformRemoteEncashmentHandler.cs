@@ -49,7 +49,7 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
         {
             // Waits for the default page, with a limit of 5 seconds, before the command arguments
             // are read.
-            await _defaultPageWaiter.WaitAsync(waitingLimiterInSec: 5, cancellationToken: cancellationToken);
+            await _defaultPageWaiter.WaitAsync(TimeSpan.FromSeconds(5), ct: cancellationToken);
 
             KioskCommand executingCommand = request?.Command;
             _interface.ICashValidator validator = _paymentsReceiver?.Validator;

@@ -100,7 +100,7 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
                     {
                         kioskCommand.ErrorMessage = message;
                         kioskCommand.ExecutedSuccess = false;
-                        await SendCommandResultSafe(kioskCommand, cancellationToken: cancellationToken);
+                        await SendCommandResultSafe(kioskCommand, token: cancellationToken);
                     }
                     return Unit.Value;
                 }
@@ -193,7 +193,7 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
                     LogEndCommand("Генерація нового сертифікату завершена.");
                     // The success result is sent before Restart is called, while the encashment
                     // lock is still held.
-                    await SendCommandResultSafe(kioskCommand, cancellationToken: cancellationToken);
+                    await SendCommandResultSafe(kioskCommand, token: cancellationToken);
                     ApplicationController.Restart();
                 }
             }

@@ -24,7 +24,7 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
 
         public async Task<Unit> Handle(RestartOSRequest request, CancellationToken cancellationToken)
         {
-            await _defaultPageWaiter.WaitAsync(cancellationToken: cancellationToken);
+            await _defaultPageWaiter.WaitAsync(ct: cancellationToken);
 
             Logger.LogInformation("Команда на перезавантаження комп'ютера.");
             // The result is sent before RestartOS is called; after that call the handler sends

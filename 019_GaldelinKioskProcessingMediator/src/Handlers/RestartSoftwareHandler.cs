@@ -26,7 +26,7 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
         {
             // The restart is held off until the waiter completes. The cancellation token is passed
             // to this wait and nowhere else in the method.
-            await _pageWaiter.WaitAsync(cancellationToken: cancellationToken);
+            await _pageWaiter.WaitAsync(ct: cancellationToken);
 
             await SendCommandResult(request, cancellationToken);
             ApplicationController.Restart();

@@ -23,7 +23,7 @@ public class ShutdownOSHandler : BaseCommandHandler, IRequestHandler<ShutdownOSR
     {
         Logger.LogInformation("Команда на вимкнення комп'ютера.");
 
-        await _defaultPageWaiter.WaitAsync(cancellationToken: cancellationToken);
+        await _defaultPageWaiter.WaitAsync(ct: cancellationToken);
 
         await SendCommandResult(request, cancellationToken);
 

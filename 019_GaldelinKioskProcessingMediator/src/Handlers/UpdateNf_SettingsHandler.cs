@@ -7,7 +7,6 @@
  */
 using Galdelin.Kiosk.AuthorizeLocker;
 using Galdelin.Kiosk.Interfaces.DB;
-using Galdelin.Kiosk.Processing.Mediator.Contracts;
 using Galdelin.Kiosk.Processing.Mediator.Requests;
 using MediatR;
 using Microsoft.Extensions.Logging;

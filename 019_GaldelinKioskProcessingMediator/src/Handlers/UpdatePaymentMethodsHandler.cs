@@ -6,7 +6,6 @@
 using Galdelin.Kiosk.AuthorizeLocker;
 using Galdelin.Kiosk.Interfaces.DB;
 using Galdelin.Kiosk.Processing.Domain.Features;
-using Galdelin.Kiosk.Processing.Mediator.Contracts;
 using Galdelin.Kiosk.Processing.Mediator.Requests;
 using MediatR;
 using Microsoft.Extensions.Logging;
@@ -35,7 +34,7 @@ public class UpdatePaymentMethodsHandler(IServiceProvider serviceProvider,
                 ? $"PaymentMethods успішно збережені ({result.Result} шт.)"
                 : result.Message;
 
-            await Mediator.Send(new SendCommandStatusSafeRequest(request.Command, ErrorMessage: message), cancellationToken);
+            await Mediator.Send(new SendCommandStatusSafeRequest(request.Command, message: message), cancellationToken);
         }
 
         return Unit.Value;

@@ -7,7 +7,6 @@
 using Galdelin.Kiosk.Common.Notifications;
 using Galdelin.Kiosk.Data.Repository.Ad;
 using Galdelin.Kiosk.Integration.Api;
-using Galdelin.Kiosk.Processing.Mediator.Contracts;
 using Galdelin.Kiosk.Processing.Mediator.Requests;
 using MediatR;
 using Microsoft.Extensions.Logging;

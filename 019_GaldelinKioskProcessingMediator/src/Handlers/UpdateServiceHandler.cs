@@ -9,7 +9,6 @@
 using Galdelin.Kiosk.Data.Repository.Interfaces;
 using Galdelin.Kiosk.Interfaces.DB;
 using Galdelin.Kiosk.Modules.Downloaders.Interfaces;
-using Galdelin.Kiosk.Processing.Mediator.Contracts;
 using Galdelin.Kiosk.Processing.Mediator.Requests;
 using Galdelin.Kiosk.Processing.SendLog;
 using MediatR;

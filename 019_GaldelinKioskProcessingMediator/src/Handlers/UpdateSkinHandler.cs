@@ -10,7 +10,6 @@ using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Model;
 using Galdelin.Kiosk.Data.Repository.Interfaces;
 using Galdelin.Kiosk.Interfaces.Providers;
-using Galdelin.Kiosk.Interfaces.Services;
 using Galdelin.Kiosk.Modules.Downloaders.Interfaces;
 using Galdelin.Kiosk.Processing.Mediator.Requests;
 using Galdelin.Kiosk.Processing.SendLog;

@@ -93,7 +93,7 @@ public class UpdateSoftwareHandler(
             await SendCommandResult(request, true, message, cancellationToken);
 
             Logger.LogInformation("Перезапуск ПЗ...");
-            await _defaultPageWaiter.WaitAsync(cancellationToken: cancellationToken);
+            await _defaultPageWaiter.WaitAsync(ct: cancellationToken);
             ApplicationController.RestartAfterUpdate();
         }
         else

@@ -41,7 +41,7 @@ public class UpdateVirtualPortSecurityHandler(
                 _dbSettingsConfig.AddToKioskConfigSettings(KioskConfigParameters.Virtual_port_security, (!virtualPortSecurity).ToString());
             }
 
-            await SendCommandResult(request, cancellationToken: cancellationToken);
+            await SendCommandResult(request, token: cancellationToken);
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {

@@ -20,13 +20,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using AutoMapper;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
-using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers.DateTimeExtensions;
-using Galdelin.Kiosk.Common.Consts;
 using System.Collections.Generic;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Common.Interfaces.Theme;
 using Galdelin.Kiosk.Common.Notifications;
-using Galdelin.Kiosk.Data.Handlers.Objects.Interfaces;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Services;
 using Galdelin.Kiosk.Data.Handlers.Requests.Services;
 using Galdelin.Kiosk.Data.Model.Services;
@@ -80,7 +77,7 @@ namespace Galdelin.Kiosk.Processing.ClientServices
         /// </summary>
         private IClientService _lastMainBig;
 
-        protected virtual ILogger Logger { get; }
+        protected virtual Serilog.ILogger Logger { get; }
 
 
         /// <summary>

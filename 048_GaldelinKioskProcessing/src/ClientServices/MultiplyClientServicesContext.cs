@@ -19,7 +19,7 @@ internal class MultiplyClientServicesContext : ClientServicesContext, IMultiplyC
     protected override bool IsCart
         => true;
 
-    protected override ILogger Logger { get; } = Log.ForContext<MultiplyClientServicesContext>();
+    protected override Serilog.ILogger Logger { get; } = Log.ForContext<MultiplyClientServicesContext>();
 
     public MultiplyClientServicesContext(IMediator mediator, IMapper mapper, IPageThemeService pageThemeService,
         IClienveldeNixsContext clienveldeNixsContext, IStatisticAccounter statisticAccounter)

@@ -7,7 +7,7 @@
  */
 using System.Collections.Generic;
 using System.ComponentModel;
-using Galdelin.Kiosk.Common.Annotations;
+using JetBrains.Annotations;
 using Galdelin.Kiosk.Common.Interfaces.ClienveldeNix;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Data.Enums;

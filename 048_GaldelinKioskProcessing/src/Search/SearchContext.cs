@@ -45,7 +45,7 @@ namespace Galdelin.Kiosk.Processing.Search
         private string _searchText;
         protected virtual bool IsCart => false;
 
-        public IEnumerable<(IClientService Service, SearchPosition Position)> CurrentServices { get; private set; } = Array.Empty<(IClientService Service, SearchPosition Position)>();
+        public IEnumerable<(IClientService, SearchPosition)> CurrentServices { get; private set; } = Array.Empty<(IClientService Service, SearchPosition Position)>();
 
         public SearchContext(IMapper mapper, IMediator mediator)
         {
@@ -78,7 +78,7 @@ namespace Galdelin.Kiosk.Processing.Search
             CanGoNext = services.CombineLatest(lastInvokeResult).Select(x => x.Item1.Skip(x.Item2 + DisplayCount).Any());
         }
 
-        public IObservable<IEnumerable<(IClientService Service, SearchPosition Position)>> Services { get; }
+        public IObservable<IEnumerable<(IClientService, SearchPosition)>> Services { get; }
 
         public IObservable<bool> CanGoBack { get; }
 

@@ -20,7 +20,6 @@ using Galdelin.Kiosk.CommonExtentions;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.BusinessObjects;
 using Galdelin.Kiosk.Data.Enums;
-using Galdelin.Kiosk.Data.Handlers.Enums;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Details;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Services;
 using Galdelin.Kiosk.Data.Handlers.Requests.Addresses;
@@ -35,9 +34,6 @@ using Galdelin.Kiosk.Interfaces.Providers;
 using Galdelin.Kiosk.Interfaces.UI.UserActivity;
 using Galdelin.Kiosk.Modules.Connection.Modules;
 using Galdelin.Kiosk.Processing.Mediator.Requests;
-using Galdelin.Kiosk.Processing.Mediator.Requests.Kiosk;
-using Galdelin.Kiosk.Processing.Mediator.Requests.Services;
-using Galdelin.Kiosk.Processing.Utils.Win32;
 using Galdelin.Kiosk.Utilities;
 using Galdelin.Kiosk.Utilities.Hardware;
 using Interfaces;
@@ -227,7 +223,7 @@ public class RemoteController(IMediator mediator,
     {
         try
         {
-            var result = await kioskPropertyProvider.GetIntAsync(KioskPropertyKeys.KioskPropertyPingTimeoutQueary, 600, default);
+            var result = await kioskPropertyProvider.GetIntAsync(KioskPropertyKeys.PingFrequency, 600, default);
             return result;
         }
         catch (Exception e)

@@ -17,6 +17,7 @@ using Interfaces.CashValidator.Enums;
 using Interfaces.PaymentReceiver.Event;
 using Interfaces.Printers;
 using Interfaces.Printers.Enum;
+using PaymentNotification = Galdelin.Kiosk.Data.Model.Payments.PaymentNotification;
 
 namespace Galdelin.Kiosk.Common
 {
@@ -37,6 +38,7 @@ namespace Galdelin.Kiosk.Common
         string? PaymentReceiverError { get; set; }
         decimal? ChangeAmount { get; }
         decimal? CurrentDenomination { get; }
+        bool CanPayout { get; }
 
         event EventHandler StateError;
         event EventHandler StateIdle;

@@ -136,6 +136,7 @@ namespace Interfaces.Printers.Enum
         End = PaperSensorStatePaperOut,
         NoPaper = PaperSensorStatePaperOut,
         Out = PaperSensorStatePaperOut,
+        InPresenter = PaperSensorStatePaperInPresenter,
         Corrupted = 8
     }
 
@@ -192,7 +193,9 @@ namespace Interfaces.Printers.Enum
         NoError = ErrorTypeIndefinite,
         None = ErrorTypeIndefinite,
         NO = ErrorTypeIndefinite,
+        NotDecidedYet = ErrorTypeIndefinite,
         AutoCutterError = ErrorTypeAutoCutter,
+        CuttingError = ErrorTypeAutoCutter,
         Cutter = ErrorTypeAutoCutter,
         RequestedCutter = ErrorTypeAutoCutter,
         PresenterError = ErrorTypePresenter,
@@ -204,7 +207,10 @@ namespace Interfaces.Printers.Enum
         MechanismE = 0x20,
         OverVoltageChangeReset = 0x40,
         RequestedNVMemory = 0x80,
-        ComunicationFailure = 0x100
+        ComunicationFailure = 0x100,
+        // The payment receiver's names for the faults it logs.
+        CutterOverheat = 0x200,
+        LowVoltage = 0x400
     }
 
     public enum StatusCode

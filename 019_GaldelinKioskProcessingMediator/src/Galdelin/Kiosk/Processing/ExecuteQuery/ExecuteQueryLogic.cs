@@ -3,7 +3,6 @@ using System.IO;
 using Galdelin.Kiosk.Integration.Api;
 using Galdelin.Kiosk.Interfaces.KioskServices;
 using Galdelin.Kiosk.Processing.SendLog.Utils;
-using FluentFTP;
 using Interfaces.DB;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects.Kiosk;
