@@ -90,10 +90,12 @@ public static class Program
         // start tasks, system tasks, IPC, ad player (issue 9)
 
         // payments and remote control (issue 8)
+        services.AddSingleton<Archivers.Interfaces.ISevenZipArchiver, Archivers.SevenZipArchiver>();
 
         // app shell (issue 15)
 
         // MediatR scan, once (issue 6)
+        Galdelin.Kiosk.Modules.MediatR.MediatorExtensions.AddMediatR(services);
 
         WebApplication app = builder.Build();
         DependencyManager.ServiceProvider = app.Services;

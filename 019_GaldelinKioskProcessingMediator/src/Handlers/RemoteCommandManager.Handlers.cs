@@ -110,7 +110,7 @@ public class UpdateBillAcceptInfosHandler : BaseCommandHandler,
 /// <summary>
 /// Команда на смену языка
 /// </summary>
-internal class UpdateCultureHandler : BaseCommandHandler, IRequestHandler<UpdateBillAcceptInfosRequest>
+public class UpdateCultureHandler : BaseCommandHandler, IRequestHandler<UpdateCultureRequest>
 {
     /// <summary>
     /// Supplies the stored default language, which decides whether a change is allowed.
@@ -135,7 +135,7 @@ internal class UpdateCultureHandler : BaseCommandHandler, IRequestHandler<Update
     /// the language as the terminal property. The outcome and any explanatory text are written onto
     /// the command before it is sent back.
     /// </summary>
-    public async Task<Unit> Handle(UpdateBillAcceptInfosRequest request, CancellationToken cancellationToken)
+    public async Task<Unit> Handle(UpdateCultureRequest request, CancellationToken cancellationToken)
     {
         var command = request.Command;
         bool result = false;

@@ -1,0 +1,120 @@
+using System.Diagnostics;
+using System.Reflection;
+using Archivers;
+using Archivers.Interfaces;
+using Galdelin.Kiosk.Integration.Api;
+using Galdelin.Kiosk.Modules.Connection.Modules;
+using Galdelin.Kiosk.Modules.MediatR;
+using Galdelin.Kiosk.Modules.SettingsConfig;
+using Galdelin.Kiosk.Processing;
+using Galdelin.Kiosk.Processing.Mediator.Requests;
+using Garvifen.BusinessObjects.Kiosk;
+using MediatR;
+
+namespace Galdelin.Kiosk.Tests.Payments;
+
+/// <summary>
+/// Remote commands as the program's MediatR scan joins them: a command's status reaches the
+/// processing server's client, and the logs command packs what it collects with 7-Zip and uploads
+/// it under the command's id. The processing server's client is a recording stand-in.
+/// </summary>
+[Collection("Settings")]
+public class RemoteCommandsTests
+{
+    private readonly Server _server = DispatchProxy.Create<IUpdatesApiClient, Server>() as Server;
+
+    private IMediator Mediator()
+    {
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddSettings();
+        services.AddSingleton((IUpdatesApiClient)(object)_server);
+        services.AddSingleton(DispatchProxy.Create<INetworkDeviceManager, Server>());
+        services.AddSingleton<ISevenZipArchiver, SevenZipArchiver>();
+        MediatorExtensions.AddMediatR(services);
+        return services.BuildServiceProvider().GetRequiredService<IMediator>();
+    }
+
+    private static KioskCommand Command(int commandId, string args) =>
+        new() { KioskCommandID = 77, CommandID = commandId, RawArgs = args };
+
+    [Fact]
+    public async Task Command_status_reaches_the_server_and_a_failing_server_does_not_fail_the_command()
+    {
+        var mediator = Mediator();
+
+        await mediator.Send(new SendCommandStatusSafeRequest(Command(CommandTypeExtensions.UpdateUsers, ""), false, "no users"));
+        var sent = Assert.Single(_server.Calls, c => c.Name == nameof(IUpdatesApiClient.UpdateCommandAsync));
+        var command = (KioskCommand)sent.Args[0];
+        Assert.Equal(77, command.KioskCommandID);
+        Assert.False(command.ExecutedSuccess);
+        Assert.Equal("no users", command.ErrorMessage);
+        Assert.NotNull(command.ExecutedTime);
+
+        _server.Fail = true;
+        await mediator.Send(new SendCommandStatusSafeRequest(Command(CommandTypeExtensions.UpdateUsers, "")));
+        Assert.Equal(2, _server.Calls.Count(c => c.Name == nameof(IUpdatesApiClient.UpdateCommandAsync)));
+    }
+
+    [Fact]
+    public async Task Logs_command_uploads_each_part_as_a_7z_archive_then_reports_success()
+    {
+        var mediator = Mediator();
+
+        await mediator.Send(new SendLogsToServerRequest(Command(CommandTypeExtensions.SendLogsToServer, "dateFrom=not a date;systemEventLog=1;appEventLog=1;TakeScreenshot=0")));
+
+        var uploads = _server.Calls.Where(c => c.Name == nameof(IUpdatesApiClient.SendLogsAsync)).ToList();
+        Assert.Equal(new[] { "system.csv.7z", "application.csv.7z" }, uploads.Select(u => (string)u.Args[1]));
+        Assert.All(uploads, u => Assert.Equal(77, u.Args[0]));
+        Assert.Equal("system.csv", SevenZipEntries((byte[])uploads[0].Args[2]));
+
+        var status = Assert.Single(_server.Calls, c => c.Name == nameof(IUpdatesApiClient.UpdateCommandAsync));
+        Assert.True(((KioskCommand)status.Args[0]).ExecutedSuccess);
+    }
+
+    [Fact]
+    public async Task Logs_command_whose_upload_fails_reports_no_success()
+    {
+        var mediator = Mediator();
+        _server.Fail = true;
+
+        await Assert.ThrowsAsync<HttpRequestException>(() =>
+            mediator.Send(new SendLogsToServerRequest(Command(CommandTypeExtensions.SendLogsToServer, "systemEventLog=1"))));
+
+        Assert.DoesNotContain(_server.Calls, c => c.Name == nameof(IUpdatesApiClient.UpdateCommandAsync));
+    }
+
+    /// <summary>The names of the files in a 7z archive, as 7-Zip itself lists them.</summary>
+    private static string SevenZipEntries(byte[] archive)
+    {
+        string file = Path.Combine(TestPaths.NewRoot(), "a.7z");
+        File.WriteAllBytes(file, archive);
+        var list = Process.Start(new ProcessStartInfo("7z", ["l", "-slt", file]) { RedirectStandardOutput = true })!;
+        string output = list.StandardOutput.ReadToEnd();
+        list.WaitForExit();
+        Assert.Equal(0, list.ExitCode);
+        return string.Join(",", output.Split('\n').Where(l => l.StartsWith("Path = ") && !l.EndsWith(".7z")).Select(l => l["Path = ".Length..].Trim()));
+    }
+
+    /// <summary>
+    /// The processing server's client and the network, as a recording stand-in: every call is
+    /// kept; the network is connected; with Fail set, the server's calls throw as an unreachable
+    /// server does.
+    /// </summary>
+    public class Server : DispatchProxy
+    {
+        public List<(string Name, object[] Args)> Calls { get; } = new();
+        public bool Fail { get; set; }
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            lock (Calls)
+                Calls.Add((method.Name, args));
+            if (method.Name == "get_IsConnected")
+                return true;
+            if (method.ReturnType == typeof(Task))
+                return Fail ? Task.FromException(new HttpRequestException("server unreachable")) : Task.CompletedTask;
+            return method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null;
+        }
+    }
+}
