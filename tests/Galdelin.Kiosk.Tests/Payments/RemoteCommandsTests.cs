@@ -25,6 +25,8 @@ public class RemoteCommandsTests
 
     private IMediator Mediator()
     {
+        // The logs are code page 1251 text; the start registers the code pages (AddPrinters).
+        System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
         var services = new ServiceCollection();
         services.AddLogging();
         services.AddSettings();
@@ -82,6 +84,26 @@ public class RemoteCommandsTests
             mediator.Send(new SendLogsToServerRequest(Command(CommandTypeExtensions.SendLogsToServer, "systemEventLog=1"))));
 
         Assert.DoesNotContain(_server.Calls, c => c.Name == nameof(IUpdatesApiClient.UpdateCommandAsync));
+    }
+
+    [Fact]
+    public async Task Command_line_runs_in_the_shell_and_its_error_output_fails_the_command()
+    {
+        var mediator = Mediator();
+
+        var ok = Command(CommandTypeExtensions.RunCmdCommand, "");
+        ok.ExtendedData = "echo kiosk-$((6*7))";
+        await mediator.Send(new RunCmdCommand(ok));
+        var failing = Command(CommandTypeExtensions.RunCmdCommand, "");
+        failing.ExtendedData = "ls /no/such/folder";
+        await mediator.Send(new RunCmdCommand(failing));
+
+        var statuses = _server.Calls.Where(c => c.Name == nameof(IUpdatesApiClient.UpdateCommandAsync)).Select(c => (KioskCommand)c.Args[0]).ToList();
+        Assert.Equal(2, statuses.Count);
+        Assert.True(statuses[0].ExecutedSuccess);
+        Assert.Equal("kiosk-42", statuses[0].ErrorMessage);
+        Assert.False(statuses[1].ExecutedSuccess);
+        Assert.Contains("No such file", statuses[1].ErrorMessage);
     }
 
     /// <summary>The names of the files in a 7z archive, as 7-Zip itself lists them.</summary>
