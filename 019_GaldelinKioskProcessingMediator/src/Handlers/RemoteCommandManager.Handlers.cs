@@ -9,57 +9,28 @@
  * its resulting culture is checked afterwards.
  */
 using AutoMapper;
-using Galdelin.Chat.Communication.Common.ClientService;
 using Galdelin.Kiosk.Common;
-using Galdelin.Kiosk.Common.Commands;
-using Galdelin.Kiosk.Common.Commands.Kiosk;
-using Galdelin.Kiosk.Common.Enums;
 using Galdelin.Kiosk.Common.Interfaces;
-using Galdelin.Kiosk.Common.Interfaces.Devices;
-using Galdelin.Kiosk.Common.Interfaces.Managers;
-using Galdelin.Kiosk.Common.Interfaces.Printers;
-using Galdelin.Kiosk.Common.Interfaces.Repository;
 using Galdelin.Kiosk.Data.BusinessObjects;
 using Galdelin.Kiosk.Data.Handlers.Requests.Devices;
-using Galdelin.Kiosk.Data.Handlers.Requests.Details;
-using Galdelin.Kiosk.Data.Handlers.Requests.Encashments;
 using Galdelin.Kiosk.Data.Handlers.Requests.Kiosks;
 using Galdelin.Kiosk.Data.Handlers.Requests.Payments;
-using Galdelin.Kiosk.Data.Handlers.Requests.Processings;
-using Galdelin.Kiosk.Data.Handlers.Requests.Service;
 using Galdelin.Kiosk.Data.Handlers.Requests.Services;
 using Galdelin.Kiosk.Data.Model.Details;
 using Galdelin.Kiosk.Data.Model.Encashments;
 using Galdelin.Kiosk.Data.Model.Kiosks;
 using Galdelin.Kiosk.Data.Model.Payments;
-using Galdelin.Kiosk.Data.Model.Processings;
 using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Data.Repository.Details;
-using Galdelin.Kiosk.Data.Repository.Processings;
-using Galdelin.Kiosk.Data.Repository.Waybills;
-using Galdelin.Kiosk.Interfaces.External;
-using Galdelin.Kiosk.Interfaces.External.Requests;
-using Galdelin.Kiosk.Interfaces.External.Responses;
-using Galdelin.Kiosk.Interfaces.Internal.Arguments;
 using Galdelin.Kiosk.Interfaces.Providers;
 using Galdelin.Kiosk.Modules.Downloaders;
-using Galdelin.Kiosk.Modules.Downloaders.Events;
-using Galdelin.Kiosk.Modules.Network;
 using Galdelin.Kiosk.Modules.SettingsConfig;
-using Galdelin.Kiosk.Modules.SettingsConfig.Yaml;
-using Galdelin.Kiosk.Processing.Handlers.Requests.Encashments;
-using Galdelin.Kiosk.Processing.Handlers.Responses.UpdateProcessing;
-using Galdelin.Kiosk.Processing.Mediator.Requests.Encashments;
-using Galdelin.Kiosk.Processing.Mediator.Requests.TerminalInstances;
-using Galdelin.Kiosk.Processing.Mediator.Requests.Waybills;
 using Galdelin.Kiosk.Processing.Model;
-using Galdelin.Kiosk.Processing.Printers;
 using Galdelin.Kiosk.Processing.SendLog;
 using Galdelin.Kiosk.Utilities;
 using Galdelin.Kiosk.Utilities.Common;
 using Galdelin.KioskConsts;
 using Interfaces.Languages;
-using Interfaces.Update;
 using MediatR;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -70,37 +41,17 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Galdelin.Kiosk.Processing.Mediator.Handlers;
-using MediatoR.Requests;
-using static Galdelin.Kiosk.Processing.Printers.Receipt.ReceiptGeneratorHelper;
 using Galdelin.Kiosk.Common.Notifications;
 using Garvifen.BusinessObjects.Bills;
 using Galdelin.Kiosk.CommonExtentions;
-using static Galdelin.Kiosk.Modules.Network.NetworkAdapter;
-using Galdelin.Kiosk.Processing.Mediator.Requests.Templates;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Payments;
-using Garvifen.BusinessObjects.Counters;
-using Garvifen.BusinessObjects.Encashment;
-using Garvifen.BusinessObjects.Eventlogs;
-using static Garvifen.BusinessObjects.Icons.IconAlias;
-using CommandValues;
 using Garvifen.BusinessObjects.Kiosk;
-using Galdelin.Kiosk.Processing.Mode;
 using System.Collections.Concurrent;
-using Galdelin.Kiosk.Data.Model.Counters;
-using Galdelin.Kiosk.Data.Handlers.Requests.Counters;
-using Garvifen.BusinessObjects.RemoteControl;
-using Garvifen.BusinessObjects.Flags;
-using Galdelin.Kiosk.Processing.RemoteController;
 using Garvifen.BusinessObjects.Service;
-using Archivers.Unzip;
 using Gma.QrCodeNet.Encoding;
-using Garvifen.BusinessObjects.Waybills;
-using Galdelin.Kiosk.Data.Handlers.Requests.Waybills;
 using Galdelin.Kiosk.Processing.Mediator.Requests;
 using Newtonsoft.Json.Linq;
-using DeviceCommands = Galdelin.Kiosk.Processing.Test.DeviceCommands;
-using Galdelin.Kiosk.Utilities.FileReaders;
 
 #pragma warning disable BL0005 // Component parameter should not be set outside of its component.
 
@@ -159,7 +110,7 @@ public class UpdateBillAcceptInfosHandler : BaseCommandHandler,
 /// <summary>
 /// Команда на смену языка
 /// </summary>
-internal class UpdateCultureHandler : BaseCommandHandler, IRequestHandler<UpdateBillAcceptInfosRequest>
+public class UpdateCultureHandler : BaseCommandHandler, IRequestHandler<UpdateCultureRequest>
 {
     /// <summary>
     /// Supplies the stored default language, which decides whether a change is allowed.
@@ -184,7 +135,7 @@ internal class UpdateCultureHandler : BaseCommandHandler, IRequestHandler<Update
     /// the language as the terminal property. The outcome and any explanatory text are written onto
     /// the command before it is sent back.
     /// </summary>
-    public async Task<Unit> Handle(UpdateBillAcceptInfosRequest request, CancellationToken cancellationToken)
+    public async Task<Unit> Handle(UpdateCultureRequest request, CancellationToken cancellationToken)
     {
         var command = request.Command;
         bool result = false;
