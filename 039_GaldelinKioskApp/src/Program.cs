@@ -72,6 +72,7 @@ public static class Program
         // certificates, service cards, to-do, kiosk services and providers (issue 14)
         services.AddCertificatesCommon();
         services.AddAuthorizeLocker();
+        services.AddKioskProviders();
 
         // network and downloads (issue 10)
 
