@@ -44,6 +44,8 @@ app.MapGet("/stub/received", (string route) => Results.Json(received
     .Where(r => r.Route.EndsWith(route, StringComparison.OrdinalIgnoreCase))
     .Select(r => r.Body).ToArray()));
 
+KioskServices.Map(app);
+
 app.Map("/api/{**route}", async (HttpContext context, string route) =>
 {
     var request = context.Request;
