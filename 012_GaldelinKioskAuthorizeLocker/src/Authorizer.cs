@@ -67,7 +67,7 @@ public class Authorizer : IAuthorizer
             return true;
         }
 
-        _authorizeManager.SaveAttempt(login ?? string.Empty);
+        _authorizeManager.SaveAttempt(AttemptData(login, failed + 1));
         if (failed + 1 >= MaxFailedAttempts)
         {
             _authorizeManager.CreateLock(NextLockNumber(lastLock));
@@ -95,7 +95,7 @@ public class Authorizer : IAuthorizer
             return true;
         }
 
-        await _authorizeManager.SaveAttemptAsync(login ?? string.Empty, cancellationToken);
+        await _authorizeManager.SaveAttemptAsync(AttemptData(login, failed + 1), cancellationToken);
         if (failed + 1 >= MaxFailedAttempts)
         {
             await _authorizeManager.CreateLockAsync(NextLockNumber(lastLock), cancellationToken);
@@ -124,6 +124,12 @@ public class Authorizer : IAuthorizer
             from = lastUnlock.TimeOccurred;
         return from;
     }
+
+    /// <summary>
+    /// The attempt's number goes with the login, as the event log keeps one row of two equal ones
+    /// in a row.
+    /// </summary>
+    private static string AttemptData(string? login, int attempt) => $"Логін: {login}; спроба: {attempt}";
 
     /// <summary>
     /// A lock made while the last one is still in the window gets the next number, so it lasts

@@ -1,0 +1,50 @@
+using Galdelin.Kiosk.Common.DI;
+using Galdelin.Kiosk.Common.Interfaces.DI;
+using Galdelin.Kiosk.Data.Repository;
+using Galdelin.Kiosk.Data.Repository.Context.Factory;
+using Galdelin.Kiosk.Data.Repository.DbServices;
+using Galdelin.Kiosk.Data.Repository.Kiosks;
+using Galdelin.Kiosk.Data.Repository.Others;
+using Interfaces.DB;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+
+namespace Galdelin.Kiosk.Tests.Services;
+
+/// <summary>
+/// The service menu's parts as the start registers them (AddAuthorizeLocker), over the repositories
+/// the database part's AddDatabase registers for them, on a migrated kiosk.db of the test's own.
+/// AddDatabase itself is not in the build yet (see README).
+/// </summary>
+public static class ServicesDatabase
+{
+    private sealed class UnusedCryptoService : IDbCryptoService
+    {
+        public void ResetDbPassword() => throw new NotSupportedException();
+        public void ResetDbPassword(DatabaseFacade db) => throw new NotSupportedException();
+        public void SetDbPassword(string password, string connectionString) => throw new NotSupportedException();
+    }
+
+    public static async Task<ServiceProvider> BuildAsync()
+    {
+        SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_sqlite3mc());
+        string dbPath = Path.Combine(TestPaths.NewRoot(), "kiosk.db");
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddOptions<DatabaseOptions>().Configure(o => o.DbPath = dbPath);
+        services.AddSingleton<IDbCryptoService, UnusedCryptoService>();
+        services.AddSingleton<IKioskDbContextFactory, KioskDbContextFactory>();
+        services.AddDbContextFactory<KioskDbContext>((_, _) => { }, ServiceLifetime.Singleton);
+        services.AddSingleton<IServiceResolver, ServiceResolver>();
+        services.AddScoped<EventLogsRepository>();
+        services.AddSingleton<IDBAuthorizeManager, AuthorizeRepository>();
+        services.AddSingleton<IDBServiceCardManager, ServiceCardsRepository>();
+
+        services.AddAuthorizeLocker();
+
+        ServiceProvider provider = services.BuildServiceProvider();
+        await using var context = await provider.GetRequiredService<IKioskDbContextFactory>().CreateDbContextAsync();
+        await context.MigrateAsync();
+        return provider;
+    }
+}
