@@ -6,15 +6,17 @@ using Galdelin.Kiosk.Data.Repository.DbServices;
 using Galdelin.Kiosk.Data.Repository.Kiosks;
 using Galdelin.Kiosk.Data.Repository.Others;
 using Interfaces.DB;
+using MediatR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 
 namespace Galdelin.Kiosk.Tests.Services;
 
 /// <summary>
-/// The service menu's parts as the start registers them (AddAuthorizeLocker), over the repositories
-/// the database part's AddDatabase registers for them, on a migrated kiosk.db of the test's own.
-/// AddDatabase itself is not in the build yet (see README).
+/// The service menu's parts as the start registers them (AddCertificatesCommon, AddAuthorizeLocker, AddKioskProviders,
+/// the mapper and the MediatR handlers), over the repositories the database part's AddDatabase
+/// registers for them, on a migrated kiosk.db of the test's own. AddDatabase itself is not in the
+/// build yet (see README).
 /// </summary>
 public static class ServicesDatabase
 {
@@ -39,8 +41,13 @@ public static class ServicesDatabase
         services.AddScoped<EventLogsRepository>();
         services.AddSingleton<IDBAuthorizeManager, AuthorizeRepository>();
         services.AddSingleton<IDBServiceCardManager, ServiceCardsRepository>();
+        services.AddScoped<KioskPropertiesRepository>();
 
+        Galdelin.Kiosk.Modules.StartTasks.Bootstrap.AddMappers(services);
+        services.AddCertificatesCommon();
         services.AddAuthorizeLocker();
+        services.AddKioskProviders();
+        services.AddMediatR(typeof(Galdelin.Kiosk.App.Program).Assembly);
 
         ServiceProvider provider = services.BuildServiceProvider();
         await using var context = await provider.GetRequiredService<IKioskDbContextFactory>().CreateDbContextAsync();
