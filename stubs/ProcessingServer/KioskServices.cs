@@ -36,7 +36,7 @@ using Org.BouncyCastle.X509;
 
 static class KioskServices
 {
-    private const string Api = "/api/{version}/Kiosk";
+    private const string Api = "/api/{apiVersion}/Kiosk";
 
     public static void Map(WebApplication app)
     {
