@@ -27,7 +27,7 @@ public static class ServicesDatabase
         public void SetDbPassword(string password, string connectionString) => throw new NotSupportedException();
     }
 
-    public static async Task<ServiceProvider> BuildAsync()
+    public static async Task<ServiceProvider> BuildAsync(Action<IServiceCollection> more = null)
     {
         SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_sqlite3mc());
         string dbPath = Path.Combine(TestPaths.NewRoot(), "kiosk.db");
@@ -48,6 +48,7 @@ public static class ServicesDatabase
         services.AddAuthorizeLocker();
         services.AddKioskProviders();
         services.AddMediatR(typeof(Galdelin.Kiosk.App.Program).Assembly);
+        more?.Invoke(services);
 
         ServiceProvider provider = services.BuildServiceProvider();
         await using var context = await provider.GetRequiredService<IKioskDbContextFactory>().CreateDbContextAsync();
