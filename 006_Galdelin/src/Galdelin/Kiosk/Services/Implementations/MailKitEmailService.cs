@@ -27,7 +27,8 @@ public class MailKitEmailService(ILogger<MailKitEmailService> logger, IUpdatesAp
 
         var message = new MimeMessage();
         message.From.Add(new MailboxAddress(settings.Username, settings.Username));
-        message.To.AddRange(InternetAddressList.Parse(toAddress));
+        message.To.AddRange(toAddress.Split([',', ';'], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+            .Select(MailboxAddress.Parse));
         message.Subject = subject;
         var builder = new BodyBuilder { TextBody = body };
         if (!string.IsNullOrEmpty(filePath))
