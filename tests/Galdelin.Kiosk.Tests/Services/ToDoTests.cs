@@ -81,10 +81,11 @@ public class ToDoTests
         _server.Items[6] = new KioskToDoItem { KioskTaskId = 6, Message = "Почистити купюроприймач", StatusId = 0 };
         await using var provider = await BuildAsync();
         using var scope = provider.CreateScope();
-        var manager = scope.ServiceProvider.GetRequiredService<IToDoManager>();
 
-        await manager.LoadToDosAsync();
-        Assert.Equal(2, manager.ToDoCount);
+        // The list loads itself when the service menu first asks for it.
+        var manager = scope.ServiceProvider.GetRequiredService<IToDoManager>();
+        for (int i = 0; i < 100 && manager.ToDoCount < 2; i++)
+            await Task.Delay(50);
         Assert.Equal(["Замінити рулон", "Почистити купюроприймач"], manager.ToDoItems.OrderBy(i => i.ToDoId).Select(i => i.Message));
 
         ToDoItem roll = manager.ToDoItems.Single(i => i.ToDoId == 5);
@@ -101,19 +102,19 @@ public class ToDoTests
     }
 
     [Fact]
-    public async Task Without_the_network_nothing_is_asked_or_sent_and_the_list_stays_as_stored()
+    public async Task Without_the_network_nothing_is_asked_or_sent()
     {
         _server.Items[5] = new KioskToDoItem { KioskTaskId = 5, Message = "Замінити рулон", StatusId = 0 };
         _network.IsConnected = false;
         await using var provider = await BuildAsync();
-        using var scope = provider.CreateScope();
-        var manager = scope.ServiceProvider.GetRequiredService<IToDoManager>();
+        var sender = provider.GetRequiredService<IToDoSender>();
+        var toDos = provider.GetRequiredService<IDBToDos>();
 
-        await manager.LoadToDosAsync();
+        await sender.ForceSendToDosToServerAsync();
+        Assert.Empty(await toDos.GetKioskToDosAsync());
 
-        Assert.Equal(0, manager.ToDoCount);
         _network.IsConnected = true;
-        await manager.LoadToDosAsync();
-        Assert.Equal(1, manager.ToDoCount);
+        await sender.ForceSendToDosToServerAsync();
+        Assert.Equal(5, Assert.Single(await toDos.GetKioskToDosAsync()).ToDoId);
     }
 }
