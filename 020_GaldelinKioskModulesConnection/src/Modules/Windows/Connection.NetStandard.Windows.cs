@@ -22,8 +22,6 @@ using System.Text.RegularExpressions;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Events;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
-using Galdelin.Kiosk.Devices.Utilities;
-using Galdelin.Kiosk.Extensions.Reactive;
 using Galdelin.Kiosk.Interfaces.DB;
 using Interfaces.DB;
 using Interfaces.DB.Enums;
@@ -33,6 +31,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Polly;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Galdelin.Kiosk.Modules.Connection.Data.WinData;
 using Galdelin.Kiosk.Modules.Connection.Modules.Devices;
 using Galdelin.Kiosk.Modules.Connection.Modules.Devices.WindowsNetworkDevices;
@@ -42,13 +41,11 @@ using System.Threading;
 using System.Reactive.Linq;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using System.Timers;
-using Galdelin.Kiosk.Modules.Connection.Modules.Interfaces;
 using Interfaces.Network;
 using Galdelin.Kiosk.Interfaces.Network.Event;
 using Galdelin.Kiosk.Integration.Api;
 using MediatR;
 using System.Collections.ObjectModel;
-using Galdelin.Kiosk.Integration.Api.Shared.Models;
 using Microsoft.Extensions.Hosting;
 using System.Threading.Tasks;
 using System.Globalization;
@@ -59,8 +56,9 @@ using Utilities.ExtensionHelpers;
 
 namespace Galdelin.Kiosk.Modules.Connection.Modules.Windows;
 
-using SettingsConfig.PPPSettings;
-using SettingsConfig.Sections;
+using global::SettingsConfig.PPPSettings;
+using global::SettingsConfig.Sections;
+using SettingsConfig = global::SettingsConfig;
 
 /// <summary>
 /// One object serves as device manager, hosted service, property-change source and connection

@@ -1,9 +1,13 @@
 /*
- * Registers the network device manager: one LinuxNetworkDeviceManager (NetworkManager and
- * ModemManager over the system D-Bus) that is both INetworkDeviceManager and the hosted service
- * that supervises the connection from the start to the stop of the program.
+ * Registers the network device manager. The facade INetworkDeviceManager is the wrapper, which
+ * takes the Windows manager (adapters and RAS dial-up) on Windows and the Linux manager
+ * (NetworkManager and ModemManager over the system D-Bus) elsewhere, and publishes connection
+ * broken and established events through MediatR. The wrapper is also the hosted service that
+ * supervises the connection from the start to the stop of the program; only the manager it picks
+ * is ever created.
  */
 using Galdelin.Kiosk.Modules.Connection.Modules;
+using Galdelin.Kiosk.Modules.Connection.Modules.Windows;
 
 namespace Microsoft.Extensions.DependencyInjection
 {
@@ -12,7 +16,8 @@ namespace Microsoft.Extensions.DependencyInjection
         public static IServiceCollection AddNetworkDeviceManager(this IServiceCollection services)
         {
             services.AddSingleton<LinuxNetworkDeviceManager>();
-            services.AddSingleton<INetworkDeviceManager>(provider => provider.GetRequiredService<LinuxNetworkDeviceManager>());
+            services.AddSingleton<WindowsNetworkDeviceManager>();
+            services.AddSingleton<INetworkDeviceManager, NetworkDeviceManagerWrapper>();
             services.AddHostedService(provider => provider.GetRequiredService<INetworkDeviceManager>());
             return services;
         }

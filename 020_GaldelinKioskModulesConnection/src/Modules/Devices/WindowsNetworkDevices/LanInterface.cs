@@ -9,10 +9,10 @@
  * they change nothing.
  */
 using Galdelin.Kiosk.Modules.Connection.Data.WinData;
-using Interfaces.Enums;
 using Interfaces.Network;
 using Interfaces.Network.Enums;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -29,6 +29,7 @@ using Galdelin.Kiosk.Modules.Connection.Commands;
 using Galdelin.Kiosk.Modules.Connection.Data.WinData;
 using Galdelin.Kiosk.Modules.Connection.Helpers;
 using Galdelin.Kiosk.Modules.Connection.Tools;
+using Galdelin.Kiosk.Modules.Connection.Tools.Converter;
 using Galdelin.Kiosk.SerialPortLib;
 using DotRas;
 using Microsoft.Extensions.DependencyInjection;
@@ -36,10 +37,14 @@ using Microsoft.Win32;
 using Polly;
 using Garvifen.BusinessObjects.ATCommands;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Utilities;
 using Utilities.ExtensionHelpers;
 
 namespace Galdelin.Kiosk.Modules.Connection.Modules.Devices.WindowsNetworkDevices;
+
+using Interfaces = global::Interfaces;
+using SettingsConfig = global::SettingsConfig;
 
 internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquatable<ModemInterface>, INotifyPropertyChanged
 {
@@ -370,7 +375,7 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
     /// Treats CDMA modems as SIM-ready because their SIM status is never queried.
     /// </summary>
     public bool IsSimOK => isCDMA || SimStatus == Data.WinData.SimStatus.Ready;
-    public Interfaces.Network.Enums.InterfaceType InterfaceType => Interfaces.Network.Enums.InterfaceType.Mobile;
+    public Interfaces.Network.Enums.InterfaceType InterfaceType => Interfaces.Network.Enums.InterfaceType.Modem;
     public string FullName => $"{Manufacturer} {Model}";
 
     /// <summary>
