@@ -70,6 +70,8 @@ public static class Program
         // database (issue 6)
 
         // certificates, service cards, to-do, kiosk services and providers (issue 14)
+        services.AddCertificatesCommon();
+        services.AddAuthorizeLocker();
 
         // network and downloads (issue 10)
         services.Configure<Galdelin.Kiosk.Common.AppOptions>(configuration.GetSection(Galdelin.Kiosk.Common.AppOptions.SectionName));
@@ -89,10 +91,12 @@ public static class Program
         // start tasks, system tasks, IPC, ad player (issue 9)
 
         // payments and remote control (issue 8)
+        services.AddSingleton<Archivers.Interfaces.ISevenZipArchiver, Archivers.SevenZipArchiver>();
 
         // app shell (issue 15)
 
         // MediatR scan, once (issue 6)
+        Galdelin.Kiosk.Modules.MediatR.MediatorExtensions.AddMediatR(services);
 
         WebApplication app = builder.Build();
         DependencyManager.ServiceProvider = app.Services;
