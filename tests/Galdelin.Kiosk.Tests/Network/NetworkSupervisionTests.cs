@@ -4,6 +4,9 @@ using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
 using Galdelin.Kiosk.Integration.Api;
 using Galdelin.Kiosk.Modules.Connection.Modules;
 using Interfaces.Network.Enums;
+using MediatR;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging.Abstractions;
 using SettingsConfig;
 
@@ -133,6 +136,44 @@ public class NetworkSupervisionTests : IClassFixture<NetworkHostFixture>
         finally
         {
             await manager.StopAsync(CancellationToken.None);
+            NetworkHostFixture.Run("nmcli", "connection", "up", "kiosk-lan0");
+            NetworkHostFixture.Run("nmcli", "connection", "up", "kiosk-lan1");
+        }
+    }
+
+    [Fact]
+    public async Task Registered_facade_publishes_the_connection_events_through_MediatR()
+    {
+        using var settings = new SettingsManager();
+        var mediator = new RecordingMediator();
+        var services = new ServiceCollection()
+            .AddLogging()
+            .AddSingleton<IMediator>(mediator)
+            .AddSingleton(settings)
+            .AddSingleton<IPingService>(new PingService(true))
+            .AddNetworkDeviceManager();
+        using var provider = services.BuildServiceProvider();
+        var facade = provider.GetRequiredService<INetworkDeviceManager>();
+        Assert.IsType<NetworkDeviceManagerWrapper>(facade);
+        var hosted = Assert.Single(provider.GetServices<IHostedService>());
+        Assert.Same(facade, hosted);
+        int broken = 0;
+        facade.ConnectionBroken += (_, _) => broken++;
+
+        await hosted.StartAsync(CancellationToken.None);
+        try
+        {
+            Assert.True(facade.IsConnected);
+            Assert.Single(mediator.Of<ConnectionEstablishedEvent>());
+            foreach (var device in facade.Devices)
+                Assert.True(await device.DisconnectAsync());
+            // The wrapper publishes the event before it raises its own, to the facade's subscribers.
+            await Until(() => broken >= 1, "connection broken");
+            Assert.NotEmpty(mediator.Of<ConnectionBrokenEvent>());
+        }
+        finally
+        {
+            await hosted.StopAsync(CancellationToken.None);
             NetworkHostFixture.Run("nmcli", "connection", "up", "kiosk-lan0");
             NetworkHostFixture.Run("nmcli", "connection", "up", "kiosk-lan1");
         }
