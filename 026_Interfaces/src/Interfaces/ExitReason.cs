@@ -53,5 +53,22 @@ public enum ExitReason
     /// <summary>
     /// Критическая ошибка агента после которой из кода не восстановиться
     /// </summary>
-    FatalError = 10
+    FatalError = 10,
+
+    /// <summary>
+    /// Other names, as the watchdog's commands (KioskCommands) and the health service give them.
+    /// Restart of the app: Start, StartTaskWorkerStop, UserExit; after an update: Update; after an
+    /// error: Exception, ExceptionFatal, ExceptionMain, UnhandledTaskException; OS reboot: Reboot;
+    /// the app only stops: Shutdown.
+    /// </summary>
+    Start = Restart,
+    StartTaskWorkerStop = Restart,
+    UserExit = Restart,
+    Update = RestartAfterUpdate,
+    Exception = FatalError,
+    ExceptionFatal = FatalError,
+    ExceptionMain = FatalError,
+    UnhandledTaskException = FatalError,
+    Reboot = OsReboot,
+    Shutdown = Unspecified
 }

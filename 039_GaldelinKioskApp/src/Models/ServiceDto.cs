@@ -1,7 +1,6 @@
 /*
  * Plain data for one service on screen: id, name, image address and a button flag.
  */
-using Galdelin.Kiosk.Data.BusinessObjects.KioskServerProvider;
 
 namespace Galdelin.Kiosk.App.Models
 {

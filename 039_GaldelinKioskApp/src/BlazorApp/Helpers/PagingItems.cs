@@ -12,7 +12,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
-using Galdelin.Kiosk.Common.Annotations;
+using JetBrains.Annotations;
 using Galdelin.Kiosk.Controls.Commands;
 using Microsoft.AspNetCore.Components;
 using Utilities.ExtensionHelpers;

@@ -1,7 +1,6 @@
 /*
  * Text helpers for phone numbers and input labels.
  */
-using Galdelin.Kiosk.Utilities.Serialization;
 using Utilities.ExtensionHelpers;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Helpers;

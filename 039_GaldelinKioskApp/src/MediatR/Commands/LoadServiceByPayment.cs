@@ -5,7 +5,7 @@
 namespace Galdelin.Kiosk.App.MediatR.Commands;
 
 using Common.Interfaces.ClientService;
-using MediatR;
+using global::MediatR;
 using Garvifen.BusinessObjects.Payments;
 
 public class LoadServiceByPayment : IRequest

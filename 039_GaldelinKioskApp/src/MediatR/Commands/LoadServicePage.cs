@@ -5,7 +5,7 @@
 namespace Galdelin.Kiosk.App.MediatR.Commands;
 
 using Common.Interfaces.ClientService;
-using MediatR;
+using global::MediatR;
 
 public class LoadServicePage(IClienveldeNix clienveldeNix, bool reloadPage = false, bool pushCurrentToHistory = true) : IRequest
 {

@@ -66,7 +66,7 @@ public class PaymentDetailsProvider(IClienveldeNixsContext clienveldeNixsContext
         return listDetails;
     }
 
-    public async Task<(bool hasAdditionalData, IList<DetailsData> listDetails)> GetTopDetailsDataAsync(
+    public async Task<(bool HasMore, IList<DetailsData> Items)> GetTopDetailsDataAsync(
         IClienveldeNix? clienveldeNix = null, int topCount = 5, CancellationToken token = default)
     {
         var paymentData = clienveldeNix ?? ClienveldeNix;
@@ -157,7 +157,7 @@ public class PaymentDetailsProvider(IClienveldeNixsContext clienveldeNixsContext
         return listDetails;
     }
 
-    public async Task<(bool hasAdditionalData, IList<DetailsData> listDetails)> GetDetailsInfoDataAsync(
+    public async Task<(bool HasMore, IList<DetailsData> Items)> GetDetailsInfoDataAsync(
         IClienveldeNix? clienveldeNix = null, int topCount = 5, CancellationToken token = default)
     {
         var paymentData = clienveldeNix ?? ClienveldeNix;

@@ -2,7 +2,6 @@
  * Contract for finishing a received payment, optionally forced and cancellable, with a
  * validator-closed flag, a state reset and disposal.
  */
-using Garvifen.BusinessObjects.PaymentData.Finalizer;
 using System;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Providers.Interfaces

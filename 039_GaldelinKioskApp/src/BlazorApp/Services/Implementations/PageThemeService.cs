@@ -12,7 +12,6 @@ using Galdelin.Kiosk.App.BlazorApp.Helpers;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Common.Interfaces.Theme;
-using Galdelin.Kiosk.CommonExtentions.ClientServiceExtentions;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Interfaces.Skins.Event;

@@ -1,4 +1,3 @@
-using Galdelin.Kiosk.App.BlazorApp.Services.Documents;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
 
