@@ -3,6 +3,7 @@
  * host (Kestrel on http://localhost:5000, the address the ad player is bound to), the parts'
  * registrations, the built provider handed to the service locator, and the window.
  */
+using Galdelin.Kiosk.App.Extensions;
 using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Galdelin.Kiosk.Utilities.Common.DI.Resolvers;
@@ -15,12 +16,33 @@ public static class Program
 {
     public const string Url = "http://localhost:5000";
 
+    /// <summary>The window's title and the name of its profile folder under $HOME.</summary>
+    public const string AppName = "Galdelin.Kiosk.App";
+
+    /// <summary>
+    /// Opens the window (the initialization page), starts the web host once the window exists and
+    /// switches the window to the app; closing the window stops the host through the shutdown
+    /// coordinator. After the window has closed, the dispatcher carries out the exit reason
+    /// (restart, reboot, power-off).
+    /// </summary>
     public static void Main(string[] args)
     {
-        WebApplication app = BuildApp(args);
+        Galdelin.Kiosk.App.PhotinoUI.WindowManager windowManager = null;
+        WebApplication app = BuildApp(args, () => windowManager = new Galdelin.Kiosk.App.PhotinoUI.WindowManager(AppName));
+        string url = app.Configuration["Kestrel:Url"] ?? Url;
         try
         {
-            app.Run();
+            windowManager.CreateAndRunWindow(
+                onWindowCreated: async () =>
+                {
+                    await app.StartAsync();
+                    windowManager.SwitchToMainWindow(url + "/");
+                },
+                onShutdown: () => app.Services
+                    .GetRequiredService<Galdelin.Kiosk.Common.Interfaces.Providers.IAppShutdownCoordinator>()
+                    .ExecuteStopAsync(() => app.StopAsync()));
+
+            Galdelin.Kiosk.Utilities.DispatcherController.OnApplicationStopped();
         }
         finally
         {
@@ -29,9 +51,10 @@ public static class Program
     }
 
     /// <summary>
-    /// Builds the kiosk's web host as the program runs it; tests call it with their own paths.
+    /// Builds the kiosk's web host as the program runs it; tests call it with their own paths and
+    /// without a window (createWindowManager null: no window manager is registered).
     /// </summary>
-    public static WebApplication BuildApp(string[] args)
+    public static WebApplication BuildApp(string[] args, Func<Galdelin.Kiosk.Interfaces.UI.IWindowManager> createWindowManager = null)
     {
         WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
         builder.WebHost.UseUrls(builder.Configuration["Kestrel:Url"] ?? Url);
@@ -85,6 +108,22 @@ public static class Program
         // payments and remote control (issue 8)
 
         // app shell (issue 15)
+        services.BeforeStart();
+        if (createWindowManager != null)
+        {
+            services.AddSingleton(createWindowManager());
+            services.AddHostedService<Galdelin.Kiosk.App.BlazorApp.Services.Health.AdPlayerNightlyRecycleService>();
+        }
+        services.AddSingleton<Galdelin.Kiosk.Controls.IRouterContext, Galdelin.Kiosk.Controls.RouterContext>();
+        services.AddSingleton<Galdelin.Kiosk.Controls.ITimeoutContext, Galdelin.Kiosk.App.BlazorApp.State.Implementations.Timeout.TimeoutService>();
+        services.AddSingleton<Galdelin.Kiosk.Controls.Commands.IWindowCommands, Galdelin.Kiosk.Controls.Commands.WindowCommands>();
+        services.AddSingleton<Galdelin.Kiosk.Controls.Inputs.IInputFactory, Galdelin.Kiosk.Controls.Inputs.Factory.InputFactory>();
+        services.AddSingleton<Galdelin.Kiosk.Controls.Converters.IXmlToHtmlConverter, Galdelin.Kiosk.Controls.Converters.XmlToHtmlConverter>();
+        services.AddSingleton<Galdelin.Kiosk.Controls.Converters.IXamlToHtmlConverter, Galdelin.Kiosk.Controls.Converters.XamlToHtmlConverter>();
+        services.AddSingleton<Galdelin.Kiosk.Ipc.Interfaces.IKioskCommands, Galdelin.Kiosk.App.Ipc.KioskCommands>();
+        // Until AddBlazorServices (Bootstrap.cs, waiting on the screens' components) is in the
+        // build: the shutdown coordinator the window's close path needs, as it registers it.
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.Providers.IAppShutdownCoordinator, Galdelin.Kiosk.App.BlazorApp.Providers.Implementations.AppShutdownCoordinator>();
 
         // MediatR scan, once (issue 6)
 
