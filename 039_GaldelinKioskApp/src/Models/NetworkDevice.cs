@@ -5,7 +5,6 @@
  * built. NetworkDevicePriorityDTO pairs a named device with a priority; Id and IsActive stay
  * settable after creation, while Name and Priority are init-only.
  */
-using DataInterfaces = Interfaces.Network.Interfaces;
 
 using Interfaces.Network.Enums;
 using System.Net.NetworkInformation;
