@@ -93,19 +93,28 @@ public static class Program
         // database (issue 6)
 
         // certificates, service cards, to-do, kiosk services and providers (issue 14)
+        services.AddCertificatesCommon();
+        services.AddAuthorizeLocker();
 
         // network and downloads (issue 10)
+        services.Configure<Galdelin.Kiosk.Common.AppOptions>(configuration.GetSection(Galdelin.Kiosk.Common.AppOptions.SectionName));
+        services.Configure<Galdelin.Kiosk.Common.Options.KioskAppOptions>(configuration.GetSection(Galdelin.Kiosk.Common.AppOptions.SectionName));
+        services.Configure<Galdelin.Kiosk.Common.Options.WatchdogOptions>(configuration.GetSection(Galdelin.Kiosk.Common.Options.WatchdogOptions.SectionName));
+        services.Configure<Galdelin.Kiosk.Common.Options.AppUpdateOptions>(configuration.GetSection(Galdelin.Kiosk.Common.Options.AppUpdateOptions.SectionName));
+        services.AddDownloaders();
 
         // printers (issue 12)
         services.AddPrinters();
 
         // cash validators, domain features (issue 11)
+        services.AddDomainFeatures();
 
         // POS, NFC, cash desk (issue 13)
 
         // start tasks, system tasks, IPC, ad player (issue 9)
 
         // payments and remote control (issue 8)
+        services.AddSingleton<Archivers.Interfaces.ISevenZipArchiver, Archivers.SevenZipArchiver>();
 
         // app shell (issue 15)
         services.BeforeStart();
@@ -126,6 +135,7 @@ public static class Program
         services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.Providers.IAppShutdownCoordinator, Galdelin.Kiosk.App.BlazorApp.Providers.Implementations.AppShutdownCoordinator>();
 
         // MediatR scan, once (issue 6)
+        Galdelin.Kiosk.Modules.MediatR.MediatorExtensions.AddMediatR(services);
 
         WebApplication app = builder.Build();
         DependencyManager.ServiceProvider = app.Services;
