@@ -9,20 +9,14 @@
  * BillingData and hands over to the base OnNext.
  */
 using AutoMapper;
-using Galdelin.Kiosk.App.BlazorApp.Common.Enum;
 using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
 using Galdelin.Kiosk.App.BlazorApp.Components.Buttons.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Keyboards;
 using Galdelin.Kiosk.App.BlazorApp.Components.Panels.Agreement;
 using Galdelin.Kiosk.App.BlazorApp.Components.Primitives.Ads;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
-using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces.Session;
-using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces.Session.ClientSession.Readonly;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs;
-using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs.Regex;
-using Galdelin.Kiosk.App.BlazorApp.State.StateAccess;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
-using Galdelin.Kiosk.Data.BusinessObjects.Services;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Repository.Interfaces;
 using Galdelin.Kiosk.Interfaces.DB;

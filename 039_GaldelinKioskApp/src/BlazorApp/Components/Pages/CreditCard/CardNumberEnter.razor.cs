@@ -10,7 +10,6 @@
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.GroupedInputs;
 using Galdelin.Kiosk.App.BlazorApp.State.Implementations.AreYouHere;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs;
-using Control_App.Resources.App;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Sections;

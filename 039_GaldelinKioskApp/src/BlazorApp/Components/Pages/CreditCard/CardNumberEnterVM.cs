@@ -9,8 +9,6 @@
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
-using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Business;
-using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.ClienveldeNix;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.CommonExtentions;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;

@@ -3,7 +3,6 @@
  * number is then validated and looked up, and the SendTransfer page opens.
  */
 using AutoMapper;
-using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Texts;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Phone;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Headers;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;

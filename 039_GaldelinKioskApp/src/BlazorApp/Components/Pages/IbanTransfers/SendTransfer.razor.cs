@@ -3,7 +3,6 @@
  * number, looks up the phone link and opens NLP_ViewDetails with the found record's debitor_iban.
  */
 using AutoMapper;
-using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Texts;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Phone;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Headers;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;

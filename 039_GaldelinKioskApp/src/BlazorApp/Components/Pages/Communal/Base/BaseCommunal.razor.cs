@@ -6,7 +6,6 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
 using Galdelin.Kiosk.Common.Interfaces.Theme;
 using Microsoft.AspNetCore.Components;
-using Galdelin.Kiosk.Common.Models.Global.Page;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.Base
 {

@@ -22,7 +22,6 @@ using Galdelin.Kiosk.App.BlazorApp.Helpers;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
 using Galdelin.Kiosk.Common;
 using Galdelin.Kiosk.Common.Communal;
-using Galdelin.Kiosk.Common.Communal.Converter;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.CommonExtentions;
 using Galdelin.Kiosk.Controls.Commands;

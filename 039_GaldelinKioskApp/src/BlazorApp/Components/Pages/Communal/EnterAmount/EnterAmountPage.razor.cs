@@ -21,7 +21,6 @@ using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
 using Galdelin.Kiosk.Common.Communal;
 using Galdelin.Kiosk.CommonExtentions;
-using Galdelin.Kiosk.CommonExtentions.AppSettings;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.CommonExtentions.Format;
 using Microsoft.AspNetCore.Components;

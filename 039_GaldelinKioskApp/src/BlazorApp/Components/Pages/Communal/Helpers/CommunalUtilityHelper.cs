@@ -6,7 +6,6 @@
  */
 using Galdelin.Kiosk.Common.Communal;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
-using Galdelin.Kiosk.Common.Language;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.Helpers;
 

@@ -4,13 +4,10 @@
  * after its limits are set. SelectMethodAsync shows a notice for type None and otherwise tries the
  * document-type page before the general verification page.
  */
-using Galdelin.Kiosk.App.BlazorApp.Components.Interfaces;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Verification.Data;
-using Galdelin.Kiosk.App.BlazorApp.Resources.Context;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
-using Galdelin.Kiosk.Common.ExtentionMethods;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Interfaces;
 using Interfaces.UI;

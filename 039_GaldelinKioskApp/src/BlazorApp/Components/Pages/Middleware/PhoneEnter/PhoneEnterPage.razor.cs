@@ -24,7 +24,6 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.MiddlewarePages;
 using Galdelin.Kiosk.Utilities;
 using Galdelin.Kiosk.Controls.Inputs.Factory;
-using Galdelin.Kiosk.Controls.Inputs.Extentions;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Middleware.PhoneEnter
 {

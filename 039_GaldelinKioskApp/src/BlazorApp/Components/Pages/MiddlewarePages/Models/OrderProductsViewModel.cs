@@ -7,9 +7,9 @@
  */
 using System.ComponentModel;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
-using Galdelin.Kiosk.Common.Annotations;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Client;
+using JetBrains.Annotations;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MiddlewarePages.Models;
 

@@ -11,8 +11,6 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Headers;
-using Galdelin.Kiosk.App.BlazorApp.Components.Navigation;
-using Galdelin.Kiosk.App.BlazorApp.Components.Navigation.QueryStringTranslator;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
 using Galdelin.Kiosk.CommonExtentions;

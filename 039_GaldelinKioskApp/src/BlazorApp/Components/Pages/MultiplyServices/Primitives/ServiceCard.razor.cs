@@ -14,7 +14,6 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.Checkbox;
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.UI;
 using Galdelin.Kiosk.App.Extensions;
-using Galdelin.Kiosk.App.Platform;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Data.Enums;
 using Interfaces.UI;

@@ -8,14 +8,12 @@
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Common.Interfaces.RequisitesValidation;
 using Galdelin.Kiosk.Integration.Api.Poll;
-using Logger;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects;
-using Utilities.ExtensionHelpers.EnumerableExtensions;
+using Utilities.ExtensionHelpers;
 using Galdelin.Kiosk.Data.BusinessObjects.KioskApi.Poll;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Interfaces.Network.Clients;
-using Utilities.StringsHelpers;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Pollers

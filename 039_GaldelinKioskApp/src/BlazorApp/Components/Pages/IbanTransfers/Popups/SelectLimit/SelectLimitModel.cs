@@ -3,9 +3,6 @@
  * the default page and going home on timeout.
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.Base;
-using Galdelin.Kiosk.App.BlazorApp.Shared.Data;
-using Galdelin.Kiosk.Common.DataObjects;
-using Galdelin.Kiosk.Data.Enums.Application.UI.MessageBox;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Mvc.Rendering;
 

@@ -15,7 +15,6 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.Refund.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Components;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Popup;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Popup.Headers;
-using Galdelin.Kiosk.App.BlazorApp.Attributes;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs;
 using Galdelin.Kiosk.Common;
 using Galdelin.Kiosk.Common.Interfaces.ClienveldeNix;

@@ -17,11 +17,11 @@ using Interfaces.Languages;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using Utilities.ExtensionHelpers;
+using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.TextBoxes;
+using MediatR;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Middleware.EnterFullName.EnterFullNamePopup;
 
-using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.TextBoxes;
-using MediatR;
 
 public partial class EnterFullNamePopup : PopupBase<EnterFullNameModel>
 {

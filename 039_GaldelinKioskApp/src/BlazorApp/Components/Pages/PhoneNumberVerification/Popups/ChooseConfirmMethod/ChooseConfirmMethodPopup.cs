@@ -8,7 +8,6 @@
 using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.Base;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Popups.ConfirmTelegramMessage;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.Enums;

@@ -11,7 +11,6 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Headers;
-using Galdelin.Kiosk.App.BlazorApp.Components.Layout.PageBase;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Push.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Push.Components;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Push.Pollers.Wrappers;

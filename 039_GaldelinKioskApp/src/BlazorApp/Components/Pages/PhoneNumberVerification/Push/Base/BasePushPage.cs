@@ -3,7 +3,6 @@
  * kiosk properties, disposes the page's poller before the base page, and handles switching to
  * another identification method. A subclass supplies the poller by overriding Poller.
  */
-using Galdelin.Kiosk.App.BlazorApp.Components.Layout.PageBase;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Push.Pollers.Wrappers;
 using Galdelin.Kiosk.CommonExtentions;
