@@ -1,6 +1,5 @@
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Headers;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.CombinatedCreditCard.CombinedCreditCardImpl;
 using Microsoft.AspNetCore.Components;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.CombinatedCreditCard

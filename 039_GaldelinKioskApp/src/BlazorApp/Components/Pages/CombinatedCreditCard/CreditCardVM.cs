@@ -19,6 +19,7 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Pages.CreditCard;
 using Galdelin.Kiosk.App.BlazorApp.State.Implementations.AreYouHere;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs;
 using Galdelin.Kiosk.App.MediatR;
+using Galdelin.Kiosk.App.Models;
 using Galdelin.Kiosk.Controls.Inputs.Factory.Data;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Requests.Services;
@@ -220,7 +221,7 @@ public class CreditCardVM : CardNumberEnterVM
 
         ClienveldeNixsContext.RemoveInvalidPayments();
 
-        await Mediator.Send(new LoadService(new() { Id = redirectServiceId })
+        await Mediator.Send(new LoadService(new ServiceDto { Id = redirectServiceId })
         {
             PushCurrentToHistory = false
         });
@@ -406,7 +407,7 @@ public class CreditCardVM : CardNumberEnterVM
     {
         var variables = GetCardReaderVariables();
 
-        variables.Add(new Variable("acc_number", Pan));
+        variables.Add(new Variable("acc_number", Pan, VariableType.Undefined));
 
         return OpenServiceAsync(_creditCardServiceId, variables);
     }
@@ -445,7 +446,7 @@ public class CreditCardVM : CardNumberEnterVM
                 return;
             }
 
-            await OpenServiceAsync(_ibanServiceId, new[] { new Variable("iban", iban) });
+            await OpenServiceAsync(_ibanServiceId, new[] { new Variable("iban", iban, VariableType.Undefined) });
             return;
         }
 
@@ -456,7 +457,7 @@ public class CreditCardVM : CardNumberEnterVM
                 PhoneInput.PatternTokenValue,
                 PhoneInput.Content);
 
-            await OpenServiceAsync(_ibanTransferServiceId, new[] { new Variable(ReceiverPhoneKey, phone) });
+            await OpenServiceAsync(_ibanTransferServiceId, new[] { new Variable(ReceiverPhoneKey, phone, VariableType.Undefined) });
         }
     }
 
@@ -474,7 +475,7 @@ public class CreditCardVM : CardNumberEnterVM
         CombinedPageAutoNext.Request(GlobalVariables!);
         UIManager.ShowValidationWindow();
 
-        await Mediator.Send(new LoadService(new() { Id = serviceId }, false)
+        await Mediator.Send(new LoadService(new ServiceDto { Id = serviceId }, false)
         {
             Variables = variables,
             NeedCloseDialogWindow = false,

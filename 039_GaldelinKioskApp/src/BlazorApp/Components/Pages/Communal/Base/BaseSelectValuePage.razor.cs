@@ -35,7 +35,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.Base
 			// Each raw value becomes a SelectValueData with the page's shared InputIcon. A null
 			// data object or a null value list gives an empty collection.
 			var valuesDate = _selectValuePageData?.SelectValues?.Select(x => new SelectValueData() { InputIcon = _selectValuePageData.InputIcon, Value = x }) ?? [];
-			PagingItems = new PagingItems<SelectValueData>(valuesDate, PageSize: 5, parentComponent: this);
+			PagingItems = new PagingItems<SelectValueData>(valuesDate, 5, this);
 		}
 
 		/// <summary>

@@ -34,6 +34,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Garvifen.BusinessObjects.CommunalProperties;
+using Garvifen.BusinessObjects.CommunalProperties.DTO;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Validation;
 using Utilities.ExtensionHelpers;
@@ -155,8 +156,8 @@ public class CommunalItemsListPage : BaseCommunal
             .Where(o => o.UtilityToPay)
             .Select(async o =>
             {
-                var clienveldeNixResult = await ClienveldeNixFactory.ConvertCommunalToClientService(o, isMultiService: true, 
-                    PaymentSource.BrowserPaymentClient, clientVariables: ClienveldeNix.Variables.GetAll());
+                var clienveldeNixResult = await ClienveldeNixFactory.ConvertCommunalToClientService(o, isSelectedByDefault: true, 
+                    PaymentSource.BrowserPaymentClient, variables: ClienveldeNix.Variables.GetAll());
 
                 // Keyed by ServiceId, so that a failed conversion can be told apart from a utility
                 // that has no service.
@@ -337,7 +338,7 @@ public class CommunalItemsListPage : BaseCommunal
                 {
                     // The service is created synchronously, one per row, and only the Ok value is
                     // kept. It stays null when creation fails or ServiceId is 0.
-                    x.UtilityService = ClienveldeNixFactory.CreateAsync(x.ServiceId).Result.Ok;
+                    x.UtilityService = ClienveldeNixFactory.CreateAsync(x.ServiceId, Token).Result.Ok;
                 }
             });
 

@@ -14,6 +14,7 @@ using Interfaces.UI;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Verification;
+using Garvifen.BusinessObjects.Verification;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.PaymentInfoResult;
 
@@ -70,7 +71,7 @@ public partial class PaymentInfoResultPage : PageBase
     protected async Task SelectMethodAsync(VerificationMethodModel model)
     {
         // A None method opens no page; only the info message is shown.
-        if (model.VerificationTypeId == VerificationMethodTypes.None)
+        if (model.VerificationTypeId == (int)VerificationType.None)
         {
             UIManager.ShowInfoMessageBox(2141, 10);
             return;

@@ -61,7 +61,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Middleware.PhoneEnter
             var onBackAction = PageParamsBase.OnBackAction;
             if (onBackAction != null)
             {
-                await Galdelin.Kiosk.CommonExtentions.ExtensionHelpers.TaskHelper.InvokeNullable(onBackAction, null);
+                await Galdelin.Kiosk.CommonExtentions.ExtensionHelpers.TaskHelper.InvokeNullable(onBackAction);
                 return;
             }
 

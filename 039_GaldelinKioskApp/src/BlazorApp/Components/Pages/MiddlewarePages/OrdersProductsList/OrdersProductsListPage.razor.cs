@@ -32,6 +32,7 @@ using Newtonsoft.Json;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Enums;
 using Utilities.ExtensionHelpers;
+using Galdelin.Kiosk.App.BlazorApp.Converters;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MiddlewarePages.OrdersProductsList;
 

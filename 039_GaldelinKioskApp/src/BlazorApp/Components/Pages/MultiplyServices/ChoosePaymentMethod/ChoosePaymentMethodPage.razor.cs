@@ -21,6 +21,7 @@ using Microsoft.Extensions.Logging;
 using SettingsConfig;
 using System.Runtime.CompilerServices;
 using Utilities.ExtensionHelpers;
+using Galdelin.Kiosk.CommonExtentions;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MultiplyServices.ChoosePaymentMethod;
 

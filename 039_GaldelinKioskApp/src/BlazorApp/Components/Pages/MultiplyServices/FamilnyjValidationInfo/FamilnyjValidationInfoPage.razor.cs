@@ -19,6 +19,7 @@ using Galdelin.Kiosk.Controls;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Sections;
+using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MultiplyServices.FamilnyjValidationInfo;
 

@@ -87,7 +87,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MultiplyServices.Primiti
             if (EnterPayAmounntClick.HasDelegate)
                 await EnterPayAmounntClick.InvokeAsync(ClienveldeNix);
             else
-                UIManager.LoadEnterAmountPage(isPageNumbers: false, wasRestFlag: false, clienveldeNix: ClienveldeNix);
+                UIManager.LoadEnterAmountPage(clienveldeNix: ClienveldeNix);
         }
 
         /// <summary>

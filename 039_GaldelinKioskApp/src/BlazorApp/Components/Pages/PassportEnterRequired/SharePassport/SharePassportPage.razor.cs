@@ -21,6 +21,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Sections;
 using SegmentedInput = Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.SegmentedRegexInput.SegmentedRegexInput;
+using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.Radio.Base;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PassportEnterRequired.SharePassport;
 

@@ -275,9 +275,9 @@ public class PaymentTemplateContainer : BaseComponent
         }
         else
         {
-            // With no entry left, the keyboard dialog closes with a confirmation click and the
+            // With no entry left, the keyboard dialog closes and the
             // queue is reset for the next session.
-            UIManager.CloseDialogWindow(doConfirmationClick: true);
+            UIManager.CloseDialogWindow(true);
 
             _indexesOfEmptyFields = null;
         }

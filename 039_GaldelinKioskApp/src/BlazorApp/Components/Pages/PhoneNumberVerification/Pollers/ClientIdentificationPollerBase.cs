@@ -14,6 +14,7 @@ using Utilities.ExtensionHelpers;
 using Galdelin.Kiosk.Data.BusinessObjects.KioskApi.Poll;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Interfaces.Network.Clients;
+using Galdelin.Kiosk.CommonExtentions;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Pollers

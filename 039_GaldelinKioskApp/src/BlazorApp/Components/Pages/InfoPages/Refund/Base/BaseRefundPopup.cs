@@ -59,11 +59,11 @@ public class BaseRefundPopup<TModel>  : PopupBase<TModel> where TModel: BasePopu
                         // The response's own ErrorMessage is preferred. The generic RefundFailed
                         // text is shown only when that message is null or empty.
                         if (!string.IsNullOrEmpty(result.ErrorMessage))
-                            UIManager.ShowInfoMessageBoxWithTryTranslate(result.ErrorMessage, needFooterButton: true, forceTranslate: true,
-                                cloasedCallBack: () => Unload(result));
+                            UIManager.ShowInfoMessageBoxWithTryTranslate(result.ErrorMessage,
+                                closeAction: () => Unload(result));
                         else
-                            UIManager.ShowInfoMessageBoxWithTryTranslate(NotTranslatedMessageExtension.NotTranslatedMessage.RefundFailed.ToString()!, needFooterButton: true, forceTranslate: true,
-                                cloasedCallBack: () => Unload(result));
+                            UIManager.ShowInfoMessageBoxWithTryTranslate(NotTranslatedMessageExtension.NotTranslatedMessage.RefundFailed.ToString()!,
+                                closeAction: () => Unload(result));
                         // With no error callback, or one returning null or false, the popup stays
                         // open. The message box's close callback can still end it.
                         needClose = error?.Invoke(result) ?? false;
@@ -71,13 +71,13 @@ public class BaseRefundPopup<TModel>  : PopupBase<TModel> where TModel: BasePopu
                 }
                 else
                 {
-                    UIManager.ShowInfoMessageBoxWithTryTranslate(NotTranslatedMessageExtension.NotTranslatedMessage.RefundFailed.ToString()!, needFooterButton: true, forceTranslate: true);
+                    UIManager.ShowInfoMessageBoxWithTryTranslate(NotTranslatedMessageExtension.NotTranslatedMessage.RefundFailed.ToString()!);
                     needClose = error?.Invoke(result!) ?? false;
                 }
             }catch (Exception e)
             {
                 Logger.Error(e);
-                UIManager.ShowInfoMessageBoxWithTryTranslate(NotTranslatedMessageExtension.NotTranslatedMessage.RefundFailed.ToString()!, needFooterButton: true, forceTranslate: true);
+                UIManager.ShowInfoMessageBoxWithTryTranslate(NotTranslatedMessageExtension.NotTranslatedMessage.RefundFailed.ToString()!);
                 // On an exception the error callback receives default, not a response.
                 needClose = error?.Invoke(default!) ?? false;
             }

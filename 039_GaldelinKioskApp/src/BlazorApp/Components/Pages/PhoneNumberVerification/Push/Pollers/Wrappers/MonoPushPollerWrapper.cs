@@ -29,7 +29,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
            )
         {
             // .Result blocks the constructing thread until the mediator handler finishes.
-            var interval = mediator.Send(new GetKioskProperty(KioskPropertyKeys.PaymentTimeLimitMinutes)).Result.GetValueOrDefault(15);
+            var interval = mediator.Send(new GetKioskProperty(KioskPropertyKeys.PaymentTimeLimitMinutes)).Result.GetValueOrDefault<int>(15);
             Poller = new MonoPushPoller(serviceProvider, logger,
                 pollerService,
                 requisitesValidator,               
