@@ -13,11 +13,8 @@ using Galdelin.Kiosk.Controls.Consts;
 using Galdelin.Kiosk.App.MediatR.Commands;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.UI;
 using Galdelin.Kiosk.Data.Enums;
-using Galdelin.Kiosk.Processing.Core.Models.Statistic;
-using Galdelin.Kiosk.Processing.ClientContexts.ClientServices;
 using Galdelin.Kiosk.Processing;
 using Interfaces.UI;
-using Interfaces.Services;
 using Galdelin.Kiosk.Interfaces.KioskServices;
 using Interfaces.Statistic;
 using MediatR;
@@ -27,8 +24,6 @@ using Garvifen.BusinessObjects.Statistic;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Galdelin.Kiosk.Controls.Extensions;
-using Galdelin.Kiosk.Interfaces.ModulesInterfaces;
 
 namespace Galdelin.Kiosk.App.MediatR.Handlers;
 
@@ -148,7 +143,7 @@ public class LoadServiceHandler :
                         .AddServiceStatistic(
                             request.ServiceStatisticType.Value,
                             request.Id,
-                            onStatisticAdded: async statisticId =>
+                            addedStatistic: async statisticId =>
                             {
                                 ClienveldeNix.SeviceStatisticId = statisticId;
                             },
@@ -186,7 +181,7 @@ public class LoadServiceHandler :
                     // one set by the source-type record above.
                     _statisticAccounter
                         .AddServiceStatistic(request.Id, request.IsCart,
-                            onStatisticAdded: async statisticId =>
+                            addedStatistic: async statisticId =>
                             {
                                 _clienveldeNixsContext.CurrentItem.SeviceStatisticId = statisticId;
                             });

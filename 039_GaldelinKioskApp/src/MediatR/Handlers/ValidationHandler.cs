@@ -11,7 +11,7 @@ using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.UI;
 using Galdelin.Kiosk.App.PageRouter;
 using global::Interfaces;
 using global::Interfaces.UI;
-using MediatR;
+using global::MediatR;
 using Garvifen.BusinessObjects.Validation;
 using Processing.Notifications;
 using Common.Interfaces.ClientService;

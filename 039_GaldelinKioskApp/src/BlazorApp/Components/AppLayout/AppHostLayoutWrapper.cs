@@ -17,7 +17,7 @@ public static class PageLayoutTypes
         {
            // A plain substring match against the whole URI, query included; any exception yields
            // false and so selects the kiosk layout.
-           return Pages.DefaultAppLayoutPages.Any(x => url.Contains(x));
+           return Galdelin.Kiosk.Controls.Consts.Pages.DefaultAppLayoutPages.Any(x => url.Contains(x));
         }
         catch
         { }

@@ -5,7 +5,6 @@
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Base;
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
-using Galdelin.Kiosk.Common.Keyboard;
 using Galdelin.Kiosk.Controls.Commands;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

@@ -9,7 +9,6 @@
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Buttons.Base;
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
-using Galdelin.Kiosk.Data.Model.Logging.Base;
 using Galdelin.Kiosk.Modules.Connection.Modules;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -6,7 +6,6 @@
  * matched by object reference, so a page must use this class's fields. Fields with the same names
  * on another layout are different objects and lead nowhere here.
  */
-using Galdelin.Kiosk.App.BlazorApp.Common.Extensions;
 using Microsoft.AspNetCore.Components;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -15,7 +15,6 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Primitives;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
-using Galdelin.Kiosk.App.BlazorApp.Common.Extensions;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Base;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 

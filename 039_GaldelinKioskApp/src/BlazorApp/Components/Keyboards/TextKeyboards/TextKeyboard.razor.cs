@@ -14,7 +14,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Galdelin.Kiosk.App.BlazorApp.Components.Keyboards.Primitives;
 using Galdelin.Kiosk.App.BlazorApp.Components.Keyboards.Primitives.Base;
-using Galdelin.Kiosk.Interfaces.Localization;
 using Galdelin.Kiosk.Utilities.ExtensionHelpers;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;

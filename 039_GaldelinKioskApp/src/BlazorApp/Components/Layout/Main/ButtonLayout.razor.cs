@@ -5,6 +5,7 @@
  * service layout.
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Base;
+using CascadingParameters = Galdelin.Kiosk.App.BlazorApp.Components.Base.CascadingParameters;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 

@@ -6,6 +6,7 @@
  * ComponentParams instance is cascaded by name to everything inside.
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Base;
+using CascadingParameters = Galdelin.Kiosk.App.BlazorApp.Components.Base.CascadingParameters;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Headers;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;

@@ -22,12 +22,12 @@ public class MessageBoxPrintEncashmentCheck : PopupBase<MessageBoxPrintEncashmen
     
     private async Task Print()
     {
-        if (PaymentsReceiver.PrinterState == PrinterState.Ok)
+        if (PaymentsReceiver.PrinterState == PrinterState.Ready)
         {
             // The single receipt text is wrapped in a one-element collection, and the dialog
             // closes only after the print call has completed; if printing throws, the close is
             // skipped.
-            await PaymentsReceiver.PrintChecksAsync([Model.EncshmentCheck]);
+            await PaymentsReceiver.PrintChecksAsync([Model.EncshmentCheck], Token);
             UIManager.CloseDialogWindow();
         }
         else

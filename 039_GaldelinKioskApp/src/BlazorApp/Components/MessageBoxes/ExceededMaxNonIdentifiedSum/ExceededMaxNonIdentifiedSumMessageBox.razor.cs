@@ -375,7 +375,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.ExceededMaxNonIde
                 Logger.LogInformation("Закрииття платежів із сторінки ExceededMaxNonIdentifiedSumMessageBox (вихід по таймауту із прийомом купюри поверх ліміту без ідентифікації).");
                 // Завершить зачисление и перейти на последнюю успешную страницу в этом случае перевод по документу
                 // выполнен не будет
-                await PaymentFinalizer.CompleteReceiveAndLoadFinalPageAsync(useReceipt: false);
+                await PaymentFinalizer.CompleteReceiveAndLoadFinalPageAsync(false);
             });
         }
     }

@@ -5,7 +5,6 @@
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Skins;
 using Galdelin.Kiosk.Data.Enums;
-using Galdelin.Kiosk.Data.Messages;
 using Galdelin.Kiosk.Interfaces.Providers;
 using Interfaces.UI;
 using MediatR;

@@ -4,6 +4,6 @@
 namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.InfoPS;
 
 using GlobalComponents.Translator;
-using Galdelin.Kiosk.Data.BusinessObjects.Requests;
+using Base;
 
 public class InfoPSModel : BasePopupModel;

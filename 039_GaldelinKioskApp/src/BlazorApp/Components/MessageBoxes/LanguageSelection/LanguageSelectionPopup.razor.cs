@@ -9,11 +9,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Buttons.Language;
 using GlobalComponents.Translator;
+using Base;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Objects;
 using Galdelin.Kiosk.Data.Handlers.Requests.Kiosks;
 using global::Interfaces.Languages;
-using MediatR;
+using global::MediatR;
 using Microsoft.AspNetCore.Components;
 
 public class LanguageSelectionModel : BasePopupModel;

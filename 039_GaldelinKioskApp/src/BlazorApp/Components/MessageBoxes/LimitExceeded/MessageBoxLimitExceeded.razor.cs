@@ -5,6 +5,7 @@
 namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.LimitExceeded;
 
 using GlobalComponents.Translator;
+using Base;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Microsoft.AspNetCore.Components;
 

@@ -26,7 +26,7 @@ public partial class MessageBoxDialogWindow : PopupBase<MessageBoxDialogWindowMo
         }
         else
         {
-            this.UIManager.CloseDialogWindow(Model: Model, invokePreviousCallback: true);
+            this.UIManager.CloseDialogWindow(Model);
         }
     }
 
@@ -40,7 +40,7 @@ public partial class MessageBoxDialogWindow : PopupBase<MessageBoxDialogWindowMo
         }
         else
         {
-            this.UIManager.CloseDialogWindow(Model: Model, invokePreviousCallback: true);
+            this.UIManager.CloseDialogWindow(Model);
         }
     }
 
@@ -54,7 +54,7 @@ public partial class MessageBoxDialogWindow : PopupBase<MessageBoxDialogWindowMo
         }
         else
         {
-            this.UIManager.CloseDialogWindow(Model: Model, invokePreviousCallback: true);
+            this.UIManager.CloseDialogWindow(Model);
         }
     }
 

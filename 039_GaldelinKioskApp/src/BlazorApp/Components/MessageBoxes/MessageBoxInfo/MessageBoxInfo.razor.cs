@@ -40,7 +40,7 @@ public partial class MessageBoxInfo : PopupBase<MessageBoxInfoModel>
         }
         else
         {
-            this.UIManager.CloseDialogWindow(Model: Model, invokePreviousCallback: true);
+            this.UIManager.CloseDialogWindow(Model);
         }
     }
 

@@ -6,7 +6,6 @@
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.Base;
-using Galdelin.Kiosk.App.BlazorApp.Extensions;
 using Galdelin.Kiosk.App.BlazorApp.Providers.Interfaces;
 using Galdelin.Kiosk.App.BlazorApp.Providers.Interfaces.Data;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
@@ -15,7 +14,6 @@ using Galdelin.Kiosk.Interfaces.Providers;
 using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
-using Operation.States;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.RequisitesBox
 {

@@ -112,7 +112,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.SaveReceipt
                 // character, and the result is kept in the static field.
                 _phoneNumberVeificationCodes =
                     StringHelper.GetList(
-                        KioskPropertyProvider.GetString(KioskPropertyKeys.phone_number_veification_codes), '|');
+                        KioskPropertyProvider.GetString(KioskPropertyKeys.phone_number_veification_codes), new[] { '|' });
 
                 return _phoneNumberVeificationCodes;
             }

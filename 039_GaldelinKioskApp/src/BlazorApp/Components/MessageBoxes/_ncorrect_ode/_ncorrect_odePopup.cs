@@ -34,7 +34,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.ІncorrectСode
         private void Ok()
         {
             this.Model.OnOk.InvokeAsync();
-            this.UIManager.CloseDialogWindow(ok: true);
+            this.UIManager.CloseDialogWindow();
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -119,7 +119,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base
         protected override Task OnInitializedAsync()
         {
             NeedSkipCardPage = ServiceDictionary.GetValue(
-                nameof(ServiceParameters.SkipPageWhenReadingViaNFC),
+                "SkipPageWhenReadingViaNFC",
                 true);
             return base.OnInitializedAsync();
         }
@@ -185,14 +185,14 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base
 
         /// <summary>
         /// On Success it shows the validation window, applies the card to ClienveldeNix, runs the
-        /// callback, and then closes the dialog if the result asks for it. Fail shows one message.
+        /// callback, and then closes the dialog if the result asks for it. A processing error shows one message.
         /// Any other result is logged with its description and shows a different message.
         /// </summary>
         protected async Task ProcessCardInserted(object sender, CommandResult<CardData> e, Func<CardData, Task<SuccessProcessResult>> successCallback)
         {
             switch (e.Result)
             {
-                case global::Interfaces.OperationResult.Success:
+                case global::Interfaces.OperationResult.Ok:
                     UIManager.ShowValidationWindow();
                     var card = e.Value;
                     await NfcCardPaymentService.ApplyCardAsync(ClienveldeNix, card);
@@ -204,7 +204,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base
                     }
 
                     break;
-                case global::Interfaces.OperationResult.Fail:
+                case global::Interfaces.OperationResult.ProcessingError:
                     UIManager.ShowInfoMessageBox(2076); //"Результат обробки карти відсутній"
                     break;
                 default:

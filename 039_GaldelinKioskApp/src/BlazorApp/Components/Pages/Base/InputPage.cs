@@ -6,7 +6,6 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Base;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs;
 using Galdelin.Kiosk.CommonExtentions;
 using Galdelin.Kiosk.Controls.Commands;
-using Interfaces.UI.Components;
 using Microsoft.AspNetCore.Components;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base

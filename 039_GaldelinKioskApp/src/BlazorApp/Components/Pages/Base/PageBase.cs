@@ -32,6 +32,7 @@ using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Validation;
 using System.Reactive.Linq;
+using Galdelin.Kiosk.App.Extensions;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
 
@@ -232,6 +233,25 @@ public abstract class PageBase : ConfigPage, IPageNotification
     }
 
     protected bool IsFirstVisit { get; private set; }
+
+    /// <summary>
+    /// Shows the current service's pre-info (its "PreInfo" parameter, a text or a translation key)
+    /// in an info box, once per payment; true when it was shown.
+    /// </summary>
+    protected bool ShowPreInfo()
+    {
+        var payment = ClienveldeNix;
+        var text = ServiceDictionary.GetValue<string>("PreInfo", null);
+
+        if (payment == null || payment.IsPreinfoShown || string.IsNullOrWhiteSpace(text))
+        {
+            return false;
+        }
+
+        payment.IsPreinfoShown = true;
+        UIManager.ShowInfoMessageBoxWithTryTranslate(text);
+        return true;
+    }
 
     protected bool PreInfoShownOnLoad { get; private set; }
 
@@ -441,7 +461,7 @@ public abstract class PageBase : ConfigPage, IPageNotification
         if (ClienveldeNix.HasVariable("client_identification_required") &&
             !ClienveldeNixsContext.IsClientConfirmed)
         {
-            UIManager.LoadFinTelVerificationPage(addChild: true);
+            UIManager.LoadFinTelVerificationPage(true);
 
             ClienveldeNix.Remove("client_identification_required");
             ClienveldeNix.Update("IdentificationOfClientWithAnExceededLimit", "1", VariableType.Front);

@@ -9,7 +9,6 @@
  */
 using AutoMapper;
 using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
-using Galdelin.Kiosk.App.BlazorApp.Components.Displays.PrintReceipt;
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Phone;
 using Galdelin.Kiosk.App.BlazorApp.Components.Keyboards;
@@ -18,9 +17,7 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Headers;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Panels.Agreement;
 using Galdelin.Kiosk.App.BlazorApp.Components.Primitives.Ads;
-using Galdelin.Kiosk.App.BlazorApp.Pages;
 using Galdelin.Kiosk.Data.Enums;
-using Galdelin.Kiosk.Data.Model.Auth;
 using Galdelin.Kiosk.Data.Repository.Interfaces;
 using Galdelin.Kiosk.Interfaces.DB;
 using Galdelin.Kiosk.Utilities.ExtensionHelpers;

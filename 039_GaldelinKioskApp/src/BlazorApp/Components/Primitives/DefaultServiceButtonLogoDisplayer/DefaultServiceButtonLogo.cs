@@ -16,6 +16,7 @@ using Interfaces.Languages;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using ErrorEventArgs = Microsoft.AspNetCore.Components.Web.ErrorEventArgs;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Primitives.DefaultServiceButtonLogoDisplayer;
 

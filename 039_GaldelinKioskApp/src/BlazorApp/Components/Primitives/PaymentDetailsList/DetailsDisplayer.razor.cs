@@ -63,7 +63,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Primitives.PaymentDetailsList
 
         private async Task OnServiceClick(ServiceItem serviceItem)
         {
-            UIManager.ShowRequisitesBox(serviceItem.Service, enableEditRequisitesText: true);
+            UIManager.ShowRequisitesBox(serviceItem.Service);
         }
 
         public async Task LoadServicesAsync()

@@ -3,7 +3,7 @@
  * wrapped payment reports a change to IsPaid or IsPartialPaid; changes to any other property are
  * not forwarded.
  */
-using Galdelin.Kiosk.Common.Annotations;
+using JetBrains.Annotations;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using System.ComponentModel;
 

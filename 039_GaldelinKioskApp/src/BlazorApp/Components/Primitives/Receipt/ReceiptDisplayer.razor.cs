@@ -11,7 +11,6 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
-using Galdelin.Kiosk.Common.Interfaces.DataRepository.Handlers;
 using Galdelin.Kiosk.Controls.Commands;
 using Galdelin.Kiosk.Controls.Converters;
 using Microsoft.AspNetCore.Components;

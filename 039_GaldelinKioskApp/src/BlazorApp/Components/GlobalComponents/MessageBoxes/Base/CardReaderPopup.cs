@@ -16,7 +16,6 @@ using Interfaces;
 using Interfaces.Device;
 using Interfaces.Device.Readers;
 using Interfaces.Device.Readers.Nfc;
-using Logger.Service;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using SettingsConfig;
@@ -94,7 +93,7 @@ public class CardReaderPopup<TModel> : PopupBase<TModel> where TModel : BasePopu
     {
         switch (e.Result)
         {
-            case OperationResult.Success:
+            case OperationResult.Ok:
                 UIManager.ShowValidationWindow();
 
                 // The card is applied before the subclass callback runs, so the callback sees a
@@ -108,14 +107,14 @@ public class CardReaderPopup<TModel> : PopupBase<TModel> where TModel : BasePopu
                 }
 
                 break;
-            case OperationResult.Busy:
+            case OperationResult.ProcessingError:
                 // A busy reader and any other failure each show their own numbered info message
                 // with timeOut 10. The failure case also logs the result and its description.
-                UIManager.ShowInfoMessageBox(2076, timeOut: 10);
+                UIManager.ShowInfoMessageBox(2076, timeout: 10);
                 break;
             default:
                 Logger.LogError($"{e.Result} {e.Description}");
-                UIManager.ShowInfoMessageBox(2077, timeOut: 10);
+                UIManager.ShowInfoMessageBox(2077, timeout: 10);
                 break;
         }
     }

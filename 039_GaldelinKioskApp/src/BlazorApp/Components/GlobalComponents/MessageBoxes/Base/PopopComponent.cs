@@ -7,7 +7,6 @@
 using Galdelin.Kiosk.App.BlazorApp.Components.Base;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.UI;
 using Interfaces.UI;
-using Logger.Service;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using System;

@@ -11,7 +11,6 @@ using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs;
 using Galdelin.Kiosk.App.Extensions;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.Enums;
-using Galdelin.Kiosk.Data.Model.Data;
 using Microsoft.AspNetCore.Components;
 using Utilities.ExtensionHelpers;
 using Microsoft.Extensions.Logging;

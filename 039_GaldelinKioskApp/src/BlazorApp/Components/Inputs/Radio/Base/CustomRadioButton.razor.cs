@@ -24,6 +24,11 @@ public partial class CustomRadioButton<TValue> : BaseComponent
 
     [Parameter] public RenderFragment ChildContent { get; set; } = null!;
 
+    /// <summary>
+    /// Checked while the group's current value is this button's value.
+    /// </summary>
+    protected bool IsChecked => ParentGroup != null && EqualityComparer<TValue>.Default.Equals(ParentGroup.CurrentValue, Value);
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "label");

@@ -16,7 +16,6 @@ using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.UI;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Common.Interfaces.Inputs;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
-using Galdelin.Kiosk.CommonExtentions.Helpers;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Utilities;
 using Microsoft.AspNetCore.Components;

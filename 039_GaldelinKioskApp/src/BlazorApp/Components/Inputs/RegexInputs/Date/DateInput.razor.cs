@@ -10,7 +10,6 @@
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Base;
-using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.VirtualKeyboards;
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

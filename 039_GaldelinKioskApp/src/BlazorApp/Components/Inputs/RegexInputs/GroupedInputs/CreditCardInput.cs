@@ -9,7 +9,6 @@
  */
 using Microsoft.AspNetCore.Components;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Base;
-using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Interfaces;
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
 using Galdelin.Kiosk.App.Extensions;
 

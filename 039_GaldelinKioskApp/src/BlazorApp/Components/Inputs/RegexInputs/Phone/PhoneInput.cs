@@ -12,7 +12,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Garvifen.BusinessObjects.Enums;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Base;
-using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Interfaces;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.MaskedInputs;
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
 using Galdelin.Kiosk.App.Extensions;

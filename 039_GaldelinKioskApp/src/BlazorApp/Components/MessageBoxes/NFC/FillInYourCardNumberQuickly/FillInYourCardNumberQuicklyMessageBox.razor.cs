@@ -31,7 +31,7 @@ public partial class FillInYourCardNumberQuicklyMessageBox : PopupBase<FillInYou
         }
         else
         {
-            this.UIManager.CloseDialogWindow(Model: Model, invokePreviousCallback: true);
+            this.UIManager.CloseDialogWindow(Model);
         }
     }
 
@@ -47,7 +47,7 @@ public partial class FillInYourCardNumberQuicklyMessageBox : PopupBase<FillInYou
         }
         else
         {
-            this.UIManager.CloseDialogWindow(Model: Model, invokePreviousCallback: true);
+            this.UIManager.CloseDialogWindow(Model);
         }
     }
 
@@ -63,7 +63,7 @@ public partial class FillInYourCardNumberQuicklyMessageBox : PopupBase<FillInYou
         }
         else
         {
-            this.UIManager.CloseDialogWindow(Model: Model, invokePreviousCallback: true);
+            this.UIManager.CloseDialogWindow(Model);
         }
     }
 

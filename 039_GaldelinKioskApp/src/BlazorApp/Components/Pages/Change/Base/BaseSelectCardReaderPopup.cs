@@ -129,7 +129,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Change.Base
         {
             switch (e.Result)
             {
-                case OperationResult.OK:
+                case OperationResult.Ok:
                     UIManager.ShowValidationWindow();
                     // The card is applied to the payment before the subclass callback sees it.
                     await NfcCardPaymentService.ApplyCardAsync(NewPayment!, e.Value!);
@@ -142,7 +142,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Change.Base
                     }
                     break;
 
-                case OperationResult.NotReady:
+                case OperationResult.ProcessingError:
                     UIManager.ShowInfoMessageBox(2076);
                     break;
 

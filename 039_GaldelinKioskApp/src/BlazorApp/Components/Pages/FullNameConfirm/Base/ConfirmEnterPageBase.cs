@@ -7,7 +7,6 @@
  * nothing for ValidateAccount results; ValidationCompleteInternal in ConfirmPageBase is where they
  * are acted on.
  */
-using Galdelin.Kiosk.App.BlazorApp.ComponentParams.Parameters;
 using Galdelin.Kiosk.CommonExtentions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;

@@ -7,7 +7,6 @@
  * inherited ValidationFinished and ValidationCompleteInternal handle its outcome.
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
-using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.MaskedInputs.MaskedTextBoxes.PersonNamesTextBox;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.TextBoxes;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.TreepleGrouped;
 using Galdelin.Kiosk.App.BlazorApp.Components.Keyboards.TextKeyboards;

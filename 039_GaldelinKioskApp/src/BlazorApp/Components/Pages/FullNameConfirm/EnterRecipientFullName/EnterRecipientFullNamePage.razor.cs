@@ -16,7 +16,6 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.TreepleGrouped;
 using Galdelin.Kiosk.App.BlazorApp.Components.Keyboards.TextKeyboards;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Headers;
-using Galdelin.Kiosk.App.BlazorApp.Components.Overlays;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.FullNameConfirm.Base;
 using Galdelin.Kiosk.App.BlazorApp.Providers.Interfaces;

@@ -4,7 +4,7 @@
  * redraw. Subclasses define HasValue and usually override IsInputComplete to compute it from their
  * own data.
  */
-using Galdelin.Kiosk.Common.Annotations;
+using JetBrains.Annotations;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 

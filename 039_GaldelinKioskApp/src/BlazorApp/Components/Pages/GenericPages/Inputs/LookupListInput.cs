@@ -6,7 +6,6 @@
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Data;
 using Garvifen.BusinessObjects.Enums;
 using Garvifen.BusinessObjects.GenericPageProperties;
-using Garvifen.BusinessObjects.MultiLanguage;
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Inputs;
 public class LookupListInput : BaseInput, ILiveValue, ISelectValue
 {

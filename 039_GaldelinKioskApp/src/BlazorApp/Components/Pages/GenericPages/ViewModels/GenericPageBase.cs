@@ -13,7 +13,7 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Data;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Inputs;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.UI;
-using Galdelin.Kiosk.Common.Annotations;
+using JetBrains.Annotations;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Common.Interfaces.RequisitesValidation;
 using Galdelin.Kiosk.CommonExtentions;

@@ -17,7 +17,6 @@ using Galdelin.Kiosk.Common.Interfaces.RequisitesValidation;
 using Galdelin.Kiosk.CommonExtentions;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Integration.Api;
-using Galdelin.Kiosk.Integration.DTO.Requests.Payments;
 using Interfaces;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;

@@ -9,7 +9,7 @@
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.CallYourselfEnterCode;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.EnterLastDigitsOfСallingNumber;
+using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.EnterLastDigitsOfCallingNumber;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.IvrCodeEnter;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.PhoneEnter;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.SmsConfirmAfterCall;
@@ -125,7 +125,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
                 }
 
                 // The last-digits and SMS pages are never opened from PhoneEnterPage.
-                if (ClienveldeNix.GetValueFor<string>("use_last_digits_of_сalling_number_enter") == "1" && this is not EnterLastDigitsOfСallingNumberPage && this is not PhoneEnterPage)
+                if (ClienveldeNix.GetValueFor<string>("use_last_digits_of_сalling_number_enter") == "1" && this is not EnterLastDigitsOfCallingNumberPage && this is not PhoneEnterPage)
                 {
                     UIManager.LoadEnterLastDigitsOfCallingNumberPage(true);
 

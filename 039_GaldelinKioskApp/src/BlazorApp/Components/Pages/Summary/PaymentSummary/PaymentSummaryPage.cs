@@ -18,7 +18,6 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Layout;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
 using Galdelin.Kiosk.App.BlazorApp.Components.Primitives.Ads;
-using Galdelin.Kiosk.App.BlazorApp.Components.Primitives.Inputs;
 using Galdelin.Kiosk.App.BlazorApp.Components.Primitives.Receipt;
 using Galdelin.Kiosk.App.MediatR.Commands;
 using Galdelin.Kiosk.Data.Enums;

@@ -7,8 +7,6 @@
 using Garvifen.BusinessObjects.Enums;
 using Interfaces.Languages;
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
-using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Labels;
-using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.EditForms;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Inputs;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Generic.Components.Base;

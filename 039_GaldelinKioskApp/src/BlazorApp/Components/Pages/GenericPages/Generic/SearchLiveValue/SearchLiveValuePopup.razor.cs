@@ -16,12 +16,10 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Keyboards.TextKeyboards;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Popup.Headers;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Data;
-using Galdelin.Kiosk.App.BlazorApp.DiProgressbar;
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Utilities.ExtensionHelpers;
-using Galdelin.Kiosk.Utilities.Loggers;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Generic.SearchLiveValue;
 

@@ -11,10 +11,8 @@ using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Popup.Headers;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Data;
-using Galdelin.Kiosk.App.BlazorApp.DiProgressbar;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Utilities.ExtensionHelpers;
-using Galdelin.Kiosk.Utilities.Loggers;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Generic.SelectLiveValue;
 

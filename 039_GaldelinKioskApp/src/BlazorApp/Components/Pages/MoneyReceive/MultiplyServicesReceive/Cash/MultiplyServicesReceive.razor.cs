@@ -22,7 +22,6 @@ using Galdelin.Kiosk.Common.Interfaces.Theme;
 using Galdelin.Kiosk.CommonExtentions;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.BusinessObjects;
-using Galdelin.Kiosk.Data.Entities.Payments;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Model;
 using Galdelin.Kiosk.Data.Repository.Payments;

@@ -14,6 +14,7 @@ using Microsoft.AspNetCore.Components.Web;
 using System.ComponentModel;
 
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Inputs;
+using BaseInput = Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Base.BaseInput;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.MiddlewarePages.Models;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Base;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.UI;

@@ -7,12 +7,12 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Comp
 using Galdelin.Kiosk.App.BlazorApp.Components.Primitives.Timers.PageTimers;
 using Microsoft.AspNetCore.Components;
 
-namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.EnterLastDigitsOfСallingNumber
+namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.EnterLastDigitsOfCallingNumber
 {
     /// <summary>
     /// 'Ввведіть останні 4 цифри номеру, що вам телефонує' page
     /// </summary>
-    public partial class EnterLastDigitsOfСallingNumberPage : ClientIdentificationCodeEnterPage
+    public partial class EnterLastDigitsOfCallingNumberPage : ClientIdentificationCodeEnterPage
     {
     }
 }
