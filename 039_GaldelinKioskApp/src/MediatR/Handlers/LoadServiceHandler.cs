@@ -147,7 +147,7 @@ public class LoadServiceHandler :
                             {
                                 ClienveldeNix.SeviceStatisticId = statisticId;
                             },
-                            isCart: request.IsCart);
+                            isMultiContext: request.IsCart);
                 }
                 
                 // The selector is asked only when no method is chosen and the entry page needs

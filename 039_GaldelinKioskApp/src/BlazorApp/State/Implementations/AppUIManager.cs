@@ -559,8 +559,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.State.Implementations
         public void CloseKeyboard() => _popupKeyboardService.ClearAsync().RunSync();
 
         /// <summary>
-        /// The uid overload translates the "Text" entry for tagUid, with Uids.DefaultText(tagUid)
-        /// as the fallback, and passes its flags by position to the string overload.
+        /// The uid overload translates the "Text" entry for tagUid (the dictionary's placeholder when
+        /// it has none), and passes its flags by position to the string overload.
         /// </summary>
         public void ShowInfoMessageBox(int tagUid, int timeout = 10, bool isErrorMessage = false,
             bool isOverlay = false,
@@ -568,7 +568,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.State.Implementations
             Func<Task> unloadAction = null, 
             Func<Task> closeAction = null,
             bool returnToDefaultPage = false)
-            => this.ShowInfoMessageBox(_languageContext.Translate(tagUid, "Text", Uids.DefaultText(tagUid)),
+            => this.ShowInfoMessageBox(_languageContext.Translate(tagUid),
                 timeout, isErrorMessage, returnToDefaultPage, okAction, unloadAction, closeAction, isOverlay);
 
         /// <summary>

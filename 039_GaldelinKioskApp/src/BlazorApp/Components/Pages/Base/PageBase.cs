@@ -103,6 +103,14 @@ public abstract class PageBase : ConfigPage, IPageNotification
 
     protected Func<Task>? OnNextAction => PageParamsBase?.OnNextAction;
 
+    /// <summary>
+    /// The input pages' Next: the page parameters' own next step when the caller gave one,
+    /// otherwise the server-side validation of the payment's requisites, whose result takes the
+    /// client on.
+    /// </summary>
+    public virtual Task OnNext() =>
+        OnNextAction is not null ? OnNextAction() : RequisitesValidator.BeginValidateAsync();
+
     [Parameter]
     public bool IsAgreed { get; set; } = true;
 

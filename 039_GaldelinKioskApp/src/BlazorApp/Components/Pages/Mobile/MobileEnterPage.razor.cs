@@ -4,8 +4,8 @@
  * text and advert on the left and a number keyboard and agreement panel on the right. The phone
  * input and keyboard share the base page's InputMediator. The input and the agreement panel report
  * their state back through callbacks into InputComplete and IsAgreed, which together decide
- * whether Next is enabled. Clicking Next runs OnNext, which stores the number on TransactionModel,
- * calls Snapshot and navigates to MobileServicesChoicePage.
+ * whether Next is enabled. The phone input writes the number into the payment's tel_number, and
+ * Next goes on as the input pages do.
  */
 using AutoMapper;
 using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
@@ -61,18 +61,10 @@ public class MobileEnterPage : InputPage
     protected override bool IsNextButtonDisabled => !IsAgreed || !InputComplete;
 
     /// <summary>
-    /// PhoneInput is set by the reference capture during rendering, so it is populated before the
-    /// Next button can be clicked.
+    /// The phone input writes the number into the payment's tel_number (its BindToProperty), so
+    /// Next goes on as the input pages do.
     /// </summary>
-    public async Task OnNext()
-    {
-        EnsureModel();
-        // The number is assigned before Snapshot is called, so whatever Snapshot records already
-        // contains it.
-        TransactionModel.PhoneNumber = PhoneInput.ValueWithCodes;
-        Snapshot();
-        await base.OnNext(typeof(MobileServicesChoicePage));
-    }
+    public override Task OnNext() => base.OnNext();
 
     /// <summary>
     /// Sequence numbers are fixed literals per call site so that Blazor's diffing can match frames

@@ -163,7 +163,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MobileSearch
                 }
                 else if(ClienveldeNix.ServiceData?.ParentButtonId != null)
                 {
-                    currentButton = ButtonsRepository.GetByIdAsync(ClienveldeNix.ServiceData?.ParentButtonId ?? 0).Result;
+                    currentButton = ButtonsRepository.GetByIdAsync(ClienveldeNix.ServiceData?.ParentButtonId ?? 0, CancellationToken.None).Result;
                 }
 
                 return this.currentButton;
@@ -191,7 +191,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MobileSearch
                 // earlier match.
                 if (!string.IsNullOrEmpty(ActiveCode) && ServicesCodeDictionary.ContainsKey(ActiveCode))
                 {
-                    SelectedService = await DBServices.GetByIdAsync(ServicesCodeDictionary[ActiveCode]);
+                    SelectedService = await DBServices.GetByIdAsync(ServicesCodeDictionary[ActiveCode], Token);
                 }
                 else
                 {

@@ -6,6 +6,7 @@
  * active CSS class marks paid rows.
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
+using Galdelin.Kiosk.App.BlazorApp.Converters;
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
 using Galdelin.Kiosk.CommonExtentions;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;

@@ -173,7 +173,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.AdditionalPages.EnterAmo
                 // reference.
                 if (args > Payment.VerificationMaxPossibleCashWithoutComission && !ClienveldeNixsContext.CanBeVerified)
                 {
-                    UIManager.ShowMessageBoxLimitExceeded(null, MessageBoxEnum.WithLimit, false);
+                    UIManager.ShowMessageBoxLimitExceeded(null, returnToDefault: false);
                     await InputMoneyInput.ClearAll();
                     return;
                 }

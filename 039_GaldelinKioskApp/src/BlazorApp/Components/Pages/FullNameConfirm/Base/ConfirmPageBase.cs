@@ -9,6 +9,7 @@
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Headers;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
+using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base.Consts;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs;
 using Galdelin.Kiosk.App.PageRouter;
 using Galdelin.Kiosk.CommonExtentions;
@@ -80,7 +81,7 @@ public class ConfirmPageBase : PageBase
             // The next page is chosen from the most recent history entry outside FullNameConfirm,
             // and only after that are the verification areas removed from history.
             await PaymentMethodNavigationRouter.LoadNextPageAsync(this.Router.GetLastPageHistoryWithSkipAreas(PageArea));
-            this.Router.RemovePageHistoryAreas(Consts.Areas.VerificationsAreas);
+            this.Router.RemovePageHistoryAreas(Areas.VerificationsAreas);
             return true;
         }
 

@@ -17,6 +17,7 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Keyboards.TextKeyboards;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Headers;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
+using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base.Consts;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.FullNameConfirm.Base;
 using Galdelin.Kiosk.App.BlazorApp.Providers.Interfaces;
 using Galdelin.Kiosk.CommonExtentions;
@@ -233,7 +234,7 @@ public class EnterRecipientFullNamePage : ConfirmEnterPageBase
             // into them.
             await PaymentMethodNavigationRouter.LoadNextPageAsync(
                 Router.GetLastPageHistoryWithSkipAreas(PageArea));
-            Router.RemovePageHistoryAreas(Consts.Areas.VerificationsAreas);
+            Router.RemovePageHistoryAreas(Areas.VerificationsAreas);
             return true;
         }
 

@@ -15,6 +15,7 @@ using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.UI;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Common.Interfaces.RequisitesValidation;
 using Galdelin.Kiosk.CommonExtentions;
+using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Integration.Api;
 using Interfaces;
@@ -76,6 +77,13 @@ public class ServiceGenericPageViewModel : GenericPageBase<ValidationResponseDat
             await base.Initialize();
         }
     }
+
+    /// <summary>
+    /// Keeps the last fields response in the global variables, for Initialize to rebuild the page
+    /// from when the client comes back from verification or date-of-birth entry.
+    /// </summary>
+    private void SetLastValidationResponseData() =>
+        ClienveldeNixsContext.GlobalVariables.SetValue("LastValidationResponseData", _lastResponce);
 
     /// <summary>
     /// True only for request types listed in ValidationRequestTypes.Types, so the caller can tell

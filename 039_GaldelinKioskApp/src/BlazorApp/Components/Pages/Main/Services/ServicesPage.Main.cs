@@ -245,7 +245,7 @@ public partial class ServicesPage : CardReaderPage
                 return processResult;
             // A payment is added from the card number. When AddByCardBinAsync returns false, the
             // page stays and the base result is returned as it came.
-            var added = await ClienveldeNixsContext.AddByCardBinAsync(card.Number);
+            var added = await ClienveldeNixsContext.AddByCardBinAsync(card.Number, Token);
             
             if (added)
             {
@@ -300,10 +300,9 @@ public partial class ServicesPage : CardReaderPage
     
     private Task OnCartClick()
     {
-        // The press is counted before the multiple-services page opens with the current batch code
-        // added.
-        StatisticAccounter.Add(Garvifen.BusinessObjects.Statistic.StatisticTypes.CartButtonPress);
-        UIManager.LoadMultipleServicesPage(addCurrentBatchCode: true);
+        // The press is counted before the multiple-services page opens.
+        StatisticAccounter.Add(Garvifen.BusinessObjects.Statistic.StatisticTypes.CartButtonPress, 0);
+        UIManager.LoadMultipleServicesPage();
         return Task.CompletedTask;
     }
     #endregion

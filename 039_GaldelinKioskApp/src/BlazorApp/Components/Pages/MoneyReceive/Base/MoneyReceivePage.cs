@@ -9,6 +9,7 @@
  * time across all page instances. Unload unsubscribes everything and either closes payments
  * synchronously or just disables the validator, then resets the finalizer.
  */
+using Galdelin.Kiosk.Interfaces.UI;
 using System;
 using System.ComponentModel;
 using System.Linq;

@@ -175,7 +175,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MoneyReceive.CashDeskRec
                     return;
                 }
 
-                await ClienveldeNixsContext.ClearAsync();
+                await ClienveldeNixsContext.ClearAsync(CancellationToken.None);
             }
             catch(Exception e)
             {
@@ -346,7 +346,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MoneyReceive.CashDeskRec
                 // the payment is only cleared.
                 if(PaymentsReceiver.CouldBeClosed())
                 {
-                    await CompleteReceiveAsync(couldBeNewClient: true);
+                    await CompleteReceiveAsync();
                 }
                 else
                 {
@@ -354,7 +354,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MoneyReceive.CashDeskRec
                         PaymentsReceiver.State);
                 }
                 // The context is cleared in both branches.
-                await ClienveldeNixsContext.ClearAsync();
+                await ClienveldeNixsContext.ClearAsync(CancellationToken.None);
             }
             catch(Exception e)
             {
@@ -423,7 +423,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MoneyReceive.CashDeskRec
             CloseCancelConfirm();
             try
             {
-                await ClienveldeNixsContext.ClearAsync();
+                await ClienveldeNixsContext.ClearAsync(CancellationToken.None);
             }
             catch(Exception e)
             {

@@ -176,7 +176,7 @@ public class SearchPage : PageBase
     /// </summary>
     protected async Task OnSelectService(IClientService service)
     {
-        await Mediator.Send(new LoadService(service, IsCart: IsCart, ServiceStatisticType: ServiceStatisticType.Search));
+        await Mediator.Send(new LoadService(service, isCart: IsCart, serviceStatisticType: ServiceStatisticType.Search));
     }
 
     private Task GoBack()

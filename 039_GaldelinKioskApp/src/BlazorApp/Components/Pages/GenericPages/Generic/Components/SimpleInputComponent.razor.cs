@@ -11,6 +11,7 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.TextBoxes;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Generic.Components.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Inputs;
+using BaseInput = Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Base.BaseInput;
 using Galdelin.Kiosk.Utilities.ExtensionHelpers;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Generic.Components;

@@ -199,8 +199,7 @@ public class OneServiceReceivePage : MoneyReceivePage
 
     private Task OnAddToPaymentCartClick()
     {
-        // Passes isPay: false when opening the multiple-services page.
-        UIManager.LoadMultipleServicesPage(isPay: false);
+        UIManager.LoadMultipleServicesPage();
 
         return Task.CompletedTask;
     }
