@@ -266,7 +266,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.BNK
             // Back and Next on the keyboard call back into this page, so _indexesOfEmptyFields and
             // _currentIndex must stay consistent between calls.
             await UIManager.ShowKeyboard(input,
-                iconClass: "var(--iban-service-image)",
+                logoImageUrl: "var(--iban-service-image)",
                 onBack: EventCallback.Factory.Create(this, DisplayThePreviousKeyboard),
                 onNext: EventCallback.Factory.Create(this, DisplayTheKeyboardForAnEmptyInputField));
         }

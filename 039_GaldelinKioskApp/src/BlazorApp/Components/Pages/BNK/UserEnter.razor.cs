@@ -197,7 +197,7 @@ public class UserEnter : PageBase
             }
 
             // Reached only when no picker opened and no error message stopped the flow.
-            UIManager.LoadPage("BNK/IbanEnterPage", isGoneNext: true, isGoneLast: true);
+            UIManager.LoadPage("BNK/IbanEnterPage");
         });
     }
 

@@ -125,8 +125,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.CreditCard
                 return true;
             }
 
-            // The fallback path closes the dialog window but lets dialog popups show.
-            UIManager.CloseDialogWindow(needShowDialogPopups: true);
+            // The fallback path closes the dialog window.
+            UIManager.CloseDialogWindow();
             return false;
         }
 

@@ -14,6 +14,7 @@ using Galdelin.Kiosk.CommonExtentions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Sections;
 using Utilities;
+using Garvifen.BusinessObjects;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.IbanTransfers;
 
@@ -41,7 +42,7 @@ public partial class IbanEnter : PageBase
     {
         get
         {
-            return ClienveldeNix.HasNotNullVariable(Params.ClienveldeNixData.IS_CHANGE_IBAN_PROCESS);
+            return ClienveldeNix.HasNotNullVariable(ValidationDataKey.IbanTransfers.IsChangeIbanProcess);
         }
     }
 
@@ -49,7 +50,7 @@ public partial class IbanEnter : PageBase
     {
         if (firstRender)
         {
-            string? previouslyEnteredIbanCode = ClienveldeNix.GetValueFor<string>(Params.ClienveldeNixData.IBAN);
+            string? previouslyEnteredIbanCode = ClienveldeNix.GetValueFor<string>(ValidationDataKey.Iban);
 
             // Any two leading characters are dropped, whatever they are. For example, a
             // 29-character "UA" + 27-digit value leaves 27 digits.
@@ -92,10 +93,10 @@ public partial class IbanEnter : PageBase
                     return;
                 }
 
-                var inputName = IsChangeIbanProcess ? Params.ClienveldeNixData.NEW_IBAN : Params.ClienveldeNixData.IBAN;
+                var inputName = IsChangeIbanProcess ? ValidationDataKey.IbanTransfers.NewIban : ValidationDataKey.Iban;
 
                 ClienveldeNix.UpdateUserInput(inputName, enteredIban);
-                ClienveldeNix.Remove(Params.ClienveldeNixData.NEED_SHOW_IBAN_ENTER_PAGE);
+                ClienveldeNix.Remove(ValidationDataKey.IbanTransfers.NeedShowIbanEnterPage);
 
                 // This runs after the account is stored, so validation sees the new value.
                 RequisitesValidator.BeginValidate();

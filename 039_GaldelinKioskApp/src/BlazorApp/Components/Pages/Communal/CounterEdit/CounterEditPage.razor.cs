@@ -108,6 +108,11 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.CounterEdit
 
         public PagingItems<CardView> PagingCounters { get; set; }
 
+        /// <summary>
+        /// The readings are typed on the page's own number pad, the kiosk's only keyboard.
+        /// </summary>
+        private bool IsSoftKeyboardUIService => true;
+
         protected override Task OnInitializedAsync()
         {
             // Because the cards edit this clone, the utility's own counters stay as they were

@@ -25,6 +25,8 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Validation;
+using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base.Consts;
+using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Base
@@ -94,7 +96,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
                 string poppedValue = null;
                 // TryPopVariable consumes the flag, so the choose-method popup opens only once for
                 // each server request.
-                if (ClienveldeNix.TryPopVariable("need_open_choose_cns_method", ref poppedValue))
+                if (ClienveldeNix.TryPopVariable("need_open_choose_cns_method", out poppedValue))
                 {
                     Logger.LogInformation("Відкриття вікна вибору метода підтвердження за запитом сервера.");
 
@@ -186,7 +188,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
                 // Loads the next page from the last history entry outside this page's area, then
                 // removes the verification areas from the history.
                 await PaymentMethodNavigationRouter.LoadNextPageAsync(Router.GetLastPageHistoryWithSkipAreas(PageArea));
-                Router.RemovePageHistoryAreas(Consts.Areas.VerificationsAreas);
+                Router.RemovePageHistoryAreas(Areas.VerificationsAreas);
                 return true;
             }
 
@@ -208,7 +210,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
             }
 
             string poppedValue = null;
-            if (ClienveldeNix.TryPopVariable("need_open_choose_cns_method", ref poppedValue))
+            if (ClienveldeNix.TryPopVariable("need_open_choose_cns_method", out poppedValue))
             {
                 Logger.LogInformation("Відкриття вікна вибору метода підтвердження за запитом сервера.");
 

@@ -90,7 +90,7 @@ public partial class PhoneEnterPage : ClientIdentificationEnterPage
 
             _phoneNumberVeificationCodes =
                 KioskPropertyProvider.GetString(KioskPropertyKeys.PhoneNumberVeificationCodes, "")
-                    .GetList('|');
+                    .GetList(new[] { '|' });
             return _phoneNumberVeificationCodes;
         }
     }

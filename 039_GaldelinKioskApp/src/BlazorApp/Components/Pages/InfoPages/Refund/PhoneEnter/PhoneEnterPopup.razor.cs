@@ -142,7 +142,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.Refund.PhoneEn
                     return _phoneNumberVeificationCodes;
                 }
 
-                _phoneNumberVeificationCodes = KioskPropertyProvider.GetString(KioskPropertyKeys.PhoneNumberVeificationCodes).GetList('|');
+                _phoneNumberVeificationCodes = KioskPropertyProvider.GetString(KioskPropertyKeys.PhoneNumberVeificationCodes).GetList(new[] { '|' });
                 return _phoneNumberVeificationCodes;
             }
         }
@@ -187,13 +187,11 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.Refund.PhoneEn
             // method returns. No request is sent and no SMS popup opens.
             if (!RefundContext.CanGenerateOtp())
             {
-                // The message box requires a user choice, and its retry callback only closes the
-                // dialog window with true. Exit and notice callbacks are null, and
-                // invokeAnyButtonCloseAfterExecute is set.
-                UIManager.ShowInfoMessageBoxWithTryTranslate(2962.ToString(), 15, userChoiceRequired: true, tryAsMarkup: false, onExitAsync: null, onRetryAsync: async () =>
+                // The message box's OK callback only closes the dialog window with true.
+                UIManager.ShowInfoMessageBoxWithTryTranslate(2962.ToString(), 15, okAction: async () =>
                 {
                     UIManager.CloseDialogWindow(true);
-                }, onNoticeAsync: null, invokeAnyButtonCloseAfterExecute: true);
+                });
 
                 return;
             }

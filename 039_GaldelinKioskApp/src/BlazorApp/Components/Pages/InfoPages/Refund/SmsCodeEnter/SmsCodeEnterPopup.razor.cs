@@ -152,17 +152,17 @@ public class SmsCodeEnterPopup : BaseRefundPopup<SmsCodeEnterModel>
         var uid = 0;
         var defaultText = "Введіть код з смс:";
 
-        switch (CallerId)
+        switch (Model.ConfirmOtpMehtod)
         {
-            case CallerId:
+            case Call:
                 uid = 2959;
                 defaultText = "Введіть останні 4 цифри номера що вам телефонує:";
                 break;
-            case Voice:
+            case IvrCall:
                 uid = 2960;
                 defaultText = "Введіть останні 4 цифри номера що вам телефонує або код який надиктовується:";
                 break;
-            case TelegramBot:
+            case TelegramCode:
                 uid = 2961;
                 defaultText = "Введіть код з Galdelin бота в Telegram:";
                 break;

@@ -51,10 +51,10 @@ public class BasePushPage : ClientIdentificationEnterPage
                     Logger.LogInformation("Ідентифіковано через Push, не потрібно іншого способу ідентифікації.");
                     return;
                 }
-                await PagePreValidator.LoadFinTelVerificationPage(validateStates: false);
+                await PagePreValidator.LoadFinTelVerificationPage(usePush: false);
             });
             return;
         }
-        await PagePreValidator.LoadFinTelVerificationPage(validateStates: false);
+        await PagePreValidator.LoadFinTelVerificationPage(usePush: false);
     }
 }
