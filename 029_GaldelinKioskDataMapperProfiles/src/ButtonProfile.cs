@@ -26,11 +26,38 @@ namespace Galdelin.Kiosk.Data.Mapper.Profiles
 				.ForMember(dest => dest.ShowWithoutChildren, opt => opt.MapFrom(x => x.ShowWithoutChilds))
 				.ForMember(dest => dest.ImageId, opt => opt.MapFrom(x => x.UniversalImage.MultimediaId))
 				.ForMember(dest => dest.Image, opt => opt.MapFrom(x => x.UniversalImage))
+				// The other four images come by name (UnivarsalImage is the server's UniversalImage);
+				// their ids are kept too (null without the image), since the repository stores the
+				// button without its images.
+				.ForMember(dest => dest.UnivarsalImage, opt => opt.MapFrom(x => x.UniversalImage))
+				.ForMember(dest => dest.UnivarsalImageId, opt => opt.MapFrom(x => x.UniversalImage == null ? (int?)null : (int)x.UniversalImage.MultimediaId))
+				.ForMember(dest => dest.NormalImageId, opt => opt.MapFrom(x => x.NormalImage == null ? (int?)null : (int)x.NormalImage.MultimediaId))
+				.ForMember(dest => dest.HotImageId, opt => opt.MapFrom(x => x.HotImage == null ? (int?)null : (int)x.HotImage.MultimediaId))
+				.ForMember(dest => dest.TopButtonImageId, opt => opt.MapFrom(x => x.TopButtonImage == null ? (int?)null : (int)x.TopButtonImage.MultimediaId))
 				.ForMember(dest => dest.ServicesXButtons,
 				opt => opt.MapFrom(x => x.ServiceIds.Select(i => new ServicesXButtons() { ButtonId = x.ID, ServiceId = i}).ToList()));
 
             CreateMap<Button, ClientServiceButton>()
 			    .ForMember(o=>o.ImageUrl, m=>m.MapFrom(o=>o.Image.Path))
+                .ForMember(o => o.TopImageUrl, m => m.MapFrom(o => o.TopButtonImage.Path))
+                // A button has no disabled or in-group images, no technical break and no groups or
+                // buttons of its own; the rest is worked out from its children once they are added.
+                .ForMember(o => o.TopImageDisabledUrl, opt => opt.Ignore())
+                .ForMember(o => o.IconForServiceInGroupUrl, opt => opt.Ignore())
+                .ForMember(o => o.IconForServiceInGroupDisabledUrl, opt => opt.Ignore())
+                .ForMember(o => o.InTechnicalBrake, opt => opt.Ignore())
+                .ForMember(o => o.Groups, opt => opt.Ignore())
+                .ForMember(o => o.Buttons, opt => opt.Ignore())
+                .ForMember(o => o.IsActive, opt => opt.Ignore())
+                .ForMember(o => o.GroupPriority, opt => opt.Ignore())
+                .ForMember(o => o.MainPriority, opt => opt.Ignore())
+                .ForMember(o => o.NewPriority, opt => opt.Ignore())
+                .ForMember(o => o.Position, opt => opt.Ignore())
+                .ForMember(o => o.Importance, opt => opt.Ignore())
+                .ForMember(o => o.PaymentsCount, opt => opt.Ignore())
+                .ForMember(o => o.IsFreeCommission, opt => opt.Ignore())
+                .ForMember(o => o.IsNew, opt => opt.Ignore())
+                .ForMember(o => o.PayMethods, opt => opt.Ignore())
                 .ForMember(dest => dest.ChildItems, opt => opt.Ignore())
                 .ForMember(o => o.Services, m => m.MapFrom(o => o.ServicesXButtons.Select(x=>x.Service)));
 		}
