@@ -40,10 +40,7 @@ public static class CashDeskDetails
         public Variable ToVariable(string value, VariableType variableType) => new(
             name: Name,
             value: value,
-            type: variableType,
-            sortOrder: SortOrder,
-            displayName: null,
-            decimalPrecision: null,
-            noncritical: null);
+            varType: variableType,
+            sortOrder: SortOrder);
     }
 }

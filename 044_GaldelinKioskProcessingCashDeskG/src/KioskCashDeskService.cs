@@ -592,7 +592,7 @@ public sealed class KioskCashDeskService : ICashDeskService, IStartupWarmup, INo
         {
             payments = _payments.Value;
 
-            if (!await payments.AddAsync(service.Id))
+            if (!await payments.AddAsync(service.Id, CancellationToken.None))
             {
                 throw new InvalidOperationException("Не вдалося додати сервіс каси в платіж");
             }

@@ -300,8 +300,7 @@ namespace DeviceManager.SearchManagers {
                 return false;
             }
 
-            // The result of the settings write is discarded.
-            _ = _dbSettingsConfig.AddToKioskConfigSettings(_deviceBuilder.DeviceType.GetConfigParameter(KioskConfigParameters.Port), usedPort.ToString());
+            _dbSettingsConfig.AddToKioskConfigSettings(_deviceBuilder.DeviceType.GetConfigParameter(KioskConfigParameters.Port), usedPort.ToString());
 
             _mediator?.Send(new AddEventLog(
                     _deviceBuilder.EventSource,
@@ -391,7 +390,7 @@ namespace DeviceManager.SearchManagers {
                 model,
                 serial,
                 _deviceBuilder.DeviceType.ToString(),
-                token: token
+                cancellationToken: token
             );
 
             // Если не было блокировки, значит всё и так ок.

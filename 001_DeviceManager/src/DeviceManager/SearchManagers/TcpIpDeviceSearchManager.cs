@@ -20,6 +20,7 @@ using Interfaces.DB.Enums;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
+using Polly;
 using Garvifen.BusinessObjects.Devices;
 using Galdelin.Kiosk.Common;
 using SettingsConfig;
