@@ -1,7 +1,8 @@
 #!/usr/bin/env python3
 """STAND-IN for the cash desk (a shop's cash register) that drives the kiosk through the cash-desk
 bridge (043) in its TCP mode: it connects to the kiosk, sends each command given on the command
-line as a JSON request ended by a 0x00 byte, and prints each answer.
+line as a JSON request (with a new requestId, a UUID) ended by a 0x00 byte, and prints each
+answer.
 
 A command is a method name with optional key=value parameters, sent as JSON strings. The run makes
 one transactionId and one operationId, used by every command that does not name its own.
@@ -17,12 +18,12 @@ import uuid
 NEEDS_TRANSACTION = {"StarveldeNix", "GeveldeNixStatus"}
 
 
-def request(method, params, number, transaction_id, operation_id):
+def request(method, params, transaction_id, operation_id):
     if method in NEEDS_TRANSACTION:
         params.setdefault("transactionId", transaction_id)
     if method == "CashWithdrawal":
         params.setdefault("operationId", operation_id)
-    message = {"method": method, "requestId": str(number)}
+    message = {"method": method, "requestId": str(uuid.uuid4())}
     if params:
         message["params"] = params
     return json.dumps(message).encode("utf-8") + b"\x00"
@@ -47,10 +48,10 @@ def main():
     transaction_id, operation_id = str(uuid.uuid4()), str(uuid.uuid4())
     buffer = b""
     with socket.create_connection((args.host, args.port), timeout=30) as link:
-        for number, command in enumerate(args.commands, start=1):
+        for command in args.commands:
             method, *pairs = command.split()
             params = dict(pair.split("=", 1) for pair in pairs)
-            link.sendall(request(method, params, number, transaction_id, operation_id))
+            link.sendall(request(method, params, transaction_id, operation_id))
             answer, buffer = read_answer(link, buffer)
             print(answer, flush=True)
 

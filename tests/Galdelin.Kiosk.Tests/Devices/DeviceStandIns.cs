@@ -1,0 +1,59 @@
+using System.Diagnostics;
+using System.Text.Json.Nodes;
+
+namespace Galdelin.Kiosk.Tests.Devices;
+
+/// <summary>Runs the Python stand-ins of stubs/ (the cash desk, the contactless card).</summary>
+public static class DeviceStandIns
+{
+    private static string Script(string folder, string name)
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(dir.FullName, "stubs")))
+        {
+            dir = dir.Parent;
+        }
+
+        return Path.Combine(dir.FullName, "stubs", folder, name);
+    }
+
+    /// <summary>The cash desk sends the commands to the kiosk's bridge; one answer per command.</summary>
+    public static List<JsonObject> CashDesk(int port, params string[] commands)
+    {
+        var info = new ProcessStartInfo("python3") { RedirectStandardOutput = true, RedirectStandardError = true };
+        info.ArgumentList.Add(Script("CashDesk", "cash_desk.py"));
+        info.ArgumentList.Add("--port");
+        info.ArgumentList.Add(port.ToString());
+        foreach (var command in commands)
+        {
+            info.ArgumentList.Add(command);
+        }
+
+        using var process = Process.Start(info);
+        var output = process.StandardOutput.ReadToEnd();
+        var error = process.StandardError.ReadToEnd();
+        process.WaitForExit();
+        Assert.True(process.ExitCode == 0, error);
+        return output.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(line => JsonNode.Parse(line)!.AsObject()).ToList();
+    }
+
+    /// <summary>Puts a card on the virtual reader until the returned process is killed.</summary>
+    public static Process Card(string pan, string expiry, string scheme = "visa")
+    {
+        var info = new ProcessStartInfo("python3") { RedirectStandardError = true };
+        info.ArgumentList.Add(Script("NfcCard", "virtual_card.py"));
+        foreach (var argument in new[] { "--pan", pan, "--expiry", expiry, "--scheme", scheme })
+        {
+            info.ArgumentList.Add(argument);
+        }
+
+        return Process.Start(info);
+    }
+
+    public static void Remove(Process card)
+    {
+        card.Kill();
+        card.WaitForExit();
+        card.Dispose();
+    }
+}
