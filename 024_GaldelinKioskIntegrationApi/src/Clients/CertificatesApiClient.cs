@@ -2,7 +2,6 @@ using System;
 using Galdelin.Kiosk.Data.BusinessObjects.Certificates;
 using Galdelin.Kiosk.Integration.Api.Extensions;
 using Galdelin.Kiosk.Integration.Api.Services;
-using Galdelin.Kiosk.Interfaces.Data;
 using Galdelin.Kiosk.Interfaces.Network.Clients;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;

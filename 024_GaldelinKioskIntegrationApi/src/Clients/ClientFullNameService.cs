@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Galdelin.Kiosk.Integration.Api.Clients.Base;
 using Galdelin.Kiosk.Integration.Api.Extensions;
 using Galdelin.Kiosk.Integration.Api.Services;
-using Galdelin.Kiosk.Interfaces.Data;
 using Galdelin.Kiosk.Interfaces.Network.Clients;
 using Galdelin.Kiosk.Data.Repository.Interfaces;
 using Garvifen.BusinessObjects.Archiver;

@@ -8,7 +8,6 @@
  * list. The class keeps no state of its own beyond what it inherits.
  */
 using Galdelin.Kiosk.Integration.Api.Clients.Base;
-using Galdelin.Kiosk.Integration.Api.Clients.Interfaces;
 using Galdelin.Kiosk.Integration.Api.Extensions;
 using Galdelin.Kiosk.Integration.Api.Services;
 using Garvifen.BusinessObjects;

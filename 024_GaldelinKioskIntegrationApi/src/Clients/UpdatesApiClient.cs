@@ -416,7 +416,7 @@ internal class UpdatesApiClient(
         // GetAndCheckResponseAsync returns a KioskApiResult wrapper, so callers receive the
         // wrapper around GeveldeNixMethodsResponse rather than the bare response. The POS serial
         // is sent as the posSerial query value.
-        return await GetAndCheckResponseAsync<GeveldeNixMethodsResponse>(requestUrl, token: cancellationToken);
+        return await GetAndCheckResponseAsync<GeveldeNixMethodsResponse>(requestUrl, cancellationToken: cancellationToken);
     }
 
     public async Task<IEnumerable<PaymentDetailsDictionaryInfo>> GetDetailsDictionaryAsync(CancellationToken token = default)
@@ -426,7 +426,7 @@ internal class UpdatesApiClient(
 
         // GetAsync, unlike GetAndCheckResponseAsync, hands back the payload type directly with no
         // KioskApiResult wrapper.
-        return await GetAsync<IEnumerable<PaymentDetailsDictionaryInfo>>(requestUrl, token: token);
+        return await GetAsync<IEnumerable<PaymentDetailsDictionaryInfo>>(requestUrl, cancellationToken: token);
     }
     
     public async Task<IEnumerable<string>> GetBlacklistDetailsDictionaryAsync(CancellationToken token = default)
@@ -435,7 +435,7 @@ internal class UpdatesApiClient(
             .GetUrl();
 
         // The blacklist arrives as a plain list of strings.
-        return await GetAsync<IEnumerable<string>>(requestUrl, token: token);
+        return await GetAsync<IEnumerable<string>>(requestUrl, cancellationToken: token);
     }
     
     public async Task<GetVirtualTokensBinsListResponse> GetVirtualTokensBinsListResponseZipAsync(string tokensHash,
@@ -445,7 +445,7 @@ internal class UpdatesApiClient(
             .GetUrl()
             .Query("tokensHash", tokensHash);
 
-        var bytes = await GetAsync<byte[]>(requestUrl, token: token);
+        var bytes = await GetAsync<byte[]>(requestUrl, cancellationToken: token);
 
         // Here the archive is unpacked through an explicitly built ArchiverSerializer for the
         // response type, rather than through the ExtractObject extension used elsewhere.
@@ -457,7 +457,7 @@ internal class UpdatesApiClient(
         var requestUrl = "v1.0/Kiosk/Update/Multimedia".GetUrl();
         
         // Multimedia uses the same wrapped KioskApiResult path as payment methods.
-        return await GetAndCheckResponseAsync<GetMultimediaResponse>(requestUrl, token: token);
+        return await GetAndCheckResponseAsync<GetMultimediaResponse>(requestUrl, cancellationToken: token);
     }
 
     public async Task<TerminalAd> GetAdAsync(int adId, CancellationToken token = default)

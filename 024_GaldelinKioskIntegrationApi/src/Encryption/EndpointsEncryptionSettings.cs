@@ -73,7 +73,7 @@ namespace Galdelin.Kiosk.Integration.Api.Encryption
             return result;
         }
 
-        public static EndpointEncryption Find(IReadOnlyDictionary<string, EndpointEncryption> settings, System.Uri requestUri)
+        public static EndpointEncryption Find(this IReadOnlyDictionary<string, EndpointEncryption> settings, System.Uri requestUri)
         {
             if (!requestUri.IsAbsoluteUri || requestUri.Scheme == System.Uri.UriSchemeHttps)
             {

@@ -4,7 +4,8 @@
  * honours the JsonProperty names of the business objects (ShortToken's "token" and ".expires").
  * ReadKioskApiResultJsonAsync reads a typed reply that carries a ResponseCode: success gives Data,
  * an ErrorResponse gives ErrorInfo. ArchiveObject packs an object in the archived ("Zip") form, and
- * ReadArchiveAsync reads a reply in that form (a JSON base64 byte array) back into the object.
+ * ReadArchiveAsync reads a reply in that form (a JSON base64 byte array) back into the object, and
+ * ExtractObject unpacks such an array already read.
  */
 using System.Net;
 using Garvifen.BusinessObjects.Archiver;
@@ -60,5 +61,7 @@ namespace Galdelin.Kiosk.Integration.Api.Extensions
         }
 
         public static byte[] ArchiveObject<T>(this T value) => ArchiverSerializer.ArchiveObject(value);
+
+        public static T ExtractObject<T>(this byte[] archive) => ArchiverSerializer.ExtractObject<T>(archive);
     }
 }

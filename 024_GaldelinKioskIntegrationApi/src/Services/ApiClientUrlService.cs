@@ -187,7 +187,7 @@ namespace Galdelin.Kiosk.Integration.Api.Services
         {
             // Blocks on the repository call so the list is usable before StartAsync runs; the
             // selection that follows matches StartAsync.
-            var hostAddresses = TaskHelper.RunSync(_addressesRepository.GetByTypeAsync(ServiceTypes.KioskApi));
+            var hostAddresses = TaskHelper.RunSync(_addressesRepository.GetByTypeAsync(ServiceTypes.KioskApi, CancellationToken.None));
 
             var list = _apiOptions?.Value?.Hosts?
                 .Select(h => new Address { Uri = h }) ?? Enumerable.Empty<Address>();

@@ -10,9 +10,7 @@
  */
 using AutoMapper;
 using Galdelin.Kiosk.Common;
-using Galdelin.Kiosk.Common.Helpers;
 using Galdelin.Kiosk.CommonExtentions;
-using Galdelin.Kiosk.Data.BusinessObjects.DTOs;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Payments;
@@ -22,7 +20,6 @@ using Galdelin.Kiosk.Data.Handlers.Requests.Payments;
 using Galdelin.Kiosk.Data.Model.Kiosks;
 using Galdelin.Kiosk.Integration.Api;
 using Galdelin.Kiosk.Interfaces.Network.Clients;
-using Galdelin.Kiosk.Modules.Connection.Interfaces;
 using Galdelin.Kiosk.Processing.Encashment;
 using Galdelin.Kiosk.Processing.Encashment.Factory;
 using global::Interfaces;
@@ -355,7 +352,7 @@ internal class EncashmentManager: IEncashmentManager
                 do
                 {
                     hasConnection = _networkDeviceManager.IsConnected;
-                    payment = await _mediator.Send(new GeveldeNixToSend(NoSendList: new ()), token);
+                    payment = await _mediator.Send(new GeveldeNixToSend(skipIds: new ()), token);
                     if (payment != null)
                     {
                         _logger.LogInformation("Відправка платежу #{0} на сервер...", payment.Id);
@@ -403,9 +400,9 @@ internal class EncashmentManager: IEncashmentManager
         }
         catch (Exception ex)
         {
-            // The connection is checked again at failure time, without raising an event, so the
-            // result can tell the caller whether a lost link caused it.
-            hasConnection = await _networkDeviceManager.CheckConnectionExists(token, notifyEvent: false);
+            // The connection is checked again at failure time, without changing the active
+            // interface, so the result can tell the caller whether a lost link caused it.
+            hasConnection = await _networkDeviceManager.CheckConnectionExists(token, setActiveInterface: false);
             _logger.LogError(ex, ex.Message);
 
             return new EncashResult
@@ -480,7 +477,7 @@ internal class EncashmentManager: IEncashmentManager
 
         // Refuses at once when the receiver reports a printer state other than Print, before the
         // cassette id is checked.
-        if(_paymentsReceiver.PrinterState != PrinterState.Print)
+        if(_paymentsReceiver.PrinterState != PrinterState.Ready)
         {
             _logger.LogInformation("Принтер не готовий до друку, інкасаційний чек не може бути надруковано");
 

@@ -33,7 +33,7 @@ namespace Microsoft.Extensions.DependencyInjection
                     return settingsManager.Settings.PrintersSettings.EncashmentCheckType switch
                     {
                         EncashmentCheckType.Default => sp.GetRequiredService<DefaultEncashmentCheckProvider>(),
-                        EncashmentCheckType.Norvilia => sp.GetRequiredService<NorviliaEncashmentCheckProvider>(),
+                        EncashmentCheckType.NorviliaBank => sp.GetRequiredService<NorviliaEncashmentCheckProvider>(),
                         _ => sp.GetRequiredService<DefaultEncashmentCheckProvider>(),
                     };
                 })

@@ -10,6 +10,7 @@ using System.Text;
 using System.Web;
 using System.Xml;
 using System.Xml.Linq;
+using Galdelin.Kiosk.App.BlazorApp.Helpers;
 using Utilities;
 
 namespace Galdelin.Kiosk.Processing.Encashment
@@ -94,7 +95,7 @@ namespace Galdelin.Kiosk.Processing.Encashment
 
                     if (EmbedImages)
                     {
-                        qrcode.AddHtmlAttribute("src", ImageHelper.GetQrCodeDataUri(el.Value, 6));
+                        qrcode.AddHtmlAttribute("src", MessageImageHelper.GetQrCodeDataUri(el.Value, 6));
                         qrcode.AddHtmlAttribute("style", "max-width:100%");
                     }
                     else
