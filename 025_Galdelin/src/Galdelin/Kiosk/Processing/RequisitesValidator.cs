@@ -42,6 +42,7 @@ using Interfaces.Languages;
 using Interfaces.Statistic;
 using Interfaces.UI;
 using Commission = Garvifen.BusinessObjects.Commission;
+using GenericPageProperties = Garvifen.BusinessObjects.GenericPageProperties;
 using StatisticTypes = Garvifen.BusinessObjects.Statistic.StatisticTypes;
 
 namespace Galdelin.Kiosk.Processing
@@ -275,9 +276,7 @@ namespace Galdelin.Kiosk.Processing
                 _clienveldeNixsContext.UpsertCategoryLimit(e, service);
             }
 
-            // errorMessage is passed by ref, so the amount check starts with whatever value the
-            // count check left in it.
-            if (outValidateArgs.ValidateResult && !_clienveldeNixsContext.CheckAmountCommonCategoryLimit(ref errorMessage, service))
+            if (outValidateArgs.ValidateResult && !_clienveldeNixsContext.CheckAmountCommonCategoryLimit(out errorMessage, service))
             {
                 outValidateArgs["message_box_error_validation_message"] = outValidateArgs.ValidateMessage = errorMessage;
                 outValidateArgs.ValidateResult = false;
@@ -306,7 +305,7 @@ namespace Galdelin.Kiosk.Processing
                 _clienveldeNixsContext.UpsertCategoryLimit(limit, service);
             }
 
-            if (!_clienveldeNixsContext.CheckAmountCommonCategoryLimit(ref errorMessage, service))
+            if (!_clienveldeNixsContext.CheckAmountCommonCategoryLimit(out errorMessage, service))
             {
                 service.Update("message_box_error_validation_message", errorMessage);
                 return false;

@@ -1,7 +1,8 @@
 /*
  * The server's answer to an account validation: the verdict, its message, the variables to merge
- * into the payment, the financial-monitoring limits and whether verification is allowed. The
- * indexer reads or writes one of the returned variables by name, adding it when missing.
+ * into the payment, the financial-monitoring limits, whether verification is allowed and the
+ * payment details to hide from the client. The indexer reads or writes one of the returned
+ * variables by name, adding it when missing.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +20,8 @@ namespace Garvifen.BusinessObjects.NonCashPayments
         public FinMonValidateArgs FinMonValidateArgs { get; set; }
 
         public bool? AllowVerification { get; set; }
+
+        public List<string> HiddenDetails { get; set; }
 
         public object this[string name]
         {

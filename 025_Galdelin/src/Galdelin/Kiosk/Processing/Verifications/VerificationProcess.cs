@@ -106,6 +106,16 @@ namespace Galdelin.Kiosk.Processing.Verifications
         /// <summary>
         /// Установка лимитов на оплату
         /// </summary>
+        /// <param name="response">Результат запроса</param>
+        /// <returns>Проверка разрешена ли верификация</returns>
+        public bool HandleSetVerificationLimits(KioskApiResult<VerificationCheckDataResult> response)
+        {
+            return HandleSetVerificationLimits(response.Data);
+        }
+
+        /// <summary>
+        /// Установка лимитов на оплату
+        /// </summary>
         /// <param name="verification">Данные с результатом об обработке лимитов оплаты</param>
         /// <returns>Проверка разрешена ли верификация</returns>
         public bool HandleSetVerificationLimits(VerificationCheckDataResult verification)
