@@ -9,11 +9,14 @@
  *   GET  .../Update/CommandsCount       -> how many remote commands wait in the queue
  *   GET  .../Update/Command             -> the next queued command (null when none)
  *   GET  .../Payment/Info?payId=N       -> the last delivered payment whose Id is N
+ *   POST v1.1/kiosk/client/payment/status -> {"ResponseCode":100,"Payment": that payment}, or NotFound
  *   GET  .../Payment/EncashmentCheck    -> the text of the last cassette closed
- *   Verification and other replies with a ResponseCode -> {"ResponseCode":100}
+ *   Verification and other replies with a ResponseCode -> {"ResponseCode":100} (ApiStatusCode.Ok)
+ *   Validate, phone and full-name confirmation, encrypted bodies: Payments.cs
  *   any other GET -> [] for a list route, {} otherwise;  any other POST -> {"ResponseCode":100}
  * Its own routes, for a run or a test:
- *   POST /stub/commands        queue a remote command (a KioskCommand as JSON; Id given if absent)
+ *   POST /stub/commands        queue a remote command (a KioskCommand as JSON; KioskCommandID given
+ *                              if absent)
  *   GET  /stub/commands/status the statuses the kiosk sent back (Update/CommandStatus)
  *   GET  /stub/received?route=Payment/Delivery  the bodies kept for routes ending with that text
  * Files of the kiosk's downloaders (updates, content) are served from the folder --files (default
@@ -23,6 +26,7 @@
 using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Garvifen.BusinessObjects.KioskApi;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
@@ -39,12 +43,13 @@ var received = new ConcurrentQueue<(string Route, string Body)>();
 var commands = new ConcurrentQueue<JsonObject>();
 var statuses = new ConcurrentQueue<JsonNode>();
 int nextCommandId = 0;
-JsonObject Ok() => new() { ["ResponseCode"] = 100 };
+JsonObject Ok() => new() { ["ResponseCode"] = (int)ApiStatusCode.Ok };
+Payments.Map(app, received);
 
 app.MapPost("/stub/commands", async (HttpRequest request) =>
 {
     var command = (await JsonNode.ParseAsync(request.Body))?.AsObject() ?? new JsonObject();
-    command["Id"] ??= Interlocked.Increment(ref nextCommandId);
+    command["KioskCommandID"] ??= Interlocked.Increment(ref nextCommandId);
     commands.Enqueue(command);
     return Results.Json(command);
 });
@@ -77,6 +82,13 @@ app.Map("/api/{**route}", async (HttpContext context, string route) =>
         statuses.Enqueue(JsonNode.Parse(string.IsNullOrEmpty(body) ? "null" : body));
         return Results.Json(Ok());
     }
+    if (Is("client/payment/status"))
+    {
+        var payment = Delivered(TryParse(body)?["PaymentId"]?.GetValue<long>() ?? 0);
+        return Results.Json(payment is null
+            ? new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.NotFound, ["Message"] = "Платіж не знайдено" }
+            : new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.Ok, ["Payment"] = payment.DeepClone() });
+    }
     if (body != null)
         return Results.Json(Ok());
 
@@ -85,11 +97,7 @@ app.Map("/api/{**route}", async (HttpContext context, string route) =>
     if (Is("Update/CommandsCount")) return Results.Json(commands.Count);
     if (Is("Update/Command")) return commands.TryDequeue(out var command) ? Results.Json(command) : Results.Json<object>(null);
     if (Is("Payment/Info") && long.TryParse(request.Query["payId"], out var payId))
-        return Results.Json(received.Reverse()
-            .Where(r => r.Route.Contains("Payment/Delivery", StringComparison.OrdinalIgnoreCase))
-            .Select(r => TryParse(r.Body))
-            .SelectMany(n => n is JsonArray a ? a.AsEnumerable() : new[] { n })
-            .FirstOrDefault(n => n is JsonObject o && o["Id"]?.GetValue<JsonElement>().ToString() == payId.ToString()));
+        return Results.Json(Delivered(payId));
     if (Is("Payment/EncashmentCheck"))
         return Results.Json(received.Reverse().FirstOrDefault(r => r.Route.Contains("Cassette/Close", StringComparison.OrdinalIgnoreCase)).Body ?? string.Empty);
     if (route.Contains("Verification/", StringComparison.OrdinalIgnoreCase) || Is("PaymentMethods/Types"))
@@ -98,6 +106,13 @@ app.Map("/api/{**route}", async (HttpContext context, string route) =>
 });
 
 app.Run();
+
+// The last payment delivered (Payment/Delivery) whose Id is id.
+JsonNode Delivered(long id) => received.Reverse()
+    .Where(r => r.Route.Contains("Payment/Delivery", StringComparison.OrdinalIgnoreCase))
+    .Select(r => TryParse(r.Body))
+    .SelectMany(n => n is JsonArray a ? a.AsEnumerable() : new[] { n })
+    .FirstOrDefault(n => n is JsonObject o && o["Id"]?.GetValue<JsonElement>().ToString() == id.ToString());
 
 static JsonNode TryParse(string body)
 {
