@@ -31,6 +31,7 @@ static class Payments
     private const string Api = "/api/{apiVersion}/Kiosk";
     private const int SaltBytes = 16;
     private const int BlockBytes = 32;
+    private static readonly JsonNodeOptions CaseInsensitive = new() { PropertyNameCaseInsensitive = true };
 
     public static void Map(WebApplication app, ConcurrentQueue<(string Route, string Body)> received)
     {
@@ -94,14 +95,14 @@ static class Payments
         });
         app.MapPost("/stub/accounts", async (HttpRequest request) =>
         {
-            var account = (await request.ReadFromJsonAsync<JsonObject>())!;
+            var account = (await ReadAsync(request))!.AsObject();
             accounts.Add(account);
             return Results.Json(account);
         });
 
         app.MapPost(Api + "/Payment/Validate", async (HttpRequest request) =>
         {
-            var args = (await Keep(request, received, "Payment/Validate"))!.AsObject();
+            var args = (await ReadAsync(request, received, "Payment/Validate"))!.AsObject();
             var props = args["Props"]?.AsObject();
             var account = accounts.FirstOrDefault(a =>
                 a["ServiceID"]?.GetValue<int>() == args["ServiceID"]?.GetValue<int>()
@@ -123,18 +124,21 @@ static class Payments
         {
             app.MapPost(Api + "/" + route, async (HttpRequest request) =>
             {
-                await Keep(request, received, route);
+                await ReadAsync(request, received, route);
                 return Results.Json(new { ValidateResult = true, Vars = Array.Empty<object>() });
             });
         }
     }
 
-    private static async Task<JsonNode> Keep(HttpRequest request, ConcurrentQueue<(string Route, string Body)> received, string route)
+    /// <summary>
+    /// The body, kept under the route when it is the kiosk's; names match whatever their case.
+    /// </summary>
+    private static async Task<JsonNode> ReadAsync(HttpRequest request, ConcurrentQueue<(string Route, string Body)> received = null, string route = null)
     {
         using var reader = new StreamReader(request.Body);
         string body = await reader.ReadToEndAsync();
-        received.Enqueue((route, body));
-        return JsonNode.Parse(body);
+        received?.Enqueue((route, body));
+        return JsonNode.Parse(body, CaseInsensitive);
     }
 
     private static Task Refuse(HttpContext context, string message)

@@ -114,9 +114,11 @@ JsonNode Delivered(long id) => received.Reverse()
     .SelectMany(n => n is JsonArray a ? a.AsEnumerable() : new[] { n })
     .FirstOrDefault(n => n is JsonObject o && o["Id"]?.GetValue<JsonElement>().ToString() == id.ToString());
 
+// Names are matched as an ASP.NET Core server matches them, whatever their case (the kiosk's
+// System.Text.Json bodies come in camelCase).
 static JsonNode TryParse(string body)
 {
-    try { return JsonNode.Parse(body); }
+    try { return JsonNode.Parse(body, new JsonNodeOptions { PropertyNameCaseInsensitive = true }); }
     catch (JsonException) { return null; }
 }
 

@@ -7,7 +7,10 @@
  * a missing certificate is not a server failure, so CertificateCheckHandler sits inside it),
  * CertificateCheckHandler, UserAgent, KioskId, XToken, EncryptionHandler (the body is encrypted
  * first) and AuthRequestHandler (the token and the signature of the body as sent). The token
- * client has no AuthRequestHandler and no encryption: it is the one that fetches the token.
+ * client has no AuthRequestHandler and no encryption: it is the one that fetches the token. Nor
+ * has it an ErrorRequestHandler: its request runs inside another request's AuthRequestHandler, and
+ * a failure there reaches that request's ErrorRequestHandler, which moves to the next address once
+ * (a second handler would move on again, back to the failed address when there are two).
  */
 using Galdelin.Kiosk.Integration.Api;
 using Galdelin.Kiosk.Integration.Api.Clients;
@@ -61,9 +64,12 @@ namespace Microsoft.Extensions.DependencyInjection
             where TImplementation : class, TClient
         {
             var builder = services.AddHttpClient<TClient, TImplementation>(typeof(TClient).Name, (sp, client) =>
-                    client.BaseAddress = sp.GetRequiredService<IApiClientUrlService>().GetCurrentAddress())
-                .AddHttpMessageHandler<ErrorRequestHandler>()
-                .AddHttpMessageHandler<CertificateCheckHandler>()
+                    client.BaseAddress = sp.GetRequiredService<IApiClientUrlService>().GetCurrentAddress());
+            if (withAuth)
+            {
+                builder.AddHttpMessageHandler<ErrorRequestHandler>();
+            }
+            builder.AddHttpMessageHandler<CertificateCheckHandler>()
                 .AddHttpMessageHandler<UserAgentRequestHandler>()
                 .AddHttpMessageHandler<KioskIdRequestHandler>()
                 .AddHttpMessageHandler<XTokenHandler>();

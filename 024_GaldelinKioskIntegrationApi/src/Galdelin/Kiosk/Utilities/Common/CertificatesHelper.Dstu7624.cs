@@ -3,14 +3,17 @@
  * a 256-bit key in CBC mode with PKCS#7 padding. As with the token request (AesEncryptor), the key
  * is derived from the certificate's RSA modulus with PBKDF2 (1000 rounds) and a random salt, and
  * the output is salt, IV and ciphertext in one array. The certificate is the request's own or,
- * without one, the kiosk's current certificate. DecryptResponseAsync reads an encrypted reply,
- * {"Data":"base64"}, and gives back a response whose body is the plain JSON.
+ * without one, the kiosk's current certificate as the certificate accessor holds it (the one the
+ * requests are signed with, read again after a new certificate is imported). DecryptResponseAsync
+ * reads an encrypted reply, {"Data":"base64"}, and gives back a response whose body is the plain
+ * JSON.
  */
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
+using Galdelin.Kiosk.Utilities.Common.DI;
+using Interfaces.Certificates;
 using Garvifen.BusinessObjects;
 using Newtonsoft.Json;
 using Org.BouncyCastle.Crypto.Engines;
@@ -74,7 +77,7 @@ namespace Galdelin.Kiosk.Utilities.Common
 
         private static byte[] GetModulus(X509Certificate2 certificate)
         {
-            using var rsa = (certificate ?? Certificates.Current)?.GetRSAPublicKey();
+            using var rsa = (certificate ?? DependencyManager.Resolve<ICertificateAccessor>()?.Certificate)?.GetRSAPublicKey();
             return rsa?.ExportParameters(false).Modulus;
         }
 
