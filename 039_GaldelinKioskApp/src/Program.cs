@@ -57,6 +57,8 @@ public static class Program
 
         // settings, integration API, encashment (issue 7)
         services.AddSettings();
+        services.AddEncashmentManager();
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.RequisitesValidation.IRequisitesValidator, Galdelin.Kiosk.Processing.RequisitesValidator>();
 
         // contracts, factories (issue 3)
         Galdelin.Kiosk.AppConfigurator.Bootstrap.AddFactories(services, configuration);

@@ -10,6 +10,8 @@
  *   GET  .../Update/Command             -> the next queued command (null when none)
  *   GET  .../Payment/Info?payId=N       -> the last delivered payment whose Id is N
  *   POST v1.1/kiosk/client/payment/status -> {"ResponseCode":100,"Payment": that payment}, or NotFound
+ *   GET/POST .../Messages/MessagePoll/... -> the client confirmed, poll ended: like a sign-in
+ *                                        service, it confirms every client
  *   GET  .../Payment/EncashmentCheck    -> the text of the last cassette closed
  *   Verification and other replies with a ResponseCode -> {"ResponseCode":100} (ApiStatusCode.Ok)
  *   Validate, phone and full-name confirmation, encrypted bodies: Payments.cs
@@ -82,6 +84,8 @@ app.Map("/api/{**route}", async (HttpContext context, string route) =>
         statuses.Enqueue(JsonNode.Parse(string.IsNullOrEmpty(body) ? "null" : body));
         return Results.Json(Ok());
     }
+    if (route.Contains("Messages/MessagePoll/", StringComparison.OrdinalIgnoreCase))
+        return Results.Json(new JsonObject { ["ClientConfirmed"] = true, ["NeedEndPoll"] = true, ["Variables"] = new JsonArray() });
     if (Is("client/payment/status"))
     {
         var payment = Delivered(TryParse(body)?["PaymentId"]?.GetValue<long>() ?? 0);

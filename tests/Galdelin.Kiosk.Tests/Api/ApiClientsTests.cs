@@ -1,7 +1,9 @@
 using System.Net.Http.Json;
+using Galdelin.Kiosk.Data.BusinessObjects.KioskApi.Poll.ClientConfirmation;
 using Galdelin.Kiosk.Data.Repository.Kiosks;
 using Galdelin.Kiosk.Data.Repository.Others;
 using Galdelin.Kiosk.Integration.Api;
+using Galdelin.Kiosk.Integration.Api.Poll;
 using Galdelin.Kiosk.Integration.Api.Services;
 using Galdelin.Kiosk.Interfaces.Network.Clients;
 using Galdelin.Kiosk.Modules.SettingsConfig;
@@ -12,6 +14,7 @@ using Garvifen.BusinessObjects.Payments;
 using Interfaces.Certificates;
 using Galdelin.Kiosk.Interfaces.DB;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging;
 
 namespace Galdelin.Kiosk.Tests.Api;
 
@@ -118,6 +121,35 @@ public class ApiClientsTests : IAsyncLifetime
             await payments.SendPaymentAsync(NewPayment(9102, 5m), default);
             await payments.SendPaymentAsync(NewPayment(9103, 5m), default);
             Assert.Equal(new long[] { 9102, 9103 }, (await _server.ReceivedAsync("Payment/Delivery")).Select(p => (long)p["PayID"]));
+        }
+        finally
+        {
+            CertificateStoreCollection.Clear(kiosk.GetRequiredService<ICertificateAccessor>());
+        }
+    }
+
+    [Fact]
+    public async Task Poll_loop_asks_until_the_server_ends_the_poll()
+    {
+        await using var kiosk = await KioskAsync(_server.ApiUrl);
+        await ImportCertificateAsync(kiosk);
+        try
+        {
+            var client = (IPollerClient<ClientConfirmationRequest, ClientConfirmationMessage>)kiosk.GetRequiredService<IPollerService>();
+            await using var poller = new BasePoller<ClientConfirmationRequest, ClientConfirmationMessage>(
+                kiosk, kiosk.GetRequiredService<ILogger<BasePoller<ClientConfirmationRequest, ClientConfirmationMessage>>>(), client, 1);
+            var asked = 0;
+            var messages = new List<ClientConfirmationMessage>();
+            poller.GetRequest = () => Task.FromResult(++asked == 1 ? null : new ClientConfirmationRequest { PayId = 9201 });
+            poller.ReceiveMessage = m => { messages.Add(m); return Task.CompletedTask; };
+
+            await poller.StartAsync();
+            await Task.Delay(TimeSpan.FromSeconds(4.5));
+
+            // The first tick has nothing to ask; the second gets the confirmation, which ends the loop.
+            Assert.Equal(2, asked);
+            var message = Assert.Single(messages);
+            Assert.True(message.ClientConfirmed);
         }
         finally
         {
