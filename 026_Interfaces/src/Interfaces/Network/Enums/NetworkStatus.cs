@@ -28,6 +28,8 @@ namespace Interfaces.Network.Enums
         Initialized,
         DeviceNotSupported,
         WaitingForConnection,
+        // A status the service menu's network tile shows like Connected (039 NetworkDevice)
+        Wireless,
 
         // Other names 020 uses for a connection that is up: a Linux device writes Enabled when it is
         // activated and the Linux manager writes Established when NetworkManager is connected,

@@ -5,24 +5,14 @@
  * sent in from a page. A page provides them with SectionContent aimed at this class's
  * FooterButtonsSection. Ids from other layouts are separate objects and render nothing here.
  */
-using Galdelin.Kiosk.App.BlazorApp.Common.Extensions;
 using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
-using Galdelin.Kiosk.App.BlazorApp.Components.Headers;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Footers;
 using Galdelin.Kiosk.App.BlazorApp.Components.Keyboards;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Headers;
-using Galdelin.Kiosk.App.BlazorApp.Components.Modals.Common;
 using Galdelin.Kiosk.App.BlazorApp.Components.Primitives;
-using Galdelin.Kiosk.App.BlazorApp.Components.Primitives.MessagesAndForms.Messages;
-using Galdelin.Kiosk.App.BlazorApp.Components.Primitives.PaymentSummary;
-using Galdelin.Kiosk.App.BlazorApp.Components.SummaryPage.ColumnSections.PaymentSummary;
-using Galdelin.Kiosk.App.BlazorApp.Resources.Translation;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
-using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces.Session;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs;
-using Galdelin.Kiosk.App.BlazorApp.State.StateAccess;
-using Galdelin.Kiosk.ClientServices;
 using Galdelin.Kiosk.Data.Enums;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -30,7 +20,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
-using Garvifen.RouteUtils;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.App.BlazorApp.Components.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Base;

@@ -17,7 +17,6 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components;
 using Galdelin.Kiosk.AuthorizeLocker.ServiceCards;
 using Galdelin.Kiosk.Common.Interfaces.Health;
-using Galdelin.Kiosk.Common.Model.Configuration;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Sections;
@@ -210,7 +209,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Authorizatio
         /// </summary>
         private void CardReaderOnCardInserted(object sender, CommandResult<CardData> e)
         {
-            if (e == null || e.Result != OperationResult.Success || e.Value == null)
+            if (e == null || e.Result != OperationResult.Ok || e.Value == null)
             {
                 return;
             }

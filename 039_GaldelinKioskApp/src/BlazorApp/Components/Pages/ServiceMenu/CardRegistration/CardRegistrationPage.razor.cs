@@ -112,7 +112,7 @@ public partial class CardRegistrationPage : Base.ServiceMenuBase
     private void CardReaderOnCardInserted(object sender, CommandResult<CardData> e)
     {
         // Failed reads and reads without data are dropped silently, and the page keeps waiting.
-        if (e == null || e.Result != OperationResult.Success || e.Value == null)
+        if (e == null || e.Result != OperationResult.Ok || e.Value == null)
             return;
 
         var card = e.Value;

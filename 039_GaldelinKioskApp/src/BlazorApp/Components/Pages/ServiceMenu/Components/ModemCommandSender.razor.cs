@@ -10,7 +10,6 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.Select;
 using Galdelin.Kiosk.Modules.Connection.Modules;
 using Galdelin.Kiosk.Modules.Connection.Modules.Devices;
-using Galdelin.Kiosk.Utilities.Common.Extensions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using Garvifen.BusinessObjects.ATCommands;

@@ -35,8 +35,8 @@ public partial class NetworkDevicesList : BaseComponent
       // The list is read before the events are hooked.
       UpdateNetworkDevices();
       
-      SubscribeEvent<DeviceEventArgs>(h => NetworkDeviceManager.DeviceAdded += h, h => NetworkDeviceManager.DeviceAdded -= h, OnNetworkDeviceAdded);
-      SubscribeEvent<DeviceEventArgs>(h => NetworkDeviceManager.DeviceRemoved += h, h => NetworkDeviceManager.DeviceRemoved -= h, OnNetworkDeviceRemoved);
+      SubscribeEvent<DeviceEventArgs>(h => NetworkDeviceManager.DeviceAdded += h, h => NetworkDeviceManager.DeviceAdded -= h, OnNetworkDeviceAdded, NetworkDeviceManager);
+      SubscribeEvent<DeviceEventArgs>(h => NetworkDeviceManager.DeviceRemoved += h, h => NetworkDeviceManager.DeviceRemoved -= h, OnNetworkDeviceRemoved, NetworkDeviceManager);
    }
 
    /// <summary>

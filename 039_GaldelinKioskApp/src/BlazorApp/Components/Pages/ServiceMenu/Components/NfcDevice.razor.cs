@@ -109,7 +109,7 @@ public partial class NfcDevice : BaseComponent
    private void CardReaderOnCardInserted(object? sender, CommandResult<CardData> e)
    {
       // e.Value is only read when the result is OK.
-      NfcReaderResult = e.Result == OperationResult.OK;
+      NfcReaderResult = e.Result == OperationResult.Ok;
 
       // On success, three lines are built: "Reader Ok.", then issuer, number and validity as
       // two-digit month/year, then IsToken. TokenRequestor is added only for tokens.

@@ -95,7 +95,7 @@ public class PosDevice : BaseComponent
             using (var posManager = DependencyManager.Resolve<IPosPaymentManager>())
             {
                 // Используем Open(false) чтобы не блокировать UI ожиданием ответа от устройства
-                isOpened = posManager.Open(waitForConnection: false, autoConnect: true);
+                isOpened = posManager.Open();
                 // Model and serial are read only when the open succeeded; otherwise a fixed
                 // placeholder is shown.
                 model = isOpened ? posManager.GetModel() + " " + posManager.GetSerial() : "Невідомо";
@@ -246,7 +246,7 @@ public class PosDevice : BaseComponent
             // and an error message.
             using (var posManager = DependencyManager.Resolve<IPosSettlementManager>())
             {
-                var settlementResult = posManager.Settlement();
+                var settlementResult = posManager.Settlement(null);
                 // On failure, the manager's ErrorMessage is shown inline after a fixed prefix.
                 PosState = settlementResult.Result ? "Звірка пройшла успішно" : $"Помилка: {settlementResult.ErrorMessage}";   
             }

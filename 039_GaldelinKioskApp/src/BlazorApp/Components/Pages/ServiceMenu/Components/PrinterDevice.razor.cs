@@ -8,6 +8,7 @@
  * runs at a time. Both test prints use PrintTerminalInfo for their header.
  */
 using System;
+using System.ComponentModel;
 
 using Interfaces.Printers.Enum;
 
@@ -90,7 +91,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components
             base.OnInitialized();
             // Printer is already assigned here because Blazor sets parameters before
             // OnInitialized, so the subscription is made on the card's actual printer.
-            this.SubscribeState(Printer, this.UpdateState);
+            this.SubscribeState((INotifyPropertyChanged)Printer, this.UpdateState);
             // Calling UpdateState directly fills the cached strings for the first render instead
             // of waiting for the first state notification.
             this.UpdateState();
@@ -229,19 +230,19 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components
                             // The printout runs in this order: a blank line, the terminal header,
                             // a labelled barcode and a labelled QR code, each code followed by a
                             // newline, then a full paper cut.
-                            printer.PrintText(Environment.NewLine, printGraph: true);
+                            printer.PrintText(Environment.NewLine, lineFeed: true);
 
                             this.PrintTerminalInfo(printer);
 
-                            printer.PrintText("Test barcode: 12345678", printGraph: true);
-                            printer.PrintText(Environment.NewLine, printGraph: true);
+                            printer.PrintText("Test barcode: 12345678", lineFeed: true);
+                            printer.PrintText(Environment.NewLine, lineFeed: true);
                             printer.PrintBarcode("12345678");
-                            printer.PrintText(Environment.NewLine, printGraph: true);
+                            printer.PrintText(Environment.NewLine, lineFeed: true);
 
-                            printer.PrintText("Test QR code: https://kiosk-test.example", printGraph: true);
-                            printer.PrintText(Environment.NewLine, printGraph: true);
+                            printer.PrintText("Test QR code: https://kiosk-test.example", lineFeed: true);
+                            printer.PrintText(Environment.NewLine, lineFeed: true);
                             printer.PrintQrCode("https://kiosk-test.example");
-                            printer.PrintText(Environment.NewLine, printGraph: true);
+                            printer.PrintText(Environment.NewLine, lineFeed: true);
 
                             Logger.LogInformation("Відрізання паперу (Друк буфера при друку картинкою).");
                             printer.FullCuttingPaper();
@@ -296,7 +297,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components
 
                         Logger.LogInformation("Розпочато тестовий друк.");
 
-                        printer.PrintText(Environment.NewLine, printGraph: true);
+                        printer.PrintText(Environment.NewLine, lineFeed: true);
 
                         this.PrintTerminalInfo(printer);
 
@@ -373,18 +374,18 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components
             }
 
             // 3) Формуємо і друкуємо
-            printer.PrintText($"Термінал №{terminalId}", printGraph: true);
+            printer.PrintText($"Термінал №{terminalId}", lineFeed: true);
             // An empty or whitespace-only location is not printed, so the header then has two
             // lines instead of three.
             if (!string.IsNullOrWhiteSpace(location))
             {
-                printer.PrintText(location, printGraph: true);
+                printer.PrintText(location, lineFeed: true);
             }
 
             // The time is local, in day.month.year hour:minute:second form on a 24-hour clock. The
             // closing newline after it is the only call in this file that passes printGraph false.
-            printer.PrintText(DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), printGraph: true);
-            printer.PrintText(NewLine, printGraph: false);
+            printer.PrintText(DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), lineFeed: true);
+            printer.PrintText(NewLine, lineFeed: false);
         }
 
         /// <summary>

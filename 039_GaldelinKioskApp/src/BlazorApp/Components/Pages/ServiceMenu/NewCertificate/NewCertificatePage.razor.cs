@@ -18,6 +18,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.NewCertifica
     using Galdelin.Kiosk.Data.Repository.DbServices;
     using Galdelin.Kiosk.Processing.Certificates.Common.Helpers;
     using Galdelin.Kiosk.Utilities;
+    using Data = Galdelin.Kiosk.Data;
 
     using global::Interfaces.Certificates;
 

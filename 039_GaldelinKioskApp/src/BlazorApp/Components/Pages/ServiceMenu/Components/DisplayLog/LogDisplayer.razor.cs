@@ -10,6 +10,7 @@ using System.Text;
 using Galdelin.Kiosk.App.BlazorApp.Components.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.Checkbox;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components.DisplayLog.Data;
+using LogLevel = Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components.DisplayLog.Data.LogLevel;
 using Galdelin.Kiosk.CommonExtentions.FileSystemHelpers;
 using Galdelin.KioskConsts.PathData;
 using Interfaces.Certificates;

@@ -65,7 +65,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components.T
                 // The status is stored as a byte id. The item is changed in memory before the
                 // database call, so if UpdateKioskToDoAsync throws, the error is logged and the
                 // object keeps the new status and user id.
-                item.ToDoStatusId = (byte)ToDoStatus.Rejected;
+                item.ToDoStatusId = (byte)ToDoStatuses.Rejected;
                 item.UserId = this.ServiceMenuContext.UserIdValue;
                 await this.ToDoDBManager.UpdateKioskToDoAsync(item);
             }
@@ -89,7 +89,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components.T
                 }
 
                 // These are the same steps as in Reject, with the Completed status.
-                item.ToDoStatusId = (byte)ToDoStatus.Completed;
+                item.ToDoStatusId = (byte)ToDoStatuses.Completed;
                 item.UserId = this.ServiceMenuContext.UserIdValue;
                 await this.ToDoDBManager.UpdateKioskToDoAsync(item);
             }

@@ -20,21 +20,21 @@ public partial class ToDoItemComponent : BaseComponent
     /// The class is combined with the card's base class. Any status id outside the four known
     /// values falls back to "unknown", and GetStatusName likewise falls back to its own label.
     /// </summary>
-    private string GetStatusColor(byte statusId) => statusId switch
+    private string GetStatusColor(int statusId) => statusId switch
     {
-        (byte)ToDoStatus.New       => "new",
-        (byte)ToDoStatus.Accepted  => "accepted",
-        (byte)ToDoStatus.Completed => "completed",
-        (byte)ToDoStatus.Rejected  => "rejected",
+        (byte)ToDoStatuses.New       => "new",
+        (byte)ToDoStatuses.Accepted  => "accepted",
+        (byte)ToDoStatuses.Completed => "completed",
+        (byte)ToDoStatuses.Rejected  => "rejected",
         _ => "unknown"
     };
 
-    private string GetStatusName(byte statusId) => statusId switch
+    private string GetStatusName(int statusId) => statusId switch
     {
-        (byte)ToDoStatus.New       => "Очікує",
-        (byte)ToDoStatus.Accepted  => "Принято",
-        (byte)ToDoStatus.Rejected  => "Відхилено",
-        (byte)ToDoStatus.Completed => "Виконано",
+        (byte)ToDoStatuses.New       => "Очікує",
+        (byte)ToDoStatuses.Accepted  => "Принято",
+        (byte)ToDoStatuses.Rejected  => "Відхилено",
+        (byte)ToDoStatuses.Completed => "Виконано",
         _ => "Невідомо"
     };
 }

@@ -9,6 +9,7 @@
  * SaveSetting once the tab goes away.
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components.PrinterSettings;
+using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components.NetworkInterfacesPriority;
 using Galdelin.Kiosk.Data.Enums;

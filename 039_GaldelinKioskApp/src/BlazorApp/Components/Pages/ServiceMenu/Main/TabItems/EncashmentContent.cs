@@ -8,12 +8,11 @@
  * reuses that id. Every status setter writes its text fields and then requests a rerender through
  * InvokeOnUiAsync.
  */
-using Galdelin.Kiosk.App.BlazorApp.Components.Design;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.TextBoxes;
+using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components;
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
-using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Common.Terminal;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Payments;
 using Galdelin.Kiosk.Data.Handlers.Requests.Payments;
 using Galdelin.Kiosk.Data.Model.Payments;

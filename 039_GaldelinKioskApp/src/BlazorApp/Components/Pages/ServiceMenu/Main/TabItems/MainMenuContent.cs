@@ -8,10 +8,10 @@
  * for confirm, decline and timeout.
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
+using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main;
 using Galdelin.Kiosk.Common.Interfaces.Watchdog;
-using Galdelin.Kiosk.Common.Watchdog;
 using Galdelin.Kiosk.Data.BusinessObjects.Commands;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Requests.Kiosks;
@@ -24,7 +24,6 @@ using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;
 using Interfaces.CashValidator.Events;
 using Interfaces.UI;
-using Manager;
 using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -926,7 +925,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
                 Logger.LogInformation("Відображення діалогового вікна: \"Закриття Kiosk.App і вихід на робочий стіл\"");
 
                 UIManager.ShowMessageBoxAdditionalDialogWindow(@"<span><span style=""color: var(--error, red);"">Увага!</span><br/>Натиснувши ""<b>Так</b>"" буде завершено роботу Kiosk.App та Watchdog на 30 хв.,<br/>та здійснено перехід в ОС.<br/><br/><b>Примітка.</b> Запустити ПЗ можливо в<br/>будь-який час вручну або ж воно автоматично запуститься після закінчення таймауту в 30 хв.</span>
-", 30, isUpdateCheckOn: false, true, async () =>
+", 30, isErrorMessage: false, true, async () =>
                                                                                         {
                                                                                             UIManager.CloseDialogWindow(true);
 
@@ -940,7 +939,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
                                                                                                 await CmdCommand.RunSudoWithPipeAsync("systemctl start sddm", "SUDO_PASSWORD_PLACEHOLDER", PageDisposedToken); // після зупинки Watchdog запускаємо sddm
                                                                                             }
 
-                                                                                            DispatcherController.ShutdownDispatcher(ExitReason.ExitToOS, true);
+                                                                                            DispatcherController.ShutdownDispatcher(ExitReason.ShutdownWithDelayStart, true);
                                                                                         });
             }
             catch (Exception ex)
@@ -984,7 +983,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
                 // The server reply is discarded. CancellationToken.None means leaving the page
                 // does not cancel the send. A failure falls through to the catch block's log and
                 // error box.
-                _ = await UpdatesApiClient.SendKioskCommand(args, CancellationToken.None);
+                await UpdatesApiClient.SendKioskCommand(args, CancellationToken.None);
 
                 UIManager.ShowInfoMessageBox($"Відправлені наступні команди на термінал: {string.Join(", ", commands)}.", 20);
             }

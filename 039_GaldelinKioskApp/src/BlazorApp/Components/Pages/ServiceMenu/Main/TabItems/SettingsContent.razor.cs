@@ -17,7 +17,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Interfaces.UI;
-using Galdelin.Kiosk.CommonExtentions.Extentions;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
@@ -27,16 +26,16 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.Select;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.Checkbox;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.CountInputs;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.TextBoxes;
+using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Data;
 using Galdelin.Kiosk.App.BlazorApp.Converters;
+using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Data;
 using Galdelin.Kiosk.Interfaces.UI;
 using Microsoft.Extensions.Logging;
 using SettingsConfig.Sections;
 using Position = SettingsConfig.Sections.Position;
-using Settings = Garvifen.Settings.Settings;
+using Settings = SettingsConfig.Settings;
 using Galdelin.Kiosk.Data.Enums.Settings;
-using Galdelin.Kiosk.Utilities.Common.Settings.Sections.DriverSections;
 using Galdelin.Kiosk.SystemTasks.SystemTask;
 using System.Threading.Tasks;
 using Interfaces.Device;
@@ -149,9 +148,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
         /// </summary>
         protected override void AfterSaveSetting()
         {
-            // Discarded rather than awaited, so the save returns at once while dispatching goes
-            // on. Any exception from the task is not observed here.
-            _ = SystemTaskDispatcher.Dispatch();
+            // Restarts the system task timers with the saved settings.
+            SystemTaskDispatcher.Dispatch();
         }
 
         /// <summary>

@@ -6,6 +6,7 @@
  */
 using System;
 using System.Threading.Tasks;
+using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components.ToDo;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Data;
