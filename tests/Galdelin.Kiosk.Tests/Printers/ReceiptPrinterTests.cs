@@ -18,8 +18,16 @@ public class ReceiptPrinterTests
 {
     private const string Receipt = "<check><font align=\"center\">%service%</font>\n<b>Sum: %sum%</b>\nCommission: %commission%\n<barcode>%number%</barcode>\n</check>";
 
-    [Fact(Skip = "hangs the test host after the receipt is printed (a run printed the whole receipt, then a later run hung); under investigation, see the issue's report")]
-    public void Configured_printers_are_found_opened_and_print_a_receipt()
+    /// <summary>
+    /// Each printer takes an AsyncOperation of the synchronization context it is made on, for its
+    /// events, and never completes it. xunit waits for every operation started on its test context,
+    /// so the printers are made on a pool thread, with no context, as the program's services make
+    /// them.
+    /// </summary>
+    [Fact]
+    public Task Configured_printers_are_found_opened_and_print_a_receipt() => Task.Run(FindOpenAndPrint);
+
+    private static void FindOpenAndPrint()
     {
         string root = TestPaths.NewRoot();
         using var standIn = new SerialPrinterStandIn(root);
