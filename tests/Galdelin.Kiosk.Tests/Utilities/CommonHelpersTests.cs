@@ -1,5 +1,9 @@
 using System.Diagnostics;
+using Galdelin.Kiosk.Common;
+using Galdelin.Kiosk.Common.Interfaces.ClientService;
+using Galdelin.Kiosk.Common.Interfaces.Data;
 using Galdelin.Kiosk.CommonExtentions.EventChannels;
+using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.CommonExtentions.FileSystemHelpers;
 using Galdelin.Kiosk.CommonExtentions.Pid;
 using Galdelin.Kiosk.CommonExtentions.TimerHelpers;
@@ -21,6 +25,33 @@ public class CommonHelpersTests
         Assert.Equal("a;b", pairs["name"]);
         Assert.Equal(string.Empty, pairs["flag"]);
         Assert.Equal(7, "x7".GetValueOrDefault<int>(7));
+    }
+
+    [Fact]
+    public void Payment_params_are_read_by_name_and_by_path_as_the_asked_type()
+    {
+        // A payment's parameters as it builds them: a flat list hung into a tree.
+        var flat = new List<ClienveldeNixParam>
+        {
+            new() { Id = 1, Name = "card" },
+            new() { Id = 2, ParentId = 1, Name = "holder", StringValue = "A" },
+            new() { Id = 3, Name = "card" },
+            new() { Id = 4, ParentId = 3, Name = "limit", NumberValue = 2500.5m },
+            new() { Id = 5, ParentId = 3, Name = "active", StringValue = "1" },
+            new() { Id = 6, Name = "DisplayOnlyUserInputDetails", StringValue = "true" },
+            new() { Id = 7, Name = "count", StringValue = "seven" },
+        };
+        var items = flat.Cast<ITreeItem<int>>().GenerateTree().Cast<IClienveldeNixParam>().ToList();
+
+        Assert.True(items.GetValue("displayonlyuserinputdetails", false));
+        Assert.Equal(-1, items.GetValue("count", -1));
+        Assert.Equal("A", items.GetChildValue<string>("CARD", "Holder"));
+        // The first "card" lacks "limit": a child is looked for in the first match only, while the
+        // path search goes on to the second.
+        Assert.Null(items.GetChildValue<decimal?>("card", "limit"));
+        Assert.Equal(2500.5m, items.FindParamByPath("/card//limit/").NumberValue);
+        Assert.Equal("A", items.GetStringParamValue("card/holder"));
+        Assert.Null(items.GetStringParamValue("card/none"));
     }
 
     [Fact]
@@ -67,7 +98,9 @@ public class CommonHelpersTests
         watcher.FileChangedAsync += path => { lock (changes) changes.Add(path); return Task.CompletedTask; };
         watcher.Start();
         await Task.Delay(100);
-        File.WriteAllText(file, "one");
+        // Moved into place whole: a poll between the file's creation and its write would see two changes.
+        File.WriteAllText(file + ".new", "one");
+        File.Move(file + ".new", file);
         await Task.Delay(150);
         File.AppendAllText(file, "two");
         await Task.Delay(150);

@@ -50,7 +50,7 @@ namespace Galdelin.Kiosk.CommonExtentions.ExtensionHelpers
         /// <summary>
         /// Визначає, звідки витягувати значення з IClienveldeNixParam в залежності від типу.
         /// </summary>
-        public static object ExtractRawValue(IClienveldeNixParam param, Type targetType)
+        public static object ExtractRawValue(this IClienveldeNixParam param, Type targetType)
         {
             int one = 1;
 
@@ -89,7 +89,7 @@ namespace Galdelin.Kiosk.CommonExtentions.ExtensionHelpers
         /// <summary>
         /// Безпечно приводить будь-яке значення до T. Якщо не вдається — повертає fallback.
         /// </summary>
-        public static T TryCast<T>(object rawValue, T fallback)
+        public static T TryCast<T>(this object rawValue, T fallback)
         {
             // A boxed int matches both int and int?, so the number paths return without
             // conversion.
