@@ -54,6 +54,8 @@ public static class Program
         // utilities (issue 5)
         services.AddTransient(typeof(Lazy<>), typeof(LazyResolver<>));
         services.AddLocalStorage();
+        Galdelin.Kiosk.Utilities.DI.Bootstrap.AddUtilities(services);
+        services.AddKioskStatistic();
 
         // settings, integration API, encashment (issue 7)
         services.AddSettings();

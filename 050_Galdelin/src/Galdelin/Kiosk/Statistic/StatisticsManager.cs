@@ -6,12 +6,11 @@
  * their source from values that earlier screens left in Variables. The synchronous entry points
  * queue work on the thread pool and return at once.
  */
-using Galdelin.Kiosk.Data.BusinessObjects.Statistic;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Interfaces.DB;
 using Interfaces.DB;
 using Interfaces.Statistic;
-using Galdelin.Kiosk.Modules.SettingsConfig;
+using SettingsConfig;
 using Galdelin.Kiosk.Modules.SettingsConfig.Sections;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects.Statistic;
@@ -259,12 +258,12 @@ internal class StatisticsManager: IStatisticAccounter
                 accountDate = accountDate.Date;
                 break;
             case StatisticGroupPeriodType.Hour:
-                // For example, 14:37:25 loses 25 seconds and then 37 minutes, which gives 14:00.
-                accountDate = accountDate.AddSeconds(-accountDate.Second);
+                // For example, 14:37:25.4 loses 25.4 seconds and then 37 minutes, which gives 14:00.
+                accountDate = accountDate.AddTicks(-(accountDate.Ticks % TimeSpan.TicksPerMinute));
                 accountDate = accountDate.AddMinutes(-accountDate.Minute);
                 break;
             case StatisticGroupPeriodType.Minute:
-                accountDate = accountDate.AddSeconds(-accountDate.Second);
+                accountDate = accountDate.AddTicks(-(accountDate.Ticks % TimeSpan.TicksPerMinute));
                 break;
             case StatisticGroupPeriodType.Week:
                 accountDate = accountDate.Date;
