@@ -92,6 +92,15 @@ public static class Program
 
         // payments and remote control (issue 8)
         services.AddSingleton<Archivers.Interfaces.ISevenZipArchiver, Archivers.SevenZipArchiver>();
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.IUniqueIdGenerator, Galdelin.Kiosk.Processing.UniqueIdGenerator>();
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ClienveldeNix.IRefundContext, Galdelin.Kiosk.Processing.Refund.RefundContext>();
+        services.AddSingleton<Galdelin.Kiosk.Processing.IClienveldeNixFactory, Galdelin.Kiosk.Processing.ClienveldeNixFactory>();
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ClientService.IClienveldeNixsContext, Galdelin.Kiosk.Processing.ClienveldeNixsContext>();
+        services.AddSingleton<Galdelin.Kiosk.Processing.ClienveldeNixs.PaymentMethodTypeManager>();
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ClientService.IPaymentMethodTypeProvider>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.ClienveldeNixs.PaymentMethodTypeManager>());
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ClientService.IPaymentMethodTypeManager>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.ClienveldeNixs.PaymentMethodTypeManager>());
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ServiceMenu.IServiceMenuContext, Galdelin.Kiosk.Processing.ServiceMenu.ServiceMenuContext>();
+        services.AddClientContext();
 
         // app shell (issue 15)
 

@@ -21,6 +21,7 @@ using System.Threading.Tasks;
 using AutoMapper;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using System.Collections.Generic;
+using Galdelin.Kiosk.Common.Consts;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Common.Interfaces.Theme;
 using Galdelin.Kiosk.Common.Notifications;
@@ -77,7 +78,7 @@ namespace Galdelin.Kiosk.Processing.ClientServices
         /// </summary>
         private IClientService _lastMainBig;
 
-        protected virtual Serilog.ILogger Logger { get; }
+        protected virtual Serilog.ILogger Logger { get; } = Log.ForContext<ClientServicesContext>();
 
 
         /// <summary>
@@ -145,6 +146,98 @@ namespace Galdelin.Kiosk.Processing.ClientServices
         /// and a page built from the same query use the value current at each enumeration.
         /// </summary>
         protected int PayMethod => _clienveldeNixsContext.PaymentMethod;
+
+        /// <summary>
+        /// What one read of the catalogue gives every screen: the combined list (services without a
+        /// parent button, then the top-level buttons), the buttons by id, the groups shown and the
+        /// featured services.
+        /// </summary>
+        private sealed record Catalogue(List<IClientService> Services, Dictionary<int, ClientServiceButton> Buttons,
+            List<ServiceGroup> Groups, IClientService FirstTop, IClientService SecondTop, IClientService MainBig,
+            IClientService Universal, IClientService ArmyAssistance);
+
+        public ClientServicesContext(IMediator mediator, IMapper mapper, IPageThemeService pageThemeService,
+            IClienveldeNixsContext clienveldeNixsContext, IStatisticAccounter statisticAccounter)
+        {
+            _mediator = mediator;
+            _pageThemeService = pageThemeService;
+            _clienveldeNixsContext = clienveldeNixsContext;
+            _statisticAccounter = statisticAccounter;
+            _disposed = new Subject<Unit>();
+            _refresh = new BehaviorSubject<Unit>(Unit.Value);
+            _servicePayment = new Subject<int>();
+            // The cart keeps its navigation in a display context of its own.
+            _displayContext = this is MultiplyClientServicesContext cart
+                ? new MultiplyClientServicesDisplayContext(cart, statisticAccounter)
+                : new ClientServicesDisplayContext(this, statisticAccounter);
+
+            // The catalogue is read on the first subscription, again on every ServicesUpdated and
+            // after every opened payment (popularity and the cart's payment method change); the
+            // last read is shared with every screen. A failed read is logged and keeps the last one.
+            var catalogue = _refresh
+                .Merge(_servicePayment.Select(_ => Unit.Value))
+                .TakeUntil(_disposed)
+                .Select(_ => Observable.FromAsync(token => LoadCatalogueAsync(mapper, token))
+                    .Catch<Catalogue, Exception>(e =>
+                    {
+                        Logger.Error(e, "Services catalogue error: {Message}", e.Message);
+                        return Observable.Empty<Catalogue>();
+                    }))
+                .Switch()
+                .Replay(1)
+                .AutoConnect();
+            var display = _displayContext.AsObservable();
+
+            Groups = catalogue.Select(x => (IEnumerable<ServiceGroup>)x.Groups);
+            GroupInfos = catalogue.Select(x => x.Groups.Select(ServiceGroupMap.GetGroupInfo).ToList());
+            FistTopService = catalogue.Select(x => x.FirstTop);
+            SecondTopService = catalogue.Select(x => x.SecondTop);
+            MainBigService = catalogue.Select(x => x.MainBig);
+            UniversalService = catalogue.Select(x => x.Universal);
+            ArmyAssistanceService = catalogue.Select(x => x.ArmyAssistance);
+            CurrentButton = catalogue.CombineLatest(display, (c, d) =>
+                d.ButtonId is int id && c.Buttons.TryGetValue(id, out var button) ? (IClientService)button : null);
+            // A button opened from the home page lists its children for the home page; one opened
+            // in a group, for the group. Each page writes its full count into the display context.
+            Services = catalogue.CombineLatest(display, (c, d) =>
+                d.ButtonId is int buttonId
+                    ? d.GroupId == null
+                        ? GetForMainButtonServices(c.Buttons, d, buttonId, d.Page)
+                        : GetButtonServices(c.Buttons, d, buttonId, d.Page)
+                    : d.GroupId is int groupId
+                        ? GetGroupServices(c.Services, d, groupId, d.Page)
+                        : GetTopPageServices(c.Services, d, _lastFirstTop, _lastSecondTop));
+
+            display.Select(d => d.GroupId).DistinctUntilChanged().Skip(1).TakeUntil(_disposed)
+                .Subscribe(groupId => _ = SetBackgroundByGroup(groupId));
+        }
+
+        private async Task<Catalogue> LoadCatalogueAsync(IMapper mapper, CancellationToken token)
+        {
+            var services = (await _mediator.Send(new GetServices(IsCart), token) ?? new List<Service>())
+                .ToDictionary(x => x.Id, x => mapper.Map<ClientService>(x));
+            var buttons = (await _mediator.Send(new GetButtons(), token) ?? new List<Button>())
+                .ToDictionary(x => x.Id, x => mapper.Map<ClientServiceButton>(x));
+            var rates = (await _mediator.Send(new GetServiceRates(), token) ?? new List<ServiceRate>())
+                .ToDictionary(x => x.Id, x => x.PaymentsCount);
+            var groups = await _mediator.Send(new GetServiceGroups(), token) ?? new List<ServiceGroup>();
+            var combined = GetCombinedServices(services, buttons, rates).ToList();
+            GroupCount = groups.Count;
+
+            // A featured service under a button is shown as its button; one of the catalogue keeps
+            // its counters.
+            IClientService Map(Service service) => ToServiceOrParentButton(service, buttons,
+                s => services.TryGetValue(s.Id, out var known) ? known : mapper.Map<ClientService>(s));
+            var payMethod = IsCart ? PayMethod : 0;
+            var tops = await _mediator.Send(new GetTopButtons(payMethodId: payMethod), token) ?? new List<Service>();
+            _lastFirstTop = Map(tops.ElementAtOrDefault(0));
+            _lastSecondTop = Map(tops.ElementAtOrDefault(1));
+            _lastMainBig = Map(await _mediator.Send(new GetMainBigService(payMethodId: payMethod), token));
+
+            return new Catalogue(combined, buttons, groups, _lastFirstTop, _lastSecondTop, _lastMainBig,
+                Map(await _mediator.Send(new GetUniversalService(), token)),
+                Map(await _mediator.Send(new GetArmyAssistanceService(), token)));
+        }
 
         /// <summary>
         /// Returns the services that have no parent button first, in dictionary order, then the

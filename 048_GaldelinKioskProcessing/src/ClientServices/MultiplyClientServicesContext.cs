@@ -11,7 +11,7 @@ using Serilog;
 
 namespace Galdelin.Kiosk.Processing.ClientServices;
 
-internal class MultiplyClientServicesContext : ClientServicesContext, IMultiplyClientServicesContext
+public class MultiplyClientServicesContext : ClientServicesContext, IMultiplyClientServicesContext
 {
     /// <summary>
     /// Tells the base context it is serving the cart rather than a single payment.

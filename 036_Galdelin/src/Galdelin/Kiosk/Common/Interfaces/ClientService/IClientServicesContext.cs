@@ -3,6 +3,7 @@
  * subscribe to them instead of polling. Paging and group selection live in DisplayContext, and
  * WarmUpMainServices is an awaitable step that accepts a cancellation token.
  */
+using Galdelin.Kiosk.Common.Consts;
 using Galdelin.Kiosk.Data.Model.Services;
 
 namespace Galdelin.Kiosk.Common.Interfaces.ClientService;
