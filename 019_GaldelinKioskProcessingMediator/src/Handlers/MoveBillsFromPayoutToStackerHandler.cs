@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace Galdelin.Kiosk.Processing.Mediator.Handlers
 {
-    internal class MoveBillsFromPayoutToStackerHandler : BaseCommandHandler, IRequestHandler<MoveBillsFromPayoutToStacker>
+    public class MoveBillsFromPayoutToStackerHandler : BaseCommandHandler, IRequestHandler<MoveBillsFromPayoutToStacker>
     {
         public MoveBillsFromPayoutToStackerHandler(IServiceProvider serviceProvider, ILogger<MoveBillsFromPayoutToStackerHandler> logger)
             : base(serviceProvider, logger)

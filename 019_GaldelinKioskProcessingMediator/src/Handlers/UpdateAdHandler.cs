@@ -1,5 +1,6 @@
 /*
- * Updates terminal advertising from a server command. The optional JSON in RawArgs gives the ad
+ * Updates terminal advertising from a server command (UpdateAd, or DownloadBanners, which asks for
+ * the same adverts' banners). The optional JSON in RawArgs gives the ad
  * IDs and whether to deactivate the current ads. The download and save itself is done by
  * DownloadAndSaveAdsAsync.
  */
@@ -12,7 +13,7 @@ using Newtonsoft.Json;
 
 namespace Galdelin.Kiosk.Processing.Mediator.Handlers;
 
-public class UpdateAdHandler : BaseAdCommandHandler, IRequestHandler<UpdateAd>
+public class UpdateAdHandler : BaseAdCommandHandler, IRequestHandler<UpdateAd>, IRequestHandler<DownloadBannersRequest>
 {
     public UpdateAdHandler(IServiceProvider serviceProvider, ILogger<UpdateAdHandler> logger)
         : base(serviceProvider, logger)
@@ -53,4 +54,10 @@ public class UpdateAdHandler : BaseAdCommandHandler, IRequestHandler<UpdateAd>
 
         return Unit.Value;
     }
+
+    /// <summary>
+    /// The banners command names the same adverts, in the same arguments, as UpdateAd.
+    /// </summary>
+    public Task<Unit> Handle(DownloadBannersRequest request, CancellationToken cancellationToken)
+        => Handle(new UpdateAd(request.Command), cancellationToken);
 }
