@@ -1,13 +1,22 @@
 using System.Diagnostics;
+using System.Net;
 using System.Reflection;
 using Archivers;
 using Archivers.Interfaces;
+using Galdelin.Kiosk.Data.Repository;
+using Galdelin.Kiosk.Data.Repository.Ad;
+using Galdelin.Kiosk.Data.Repository.Context.Factory;
+using Galdelin.Kiosk.Data.Repository.DbServices;
+using Galdelin.Kiosk.Data.Repository.Execute;
 using Galdelin.Kiosk.Integration.Api;
+using Interfaces.DB;
+using Microsoft.EntityFrameworkCore;
 using Galdelin.Kiosk.Modules.Connection.Modules;
 using Galdelin.Kiosk.Modules.MediatR;
 using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Processing;
 using Galdelin.Kiosk.Processing.Mediator.Requests;
+using Galdelin.Kiosk.Processing.SendLog.Utils;
 using Garvifen.BusinessObjects.Kiosk;
 using MediatR;
 
@@ -23,6 +32,8 @@ public class RemoteCommandsTests
 {
     private readonly Server _server = DispatchProxy.Create<IUpdatesApiClient, Server>() as Server;
 
+    private ServiceProvider _provider;
+
     private IMediator Mediator()
     {
         // The logs are code page 1251 text; the start registers the code pages (AddPrinters).
@@ -33,8 +44,20 @@ public class RemoteCommandsTests
         services.AddSingleton((IUpdatesApiClient)(object)_server);
         services.AddSingleton(DispatchProxy.Create<INetworkDeviceManager, Server>());
         services.AddSingleton<ISevenZipArchiver, SevenZipArchiver>();
+        services.AddHttpClient();
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.DI.IServiceResolver, Galdelin.Kiosk.Common.DI.ServiceResolver>();
+        // The kiosk database as the database registration builds it (no password), for the query
+        // command and the ad player's playlist the film command reloads.
+        SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_sqlite3mc());
+        services.AddOptions<DatabaseOptions>().Configure(o => o.DbPath = Path.Combine(TestPaths.NewRoot(), "kiosk.db"));
+        services.AddSingleton(DispatchProxy.Create<IDbCryptoService, Server>());
+        services.AddSingleton<IKioskDbContextFactory, KioskDbContextFactory>();
+        services.AddDbContextFactory<KioskDbContext>((_, _) => { }, ServiceLifetime.Singleton);
+        services.AddScoped<IExecuteQuery, ExecuteUniversalQuery>();
+        services.AddScoped<PlayListRepository>();
         MediatorExtensions.AddMediatR(services);
-        return services.BuildServiceProvider().GetRequiredService<IMediator>();
+        _provider = services.BuildServiceProvider();
+        return _provider.GetRequiredService<IMediator>();
     }
 
     private static KioskCommand Command(int commandId, string args) =>
@@ -106,6 +129,80 @@ public class RemoteCommandsTests
         Assert.Contains("No such file", statuses[1].ErrorMessage);
     }
 
+    private List<KioskCommand> Statuses() =>
+        _server.Calls.Where(c => c.Name == nameof(IUpdatesApiClient.UpdateCommandAsync)).Select(c => (KioskCommand)c.Args[0]).ToList();
+
+    [Fact]
+    public async Task Query_command_counts_changed_rows_uploads_a_selects_rows_and_refuses_other_statements()
+    {
+        var mediator = Mediator();
+        await using (var context = await _provider.GetRequiredService<IKioskDbContextFactory>().CreateDbContextAsync())
+            await context.MigrateAsync();
+
+        foreach (var sql in new[] { "update Languages set Name = Name", "delete from Languages where Id = 3", "select Id, Name from Languages order by Id", "drop table Languages" })
+        {
+            var command = Command(CommandTypeExtensions.ExecuteQuery, "");
+            command.ExtendedData = sql;
+            await mediator.Send(new ExecuteQueryRequest(command));
+        }
+
+        var statuses = Statuses();
+        Assert.Equal(new bool?[] { true, true, true, false }, statuses.Select(x => x.ExecutedSuccess));
+        Assert.Equal("Оновлено 3 рядків.", statuses[0].ErrorMessage);
+        Assert.Equal("Видалено 1 рядків.", statuses[1].ErrorMessage);
+        var upload = Assert.Single(_server.Calls, c => c.Name == nameof(IUpdatesApiClient.SendLogsAsync));
+        Assert.Equal("queryResults.csv.7z", upload.Args[1]);
+        Assert.Equal("queryResults.csv", SevenZipEntries((byte[])upload.Args[2]));
+        await using (var context = await _provider.GetRequiredService<IKioskDbContextFactory>().CreateDbContextAsync())
+            Assert.Equal(2, await context.Languages.CountAsync());
+    }
+
+    [Fact]
+    public async Task Net_code_is_compiled_and_run_and_code_that_does_not_compile_fails_with_the_compilers_error()
+    {
+        var mediator = Mediator();
+
+        var ok = Command(CommandTypeExtensions.CompileAndRunNetCode, "");
+        ok.ExtendedData = "Enumerable.Range(1, 6).Sum() * 2";
+        await mediator.Send(new CompileAndRunNetCode(ok));
+        var broken = Command(CommandTypeExtensions.CompileAndRunNetCode, "");
+        broken.ExtendedData = "int x = \"six\";";
+        await mediator.Send(new CompileAndRunNetCode(broken));
+
+        var statuses = Statuses();
+        Assert.True(statuses[0].ExecutedSuccess);
+        Assert.Equal("42", statuses[0].ErrorMessage);
+        Assert.False(statuses[1].ExecutedSuccess);
+        Assert.Contains("CS0029", statuses[1].ErrorMessage);
+    }
+
+    [Fact]
+    public async Task Film_is_downloaded_into_the_media_folder_and_a_command_without_its_address_fails()
+    {
+        var mediator = Mediator();
+        string url = TestPaths.FreeUrl() + "/";
+        using var listener = new HttpListener { Prefixes = { url } };
+        listener.Start();
+        var served = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            await context.Response.OutputStream.WriteAsync("film bytes"u8.ToArray());
+            context.Response.Close();
+        });
+
+        string name = $"film-{Guid.NewGuid():N}.mp4";
+        await mediator.Send(new DownloadFilmRequest(Command(CommandTypeExtensions.DownloadFilm, $"URI={url}films/{name}")));
+        await served;
+        await mediator.Send(new DownloadFilmRequest(Command(CommandTypeExtensions.DownloadFilm, "name=a.mp4")));
+
+        var statuses = Statuses();
+        Assert.True(statuses[0].ExecutedSuccess, statuses[0].ErrorMessage);
+        Assert.Equal("film bytes", File.ReadAllText(Path.Combine(DispatcherPathProvider.MediaFolder, name)));
+        Assert.False(File.Exists(Path.Combine(DispatcherPathProvider.FilmFolder, name)));
+        Assert.False(statuses[1].ExecutedSuccess);
+        File.Delete(Path.Combine(DispatcherPathProvider.MediaFolder, name));
+    }
+
     /// <summary>The names of the files in a 7z archive, as 7-Zip itself lists them.</summary>
     private static string SevenZipEntries(byte[] archive)
     {
@@ -136,7 +233,7 @@ public class RemoteCommandsTests
                 return true;
             if (method.ReturnType == typeof(Task))
                 return Fail ? Task.FromException(new HttpRequestException("server unreachable")) : Task.CompletedTask;
-            return method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null;
+            return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
         }
     }
 }
