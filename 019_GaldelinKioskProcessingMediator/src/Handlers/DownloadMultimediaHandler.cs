@@ -9,7 +9,6 @@ using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Data.Repository.Services;
 using Galdelin.Kiosk.Modules.Downloaders.Interfaces;
 using Galdelin.Kiosk.Processing.Mediator.Requests;
-using Galdelin.Kiosk.Utilities;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -45,9 +44,5 @@ public class DownloadMultimediaHandler(IServiceProvider serviceProvider, ILogger
         return Unit.Value;
     }
 
-    private bool IsValid(Content content)
-    {
-        var path = Path.Combine(appOptions.Value.ContentPath, content.Path.TrimStart('/'));
-        return File.Exists(path) && Cryptography.CheckFileHash(path, content.Hash);
-    }
+    private bool IsValid(Content content) => AdContents.IsValid(content, appOptions.Value.ContentPath);
 }
