@@ -145,17 +145,14 @@ namespace Galdelin.Kiosk.Data.Repository.Services
         {
             await using var context = await KioskDbContextFactory.CreateDbContextAsync(cancellationToken);
             // A single UPDATE over every group. A group stays visible only if it has a service
-            // that is not web-only and lacks the None flag, or a child group (TopServiceGroupId
-            // equal to its Id) that is not hidden. A group whose services are all IsOnlyWeb and
-            // that has no children becomes hidden.
+            // that lacks the None flag. (The model has no web-only flag and no nesting of groups.)
             await context.ServiceGroups.AsQueryable().ExecuteUpdateAsync(x => x.SetProperty(
                     p => p.IsHidden,
                     p =>
-                        // there can not be invisible services in group and no visible childgroups ->
+                        // there can not be invisible services in group ->
                         // ServiceGroups we need to make hidden 
-                        !(context.Services.Any(x => x.ServiceGroupId == p.Id
-                                                  && x.IsOnlyWeb == false && !x.Position.HasFlag(Position.None))
-                        || context.ServiceGroups.Any(x => p.Id == x.TopServiceGroupId && x.IsHidden == false))),
+                        !context.Services.Any(x => x.ServiceGroupId == p.Id
+                                                  && !x.Position.HasFlag(Position.None))),
                 cancellationToken: cancellationToken);
         }
 
@@ -227,7 +224,7 @@ namespace Galdelin.Kiosk.Data.Repository.Services
             var list = await _mapper.ProjectTo<Service>(context.ServicesXButtons
                     .Where(x => ids.Contains(x.ButtonId))
                     .Select(x => x.Service)
-                    .Where(x => !filterInvisible || x.Position.HasNoFlag(Position.Invisible | Position.None)))
+                    .Where(x => !filterInvisible || !x.Position.HasFlag(Position.Invisible | Position.None)))
                 .ToListAsync(token);
 
             return list;
@@ -312,36 +309,18 @@ namespace Galdelin.Kiosk.Data.Repository.Services
                     try
                     {
                         // A service qualifies when its Position is exactly ServiceEntryPage and it
-                        // has a parameter with this name. Its group must have Position
-                        // ServiceEntryButton and at least one group link. With
-                        // includePayoutService set, only the Payout service passes. The filtered
-                        // Include loads only button ids whose page parameter name is in
-                        // selectButtonIdIfServiceEntryPageIsNot, and none when that list is null.
+                        // has a parameter with this name. Its group must have at least one group
+                        // link. With includePayoutService set, only the payout service passes.
+                        // (The model has no pages on buttons, no group positions and no
+                        // per-pay-method technical breaks to filter by.)
                         return await context.Services
                             .AsNoTracking()
-                            .Include(s => s.ServicesXButtons
-                                .Where(x => selectButtonIdIfServiceEntryPageIsNot != null &&
-                                            selectButtonIdIfServiceEntryPageIsNot.Contains(x.Button.Page!.PageParam!
-                                                .Name))
-                                .Select(x => x.ButtonId))
                             .AsSingleQuery()
                             .Where(s => s.Position == Position.ServiceEntryPage && s.ServiceParams != null &&
                                         s.ServiceParams.Any(x =>
-                                            x.Name == paramName &&
-                                            s.ServiceGroup.Position == Position.ServiceEntryButton
+                                            x.Name == paramName
                                             && s.ServiceGroup.ServicesXServiceGroups.Any()
-                                            && (!includePayoutService || s.Id == (int)RapidaSZServices.Payout)))
-                            .GroupJoin(
-                                context.ScoringServices
-                                    .Where(x => x.PayMethodId == payMethodId),
-                                s => s.Id,
-                                ss => ss.Id,
-                                (s, ss) => new { s, ss })
-                            .SelectMany(
-                                x => x.ss.DefaultIfEmpty(),
-                                (x, ss) => new { x.s, ss })
-                            .Where(x => x.ss == null || x.ss.OnTechnicalBreak == false)
-                            .Select(x => x.s)
+                                            && (!includePayoutService || s.IsPayoutService == true)))
                             .ToArrayAsync(token);
                     }
                     finally

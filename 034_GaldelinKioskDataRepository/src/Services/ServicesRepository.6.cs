@@ -57,30 +57,30 @@ namespace Galdelin.Kiosk.Data.Repository.Services
 
         /// <summary>
         /// A service is returned when a parameter named in paramNames has a value other than "0"
-        /// (null counts), when payMethodId is nonzero and no commission uses another method, and
-        /// when none of its entry-page buttons carries a listed id. Example: payMethodId 2 with
+        /// (null counts), and when payMethodId is nonzero and no commission uses another method
+        /// (the model has no entry pages on services to match the button ids). Example: payMethodId 2 with
         /// commissions using methods 2 and 3 is rejected by the method-3 row; a null paramNames
         /// matches nothing.
         /// </summary>
         public async Task<IEnumerable<Service>> GetServicesWithParamAndPayMethodAsync(List<string> paramNames,bool includePayoutService, int payMethodId = 0, List<string> selectButtonIdIfServiceEntryPageIsNot = null, CancellationToken token = default)
         {
             await using var context = await KioskDbContextFactory.CreateDbContextAsync(token);
-            // Status 1 selects active services; AllowPayout is checked only when
+            // Activated selects active services; IsPayoutService is checked only when
             // includePayoutService is true.
-            return (await (from Service service in context.Services where service.Status == 1 && (!includePayoutService || service.AllowPayout == 1) select new
+            return (await (from Service service in context.Services where service.Activated && (!includePayoutService || service.IsPayoutService == true) select new
             {
                 Service = service,
-                Params = context.ServiceParamValues.Where(spv => service.Id == spv.ServiceId).Select(spv => spv.ServiceParam).ToList()
+                Params = context.ServiceParams.Where(spv => service.Id == spv.ServiceId).ToList()
             }).ToArrayAsync(token)).Select(s =>
             {
                 // Attaches the projected parameters so the in-memory filters can read them.
-                s.Service.Params = s.Params;
+                s.Service.ServiceParams = s.Params;
                 return s.Service;
-            }).Where((Service s) => (from Param p in (s?.Params ?? new List<Param>())
-                                     where (p.Value == null || !p.Value.Equals("0", StringComparison.OrdinalIgnoreCase)) && (paramNames?.Contains(p?.Name) ?? false)
+            }).Where((Service s) => (from ServiceParam p in (s?.ServiceParams ?? new List<ServiceParam>())
+                                     where (p.StringValue == null || !p.StringValue.Equals("0", StringComparison.OrdinalIgnoreCase)) && (paramNames?.Contains(p?.Name) ?? false)
                                      select p).Any() && (payMethodId == 0 || (from Commission c in context.Commissions
                                                                                where c.ServiceId == s.Id && c.PaymentMethod != payMethodId
-                                                                               select c).Count() == 0) && ((selectButtonIdIfServiceEntryPageIsNot == null || !selectButtonIdIfServiceEntryPageIsNot.Any()) || !s.ServiceEntryPages.SelectMany((ServiceEntryPage sep) => sep.ServiceEntryPageButtons).Any((ServiceEntryPageButton b) => selectButtonIdIfServiceEntryPageIsNot.Contains(b.Button.ButtonIdentifier))));
+                                                                               select c).Count() == 0));
         }
     }
 }

@@ -96,6 +96,12 @@ public partial class ServicesRepository : BaseRepository, IServicesRepository, I
     private const string DefaultCardParamName = "DefaultCardReplenishment";
     private const string IdentityParamName = "ServiceIdentity";
 
+    /// <summary>
+    /// Table names the raw SQL below formats in, as the entities' Table attributes give them.
+    /// </summary>
+    private static class ServiceParams { public const string TableName = "ServiceParams"; }
+    private static class Services { public const string TableName = "Services"; }
+
     [Cacheable(CacheDuration, CacheDurationUnit)]
     public async Task<bool> HasServiceIdentityAsync(string identityValue, CancellationToken cancellationToken)
     {
@@ -390,25 +396,17 @@ public partial class ServicesRepository : BaseRepository, IServicesRepository, I
         {
 
             // With a buttonId, a service is kept if it has no button, sits on that button, or sits
-            // on another button not flagged ExCategory. That other button must either carry
-            // neither flag, or carry NonExCategory with ExButtonIds set and not containing the
-            // id's text. Because && binds tighter than ||, these are four alternatives, so
-            // services on an ExCategory button appear only under their own button. Without a
+            // on another button. (The model's buttons carry no ExCategory/NonExCategory flags and
+            // its services no ExButtonIds, so no other button excludes a service.) Without a
             // buttonId, every service passes. Setting filterInvisible to false makes the
             // visibility test true for all rows.
             return buttonId is not null
                 ? await context.Services
-                    .Where(x => filterInvisible ? HasNoFlag(x.Position, Position.Invisible) : true)
+                    .Where(x => filterInvisible ? !x.Position.HasFlag(Position.Invisible) : true)
                     .Include(x => x.Button)
-                    .Where(x => x.ButtonId == null ||
-                                x.ButtonId == buttonId ||
-                                x.Button != null && x.ButtonId != buttonId &&
-                                (x.Button.Position & Position.NonExCategory) == Position.NonExCategory &&
-                                !((x.Button.Position & Position.ExCategory) == Position.ExCategory) &&
-                                x.ExButtonIds != null && !x.ExButtonIds.Contains(buttonId.ToString()) ||
-                                x.Button != null && x.ButtonId != buttonId &&
-                                !((x.Button.Position & Position.ExCategory) == Position.ExCategory) &&
-                                !((x.Button.Position & Position.NonExCategory) == Position.NonExCategory))
+                    .Where(x => x.ParentButtonId == null ||
+                                x.ParentButtonId == buttonId ||
+                                x.Button != null && x.ParentButtonId != buttonId)
                     .Include(x => x.ServiceGroup)
                     .Include(x => x.Provider)
                     .Include(x => x.Currency)
@@ -425,7 +423,7 @@ public partial class ServicesRepository : BaseRepository, IServicesRepository, I
                     .ToListAsync(cancellationToken)
                 : await context.Services
                     .Include(x => x.Button)
-                    .Where(x => filterInvisible ? HasNoFlag(x.Position, Position.Invisible) : true)
+                    .Where(x => filterInvisible ? !x.Position.HasFlag(Position.Invisible) : true)
                     .Include(x => x.ServiceGroup)
                     .Include(x => x.Provider)
                     .Include(x => x.Currency)
