@@ -70,6 +70,9 @@ public static class Program
         // database (issue 6)
 
         // certificates, service cards, to-do, kiosk services and providers (issue 14)
+        services.AddCertificatesCommon();
+        services.AddAuthorizeLocker();
+        services.AddKioskProviders();
 
         // network and downloads (issue 10)
         services.Configure<Galdelin.Kiosk.Common.AppOptions>(configuration.GetSection(Galdelin.Kiosk.Common.AppOptions.SectionName));
