@@ -7,6 +7,7 @@ using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Galdelin.Kiosk.Utilities.Common.DI.Resolvers;
 using Galdelin.KioskConsts.PathData;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Serilog;
 
 namespace Galdelin.Kiosk.App;
@@ -67,12 +68,21 @@ public static class Program
         // mapping (issue 4)
         Galdelin.Kiosk.Modules.StartTasks.Bootstrap.AddMappers(services);
 
-        // database (issue 6)
-
         // certificates, service cards, to-do, kiosk services and providers (issue 14)
         services.AddCertificatesCommon();
         services.AddAuthorizeLocker();
         services.AddKioskProviders();
+
+        // database (issue 6): AddDatabase's check of kiosk.db already opens it with its key (045's
+        // DbCryptoProvider over the certificate), registered here unless AddCertificates came
+        // first; then the schema is brought up to date.
+        services.TryAddSingleton<AESCrypto.AES>();
+        services.TryAddSingleton<Galdelin.Kiosk.Interfaces.Certificates.IDbCryptoProvider, Galdelin.Kiosk.Processing.Certificates.DbCryptoProvider>();
+        services.AddDatabase(configuration);
+        using (ServiceProvider database = services.BuildServiceProvider())
+        using (Galdelin.Kiosk.Data.Repository.KioskDbContext context = database
+            .GetRequiredService<Galdelin.Kiosk.Data.Repository.Context.Factory.IKioskDbContextFactory>().CreateDbContext())
+            context.Migrate();
 
         // network and downloads (issue 10)
         services.Configure<Galdelin.Kiosk.Common.AppOptions>(configuration.GetSection(Galdelin.Kiosk.Common.AppOptions.SectionName));

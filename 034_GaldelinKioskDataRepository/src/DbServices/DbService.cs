@@ -149,6 +149,10 @@ class DbService : IDbService
 
 				command.ExecuteNonQuery();
 			}
+
+			// A connection pooled before the switch to WAL can no longer read the file (SQLite3MC
+			// in SQLCipher's format answers "file is not a database"), so the pool starts afresh.
+			SqliteConnection.ClearAllPools();
 		}
 		catch (Exception ex)
 		{

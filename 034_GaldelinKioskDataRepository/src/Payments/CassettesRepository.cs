@@ -588,6 +588,23 @@ namespace Galdelin.Kiosk.Data.Repository.Payments
         }
 
         /// <summary>
+        /// returns the cassette of the newest partial encashment, as GetById gives it, or null when
+        /// there is none.
+        /// </summary>
+        public async Task<Cassette> GetLastRemovedCassetteAsync(CancellationToken cancellationToken)
+        {
+            await using KioskDbContext context = await KioskDbContextFactory.CreateDbContextAsync(cancellationToken);
+
+            var cassId = await context.PartialEncashments
+                                    .AsNoTracking()
+                                    .OrderByDescending(pe => pe.Id)
+                                    .Select(pe => (long?)pe.CassId)
+                                    .FirstOrDefaultAsync(cancellationToken);
+
+            return cassId is null ? null : await GetById(cassId.Value, cancellationToken);
+        }
+
+        /// <summary>
         /// Deletes cassette by id.
         /// </summary>
         /// <param name="cassetteId"></param>

@@ -18,6 +18,7 @@ using Galdelin.Kiosk.Interfaces.Providers;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects.Exceptions;
+using Polly;
 using Policy = Polly.Policy;
 
 namespace Galdelin.Kiosk.Data.Handlers.Handlers.Payments;
