@@ -1,7 +1,7 @@
 /*
  * Builds the database connection string by applying the crypto provider's password to the options
- * and reading the string back, keeping the result in a static field so every instance returns the
- * latest value.
+ * and reading the string back. The password is kept in DatabaseOptions' static field, so every
+ * instance returns the latest one; the file is that of the instance's own options.
  */
 using Galdelin.Kiosk.Interfaces.Certificates;
 using Microsoft.Data.Sqlite;
@@ -12,13 +12,13 @@ namespace Galdelin.Kiosk.Data.Repository.Providers
     public class DbConnectionStringProvider : IDbConnectionStringProvider
     {
         private static string _connectionString;
-        private static DatabaseOptions _databaseOptions;
+        private DatabaseOptions _databaseOptions;
         private IDbCryptoProvider _dbCryptoProvider;
 
         public DbConnectionStringProvider(IOptions<DatabaseOptions> databaseOptions, IDbCryptoProvider dbCryptoProvider)
         {
-            // The options are static, so only the first instance ever stores them; later instances
-            // reuse them.
+            // Each instance keeps its own options: a second host in the same process (the tests
+            // start one per test) checks, repairs and opens its own file, not the first host's.
             if (_databaseOptions == null)
             {
                 _databaseOptions = databaseOptions.Value;
@@ -32,7 +32,7 @@ namespace Galdelin.Kiosk.Data.Repository.Providers
             UpdatePassword();
         }
 
-        public string GetConnectionString() => _connectionString;
+        public string GetConnectionString() => _databaseOptions.ConnectionString;
 
         public string GetDefaultConnectionString() => _databaseOptions.DefaultConnectionString;
 

@@ -1,0 +1,133 @@
+using System.Reflection;
+using Galdelin.Kiosk.Common.Notifications;
+using Galdelin.Kiosk.Data.Enums;
+using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Events;
+using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Services;
+using Galdelin.Kiosk.Data.Handlers.Requests.Kiosks;
+using Galdelin.Kiosk.Data.Handlers.Requests.Payments;
+using Galdelin.Kiosk.Data.Handlers.Requests.Services;
+using Galdelin.Kiosk.Data.Model.Payments;
+using Galdelin.Kiosk.Data.Model.Services;
+using Galdelin.Kiosk.Modules.Connection.Modules.Devices;
+using Interfaces.DB;
+using MediatR;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using System.Net.NetworkInformation;
+
+namespace Galdelin.Kiosk.Tests.Database;
+
+/// <summary>
+/// The data requests, events and raw queries as the program's mediator and registrations serve
+/// them, on the started kiosk's kiosk.db.
+/// </summary>
+[Collection(DatabaseCollection.Name)]
+public class DataRequestsTests(DatabaseHost host) : IClassFixture<DatabaseHost>
+{
+    [Fact]
+    public void Mediator_has_each_handler_once_and_each_notification_handler_once()
+    {
+        Assert.Single(host.App.Services.GetServices<IRequestHandler<GetServiceById, Service>>());
+        Assert.Single(host.App.Services.GetServices<IRequestHandler<MarkKioskLockNeedToClose, Unit>>());
+        var handlers = host.App.Services.GetServices<INotificationHandler<ServicesUpdated>>().ToList();
+        Assert.True(handlers.Count >= 2);
+        Assert.All(handlers.GroupBy(h => h.GetType()), g => Assert.Single(g));
+        Assert.Single(host.App.Services.GetServices<INotificationHandler<AfterNewKioskRegistrationEvent>>());
+    }
+
+    private static Service NewService(int id, Position position, params (string Name, string Value)[] parameters)
+    {
+        var group = new ServiceGroup { Id = 70, Name = "Cards" };
+        return new Service
+        {
+            Id = id, Name = $"Service {id}", Activated = true, Position = position, PayMin = 10, PayMax = 5000,
+            Currency = new Currency { Id = 980, Name = "Hryvnia", ShortName = "UAH" }, CurrencyId = 980,
+            Provider = new Provider { Id = 5, Name = "Bank" }, ProviderId = 5,
+            ServiceGroup = group, ServiceGroupId = 70,
+            ServiceCategory = new ServiceCategory { Id = 3, ServiceCategoryName = "Top-up" }, ServiceCategoryId = 3,
+            ServiceParams = parameters.Select((p, i) => new ServiceParam { Id = i + 1, ServiceId = id, Name = p.Name, StringValue = p.Value }).ToList(),
+            Commissions = [new Commission { Id = id * 10, ServiceId = id, PaymentMethod = 1, Rate = 0.01m }],
+            ServicesXServiceGroups = [new ServicesXServiceGroups { ServiceId = id, ServiceGroupId = 70 }],
+        };
+    }
+
+    [Fact]
+    public async Task Services_from_the_server_are_stored_and_found_by_card_number_and_page_parameter()
+    {
+        await host.Mediator.Send(new UpdateServices([
+            NewService(9101, Position.None, ("CardBINs", "4149,5168"), ("CashToCardAdditionalService", null)),
+            NewService(9102, Position.None, ("DefaultCardReplenishment", "1")),
+            NewService(9103, Position.ServiceEntryPage, ("CashDeskService", "1")),
+        ]));
+
+        Assert.Equal(9101, (await host.Mediator.Send(new GetServiceByCardBin("5168123412341234"))).Id);
+        // A card no service's prefixes match goes to the default top-up service.
+        Assert.Equal(9102, (await host.Mediator.Send(new GetServiceByCardBin("9999123412341234"))).Id);
+        Service cashDesk = await host.Mediator.Send(new GetCashDeskService());
+        Assert.Equal(9103, cashDesk.Id);
+        Assert.Equal("Bank", (await host.Mediator.Send(new GetServiceById(9101))).Provider.Name);
+        Assert.Null(await host.Mediator.Send(new GetServiceById(9199)));
+    }
+
+    [Fact]
+    public async Task A_kiosk_lock_marked_to_close_is_ready_to_send_until_marked_sent()
+    {
+        await host.Mediator.Send(new InsertKioskLock(7701, 9101));
+        await host.Mediator.Send(new InsertKioskLock(7702, 9101));
+        await host.Mediator.Send(new MarkKioskLockNeedToClose(7701));
+        // An id no lock has changes nothing.
+        await host.Mediator.Send(new MarkKioskLockNeedToClose(7799));
+
+        var ready = await host.Mediator.Send(new GetClosedKioskLocksReadyToSend());
+        Assert.Contains(ready, l => l.Id == 7701);
+        Assert.DoesNotContain(ready, l => l.Id == 7702);
+
+        await host.Mediator.Send(new MarkKioskLocksAsSent(7701));
+        Assert.DoesNotContain(await host.Mediator.Send(new GetClosedKioskLocksReadyToSend()), l => l.Id == 7701);
+    }
+
+    /// <summary>The network managers' (020) view of an interface: only what the handler reads.</summary>
+    public class NetworkDevice : DispatchProxy
+    {
+        public Dictionary<string, object> Values { get; } = [];
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+            Values.TryGetValue(targetMethod.Name, out var value) ? value
+            : targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+    }
+
+    [Fact]
+    public async Task A_new_active_interface_is_stored_as_a_kiosk_device_and_a_new_registration_clears_them()
+    {
+        var device = DispatchProxy.Create<INetworkDevice, NetworkDevice>();
+        ((NetworkDevice)(object)device).Values["get_FullName"] = "eth-test";
+        ((NetworkDevice)(object)device).Values["get_SerialNumber"] = "SN-1";
+        ((NetworkDevice)(object)device).Values["get_Type"] = NetworkInterfaceType.Ethernet;
+
+        await host.Mediator.Publish(new ActiveInterfaceChangedEvent(device));
+        // No interface: nothing to store.
+        await host.Mediator.Publish(new ActiveInterfaceChangedEvent(null));
+        await using (var context = host.Context())
+        {
+            var stored = Assert.Single(await context.KioskDevices.Where(d => d.Model == "eth-test").ToListAsync());
+            Assert.Equal((DeviceType.Lan, "SN-1"), (stored.Type, stored.Serial));
+        }
+
+        await host.Mediator.Publish(new AfterNewKioskRegistrationEvent(1, 2));
+        await using (var context = host.Context())
+            Assert.Empty(await context.KioskDevices.ToListAsync());
+    }
+
+    [Fact]
+    public async Task A_query_from_the_processing_server_comes_back_as_csv_and_a_broken_one_fails()
+    {
+        using var scope = host.App.Services.CreateScope();
+        var query = scope.ServiceProvider.GetRequiredService<IExecuteQuery>();
+
+        string csv = await query.ExecuteSelectQueryAsync("SELECT Id, Name FROM Languages ORDER BY Id");
+        Assert.Equal(["\"Id\",\"Name\"", "\"1\",\"Ukrainian\"", "\"2\",\"Russian\"", "\"3\",\"English\""],
+            csv.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
+        Assert.Equal(1, await query.ExecuteOtherQueryAsync("UPDATE Languages SET Name = Name WHERE Id = 2"));
+        await Assert.ThrowsAsync<SqliteException>(() => query.ExecuteSelectQueryAsync("SELECT nothing FROM NoSuchTable"));
+    }
+}
