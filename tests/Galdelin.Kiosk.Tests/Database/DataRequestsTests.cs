@@ -33,6 +33,14 @@ public class DataRequestsTests(DatabaseHost host) : IClassFixture<DatabaseHost>
         Assert.True(handlers.Count >= 2);
         Assert.All(handlers.GroupBy(h => h.GetType()), g => Assert.Single(g));
         Assert.Single(host.App.Services.GetServices<INotificationHandler<AfterNewKioskRegistrationEvent>>());
+
+        // The other parts' scans (023's and 046's of their assembly) find the same classes in this
+        // one assembly and add nothing more.
+        var services = new ServiceCollection();
+        Galdelin.Kiosk.Modules.MediatR.MediatorExtensions.AddMediatR(services);
+        Galdelin.Kiosk.Modules.MediatR.MediatorExtensions.AddLocalMediatR(services, typeof(Galdelin.Kiosk.App.Program).Assembly);
+        Assert.Single(services, d => d.ServiceType == typeof(IRequestHandler<GetServiceById, Service>));
+        Assert.Single(services, d => d.ServiceType == typeof(INotificationHandler<AfterNewKioskRegistrationEvent>));
     }
 
     private static Service NewService(int id, Position position, params (string Name, string Value)[] parameters)
