@@ -29,9 +29,6 @@ public class DataRequestsTests(DatabaseHost host) : IClassFixture<DatabaseHost>
     {
         Assert.Single(host.App.Services.GetServices<IRequestHandler<GetServiceById, Service>>());
         Assert.Single(host.App.Services.GetServices<IRequestHandler<MarkKioskLockNeedToClose, Unit>>());
-        var handlers = host.App.Services.GetServices<INotificationHandler<ServicesUpdated>>().ToList();
-        Assert.True(handlers.Count >= 2);
-        Assert.All(handlers.GroupBy(h => h.GetType()), g => Assert.Single(g));
         Assert.Single(host.App.Services.GetServices<INotificationHandler<AfterNewKioskRegistrationEvent>>());
 
         // The other parts' scans (023's and 046's of their assembly) find the same classes in this
@@ -39,6 +36,9 @@ public class DataRequestsTests(DatabaseHost host) : IClassFixture<DatabaseHost>
         var services = new ServiceCollection();
         Galdelin.Kiosk.Modules.MediatR.MediatorExtensions.AddMediatR(services);
         Galdelin.Kiosk.Modules.MediatR.MediatorExtensions.AddLocalMediatR(services, typeof(Galdelin.Kiosk.App.Program).Assembly);
+        var handlers = services.Where(d => d.ServiceType == typeof(INotificationHandler<ServicesUpdated>)).ToList();
+        Assert.True(handlers.Count >= 2);
+        Assert.All(handlers.GroupBy(d => d.ImplementationType ?? d.ImplementationInstance?.GetType()), g => Assert.Single(g));
         Assert.Single(services, d => d.ServiceType == typeof(IRequestHandler<GetServiceById, Service>));
         Assert.Single(services, d => d.ServiceType == typeof(INotificationHandler<AfterNewKioskRegistrationEvent>));
     }

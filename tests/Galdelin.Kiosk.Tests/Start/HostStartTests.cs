@@ -17,7 +17,9 @@ public class HostStartTests
             using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
             HttpResponseMessage response = await client.GetAsync(url + "/");
             Assert.NotEqual(HttpStatusCode.InternalServerError, response.StatusCode);
-            Assert.True(Directory.Exists(Path.Combine(root, "logs")));
+            // PathHelper keeps the first paths it was given in this process (another test's host may
+            // have come first), and the start creates the folders it names.
+            Assert.True(Directory.Exists(Galdelin.KioskConsts.PathData.PathHelper.LogPath));
         }
         finally
         {
