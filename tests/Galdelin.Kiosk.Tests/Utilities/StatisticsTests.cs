@@ -1,9 +1,5 @@
 using Galdelin.Kiosk.Data.Enums;
-using Galdelin.Kiosk.Data.Repository.Context.Factory;
-using Galdelin.Kiosk.Data.Repository.Services;
-using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Tests.Database;
-using Galdelin.Kiosk.Tests.Services;
 using Garvifen.BusinessObjects.KioskApi.FrontToProcess.Enums;
 using Garvifen.BusinessObjects.Statistic;
 using Interfaces.DB;
@@ -15,28 +11,22 @@ using StatisticTypeRow = Galdelin.Kiosk.Data.Model.Statistic.StatisticTypes;
 namespace Galdelin.Kiosk.Tests.Utilities;
 
 /// <summary>
-/// The kiosk statistics (050) as the start registers them (AddKioskStatistic), over the store the
-/// database part registers for them (034's ServiceStatisticRepository as IDBStatisticManager), on a
-/// kiosk.db of the test's own.
+/// The kiosk statistics (050, AddKioskStatistic) as the started program has them, over the store its
+/// AddDatabase registers (034's ServiceStatisticRepository), on the kiosk's kiosk.db.
 /// </summary>
 [Collection(DatabaseCollection.Name)]
-public class StatisticsTests
+public class StatisticsTests(DatabaseHost host) : IClassFixture<DatabaseHost>
 {
-    private static Task<ServiceProvider> BuildAsync() => ServicesDatabase.BuildAsync(services => services
-        .AddSettings()
-        .AddSingleton<IDBStatisticManager, ServiceStatisticRepository>()
-        .AddKioskStatistic());
-
-    private static async Task<T> ReadAsync<T>(ServiceProvider provider, Func<Data.Repository.KioskDbContext, Task<T>> read)
+    private async Task<List<T>> ReadAsync<T>(Func<Data.Repository.KioskDbContext, IQueryable<T>> query)
     {
-        await using var context = await provider.GetRequiredService<IKioskDbContextFactory>().CreateDbContextAsync();
-        return await read(context);
+        await using var context = host.Context();
+        return await query(context).ToListAsync();
     }
 
     [Fact]
     public async Task Reported_events_are_counted_per_type_object_and_period_and_unknown_types_are_dropped()
     {
-        await using var provider = await BuildAsync();
+        IServiceProvider provider = host.App.Services;
         await provider.GetRequiredService<IDBStatisticManager>().UpdateStatisticsTypesAsync(
         [
             new StatisticTypeRow { Id = (int)StatisticTypes.ReturnedBills, StatisticAuthorId = 1, GroupingPeriodType = (int)StatisticGroupPeriodType.Day, SendingFrequency = 3600 },
@@ -58,7 +48,7 @@ public class StatisticsTests
         for (int i = 0; i < 50 && rows.FirstOrDefault(r => r.StatisticObjectId == invalid)?.StatisticCount != 3; i++)
         {
             await Task.Delay(100);
-            rows = await ReadAsync(provider, c => c.KioskStatistics.AsNoTracking().OrderBy(r => r.KioskStatisticId).ToListAsync());
+            rows = await ReadAsync(c => c.KioskStatistics.AsNoTracking().OrderBy(r => r.KioskStatisticId));
         }
 
         Assert.Equal(3, rows.Count);
@@ -73,7 +63,7 @@ public class StatisticsTests
     [Fact]
     public async Task A_chosen_service_is_counted_from_the_source_the_screens_left_and_its_payments_are_added()
     {
-        await using var provider = await BuildAsync();
+        IServiceProvider provider = host.App.Services;
         var statistics = provider.GetRequiredService<SettingsManager>().Settings.StatisticsSettings;
         bool enabled = statistics.EnableServicesStatistic;
         var accounter = provider.GetRequiredService<IStatisticAccounter>();
@@ -104,7 +94,7 @@ public class StatisticsTests
             for (int i = 0; i < 50 && rows.Sum(r => r.NumberOfTransactions) != 3; i++)
             {
                 await Task.Delay(100);
-                rows = await ReadAsync(provider, c => c.ServicesStatistic.AsNoTracking().OrderBy(r => r.Id).ToListAsync());
+                rows = await ReadAsync(c => c.ServicesStatistic.AsNoTracking().OrderBy(r => r.Id));
             }
 
             Assert.Equal(2, rows.Count);
