@@ -8,6 +8,8 @@ using Galdelin.Kiosk.Integration.Api.Services;
 using Galdelin.Kiosk.Processing.Certificates.Common.Exceptions;
 using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Tests.Services;
+using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.NonCashPayments;
 using Garvifen.BusinessObjects.Payments;
 using Interfaces.Certificates;
 using Microsoft.Extensions.Logging;
@@ -82,6 +84,36 @@ public class ApiClientsTests : IAsyncLifetime
 
         Assert.Equal(new Uri(_server.ApiUrl), urls.CurrentAddress);
         Assert.Empty(await _server.ReceivedAsync("Payment/Delivery"));
+    }
+
+    [Fact]
+    public async Task Payment_details_pass_for_an_account_the_server_knows_and_fail_for_another()
+    {
+        await ImportCertificateAsync();
+        await using var kiosk = Kiosk(_server.ApiUrl);
+        try
+        {
+            (await _server.Http.PostAsJsonAsync("/stub/accounts", new
+            {
+                ServiceID = 7,
+                Props = new Dictionary<string, string> { ["account"] = "1234" },
+                Vars = new Dictionary<string, string> { ["client_name"] = "Shevchenko" }
+            })).EnsureSuccessStatusCode();
+            var payments = kiosk.Services.GetRequiredService<IPaymentsApiClient>();
+            InValidateArgs Args(long payId, string account) => new(payId, 7, new Dictionary<string, string> { ["account"] = account });
+
+            OutValidateArgs known = await payments.ValidateAsync(Args(9301, "1234"), default);
+            OutValidateArgs unknown = await payments.ValidateAsync(Args(9302, "9999"), default);
+
+            Assert.True(known.ValidateResult);
+            Assert.Equal("Shevchenko", known["client_name"]);
+            Assert.False(unknown.ValidateResult);
+            Assert.Equal("Рахунок не знайдено", unknown.ValidateMessage);
+        }
+        finally
+        {
+            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
+        }
     }
 
     [Fact]
