@@ -8,6 +8,7 @@ using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Galdelin.Kiosk.Utilities.Common.DI.Resolvers;
 using Galdelin.KioskConsts.PathData;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Serilog;
 
 namespace Galdelin.Kiosk.App;
@@ -77,9 +78,12 @@ public static class Program
         // utilities (issue 5)
         services.AddTransient(typeof(Lazy<>), typeof(LazyResolver<>));
         services.AddLocalStorage();
+        Galdelin.Kiosk.Utilities.DI.Bootstrap.AddUtilities(services);
+        services.AddKioskStatistic();
 
         // settings, integration API, encashment (issue 7)
         services.AddSettings();
+        services.AddIntegrationApi(configuration);
         services.AddEncashmentManager();
         services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.RequisitesValidation.IRequisitesValidator, Galdelin.Kiosk.Processing.RequisitesValidator>();
 
@@ -92,12 +96,21 @@ public static class Program
         // mapping (issue 4)
         Galdelin.Kiosk.Modules.StartTasks.Bootstrap.AddMappers(services);
 
-        // database (issue 6)
-
         // certificates, service cards, to-do, kiosk services and providers (issue 14)
         services.AddCertificatesCommon();
         services.AddAuthorizeLocker();
         services.AddKioskProviders();
+
+        // database (issue 6): AddDatabase's check of kiosk.db already opens it with its key (045's
+        // DbCryptoProvider over the certificate), registered here unless AddCertificates came
+        // first; then the schema is brought up to date.
+        services.TryAddSingleton<AESCrypto.AES>();
+        services.TryAddSingleton<Galdelin.Kiosk.Interfaces.Certificates.IDbCryptoProvider, Galdelin.Kiosk.Processing.Certificates.DbCryptoProvider>();
+        services.AddDatabase(configuration);
+        using (ServiceProvider database = services.BuildServiceProvider())
+        using (Galdelin.Kiosk.Data.Repository.KioskDbContext context = database
+            .GetRequiredService<Galdelin.Kiosk.Data.Repository.Context.Factory.IKioskDbContextFactory>().CreateDbContext())
+            context.Migrate();
 
         // network and downloads (issue 10)
         services.Configure<Galdelin.Kiosk.Common.AppOptions>(configuration.GetSection(Galdelin.Kiosk.Common.AppOptions.SectionName));
@@ -118,6 +131,15 @@ public static class Program
 
         // payments and remote control (issue 8)
         services.AddSingleton<Archivers.Interfaces.ISevenZipArchiver, Archivers.SevenZipArchiver>();
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.IUniqueIdGenerator, Galdelin.Kiosk.Processing.UniqueIdGenerator>();
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ClienveldeNix.IRefundContext, Galdelin.Kiosk.Processing.Refund.RefundContext>();
+        services.AddSingleton<Galdelin.Kiosk.Processing.IClienveldeNixFactory, Galdelin.Kiosk.Processing.ClienveldeNixFactory>();
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ClientService.IClienveldeNixsContext, Galdelin.Kiosk.Processing.ClienveldeNixsContext>();
+        services.AddSingleton<Galdelin.Kiosk.Processing.ClienveldeNixs.PaymentMethodTypeManager>();
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ClientService.IPaymentMethodTypeProvider>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.ClienveldeNixs.PaymentMethodTypeManager>());
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ClientService.IPaymentMethodTypeManager>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.ClienveldeNixs.PaymentMethodTypeManager>());
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ServiceMenu.IServiceMenuContext, Galdelin.Kiosk.Processing.ServiceMenu.ServiceMenuContext>();
+        services.AddClientContext();
 
         // app shell (issue 15)
         services.BeforeStart();

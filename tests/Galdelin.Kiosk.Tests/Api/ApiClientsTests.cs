@@ -1,28 +1,25 @@
 using System.Net.Http.Json;
+using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.Data.BusinessObjects.KioskApi.Poll.ClientConfirmation;
-using Galdelin.Kiosk.Data.Repository.Kiosks;
-using Galdelin.Kiosk.Data.Repository.Others;
 using Galdelin.Kiosk.Integration.Api;
 using Galdelin.Kiosk.Integration.Api.Poll;
-using Galdelin.Kiosk.Integration.Api.Services;
 using Galdelin.Kiosk.Interfaces.Network.Clients;
-using Galdelin.Kiosk.Modules.SettingsConfig;
+using Galdelin.Kiosk.Integration.Api.Services;
 using Galdelin.Kiosk.Processing.Certificates.Common.Exceptions;
+using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Tests.Services;
-using Galdelin.Kiosk.Utilities.Common.DI;
+using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.NonCashPayments;
 using Garvifen.BusinessObjects.Payments;
 using Interfaces.Certificates;
-using Galdelin.Kiosk.Interfaces.DB;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 
 namespace Galdelin.Kiosk.Tests.Api;
 
 /// <summary>
-/// The processing server's clients as AddIntegrationApi registers them (the URL service, the token
-/// cache, the handler pipeline), over the repositories AddDatabase registers for them, against the
-/// processing server stand-in. AddDatabase is not in the start yet (see README), so the repositories
-/// are those of the services' test database.
+/// The processing server's clients as the program's start registers them (AddIntegrationApi: the
+/// URL service, the token cache, the handler pipeline) against the processing server stand-in, on
+/// a kiosk.db of the test's own.
 /// </summary>
 [Collection(CertificateStoreCollection.Name)]
 public class ApiClientsTests : IAsyncLifetime
@@ -34,31 +31,18 @@ public class ApiClientsTests : IAsyncLifetime
 
     public async Task DisposeAsync() => await _server.DisposeAsync();
 
-    private async Task<ServiceProvider> KioskAsync(params string[] hosts)
-    {
-        var configuration = new ConfigurationBuilder()
-            .AddInMemoryCollection(hosts.Select((h, i) => new KeyValuePair<string, string>($"ApiOptions:Hosts:{i}", h)))
-            .Build();
-        ServiceProvider provider = await ServicesDatabase.BuildAsync(services =>
-        {
-            services.AddSettings();
-            Galdelin.Kiosk.AppConfigurator.Bootstrap.AddFactories(services, configuration);
-            services.AddScoped<AddressesRepository>();
-            services.AddSingleton<IDBKioskProperties, KioskPropertiesRepository>();
-            services.AddIntegrationApi(configuration);
-        });
-        DependencyManager.ServiceProvider = provider;
-        await provider.GetRequiredService<ApiClientUrlService>().StartAsync(default);
-        return provider;
-    }
+    private static WebApplication Kiosk(params string[] hosts) =>
+        Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl())
+            .Concat(hosts.Select((h, i) => $"--ApiOptions:Hosts:{i}={h}")).ToArray());
 
-    private async Task ImportCertificateAsync(ServiceProvider kiosk)
+    /// <summary>
+    /// The kiosk's certificate in its store before the start (kiosk.db is keyed from it), and the
+    /// same certificate with the back office.
+    /// </summary>
+    private async Task ImportCertificateAsync()
     {
-        var accessor = kiosk.GetRequiredService<ICertificateAccessor>();
-        CertificateStoreCollection.Clear(accessor);
-        kiosk.GetRequiredService<ICertificateImporter>().Import(CertificateStoreCollection.IssueKioskBundle(KioskId), KioskId.ToString());
-        accessor.NewCertificateImported();
-        (await _server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", accessor.Certificate.RawData)).EnsureSuccessStatusCode();
+        var certificate = Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(KioskId), KioskId.ToString());
+        (await _server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", certificate.RawData)).EnsureSuccessStatusCode();
     }
 
     private static Payment NewPayment(long id, decimal amount) =>
@@ -67,11 +51,11 @@ public class ApiClientsTests : IAsyncLifetime
     [Fact]
     public async Task Payments_go_out_encrypted_with_one_token_and_come_back_from_the_server()
     {
-        await using var kiosk = await KioskAsync(_server.ApiUrl);
-        await ImportCertificateAsync(kiosk);
+        await ImportCertificateAsync();
+        await using var kiosk = Kiosk(_server.ApiUrl);
         try
         {
-            var payments = kiosk.GetRequiredService<IPaymentsApiClient>();
+            var payments = kiosk.Services.GetRequiredService<IPaymentsApiClient>();
 
             await payments.SendPaymentAsync(NewPayment(9001, 120.50m), default);
             await payments.SendPaymentAsync(NewPayment(9002, 75m), default);
@@ -81,38 +65,67 @@ public class ApiClientsTests : IAsyncLifetime
             Assert.Equal(7, back.ServiceID);
             Assert.Equal(new long[] { 9001, 9002 }, (await _server.ReceivedAsync("Payment/Delivery")).Select(p => (long)p["PayID"]));
             Assert.Single(await _server.ReceivedAsync("token"));
-            Assert.True(await kiosk.GetRequiredService<IPingService>().PingAsync());
+            Assert.True(await kiosk.Services.GetRequiredService<IPingService>().PingAsync());
         }
         finally
         {
-            CertificateStoreCollection.Clear(kiosk.GetRequiredService<ICertificateAccessor>());
+            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         }
     }
 
     [Fact]
     public async Task Without_a_certificate_nothing_is_sent_and_the_address_stays()
     {
-        await using var kiosk = await KioskAsync(_server.ApiUrl, "http://127.0.0.1:9/api/");
-        CertificateStoreCollection.Clear(kiosk.GetRequiredService<ICertificateAccessor>());
-        var urls = kiosk.GetRequiredService<IApiClientUrlService>();
+        await using var kiosk = Kiosk(_server.ApiUrl, "http://127.0.0.1:9/api/");
+        var urls = kiosk.Services.GetRequiredService<IApiClientUrlService>();
 
         await Assert.ThrowsAsync<CertificateNotLoadedException>(() =>
-            kiosk.GetRequiredService<IPaymentsApiClient>().SendPaymentAsync(NewPayment(9003, 10m), default));
+            kiosk.Services.GetRequiredService<IPaymentsApiClient>().SendPaymentAsync(NewPayment(9003, 10m), default));
 
         Assert.Equal(new Uri(_server.ApiUrl), urls.CurrentAddress);
         Assert.Empty(await _server.ReceivedAsync("Payment/Delivery"));
     }
 
     [Fact]
+    public async Task Payment_details_pass_for_an_account_the_server_knows_and_fail_for_another()
+    {
+        await ImportCertificateAsync();
+        await using var kiosk = Kiosk(_server.ApiUrl);
+        try
+        {
+            (await _server.Http.PostAsJsonAsync("/stub/accounts", new
+            {
+                ServiceID = 7,
+                Props = new Dictionary<string, string> { ["account"] = "1234" },
+                Vars = new Dictionary<string, string> { ["client_name"] = "Shevchenko" }
+            })).EnsureSuccessStatusCode();
+            var payments = kiosk.Services.GetRequiredService<IPaymentsApiClient>();
+            InValidateArgs Args(long payId, string account) => new(payId, 7, new Dictionary<string, string> { ["account"] = account });
+
+            OutValidateArgs known = await payments.ValidateAsync(Args(9301, "1234"), default);
+            OutValidateArgs unknown = await payments.ValidateAsync(Args(9302, "9999"), default);
+
+            Assert.True(known.ValidateResult);
+            Assert.Equal("Shevchenko", known["client_name"]);
+            Assert.False(unknown.ValidateResult);
+            Assert.Equal("Рахунок не знайдено", unknown.ValidateMessage);
+        }
+        finally
+        {
+            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
+        }
+    }
+
+    [Fact]
     public async Task A_dead_first_address_fails_one_request_then_the_next_address_serves()
     {
         const string dead = "http://127.0.0.1:9/api/";
-        await using var kiosk = await KioskAsync(dead, _server.ApiUrl);
-        await ImportCertificateAsync(kiosk);
+        await ImportCertificateAsync();
+        await using var kiosk = Kiosk(dead, _server.ApiUrl);
         try
         {
-            var urls = kiosk.GetRequiredService<IApiClientUrlService>();
-            var payments = kiosk.GetRequiredService<IPaymentsApiClient>();
+            var urls = kiosk.Services.GetRequiredService<IApiClientUrlService>();
+            var payments = kiosk.Services.GetRequiredService<IPaymentsApiClient>();
             Assert.Equal(new Uri(dead), urls.CurrentAddress);
 
             await Assert.ThrowsAsync<HttpRequestException>(() => payments.SendPaymentAsync(NewPayment(9101, 5m), default));
@@ -124,20 +137,20 @@ public class ApiClientsTests : IAsyncLifetime
         }
         finally
         {
-            CertificateStoreCollection.Clear(kiosk.GetRequiredService<ICertificateAccessor>());
+            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         }
     }
 
     [Fact]
     public async Task Poll_loop_asks_until_the_server_ends_the_poll()
     {
-        await using var kiosk = await KioskAsync(_server.ApiUrl);
-        await ImportCertificateAsync(kiosk);
+        await ImportCertificateAsync();
+        await using var kiosk = Kiosk(_server.ApiUrl);
         try
         {
-            var client = (IPollerClient<ClientConfirmationRequest, ClientConfirmationMessage>)kiosk.GetRequiredService<IPollerService>();
+            var client = (IPollerClient<ClientConfirmationRequest, ClientConfirmationMessage>)kiosk.Services.GetRequiredService<IPollerService>();
             await using var poller = new BasePoller<ClientConfirmationRequest, ClientConfirmationMessage>(
-                kiosk, kiosk.GetRequiredService<ILogger<BasePoller<ClientConfirmationRequest, ClientConfirmationMessage>>>(), client, 1);
+                kiosk.Services, kiosk.Services.GetRequiredService<ILogger<BasePoller<ClientConfirmationRequest, ClientConfirmationMessage>>>(), client, 1);
             var asked = 0;
             var messages = new List<ClientConfirmationMessage>();
             poller.GetRequest = () => Task.FromResult(++asked == 1 ? null : new ClientConfirmationRequest { PayId = 9201 });
@@ -153,7 +166,7 @@ public class ApiClientsTests : IAsyncLifetime
         }
         finally
         {
-            CertificateStoreCollection.Clear(kiosk.GetRequiredService<ICertificateAccessor>());
+            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         }
     }
 }
