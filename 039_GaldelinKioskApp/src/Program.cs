@@ -78,9 +78,14 @@ public static class Program
         // utilities (issue 5)
         services.AddTransient(typeof(Lazy<>), typeof(LazyResolver<>));
         services.AddLocalStorage();
+        Galdelin.Kiosk.Utilities.DI.Bootstrap.AddUtilities(services);
+        services.AddKioskStatistic();
 
         // settings, integration API, encashment (issue 7)
         services.AddSettings();
+        services.AddIntegrationApi(configuration);
+        services.AddEncashmentManager();
+        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.RequisitesValidation.IRequisitesValidator, Galdelin.Kiosk.Processing.RequisitesValidator>();
 
         // contracts, factories (issue 3)
         Galdelin.Kiosk.AppConfigurator.Bootstrap.AddFactories(services, configuration);
