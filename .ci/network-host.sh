@@ -11,7 +11,11 @@ run=/run/kiosk-network
 ns=kiosknet
 mkdir -p "$run/connections" /run/dbus
 
-[ -S /run/dbus/system_bus_socket ] && busctl --system list >/dev/null 2>&1 || dbus-daemon --system --fork
+# a pid file left by a bus that no longer runs would stop dbus-daemon from starting
+if ! { [ -S /run/dbus/system_bus_socket ] && busctl --system list >/dev/null 2>&1; }; then
+  rm -f /run/dbus/pid
+  dbus-daemon --system --fork
+fi
 
 ip netns list | grep -qw "$ns" || ip netns add "$ns"
 ip -n "$ns" link set lo up
