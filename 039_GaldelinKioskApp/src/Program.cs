@@ -98,8 +98,11 @@ public static class Program
 
         // certificates, service cards, to-do, kiosk services and providers (issue 14)
         services.AddCertificatesCommon();
+        services.AddCertificates();
         services.AddAuthorizeLocker();
         services.AddKioskProviders();
+        services.AddKioskServices();
+        Galdelin.Kiosk.ToDo.Bootstrap.AddKioskToDoServices(services);
 
         // database (issue 6): AddDatabase's check of kiosk.db already opens it with its key (045's
         // DbCryptoProvider over the certificate), registered here unless AddCertificates came
@@ -113,6 +116,7 @@ public static class Program
             context.Migrate();
 
         // network and downloads (issue 10)
+        services.AddNetworkDeviceManager();
         services.Configure<Galdelin.Kiosk.Common.AppOptions>(configuration.GetSection(Galdelin.Kiosk.Common.AppOptions.SectionName));
         services.Configure<Galdelin.Kiosk.Common.Options.KioskAppOptions>(configuration.GetSection(Galdelin.Kiosk.Common.AppOptions.SectionName));
         services.Configure<Galdelin.Kiosk.Common.Options.WatchdogOptions>(configuration.GetSection(Galdelin.Kiosk.Common.Options.WatchdogOptions.SectionName));

@@ -12,6 +12,7 @@ using Galdelin.Kiosk.Interfaces.Providers;
 using Galdelin.Kiosk.Services.Implementations.Base;
 using Microsoft.Extensions.Logging;
 using Galdelin.Kiosk.Utilities.ExtensionHelpers;
+using Utilities.ExtensionHelpers;
 
 namespace Galdelin.Kiosk.Services.Implementations;
 public class PaymentMethodSelector(
