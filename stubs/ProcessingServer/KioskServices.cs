@@ -11,7 +11,8 @@
  *   POST .../GenerateNewCertificate/Zip, GenerateCertificate/Zip, GenerateCertificate/NewKioskZip
  *                                       -> a PKCS#12 (password: the kiosk id) with the run's CA as
  *                                          "Root" and the certificate issued for the request's CSR
- *   GET  .../Setting/SmtpClient         -> the mail server given with --smtp host:port
+ *   GET  .../Setting/SmtpClient         -> the mail server given with --smtp host:port and the
+ *                                          kiosk's mail account (its sender) with --smtp-user
  *   GET  .../Bank/GetCardNumberFromToken?token=T -> {"RealCardNumber": the number given for T}
  * Its own routes, the back office's part:
  *   POST /stub/service-cards/approve?registrationId=R   approve a registered card
@@ -133,7 +134,7 @@ static class KioskServices
         {
             string[] smtp = (configuration["smtp"] ?? string.Empty).Split(':');
             return smtp.Length == 2
-                ? Results.Json(new { Host = smtp[0], Port = int.Parse(smtp[1]), Ssl = false })
+                ? Results.Json(new { Host = smtp[0], Port = int.Parse(smtp[1]), Username = configuration["smtp-user"], Ssl = false })
                 : Results.Json(new { Port = 0, Ssl = false });
         });
 

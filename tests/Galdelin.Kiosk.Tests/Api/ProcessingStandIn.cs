@@ -22,7 +22,8 @@ public sealed class ProcessingStandIn : IAsyncDisposable
     public string ApiUrl => Url + "/api/";
     public HttpClient Http { get; }
 
-    public static async Task<ProcessingStandIn> StartAsync()
+    /// <param name="args">More of the stand-in's options, e.g. "--smtp", "127.0.0.1:2525".</param>
+    public static async Task<ProcessingStandIn> StartAsync(params string[] args)
     {
         string dir = AppContext.BaseDirectory;
         while (!Directory.Exists(Path.Combine(dir, "stubs", "ProcessingServer")))
@@ -30,7 +31,7 @@ public sealed class ProcessingStandIn : IAsyncDisposable
         string dll = Directory.GetFiles(Path.Combine(dir, "stubs", "ProcessingServer", "bin"), "ProcessingServer.dll", SearchOption.AllDirectories)
             .OrderByDescending(File.GetLastWriteTimeUtc).First();
         string url = TestPaths.FreeUrl().Replace("localhost", "127.0.0.1");
-        var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {url}") { RedirectStandardOutput = true, RedirectStandardError = true });
+        var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {url} {string.Join(' ', args)}") { RedirectStandardOutput = true, RedirectStandardError = true });
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
         var standIn = new ProcessingStandIn(process, url);

@@ -18,8 +18,8 @@ namespace Galdelin.Kiosk.Tests.Services;
 /// The payment signing part as AddCertificates registers it: the start-up key check makes a key
 /// pair, stores it encrypted with the kiosk's certificate and hands its public half to the
 /// processing server; payments are then signed with it, and the database password comes from the
-/// certificate. The server's client is the one thing put in its place here: the integration API's
-/// registration (AddIntegrationApi) is not in the build yet (see README).
+/// certificate. The server's client and the events sender are put in their places here: at the
+/// program's start the check's event log entry waits on the events sender (issue 8, see README).
 /// </summary>
 [Collection(DatabaseCollection.Name)]
 public class PaymentSigningTests : IAsyncLifetime

@@ -16,8 +16,8 @@ namespace Galdelin.Kiosk.Tests.Services;
 /// <summary>
 /// The service menu's to-do list as AddKioskToDoServices registers it: the to-dos come from the
 /// processing server into kiosk.db, the engineer's answers go back, and only open ones are listed.
-/// The server's client and the network manager are put in their places here: the integration API's
-/// registration is not in the build yet, and the network manager needs the machine's D-Bus.
+/// The server's client and the network manager are put in their places here, so that the network
+/// gate can be closed; ServicesStartTests runs the loop from the program's start.
 /// </summary>
 [Collection(DatabaseCollection.Name)]
 public class ToDoTests
