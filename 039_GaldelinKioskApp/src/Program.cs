@@ -4,6 +4,7 @@
  * registrations, the built provider handed to the service locator, and the window.
  */
 using Galdelin.Kiosk.App.Extensions;
+using Galdelin.Kiosk.App.Middlewares.Extensions;
 using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Galdelin.Kiosk.Utilities.Common.DI.Resolvers;
@@ -147,6 +148,25 @@ public static class Program
 
         // app shell (issue 15)
         services.BeforeStart();
+        services.AddBlazor();
+        services.AddBlazorServices();
+        if (createWindowManager == null)
+        {
+            // No window (tests): the health service watches the window's circuits and restarts the
+            // windows or the machine, fed by the Kestrel heartbeat; their starts (each the hosted
+            // service AddBlazorServices adds right after it) are left out with the window.
+            foreach (Type watched in new[] { typeof(Galdelin.Kiosk.Common.Interfaces.Health.IHealthService), typeof(Galdelin.Kiosk.App.BlazorApp.Services.Health.KestrelHeartbeatInterceptor) })
+                services.RemoveAt(services.IndexOf(services.Single(d => d.ServiceType == watched)) + 1);
+        }
+        // Until the payments receiver is registered (issue 8): the disk space watcher's start and
+        // the payment event handler, which take it, are left out.
+        if (!services.Any(d => d.ServiceType == typeof(Galdelin.Kiosk.Common.IPaymentsReceiver)))
+        {
+            services.RemoveAt(services.IndexOf(services.Single(d => d.ServiceType == typeof(Galdelin.Kiosk.Common.Interfaces.Health.IDiskSpaceWatcher))) + 1);
+            services.Remove(services.Single(d => d.ImplementationType == typeof(Galdelin.Kiosk.App.BlazorApp.Handlers.PaymentEventHandler)));
+        }
+        services.AddSkins();
+        services.AddPageRouter();
         if (createWindowManager != null)
         {
             services.AddSingleton(createWindowManager());
@@ -159,9 +179,6 @@ public static class Program
         services.AddSingleton<Galdelin.Kiosk.Controls.Converters.IXmlToHtmlConverter, Galdelin.Kiosk.Controls.Converters.XmlToHtmlConverter>();
         services.AddSingleton<Galdelin.Kiosk.Controls.Converters.IXamlToHtmlConverter, Galdelin.Kiosk.Controls.Converters.XamlToHtmlConverter>();
         services.AddSingleton<Galdelin.Kiosk.Ipc.Interfaces.IKioskCommands, Galdelin.Kiosk.App.Ipc.KioskCommands>();
-        // Until AddBlazorServices (Bootstrap.cs, waiting on the screens' components) is in the
-        // build: the shutdown coordinator the window's close path needs, as it registers it.
-        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.Providers.IAppShutdownCoordinator, Galdelin.Kiosk.App.BlazorApp.Providers.Implementations.AppShutdownCoordinator>();
 
         // MediatR scan, once (issue 6)
         Galdelin.Kiosk.Modules.MediatR.MediatorExtensions.AddMediatR(services);
@@ -170,6 +187,8 @@ public static class Program
         DependencyManager.ServiceProvider = app.Services;
 
         // request pipeline (issue 15)
+        app.UseMiddleware<Galdelin.Kiosk.App.Middlewares.RootRedirectMiddleware>();
+        app.UseBlazorApp(app.Environment);
 
         return app;
     }

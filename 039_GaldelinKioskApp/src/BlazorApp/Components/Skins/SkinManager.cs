@@ -603,9 +603,12 @@ public class SkinManager : ISkinManager, INotifyPropertyChanged, IAsyncDisposabl
     {
         // The timer is stopped before Cts is cancelled; cancelling Cts also removes the settings
         // subscription registered on Token.
+        // The container disposes the one instance under both its names (SkinManager and
+        // ISkinManager), so a second call finds Cts gone and does nothing more.
         StopLightThemeTimer();
         Cts?.Cancel();
         Cts?.Dispose();
+        Cts = null;
         return ValueTask.CompletedTask;
     }
 
