@@ -58,8 +58,12 @@ public static class Program
     /// </summary>
     public static WebApplication BuildApp(string[] args, Func<Galdelin.Kiosk.Interfaces.UI.IWindowManager> createWindowManager = null)
     {
-        WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
+        // The app's own name (not the test host's), so that its static web assets manifest is
+        // found: the Blazor script the host pages load (/blazor/_framework/blazor.server.js) comes
+        // from it in every environment, not only in Development.
+        WebApplicationBuilder builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ApplicationName = typeof(Program).Assembly.GetName().Name });
         builder.WebHost.UseUrls(builder.Configuration["Kestrel:Url"] ?? Url);
+        builder.WebHost.UseStaticWebAssets();
 
         PathHelper.CreateRequiredDirectories(builder.Configuration);
 
@@ -148,6 +152,11 @@ public static class Program
 
         // app shell (issue 15)
         services.BeforeStart();
+        // The display language and its texts (034's LanguageContext, which nothing registered):
+        // the UI manager and every page translate through it; its start loads the dictionaries.
+        services.AddSingleton<Galdelin.Kiosk.Data.Repository.Languages.LanguageContext>();
+        services.AddSingleton<global::Interfaces.Languages.ILanguageContext>(sp => sp.GetRequiredService<Galdelin.Kiosk.Data.Repository.Languages.LanguageContext>());
+        services.AddHostedService(sp => sp.GetRequiredService<Galdelin.Kiosk.Data.Repository.Languages.LanguageContext>());
         services.AddBlazor();
         services.AddBlazorServices();
         if (createWindowManager == null)
