@@ -144,6 +144,11 @@ public static class Program
         services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ClientService.IPaymentMethodTypeManager>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.ClienveldeNixs.PaymentMethodTypeManager>());
         services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ServiceMenu.IServiceMenuContext, Galdelin.Kiosk.Processing.ServiceMenu.ServiceMenuContext>();
         services.AddClientContext();
+        // Cash intake, the senders and the remote control: one singleton each, the same instance
+        // behind its interface, as hosted service and (through the MediatR scan below) as handler.
+        services.AddSingleton<Galdelin.Kiosk.Processing.EventsSender>();
+        services.AddSingleton<global::Interfaces.Modules.IEventsSender>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.EventsSender>());
+        services.AddHostedService(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.EventsSender>());
 
         // app shell (issue 15)
         services.BeforeStart();

@@ -10,6 +10,7 @@
  *   GET  .../Update/Command             -> the next queued command (null when none)
  *   GET  .../Payment/Info?payId=N       -> the last delivered payment whose Id is N
  *   POST v1.1/kiosk/client/payment/status -> {"ResponseCode":100,"Payment": that payment}, or NotFound
+ *   POST v2.0/Kiosk/Payment/Receipt     -> a check template with the sums of each delivered payment asked for
  *   GET/POST .../Messages/MessagePoll/... -> the client confirmed, poll ended: like a sign-in
  *                                        service, it confirms every client
  *   GET  .../Payment/EncashmentCheck    -> the text of the last cassette closed
@@ -92,6 +93,17 @@ app.Map("/api/{**route}", async (HttpContext context, string route) =>
         return Results.Json(payment is null
             ? new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.NotFound, ["Message"] = "Платіж не знайдено" }
             : new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.Ok, ["Payment"] = payment.DeepClone() });
+    }
+    if (Is("Payment/Receipt"))
+    {
+        // The receipts of delivered payments, as check templates the kiosk's printer prints.
+        var receipts = (TryParse(body) as JsonArray ?? []).Select(n => Delivered(n!.GetValue<long>())).Where(p => p != null)
+            .Select(p => (JsonNode)new JsonObject
+            {
+                ["PayId"] = p["Id"]!.DeepClone(),
+                ["Receipt"] = $"<check>Payment {p["Id"]}\nService {p["ServiceID"]}\nCash: {p["CashAmount"]}\nPaid: {p["PayAmount"]}\nCommission: {p["CommAmount"]}\n</check>"
+            });
+        return Results.Json(new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.Ok, ["PaymentReceipts"] = new JsonArray(receipts.ToArray()) });
     }
     if (body != null)
         return Results.Json(Ok());
