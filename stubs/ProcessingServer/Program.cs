@@ -7,6 +7,7 @@
  *   POST token                          -> {"token": a new guid, ".expires": in one hour}
  *   GET  .../Update/Ping                -> -1;  GET .../Update/SynchronizeTime -> the server's time
  *   GET  .../Update/CommandsCount       -> how many remote commands wait in the queue
+ *   POST v2.0/Kiosk/Update/DoPlannedConnect -> payments allowed, with the count of queued commands
  *   GET  .../Update/Command             -> the next queued command (null when none)
  *   GET  .../Payment/Info?payId=N       -> the last delivered payment whose Id is N
  *   POST v1.1/kiosk/client/payment/status -> {"ResponseCode":100,"Payment": that payment}, or NotFound
@@ -94,6 +95,8 @@ app.Map("/api/{**route}", async (HttpContext context, string route) =>
             ? new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.NotFound, ["Message"] = "Платіж не знайдено" }
             : new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.Ok, ["Payment"] = payment.DeepClone() });
     }
+    if (Is("Update/DoPlannedConnect"))
+        return Results.Json(new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.Ok, ["AllowReceivePayments"] = true, ["CommandsCount"] = commands.Count });
     if (Is("Payment/Receipt"))
     {
         // The receipts of delivered payments, as check templates the kiosk's printer prints.

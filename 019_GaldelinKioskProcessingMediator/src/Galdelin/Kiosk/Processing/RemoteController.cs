@@ -202,17 +202,19 @@ public class RemoteController(IMediator mediator,
     public bool ReceivePaymentsEnabled { get; private set; }
 
     /// <summary>
-    /// Payment state changes go out as MediatR notifications aimed at the payment module. The task
-    /// returned by Publish is not awaited, so the loop carries on without waiting for handlers.
+    /// Payment state changes go out as MediatR notifications from the server module (the payments
+    /// receiver keeps one flag per module: the server's check-ins here, the unsent payments in the
+    /// payments sender). The task returned by Publish is not awaited, so the loop carries on
+    /// without waiting for handlers.
     /// </summary>
     private void OnDisableReceivePayments()
     {
-        mediator.Publish(new DisableReceivePayments(NotificationModuleType.PaymentModule));
+        mediator.Publish(new DisableReceivePayments(NotificationModuleType.Server));
     }
 
     private void OnEnableReceivePayments()
     {
-        mediator.Publish(new EnableReceivePayments(NotificationModuleType.PaymentModule));
+        mediator.Publish(new EnableReceivePayments(NotificationModuleType.Server));
     }
 
     /// <summary>
