@@ -15,11 +15,8 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base.Consts;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Panels.Agreement;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs;
-using Galdelin.Kiosk.App.BlazorApp.State.Models.Inputs;
-using Galdelin.Kiosk.Common.Interfaces.Models.KioskProperties;
 using Galdelin.Kiosk.CommonExtentions;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
-using Galdelin.Kiosk.CommonExtentions.FromWpf;
 using Galdelin.Kiosk.Data.BusinessObjects;
 using Galdelin.Kiosk.Data.Enums;
 using Interfaces.UI;
@@ -93,7 +90,7 @@ public partial class PhoneEnterPage : ClientIdentificationEnterPage
 
             _phoneNumberVeificationCodes =
                 KioskPropertyProvider.GetString(KioskPropertyKeys.PhoneNumberVeificationCodes, "")
-                    .GetList('|');
+                    .GetList(new[] { '|' });
             return _phoneNumberVeificationCodes;
         }
     }
