@@ -130,6 +130,7 @@ public static class Program
         services.AddDomainFeatures();
 
         // POS, NFC, cash desk (issue 13)
+        Galdelin.Kiosk.DeviceManager.Installers.CardReaderInstaller.AddCardReaders(services);
 
         // start tasks, system tasks, IPC, ad player (issue 9)
 

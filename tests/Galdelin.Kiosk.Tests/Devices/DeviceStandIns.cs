@@ -1,5 +1,8 @@
 using System.Diagnostics;
 using System.Text.Json.Nodes;
+using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.Tests.Api;
+using SettingsConfig;
 
 namespace Galdelin.Kiosk.Tests.Devices;
 
@@ -48,6 +51,28 @@ public static class DeviceStandIns
         }
 
         return Process.Start(info);
+    }
+
+    /// <summary>
+    /// Starts the kiosk as the program does, against the processing server stand-in, with the
+    /// device settings set before the start and again after it (the settings file is shared by the
+    /// process and reloaded when another one writes it).
+    /// </summary>
+    public static async Task<(WebApplication Kiosk, ProcessingStandIn Server)> StartKioskAsync(Action<SettingsConfig.Settings> settings)
+    {
+        var server = await ProcessingStandIn.StartAsync();
+        WebApplication kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
+        settings(kiosk.Services.GetRequiredService<SettingsManager>().Settings);
+        await kiosk.StartAsync();
+        settings(kiosk.Services.GetRequiredService<SettingsManager>().Settings);
+        return (kiosk, server);
+    }
+
+    public static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server)
+    {
+        await kiosk.StopAsync();
+        await kiosk.DisposeAsync();
+        await server.DisposeAsync();
     }
 
     public static void Remove(Process card)

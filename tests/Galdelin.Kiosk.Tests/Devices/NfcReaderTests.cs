@@ -1,13 +1,4 @@
-// PENDING (issue 13): not compiled (extension .cs.pending) until the start can register the devices.
-// Rename to .cs once Program.cs, under "// POS, NFC, cash desk (issue 13)", can hold:
-//     services.AddDevices();   // Galdelin.Kiosk.DeviceManager (AddCardReaders + AddPosDevices)
-//     services.AddSingleton<Galdelin.Kiosk.Processing.CashDeskGateway.KioskCashDeskService>();
-//     services.AddSingleton<CashDesk.Bridge.ICashDeskService>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.CashDeskGateway.KioskCashDeskService>());
-//     services.AddSingleton<Galdelin.Kiosk.Processing.CashDeskGateway.ICashDeskSettingsSource, Galdelin.Kiosk.Processing.CashDeskGateway.SettingsManagerCashDeskSettingsSource>();
-//     services.AddHostedService<Galdelin.Kiosk.Processing.CashDeskGateway.CashDeskHostedService>();
-// (see README, files left out, issue 13). Run with fakes for the services still unregistered, they passed.
 using System.Collections.Concurrent;
-using Galdelin.Kiosk.App;
 using Interfaces;
 using Interfaces.Device;
 using Interfaces.Device.Readers.Nfc;
@@ -48,9 +39,7 @@ public class NfcReaderTests
     [Fact]
     public async Task The_reader_found_at_start_reads_each_card_s_number_and_expiry()
     {
-        WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()));
-        app.Services.GetRequiredService<SettingsManager>().Settings.DeviceSettings.UseNfcReader = true;
-        await app.StartAsync();
+        var (app, server) = await DeviceStandIns.StartKioskAsync(settings => settings.DeviceSettings.UseNfcReader = true);
         try
         {
             var reader = app.Services.GetRequiredService<IDeviceSearchManager<INfcReader>>();
@@ -72,7 +61,7 @@ public class NfcReaderTests
         finally
         {
             app.Services.GetRequiredService<SettingsManager>().Settings.DeviceSettings.UseNfcReader = false;
-            await app.StopAsync();
+            await DeviceStandIns.StopKioskAsync(app, server);
         }
     }
 }
