@@ -36,7 +36,7 @@ public static class Program
             windowManager.CreateAndRunWindow(
                 onWindowCreated: async () =>
                 {
-                    await app.StartAsync();
+                    await StartAsync(app);
                     windowManager.SwitchToMainWindow(url + "/");
                 },
                 onShutdown: () => app.Services
@@ -49,6 +49,19 @@ public static class Program
         {
             Log.CloseAndFlush();
         }
+    }
+
+    /// <summary>
+    /// The start once the window exists: the start tasks (AfterStartRunner), the web host, then the
+    /// tasks that need the host (AfterHostStartRunner: the ad provider and the ad player, whose
+    /// window loads /blazor/player after the switch to the main window). Tests start the host so;
+    /// a host built without a window has no runners.
+    /// </summary>
+    public static async Task StartAsync(WebApplication app)
+    {
+        app.Services.GetService<Galdelin.Kiosk.Modules.StartTasks.AfterStart.AfterStartRunner>()?.RunAfterStartTasks();
+        await app.StartAsync();
+        app.Services.GetService<Galdelin.Kiosk.Modules.StartTasks.AfterHostStart.AfterHostStartRunner>()?.RunAfterHostStartTasks();
     }
 
     /// <summary>
@@ -127,8 +140,6 @@ public static class Program
 
         // POS, NFC, cash desk (issue 13)
 
-        // start tasks, system tasks, IPC, ad player (issue 9)
-
         // payments and remote control (issue 8)
         services.AddSingleton<Archivers.Interfaces.ISevenZipArchiver, Archivers.SevenZipArchiver>();
         services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.IUniqueIdGenerator, Galdelin.Kiosk.Processing.UniqueIdGenerator>();
@@ -158,6 +169,16 @@ public static class Program
         // Until AddBlazorServices (Bootstrap.cs, waiting on the screens' components) is in the
         // build: the shutdown coordinator the window's close path needs, as it registers it.
         services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.Providers.IAppShutdownCoordinator, Galdelin.Kiosk.App.BlazorApp.Providers.Implementations.AppShutdownCoordinator>();
+
+        // start tasks, system tasks, IPC, ad player (issue 9): after every other area, since the
+        // handler scan of AddSystemTasks (AddLocalMediatR) takes each class of this assembly once,
+        // as the registration it has by then. The runners run the display check and the ad player,
+        // which take the window: without one (tests) the start tasks are not registered.
+        Galdelin.Kiosk.Modules.StartTasks.Bootstrap.AddAdvertisementPlayer(services);
+        if (createWindowManager != null)
+            Galdelin.Kiosk.Modules.StartTasks.Bootstrap.AddStartTasks(services);
+        services.AddKioskPipes(configuration);
+        Galdelin.Kiosk.SystemTasks.Bootstrap.AddSystemTasks(services);
 
         // MediatR scan, once (issue 6)
         Galdelin.Kiosk.Modules.MediatR.MediatorExtensions.AddMediatR(services);

@@ -44,7 +44,16 @@ public abstract class BasePipeChannel(string pipeName, int timeoutSeconds) : IDi
         try
         {
             string? line = await reader.ReadLineAsync(cts.Token);
-            return line == null ? default : JsonSerializer.Deserialize<T>(line);
+            if (line == null)
+            {
+                // The other end has closed. On Linux the stream still says it is connected, so it
+                // is dropped here and the next call waits for (or makes) a new connection.
+                Stream!.Dispose();
+                Stream = null;
+                return default;
+            }
+
+            return JsonSerializer.Deserialize<T>(line);
         }
         catch (OperationCanceledException) when (!token.IsCancellationRequested)
         {

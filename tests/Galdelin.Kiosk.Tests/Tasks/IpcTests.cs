@@ -1,57 +1,92 @@
 using System.Diagnostics;
+using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.Ipc.Consts;
+using Galdelin.Kiosk.Ipc.Data;
+using Galdelin.Kiosk.Ipc.Implementations.Clients;
+using Galdelin.Kiosk.Ipc.Interfaces;
 using Galdelin.Kiosk.Ipc.Interfaces.Clients;
-using Microsoft.Extensions.Configuration;
+using Galdelin.Kiosk.Ipc.Pipes;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Galdelin.Kiosk.Tests.Tasks;
 
 /// <summary>
-/// The kiosk's client of the watchdog's pipe, as AddKioskPipes registers it, against the watchdog
-/// stand-in (stubs/Watchdog) started beside it. The pipe name is fixed, so these tests run one
-/// after another.
+/// The pipe link as the start joins it (AddKioskPipes): the kiosk's server answers the watchdog's
+/// client (038's KioskClient, as the watchdog stand-in sends it), and the kiosk's client asks the
+/// watchdog stand-in (stubs/Watchdog) started beside it. The pipe names are fixed and every started
+/// host serves the kiosk's, so this runs alone.
 /// </summary>
 [Collection("Watchdog pipe")]
 public class IpcTests
 {
-    private static IWatchdogClient KioskSideClient() =>
-        new ServiceCollection().AddLogging().AddKioskPipes(new ConfigurationBuilder().Build())
-            .BuildServiceProvider().GetRequiredService<IWatchdogClient>();
-
     [Fact]
-    public async Task Kiosk_asks_the_watchdog_for_its_version_pauses_it_and_gets_unknown_for_shutdown()
+    public async Task Kiosk_and_watchdog_answer_each_other_and_an_unknown_command_gets_unknown()
     {
-        using Process watchdog = await StartWatchdogAsync();
+        WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()));
+        await app.StartAsync();
         try
         {
-            IWatchdogClient client = KioskSideClient();
+            // The watchdog asks the kiosk: a command the server does not know gets Unknown, and
+            // once that client has gone a new one is answered on a connection of its own (the
+            // stand-in's one-request mode, then 038's KioskClient twice on its one connection).
+            string version = await app.Services.GetRequiredService<IKioskCommands>().GetVersionAsync();
+            using (var channel = new NamedPipeClientChannel(PipeNames.KioskPipe))
+            {
+                await channel.SendAsync(new IpcMessage("Request", "Bogus", null));
+                Assert.Equal(new IpcMessage("Response", IpcCommands.Unknown, null), await channel.ListenAsync<IpcMessage>());
+            }
+            using (Process asking = Process.Start(new ProcessStartInfo("dotnet", $"\"{WatchdogDll()}\" kiosk GetVersion") { RedirectStandardOutput = true }))
+            {
+                string answer = await asking.StandardOutput.ReadToEndAsync();
+                await asking.WaitForExitAsync();
+                Assert.Equal(version, answer.Trim().Split('\n').Last());
+            }
+            var kioskClient = new KioskClient(NullLogger<KioskClient>.Instance);
+            Assert.Equal(version, await kioskClient.GetVersionAsync());
+            Assert.Equal(version, await kioskClient.GetVersionAsync());
 
-            Assert.Equal("1.0.0.0", await client.GetVersionAsync());
-            string paused = await client.PauseWatchdogAsync();
-            Assert.StartsWith("paused until ", paused);
-            // The watchdog's server has no Shutdown case: it answers Unknown with no data.
-            Assert.Null(await client.ShutdownAsync());
-            Assert.Equal("1.0.0.0", await client.GetVersionAsync());
+            IWatchdogClient client = app.Services.GetRequiredService<IWatchdogClient>();
+            using (Process watchdog = await StartWatchdogAsync())
+            {
+                try
+                {
+                    Assert.Equal("1.0.0.0", await client.GetVersionAsync());
+                    string paused = await client.PauseWatchdogAsync();
+                    Assert.StartsWith("paused until ", paused);
+                    // The watchdog's server has no Shutdown case: it answers Unknown with no data.
+                    Assert.Null(await client.ShutdownAsync());
+                    Assert.Equal("1.0.0.0", await client.GetVersionAsync());
+                }
+                finally
+                {
+                    watchdog.Kill();
+                    await watchdog.WaitForExitAsync();
+                }
+            }
+
+            // With no watchdog a new client's request gives up when its 5 s send timeout runs out.
+            var stopwatch = Stopwatch.StartNew();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => new WatchdogClient(NullLogger<WatchdogClient>.Instance).GetVersionAsync());
+            Assert.InRange(stopwatch.Elapsed, TimeSpan.FromSeconds(4), TimeSpan.FromSeconds(30));
         }
         finally
         {
-            watchdog.Kill();
-            await watchdog.WaitForExitAsync();
+            await app.StopAsync();
         }
-
-        // With no watchdog the request gives up when its 5 s send timeout runs out.
-        var stopwatch = Stopwatch.StartNew();
-        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => KioskSideClient().GetVersionAsync());
-        Assert.InRange(stopwatch.Elapsed, TimeSpan.FromSeconds(4), TimeSpan.FromSeconds(30));
     }
 
-    private static async Task<Process> StartWatchdogAsync()
+    private static string WatchdogDll()
     {
         string dir = AppContext.BaseDirectory;
         while (!Directory.Exists(Path.Combine(dir, "stubs", "Watchdog")))
             dir = Path.GetDirectoryName(dir);
-        string dll = Directory.GetFiles(Path.Combine(dir, "stubs", "Watchdog", "bin"), "Watchdog.dll", SearchOption.AllDirectories)
+        return Directory.GetFiles(Path.Combine(dir, "stubs", "Watchdog", "bin"), "Watchdog.dll", SearchOption.AllDirectories)
             .OrderByDescending(File.GetLastWriteTimeUtc).First();
+    }
 
-        var watchdog = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\"") { RedirectStandardOutput = true, RedirectStandardError = true });
+    private static async Task<Process> StartWatchdogAsync()
+    {
+        var watchdog = Process.Start(new ProcessStartInfo("dotnet", $"\"{WatchdogDll()}\"") { RedirectStandardOutput = true, RedirectStandardError = true });
         var started = new TaskCompletionSource();
         watchdog.OutputDataReceived += (_, e) =>
         {
@@ -63,3 +98,6 @@ public class IpcTests
         return watchdog;
     }
 }
+
+[CollectionDefinition("Watchdog pipe", DisableParallelization = true)]
+public class WatchdogPipeCollection;

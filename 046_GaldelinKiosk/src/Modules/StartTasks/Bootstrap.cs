@@ -1,6 +1,6 @@
 /*
  * Registers the advertisement player, playlist service and banner provider as shared single
- * instances, and adds MediatR handlers from this assembly.
+ * instances, and adds the MediatR handlers of the player's classes.
  */
 using Galdelin.Kiosk.AdvertisementPlayer.Services;
 using Galdelin.Kiosk.AdvertisementPlayer.Services.Ads;
@@ -8,6 +8,8 @@ using Galdelin.Kiosk.Interfaces.AfterStartTasks;
 using Galdelin.Kiosk.Modules.MediatR;
 using Interfaces;
 using Microsoft.Extensions.DependencyInjection;
+using System.Linq;
+using System.Reflection;
 
 namespace Galdelin.Kiosk.Modules.StartTasks
 {
@@ -27,7 +29,11 @@ namespace Galdelin.Kiosk.Modules.StartTasks
             services.AddSingleton<IAdProvider>(sp => sp.GetRequiredService<AdProvider>());
             services.AddSingleton<IAsyncAfterHostStartTask>(sp => sp.GetRequiredService<AdProvider>());
 
-            services.AddLocalMediatR(typeof(Bootstrap).Assembly);
+            // In one assembly with the other parts: this part's own handlers only, so that another
+            // part's class is scanned once its registration is in (AddSystemTasks, AddMediatR).
+            services.AddMediatRHandlers(typeof(AdPlayer).Assembly.ExportedTypes
+                .Where(t => t.Namespace?.StartsWith(typeof(AdPlayer).Namespace) == true)
+                .Select(t => t.GetTypeInfo()).Where(t => t.IsClass && !t.IsAbstract));
 
             return services;
         }
