@@ -58,29 +58,6 @@ public class StartTasksTests
     }
 
     [Fact]
-    public async Task Start_tasks_install_the_watchdog_script_and_timer_and_delete_old_logs()
-    {
-        Runner();
-        string oldLog = Path.Combine(PathHelper.LogPath, "app-1-20200101.log");
-        string newLog = Path.Combine(PathHelper.LogPath, "app-2-20200101.log");
-        File.WriteAllText(oldLog, "old");
-        File.SetLastWriteTimeUtc(oldLog, DateTime.UtcNow.AddYears(-3));
-        File.WriteAllText(newLog, "new");
-
-        string[] lines = await RunUntilXwrapperAsync();
-
-        Assert.False(File.Exists(oldLog));
-        Assert.True(File.Exists(newLog));
-        Assert.Contains(lines, l => l.StartsWith("sudo ") && l.Contains("cp -f") && l.EndsWith("\"/usr/local/bin/dotnet-watchdog.sh\""));
-        Assert.Contains(lines, l => l.EndsWith("chmod +x \"/usr/local/bin/dotnet-watchdog.sh\""));
-        Assert.Contains(lines, l => l.EndsWith("\"/etc/systemd/system/dotnet-watchdog.service\""));
-        Assert.Contains(lines, l => l.EndsWith("\"/etc/systemd/system/dotnet-watchdog.timer\""));
-        Assert.Contains(lines, l => l.EndsWith("systemctl enable --now dotnet-watchdog.timer"));
-        Assert.Contains(lines, l => l.EndsWith("sysctl -p /etc/sysctl.d/90-kiosk-writeback.conf"));
-        Assert.Contains(lines, l => l.EndsWith("systemctl restart systemd-journald"));
-    }
-
-    [Fact]
     public async Task A_script_missing_beside_the_program_keeps_the_watchdog_units_out_but_not_the_writeback_config()
     {
         string script = Path.Combine(AppContext.BaseDirectory, "Scripts", "Linux", "dotnet-watchdog.sh");
@@ -109,5 +86,59 @@ public class StartTasksTests
         // A file without the section gets it at its end; keys without a section go before any.
         Assert.Equal("A=1\n[Journal]\nStorage=persistent\nSyncIntervalSec=5s\n", DiskWritebackConfig.MergeKeys("A=1\n", desired));
         Assert.Equal("vm.x = 5\n[S]\nvm.x=1\n", DiskWritebackConfig.MergeKeys("vm.x=9\n[S]\nvm.x=1\n", "vm.x = 5\n"));
+    }
+}
+
+/// <summary>
+/// The start tasks as the program's start runs them (AddStartTasks, Program.StartAsync, with the
+/// window): it reads kiosk.db, whose key comes from the certificate store, so it runs in the
+/// store's collection.
+/// </summary>
+[Collection(Galdelin.Kiosk.Tests.Services.CertificateStoreCollection.Name)]
+public class StartTasksStartTests
+{
+    [Fact]
+    public async Task Program_start_checks_the_hardware_runs_the_start_tasks_and_installs_the_watchdog_units()
+    {
+        string root = TestPaths.NewRoot();
+        var (window, calls) = AdPlayerTests.TwoMonitorWindow.Create();
+        WebApplication app = Program.BuildApp(TestPaths.Args(root, TestPaths.FreeUrl()), () => window);
+        string oldLog = Path.Combine(PathHelper.LogPath, "app-1-20200101.log");
+        File.WriteAllText(oldLog, "old");
+        File.SetLastWriteTimeUtc(oldLog, DateTime.UtcNow.AddYears(-3));
+        int before = StandIns.Lines().Length;
+        // The environment task writes its block into the user's shell profile: the test's own.
+        string home = Environment.GetEnvironmentVariable("HOME");
+        Environment.SetEnvironmentVariable("HOME", root);
+        File.WriteAllText(Path.Combine(root, ".bashrc"), "# the user's\n");
+        try
+        {
+            await Program.StartAsync(app);
+            for (int i = 0; i < 200 && !StandIns.Lines().Skip(before).Any(l => l.EndsWith("systemctl enable --now dotnet-watchdog.timer")); i++)
+                await Task.Delay(100);
+            string[] lines = StandIns.Lines().Skip(before).ToArray();
+
+            // The hardware check recorded the machine; the display check asked the window for its
+            // monitors (its event-log entry waits on the events sender of the payments' area).
+            await using (var context = await app.Services.GetRequiredService<Galdelin.Kiosk.Data.Repository.Context.Factory.IKioskDbContextFactory>().CreateDbContextAsync())
+            {
+                Assert.Contains(context.KioskDevices.ToList(), d => d.Type == Galdelin.Kiosk.Data.Enums.DeviceType.CPU);
+            }
+            Assert.Contains("get_Monitors()", calls.Calls);
+            Assert.False(File.Exists(oldLog));
+            Assert.Contains("GDK_CORE_DEVICE_EVENTS", File.ReadAllText(Path.Combine(root, ".bashrc")));
+            Assert.Contains(lines, l => l.StartsWith("sudo ") && l.Contains("cp -f") && l.EndsWith("\"/usr/local/bin/dotnet-watchdog.sh\""));
+            Assert.Contains(lines, l => l.EndsWith("chmod +x \"/usr/local/bin/dotnet-watchdog.sh\""));
+            Assert.Contains(lines, l => l.EndsWith("\"/etc/systemd/system/dotnet-watchdog.service\""));
+            Assert.Contains(lines, l => l.EndsWith("\"/etc/systemd/system/dotnet-watchdog.timer\""));
+            Assert.Contains(lines, l => l.EndsWith("systemctl enable --now dotnet-watchdog.timer"));
+            Assert.Contains(lines, l => l.EndsWith("sysctl -p /etc/sysctl.d/90-kiosk-writeback.conf"));
+            Assert.Contains(lines, l => l.EndsWith("systemctl restart systemd-journald"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("HOME", home);
+            await app.StopAsync();
+        }
     }
 }
