@@ -1,0 +1,117 @@
+using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Events;
+using Galdelin.Kiosk.Modules.SettingsConfig;
+using Galdelin.Kiosk.Tests.Services;
+using Galdelin.Kiosk.Tests.Utilities;
+using Galdelin.KioskConsts.PathData;
+using Garvifen.BusinessObjects.SystemEvent;
+using MediatR;
+using SettingsConfig;
+
+namespace Galdelin.Kiosk.Tests.Tasks;
+
+/// <summary>
+/// The start tasks and the system tasks as the program's start runs them (AddStartTasks,
+/// AddSystemTasks, Program.StartAsync with the window). The start reads kiosk.db, whose key comes
+/// from the certificate store, and writes the user's shell profile (the test's own HOME), so these
+/// run in the store's collection, alone.
+/// </summary>
+[Collection(CertificateStoreCollection.Name)]
+public class TasksStartTests
+{
+    [Fact]
+    public async Task Program_start_checks_the_hardware_runs_the_start_tasks_and_installs_the_watchdog_units()
+    {
+        string root = TestPaths.NewRoot();
+        var (window, calls) = AdPlayerTests.TwoMonitorWindow.Create();
+        WebApplication app = Program.BuildApp(TestPaths.Args(root, TestPaths.FreeUrl()), () => window);
+        string oldLog = Path.Combine(PathHelper.LogPath, "app-1-20200101.log");
+        File.WriteAllText(oldLog, "old");
+        File.SetLastWriteTimeUtc(oldLog, DateTime.UtcNow.AddYears(-3));
+        int before = StandIns.Lines().Length;
+        // The environment task writes its block into the user's shell profile: the test's own.
+        string home = Environment.GetEnvironmentVariable("HOME");
+        Environment.SetEnvironmentVariable("HOME", root);
+        File.WriteAllText(Path.Combine(root, ".bashrc"), "# the user's\n");
+        try
+        {
+            await Program.StartAsync(app);
+            for (int i = 0; i < 200 && !StandIns.Lines().Skip(before).Any(l => l.EndsWith("systemctl enable --now dotnet-watchdog.timer")); i++)
+                await Task.Delay(100);
+            string[] lines = StandIns.Lines().Skip(before).ToArray();
+
+            // The hardware check recorded the machine; the display check asked the window for its
+            // monitors (its event-log entry waits on the events sender of the payments' area).
+            await using (var context = await app.Services.GetRequiredService<Galdelin.Kiosk.Data.Repository.Context.Factory.IKioskDbContextFactory>().CreateDbContextAsync())
+            {
+                Assert.Contains(context.KioskDevices.ToList(), d => d.Type == Galdelin.Kiosk.Data.Enums.DeviceType.CPU);
+            }
+            Assert.Contains("get_Monitors()", calls.Calls);
+            Assert.False(File.Exists(oldLog));
+            Assert.Contains("GDK_CORE_DEVICE_EVENTS", File.ReadAllText(Path.Combine(root, ".bashrc")));
+            Assert.Contains(lines, l => l.StartsWith("sudo ") && l.Contains("cp -f") && l.EndsWith("\"/usr/local/bin/dotnet-watchdog.sh\""));
+            Assert.Contains(lines, l => l.EndsWith("chmod +x \"/usr/local/bin/dotnet-watchdog.sh\""));
+            Assert.Contains(lines, l => l.EndsWith("\"/etc/systemd/system/dotnet-watchdog.service\""));
+            Assert.Contains(lines, l => l.EndsWith("\"/etc/systemd/system/dotnet-watchdog.timer\""));
+            Assert.Contains(lines, l => l.EndsWith("systemctl enable --now dotnet-watchdog.timer"));
+            Assert.Contains(lines, l => l.EndsWith("sysctl -p /etc/sysctl.d/90-kiosk-writeback.conf"));
+            Assert.Contains(lines, l => l.EndsWith("systemctl restart systemd-journald"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("HOME", home);
+            await app.StopAsync();
+        }
+    }
+
+    [Fact(Skip = "The power tasks take the start page waiter, which takes IUIManager: waits on the hosting of issue 16")]
+    public async Task Program_start_dispatches_the_scheduled_power_actions_and_a_settings_notice_replaces_them()
+    {
+        string root = TestPaths.NewRoot();
+        var (window, _) = AdPlayerTests.TwoMonitorWindow.Create();
+        WebApplication app = Program.BuildApp(TestPaths.Args(root, TestPaths.FreeUrl()), () => window);
+        SettingsManager settingsManager = SettingsManagerContainer.SettingsManager;
+        SystemTaskSetting[] saved = settingsManager.Settings.SystemTaskSettings.Settings;
+        double now = DateTime.Now.TimeOfDay.TotalMinutes;
+        settingsManager.Settings.SystemTaskSettings.Settings =
+        [
+            new() { EventType = SystemEventType.Shutdown, EventStartType = SystemEventStartType.Periodic, BeginTime = 0.02, IsEnabled = true },
+            new() { EventType = SystemEventType.Suspend, EventStartType = SystemEventStartType.Interval, BeginTime = now - 1, EndTime = now + 1, IsEnabled = true },
+            new() { EventType = SystemEventType.Hibernate, EventStartType = SystemEventStartType.Interval, BeginTime = now - 1, EndTime = now + 1, IsEnabled = false },
+        ];
+        settingsManager.Save();
+        int before = StandIns.Lines().Length;
+        string home = Environment.GetEnvironmentVariable("HOME");
+        Environment.SetEnvironmentVariable("HOME", root);
+        try
+        {
+            await Program.StartAsync(app);
+            for (int i = 0; i < 100 && StandIns.Lines().Skip(before).Count(l => l == "sudo -n systemctl poweroff -f") < 2; i++)
+                await Task.Delay(100);
+            string[] lines = StandIns.Lines().Skip(before).ToArray();
+
+            // The periodic shutdown fires every 1.2 s; the suspend window is open, so it suspends at
+            // once; the disabled hibernation does nothing.
+            Assert.True(lines.Count(l => l == "sudo -n systemctl poweroff -f") >= 2);
+            Assert.Contains("sudo -n systemctl suspend", lines);
+            Assert.DoesNotContain(lines, l => l.Contains("systemctl hibernate"));
+
+            // The server's new terminal activity settings come with their notice: the old timers
+            // stop, so no more power-offs.
+            settingsManager.Settings.SystemTaskSettings.Settings = [];
+            settingsManager.Save();
+            await app.Services.GetRequiredService<IMediator>().Publish(new TerminalActivityUpdatedEvent());
+            await Task.Delay(1000);
+            int after = StandIns.Lines().Length;
+            await Task.Delay(2500);
+            Assert.DoesNotContain(StandIns.Lines().Skip(after), l => l.Contains("poweroff"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("HOME", home);
+            settingsManager.Settings.SystemTaskSettings.Settings = saved;
+            settingsManager.Save();
+            await app.StopAsync();
+        }
+    }
+}
