@@ -1,4 +1,10 @@
 using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.Data.Enums;
+using Galdelin.Kiosk.Modules.LocalStorage;
+using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
+using Galdelin.Kiosk.Tests.Api;
+using Interfaces.Certificates;
+using Galdelin.Kiosk.Interfaces.DB;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Events;
 using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Tests.Services;
@@ -111,6 +117,51 @@ public class TasksStartTests
             Environment.SetEnvironmentVariable("HOME", home);
             settingsManager.Settings.SystemTaskSettings.Settings = saved;
             settingsManager.Save();
+            await app.StopAsync();
+        }
+    }
+
+    [Fact]
+    public async Task Program_start_uploads_the_settings_file_when_the_server_asks_for_it_again_on_each_change_and_backs_it_up()
+    {
+        const int kioskId = 4713;
+        var server = await ProcessingStandIn.StartAsync();
+        Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(kioskId), kioskId.ToString());
+        string root = TestPaths.NewRoot();
+        var (window, _) = AdPlayerTests.TwoMonitorWindow.Create();
+        WebApplication app = Program.BuildApp([.. TestPaths.Args(root, TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"], () => window);
+        await app.Services.GetRequiredService<IDBKioskProperties>().UpdateKioskPropertyAsync(KioskPropertyKeys.UploadSettingsFileToHO, "1");
+        StorageManager storage = StorageManagerContainer.StorageManager;
+        storage.Storage.Settings.SetValue("LastBackupSettingsTime", DateTime.Now.AddDays(-2));
+        storage.Storage.Settings.RemoveValue("SettingsBackup");
+        const string route = "KioskConfig/SendKioskConfig";
+        string home = Environment.GetEnvironmentVariable("HOME");
+        Environment.SetEnvironmentVariable("HOME", root);
+        try
+        {
+            await Program.StartAsync(app);
+            for (int i = 0; i < 100 && (await server.ReceivedAsync(route)).Length < 1; i++)
+                await Task.Delay(100);
+            Assert.Single(await server.ReceivedAsync(route));
+            // A day after the last backup, the start keeps a copy of the settings in local storage.
+            Assert.False(string.IsNullOrEmpty(storage.Storage.Settings.GetValue<string>("SettingsBackup")));
+            Assert.True(storage.Storage.Settings.Value<DateTime>("LastBackupSettingsTime") > DateTime.Now.AddMinutes(-1));
+
+            // The service engineer changes a setting: the file goes up again.
+            SettingsManager settings = SettingsManagerContainer.SettingsManager;
+            settings.Settings.UISettings.WideFormatMonitor = !settings.Settings.UISettings.WideFormatMonitor;
+            settings.Save();
+            for (int i = 0; i < 100 && (await server.ReceivedAsync(route)).Length < 2; i++)
+                await Task.Delay(100);
+            Assert.Equal(2, (await server.ReceivedAsync(route)).Length);
+            settings.Settings.UISettings.WideFormatMonitor = !settings.Settings.UISettings.WideFormatMonitor;
+            settings.Save();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("HOME", home);
+            CertificateStoreCollection.Clear(app.Services.GetRequiredService<ICertificateAccessor>());
+            await server.DisposeAsync();
             await app.StopAsync();
         }
     }
