@@ -18,11 +18,9 @@ using SettingsConfig.Sections;
 namespace Galdelin.Kiosk.Tests.Tasks;
 
 /// <summary>
-/// The ad player as the start joins it (AddAdvertisementPlayer, the after-host-start runner), and
-/// the banner choice of its carousel. The player reads the process's UI settings, so the test that
-/// starts it runs in the settings' collection.
+/// The banner choice of the ad player's carousel, and the window the start tests hand the program
+/// (its start through the program is in TasksStartTests).
 /// </summary>
-[Collection("Settings")]
 public class AdPlayerTests
 {
     /// <summary>
@@ -56,7 +54,7 @@ public class AdPlayerTests
         }
     }
 
-    private static TerminalAd Campaign(int id, long showings, string tags = null, int[] services = null, int daysLeft = 1, params AdPlace[] places) => new()
+    internal static TerminalAd Campaign(int id, long showings, string tags = null, int[] services = null, int daysLeft = 1, params AdPlace[] places) => new()
     {
         AdId = id,
         DateFrom = DateTime.Now.AddDays(-1),
@@ -67,65 +65,6 @@ public class AdPlayerTests
         Services = [.. services ?? []],
         Data = places.Select((p, i) => new AdData { AdId = id, AdDataId = id * 10 + i, AdPlace = p }).ToList()
     };
-
-    [Fact]
-    public async Task Started_program_shows_banners_from_the_database_reloads_them_on_notice_and_opens_the_ad_window()
-    {
-        var (window, calls) = TwoMonitorWindow.Create();
-        string url = TestPaths.FreeUrl();
-        WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), url), () => window);
-        UISettings ui = SettingsManagerContainer.SettingsManager.Settings.UISettings;
-        bool enabled = ui.AdvertisementPlayerEnabled;
-        // The server's campaigns as the ad commands store them: one banner's picture is in the
-        // content folder, the other's is not.
-        string catalog = "ads-" + Guid.NewGuid().ToString("N");
-        Directory.CreateDirectory(Path.Combine(PathHelper.ContentPath, catalog));
-        File.WriteAllBytes(Path.Combine(PathHelper.ContentPath, catalog, "shown.png"), [1]);
-        TerminalAd Stored(int id, AdPlace place, string picture)
-        {
-            TerminalAd ad = Campaign(id, 10, places: place);
-            ad.Data[0].Image = new TerminalMultimedia { MultimediaId = id, MultimediaTypeId = 1, MultimediaCatalog = catalog, MultimediaName = picture };
-            return ad;
-        }
-        var ads = app.Services.GetRequiredService<IDbAdManager>();
-        var properties = app.Services.GetRequiredService<IDBKioskProperties>();
-        var mediator = app.Services.GetRequiredService<IMediator>();
-        await ads.UpdateAdsAsync([Stored(1, AdPlace.ScreenSaver, "shown.png"), Stored(2, AdPlace.SummaryPageTop, "missing.png")]);
-        await properties.UpdateKioskPropertyAsync(KioskPropertyKeys.IsAdEnabled, "1");
-        try
-        {
-            ui.AdvertisementPlayerEnabled = true;
-            await Program.StartAsync(app);
-            window.SwitchToMainWindow(url + "/");
-            var provider = app.Services.GetRequiredService<IAdProvider>();
-
-            // Loaded once the host runs; the banner without its picture is left out.
-            Assert.Equal(10, provider.Get(AdPlace.ScreenSaver, null)?.AdDataId);
-            Assert.False(provider.ContainsAdFor(AdPlace.SummaryPageTop, null));
-            // A campaign the server adds reaches the banners with its notice.
-            await ads.UpdateAdsAsync([Stored(3, AdPlace.ValidationWindow, "shown.png")]);
-            Assert.False(provider.ContainsAdFor(AdPlace.ValidationWindow, null));
-            await mediator.Publish(new AdsUpdated());
-            Assert.Equal(30, provider.Get(AdPlace.ValidationWindow, null)?.AdDataId);
-            // Ads switched off in the kiosk's properties: no banner at all.
-            await properties.UpdateKioskPropertyAsync(KioskPropertyKeys.IsAdEnabled, "0");
-            await mediator.Publish(new KioskPropertiesUpdated());
-            Assert.False(provider.ContainsAdFor(AdPlace.ScreenSaver, null));
-
-            // The player's window opens on the ad monitor after the switch to the main window, and
-            // closes when the service engineer turns the player off.
-            for (int i = 0; i < 50 && !calls.Calls.Contains("ShowAdPlayerWindow(2)"); i++)
-                await Task.Delay(100);
-            Assert.Contains("ShowAdPlayerWindow(2)", calls.Calls);
-            ui.AdvertisementPlayerEnabled = false;
-            Assert.Contains("CloseAdPlayerWindow(5000)", calls.Calls);
-        }
-        finally
-        {
-            ui.AdvertisementPlayerEnabled = enabled;
-            await app.StopAsync();
-        }
-    }
 
     [Fact]
     public void Carousel_prefers_the_service_and_tags_asked_for_rotates_and_drops_spent_or_ended_campaigns()

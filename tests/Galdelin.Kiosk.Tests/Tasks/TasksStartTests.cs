@@ -1,26 +1,34 @@
+using Galdelin.Kiosk.AdvertisementPlayer.Services.Ads;
 using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.Common.Notifications;
 using Galdelin.Kiosk.Data.Enums;
+using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Events;
+using Galdelin.Kiosk.Interfaces.DB;
+using Galdelin.Kiosk.Interfaces.UI;
 using Galdelin.Kiosk.Modules.LocalStorage;
+using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Tests.Api;
-using Interfaces.Certificates;
-using Galdelin.Kiosk.Interfaces.DB;
-using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Events;
-using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Tests.Services;
 using Galdelin.Kiosk.Tests.Utilities;
 using Galdelin.KioskConsts.PathData;
+using Garvifen.BusinessObjects.Ad;
+using Garvifen.BusinessObjects.Media;
 using Garvifen.BusinessObjects.SystemEvent;
+using Interfaces.Certificates;
+using Interfaces.DB;
+using Interfaces;
 using MediatR;
+using SettingsConfig.Sections;
 using SettingsConfig;
 
 namespace Galdelin.Kiosk.Tests.Tasks;
 
 /// <summary>
-/// The start tasks and the system tasks as the program's start runs them (AddStartTasks,
-/// AddSystemTasks, Program.StartAsync with the window). The start reads kiosk.db, whose key comes
-/// from the certificate store, and writes the user's shell profile (the test's own HOME), so these
-/// run in the store's collection, alone.
+/// The start tasks, the system tasks and the ad player as the program's start runs them
+/// (AddStartTasks, AddSystemTasks, AddAdvertisementPlayer, Program.StartAsync with the window). The
+/// start reads kiosk.db, whose key comes from the certificate store, and writes the user's shell
+/// profile (the test's own HOME), so these run in the store's collection, alone.
 /// </summary>
 [Collection(CertificateStoreCollection.Name)]
 public class TasksStartTests
@@ -142,7 +150,10 @@ public class TasksStartTests
             await Program.StartAsync(app);
             for (int i = 0; i < 100 && (await server.ReceivedAsync(route)).Length < 1; i++)
                 await Task.Delay(100);
-            Assert.Single(await server.ReceivedAsync(route));
+            // (The start's own settings saves, such as the dispatcher's default tasks, may send it
+            // again.)
+            int sent = (await server.ReceivedAsync(route)).Length;
+            Assert.True(sent >= 1);
             // A day after the last backup, the start keeps a copy of the settings in local storage.
             Assert.False(string.IsNullOrEmpty(storage.Storage.Settings.GetValue<string>("SettingsBackup")));
             Assert.True(storage.Storage.Settings.Value<DateTime>("LastBackupSettingsTime") > DateTime.Now.AddMinutes(-1));
@@ -150,10 +161,12 @@ public class TasksStartTests
             // The service engineer changes a setting: the file goes up again.
             SettingsManager settings = SettingsManagerContainer.SettingsManager;
             settings.Settings.UISettings.WideFormatMonitor = !settings.Settings.UISettings.WideFormatMonitor;
+            await Task.Delay(500);
+            sent = (await server.ReceivedAsync(route)).Length;
             settings.Save();
-            for (int i = 0; i < 100 && (await server.ReceivedAsync(route)).Length < 2; i++)
+            for (int i = 0; i < 100 && (await server.ReceivedAsync(route)).Length <= sent; i++)
                 await Task.Delay(100);
-            Assert.Equal(2, (await server.ReceivedAsync(route)).Length);
+            Assert.True((await server.ReceivedAsync(route)).Length > sent);
             settings.Settings.UISettings.WideFormatMonitor = !settings.Settings.UISettings.WideFormatMonitor;
             settings.Save();
         }
@@ -162,6 +175,65 @@ public class TasksStartTests
             Environment.SetEnvironmentVariable("HOME", home);
             CertificateStoreCollection.Clear(app.Services.GetRequiredService<ICertificateAccessor>());
             await server.DisposeAsync();
+            await app.StopAsync();
+        }
+    }
+
+    [Fact]
+    public async Task Started_program_shows_banners_from_the_database_reloads_them_on_notice_and_opens_the_ad_window()
+    {
+        var (window, calls) = AdPlayerTests.TwoMonitorWindow.Create();
+        string url = TestPaths.FreeUrl();
+        WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), url), () => window);
+        UISettings ui = SettingsManagerContainer.SettingsManager.Settings.UISettings;
+        bool enabled = ui.AdvertisementPlayerEnabled;
+        // The server's campaigns as the ad commands store them: one banner's picture is in the
+        // content folder, the other's is not.
+        string catalog = "ads-" + Guid.NewGuid().ToString("N");
+        Directory.CreateDirectory(Path.Combine(PathHelper.ContentPath, catalog));
+        File.WriteAllBytes(Path.Combine(PathHelper.ContentPath, catalog, "shown.png"), [1]);
+        TerminalAd Stored(int id, AdPlace place, string picture)
+        {
+            TerminalAd ad = AdPlayerTests.Campaign(id, 10, places: place);
+            ad.Data[0].Image = new TerminalMultimedia { MultimediaId = id, MultimediaTypeId = 1, MultimediaCatalog = catalog, MultimediaName = picture };
+            return ad;
+        }
+        var ads = app.Services.GetRequiredService<IDbAdManager>();
+        var properties = app.Services.GetRequiredService<IDBKioskProperties>();
+        var mediator = app.Services.GetRequiredService<IMediator>();
+        await ads.UpdateAdsAsync([Stored(1, AdPlace.ScreenSaver, "shown.png"), Stored(2, AdPlace.SummaryPageTop, "missing.png")]);
+        await properties.UpdateKioskPropertyAsync(KioskPropertyKeys.IsAdEnabled, "1");
+        try
+        {
+            ui.AdvertisementPlayerEnabled = true;
+            await Program.StartAsync(app);
+            window.SwitchToMainWindow(url + "/");
+            var provider = app.Services.GetRequiredService<IAdProvider>();
+
+            // Loaded once the host runs; the banner without its picture is left out.
+            Assert.Equal(10, provider.Get(AdPlace.ScreenSaver, null)?.AdDataId);
+            Assert.False(provider.ContainsAdFor(AdPlace.SummaryPageTop, null));
+            // A campaign the server adds reaches the banners with its notice.
+            await ads.UpdateAdsAsync([Stored(3, AdPlace.ValidationWindow, "shown.png")]);
+            Assert.False(provider.ContainsAdFor(AdPlace.ValidationWindow, null));
+            await mediator.Publish(new AdsUpdated());
+            Assert.Equal(30, provider.Get(AdPlace.ValidationWindow, null)?.AdDataId);
+            // Ads switched off in the kiosk's properties: no banner at all.
+            await properties.UpdateKioskPropertyAsync(KioskPropertyKeys.IsAdEnabled, "0");
+            await mediator.Publish(new KioskPropertiesUpdated());
+            Assert.False(provider.ContainsAdFor(AdPlace.ScreenSaver, null));
+
+            // The player's window opens on the ad monitor after the switch to the main window, and
+            // closes when the service engineer turns the player off.
+            for (int i = 0; i < 50 && !calls.Calls.Contains("ShowAdPlayerWindow(2)"); i++)
+                await Task.Delay(100);
+            Assert.Contains("ShowAdPlayerWindow(2)", calls.Calls);
+            ui.AdvertisementPlayerEnabled = false;
+            Assert.Contains("CloseAdPlayerWindow(5000)", calls.Calls);
+        }
+        finally
+        {
+            ui.AdvertisementPlayerEnabled = enabled;
             await app.StopAsync();
         }
     }
