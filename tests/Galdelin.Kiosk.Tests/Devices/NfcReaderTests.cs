@@ -1,3 +1,4 @@
+using Galdelin.Kiosk.Tests.Services;
 using System.Collections.Concurrent;
 using Interfaces;
 using Interfaces.Device;
@@ -10,7 +11,7 @@ namespace Galdelin.Kiosk.Tests.Devices;
 /// The contactless reader as the program's start registers it (AddCardReaders): pcscd with
 /// vsmartcard's virtual reader (.ci/run starts it) and the card stand-in on it.
 /// </summary>
-[Collection("Settings")]
+[Collection(CertificateStoreCollection.Name)]
 public class NfcReaderTests
 {
     private static CommandResult<CardData> Read(IDeviceSearchManager<INfcReader> reader, string pan, string expiry, string scheme)
