@@ -167,7 +167,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MoneyReceive.MultiplySer
                     {
                         UIManager.ShowValidationWindow();
                         Logger.LogInformation("Переходимо на сторінку чека, по умові OnlyOneBillForChange.");
-                        CompleteReceiveAndLoadFinalPage();
+                        CompleteReceiveAndLoadFinalPage(false);
                         return;
                     }
                 }
