@@ -186,8 +186,8 @@ public class VerificationGenericPageService(
                             };
                             if (!string.IsNullOrEmpty(pageToOpen))
                             {
-                                UIManager.LoadPage(pageToOpen, withHistory: false, needUpdateProps: true,
-                                    needClose: false, onSuccessActions: onSuccessActions);
+                                UIManager.LoadPage(pageToOpen, pushCurrentToHistory: false, reloadPage: true,
+                                    needCloseDialogWindow: false, actionAfterLoad: onSuccessActions);
                             }
                             else
                             {
@@ -206,10 +206,10 @@ public class VerificationGenericPageService(
                     else
                     {
                         // On failure the customer goes back to the initial page, and message 2191
-                        // is shown with needClose set.
+                        // is shown in place of any open popup (not as an overlay).
                         UIManager.LoadPage(valInitialPage, false, true);
 
-                        UIManager.ShowInfoMessageBox(2191, 10, needClose: true);
+                        UIManager.ShowInfoMessageBox(2191, 10, isOverlay: false);
                     }
 
                     // finalyzation
@@ -296,8 +296,8 @@ public class VerificationGenericPageService(
     }
 
     /// <summary>
-    /// Logs the message and raw response, then shows the API's error message box, passing needClose
-    /// only for ValidationFailed or BusinessLogicInterrupted. It drops the chosen document type so
+    /// Logs the message and raw response, then shows the API's error message box, shown in place of
+    /// any open popup (not as an overlay) only for ValidationFailed or BusinessLogicInterrupted. It drops the chosen document type so
     /// the next request is sent without it, and always returns null.
     /// </summary>
     private T HandleError<T>(KioskApiResult response)
@@ -308,7 +308,7 @@ public class VerificationGenericPageService(
         if (new[] {ApiStatusCode.ValidationFailed, ApiStatusCode.BusinessLogicInterrupted}.Contains(response.ErrorInfo
                 .StatusCode))
         {
-            UIManager.ShowInfoMessageBox(response.ErrorInfo.GetApiErrorMessageUid(), needClose: true);
+            UIManager.ShowInfoMessageBox(response.ErrorInfo.GetApiErrorMessageUid(), isOverlay: false);
         }
         else
         {
@@ -336,7 +336,7 @@ public class VerificationGenericPageService(
             {
                 var uid = ClienveldeNix.GetValueFor<string>("paymentID");
 
-                UIManager.ShowInfoMessageBox(2449, needClose: true);
+                UIManager.ShowInfoMessageBox(2449, isOverlay: false);
             });
 
             return;
@@ -369,7 +369,7 @@ public class VerificationGenericPageService(
                 // page before message 2191 is shown.
                 await CompleteVerification(verificationProcess);
 
-                UIManager.ShowInfoMessageBox(2191, needClose: true);
+                UIManager.ShowInfoMessageBox(2191, isOverlay: false);
             }
         });
     }
@@ -401,7 +401,7 @@ public class VerificationGenericPageService(
             // так задумано для того шоб після першої автоматичної верифікації виконати запит на валідацію.
             var onSuccessActions =
                 ClienveldeNix.GetValueFor<string>("verification_required_used") == "1"
-                    ? GlobalVariables.ValueFor<Func<Task>>("AfterVerifictionValidateAction") ?? (
+                    ? ClienveldeNixsContext.GlobalVariables.ValueFor<Func<Task>>("AfterVerifictionValidateAction") ?? (
                         async () =>
                         {
                             UIManager.ShowValidationWindow();
@@ -409,14 +409,14 @@ public class VerificationGenericPageService(
                         })
                     : null;
 
-            // When onSuccessActions is null, the page loads with needClose true; otherwise the
+            // When onSuccessActions is null, the page loads closing the dialog window; otherwise the
             // window stays for the action, which is either the stored
             // "AfterVerifictionValidateAction" global or opening the validation window and
             // starting validation.
             var valInitialPage = ClienveldeNix.GetValueFor<string>("Verification.InitialPage");
 
-            UIManager.LoadPage(valInitialPage, needUpdateProps: true, needClose: onSuccessActions == null,
-                onSuccessActions: onSuccessActions);
+            UIManager.LoadPage(valInitialPage, reloadPage: true, needCloseDialogWindow: onSuccessActions == null,
+                actionAfterLoad: onSuccessActions);
         }
 
         if (hasSetPaySumError)
