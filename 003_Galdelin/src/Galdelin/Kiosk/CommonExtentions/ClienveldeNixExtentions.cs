@@ -163,6 +163,19 @@ namespace Galdelin.Kiosk.CommonExtentions
                 clienveldeNix.UpdateUserInput(d.Key, d.Value);
             }
         }
+
+        /// <summary>
+        /// Whether the payer's sum fits the payment's bounds (PayMin to PayMax); error names the
+        /// bound it breaks.
+        /// </summary>
+        public static bool CanSetUserMoneyInput(this IClienveldeNix clienveldeNix, decimal? paySum, out string error)
+        {
+            error = paySum is not { } sum ? "empty" : sum < clienveldeNix.PayMin ? "min" : sum > clienveldeNix.PayMax ? "max" : null;
+            return error == null;
+        }
+
+        /// <summary>Sets the payer's sum (UserMoneyInput) on the payment.</summary>
+        public static void SetPaySum(this IClienveldeNix clienveldeNix, decimal? paySum) => clienveldeNix.UserMoneyInput = paySum;
         #endregion
     }
 }

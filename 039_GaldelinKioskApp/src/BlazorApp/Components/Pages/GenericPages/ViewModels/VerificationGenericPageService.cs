@@ -186,7 +186,7 @@ public class VerificationGenericPageService(
                             };
                             if (!string.IsNullOrEmpty(pageToOpen))
                             {
-                                UIManager.LoadPage(pageToOpen, pushCurrentToHistory: false, reloadPage: true,
+                                UIManager.LoadPage(pageToOpen, reloadPage: true, pushCurrentToHistory: false,
                                     needCloseDialogWindow: false, actionAfterLoad: onSuccessActions);
                             }
                             else
@@ -196,7 +196,7 @@ public class VerificationGenericPageService(
                         }
                         else if (!string.IsNullOrEmpty(verSuccessPageOverride))
                         {
-                            UIManager.LoadPage(verSuccessPageOverride, false, true);
+                            UIManager.LoadPage(verSuccessPageOverride, reloadPage: true, pushCurrentToHistory: false);
                         }
                         else
                         {
@@ -206,10 +206,10 @@ public class VerificationGenericPageService(
                     else
                     {
                         // On failure the customer goes back to the initial page, and message 2191
-                        // is shown in place of any open popup (not as an overlay).
-                        UIManager.LoadPage(valInitialPage, false, true);
+                        // is shown.
+                        UIManager.LoadPage(valInitialPage, reloadPage: true, pushCurrentToHistory: false);
 
-                        UIManager.ShowInfoMessageBox(2191, 10, isOverlay: false);
+                        UIManager.ShowInfoMessageBox(2191, 10);
                     }
 
                     // finalyzation
@@ -296,8 +296,7 @@ public class VerificationGenericPageService(
     }
 
     /// <summary>
-    /// Logs the message and raw response, then shows the API's error message box, shown in place of
-    /// any open popup (not as an overlay) only for ValidationFailed or BusinessLogicInterrupted. It drops the chosen document type so
+    /// Logs the message and raw response, then shows the API's error message box. It drops the chosen document type so
     /// the next request is sent without it, and always returns null.
     /// </summary>
     private T HandleError<T>(KioskApiResult response)
@@ -308,7 +307,7 @@ public class VerificationGenericPageService(
         if (new[] {ApiStatusCode.ValidationFailed, ApiStatusCode.BusinessLogicInterrupted}.Contains(response.ErrorInfo
                 .StatusCode))
         {
-            UIManager.ShowInfoMessageBox(response.ErrorInfo.GetApiErrorMessageUid(), isOverlay: false);
+            UIManager.ShowInfoMessageBox(response.ErrorInfo.GetApiErrorMessageUid());
         }
         else
         {
@@ -336,7 +335,7 @@ public class VerificationGenericPageService(
             {
                 var uid = ClienveldeNix.GetValueFor<string>("paymentID");
 
-                UIManager.ShowInfoMessageBox(2449, isOverlay: false);
+                UIManager.ShowInfoMessageBox(2449);
             });
 
             return;
@@ -369,7 +368,7 @@ public class VerificationGenericPageService(
                 // page before message 2191 is shown.
                 await CompleteVerification(verificationProcess);
 
-                UIManager.ShowInfoMessageBox(2191, isOverlay: false);
+                UIManager.ShowInfoMessageBox(2191);
             }
         });
     }
@@ -409,7 +408,7 @@ public class VerificationGenericPageService(
                         })
                     : null;
 
-            // When onSuccessActions is null, the page loads closing the dialog window; otherwise the
+            // When onSuccessActions is null, the page loads with needClose true; otherwise the
             // window stays for the action, which is either the stored
             // "AfterVerifictionValidateAction" global or opening the validation window and
             // starting validation.
