@@ -16,6 +16,20 @@ namespace Galdelin.Kiosk.Tests.ScreensII;
 public class ScreensIIRulesTests
 {
     [Fact]
+    public void Combined_card_or_iban_page_goes_on_only_with_consent_and_a_complete_receiver()
+    {
+        Assert.False(CombinatedCreditCardRules.CanProceed(false, false, true, true, true, true));
+        Assert.True(CombinatedCreditCardRules.CanProceed(true, false, true, false, false, false));
+        Assert.False(CombinatedCreditCardRules.CanProceed(true, true, true, false, true, false));
+        Assert.True(CombinatedCreditCardRules.CanProceed(true, true, false, false, true, true));
+        Assert.Equal("UA213223130000026007233566001", CombinatedCreditCardRules.BuildIban("213223130000026007233566001"));
+        // Token places take the digits in turn, the pattern's own digits stay, the rest is dropped.
+        Assert.Equal("380501234567", CombinatedCreditCardRules.BuildReceiverPhone("+380 (dd) ddd-dd-dd", 'd', "501234567"));
+        Assert.Equal("380501", CombinatedCreditCardRules.BuildReceiverPhone("+380 (dd) ddd-dd-dd", 'd', "501"));
+        Assert.Equal("UA 12 34", CombinatedCreditCardRules.NormalizeIbanDisplayPattern("  12 34"));
+    }
+
+    [Fact]
     public void Card_number_needs_its_Luhn_digit_and_at_least_twelve_digits()
     {
         Assert.True(AccountsValidator.CheckCardNumber("4111 1111 1111 1111"));
