@@ -1,6 +1,9 @@
 using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.CombinatedCreditCard;
+using System.Reflection;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.CounterEdit;
+using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.Helpers;
+using Galdelin.Kiosk.Common.Communal;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Garvifen.BusinessObjects.CommunalProperties;
 using Utilities;
@@ -27,6 +30,62 @@ public class ScreensIIRulesTests
         Assert.Equal("380501234567", CombinatedCreditCardRules.BuildReceiverPhone("+380 (dd) ddd-dd-dd", 'd', "501234567"));
         Assert.Equal("380501", CombinatedCreditCardRules.BuildReceiverPhone("+380 (dd) ddd-dd-dd", 'd', "501"));
         Assert.Equal("UA 12 34", CombinatedCreditCardRules.NormalizeIbanDisplayPattern("  12 34"));
+    }
+
+    /// <summary>A payment whose commission is a sum divided by Divisor, or 2 on a bill's cash.</summary>
+    public class Payment : DispatchProxy
+    {
+        public CommunalInfo Communal { get; set; }
+        public decimal Divisor { get; set; } = 100;
+
+        protected override object Invoke(MethodInfo method, object[] args) => method.Name switch
+        {
+            "get_CommunalInfoContext" => Communal,
+            nameof(IClienveldeNix.GetCommissionByPaySum) => (decimal)args[0] / Divisor,
+            nameof(IClienveldeNix.CommissionByCashSum) => 2m,
+            _ => null,
+        };
+
+        public static IClienveldeNix With(CommunalInfo communal, out Payment payment)
+        {
+            var proxy = DispatchProxy.Create<IClienveldeNix, Payment>();
+            payment = (Payment)(object)proxy;
+            payment.Communal = communal;
+            return proxy;
+        }
+    }
+
+    [Fact]
+    public void Communal_bills_add_up_only_when_chosen_and_above_zero_with_commission_per_bill_or_on_the_whole()
+    {
+        var own = Payment.With(null!, out var ownPayment);
+        ownPayment.Divisor = 10;
+        var communal = new CommunalInfo
+        {
+            CommunalUtilities =
+            [
+                new() { UtilityToPay = true, PayAmount = 120, UtilityService = own },
+                new() { UtilityToPay = true, PayAmount = 30, UtilityService = own },
+                new() { UtilityToPay = false, PayAmount = 50, UtilityService = own },
+                new() { UtilityToPay = true, PayAmount = 0, UtilityService = own },
+            ],
+        };
+        var payment = Payment.With(communal, out _);
+
+        Assert.Equal(150m, payment.GetPaySumForCommunal());
+        // One commission on the combined sum.
+        Assert.Equal(1.5m, payment.GetTotalCommissionSumForCommunal());
+        Assert.Equal(151.5m, payment.GetPaySumWithCommissionForCommunal());
+
+        // Bills paid as services of their own: each bill's own commission.
+        communal.ConvertToClientServices = true;
+        Assert.Equal(15m, payment.GetTotalCommissionSumForCommunal());
+        Assert.Equal(165m, payment.GetPaySumWithCommissionForCommunal());
+        // One bill without its service sends the whole payment back to one commission on the sum.
+        communal.CommunalUtilities[2].UtilityService = null!;
+        Assert.Equal(151.5m, payment.GetPaySumWithCommissionForCommunal());
+        Assert.Equal(2m, CommunalUtilityHelper.CalculateCommissionSum(communal.CommunalUtilities[2], payment));
+        Assert.Equal(0m, Payment.With(null!, out _).GetPaySumForCommunal());
     }
 
     [Fact]
