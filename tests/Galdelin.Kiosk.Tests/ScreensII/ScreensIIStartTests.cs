@@ -29,9 +29,7 @@ public class ScreensIIStartTests
         return page;
     }
 
-    // Skipped until the start registers ILanguageContext (034's LanguageContext, issue 6): the UI
-    // manager every screen goes through takes it. With that one registration this test passes.
-    [Fact(Skip = "waits on the ILanguageContext registration at the start (034's LanguageContext, issue 6)")]
+    [Fact]
     public async Task Card_and_iban_pages_refuse_numbers_with_wrong_check_digits()
     {
         WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()));
