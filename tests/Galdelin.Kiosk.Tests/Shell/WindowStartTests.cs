@@ -1,0 +1,137 @@
+using System.Diagnostics;
+using System.Text;
+
+namespace Galdelin.Kiosk.Tests.Shell;
+
+/// <summary>
+/// The program as the README starts it: Main with the window stand-in (-p:PhotinoStandIn=true,
+/// built here into a folder of its own) on a virtual display. The stand-in's browser is Chromium
+/// behind a script that writes down each page the window opens.
+/// </summary>
+[Collection("Window")]
+public class WindowStartTests
+{
+    private static readonly string Repo = FindRepo();
+    private static readonly Lazy<string> StandInApp = new(BuildWithStandIn);
+
+    [Fact]
+    public async Task Main_shows_the_initialize_page_then_the_app_and_a_closed_window_stops_the_host_through_the_coordinator()
+    {
+        string root = TestPaths.NewRoot();
+        string url = TestPaths.FreeUrl();
+        string browserLog = Path.Combine(root, "browser.log");
+        using Display display = new();
+        using Process kiosk = StartKiosk(root, url, display.Name, browserLog, out StringBuilder output);
+        try
+        {
+            await Until(() => Pages(browserLog).Contains(url + "/"), kiosk);
+            using (var http = new HttpClient())
+                Assert.NotNull(await http.GetAsync(url + "/"));
+            // The kiosk's user (or its service engineer) closes the window.
+            Process.Start("pkill", ["-TERM", "-f", $"user-data-dir={root}/.*app={url}/"]).WaitForExit();
+            Assert.True(kiosk.WaitForExit(60000), output.ToString());
+
+            string pages = $"file://{Repo}/039_GaldelinKioskApp/src/wwwroot/Static/";
+            Assert.Equal([pages + "initialize.html?gifDir=", url + "/", pages + "deinitialize.html?gifDir="], Pages(browserLog));
+            Assert.Equal(0, kiosk.ExitCode);
+            string log = output.ToString();
+            int hostStop = log.IndexOf("Штатний виклик зупинки хоста"); // the coordinator's stop
+            Assert.True(hostStop >= 0 && hostStop < log.IndexOf("Electron: app.relaunch"), log);
+            await Assert.ThrowsAsync<HttpRequestException>(() => new HttpClient().GetAsync(url + "/"));
+        }
+        finally
+        {
+            if (!kiosk.HasExited)
+                kiosk.Kill(entireProcessTree: true);
+        }
+    }
+
+    private static Process StartKiosk(string root, string url, string displayName, string browserLog, out StringBuilder output)
+    {
+        string browser = Path.Combine(root, "chromium.sh");
+        File.WriteAllText(browser, $"#!/bin/sh\nfor a; do case \"$a\" in --app=*) echo \"${{a#--app=}}\" >> {browserLog};; esac; done\nexec chromium \"$@\"\n");
+        File.SetUnixFileMode(browser, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+
+        var info = new ProcessStartInfo("dotnet") { WorkingDirectory = Path.Combine(Repo, "039_GaldelinKioskApp", "src"), RedirectStandardOutput = true, RedirectStandardError = true };
+        info.ArgumentList.Add(StandInApp.Value);
+        foreach (string arg in TestPaths.Args(root, url))
+            info.ArgumentList.Add(arg);
+        info.Environment.Remove("LD_PRELOAD");
+        info.Environment["HOME"] = root;
+        info.Environment["DISPLAY"] = displayName;
+        info.Environment["PHOTINO_STANDIN_BROWSER"] = browser;
+        info.Environment["KIOSK_STANDIN_LOG"] = Path.Combine(root, "standins.log");
+
+        var lines = new StringBuilder();
+        output = lines;
+        Process kiosk = Process.Start(info);
+        kiosk.OutputDataReceived += (_, e) => { lock (lines) lines.AppendLine(e.Data); };
+        kiosk.ErrorDataReceived += (_, e) => { lock (lines) lines.AppendLine(e.Data); };
+        kiosk.BeginOutputReadLine();
+        kiosk.BeginErrorReadLine();
+        return kiosk;
+    }
+
+    private static string[] Pages(string browserLog) => File.Exists(browserLog) ? File.ReadAllLines(browserLog) : [];
+
+    private static async Task Until(Func<bool> condition, Process kiosk)
+    {
+        for (int i = 0; i < 1200 && !condition(); i++)
+        {
+            Assert.False(kiosk.HasExited, "the kiosk ended early");
+            await Task.Delay(100);
+        }
+        Assert.True(condition());
+    }
+
+    private static string BuildWithStandIn()
+    {
+        string output = Path.Combine(AppContext.BaseDirectory, "standin");
+        var info = new ProcessStartInfo("dotnet", ["build", Path.Combine(Repo, "039_GaldelinKioskApp", "src", "Galdelin.Kiosk.App.csproj"),
+            "-c", "Debug", "-v", "q", "-nologo", "-nodeReuse:false", "-p:PhotinoStandIn=true",
+            // the usual build's obj/ stays out of the sources, as it does in that build
+            "-p:DefaultItemExcludes=obj/**",
+            $"-p:BaseIntermediateOutputPath={output}/obj/", $"-p:BaseOutputPath={output}/bin/"]) { RedirectStandardOutput = true };
+        info.Environment.Remove("LD_PRELOAD");
+        foreach (string name in info.Environment.Keys.Where(k => k.StartsWith("MSBuild", StringComparison.OrdinalIgnoreCase)).ToList())
+            info.Environment.Remove(name);
+        using Process build = Process.Start(info);
+        string log = build.StandardOutput.ReadToEnd();
+        build.WaitForExit();
+        Assert.True(build.ExitCode == 0, log);
+        return Path.Combine(output, "bin", "Debug", "net10.0", "Galdelin.Kiosk.App.dll");
+    }
+
+    private static string FindRepo()
+    {
+        string dir = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "Galdelin.Kiosk.slnx")))
+            dir = Path.GetDirectoryName(dir);
+        return dir;
+    }
+
+    /// <summary>A virtual X display (Xvfb) on the first free number from 150, ended with the test.</summary>
+    private sealed class Display : IDisposable
+    {
+        private readonly Process _xvfb;
+
+        public Display()
+        {
+            int n = 150;
+            while (File.Exists($"/tmp/.X{n}-lock") || File.Exists($"/tmp/.X11-unix/X{n}"))
+                n++;
+            Name = $":{n}";
+            _xvfb = Process.Start("Xvfb", [Name, "-screen", "0", "1920x1080x24", "-nolisten", "tcp"]);
+            for (int i = 0; i < 100 && !File.Exists($"/tmp/.X11-unix/X{n}"); i++)
+                Thread.Sleep(100);
+        }
+
+        public string Name { get; }
+
+        public void Dispose()
+        {
+            _xvfb.Kill();
+            _xvfb.Dispose();
+        }
+    }
+}
