@@ -3,8 +3,9 @@
  * Photino.Native needs glibc 2.38 and these machines have 2.36, so the real window cannot open here.
  * This class offers the members WindowManager calls: each window is Debian's Chromium in app mode on
  * the current X display (--no-sandbox, a profile folder of its own). Load restarts the browser on
- * the new URL, Close kills it, WaitForClose returns once the window is closed. Monitors are read
- * from `xrandr --listmonitors`, else PHOTINO_STANDIN_SCREEN (WxH, default 1920x1080).
+ * the new URL, Close kills it, WaitForClose returns once the window is closed. Monitors are
+ * PHOTINO_STANDIN_SCREEN when it is set (WxH+X+Y, several separated by commas: Xvfb has one), else
+ * those of `xrandr --listmonitors`, else one of 1920x1080.
  */
 using System.Diagnostics;
 using System.Drawing;
@@ -207,27 +208,31 @@ namespace Photino.NET
         private static IReadOnlyList<Monitor> ReadMonitors()
         {
             var monitors = new List<Monitor>();
+            string screens = Environment.GetEnvironmentVariable("PHOTINO_STANDIN_SCREEN");
             try
             {
-                var info = new ProcessStartInfo("xrandr", "--listmonitors") { RedirectStandardOutput = true, UseShellExecute = false };
-                using Process xrandr = Process.Start(info);
-                string output = xrandr.StandardOutput.ReadToEnd();
-                xrandr.WaitForExit();
-                foreach (Match m in Regex.Matches(output, @"(\d+)/\d+x(\d+)/\d+\+(\d+)\+(\d+)"))
+                if (string.IsNullOrEmpty(screens))
                 {
-                    var area = new Rectangle(int.Parse(m.Groups[3].Value), int.Parse(m.Groups[4].Value),
-                        int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value));
-                    monitors.Add(new Monitor(area, area, 1.0));
+                    var info = new ProcessStartInfo("xrandr", "--listmonitors") { RedirectStandardOutput = true, UseShellExecute = false };
+                    using Process xrandr = Process.Start(info);
+                    screens = xrandr.StandardOutput.ReadToEnd();
+                    xrandr.WaitForExit();
                 }
             }
             catch (Exception)
             {
-                // xrandr missing: fall back to the configured screen below.
+                // xrandr missing: one screen of 1920x1080 below.
+            }
+            // xrandr writes WIDTH/mm x HEIGHT/mm +X+Y; the setting WIDTHxHEIGHT+X+Y.
+            foreach (Match m in Regex.Matches(screens ?? "", @"(\d+)(?:/\d+)?x(\d+)(?:/\d+)?(?:\+(\d+)\+(\d+))?"))
+            {
+                var area = new Rectangle(m.Groups[3].Success ? int.Parse(m.Groups[3].Value) : 0, m.Groups[4].Success ? int.Parse(m.Groups[4].Value) : 0,
+                    int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value));
+                monitors.Add(new Monitor(area, area, 1.0));
             }
             if (monitors.Count == 0)
             {
-                string[] size = (Environment.GetEnvironmentVariable("PHOTINO_STANDIN_SCREEN") ?? "1920x1080").Split('x');
-                var area = new Rectangle(0, 0, int.Parse(size[0]), int.Parse(size[1]));
+                var area = new Rectangle(0, 0, 1920, 1080);
                 monitors.Add(new Monitor(area, area, 1.0));
             }
             return monitors;

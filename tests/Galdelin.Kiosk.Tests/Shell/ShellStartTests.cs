@@ -1,6 +1,7 @@
 using System.Xml;
 using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
+using Galdelin.Kiosk.Common.Interfaces.Providers;
 using Galdelin.Kiosk.Controls;
 using Galdelin.Kiosk.Controls.Context.Data;
 using Galdelin.Kiosk.Controls.Context.Data.EventArgs.Router;
@@ -64,6 +65,34 @@ public class ShellStartTests : IDisposable
         Assert.Equal("<div><p style=\"text-align:center;\"><b>Offer</b><br/><span>Support: </span><a href=\"https://help.example\">https://help.example</a></p></div>", html);
         Assert.Contains(HtmlLinkParser.Parse(html).SelectMany(Flatten), f => f is LinkFragment { Type: "url", Value: "https://help.example" });
         Assert.Equal("a &lt; b<br/>c", converter.Convert("a < b\nc"));
+    }
+
+    [Fact]
+    public async Task Shutdown_coordinator_runs_the_fallback_once_when_the_window_never_stops_the_host_and_then_skips_the_stop()
+    {
+        var coordinator = _app.Services.GetRequiredService<IAppShutdownCoordinator>();
+        int closes = 0, fallbacks = 0, stops = 0;
+
+        coordinator.InitiateShutdown(() => closes++, () => fallbacks++, TimeSpan.FromMilliseconds(200));
+        coordinator.InitiateShutdown(() => closes++, () => fallbacks++, TimeSpan.FromMilliseconds(200));
+        await Task.Delay(1000);
+        await coordinator.ExecuteStopAsync(() => { stops++; return Task.CompletedTask; });
+
+        Assert.Equal((1, 1, 0), (closes, fallbacks, stops));
+    }
+
+    [Fact]
+    public async Task Shutdown_coordinator_stops_the_host_once_without_the_fallback_even_when_the_stop_fails()
+    {
+        var coordinator = _app.Services.GetRequiredService<IAppShutdownCoordinator>();
+        int fallbacks = 0, stops = 0;
+
+        coordinator.InitiateShutdown(() => { }, () => fallbacks++, TimeSpan.FromMilliseconds(200));
+        await Assert.ThrowsAsync<TimeoutException>(() => coordinator.ExecuteStopAsync(() => { stops++; throw new TimeoutException(); }));
+        await coordinator.ExecuteStopAsync(() => { stops++; return Task.CompletedTask; });
+        await Task.Delay(1000);
+
+        Assert.Equal((0, 1), (fallbacks, stops));
     }
 
     private static IEnumerable<Fragment> Flatten(Fragment fragment) =>
