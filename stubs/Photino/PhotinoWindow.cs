@@ -3,7 +3,8 @@
  * Photino.Native needs glibc 2.38 and these machines have 2.36, so the real window cannot open here.
  * This class offers the members WindowManager calls: each window is Debian's Chromium in app mode on
  * the current X display (--no-sandbox, a profile folder of its own). Load restarts the browser on
- * the new URL, Close kills it, WaitForClose returns once the window is closed. Monitors are
+ * the new URL, Close kills it (and those of the windows made with it as parent), WaitForClose
+ * returns once the window is closed. Monitors are
  * PHOTINO_STANDIN_SCREEN when it is set (WxH+X+Y, several separated by commas: Xvfb has one), else
  * those of `xrandr --listmonitors`, else one of 1920x1080.
  */
@@ -32,6 +33,7 @@ namespace Photino.NET
     public class PhotinoWindow
     {
         private readonly PhotinoWindow _parent;
+        private readonly List<PhotinoWindow> _children = new();
         private readonly List<EventHandler> _created = new();
         private readonly List<NetClosingDelegate> _closing = new();
         private readonly TaskCompletionSource _closed = new(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -44,6 +46,13 @@ namespace Photino.NET
         public PhotinoWindow(PhotinoWindow parent = null)
         {
             _parent = parent;
+            if (parent != null)
+            {
+                lock (parent._children)
+                {
+                    parent._children.Add(this);
+                }
+            }
         }
 
         public string Title { get; private set; }
@@ -129,6 +138,17 @@ namespace Photino.NET
             {
                 _shown = false;
                 StopBrowser();
+            }
+            // A window's own windows (the player) close with it, as native child windows do.
+            PhotinoWindow[] children;
+            lock (_children)
+            {
+                children = _children.ToArray();
+                _children.Clear();
+            }
+            foreach (PhotinoWindow child in children)
+            {
+                child.Close();
             }
             _closed.TrySetResult();
         }

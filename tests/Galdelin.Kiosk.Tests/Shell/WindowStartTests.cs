@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using System.Text;
+using Galdelin.Kiosk.Modules.SettingsConfig;
+using SettingsConfig;
 
 namespace Galdelin.Kiosk.Tests.Shell;
 
@@ -13,18 +15,24 @@ public class WindowStartTests
 {
     private static readonly string Repo = FindRepo();
     private static readonly Lazy<string> StandInApp = new(BuildWithStandIn);
+    /// <summary>The ad player's page, at the address the window manager opens it.</summary>
+    private const string Player = "http://localhost:5000/blazor/player";
 
     [Fact]
-    public async Task Main_shows_the_initialize_page_then_the_app_and_a_closed_window_stops_the_host_through_the_coordinator()
+    public async Task Main_shows_the_initialize_page_then_the_app_and_the_ad_player_on_the_other_monitor_and_a_closed_window_stops_the_host_through_the_coordinator()
     {
         string root = TestPaths.NewRoot();
         string url = TestPaths.FreeUrl();
         string browserLog = Path.Combine(root, "browser.log");
+        // The service engineer has the ad player on (service menu, settings).
+        SettingsManager settings = SettingsManagerContainer.SettingsManager;
+        settings.Settings.UISettings.AdvertisementPlayerEnabled = true;
+        settings.Save();
         using Display display = new();
         using Process kiosk = StartKiosk(root, url, display.Name, browserLog, out StringBuilder output);
         try
         {
-            await Until(() => Pages(browserLog).Contains(url + "/"), kiosk);
+            await Until(() => Pages(browserLog).Contains(Player), kiosk);
             using (var http = new HttpClient())
                 Assert.NotNull(await http.GetAsync(url + "/"));
             // The kiosk's user (or its service engineer) closes the window.
@@ -32,12 +40,25 @@ public class WindowStartTests
             Assert.True(kiosk.WaitForExit(60000), output.ToString());
 
             string pages = $"file://{Repo}/039_GaldelinKioskApp/src/wwwroot/Static/";
-            Assert.Equal([pages + "initialize.html?gifDir=", url + "/", pages + "deinitialize.html?gifDir="], Pages(browserLog));
+            Assert.Equal([pages + "initialize.html?gifDir=", url + "/", Player, pages + "deinitialize.html?gifDir="], Pages(browserLog));
+            // The app and the player each fill one of the two monitors.
+            string[] places = File.ReadAllLines(browserLog).Skip(1).Take(2).Select(line => line.Split(' ')[1]).Order().ToArray();
+            Assert.Equal(["--window-position=0,0", "--window-position=1280,0"], places);
             Assert.Equal(0, kiosk.ExitCode);
             string log = output.ToString();
             int hostStop = log.IndexOf("Штатний виклик зупинки хоста"); // the coordinator's stop
             Assert.True(hostStop >= 0 && hostStop < log.IndexOf("Electron: app.relaunch"), log);
             await Assert.ThrowsAsync<HttpRequestException>(() => new HttpClient().GetAsync(url + "/"));
+            // The player's window closed with the app's.
+            bool BrowserLeft()
+            {
+                using Process pgrep = Process.Start("pgrep", ["-f", $"user-data-dir={root}/"]);
+                pgrep.WaitForExit();
+                return pgrep.ExitCode == 0;
+            }
+            for (int i = 0; i < 50 && BrowserLeft(); i++)
+                await Task.Delay(100);
+            Assert.False(BrowserLeft());
         }
         finally
         {
@@ -49,7 +70,7 @@ public class WindowStartTests
     private static Process StartKiosk(string root, string url, string displayName, string browserLog, out StringBuilder output)
     {
         string browser = Path.Combine(root, "chromium.sh");
-        File.WriteAllText(browser, $"#!/bin/sh\nfor a; do case \"$a\" in --app=*) echo \"${{a#--app=}}\" >> {browserLog};; esac; done\nexec chromium \"$@\"\n");
+        File.WriteAllText(browser, $"#!/bin/sh\nfor a; do case \"$a\" in --app=*) app=${{a#--app=}};; --window-position=*) at=$a;; esac; done\necho \"$app $at\" >> {browserLog}\nexec chromium \"$@\"\n");
         File.SetUnixFileMode(browser, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 
         var info = new ProcessStartInfo("dotnet") { WorkingDirectory = Path.Combine(Repo, "039_GaldelinKioskApp", "src"), RedirectStandardOutput = true, RedirectStandardError = true };
@@ -60,6 +81,7 @@ public class WindowStartTests
         info.Environment["HOME"] = root;
         info.Environment["DISPLAY"] = displayName;
         info.Environment["PHOTINO_STANDIN_BROWSER"] = browser;
+        info.Environment["PHOTINO_STANDIN_SCREEN"] = "1280x1024+0+0,1280x1024+1280+0";
         info.Environment["KIOSK_STANDIN_LOG"] = Path.Combine(root, "standins.log");
 
         var lines = new StringBuilder();
@@ -72,7 +94,7 @@ public class WindowStartTests
         return kiosk;
     }
 
-    private static string[] Pages(string browserLog) => File.Exists(browserLog) ? File.ReadAllLines(browserLog) : [];
+    private static string[] Pages(string browserLog) => File.Exists(browserLog) ? File.ReadAllLines(browserLog).Select(line => line.Split(' ')[0]).ToArray() : [];
 
     private static async Task Until(Func<bool> condition, Process kiosk)
     {
@@ -121,7 +143,7 @@ public class WindowStartTests
             while (File.Exists($"/tmp/.X{n}-lock") || File.Exists($"/tmp/.X11-unix/X{n}"))
                 n++;
             Name = $":{n}";
-            _xvfb = Process.Start("Xvfb", [Name, "-screen", "0", "1920x1080x24", "-nolisten", "tcp"]);
+            _xvfb = Process.Start("Xvfb", [Name, "-screen", "0", "2560x1024x24", "-nolisten", "tcp"]);
             for (int i = 0; i < 100 && !File.Exists($"/tmp/.X11-unix/X{n}"); i++)
                 Thread.Sleep(100);
         }
