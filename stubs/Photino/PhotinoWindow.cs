@@ -34,6 +34,7 @@ namespace Photino.NET
     {
         private readonly PhotinoWindow _parent;
         private readonly List<PhotinoWindow> _children = new();
+        private volatile bool _isClosed;
         private readonly List<EventHandler> _created = new();
         private readonly List<NetClosingDelegate> _closing = new();
         private readonly TaskCompletionSource _closed = new(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -117,6 +118,11 @@ namespace Photino.NET
         {
             lock (_sync)
             {
+                // A window closed already, or made for a parent that is closing, never shows.
+                if (_isClosed || (_parent != null && _parent._isClosed))
+                {
+                    return;
+                }
                 _shown = true;
                 StartBrowser();
             }
@@ -136,6 +142,7 @@ namespace Photino.NET
             }
             lock (_sync)
             {
+                _isClosed = true;
                 _shown = false;
                 StopBrowser();
             }

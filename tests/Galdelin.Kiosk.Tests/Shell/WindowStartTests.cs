@@ -67,6 +67,45 @@ public class WindowStartTests
         }
     }
 
+    [Fact]
+    public async Task Watchdog_s_restart_closes_the_window_through_the_dispatcher_and_the_coordinator_and_ends_the_program()
+    {
+        string root = TestPaths.NewRoot();
+        string url = TestPaths.FreeUrl();
+        string browserLog = Path.Combine(root, "browser.log");
+        using Display display = new();
+        using Process kiosk = StartKiosk(root, url, display.Name, browserLog, out StringBuilder output);
+        try
+        {
+            await Until(() => Pages(browserLog).Contains(url + "/"), kiosk);
+
+            // The watchdog (its stand-in, on the kiosk's pipe) asks for a restart after an update.
+            var info = new ProcessStartInfo("dotnet", [WatchdogDll(), "kiosk", "Restart", "Update"]) { RedirectStandardOutput = true };
+            info.Environment["TMPDIR"] = Path.Combine(root, "tmp");
+            using Process watchdog = Process.Start(info);
+            string answer = await watchdog.StandardOutput.ReadToEndAsync();
+            Assert.True(kiosk.WaitForExit(60000), output.ToString());
+
+            Assert.Contains("restart_ok", answer);
+            Assert.Contains(Pages(browserLog), page => page.EndsWith("deinitialize.html?gifDir="));
+            Assert.Equal(0, kiosk.ExitCode);
+            string log = output.ToString();
+            int closeUi = log.IndexOf("Ініціювання закриття UI"), hostStop = log.IndexOf("Штатний виклик зупинки хоста");
+            Assert.True(closeUi >= 0 && closeUi < hostStop, log);
+            // The watchdog starts the program again itself: no relaunch is asked of the shell.
+            Assert.DoesNotContain("Electron:", log);
+        }
+        finally
+        {
+            if (!kiosk.HasExited)
+                kiosk.Kill(entireProcessTree: true);
+        }
+    }
+
+    private static string WatchdogDll() =>
+        Directory.GetFiles(Path.Combine(Repo, "stubs", "Watchdog", "bin"), "Watchdog.dll", SearchOption.AllDirectories)
+            .OrderByDescending(File.GetLastWriteTimeUtc).First();
+
     private static Process StartKiosk(string root, string url, string displayName, string browserLog, out StringBuilder output)
     {
         string browser = Path.Combine(root, "chromium.sh");
@@ -79,6 +118,8 @@ public class WindowStartTests
             info.ArgumentList.Add(arg);
         info.Environment.Remove("LD_PRELOAD");
         info.Environment["HOME"] = root;
+        // A temporary folder of its own: the kiosk's pipe is a socket there, apart from the other tests' hosts.
+        info.Environment["TMPDIR"] = Directory.CreateDirectory(Path.Combine(root, "tmp")).FullName;
         info.Environment["DISPLAY"] = displayName;
         info.Environment["PHOTINO_STANDIN_BROWSER"] = browser;
         info.Environment["PHOTINO_STANDIN_SCREEN"] = "1280x1024+0+0,1280x1024+1280+0";
