@@ -32,6 +32,7 @@ using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Validation;
 using System.Reactive.Linq;
+using Galdelin.Kiosk.App.Extensions;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
 
@@ -101,6 +102,14 @@ public abstract class PageBase : ConfigPage, IPageNotification
     protected Func<Task>? OnBackAction => PageParamsBase?.OnBackAction;
 
     protected Func<Task>? OnNextAction => PageParamsBase?.OnNextAction;
+
+    /// <summary>
+    /// The input pages' Next: the page parameters' own next step when the caller gave one,
+    /// otherwise the server-side validation of the payment's requisites, whose result takes the
+    /// client on.
+    /// </summary>
+    public virtual Task OnNext() =>
+        OnNextAction is not null ? OnNextAction() : RequisitesValidator.BeginValidateAsync();
 
     [Parameter]
     public bool IsAgreed { get; set; } = true;
@@ -232,6 +241,25 @@ public abstract class PageBase : ConfigPage, IPageNotification
     }
 
     protected bool IsFirstVisit { get; private set; }
+
+    /// <summary>
+    /// Shows the current service's pre-info (its "PreInfo" parameter, a text or a translation key)
+    /// in an info box, once per payment; true when it was shown.
+    /// </summary>
+    protected bool ShowPreInfo()
+    {
+        var payment = ClienveldeNix;
+        var text = ServiceDictionary.GetValue<string>("PreInfo", null);
+
+        if (payment == null || payment.IsPreinfoShown || string.IsNullOrWhiteSpace(text))
+        {
+            return false;
+        }
+
+        payment.IsPreinfoShown = true;
+        UIManager.ShowInfoMessageBoxWithTryTranslate(text);
+        return true;
+    }
 
     protected bool PreInfoShownOnLoad { get; private set; }
 
@@ -441,7 +469,7 @@ public abstract class PageBase : ConfigPage, IPageNotification
         if (ClienveldeNix.HasVariable("client_identification_required") &&
             !ClienveldeNixsContext.IsClientConfirmed)
         {
-            UIManager.LoadFinTelVerificationPage(addChild: true);
+            UIManager.LoadFinTelVerificationPage(true);
 
             ClienveldeNix.Remove("client_identification_required");
             ClienveldeNix.Update("IdentificationOfClientWithAnExceededLimit", "1", VariableType.Front);

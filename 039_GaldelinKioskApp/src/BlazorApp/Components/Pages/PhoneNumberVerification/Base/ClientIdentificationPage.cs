@@ -9,7 +9,7 @@
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.CallYourselfEnterCode;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.EnterLastDigitsOfСallingNumber;
+using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.EnterLastDigitsOfCallingNumber;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.IvrCodeEnter;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.PhoneEnter;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.SmsConfirmAfterCall;
@@ -25,6 +25,8 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Validation;
+using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base.Consts;
+using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Base
@@ -94,7 +96,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
                 string poppedValue = null;
                 // TryPopVariable consumes the flag, so the choose-method popup opens only once for
                 // each server request.
-                if (ClienveldeNix.TryPopVariable("need_open_choose_cns_method", ref poppedValue))
+                if (ClienveldeNix.TryPopVariable("need_open_choose_cns_method", out poppedValue))
                 {
                     Logger.LogInformation("Відкриття вікна вибору метода підтвердження за запитом сервера.");
 
@@ -125,7 +127,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
                 }
 
                 // The last-digits and SMS pages are never opened from PhoneEnterPage.
-                if (ClienveldeNix.GetValueFor<string>("use_last_digits_of_сalling_number_enter") == "1" && this is not EnterLastDigitsOfСallingNumberPage && this is not PhoneEnterPage)
+                if (ClienveldeNix.GetValueFor<string>("use_last_digits_of_сalling_number_enter") == "1" && this is not EnterLastDigitsOfCallingNumberPage && this is not PhoneEnterPage)
                 {
                     UIManager.LoadEnterLastDigitsOfCallingNumberPage(true);
 
@@ -186,7 +188,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
                 // Loads the next page from the last history entry outside this page's area, then
                 // removes the verification areas from the history.
                 await PaymentMethodNavigationRouter.LoadNextPageAsync(Router.GetLastPageHistoryWithSkipAreas(PageArea));
-                Router.RemovePageHistoryAreas(Consts.Areas.VerificationsAreas);
+                Router.RemovePageHistoryAreas(Areas.VerificationsAreas);
                 return true;
             }
 
@@ -208,7 +210,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
             }
 
             string poppedValue = null;
-            if (ClienveldeNix.TryPopVariable("need_open_choose_cns_method", ref poppedValue))
+            if (ClienveldeNix.TryPopVariable("need_open_choose_cns_method", out poppedValue))
             {
                 Logger.LogInformation("Відкриття вікна вибору метода підтвердження за запитом сервера.");
 
