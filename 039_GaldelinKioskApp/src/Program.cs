@@ -73,6 +73,9 @@ public static class Program
     {
         WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
         builder.WebHost.UseUrls(builder.Configuration["Kestrel:Url"] ?? Url);
+        // The framework's scripts (_framework/blazor.server.js) from the build's static web assets in
+        // every environment, as a run from the build folder has them on disk nowhere else.
+        builder.WebHost.UseStaticWebAssets();
 
         PathHelper.CreateRequiredDirectories(builder.Configuration);
 

@@ -35,6 +35,7 @@ namespace Photino.NET
         private readonly PhotinoWindow _parent;
         private readonly List<PhotinoWindow> _children = new();
         private volatile bool _isClosed;
+        private static int _starts;
         private readonly List<EventHandler> _created = new();
         private readonly List<NetClosingDelegate> _closing = new();
         private readonly TaskCompletionSource _closed = new(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -167,7 +168,9 @@ namespace Photino.NET
             {
                 return;
             }
-            string profile = Path.Combine(_profilePath ?? Path.GetTempPath(), "standin-" + (Title ?? "window"));
+            // A profile folder per browser start: a browser just killed may still hold the last one,
+            // and Chromium would hand the new page to it and end at once.
+            string profile = Path.Combine(_profilePath ?? Path.GetTempPath(), $"standin-{Title ?? "window"}-{Interlocked.Increment(ref _starts)}");
             Directory.CreateDirectory(profile);
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("PHOTINO_STANDIN_BROWSER") ?? "chromium")
             {

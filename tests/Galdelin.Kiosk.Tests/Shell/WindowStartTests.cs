@@ -33,8 +33,14 @@ public class WindowStartTests
         try
         {
             await Until(() => Pages(browserLog).Contains(Player), kiosk);
+            // The address the window got sends it to the skin's start page.
             using (var http = new HttpClient())
-                Assert.NotNull(await http.GetAsync(url + "/"));
+            {
+                HttpResponseMessage start = await http.GetAsync(url + "/");
+                Assert.True(start.IsSuccessStatusCode);
+                // (the cash desk's own start page when the kiosk works as a cash desk)
+                Assert.Matches($"^{url}/blazor/(CashDesk/)?UIStart$", start.RequestMessage.RequestUri.ToString());
+            }
             // The kiosk's user (or its service engineer) closes the window.
             Process.Start("pkill", ["-TERM", "-f", $"user-data-dir={root}/.*app={url}/"]).WaitForExit();
             Assert.True(kiosk.WaitForExit(60000), output.ToString());
@@ -45,7 +51,7 @@ public class WindowStartTests
             string[] places = File.ReadAllLines(browserLog).Skip(1).Take(2).Select(line => line.Split(' ')[1]).Order().ToArray();
             Assert.Equal(["--window-position=0,0", "--window-position=1280,0"], places);
             Assert.Equal(0, kiosk.ExitCode);
-            string log = output.ToString();
+            string log = Log(output);
             int hostStop = log.IndexOf("Штатний виклик зупинки хоста"); // the coordinator's stop
             Assert.True(hostStop >= 0 && hostStop < log.IndexOf("Electron: app.relaunch"), log);
             await Assert.ThrowsAsync<HttpRequestException>(() => new HttpClient().GetAsync(url + "/"));
@@ -133,6 +139,12 @@ public class WindowStartTests
         kiosk.BeginOutputReadLine();
         kiosk.BeginErrorReadLine();
         return kiosk;
+    }
+
+    private static string Log(StringBuilder output)
+    {
+        lock (output)
+            return output.ToString();
     }
 
     private static string[] Pages(string browserLog) => File.Exists(browserLog) ? File.ReadAllLines(browserLog).Select(line => line.Split(' ')[0]).ToArray() : [];
