@@ -76,11 +76,6 @@ public static class Program
         // from it in every environment, not only in Development.
         WebApplicationBuilder builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ApplicationName = typeof(Program).Assembly.GetName().Name });
         builder.WebHost.UseUrls(builder.Configuration["Kestrel:Url"] ?? Url);
-<<<<<<< HEAD
-=======
-        // The framework's scripts (_framework/blazor.server.js) from the build's static web assets in
-        // every environment, as a run from the build folder has them on disk nowhere else.
->>>>>>> issue-15-shell-2
         builder.WebHost.UseStaticWebAssets();
 
         PathHelper.CreateRequiredDirectories(builder.Configuration);
