@@ -1,6 +1,11 @@
 using System.Net;
 using System.Net.Sockets;
 
+// The program keeps process-wide state (DependencyManager's provider, PathHelper's paths, the
+// kiosk's certificate in the user's store, which keys kiosk.db, the pipes' names), so two
+// started programs in one test process would read each other's: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Galdelin.Kiosk.Tests;
 
 /// <summary>Folders and a free port of the test's own, passed to the program as configuration.</summary>
