@@ -1,19 +1,9 @@
 using System.Collections.Concurrent;
 using System.Reflection;
 using Galdelin.Kiosk.AdvertisementPlayer.Services.Ads;
-using Galdelin.Kiosk.App;
-using Galdelin.Kiosk.Common.Notifications;
-using Galdelin.Kiosk.Data.Enums;
-using Galdelin.Kiosk.Interfaces.DB;
 using Galdelin.Kiosk.Interfaces.UI;
-using Galdelin.Kiosk.Modules.SettingsConfig;
-using Galdelin.KioskConsts.PathData;
 using Garvifen.BusinessObjects.Ad;
-using Garvifen.BusinessObjects.Media;
 using Interfaces;
-using Interfaces.DB;
-using MediatR;
-using SettingsConfig.Sections;
 
 namespace Galdelin.Kiosk.Tests.Tasks;
 
