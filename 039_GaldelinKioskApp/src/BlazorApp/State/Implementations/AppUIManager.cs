@@ -17,7 +17,6 @@ using System.Threading.Tasks;
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.MessageBoxes.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Validation;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.LimitExceeded;
-using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.LostIt;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.AdditionalPages.EnterAmountPage;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.BNK.SelecveldeNixTemplate;
@@ -35,14 +34,10 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.PeriodEnter;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.ComnunalCommission;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.CounterEdit;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.EnterAmount;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.CreditCardService.Dialogs;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.FamilnyjPage.Dialogs;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Generic.Dialogs;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Generic;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Generic.SearchLiveValue;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Generic.SelectLiveValue;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Data;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.ChooseServiceProvider;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.PaymentInfoResult;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.Refund.AreYouSureYouWantARefund;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.Refund.PhoneEnter;
@@ -51,31 +46,18 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Pages.IbanTransfers.Popups.IbanInf
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.IbanTransfers.Popups.IbanNotLinked;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.IbanTransfers.Popups.SelectLimit;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Middleware.EnterFullName.EnterFullNamePopup;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.NarodnyjPage.Dialogs;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PassportEnterRequired.NeedToSharePassport;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Base;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Dialogs;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Popups.ChooseConfirmMethod;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Popups.NewPhoneEnter;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Popups.NoCallIsReceived;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Popups.TelegramQr;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Popups.PushIdentificationError;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PopupPages;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.RecipientSearch;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ReceiveAndProcessRequest.Dialogs;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ResultMachineService.Dialogs;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Search;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Dialogs;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Summary.Dialogs;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Summary.PaymentSummary;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.DeviceAndPrint.Dialogs;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.TransferLifecell.Dialogs;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.BillCapture.Dialogs;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
 using Galdelin.Kiosk.App.BlazorApp.State.Implementations.AreYouHere;
 using Galdelin.Kiosk.App.BlazorApp.State.Implementations.AreYouHere.Data;
-using Galdelin.Kiosk.App.BlazorApp.State.Implementations.BrowserContext;
-using Galdelin.Kiosk.App.BlazorApp.State.Implementations.Device;
 using Galdelin.Kiosk.App.BlazorApp.State.Implementations.Popup;
 using Galdelin.Kiosk.App.BlazorApp.State.Implementations.Popup.Data;
 using Galdelin.Kiosk.App.BlazorApp.State.Implementations.Timeout;
@@ -91,56 +73,38 @@ using Galdelin.Kiosk.App.BlazorApp.State.Implementations.Validation;
 using Galdelin.Kiosk.App.PageRouter;
 using Galdelin.Kiosk.App.PageRouter.PreValidaotors;
 using Galdelin.Kiosk.Common;
-using Galdelin.Kiosk.Common.IpcProtocol;
 using Galdelin.Kiosk.Common.Communal;
 using Galdelin.Kiosk.Common.Interfaces;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Common.Interfaces.DI;
-using Galdelin.Kiosk.Common.InternalLogs;
 using Galdelin.Kiosk.Common.Interfaces.RequisitesValidation;
 using Galdelin.Kiosk.Common.UI;
-using Galdelin.Kiosk.Configuration.Controls;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Controls;
 using Galdelin.Kiosk.Controls.Consts;
-using Galdelin.Kiosk.Controls.Consts.ClienveldeNixsVariables;
 using Galdelin.Kiosk.Controls.Context.Data;
 using Galdelin.Kiosk.CommonExtentions;
-using Galdelin.Kiosk.CommonExtentions.Consts;
 using Galdelin.Kiosk.Data.BusinessObjects;
 using Galdelin.Kiosk.Data.Enums;
-using Galdelin.Kiosk.Interfaces.ErrorSender;
 using Galdelin.Kiosk.Interfaces.UI.Interfaces;
 using Interfaces;
 using Interfaces.Authorizer;
 using Interfaces.Languages;
 using Interfaces.UI;
-using Galdelin.Kiosk.App.Extentions;
 using Galdelin.Kiosk.Common.Interfaces.Inputs;
-using Galdelin.Kiosk.Common.Interfaces.Validation;
-using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Keyboards;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Middleware.PhoneEnter.MessageBoxes;
 using Galdelin.Kiosk.App.BlazorApp.Providers.Implementations;
-using Galdelin.Kiosk.App.BlazorApp.State.Implementations.Device.DeviceMessages;
-using Galdelin.Kiosk.App.Language;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.MessageBoxes.Encash.CloseCasseteInProgress;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.MessageBoxes.Encash.CloseCassetteError;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.MessageBoxes.Encash.SuccessfulEncashment;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.MessageBoxes.Encash.CloseCassetteNetworkError;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.DeviceAndPrint.MessageBoxes.WaitPrinting;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.IbanTransfers.Popups.SelectMobile;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.GenericPageProperties;
 using Garvifen.BusinessObjects.Validation;
 using Garvifen.BusinessObjects.Payments;
-using Galdelin.Kiosk.Common.Interfaces.Audio;
 using Garvifen.BusinessObjects.CommunalProperties;
-using Galdelin.Kiosk.Data.BusinessObjects.TemplateApiRequestModel;
 using Galdelin.Kiosk.App.BlazorApp.Components.Primitives.Ads;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.CreditСardNotSupported;
 using Garvifen.BusinessObjects.Ad;
-using Galdelin.Kiosk.Error;
-using Galdelin.Kiosk.Errors.Exceptions;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.CashToCardWithCommissionWarn;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.StillWaitingForCall;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.ІncorrectСode;
@@ -150,22 +114,7 @@ using Microsoft.JSInterop;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
 using Garvifen.BusinessObjects.MoneyTransfer.Iban;
-using Garvifen.BusinessObjects.PassportReader;
-using Garvifen.BusinessObjects.KioskApi.Contracts.Requests.Iban;
-using Garvifen.BusinessObjects.Payments.Receipt;
-using Interfaces.UI.DeviceAndPrint;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.LoginBNK.Dialogs;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.LoginBNK.ConfirmBnkEnter;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.LoginBNK.ConfirmBnkEnter.Data;
-using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.BalanceValidationQrNarodnyj;
-using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.MilitaryCharity;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Summary.PaymentFinal;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses;
-using Garvifen.BusinessObjects.PaymentMethods;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.ServiceProviderResult;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.ServiceProviderResult.Data;
-using Galdelin.Kiosk.Common.Interfaces.ClientService.Types;
-using Garvifen.BusinessObjects.GenericPageProperties.Data;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.Radio.PassportSelect;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PassportEnterRequired.SharePassport;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.MessageBoxes.TelegramTO;
@@ -183,37 +132,18 @@ using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.PrintNotImpossible;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.ShowQRLinkPopup;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.NFC.FillInYourCardNumberQuickly;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.ChooseServiceProvider.Data;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.BoxPrintEncashmentCheck;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ReceiveAndProcessRequest;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Pages.CheckBoxPassword;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Pages.Encashment;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Pages.Pilot;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.ClienveldeNixTemplate;
-using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.KioskConfiguration;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Verification;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Generic.CommunalAccounts;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.DeviceAndPrint.ReadQR;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.InfoPS;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.ServiceDisabled;
-using Galdelin.Kiosk.App.BlazorApp.Components.Generic.UidSelectionPage.colors;
-using Galdelin.Kiosk.App.BlazorApp.Components.Generic.UidSelectionPage;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Requests;
-using Galdelin.Kiosk.App.BlazorApp.Configuration.WebRoot;
-using Galdelin.Kiosk.App.Resources;
-using LegalDocumentType =
-    Garvifen.BusinessObjects.KioskApi.Contracts.Responses.LegalDocumentType;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Verification;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Verification.Diia;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Verification.Diia.DiiaQr;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Verification.Diia.DiiaQrInTwoStep;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Verification.Diia.SelectDiiaSharingDocumentType;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Verification.Data;
-using NetBrowser = Galdelin.Kiosk.App.BlazorApp.Configuration.Application.NetBrowser;
-using Galdelin.Kiosk.Common.Dispatcher;
-using Galdelin.Kiosk.Common.Exceptions;
-using Galdelin.Kiosk.Common.Interfaces.Models;
-using Galdelin.Kiosk.Processing.PaymentEvents.EventMessageProvider;
 
 namespace Galdelin.Kiosk.App.BlazorApp.State.Implementations
 {
@@ -629,8 +559,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.State.Implementations
         public void CloseKeyboard() => _popupKeyboardService.ClearAsync().RunSync();
 
         /// <summary>
-        /// The uid overload translates the "Text" entry for tagUid, with Uids.DefaultText(tagUid)
-        /// as the fallback, and passes its flags by position to the string overload.
+        /// The uid overload translates the "Text" entry for tagUid (the dictionary's placeholder when
+        /// it has none), and passes its flags by position to the string overload.
         /// </summary>
         public void ShowInfoMessageBox(int tagUid, int timeout = 10, bool isErrorMessage = false,
             bool isOverlay = false,
@@ -638,7 +568,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.State.Implementations
             Func<Task> unloadAction = null, 
             Func<Task> closeAction = null,
             bool returnToDefaultPage = false)
-            => this.ShowInfoMessageBox(_languageContext.Translate(tagUid, "Text", Uids.DefaultText(tagUid)),
+            => this.ShowInfoMessageBox(_languageContext.Translate(tagUid),
                 timeout, isErrorMessage, returnToDefaultPage, okAction, unloadAction, closeAction, isOverlay);
 
         /// <summary>

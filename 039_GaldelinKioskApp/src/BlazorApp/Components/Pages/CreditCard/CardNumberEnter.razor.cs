@@ -10,7 +10,6 @@
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.GroupedInputs;
 using Galdelin.Kiosk.App.BlazorApp.State.Implementations.AreYouHere;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs;
-using Control_App.Resources.App;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Sections;
@@ -126,8 +125,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.CreditCard
                 return true;
             }
 
-            // The fallback path closes the dialog window but lets dialog popups show.
-            UIManager.CloseDialogWindow(needShowDialogPopups: true);
+            // The fallback path closes the dialog window.
+            UIManager.CloseDialogWindow();
             return false;
         }
 

@@ -15,17 +15,12 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Keyboards;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Headers;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.Base;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.CounterPoll;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.Payment;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.Primitives.CounterDispayer;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.Primitives.CounterDispayer.CardDisplayer;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.Primitives.ProviderMessage;
 using Galdelin.Kiosk.App.BlazorApp.Components.Primitives.ServiceHeaderLogo;
 using Galdelin.Kiosk.App.BlazorApp.Components.Primitives.SumDetails;
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
-using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces.Settings;
-using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Device;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
@@ -112,6 +107,11 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.CounterEdit
         public bool ShowCommissions { get; set; }
 
         public PagingItems<CardView> PagingCounters { get; set; }
+
+        /// <summary>
+        /// The readings are typed on the page's own number pad, the kiosk's only keyboard.
+        /// </summary>
+        private bool IsSoftKeyboardUIService => true;
 
         protected override Task OnInitializedAsync()
         {

@@ -4,19 +4,17 @@
  * after its limits are set. SelectMethodAsync shows a notice for type None and otherwise tries the
  * document-type page before the general verification page.
  */
-using Galdelin.Kiosk.App.BlazorApp.Components.Interfaces;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Verification.Data;
-using Galdelin.Kiosk.App.BlazorApp.Resources.Context;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
-using Galdelin.Kiosk.Common.ExtentionMethods;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Interfaces;
 using Interfaces.UI;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Verification;
+using Garvifen.BusinessObjects.Verification;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.PaymentInfoResult;
 
@@ -73,7 +71,7 @@ public partial class PaymentInfoResultPage : PageBase
     protected async Task SelectMethodAsync(VerificationMethodModel model)
     {
         // A None method opens no page; only the info message is shown.
-        if (model.VerificationTypeId == VerificationMethodTypes.None)
+        if (model.VerificationTypeId == (int)VerificationType.None)
         {
             UIManager.ShowInfoMessageBox(2141, 10);
             return;

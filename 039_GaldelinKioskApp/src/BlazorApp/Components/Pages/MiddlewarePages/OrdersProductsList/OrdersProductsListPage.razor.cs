@@ -15,13 +15,9 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.MoneyInput;
 using Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GlobalPages.TerminalPages.PaymentReceivePage;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.GlobalPages.UtilitiesPages.UtilitiesCounterListPage;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.MiddlewarePages.Models;
-using Galdelin.Kiosk.App.BlazorApp.Converters;
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
-using Galdelin.Kiosk.Common.Interfaces.ClientSettings;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.CommonExtentions;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
@@ -36,6 +32,7 @@ using Newtonsoft.Json;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Enums;
 using Utilities.ExtensionHelpers;
+using Galdelin.Kiosk.App.BlazorApp.Converters;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MiddlewarePages.OrdersProductsList;
 

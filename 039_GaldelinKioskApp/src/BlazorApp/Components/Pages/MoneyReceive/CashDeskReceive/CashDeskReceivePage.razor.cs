@@ -15,12 +15,10 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Headers;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.CashDeskCancelConfirm;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.MoneyReceive.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Primitives.PaymentDetails;
-using Galdelin.Kiosk.Common.Extensions;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.CommonExtentions.Format;
 using Galdelin.Kiosk.Data.Repository.Payments;
-using Galdelin.Kiosk.Resources;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Sections;
@@ -32,7 +30,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Interfaces.UI.Enums;
 using Galdelin.Kiosk.Common.Interfaces.Theme;
 using Interfaces.UI;
 using Task = System.Threading.Tasks.Task;
@@ -178,7 +175,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MoneyReceive.CashDeskRec
                     return;
                 }
 
-                await ClienveldeNixsContext.ClearAsync();
+                await ClienveldeNixsContext.ClearAsync(CancellationToken.None);
             }
             catch(Exception e)
             {
@@ -349,7 +346,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MoneyReceive.CashDeskRec
                 // the payment is only cleared.
                 if(PaymentsReceiver.CouldBeClosed())
                 {
-                    await CompleteReceiveAsync(couldBeNewClient: true);
+                    await CompleteReceiveAsync();
                 }
                 else
                 {
@@ -357,7 +354,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MoneyReceive.CashDeskRec
                         PaymentsReceiver.State);
                 }
                 // The context is cleared in both branches.
-                await ClienveldeNixsContext.ClearAsync();
+                await ClienveldeNixsContext.ClearAsync(CancellationToken.None);
             }
             catch(Exception e)
             {
@@ -426,7 +423,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MoneyReceive.CashDeskRec
             CloseCancelConfirm();
             try
             {
-                await ClienveldeNixsContext.ClearAsync();
+                await ClienveldeNixsContext.ClearAsync(CancellationToken.None);
             }
             catch(Exception e)
             {

@@ -8,7 +8,6 @@
 using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.Base;
-using Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Popups.ConfirmTelegramMessage;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.Enums;
@@ -18,6 +17,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Logging;
 using Garvifen.BusinessObjects;
+using Galdelin.Kiosk.CommonExtentions;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.Popups.ChooseConfirmMethod
 {
