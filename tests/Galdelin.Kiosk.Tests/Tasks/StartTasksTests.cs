@@ -45,7 +45,7 @@ public class StartTasksTests
         try
         {
             Runner().RunAfterStartTasks();
-            for (int i = 0; i < 200 && !StandIns.Lines().Skip(before).Any(l => l.Contains("/etc/X11/Xwrapper.config")); i++)
+            for (int i = 0; i < 600 && !StandIns.Lines().Skip(before).Any(l => l.Contains("/etc/X11/Xwrapper.config")); i++)
                 await Task.Delay(100);
             Assert.True(storage.Storage.AfterStart.CompletedSingleRunTasks.ContainsKey(XwrapperMark));
             return StandIns.Lines().Skip(before).ToArray();

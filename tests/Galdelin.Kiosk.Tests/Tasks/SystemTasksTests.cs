@@ -1,6 +1,4 @@
-using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.App.BlazorApp.State.Implementations.UserActivity;
-using Galdelin.Kiosk.Interfaces.AfterStartTasks;
 using Galdelin.Kiosk.Common.Interfaces.Waiters;
 using Galdelin.Kiosk.Interfaces.DBus.Notifiers;
 using Galdelin.Kiosk.Interfaces.UI.UserActivity;
@@ -15,7 +13,6 @@ using Interfaces.Skins;
 using Microsoft.Extensions.Logging.Abstractions;
 using System.Collections.Concurrent;
 using System.ComponentModel;
-using MediatR;
 using SettingsConfig;
 
 namespace Galdelin.Kiosk.Tests.Tasks;
@@ -45,18 +42,6 @@ public class SystemTasksTests
         public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
         public Task<bool> ChangeAndSaveSkinAsync(string skinName) => Task.FromResult(false);
         public ValueTask DisposeAsync() => ValueTask.CompletedTask;
-    }
-
-    [Fact]
-    public void The_program_hands_terminal_activity_notices_and_the_start_to_its_one_dispatcher()
-    {
-        WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()));
-
-        // The handler scans of the start tasks' and the ad player's parts each take a class once,
-        // as the singleton registered for it: a second dispatcher would keep the first one's timers.
-        var dispatcher = app.Services.GetRequiredService<SystemTaskDispatcher>();
-        Assert.Same(dispatcher, Assert.Single(app.Services.GetServices<INotificationHandler<TerminalActivityUpdatedEvent>>()));
-        Assert.Same(dispatcher, Assert.Single(app.Services.GetServices<IAfterStartTask>()));
     }
 
     [Fact]

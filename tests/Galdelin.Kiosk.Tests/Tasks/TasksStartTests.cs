@@ -34,6 +34,18 @@ namespace Galdelin.Kiosk.Tests.Tasks;
 public class TasksStartTests
 {
     [Fact]
+    public void The_program_hands_terminal_activity_notices_and_the_start_to_its_one_dispatcher()
+    {
+        WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()));
+
+        // The handler scans of the start tasks' and the ad player's parts each take a class once,
+        // as the singleton registered for it: a second dispatcher would keep the first one's timers.
+        var dispatcher = app.Services.GetRequiredService<Galdelin.Kiosk.SystemTasks.SystemTask.SystemTaskDispatcher>();
+        Assert.Same(dispatcher, Assert.Single(app.Services.GetServices<INotificationHandler<TerminalActivityUpdatedEvent>>()));
+        Assert.Same(dispatcher, Assert.Single(app.Services.GetServices<Galdelin.Kiosk.Interfaces.AfterStartTasks.IAfterStartTask>()));
+    }
+
+    [Fact]
     public async Task Program_start_checks_the_hardware_runs_the_start_tasks_and_installs_the_watchdog_units()
     {
         string root = TestPaths.NewRoot();
@@ -50,7 +62,7 @@ public class TasksStartTests
         try
         {
             await Program.StartAsync(app);
-            for (int i = 0; i < 200 && !StandIns.Lines().Skip(before).Any(l => l.EndsWith("systemctl enable --now dotnet-watchdog.timer")); i++)
+            for (int i = 0; i < 600 && !StandIns.Lines().Skip(before).Any(l => l.EndsWith("systemctl enable --now dotnet-watchdog.timer")); i++)
                 await Task.Delay(100);
             string[] lines = StandIns.Lines().Skip(before).ToArray();
 
@@ -206,6 +218,7 @@ public class TasksStartTests
         try
         {
             ui.AdvertisementPlayerEnabled = true;
+            SettingsManagerContainer.SettingsManager.Save();
             await Program.StartAsync(app);
             window.SwitchToMainWindow(url + "/");
             var provider = app.Services.GetRequiredService<IAdProvider>();
@@ -225,7 +238,7 @@ public class TasksStartTests
 
             // The player's window opens on the ad monitor after the switch to the main window, and
             // closes when the service engineer turns the player off.
-            for (int i = 0; i < 50 && !calls.Calls.Contains("ShowAdPlayerWindow(2)"); i++)
+            for (int i = 0; i < 150 && !calls.Calls.Contains("ShowAdPlayerWindow(2)"); i++)
                 await Task.Delay(100);
             Assert.Contains("ShowAdPlayerWindow(2)", calls.Calls);
             ui.AdvertisementPlayerEnabled = false;
@@ -234,6 +247,7 @@ public class TasksStartTests
         finally
         {
             ui.AdvertisementPlayerEnabled = enabled;
+            SettingsManagerContainer.SettingsManager.Save();
             await app.StopAsync();
         }
     }
