@@ -4,6 +4,7 @@
  * registrations, the built provider handed to the service locator, and the window.
  */
 using Galdelin.Kiosk.App.Extensions;
+using Galdelin.Kiosk.App.Middlewares.Extensions;
 using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Galdelin.Kiosk.Utilities.Common.DI.Resolvers;
@@ -70,8 +71,12 @@ public static class Program
     /// </summary>
     public static WebApplication BuildApp(string[] args, Func<Galdelin.Kiosk.Interfaces.UI.IWindowManager> createWindowManager = null)
     {
-        WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
+        // The app's own name (not the test host's), so that its static web assets manifest is
+        // found: the Blazor script the host pages load (/blazor/_framework/blazor.server.js) comes
+        // from it in every environment, not only in Development.
+        WebApplicationBuilder builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ApplicationName = typeof(Program).Assembly.GetName().Name });
         builder.WebHost.UseUrls(builder.Configuration["Kestrel:Url"] ?? Url);
+        builder.WebHost.UseStaticWebAssets();
 
         PathHelper.CreateRequiredDirectories(builder.Configuration);
 
@@ -163,6 +168,30 @@ public static class Program
 
         // app shell (issue 15)
         services.BeforeStart();
+        // The display language and its texts (034's LanguageContext, which nothing registered):
+        // the UI manager and every page translate through it; its start loads the dictionaries.
+        services.AddSingleton<Galdelin.Kiosk.Data.Repository.Languages.LanguageContext>();
+        services.AddSingleton<global::Interfaces.Languages.ILanguageContext>(sp => sp.GetRequiredService<Galdelin.Kiosk.Data.Repository.Languages.LanguageContext>());
+        services.AddHostedService(sp => sp.GetRequiredService<Galdelin.Kiosk.Data.Repository.Languages.LanguageContext>());
+        services.AddBlazor();
+        services.AddBlazorServices();
+        if (createWindowManager == null)
+        {
+            // No window (tests): the health service watches the window's circuits and restarts the
+            // windows or the machine, fed by the Kestrel heartbeat; their starts (each the hosted
+            // service AddBlazorServices adds right after it) are left out with the window.
+            foreach (Type watched in new[] { typeof(Galdelin.Kiosk.Common.Interfaces.Health.IHealthService), typeof(Galdelin.Kiosk.App.BlazorApp.Services.Health.KestrelHeartbeatInterceptor) })
+                services.RemoveAt(services.IndexOf(services.Single(d => d.ServiceType == watched)) + 1);
+        }
+        // Until the payments receiver is registered (issue 8): the disk space watcher's start and
+        // the payment event handler, which take it, are left out.
+        if (!services.Any(d => d.ServiceType == typeof(Galdelin.Kiosk.Common.IPaymentsReceiver)))
+        {
+            services.RemoveAt(services.IndexOf(services.Single(d => d.ServiceType == typeof(Galdelin.Kiosk.Common.Interfaces.Health.IDiskSpaceWatcher))) + 1);
+            services.Remove(services.Single(d => d.ImplementationType == typeof(Galdelin.Kiosk.App.BlazorApp.Handlers.PaymentEventHandler)));
+        }
+        services.AddSkins();
+        services.AddPageRouter();
         if (createWindowManager != null)
         {
             services.AddSingleton(createWindowManager());
@@ -175,9 +204,6 @@ public static class Program
         services.AddSingleton<Galdelin.Kiosk.Controls.Converters.IXmlToHtmlConverter, Galdelin.Kiosk.Controls.Converters.XmlToHtmlConverter>();
         services.AddSingleton<Galdelin.Kiosk.Controls.Converters.IXamlToHtmlConverter, Galdelin.Kiosk.Controls.Converters.XamlToHtmlConverter>();
         services.AddSingleton<Galdelin.Kiosk.Ipc.Interfaces.IKioskCommands, Galdelin.Kiosk.App.Ipc.KioskCommands>();
-        // Until AddBlazorServices (Bootstrap.cs, waiting on the screens' components) is in the
-        // build: the shutdown coordinator the window's close path needs, as it registers it.
-        services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.Providers.IAppShutdownCoordinator, Galdelin.Kiosk.App.BlazorApp.Providers.Implementations.AppShutdownCoordinator>();
 
         // start tasks, system tasks, IPC, ad player (issue 9): after every other area, since the
         // handler scan of AddSystemTasks (AddLocalMediatR) takes each class of this assembly once,
@@ -196,6 +222,8 @@ public static class Program
         DependencyManager.ServiceProvider = app.Services;
 
         // request pipeline (issue 15)
+        app.UseMiddleware<Galdelin.Kiosk.App.Middlewares.RootRedirectMiddleware>();
+        app.UseBlazorApp(app.Environment);
 
         return app;
     }
