@@ -162,9 +162,17 @@ public static class Program
         services.AddClientContext();
         // Cash intake, the senders and the remote control: one singleton each, the same instance
         // behind its interface, as hosted service and (through the MediatR scan below) as handler.
+        services.AddSingleton<Galdelin.Kiosk.Processing.PaymentsReceiver>();
+        services.AddSingleton<Galdelin.Kiosk.Common.IPaymentsReceiver>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.PaymentsReceiver>());
+        services.AddHostedService(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.PaymentsReceiver>());
         services.AddSingleton<Galdelin.Kiosk.Processing.EventsSender>();
         services.AddSingleton<global::Interfaces.Modules.IEventsSender>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.EventsSender>());
         services.AddHostedService(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.EventsSender>());
+        services.AddSingleton<Galdelin.Kiosk.Processing.PaymentsSender>();
+        services.AddHostedService(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.PaymentsSender>());
+        services.AddSingleton<Galdelin.Kiosk.Processing.RemoteController>();
+        services.AddSingleton<global::Interfaces.IRemoteController>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.RemoteController>());
+        services.AddHostedService(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.RemoteController>());
 
         // app shell (issue 15)
         services.BeforeStart();

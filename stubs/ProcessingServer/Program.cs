@@ -95,8 +95,9 @@ app.Map("/api/{**route}", async (HttpContext context, string route) =>
             ? new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.NotFound, ["Message"] = "Платіж не знайдено" }
             : new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.Ok, ["Payment"] = payment.DeepClone() });
     }
+    // The reply's members under their data contract names, as the kiosk reads them.
     if (Is("Update/DoPlannedConnect"))
-        return Results.Json(new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.Ok, ["AllowReceivePayments"] = true, ["CommandsCount"] = commands.Count });
+        return Results.Json(new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.Ok, ["allowReceivePayments"] = true, ["commandsCount"] = commands.Count });
     if (Is("Payment/Receipt"))
     {
         // The receipts of delivered payments, as check templates the kiosk's printer prints.

@@ -801,7 +801,11 @@ namespace Galdelin.Kiosk.Processing.ClientServices
         {
             // _disposed is signalled before the other subjects complete, and each subject
             // completes before it is disposed. After Dispose, calling OnNext on these subjects
-            // throws ObjectDisposedException, so neither Handle may run afterwards.
+            // throws ObjectDisposedException, so neither Handle may run afterwards. The container
+            // disposes the one instance under each registration it has (the context and its
+            // notification handlers): only the first call does the work.
+            if (_refresh.IsDisposed)
+                return;
             _disposed.OnNext(Unit.Value);
             _disposed.OnCompleted();
             _displayContext.Dispose();

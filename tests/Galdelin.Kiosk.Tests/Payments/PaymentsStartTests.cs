@@ -1,6 +1,11 @@
 using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Requests.Kiosks;
+using Galdelin.Kiosk.Data.Model.Kiosks;
+using Galdelin.Kiosk.Data.Repository.Context.Factory;
+using Galdelin.Kiosk.Processing;
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
 using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Tests.Api;
 using Galdelin.Kiosk.Tests.Services;
@@ -22,15 +27,18 @@ public class PaymentsStartTests
 {
     private const int KioskId = 4721;
 
-    internal static async Task<WebApplication> StartKioskAsync(ProcessingStandIn server, string root, params string[] args)
+    /// <param name="prepare">What is in kiosk.db before the start.</param>
+    private static async Task<WebApplication> StartKioskAsync(ProcessingStandIn server, string root, string[] args = null, Func<WebApplication, Task> prepare = null)
     {
         Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(KioskId), KioskId.ToString());
-        var kiosk = Program.BuildApp([.. TestPaths.Args(root, TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}", .. args]);
+        var kiosk = Program.BuildApp([.. TestPaths.Args(root, TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}", .. args ?? []]);
+        if (prepare != null)
+            await prepare(kiosk);
         await kiosk.StartAsync();
         return kiosk;
     }
 
-    internal static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server)
+    private static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server)
     {
         CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         await kiosk.StopAsync();
