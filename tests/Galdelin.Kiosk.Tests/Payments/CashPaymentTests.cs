@@ -1,0 +1,159 @@
+using System.Net.Http.Json;
+using System.Text;
+using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.Common;
+using Galdelin.Kiosk.Common.Interfaces.ClientService;
+using Galdelin.Kiosk.Common.Requests;
+using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
+using Galdelin.Kiosk.Data.Enums;
+using Galdelin.Kiosk.Data.Model.Services;
+using Galdelin.Kiosk.Data.Repository.Context.Factory;
+using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
+using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Printers;
+using Galdelin.Kiosk.Tests.Services;
+using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.PR;
+using Garvifen.BusinessObjects.Printers;
+using Interfaces.Certificates;
+using Interfaces.DB;
+using Interfaces.DB.Enums;
+using Interfaces.Printers.Enum;
+using Microsoft.EntityFrameworkCore;
+using SettingsConfig;
+using ValidatorDevice;
+using Commission = Galdelin.Kiosk.Data.Model.Services.Commission;
+using Currency = Galdelin.Kiosk.Data.Model.Payments.Currency;
+using Provider = Galdelin.Kiosk.Data.Model.Services.Provider;
+using PaymentMethod = Galdelin.Kiosk.Data.Enums.PaymentMethod;
+
+namespace Galdelin.Kiosk.Tests.Payments;
+
+/// <summary>
+/// A cash payment from the program's start, as the cash page drives it: the payments receiver finds
+/// the validator stand-in (CashCode, on a pseudo-terminal) and the serial printer stand-in from the
+/// kiosk's configuration, a payment for a service of kiosk.db is opened, the notes the stand-in
+/// takes are counted, the payment is closed and stored, delivered to the processing server
+/// stand-in and the receipt the server makes kept for the final page. Each test runs on a pool
+/// thread, since the drivers and printers take the synchronization context they are made on.
+/// </summary>
+[Collection(CertificateStoreCollection.Name)]
+public class CashPaymentTests
+{
+    private const int KioskId = 4722;
+    private const int ServiceId = 7;
+
+    private sealed class Kiosk : IAsyncDisposable
+    {
+        public ProcessingStandIn Server;
+        public SerialPrinterStandIn Printer;
+        public Device Validator;
+        public WebApplication App;
+        public byte[] Certificate;
+
+        public IPaymentsReceiver Receiver => App.Services.GetRequiredService<IPaymentsReceiver>();
+        public IClienveldeNixsContext Payments => App.Services.GetRequiredService<IClienveldeNixsContext>();
+
+        public async Task<Galdelin.Kiosk.Data.Model.Payments.Payment> StoredAsync(long id)
+        {
+            await using var context = App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
+            return await context.Payments.Include(p => p.Bills).AsNoTracking().SingleAsync(p => p.Id == id);
+        }
+
+        public async Task RegisterCertificateAsync() =>
+            (await Server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", Certificate)).EnsureSuccessStatusCode();
+
+        public async ValueTask DisposeAsync()
+        {
+            if (App != null)
+            {
+                CertificateStoreCollection.Clear(App.Services.GetRequiredService<ICertificateAccessor>());
+                await App.StopAsync();
+                await App.DisposeAsync();
+            }
+            Validator.Dispose();
+            Printer.Dispose();
+            await Server.DisposeAsync();
+        }
+    }
+
+    /// <summary>
+    /// The kiosk as a service engineer leaves it: the validator's type and port in kiosk.db's
+    /// configuration, the printer in the settings, one service (its limits, a cash commission of
+    /// 1 + 2 %) in the catalogue; then the program's start.
+    /// </summary>
+    private static async Task<Kiosk> StartAsync(string port, int? minFirstBill, bool serverKnowsKiosk)
+    {
+        string root = TestPaths.NewRoot();
+        var kiosk = new Kiosk { Printer = new SerialPrinterStandIn(root), Validator = Device.Create("cashcode") };
+        kiosk.Validator.Start(port);
+        kiosk.Server = await ProcessingStandIn.StartAsync();
+        kiosk.Certificate = Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(KioskId), KioskId.ToString()).RawData;
+        if (serverKnowsKiosk)
+            await kiosk.RegisterCertificateAsync();
+
+        kiosk.App = Program.BuildApp([.. TestPaths.Args(root, TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={kiosk.Server.ApiUrl}"]);
+        var config = kiosk.App.Services.GetRequiredService<IDBSettingsConfig>();
+        await config.AddToKioskConfigSettingsAsync(KioskConfigParameters.DeviceName, "CashCode");
+        await config.AddToKioskConfigSettingsAsync(DeviceType.CashValidator.GetConfigParameter(KioskConfigParameters.DevicePort), port);
+        var printers = kiosk.App.Services.GetRequiredService<SettingsManager>().Settings.PrintersSettings.Printers;
+        printers.Clear();
+        printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.Epson), Port = kiosk.Printer.Port, CutAfterPrint = true });
+        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+        {
+            context.Services.Add(new Service
+            {
+                Id = ServiceId, Name = "Mobile top-up", EntryPage = Galdelin.Kiosk.Controls.Consts.Pages.BlazorPages.First(),
+                Currency = new Currency { Id = (int)global::Interfaces.CashValidator.Enums.ValidatorCurrency.UAH, Name = "UAH" },
+                ServiceGroup = new ServiceGroup { Id = 1, Name = "Mobile" }, Provider = new Provider { Id = 1, IsActive = true },
+                Activated = true, PayMin = 1, PayMax = 5000, MinFirstBill = minFirstBill,
+                Commissions = [new Commission { PaymentMethod = PaymentMethod.Cash.GetId(), AmountFrom = 0, AmountTo = 100000, Sum = 1, Rate = 0.02m }]
+            });
+            await context.SaveChangesAsync();
+        }
+
+        await kiosk.App.StartAsync();
+        await PaymentsStartTests.Until(() => Task.FromResult(kiosk.Receiver.State == PrState.PR_WAIT), "the receiver is ready once it has found the validator and the printer", 90);
+        return kiosk;
+    }
+
+    /// <summary>What the cash page does: the chosen service's payment with its details, then intake.</summary>
+    private static async Task<IClienveldeNix> OpenAsync(Kiosk kiosk)
+    {
+        Assert.True(await kiosk.Payments.AddAsync(ServiceId, CancellationToken.None));
+        IClienveldeNix payment = kiosk.Payments.CurrentItem;
+        payment.Variables.Update("tel_number", "0501234567", VariableType.Property);
+        payment.SetRequisitesValidationStatus(true);
+        await kiosk.Receiver.BeginReceiveAsync(CancellationToken.None);
+        Assert.Equal(PrState.PR_BUSY, kiosk.Receiver.State);
+        return payment;
+    }
+
+    [Fact]
+    public Task Cash_payment_is_counted_closed_stored_and_delivered_with_the_servers_receipt() => Task.Run(async () =>
+    {
+        await using var kiosk = await StartAsync("/dev/ttyS81", null, serverKnowsKiosk: true);
+        IClienveldeNix payment = await OpenAsync(kiosk);
+
+        kiosk.Validator.Insert(50);
+        kiosk.Validator.Insert(100);
+        await PaymentsStartTests.Until(() => Task.FromResult(payment.TotalCashSum == 150), "both notes are counted");
+        Assert.True(await kiosk.Receiver.CompleteReceiveAsync(CancellationToken.None));
+
+        // A paid payment closes without an error status.
+        var stored = await kiosk.StoredAsync(payment.PaymentId);
+        Assert.NotNull(stored.CloseDate);
+        Assert.Null(stored.Status);
+        Assert.Equal(150m, stored.CashAmount);
+        Assert.Equal(4m, stored.CommAmount); // 1 + 2 % of the 146 paid on
+        Assert.Equal(146m, stored.PayAmount);
+        Assert.Equal(new[] { 50m, 100m }, stored.Bills.OrderBy(b => b.Id).Select(b => b.Denomination));
+        Assert.NotNull(stored.SendDate);
+        var delivered = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"));
+        Assert.Equal(payment.PaymentId, (long)delivered["Id"]);
+
+        // The receipt the server made, kept for the final page, which prints it.
+        Assert.Contains($"Payment {payment.PaymentId}", payment.Receipt?.Receipt);
+        Assert.Contains("Cash: 150", payment.Receipt.Receipt);
+    });
+}
