@@ -3,12 +3,14 @@ using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.LimitExceeded;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.MessageBoxInfo;
 using Galdelin.Kiosk.App.BlazorApp.State.Implementations.Popup;
+using Interfaces.Skins;
 using Interfaces.UI;
 
 namespace Galdelin.Kiosk.Tests.Screens;
 
 /// <summary>The UI root and the screens' services as the program's start joins them (host without a window).</summary>
-[Collection("Screens host")]
+// Alone, in the certificate stores' collection: kiosk.db's key follows the process's certificate.
+[Collection(Galdelin.Kiosk.Tests.Services.CertificateStoreCollection.Name)]
 public class ScreensStartTests
 {
     [Fact]
@@ -17,6 +19,10 @@ public class ScreensStartTests
         string url = TestPaths.FreeUrl();
         WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), url));
         await app.StartAsync();
+        // The skin is saved in the settings, which stay under /opt/galdelin.kiosk: the test starts
+        // from the default one and leaves it so.
+        var skins = app.Services.GetRequiredService<ISkinManager>();
+        Assert.True(await skins.ChangeAndSaveSkinAsync("Default"));
         try
         {
             using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
@@ -38,9 +44,16 @@ public class ScreensStartTests
             Assert.Equal(HttpStatusCode.Redirect, noPage.StatusCode);
             Assert.Equal("/blazor/UIStart", noPage.Headers.Location.OriginalString);
             Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync(url + "/blazor/img/no-such.png")).StatusCode);
+
+            // The start page is the active skin's: the cash desk skin has its own; an unknown skin
+            // changes nothing.
+            Assert.True(await skins.ChangeAndSaveSkinAsync("CashDeskQuavotra"));
+            Assert.False(await skins.ChangeAndSaveSkinAsync("NoSuchSkin"));
+            Assert.Equal("/blazor/CashDesk/UIStart", (await client.GetAsync(url + "/")).Headers.Location.OriginalString);
         }
         finally
         {
+            await skins.ChangeAndSaveSkinAsync("Default");
             await app.StopAsync();
         }
     }
