@@ -3,8 +3,10 @@
  * Photino.Native needs glibc 2.38 and these machines have 2.36, so the real window cannot open here.
  * This class offers the members WindowManager calls: each window is Debian's Chromium in app mode on
  * the current X display (--no-sandbox, a profile folder of its own). Load restarts the browser on
- * the new URL, Close kills it, WaitForClose returns once the window is closed. Monitors are read
- * from `xrandr --listmonitors`, else PHOTINO_STANDIN_SCREEN (WxH, default 1920x1080).
+ * the new URL, Close kills it (and those of the windows made with it as parent), WaitForClose
+ * returns once the window is closed. Monitors are
+ * PHOTINO_STANDIN_SCREEN when it is set (WxH+X+Y, several separated by commas: Xvfb has one), else
+ * those of `xrandr --listmonitors`, else one of 1920x1080.
  */
 using System.Diagnostics;
 using System.Drawing;
@@ -31,6 +33,9 @@ namespace Photino.NET
     public class PhotinoWindow
     {
         private readonly PhotinoWindow _parent;
+        private readonly List<PhotinoWindow> _children = new();
+        private volatile bool _isClosed;
+        private static int _starts;
         private readonly List<EventHandler> _created = new();
         private readonly List<NetClosingDelegate> _closing = new();
         private readonly TaskCompletionSource _closed = new(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -43,6 +48,13 @@ namespace Photino.NET
         public PhotinoWindow(PhotinoWindow parent = null)
         {
             _parent = parent;
+            if (parent != null)
+            {
+                lock (parent._children)
+                {
+                    parent._children.Add(this);
+                }
+            }
         }
 
         public string Title { get; private set; }
@@ -107,6 +119,11 @@ namespace Photino.NET
         {
             lock (_sync)
             {
+                // A window closed already, or made for a parent that is closing, never shows.
+                if (_isClosed || (_parent != null && _parent._isClosed))
+                {
+                    return;
+                }
                 _shown = true;
                 StartBrowser();
             }
@@ -126,8 +143,20 @@ namespace Photino.NET
             }
             lock (_sync)
             {
+                _isClosed = true;
                 _shown = false;
                 StopBrowser();
+            }
+            // A window's own windows (the player) close with it, as native child windows do.
+            PhotinoWindow[] children;
+            lock (_children)
+            {
+                children = _children.ToArray();
+                _children.Clear();
+            }
+            foreach (PhotinoWindow child in children)
+            {
+                child.Close();
             }
             _closed.TrySetResult();
         }
@@ -139,7 +168,9 @@ namespace Photino.NET
             {
                 return;
             }
-            string profile = Path.Combine(_profilePath ?? Path.GetTempPath(), "standin-" + (Title ?? "window"));
+            // A profile folder per browser start: a browser just killed may still hold the last one,
+            // and Chromium would hand the new page to it and end at once.
+            string profile = Path.Combine(_profilePath ?? Path.GetTempPath(), $"standin-{Title ?? "window"}-{Interlocked.Increment(ref _starts)}");
             Directory.CreateDirectory(profile);
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("PHOTINO_STANDIN_BROWSER") ?? "chromium")
             {
@@ -207,27 +238,31 @@ namespace Photino.NET
         private static IReadOnlyList<Monitor> ReadMonitors()
         {
             var monitors = new List<Monitor>();
+            string screens = Environment.GetEnvironmentVariable("PHOTINO_STANDIN_SCREEN");
             try
             {
-                var info = new ProcessStartInfo("xrandr", "--listmonitors") { RedirectStandardOutput = true, UseShellExecute = false };
-                using Process xrandr = Process.Start(info);
-                string output = xrandr.StandardOutput.ReadToEnd();
-                xrandr.WaitForExit();
-                foreach (Match m in Regex.Matches(output, @"(\d+)/\d+x(\d+)/\d+\+(\d+)\+(\d+)"))
+                if (string.IsNullOrEmpty(screens))
                 {
-                    var area = new Rectangle(int.Parse(m.Groups[3].Value), int.Parse(m.Groups[4].Value),
-                        int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value));
-                    monitors.Add(new Monitor(area, area, 1.0));
+                    var info = new ProcessStartInfo("xrandr", "--listmonitors") { RedirectStandardOutput = true, UseShellExecute = false };
+                    using Process xrandr = Process.Start(info);
+                    screens = xrandr.StandardOutput.ReadToEnd();
+                    xrandr.WaitForExit();
                 }
             }
             catch (Exception)
             {
-                // xrandr missing: fall back to the configured screen below.
+                // xrandr missing: one screen of 1920x1080 below.
+            }
+            // xrandr writes WIDTH/mm x HEIGHT/mm +X+Y; the setting WIDTHxHEIGHT+X+Y.
+            foreach (Match m in Regex.Matches(screens ?? "", @"(\d+)(?:/\d+)?x(\d+)(?:/\d+)?(?:\+(\d+)\+(\d+))?"))
+            {
+                var area = new Rectangle(m.Groups[3].Success ? int.Parse(m.Groups[3].Value) : 0, m.Groups[4].Success ? int.Parse(m.Groups[4].Value) : 0,
+                    int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value));
+                monitors.Add(new Monitor(area, area, 1.0));
             }
             if (monitors.Count == 0)
             {
-                string[] size = (Environment.GetEnvironmentVariable("PHOTINO_STANDIN_SCREEN") ?? "1920x1080").Split('x');
-                var area = new Rectangle(0, 0, int.Parse(size[0]), int.Parse(size[1]));
+                var area = new Rectangle(0, 0, 1920, 1080);
                 monitors.Add(new Monitor(area, area, 1.0));
             }
             return monitors;
