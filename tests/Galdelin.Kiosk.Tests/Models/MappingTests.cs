@@ -7,8 +7,8 @@ using Model = Galdelin.Kiosk.Data.Model;
 namespace Galdelin.Kiosk.Tests.Models;
 
 /// <summary>
-/// The data mapper as the program's start registers it (Program.BuildApp calls AddMappers); built
-/// here from that registration alone, so these tests leave the start's static paths alone.
+/// The data mapper as the program's start registers it (Program.BuildApp calls AddMappers); the
+/// mapping tests build it from that registration alone, the check takes the program's own.
 /// </summary>
 public class MappingTests
 {
@@ -17,18 +17,15 @@ public class MappingTests
             .BuildServiceProvider().GetRequiredService<IMapper>();
 
     [Fact]
-    public void Data_mapper_profiles_the_program_loads_pass_the_configuration_check()
+    public async Task The_mapper_the_program_holds_passes_the_configuration_check()
     {
-        IGlobalConfiguration configuration = ProgramMapper().ConfigurationProvider.Internal();
+        await using WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()));
+        IGlobalConfiguration configuration = app.Services.GetRequiredService<IMapper>().ConfigurationProvider.Internal();
 
-        var profiles = typeof(Program).Assembly.GetTypes()
-            .Where(t => t.IsSubclassOf(typeof(Profile)) && t.Namespace == "Galdelin.Kiosk.Data.Mapper.Profiles")
-            .ToList();
-        Assert.True(profiles.Count > 20);
-        var assertProfile = typeof(IGlobalConfiguration).GetMethods()
-            .Single(m => m.Name == nameof(IGlobalConfiguration.AssertConfigurationIsValid) && m.IsGenericMethod);
-        foreach (Type profile in profiles)
-            assertProfile.MakeGenericMethod(profile).Invoke(configuration, null);
+        // The start's scan loads the shell's profiles beside the data profiles.
+        Assert.Contains(configuration.Profiles, p => p.Name == typeof(Galdelin.Kiosk.App.Mapper.PaymentTemplateParamsProfile).FullName);
+        Assert.Contains(configuration.Profiles, p => p.Name == typeof(Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Mapper.CommunalMapperProfile).FullName);
+        configuration.AssertConfigurationIsValid();
     }
 
     [Fact]

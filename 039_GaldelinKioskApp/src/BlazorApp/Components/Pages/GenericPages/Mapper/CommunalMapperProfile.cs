@@ -15,7 +15,18 @@ public class CommunalMapperProfile : Profile
     {
         CreateMap<CommunalTemplate, CommunalInfo>().ReverseMap();
         CreateMap<PayerInfoTemplate, PayerInfo>().ReverseMap();
-        CreateMap<CommunalUtilityTemplate, CommunalUtility>().ReverseMap();
+        // None of these is in the template: the bill page sets the utility's services, and the
+        // rest are the values its conversion to a payment reads.
+        CreateMap<CommunalUtilityTemplate, CommunalUtility>()
+            .ForMember(d => d.PropsStr, o => o.Ignore())
+            .ForMember(d => d.PropsStrHidden, o => o.Ignore())
+            .ForMember(d => d.ProhibitEditingOnMultipleServicesPage, o => o.Ignore())
+            .ForMember(d => d.Variables, o => o.Ignore())
+            .ForMember(d => d.CommissionsOverride, o => o.Ignore())
+            .ForMember(d => d.PayId, o => o.Ignore())
+            .ForMember(d => d.UtilityService, o => o.Ignore())
+            .ForMember(d => d.Service, o => o.Ignore())
+            .ReverseMap();
         CreateMap<CounterTemplate, Counter>().ReverseMap();
     }
 }
