@@ -59,12 +59,14 @@ public class UtilityJobsTests
     public async Task Rx_switch_map_cancels_the_older_work_and_subscribe_async_cancels_running_work_when_disposed()
     {
         var clicks = new Subject<int>();
+        var started = new TaskCompletionSource();
         var first = new TaskCompletionSource();
         var results = new List<string>();
         using (clicks.SwitchMapTo(async (int click, CancellationToken token) =>
                {
                    if (click == 1)
                    {
+                       started.TrySetResult();
                        using (token.Register(() => first.TrySetResult()))
                            await Task.Delay(Timeout.Infinite, token);
                    }
@@ -72,6 +74,7 @@ public class UtilityJobsTests
                }).Subscribe(results.Add))
         {
             clicks.OnNext(1);
+            await started.Task.WaitAsync(TimeSpan.FromSeconds(5));
             clicks.OnNext(2);
             await first.Task.WaitAsync(TimeSpan.FromSeconds(5));
             Assert.True(SpinWait.SpinUntil(() => results.Count > 0, 5000));
