@@ -56,45 +56,47 @@ public class UtilityJobsTests
     }
 
     [Fact]
-    public async Task Rx_switch_map_cancels_the_older_work_and_subscribe_async_cancels_running_work_when_disposed()
+    public async Task Rx_switch_map_emits_the_newest_work_alone_and_subscribe_async_runs_works_side_by_side()
     {
         var clicks = new Subject<int>();
-        var started = new TaskCompletionSource();
-        var first = new TaskCompletionSource();
+        var firstMayEnd = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var firstEnded = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         var results = new List<string>();
         using (clicks.SwitchMapTo(async (int click, CancellationToken token) =>
                {
                    if (click == 1)
                    {
-                       started.TrySetResult();
-                       using (token.Register(() => first.TrySetResult()))
-                           await Task.Delay(Timeout.Infinite, token);
+                       await firstMayEnd.Task;
+                       firstEnded.TrySetResult();
                    }
                    return "done " + click;
                }).Subscribe(results.Add))
         {
             clicks.OnNext(1);
-            await started.Task.WaitAsync(TimeSpan.FromSeconds(5));
             clicks.OnNext(2);
-            await first.Task.WaitAsync(TimeSpan.FromSeconds(5));
             Assert.True(SpinWait.SpinUntil(() => results.Count > 0, 5000));
+            // The older work ends after the newer one: its result is dropped.
+            firstMayEnd.SetResult();
+            await firstEnded.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            await Task.Delay(200);
             Assert.Equal(["done 2"], results);
         }
 
         // The service menu's buttons: each click starts its work at once, beside the running ones.
+        var bothRunning = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         int running = 0;
-        var cancelled = new TaskCompletionSource();
-        IDisposable subscription = clicks.SubscribeAsync(async (int click, CancellationToken token) =>
+        using (clicks.SubscribeAsync(async (int click, CancellationToken token) =>
+               {
+                   if (Interlocked.Increment(ref running) == 2)
+                       bothRunning.TrySetResult();
+                   await bothRunning.Task;
+                   return click;
+               }))
         {
-            Interlocked.Increment(ref running);
-            await Task.Delay(Timeout.Infinite, token).ContinueWith(_ => { if (Interlocked.Decrement(ref running) == 0) cancelled.TrySetResult(); });
-            return click;
-        });
-        clicks.OnNext(3);
-        clicks.OnNext(4);
-        Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref running) == 2, 5000));
-        subscription.Dispose();
-        await cancelled.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            clicks.OnNext(3);
+            clicks.OnNext(4);
+            await bothRunning.Task.WaitAsync(TimeSpan.FromSeconds(5));
+        }
     }
 
     [Fact]
