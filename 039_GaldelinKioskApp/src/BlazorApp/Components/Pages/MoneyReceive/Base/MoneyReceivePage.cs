@@ -9,22 +9,19 @@
  * time across all page instances. Unload unsubscribes everything and either closes payments
  * synchronously or just disables the validator, then resets the finalizer.
  */
+using Galdelin.Kiosk.Interfaces.UI;
 using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
-using Galdelin.Kiosk.App.BlazorApp.Components.Widgets.MapCircle;
-using Galdelin.Kiosk.App.BlazorApp.Components.Widgets.TopBar;
-using Galdelin.Kiosk.App.BlazorApp.Events;
 using Galdelin.Kiosk.App.BlazorApp.Providers.Interfaces;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
 using Galdelin.Kiosk.Common;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.CommonExtentions;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
-using Galdelin.Kiosk.Controls.CashReceiver;
 using Galdelin.Kiosk.Controls.Commands;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Interfaces.UI;

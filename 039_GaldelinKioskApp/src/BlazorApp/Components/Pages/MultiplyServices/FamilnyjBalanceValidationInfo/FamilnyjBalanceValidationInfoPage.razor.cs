@@ -11,8 +11,6 @@ using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
 using Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout;
 using Galdelin.Kiosk.App.BlazorApp.Components.Layout.Headers;
-using Galdelin.Kiosk.App.BlazorApp.Components.Navigation;
-using Galdelin.Kiosk.App.BlazorApp.Components.Navigation.QueryStringTranslator;
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base;
 using Galdelin.Kiosk.App.BlazorApp.Services.Interfaces;
 using Galdelin.Kiosk.CommonExtentions;
@@ -20,6 +18,7 @@ using Galdelin.Kiosk.Controls;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Sections;
+using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MultiplyServices.FamilnyjBalanceValidationInfo;
 
