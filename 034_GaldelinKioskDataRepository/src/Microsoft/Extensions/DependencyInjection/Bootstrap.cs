@@ -139,10 +139,6 @@ public static partial class Bootstrap
         
         services.AddScoped<TranslationsRepository>();
         services.AddSingleton<IDBLanguageManager, TranslationsRepository>();
-        // The language context loads its texts through IDBLanguageManager; one instance serves the
-        // interface and the hosted service that registers the languages at the start.
-        services.AddSingleton<Interfaces.Languages.ILanguageContext, Galdelin.Kiosk.Data.Repository.Languages.LanguageContext>();
-        services.AddHostedService(sp => sp.GetRequiredService<Interfaces.Languages.ILanguageContext>());
         
         services.AddScoped<ServiceRatesRepository>();
         
