@@ -94,35 +94,4 @@ public class OsUtilitiesTests
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => CmdCommand.RunCmdCommandAsync("exit 3", throwOnError: true));
     }
-
-    /// <summary>The screen's state as the page waiter reads it; the UI manager itself is the shell's (039).</summary>
-    public class StartPageShown : DispatchProxy
-    {
-        public volatile bool Shown;
-
-        protected override object Invoke(MethodInfo method, object[] args) =>
-            method.Name == "get_" + nameof(IUIManager.IsStartOrDefaultPage) ? Shown : throw new NotSupportedException(method.Name);
-    }
-
-    [Fact]
-    public async Task Page_waiter_returns_when_the_start_page_is_shown_or_at_its_timeout()
-    {
-        IUIManager ui = DispatchProxy.Create<IUIManager, StartPageShown>();
-        var screen = (StartPageShown)(object)ui;
-        var services = new ServiceCollection().AddLogging().AddSingleton(ui);
-        Galdelin.Kiosk.Utilities.DI.Bootstrap.AddUtilities(services);
-        using var provider = services.BuildServiceProvider();
-        var waiter = provider.GetRequiredService<IDefaultPageWaiter>();
-
-        Task wait = waiter.WaitAsync(TimeSpan.FromSeconds(30), pollingInterval: 1);
-        await Task.Delay(300);
-        Assert.False(wait.IsCompleted);
-        screen.Shown = true;
-        await wait.WaitAsync(TimeSpan.FromSeconds(3));
-
-        screen.Shown = false;
-        var clock = Stopwatch.StartNew();
-        await waiter.WaitAsync(TimeSpan.FromMilliseconds(1500), pollingInterval: 1).WaitAsync(TimeSpan.FromSeconds(5));
-        Assert.InRange(clock.ElapsedMilliseconds, 1400, 4000);
-    }
 }

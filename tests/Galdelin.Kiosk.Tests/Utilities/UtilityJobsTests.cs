@@ -3,11 +3,13 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.BarCodeDesigner;
+using Galdelin.Kiosk.Common.Interfaces.Waiters;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
 using Galdelin.Kiosk.Tests.Database;
 using Galdelin.Kiosk.Utilities;
 using Galdelin.Kiosk.Utilities.DisplayHelpers;
+using Interfaces.UI;
 using Utilities;
 using Model = Galdelin.Kiosk.Data.Model.Payments;
 
@@ -160,5 +162,32 @@ public class CollectionBarcodeTests(DatabaseHost host) : IClassFixture<DatabaseH
         await host.Mediator.Send(new UpdateKioskProperty(KioskPropertyKeys.BankIdentifier, "305299"));
         await host.Mediator.Send(new UpdateKioskProperty(KioskPropertyKeys.AtmIdentifier, "TK000042"));
         Assert.Equal("ATM02.305299;TK000042;16;2025-01-02T10:30:00;980:40000:50-2#100-3", designer.MakeBarCode(closed));
+    }
+}
+
+/// <summary>014's page waiter, as the started kiosk's remote commands wait with it for the start page.</summary>
+[Collection(DatabaseCollection.Name)]
+public class PageWaiterStartTests(DatabaseHost host) : IClassFixture<DatabaseHost>
+{
+    [Fact]
+    public async Task Page_waiter_returns_once_the_kiosk_is_back_on_the_start_page_or_at_its_timeout()
+    {
+        var ui = host.App.Services.GetRequiredService<IUIManager>();
+        var router = host.App.Services.GetRequiredService<Galdelin.Kiosk.Controls.IRouterContext>();
+        var waiter = host.App.Services.GetRequiredService<IDefaultPageWaiter>();
+
+        router.Navigate("ServiceMenu/Encashment");
+        Assert.False(ui.IsStartOrDefaultPage);
+        Task wait = waiter.WaitAsync(TimeSpan.FromSeconds(30), pollingInterval: 1);
+        await Task.Delay(300);
+        Assert.False(wait.IsCompleted);
+        // Back on the start page, as the router takes the kiosk there.
+        router.Navigate(host.App.Services.GetRequiredService<Galdelin.Kiosk.App.BlazorApp.Providers.Interfaces.IPageProvider>().StartPage);
+        await wait.WaitAsync(TimeSpan.FromSeconds(3));
+
+        router.Navigate("ServiceMenu/Encashment");
+        var clock = Stopwatch.StartNew();
+        await waiter.WaitAsync(TimeSpan.FromMilliseconds(1500), pollingInterval: 1).WaitAsync(TimeSpan.FromSeconds(5));
+        Assert.InRange(clock.ElapsedMilliseconds, 1400, 4000);
     }
 }
