@@ -1,11 +1,9 @@
 using System.Diagnostics;
-using System.Reflection;
 using Galdelin.Kiosk.Common.Interfaces.Waiters;
 using Galdelin.Kiosk.Utilities;
 using Galdelin.Kiosk.Utilities.Common.OSHelpers;
 using Galdelin.Kiosk.Utilities.Hardware;
 using Galdelin.Kiosk.Utilities.Managers.Implementations;
-using Interfaces.UI;
 using Microsoft.Extensions.Logging.Abstractions;
 using Utilities;
 

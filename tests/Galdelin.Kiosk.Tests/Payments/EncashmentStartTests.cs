@@ -1,0 +1,38 @@
+using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.Common;
+using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
+using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Services;
+using Garvifen.BusinessObjects.PR;
+using Interfaces;
+using Interfaces.Certificates;
+
+namespace Galdelin.Kiosk.Tests.Payments;
+
+/// <summary>025's encashment as the program's start registers it (AddEncashmentManager), against the
+/// processing server stand-in.</summary>
+[Collection(CertificateStoreCollection.Name)]
+public class EncashmentStartTests
+{
+    [Fact]
+    public async Task Remote_encashment_is_refused_while_the_payments_receiver_is_not_ready()
+    {
+        await using var server = await ProcessingStandIn.StartAsync();
+        Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(4731), "4731");
+        await using var kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
+        await kiosk.StartAsync();
+        try
+        {
+            // No cash validator answers here: the receiver is in error, and the cassette is left alone.
+            Assert.Equal(PrState.PR_ERROR, kiosk.Services.GetRequiredService<IPaymentsReceiver>().State);
+            var result = await kiosk.Services.GetRequiredService<IEncashmentManager>().PerformRemoteEncashmentAsync(1);
+            Assert.False(result.Result);
+            Assert.Equal("Поточний стан модуля не дозволяє провести інкасацію", result.Comment);
+        }
+        finally
+        {
+            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
+            await kiosk.StopAsync();
+        }
+    }
+}
