@@ -16,6 +16,7 @@ namespace Galdelin.Kiosk.Tests.ScreensII;
 /// screen's buttons call them; what the customer sees next is the popup the program's UI manager
 /// shows.
 /// </summary>
+[Collection("Screens host")]
 public class ScreensIIStartTests
 {
     private static T Page<T>(IServiceProvider services) where T : new()
