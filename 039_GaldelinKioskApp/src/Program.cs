@@ -37,7 +37,7 @@ public static class Program
             windowManager.CreateAndRunWindow(
                 onWindowCreated: async () =>
                 {
-                    await app.StartAsync();
+                    await StartAsync(app);
                     windowManager.SwitchToMainWindow(url + "/");
                 },
                 onShutdown: () => app.Services
@@ -53,6 +53,19 @@ public static class Program
     }
 
     /// <summary>
+    /// The start once the window exists: the start tasks (AfterStartRunner), the web host, then the
+    /// tasks that need the host (AfterHostStartRunner: the ad provider and the ad player, whose
+    /// window loads /blazor/player after the switch to the main window). Tests start the host so;
+    /// a host built without a window has no runners.
+    /// </summary>
+    public static async Task StartAsync(WebApplication app)
+    {
+        app.Services.GetService<Galdelin.Kiosk.Modules.StartTasks.AfterStart.AfterStartRunner>()?.RunAfterStartTasks();
+        await app.StartAsync();
+        app.Services.GetService<Galdelin.Kiosk.Modules.StartTasks.AfterHostStart.AfterHostStartRunner>()?.RunAfterHostStartTasks();
+    }
+
+    /// <summary>
     /// Builds the kiosk's web host as the program runs it; tests call it with their own paths and
     /// without a window (createWindowManager null: no window manager is registered).
     /// </summary>
@@ -63,6 +76,11 @@ public static class Program
         // from it in every environment, not only in Development.
         WebApplicationBuilder builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ApplicationName = typeof(Program).Assembly.GetName().Name });
         builder.WebHost.UseUrls(builder.Configuration["Kestrel:Url"] ?? Url);
+<<<<<<< HEAD
+=======
+        // The framework's scripts (_framework/blazor.server.js) from the build's static web assets in
+        // every environment, as a run from the build folder has them on disk nowhere else.
+>>>>>>> issue-15-shell-2
         builder.WebHost.UseStaticWebAssets();
 
         PathHelper.CreateRequiredDirectories(builder.Configuration);
@@ -135,8 +153,7 @@ public static class Program
         services.AddDomainFeatures();
 
         // POS, NFC, cash desk (issue 13)
-
-        // start tasks, system tasks, IPC, ad player (issue 9)
+        Galdelin.Kiosk.DeviceManager.Installers.CardReaderInstaller.AddCardReaders(services);
 
         // payments and remote control (issue 8)
         services.AddSingleton<Archivers.Interfaces.ISevenZipArchiver, Archivers.SevenZipArchiver>();
@@ -149,6 +166,11 @@ public static class Program
         services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ClientService.IPaymentMethodTypeManager>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.ClienveldeNixs.PaymentMethodTypeManager>());
         services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ServiceMenu.IServiceMenuContext, Galdelin.Kiosk.Processing.ServiceMenu.ServiceMenuContext>();
         services.AddClientContext();
+        // Cash intake, the senders and the remote control: one singleton each, the same instance
+        // behind its interface, as hosted service and (through the MediatR scan below) as handler.
+        services.AddSingleton<Galdelin.Kiosk.Processing.EventsSender>();
+        services.AddSingleton<global::Interfaces.Modules.IEventsSender>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.EventsSender>());
+        services.AddHostedService(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.EventsSender>());
 
         // app shell (issue 15)
         services.BeforeStart();
@@ -188,6 +210,16 @@ public static class Program
         services.AddSingleton<Galdelin.Kiosk.Controls.Converters.IXmlToHtmlConverter, Galdelin.Kiosk.Controls.Converters.XmlToHtmlConverter>();
         services.AddSingleton<Galdelin.Kiosk.Controls.Converters.IXamlToHtmlConverter, Galdelin.Kiosk.Controls.Converters.XamlToHtmlConverter>();
         services.AddSingleton<Galdelin.Kiosk.Ipc.Interfaces.IKioskCommands, Galdelin.Kiosk.App.Ipc.KioskCommands>();
+
+        // start tasks, system tasks, IPC, ad player (issue 9): after every other area, since the
+        // handler scan of AddSystemTasks (AddLocalMediatR) takes each class of this assembly once,
+        // as the registration it has by then. The runners run the display check and the ad player,
+        // which take the window: without one (tests) the start tasks are not registered.
+        Galdelin.Kiosk.Modules.StartTasks.Bootstrap.AddAdvertisementPlayer(services);
+        if (createWindowManager != null)
+            Galdelin.Kiosk.Modules.StartTasks.Bootstrap.AddStartTasks(services);
+        services.AddKioskPipes(configuration);
+        Galdelin.Kiosk.SystemTasks.Bootstrap.AddSystemTasks(services);
 
         // MediatR scan, once (issue 6)
         Galdelin.Kiosk.Modules.MediatR.MediatorExtensions.AddMediatR(services);

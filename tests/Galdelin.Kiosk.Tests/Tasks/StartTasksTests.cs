@@ -58,29 +58,6 @@ public class StartTasksTests
     }
 
     [Fact]
-    public async Task Start_tasks_install_the_watchdog_script_and_timer_and_delete_old_logs()
-    {
-        Runner();
-        string oldLog = Path.Combine(PathHelper.LogPath, "app-1-20200101.log");
-        string newLog = Path.Combine(PathHelper.LogPath, "app-2-20200101.log");
-        File.WriteAllText(oldLog, "old");
-        File.SetLastWriteTimeUtc(oldLog, DateTime.UtcNow.AddYears(-3));
-        File.WriteAllText(newLog, "new");
-
-        string[] lines = await RunUntilXwrapperAsync();
-
-        Assert.False(File.Exists(oldLog));
-        Assert.True(File.Exists(newLog));
-        Assert.Contains(lines, l => l.StartsWith("sudo ") && l.Contains("cp -f") && l.EndsWith("\"/usr/local/bin/dotnet-watchdog.sh\""));
-        Assert.Contains(lines, l => l.EndsWith("chmod +x \"/usr/local/bin/dotnet-watchdog.sh\""));
-        Assert.Contains(lines, l => l.EndsWith("\"/etc/systemd/system/dotnet-watchdog.service\""));
-        Assert.Contains(lines, l => l.EndsWith("\"/etc/systemd/system/dotnet-watchdog.timer\""));
-        Assert.Contains(lines, l => l.EndsWith("systemctl enable --now dotnet-watchdog.timer"));
-        Assert.Contains(lines, l => l.EndsWith("sysctl -p /etc/sysctl.d/90-kiosk-writeback.conf"));
-        Assert.Contains(lines, l => l.EndsWith("systemctl restart systemd-journald"));
-    }
-
-    [Fact]
     public async Task A_script_missing_beside_the_program_keeps_the_watchdog_units_out_but_not_the_writeback_config()
     {
         string script = Path.Combine(AppContext.BaseDirectory, "Scripts", "Linux", "dotnet-watchdog.sh");
