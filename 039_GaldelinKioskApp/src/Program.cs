@@ -148,7 +148,11 @@ public static class Program
         services.AddDomainFeatures();
 
         // POS, NFC, cash desk (issue 13)
-        Galdelin.Kiosk.DeviceManager.Installers.CardReaderInstaller.AddCardReaders(services);
+        Galdelin.Kiosk.DeviceManager.Bootstrap.AddDevices(services);
+        services.AddSingleton<Galdelin.Kiosk.Processing.CashDeskGateway.KioskCashDeskService>();
+        services.AddSingleton<CashDesk.Bridge.ICashDeskService>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.CashDeskGateway.KioskCashDeskService>());
+        services.AddSingleton<Galdelin.Kiosk.Processing.CashDeskGateway.ICashDeskSettingsSource, Galdelin.Kiosk.Processing.CashDeskGateway.SettingsManagerCashDeskSettingsSource>();
+        services.AddHostedService<Galdelin.Kiosk.Processing.CashDeskGateway.CashDeskHostedService>();
 
         // payments and remote control (issue 8)
         services.AddSingleton<Archivers.Interfaces.ISevenZipArchiver, Archivers.SevenZipArchiver>();

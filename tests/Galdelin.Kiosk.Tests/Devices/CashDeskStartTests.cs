@@ -1,10 +1,3 @@
-// PENDING (issue 13): not compiled until the payments receiver is registered (IPaymentsReceiver, 022,
-// issue 8): the POS settlement manager and the cash desk's service take it. Then, at issue 13's
-// place in Program.cs, AddDevices replaces AddCardReaders, followed by the cash desk's lines:
-//     services.AddSingleton<Galdelin.Kiosk.Processing.CashDeskGateway.KioskCashDeskService>();
-//     services.AddSingleton<CashDesk.Bridge.ICashDeskService>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.CashDeskGateway.KioskCashDeskService>());
-//     services.AddSingleton<Galdelin.Kiosk.Processing.CashDeskGateway.ICashDeskSettingsSource, Galdelin.Kiosk.Processing.CashDeskGateway.SettingsManagerCashDeskSettingsSource>();
-//     services.AddHostedService<Galdelin.Kiosk.Processing.CashDeskGateway.CashDeskHostedService>();
 using Galdelin.Kiosk.Tests.Services;
 using System.Net.Sockets;
 using Galdelin.Kiosk.Modules.SettingsConfig.Sections;
