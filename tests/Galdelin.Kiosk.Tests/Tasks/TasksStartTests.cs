@@ -90,7 +90,7 @@ public class TasksStartTests
         }
     }
 
-    [Fact(Skip = "The power tasks take the start page waiter, whose IUIManager (AppUIManager) takes ILanguageContext: registered nowhere yet (034 LanguageContext, issue 6)")]
+    [Fact]
     public async Task Program_start_dispatches_the_scheduled_power_actions_and_a_settings_notice_replaces_them()
     {
         string root = TestPaths.NewRoot();
