@@ -1,0 +1,53 @@
+using System.Diagnostics;
+using Galdelin.Kiosk.Utilities;
+using Interfaces;
+
+namespace Galdelin.Kiosk.Tests.Tasks;
+
+/// <summary>
+/// A restart as the dispatcher carries it out once the host has stopped: RestartHelper starts the
+/// restarter beside the program (Executables/Restarter), which starts the kiosk program again.
+/// </summary>
+public class RestartTests
+{
+    [Fact]
+    public async Task Restart_starts_the_restarter_which_starts_the_program_again()
+    {
+        string root = TestPaths.NewRoot();
+        // The relaunched program gets the test's folders through its environment (the restarter
+        // passes its own on): "--A:B=v" becomes A__B=v.
+        var settings = TestPaths.Args(root, TestPaths.FreeUrl())
+            .Select(a => a[2..].Split('=', 2)).ToDictionary(p => p[0].Replace(":", "__"), p => p[1]);
+        foreach (var (name, value) in settings)
+            Environment.SetEnvironmentVariable(name, value);
+        try
+        {
+            RestartHelper.RunRestartWatcher(1, ExitReason.Restart);
+        }
+        finally
+        {
+            foreach (string name in settings.Keys)
+                Environment.SetEnvironmentVariable(name, null);
+        }
+
+        // The relaunched program's first log, named by its process id.
+        string logs = Path.Combine(root, "logs");
+        string[] started = [];
+        for (int i = 0; i < 600 && started.Length == 0; i++)
+        {
+            await Task.Delay(100);
+            started = Directory.Exists(logs) ? Directory.GetFiles(logs, "app-*.log") : [];
+        }
+        string log = Assert.Single(started);
+        int pid = int.Parse(Path.GetFileName(log).Split('-')[1]);
+        Assert.NotEqual(Environment.ProcessId, pid);
+        try
+        {
+            Process.GetProcessById(pid).Kill(entireProcessTree: true);
+        }
+        catch (ArgumentException)
+        {
+            // It has already ended (no display for its window here).
+        }
+    }
+}
