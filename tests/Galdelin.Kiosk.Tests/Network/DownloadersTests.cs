@@ -144,8 +144,10 @@ public class DownloadersTests : IDisposable
         ServerFile("content/ads/banner.jpg", "banner bytes");
         ServerFile("content/ads/bad.jpg", "not what the hash says");
         string contentPath = Path.Combine(_root, "content") + "/";
-        var downloader = new ContentDownloader(new HttpClient { BaseAddress = new Uri(_server.Url + "content/") },
-            MsOptions.Create(new AppOptions { ContentPath = contentPath }), NullLogger<ContentDownloader>.Instance);
+        // The downloader as the start registers it (AddDownloaders), its base address from the settings.
+        await using WebApplication app = Galdelin.Kiosk.App.Program.BuildApp(
+            [.. TestPaths.Args(_root, TestPaths.FreeUrl()), $"--KioskApplication:ContentUrl={_server.Url}content/"]);
+        var downloader = app.Services.GetRequiredService<Galdelin.Kiosk.Modules.Downloaders.Interfaces.IContentDownloader>();
         string Md5(string text) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
 
         await downloader.DownloadAllAsync(
