@@ -65,8 +65,8 @@ public class NetworkStartTests : IClassFixture<NetworkHostFixture>
         {
             if (server != null)
                 await server.DisposeAsync();
-            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
             await kiosk.StopAsync();
+            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         }
     }
 }

@@ -41,8 +41,8 @@ public class ServicesStartTests
 
     private static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server)
     {
-        CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         await kiosk.StopAsync();
+        CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         await kiosk.DisposeAsync();
         await server.DisposeAsync();
     }
