@@ -137,6 +137,9 @@ public class TasksStartTests
             Environment.SetEnvironmentVariable("HOME", home);
             settingsManager.Settings.SystemTaskSettings.Settings = saved;
             settingsManager.Save();
+            // The dispatcher keeps its timers past the host's stop: a failed run must not leave the
+            // periodic shutdown running into the next test.
+            await app.Services.GetRequiredService<IMediator>().Publish(new TerminalActivityUpdatedEvent());
             await app.StopAsync();
         }
     }
