@@ -165,11 +165,13 @@ public static partial class Bootstrap
         
         services.AddScoped<IExecuteQuery, ExecuteUniversalQuery>();
         
-        // One XmlServiceDictionary instance serves as IServiceDictionary, as ILoader and as the
+        // One XmlServiceDictionary instance serves as IServiceDictionary, as ILoader, as the service
+        // parameters' provider (039's InputFactory) and as the
         // MediatR handler for ServicesUpdated, so an update notification reaches the same instance
         // that loaders and readers use.
         services.AddSingleton<IServiceDictionary, XmlServiceDictionary>();
         services.AddSingleton<ILoader>(sp => sp.GetRequiredService<IServiceDictionary>());
+        services.AddSingleton<global::Interfaces.IServiceParametersProvider>(sp => sp.GetRequiredService<IServiceDictionary>());
         // The cast throws InvalidCastException if IServiceDictionary is ever registered with
         // another class.
         services.AddSingleton<INotificationHandler<ServicesUpdated>>(sp => (XmlServiceDictionary)sp.GetRequiredService<IServiceDictionary>());
