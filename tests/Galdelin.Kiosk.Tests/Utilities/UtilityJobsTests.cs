@@ -33,6 +33,8 @@ public class UtilityJobsTests
         File.SetUnixFileMode(Path.Combine(bin, "dmesg"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
         string path = Environment.GetEnvironmentVariable("PATH");
         Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+        // No pinned port: the validators' tests pin their stand-in's port in this process.
+        SerialPortManager.FixedComPort = null;
         try
         {
             Assert.Equal(["/dev/ttyS0", "/dev/ttyS1"], SerialPortManager.AvaliablePorts);
