@@ -135,11 +135,13 @@ public class TasksStartTests
         finally
         {
             Environment.SetEnvironmentVariable("HOME", home);
-            settingsManager.Settings.SystemTaskSettings.Settings = saved;
-            settingsManager.Save();
             // The dispatcher keeps its timers past the host's stop: a failed run must not leave the
             // periodic shutdown running into the next test.
+            settingsManager.Settings.SystemTaskSettings.Settings = [];
             await app.Services.GetRequiredService<IMediator>().Publish(new TerminalActivityUpdatedEvent());
+            await Task.Delay(500);
+            settingsManager.Settings.SystemTaskSettings.Settings = saved;
+            settingsManager.Save();
             await app.StopAsync();
         }
     }
