@@ -15,6 +15,8 @@
  *   GET/POST .../Messages/MessagePoll/... -> the client confirmed, poll ended: like a sign-in
  *                                        service, it confirms every client
  *   GET  .../Payment/EncashmentCheck    -> the text of the last cassette closed
+ *   GET  .../PaymentMethods/Types?posSerial=S -> the payment methods the back office set for S, or
+ *                                        NotFound when it set none for that serial
  *   Verification and other replies with a ResponseCode -> {"ResponseCode":100} (ApiStatusCode.Ok)
  *   Validate, phone and full-name confirmation, encrypted bodies: Payments.cs
  *   any other GET -> [] for a list route, {} otherwise;  any other POST -> {"ResponseCode":100}
@@ -23,6 +25,9 @@
  *                              if absent)
  *   GET  /stub/commands/status the statuses the kiosk sent back (Update/CommandStatus)
  *   GET  /stub/received?route=Payment/Delivery  the bodies kept for routes ending with that text
+ *   POST /stub/payment-methods?posSerial=S  the back office's payment methods for a POS serial
+ *                              ({"PosPayMethodId":7,"PaymentMethodTypes":[{"PayMethodId":..,
+ *                              "PayMethodTypeId":..,"IsPaymentMethodVerified":..}]})
  * Files of the kiosk's downloaders (updates, content) are served from the folder --files (default
  * $TMPDIR/kiosk-server-files) under /files/, e.g. /files/updates/kiosk/StableVersion.txt.
  * Start: dotnet run --project stubs/ProcessingServer [-- --urls http://127.0.0.1:5080]
@@ -46,6 +51,7 @@ app.UseFileServer(new FileServerOptions
 var received = new ConcurrentQueue<(string Route, string Body)>();
 var commands = new ConcurrentQueue<JsonObject>();
 var statuses = new ConcurrentQueue<JsonNode>();
+var paymentMethods = new ConcurrentDictionary<string, JsonNode>();
 int nextCommandId = 0;
 JsonObject Ok() => new() { ["ResponseCode"] = (int)ApiStatusCode.Ok };
 Payments.Map(app, received);
@@ -57,6 +63,8 @@ app.MapPost("/stub/commands", async (HttpRequest request) =>
     commands.Enqueue(command);
     return Results.Json(command);
 });
+app.MapPost("/stub/payment-methods", async (string posSerial, HttpRequest request) =>
+    Results.Json(paymentMethods[posSerial] = await JsonNode.ParseAsync(request.Body)));
 app.MapGet("/stub/commands/status", () => Results.Json(statuses.ToArray()));
 app.MapGet("/stub/received", (string route) => Results.Json(received
     .Where(r => r.Route.EndsWith(route, StringComparison.OrdinalIgnoreCase))
@@ -120,7 +128,16 @@ app.Map("/api/{**route}", async (HttpContext context, string route) =>
         return Results.Json(Delivered(payId));
     if (Is("Payment/EncashmentCheck"))
         return Results.Json(received.Reverse().FirstOrDefault(r => r.Route.Contains("Cassette/Close", StringComparison.OrdinalIgnoreCase)).Body ?? string.Empty);
-    if (route.Contains("Verification/", StringComparison.OrdinalIgnoreCase) || Is("PaymentMethods/Types"))
+    if (Is("PaymentMethods/Types"))
+    {
+        if (!paymentMethods.TryGetValue(request.Query["posSerial"].ToString(), out var methods))
+            return Results.Json(new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.NotFound, ["Message"] = $"POS {request.Query["posSerial"]} не знайдено" });
+        var reply = Ok();
+        reply["PosPayMethodId"] = methods["PosPayMethodId"]?.DeepClone();
+        reply["PaymentMethodTypes"] = methods["PaymentMethodTypes"]?.DeepClone();
+        return Results.Json(reply);
+    }
+    if (route.Contains("Verification/", StringComparison.OrdinalIgnoreCase))
         return Results.Json(Ok());
     return Results.Json(IsList(route) ? new JsonArray() : new JsonObject());
 });

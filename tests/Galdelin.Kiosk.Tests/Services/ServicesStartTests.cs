@@ -41,8 +41,9 @@ public class ServicesStartTests
 
     private static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server)
     {
-        CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
+        // The store keys kiosk.db: the kiosk stops (its device search writes there) first.
         await kiosk.StopAsync();
+        CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         await kiosk.DisposeAsync();
         await server.DisposeAsync();
     }
