@@ -65,4 +65,38 @@ public class ReceiptPrinterTests
             printer.Close();
         }
     }
+
+    /// <summary>
+    /// Seika (no status replies) on the serial printer stand-in: the settings' PrintAsImage (off)
+    /// replaces the driver's own text-as-image, and its barcode goes as GS k, length, digits.
+    /// </summary>
+    [Fact]
+    public Task Seika_prints_the_receipt_and_its_barcode() => Task.Run(() =>
+    {
+        string root = TestPaths.NewRoot();
+        using var standIn = new SerialPrinterStandIn(root);
+        WebApplication app = Program.BuildApp(TestPaths.Args(root, TestPaths.FreeUrl()));
+        var printers = app.Services.GetRequiredService<SettingsManager>().Settings.PrintersSettings.Printers;
+        printers.Clear();
+        printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.Seika), Port = standIn.Port });
+
+        List<IPrinter> found = app.Services.GetRequiredService<IPrinterFactory>().SearchPrinters().ToList();
+        IPrinter printer = Assert.Single(found);
+        try
+        {
+            Assert.Equal(("Seika", "ipi 3-1120E", standIn.Port), (printer.ManufacturerName, printer.ModelName, printer.PortName));
+            printer.Init();
+            Assert.Equal(PrinterState.Ready, printer.PrinterState);
+
+            var parameters = new StringDictionary { ["service"] = "Mobile top-up", ["sum"] = "100.00", ["commission"] = "2.00", ["number"] = "123456" };
+            app.Services.GetRequiredService<ICheckPrint>().PrintCheck(found, Receipt, parameters, fullCutt: false);
+            string printed = Encoding.Latin1.GetString(standIn.Printed());
+            Assert.Contains("Mobile top-up\nSum: 100.00\nCommission: 2.00", printed);
+            Assert.EndsWith("\u001dk\u0006123456\n", printed);
+        }
+        finally
+        {
+            printer.Close();
+        }
+    });
 }

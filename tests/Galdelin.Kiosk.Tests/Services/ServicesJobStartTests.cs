@@ -1,6 +1,9 @@
+using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
 using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.Common.Interfaces.ClientService;
+using Galdelin.Kiosk.Interfaces.KioskServices;
 using Galdelin.Kiosk.AuthorizeLocker.ServiceCards;
 using Galdelin.Kiosk.Data.BusinessObjects.Certificates;
 using Galdelin.Kiosk.Data.BusinessObjects.Payments;
@@ -28,7 +31,9 @@ public sealed class StartedKiosk : IAsyncLifetime
     {
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         Server = await ProcessingStandIn.StartAsync();
-        Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(KioskId), KioskId.ToString());
+        var certificate = Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(KioskId), KioskId.ToString());
+        // The payment routes' replies go encrypted with the kiosk's certificate.
+        (await Server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", certificate.RawData)).EnsureSuccessStatusCode();
         Kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={Server.ApiUrl}"]);
         await Kiosk.StartAsync();
     }
@@ -99,5 +104,35 @@ public class ServicesJobStartTests(StartedKiosk started) : IClassFixture<Started
         Assert.Equal(3, properties.GetInt(KioskPropertyKeys.ServiceCardMaxPerUser, 5));
         await mediator.Send(new UpdateKioskProperty(KioskPropertyKeys.ServiceCardMaxPerUser, "три"));
         Assert.Equal(5, properties.GetInt(KioskPropertyKeys.ServiceCardMaxPerUser, 5));
+    }
+
+    [Fact]
+    public async Task A_wallet_token_is_resolved_by_the_server_for_the_current_payment_and_an_unknown_one_gives_no_number()
+    {
+        (await started.Server.Http.PostAsync("/stub/card-tokens?token=4890000011112222&number=4111111111111111", null)).EnsureSuccessStatusCode();
+        using var scope = Services.CreateScope();
+        var tokens = scope.ServiceProvider.GetRequiredService<ICardTokenService>();
+        long payId = Services.GetRequiredService<IClienveldeNixsContext>().MainPayId;
+
+        var known = await tokens.GetCardNumberFromToken("4890000011112222");
+        Assert.Equal(("4111111111111111", payId), (known.CardNumber, known.PayId));
+        Assert.Null((await tokens.GetCardNumberFromToken("4890000099999999")).CardNumber);
+    }
+
+    [Fact]
+    public async Task An_nfc_wallet_card_goes_on_the_payment_with_its_real_number_and_its_token()
+    {
+        (await started.Server.Http.PostAsync("/stub/card-tokens?token=4890000033334444&number=5168000000000001", null)).EnsureSuccessStatusCode();
+        using var scope = Services.CreateScope();
+        var nfc = scope.ServiceProvider.GetRequiredService<INfcCardPaymentService>();
+        IClienveldeNix payment = Services.GetRequiredService<IClienveldeNixsContext>().CurrentItem;
+
+        await nfc.ApplyCardAsync(payment, new CardData { Number = "4890000033334444", IsToken = true });
+        Assert.Equal("5168000000000001", payment.Variables.GetValueFor<string>("card_reader_value"));
+        Assert.Equal("4890000033334444", payment.Variables.GetValueFor<string>("card_reader_token_value"));
+        Assert.Equal("1", payment.Variables.GetValueFor<string>("is_token_card"));
+
+        await nfc.ApplyCardAsync(payment, new CardData { Number = "4111111111111111" });
+        Assert.Equal("4111111111111111", payment.Variables.GetValueFor<string>("card_reader_value"));
     }
 }
