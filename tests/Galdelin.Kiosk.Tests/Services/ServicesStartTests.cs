@@ -41,7 +41,6 @@ public class ServicesStartTests
 
     private static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server)
     {
-        // The store keys kiosk.db: the kiosk stops (its device search writes there) first.
         await kiosk.StopAsync();
         CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         await kiosk.DisposeAsync();
