@@ -11,6 +11,13 @@ namespace Galdelin.Kiosk.Tests;
 /// <summary>Folders and a free port of the test's own, passed to the program as configuration.</summary>
 public static class TestPaths
 {
+    // The kiosk's paths are worked out once per process, on their first read: whichever test reads
+    // one first, the process's paths are a test root of their own, never the machine's /opt.
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void UseOwnRootForTheProcess() =>
+        Galdelin.KioskConsts.PathData.PathHelper.SetConfiguration(
+            new Microsoft.Extensions.Configuration.ConfigurationBuilder().AddCommandLine(Args(NewRoot(), FreeUrl())).Build());
+
     public static string NewRoot()
     {
         string root = Path.Combine(Path.GetTempPath(), "kiosk-tests", Guid.NewGuid().ToString("N"));
