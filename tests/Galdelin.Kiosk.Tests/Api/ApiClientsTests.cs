@@ -41,7 +41,7 @@ public class ApiClientsTests : IAsyncLifetime
     /// </summary>
     private async Task ImportCertificateAsync()
     {
-        var certificate = Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(KioskId), KioskId.ToString());
+        var certificate = CertificateStoreCollection.ImportKiosk(KioskId);
         (await _server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", certificate.RawData)).EnsureSuccessStatusCode();
     }
 

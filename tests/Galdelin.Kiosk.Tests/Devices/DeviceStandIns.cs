@@ -1,7 +1,9 @@
 using System.Diagnostics;
 using System.Text.Json.Nodes;
 using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Tests.Api;
+using Microsoft.Extensions.Logging.Abstractions;
 using SettingsConfig;
 
 namespace Galdelin.Kiosk.Tests.Devices;
@@ -61,6 +63,8 @@ public static class DeviceStandIns
     public static async Task<(WebApplication Kiosk, ProcessingStandIn Server)> StartKioskAsync(Action<SettingsConfig.Settings> settings)
     {
         var server = await ProcessingStandIn.StartAsync();
+        // kiosk.db is keyed from the store's certificate as it is now, not one an earlier kiosk kept.
+        new CertificateAccessor(NullLogger<CertificateAccessor>.Instance).NewCertificateImported();
         WebApplication kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
         settings(kiosk.Services.GetRequiredService<SettingsManager>().Settings);
         await kiosk.StartAsync();

@@ -32,7 +32,7 @@ public class NetworkStartTests : IClassFixture<NetworkHostFixture>
     public async Task Started_program_supervises_the_connection_pings_the_server_and_records_the_hours_traffic()
     {
         var server = await ProcessingStandIn.StartAsync();
-        Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(KioskId), KioskId.ToString());
+        CertificateStoreCollection.ImportKiosk(KioskId);
         var hour = DateTime.UtcNow;
         await using var kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
         await kiosk.StartAsync();
@@ -65,8 +65,8 @@ public class NetworkStartTests : IClassFixture<NetworkHostFixture>
         {
             if (server != null)
                 await server.DisposeAsync();
-            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
             await kiosk.StopAsync();
+            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         }
     }
 }

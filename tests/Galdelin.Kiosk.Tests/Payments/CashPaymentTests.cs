@@ -67,9 +67,10 @@ public class CashPaymentTests
         {
             if (App != null)
             {
-                CertificateStoreCollection.Clear(App.Services.GetRequiredService<ICertificateAccessor>());
+                var accessor = App.Services.GetRequiredService<ICertificateAccessor>();
                 await App.StopAsync();
                 await App.DisposeAsync();
+                CertificateStoreCollection.Clear(accessor);
             }
             Validator.Dispose();
             Printer.Dispose();
@@ -88,7 +89,7 @@ public class CashPaymentTests
         var kiosk = new Kiosk { Printer = new SerialPrinterStandIn(root), Validator = Device.Create("cashcode") };
         kiosk.Validator.Start(port);
         kiosk.Server = await ProcessingStandIn.StartAsync();
-        kiosk.Certificate = Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(KioskId), KioskId.ToString()).RawData;
+        kiosk.Certificate = CertificateStoreCollection.ImportKiosk(KioskId).RawData;
         if (serverKnowsKiosk)
             await kiosk.RegisterCertificateAsync();
 

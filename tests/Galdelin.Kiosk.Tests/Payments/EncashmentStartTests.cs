@@ -18,7 +18,7 @@ public class EncashmentStartTests
     public async Task Remote_encashment_is_refused_while_the_payments_receiver_is_not_ready()
     {
         await using var server = await ProcessingStandIn.StartAsync();
-        Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(4731), "4731");
+        CertificateStoreCollection.ImportKiosk(4731);
         await using var kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
         await kiosk.StartAsync();
         try
@@ -31,8 +31,8 @@ public class EncashmentStartTests
         }
         finally
         {
-            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
             await kiosk.StopAsync();
+            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         }
     }
 }

@@ -30,7 +30,7 @@ public class PaymentsStartTests
     /// <param name="prepare">What is in kiosk.db before the start.</param>
     private static async Task<WebApplication> StartKioskAsync(ProcessingStandIn server, string root, string[] args = null, Func<WebApplication, Task> prepare = null)
     {
-        Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(KioskId), KioskId.ToString());
+        CertificateStoreCollection.ImportKiosk(KioskId);
         var kiosk = Program.BuildApp([.. TestPaths.Args(root, TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}", .. args ?? []]);
         if (prepare != null)
             await prepare(kiosk);
@@ -40,9 +40,11 @@ public class PaymentsStartTests
 
     private static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server)
     {
-        CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
+        // kiosk.db stays keyed from the certificate until the kiosk has stopped.
+        var accessor = kiosk.Services.GetRequiredService<ICertificateAccessor>();
         await kiosk.StopAsync();
         await kiosk.DisposeAsync();
+        CertificateStoreCollection.Clear(accessor);
         await server.DisposeAsync();
     }
 

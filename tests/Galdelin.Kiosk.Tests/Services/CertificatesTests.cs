@@ -2,7 +2,9 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.Processing.Certificates.Common.Helpers;
+using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Interfaces.Certificates;
+using Microsoft.Extensions.Logging.Abstractions;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
@@ -104,6 +106,17 @@ public class CertificateStoreCollection
         using var stream = new MemoryStream();
         bundle.Save(stream, kioskId.ToString().ToCharArray(), new SecureRandom());
         return stream.ToArray().AddPrivateKeyToCertificate(kioskId.ToString(), csr);
+    }
+
+    /// <summary>
+    /// The kiosk's certificate put in its store, and the accessor told, as the certificate commands
+    /// do: a certificate an earlier test's kiosk read and kept is not used for this one.
+    /// </summary>
+    public static X509Certificate2 ImportKiosk(int kioskId)
+    {
+        X509Certificate2 certificate = Certificates.ImportFromPFX(IssueKioskBundle(kioskId), kioskId.ToString());
+        new CertificateAccessor(NullLogger<CertificateAccessor>.Instance).NewCertificateImported();
+        return certificate;
     }
 
     public static void Clear(ICertificateAccessor accessor)

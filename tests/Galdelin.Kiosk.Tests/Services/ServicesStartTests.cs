@@ -33,7 +33,7 @@ public class ServicesStartTests
 
     private static async Task<WebApplication> StartKioskAsync(ProcessingStandIn server)
     {
-        Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(KioskId), KioskId.ToString());
+        CertificateStoreCollection.ImportKiosk(KioskId);
         var kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
         await kiosk.StartAsync();
         return kiosk;
@@ -41,9 +41,11 @@ public class ServicesStartTests
 
     private static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server)
     {
-        CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
+        // kiosk.db stays keyed from the certificate until the kiosk has stopped.
+        var accessor = kiosk.Services.GetRequiredService<ICertificateAccessor>();
         await kiosk.StopAsync();
         await kiosk.DisposeAsync();
+        CertificateStoreCollection.Clear(accessor);
         await server.DisposeAsync();
     }
 

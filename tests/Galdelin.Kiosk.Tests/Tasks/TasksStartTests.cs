@@ -146,7 +146,7 @@ public class TasksStartTests
     {
         const int kioskId = 4713;
         var server = await ProcessingStandIn.StartAsync();
-        Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(kioskId), kioskId.ToString());
+        CertificateStoreCollection.ImportKiosk(kioskId);
         string root = TestPaths.NewRoot();
         var (window, _) = AdPlayerTests.TwoMonitorWindow.Create();
         WebApplication app = Program.BuildApp([.. TestPaths.Args(root, TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"], () => window);
@@ -185,9 +185,9 @@ public class TasksStartTests
         finally
         {
             Environment.SetEnvironmentVariable("HOME", home);
-            CertificateStoreCollection.Clear(app.Services.GetRequiredService<ICertificateAccessor>());
             await server.DisposeAsync();
             await app.StopAsync();
+            CertificateStoreCollection.Clear(app.Services.GetRequiredService<ICertificateAccessor>());
         }
     }
 
