@@ -41,11 +41,9 @@ public class ServicesStartTests
 
     private static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server)
     {
-        // kiosk.db stays keyed from the certificate until the kiosk has stopped.
-        var accessor = kiosk.Services.GetRequiredService<ICertificateAccessor>();
         await kiosk.StopAsync();
+        CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         await kiosk.DisposeAsync();
-        CertificateStoreCollection.Clear(accessor);
         await server.DisposeAsync();
     }
 
