@@ -33,7 +33,7 @@ public class ServicesStartTests
 
     private static async Task<WebApplication> StartKioskAsync(ProcessingStandIn server)
     {
-        Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(KioskId), KioskId.ToString());
+        CertificateStoreCollection.ImportKiosk(KioskId);
         var kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
         await kiosk.StartAsync();
         return kiosk;
