@@ -195,6 +195,10 @@ public static class Program
             // service AddBlazorServices adds right after it) are left out with the window.
             foreach (Type watched in new[] { typeof(Galdelin.Kiosk.Common.Interfaces.Health.IHealthService), typeof(Galdelin.Kiosk.App.BlazorApp.Services.Health.KestrelHeartbeatInterceptor) })
                 services.RemoveAt(services.IndexOf(services.Single(d => d.ServiceType == watched)) + 1);
+            // The health service itself stays, without a window manager: the circuit handler
+            // reports each circuit to it, and only its left-out start reads the windows.
+            services.AddSingleton(sp => new Galdelin.Kiosk.App.BlazorApp.Services.Health.HealthService(sp.GetRequiredService<ILogger<Galdelin.Kiosk.App.BlazorApp.Services.Health.HealthService>>(), null,
+                sp.GetRequiredService<Galdelin.Kiosk.Common.Interfaces.Events.IEventLogService>(), sp.GetRequiredService<Galdelin.Kiosk.App.BlazorApp.Services.Health.IFrontendWatchdogExtended>(), sp.GetRequiredService<SettingsConfig.SettingsManager>()));
         }
         // Until the payments receiver is registered (issue 8): the disk space watcher's start and
         // the payment event handler, which take it, are left out.
@@ -214,6 +218,8 @@ public static class Program
         services.AddSingleton<Galdelin.Kiosk.Controls.ITimeoutContext, Galdelin.Kiosk.App.BlazorApp.State.Implementations.Timeout.TimeoutService>();
         services.AddSingleton<Galdelin.Kiosk.Controls.Commands.IWindowCommands, Galdelin.Kiosk.Controls.Commands.WindowCommands>();
         services.AddSingleton<Galdelin.Kiosk.Controls.Inputs.IInputFactory, Galdelin.Kiosk.Controls.Inputs.Factory.InputFactory>();
+        // The input factory reads the service parameters from 034's service dictionary, which serves them.
+        services.AddSingleton<global::Interfaces.IServiceParametersProvider>(sp => sp.GetRequiredService<global::Interfaces.IServiceDictionary>());
         services.AddSingleton<Galdelin.Kiosk.Controls.Converters.IXmlToHtmlConverter, Galdelin.Kiosk.Controls.Converters.XmlToHtmlConverter>();
         services.AddSingleton<Galdelin.Kiosk.Controls.Converters.IXamlToHtmlConverter, Galdelin.Kiosk.Controls.Converters.XamlToHtmlConverter>();
         services.AddSingleton<Galdelin.Kiosk.Ipc.Interfaces.IKioskCommands, Galdelin.Kiosk.App.Ipc.KioskCommands>();
