@@ -218,8 +218,6 @@ public static class Program
         services.AddSingleton<Galdelin.Kiosk.Controls.ITimeoutContext, Galdelin.Kiosk.App.BlazorApp.State.Implementations.Timeout.TimeoutService>();
         services.AddSingleton<Galdelin.Kiosk.Controls.Commands.IWindowCommands, Galdelin.Kiosk.Controls.Commands.WindowCommands>();
         services.AddSingleton<Galdelin.Kiosk.Controls.Inputs.IInputFactory, Galdelin.Kiosk.Controls.Inputs.Factory.InputFactory>();
-        // The input factory reads the service parameters from 034's service dictionary, which serves them.
-        services.AddSingleton<global::Interfaces.IServiceParametersProvider>(sp => sp.GetRequiredService<global::Interfaces.IServiceDictionary>());
         services.AddSingleton<Galdelin.Kiosk.Controls.Converters.IXmlToHtmlConverter, Galdelin.Kiosk.Controls.Converters.XmlToHtmlConverter>();
         services.AddSingleton<Galdelin.Kiosk.Controls.Converters.IXamlToHtmlConverter, Galdelin.Kiosk.Controls.Converters.XamlToHtmlConverter>();
         services.AddSingleton<Galdelin.Kiosk.Ipc.Interfaces.IKioskCommands, Galdelin.Kiosk.App.Ipc.KioskCommands>();
