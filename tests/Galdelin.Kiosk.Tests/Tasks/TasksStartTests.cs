@@ -90,7 +90,7 @@ public class TasksStartTests
         }
     }
 
-    [Fact(Skip = "The power tasks take the start page waiter, whose IUIManager (AppUIManager) takes ILanguageContext: registered nowhere yet (034 LanguageContext, issue 6)")]
+    [Fact]
     public async Task Program_start_dispatches_the_scheduled_power_actions_and_a_settings_notice_replaces_them()
     {
         string root = TestPaths.NewRoot();
@@ -135,6 +135,11 @@ public class TasksStartTests
         finally
         {
             Environment.SetEnvironmentVariable("HOME", home);
+            // The dispatcher keeps its timers past the host's stop: a failed run must not leave the
+            // periodic shutdown running into the next test.
+            settingsManager.Settings.SystemTaskSettings.Settings = [];
+            await app.Services.GetRequiredService<IMediator>().Publish(new TerminalActivityUpdatedEvent());
+            await Task.Delay(500);
             settingsManager.Settings.SystemTaskSettings.Settings = saved;
             settingsManager.Save();
             await app.StopAsync();
