@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using Galdelin.Kiosk.Modules.SettingsConfig;
 
 // The program keeps process-wide state (DependencyManager's provider, PathHelper's paths, the
 // kiosk's certificate in the user's store, which keys kiosk.db, the pipes' names), so two
@@ -27,15 +28,25 @@ public static class TestPaths
         return $"http://localhost:{port}";
     }
 
-    public static string[] Args(string root, string url) =>
-    [
-        $"--Kestrel:Url={url}",
-        $"--KioskApplication:LogPath={root}/logs/",
-        $"--KioskApplication:PosLogPath={root}/pos/",
-        $"--KioskApplication:AppPath={root}/app/",
-        $"--KioskApplication:StartScriptPath={root}/app/start.sh",
-        $"--KioskApplication:ContentPath={root}/content/",
-        $"--KioskApplication:MediaPath={root}/Media/",
-        $"--Database:DbPath={root}/kiosk.db",
-    ];
+    /// <summary>
+    /// The program's configuration for a started host. The host runs as a kiosk set up to work
+    /// without a cash validator (the null validator), so that the payments receiver's start does
+    /// not search every validator type on the serial ports; a test of the validator turns it off
+    /// (ValidatorSettings.AllowWorkWithOutValidator) before the start.
+    /// </summary>
+    public static string[] Args(string root, string url)
+    {
+        SettingsManagerContainer.SettingsManager.Settings.ValidatorSettings.AllowWorkWithOutValidator = true;
+        return
+        [
+            $"--Kestrel:Url={url}",
+            $"--KioskApplication:LogPath={root}/logs/",
+            $"--KioskApplication:PosLogPath={root}/pos/",
+            $"--KioskApplication:AppPath={root}/app/",
+            $"--KioskApplication:StartScriptPath={root}/app/start.sh",
+            $"--KioskApplication:ContentPath={root}/content/",
+            $"--KioskApplication:MediaPath={root}/Media/",
+            $"--Database:DbPath={root}/kiosk.db",
+        ];
+    }
 }

@@ -328,7 +328,8 @@ public class KioskDevicesRepository : BaseRepository, IDBKioskDeviceManager
             await UpdateExtraParamsAsync(lastDevice.Id, extraParams, token, context);
         }
 
-        return (exists && !fullMatch, lastDevice!.Id);
+        // The id of the last matching row; a device seen for the first time had none (0).
+        return (exists && !fullMatch, lastDevice?.Id ?? 0);
     }
 
     /// <summary>

@@ -429,6 +429,11 @@ namespace Galdelin.Kiosk.Data.Repository.Languages
 		/// </summary>
 		public Task StartAsync(CancellationToken cancellationToken)
 		{
+			// The registry and the current dictionary are static: a start registers its own
+			// dictionaries, which read through this instance's store.
+			RegisteredDictionaries.Clear();
+			dictionary = null;
+			cultureInfo = null;
 			string[] allLanguages = LanguageDictionary;
 			var disabledLanguages = DisabledLanguages;
 			foreach (var lang in allLanguages)

@@ -23,6 +23,7 @@ public class CashDeskStartTests
             cashDesk.IpAddress = "127.0.0.1";
             cashDesk.TcpPort = port;
             cashDesk.EnableCashDesk = true;
+            settings.ValidatorSettings.AllowWorkWithOutValidator = false;
         });
         try
         {

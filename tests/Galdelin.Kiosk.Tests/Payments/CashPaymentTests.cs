@@ -67,8 +67,8 @@ public class CashPaymentTests
         {
             if (App != null)
             {
-                CertificateStoreCollection.Clear(App.Services.GetRequiredService<ICertificateAccessor>());
                 await App.StopAsync();
+                CertificateStoreCollection.Clear(App.Services.GetRequiredService<ICertificateAccessor>());
                 await App.DisposeAsync();
             }
             Validator.Dispose();
@@ -96,6 +96,7 @@ public class CashPaymentTests
         var config = kiosk.App.Services.GetRequiredService<IDBSettingsConfig>();
         await config.AddToKioskConfigSettingsAsync(KioskConfigParameters.DeviceName, "CashCode");
         await config.AddToKioskConfigSettingsAsync(DeviceType.CashValidator.GetConfigParameter(KioskConfigParameters.DevicePort), port);
+        kiosk.App.Services.GetRequiredService<SettingsManager>().Settings.ValidatorSettings.AllowWorkWithOutValidator = false;
         var printers = kiosk.App.Services.GetRequiredService<SettingsManager>().Settings.PrintersSettings.Printers;
         printers.Clear();
         printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.Epson), Port = kiosk.Printer.Port, CutAfterPrint = true });
@@ -129,6 +130,13 @@ public class CashPaymentTests
         return payment;
     }
 
+    /// <summary>
+    /// A note's money is counted before the payment it opens is stored and marked opened, and a
+    /// close takes only opened payments: the close waits until the receiver has done with the notes.
+    /// </summary>
+    private static Task NotesDoneAsync(Kiosk kiosk, IClienveldeNix payment, decimal total) =>
+        PaymentsStartTests.Until(() => Task.FromResult(payment.TotalCashSum == total && !((Galdelin.Kiosk.Processing.PaymentsReceiver)kiosk.Receiver).IsBillStackingInProgress), $"the notes ({total}) are counted and booked");
+
     [Fact]
     public Task Cash_payment_is_counted_closed_stored_and_delivered_with_the_servers_receipt() => Task.Run(async () =>
     {
@@ -137,7 +145,7 @@ public class CashPaymentTests
 
         kiosk.Validator.Insert(50);
         kiosk.Validator.Insert(100);
-        await PaymentsStartTests.Until(() => Task.FromResult(payment.TotalCashSum == 150), "both notes are counted");
+        await NotesDoneAsync(kiosk, payment, 150);
         Assert.True(await kiosk.Receiver.CompleteReceiveAsync(CancellationToken.None));
 
         // A paid payment closes without an error status.
@@ -155,5 +163,49 @@ public class CashPaymentTests
         // The receipt the server made, kept for the final page, which prints it.
         Assert.Contains($"Payment {payment.PaymentId}", payment.Receipt?.Receipt);
         Assert.Contains("Cash: 150", payment.Receipt.Receipt);
+        await kiosk.Receiver.PrintChecksAsync([payment.Receipt.Receipt], CancellationToken.None);
+        await PaymentsStartTests.Until(() => Task.FromResult(Encoding.ASCII.GetString(kiosk.Printer.Printed()).Contains($"Payment {payment.PaymentId}")), "the receipt is printed on the serial printer");
+        Assert.Contains("Cash: 150", Encoding.ASCII.GetString(kiosk.Printer.Printed()));
+    });
+
+    [Fact]
+    public Task First_note_under_the_services_minimum_is_returned_and_a_refused_upload_is_sent_again_by_the_payments_sender() => Task.Run(async () =>
+    {
+        await using var kiosk = await StartAsync("/dev/ttyS82", 20, serverKnowsKiosk: false);
+        IClienveldeNix payment = await OpenAsync(kiosk);
+
+        // The service takes a first note of 20 or more: a 10 goes back, the page is told.
+        var incorrect = new TaskCompletionSource<int>();
+        ((Galdelin.Kiosk.Processing.PaymentsReceiver)kiosk.Receiver).FirstBillIncorrect += (_, e) => incorrect.TrySetResult(e.Nominal);
+        kiosk.Validator.Insert(10);
+        Assert.Equal(20, await incorrect.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+        kiosk.Validator.Insert(50);
+        await NotesDoneAsync(kiosk, payment, 50);
+        Assert.Equal(new[] { 50 }, kiosk.Validator.Stacked);
+        Assert.True(await kiosk.Receiver.CompleteReceiveAsync(CancellationToken.None));
+
+        // The server refuses the kiosk it does not know: the payment stays stored, unsent.
+        var stored = await kiosk.StoredAsync(payment.PaymentId);
+        Assert.NotNull(stored.CloseDate);
+        Assert.Equal(50m, stored.CashAmount);
+        Assert.Null(stored.SendDate);
+        Assert.Null(payment.Receipt);
+
+        // As the details validator asks before a check: still refused, still unsent.
+        var mediator = kiosk.App.Services.GetRequiredService<MediatR.IMediator>();
+        await mediator.Send(new DeliverUndeliveredPayments());
+        Assert.Null((await kiosk.StoredAsync(payment.PaymentId)).SendDate);
+
+        // Once the server knows it, the payments sender delivers it when asked again; the sender
+        // counts a payment as undelivered from a minute after its close.
+        await kiosk.RegisterCertificateAsync();
+        await PaymentsStartTests.Until(async () =>
+        {
+            await mediator.Send(new DeliverUndeliveredPayments());
+            return (await kiosk.StoredAsync(payment.PaymentId)).SendDate != null;
+        }, "the payments sender delivers it", 90);
+        var delivered = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"));
+        Assert.Equal(payment.PaymentId, (long)delivered["Id"]);
+        Assert.Equal(50m, (decimal)delivered["CashAmount"]);
     });
 }

@@ -20,6 +20,7 @@ public class EncashmentStartTests
         await using var server = await ProcessingStandIn.StartAsync();
         Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(4731), "4731");
         await using var kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
+        kiosk.Services.GetRequiredService<SettingsConfig.SettingsManager>().Settings.ValidatorSettings.AllowWorkWithOutValidator = false;
         await kiosk.StartAsync();
         try
         {

@@ -40,8 +40,8 @@ public class PaymentsStartTests
 
     private static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server)
     {
-        CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         await kiosk.StopAsync();
+        CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         await kiosk.DisposeAsync();
         await server.DisposeAsync();
     }
@@ -73,6 +73,43 @@ public class PaymentsStartTests
                 return sent.Any(e => e.BinData == "second");
             }, "both entries are uploaded");
             Assert.Contains(sent, e => e.BinData == "first");
+        }
+        finally
+        {
+            await StopKioskAsync(kiosk, server);
+        }
+    }
+
+    [Fact]
+    public async Task Remote_commands_queued_on_the_server_run_and_their_results_go_back()
+    {
+        var server = await ProcessingStandIn.StartAsync();
+        // Each command as the server keeps it: its type, its argument string (empty: the status
+        // sent back carries the parsed arguments) and the shell command.
+        (await server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = CommandTypeExtensions.RunCmdCommand, _args = "", ExtendedData = "echo kiosk-$((6*7))" })).EnsureSuccessStatusCode();
+        (await server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = CommandTypeExtensions.RunCmdCommand, _args = "", ExtendedData = "ls /no/such/folder" })).EnsureSuccessStatusCode();
+        var kiosk = await StartKioskAsync(server, TestPaths.NewRoot(), [], async app =>
+        {
+            // A kiosk with its catalogue, checking in every 2 s rather than every 10 minutes.
+            await using var context = app.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
+            context.KioskProperties.Add(new KioskProperty { Key = nameof(KioskPropertyKeys.PingFrequency), Value = "2" });
+            context.Services.Add(new Galdelin.Kiosk.Data.Model.Services.Service
+            {
+                Id = 7, Name = "Mobile top-up", EntryPage = Galdelin.Kiosk.Controls.Consts.Pages.BlazorPages.First(), Activated = true,
+                Currency = new Galdelin.Kiosk.Data.Model.Payments.Currency { Id = 1, Name = "UAH" },
+                ServiceGroup = new Galdelin.Kiosk.Data.Model.Services.ServiceGroup { Id = 1, Name = "Mobile" },
+                Provider = new Galdelin.Kiosk.Data.Model.Services.Provider { Id = 1, IsActive = true }
+            });
+            await context.SaveChangesAsync();
+        });
+        try
+        {
+            Assert.Contains(kiosk.Services.GetRequiredService<global::Interfaces.IRemoteController>(), kiosk.Services.GetServices<IHostedService>());
+            JsonArray statuses = [];
+            await Until(async () => (statuses = JsonNode.Parse(await server.Http.GetStringAsync("/stub/commands/status"), new JsonNodeOptions { PropertyNameCaseInsensitive = true }).AsArray()).Count == 2, "both commands report back", 60);
+            Assert.Equal([true, false], statuses.Select(s => (bool)s["ExecutedSuccess"]));
+            Assert.Equal("kiosk-42", (string)statuses[0]["ErrorMessage"]);
+            Assert.Contains("No such file", (string)statuses[1]["ErrorMessage"]);
         }
         finally
         {
