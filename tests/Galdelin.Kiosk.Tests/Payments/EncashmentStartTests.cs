@@ -32,8 +32,8 @@ public class EncashmentStartTests
         }
         finally
         {
-            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
             await kiosk.StopAsync();
+            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         }
     }
 }
