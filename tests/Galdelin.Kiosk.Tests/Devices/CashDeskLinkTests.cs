@@ -40,7 +40,7 @@ public class CashDeskLinkTests
 
     private static int FreePort() => new Uri(TestPaths.FreeUrl()).Port;
 
-    private static bool Listening(int port)
+    internal static bool Listening(int port)
     {
         try
         {

@@ -27,7 +27,7 @@ public class CashDeskStartTests
         });
         try
         {
-            for (int i = 0; i < 100 && !Listening(port); i++)
+            for (int i = 0; i < 100 && !CashDeskLinkTests.Listening(port); i++)
             {
                 await Task.Delay(100);
             }
@@ -46,16 +46,4 @@ public class CashDeskStartTests
         }
     }
 
-    private static bool Listening(int port)
-    {
-        try
-        {
-            using var client = new TcpClient("127.0.0.1", port);
-            return true;
-        }
-        catch (SocketException)
-        {
-            return false;
-        }
-    }
 }
