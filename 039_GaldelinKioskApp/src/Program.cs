@@ -200,13 +200,6 @@ public static class Program
             services.AddSingleton(sp => new Galdelin.Kiosk.App.BlazorApp.Services.Health.HealthService(sp.GetRequiredService<ILogger<Galdelin.Kiosk.App.BlazorApp.Services.Health.HealthService>>(), null,
                 sp.GetRequiredService<Galdelin.Kiosk.Common.Interfaces.Events.IEventLogService>(), sp.GetRequiredService<Galdelin.Kiosk.App.BlazorApp.Services.Health.IFrontendWatchdogExtended>(), sp.GetRequiredService<SettingsConfig.SettingsManager>()));
         }
-        // Until the payments receiver is registered (issue 8): the disk space watcher's start and
-        // the payment event handler, which take it, are left out.
-        if (!services.Any(d => d.ServiceType == typeof(Galdelin.Kiosk.Common.IPaymentsReceiver)))
-        {
-            services.RemoveAt(services.IndexOf(services.Single(d => d.ServiceType == typeof(Galdelin.Kiosk.Common.Interfaces.Health.IDiskSpaceWatcher))) + 1);
-            services.Remove(services.Single(d => d.ImplementationType == typeof(Galdelin.Kiosk.App.BlazorApp.Handlers.PaymentEventHandler)));
-        }
         services.AddSkins();
         services.AddPageRouter();
         if (createWindowManager != null)
