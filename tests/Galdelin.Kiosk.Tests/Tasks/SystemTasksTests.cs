@@ -13,6 +13,7 @@ using Interfaces.Skins;
 using Microsoft.Extensions.Logging.Abstractions;
 using System.Collections.Concurrent;
 using System.ComponentModel;
+using Galdelin.Kiosk.Modules.SettingsConfig;
 using SettingsConfig;
 
 namespace Galdelin.Kiosk.Tests.Tasks;
@@ -72,7 +73,9 @@ public class SystemTasksTests
     [Fact]
     public async Task Dispatcher_starts_the_enabled_tasks_adds_the_nightly_reboot_and_powers_off_on_schedule()
     {
-        using var settingsManager = new SettingsManager();
+        // The process's own settings: the dispatcher saves them, and a second manager's save would
+        // reach the process's manager as an outside change, which can miss the restore below.
+        SettingsManager settingsManager = SettingsManagerContainer.SettingsManager;
         SystemTaskSetting[] saved = settingsManager.Settings.SystemTaskSettings.Settings;
         double now = DateTime.Now.TimeOfDay.TotalMinutes;
         settingsManager.Settings.SystemTaskSettings.Settings =

@@ -42,8 +42,19 @@ public class DispatcherTests
         app.Lifetime.ApplicationStopped.Register(stopped.SetResult);
         int before = StandIns.Lines().Length;
 
-        PaymentProcessing.PaymentReceiverState = PrState.PR_BUSY;
-        _ = Task.Delay(2000).ContinueWith(_ => PaymentProcessing.PaymentReceiverState = PrState.PrStateIdle);
+        // The payments receiver mirrors each of its state changes here (its start may still be
+        // changing states): the payment stays in progress for 2 s, then ends.
+        var busyUntil = DateTime.UtcNow.AddSeconds(2);
+        _ = Task.Run(async () =>
+        {
+            while (DateTime.UtcNow < busyUntil)
+            {
+                PaymentProcessing.PaymentReceiverState = PrState.PR_BUSY;
+                await Task.Delay(5);
+            }
+            PaymentProcessing.PaymentReceiverState = PrState.PrStateIdle;
+        });
+        await Task.Delay(10);
         var clock = Stopwatch.StartNew();
         ApplicationController.ShutdownOS();
         Assert.InRange(clock.ElapsedMilliseconds, 1900, 10000);

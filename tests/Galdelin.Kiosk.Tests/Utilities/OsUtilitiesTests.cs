@@ -45,9 +45,10 @@ public class OsUtilitiesTests
     [Fact]
     public void Time_sync_resets_a_foreign_time_zone_and_leaves_the_clock_when_no_time_server_answers()
     {
+        int before = StandIns.Lines().Length;
         SystemTime.SyncSystemTime();
 
-        string[] lines = StandIns.Lines();
+        string[] lines = StandIns.Lines().Skip(before).ToArray();
         if (!File.ResolveLinkTarget("/etc/localtime", true)?.FullName.EndsWith("Europe/Kyiv") ?? true)
             Assert.Contains("sudo -n ln -sf /usr/share/zoneinfo/Europe/Kyiv /etc/localtime", lines);
         if (SystemTime.GetUtcNetworkTime() is null)
