@@ -31,7 +31,7 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
     /// <summary>
     /// Класс управления принтером для ОС Windows.
     /// </summary>
-    public class WindowsPrinter : BasePrinter, IDisposable
+    public class WindowsPrinter : BasePrinter, IWindowsPrinter, IDisposable
     {
         #region Fields
 
@@ -525,7 +525,9 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                 }
 
                 var bmp = image.ResizeBitmap(_maxWidth);
-                var bitmap = bmp.ToBitmap();
+                // Off Windows System.Drawing does not run: the queue keeps a copy of the SKBitmap
+                // (the caller may dispose its image), which PrintViaCups draws.
+                object bitmap = OperatingSystem.IsWindows() ? bmp.ToBitmap() : bmp.Copy();
                 SendImage(bitmap, sendToBuffer: true, cuttPaper: false);
             }
         }
@@ -556,7 +558,9 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                 }
 
                 var bmp = image.ResizeBitmap(_maxWidth);
-                var bitmap = bmp.ToBitmap();
+                // Off Windows System.Drawing does not run: the queue keeps a copy of the SKBitmap
+                // (the caller may dispose its image), which PrintViaCups draws.
+                object bitmap = OperatingSystem.IsWindows() ? bmp.ToBitmap() : bmp.Copy();
                 SendImage(bitmap, sendToBuffer: true, cuttPaper: false);
             }
         }
@@ -596,7 +600,8 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                 return;
             }
 
-            if (PrinterTextAsImage)
+            // Off Windows, where PrintDocument does not run, the barcode is queued as an image too.
+            if (PrinterTextAsImage || !OperatingSystem.IsWindows())
             {
                 // maxWidth caps the rendered barcode width at _maxWidth, and the text is placed
                 // before the bars and centered.
@@ -1022,6 +1027,12 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                 // queued, through PrintPage, which is why callers pass an empty string to flush.
                 try
                 {
+                    if (!OperatingSystem.IsWindows())
+                    {
+                        PrintViaCups();
+                        return;
+                    }
+
                     var pd = new PrintDocument();
                     pd.PrintPage += PrintPage;
 
@@ -1058,6 +1069,66 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                     throw new PrinterException(StatusCode.NoPaper);
                 }
             }
+        }
+
+        /// <summary>
+        /// Off Windows, where PrintDocument does not run, the queue goes to the printer's CUPS queue:
+        /// the items are laid out as PrintPage lays them (text runs on along the line, a newline
+        /// moves down a line, an image starts at the cursor, shrunk to the width, and ends its line)
+        /// on one PDF page drawn with SkiaSharp, in the units of the driver's own receipt images
+        /// (MaxImageWidth across, the font size at 96 dpi), and the file is handed to
+        /// InstalledPrinter.Print, which runs lp.
+        /// </summary>
+        private void PrintViaCups()
+        {
+            float width = MaxImageWidth, x = _defautOffsetX, y = 0, size = FontSettings.CharSize * 96f / 72f, lineHeight = size * 1.2f;
+            using var recorder = new SkiaSharp.SKPictureRecorder();
+            var canvas = recorder.BeginRecording(new SkiaSharp.SKRect(0, 0, width, 100000));
+            using var paint = new SkiaSharp.SKPaint { Color = SkiaSharp.SKColors.Black, IsAntialias = true };
+            using var regular = new SkiaSharp.SKFont(SkiaSharp.SKTypeface.FromFamilyName("Tahoma"), size);
+            using var bold = new SkiaSharp.SKFont(SkiaSharp.SKTypeface.FromFamilyName("Tahoma", SkiaSharp.SKFontStyle.Bold), size);
+
+            while (AccumulatingStringBuffer.Count > 0)
+            {
+                var item = AccumulatingStringBuffer.Dequeue();
+                if (item is string[] text)
+                {
+                    var font = text[1] == "1" ? bold : regular;
+                    var lines = text[0].Split('\n');
+                    for (var i = 0; i < lines.Length; i++)
+                    {
+                        if (i > 0)
+                        {
+                            y += lineHeight;
+                            x = _defautOffsetX;
+                        }
+
+                        var line = lines[i].TrimEnd('\r');
+                        canvas.DrawText(line, x, y - font.Metrics.Ascent, font, paint);
+                        x += font.MeasureText(line);
+                    }
+                }
+                else if (item is SkiaSharp.SKBitmap image)
+                {
+                    var scale = Math.Min(1f, (width - x) / image.Width);
+                    canvas.DrawBitmap(image, SkiaSharp.SKRect.Create(x, y, image.Width * scale, image.Height * scale));
+                    y += image.Height * scale;
+                    x = _defautOffsetX;
+                    image.Dispose();
+                }
+            }
+
+            using var picture = recorder.EndRecording();
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "receipt-" + Guid.NewGuid().ToString("N") + ".pdf");
+            using (var stream = System.IO.File.Create(path))
+            using (var document = SkiaSharp.SKDocument.CreatePdf(stream))
+            {
+                document.BeginPage(width, y + lineHeight).DrawPicture(picture);
+                document.EndPage();
+                document.Close();
+            }
+
+            InstalledPrinter.Print(PrinterName, path);
         }
 
         /// <summary>
