@@ -15,8 +15,8 @@ namespace Galdelin.Kiosk.Tests.Printers;
 /// A receipt printer installed in CUPS (a printers setting of type WindowsPrinter named after the
 /// queue) as the program's registered printer factory and receipt printer drive it on Linux: the
 /// receipt with its QR code and barcode reaches the cups-pdf queue "PDF" (.ci/run) through lp, and
-/// a queue that is missing or disabled is seen through lpstat. The printers are made on a pool
-/// thread, as in ReceiptPrinterTests.
+/// a queue that is missing or disabled is seen through lpstat, at the search and when the state is
+/// read again. The printers are made on a pool thread, as in ReceiptPrinterTests.
 /// </summary>
 [Collection("Settings")]
 public class CupsReceiptTests
@@ -64,7 +64,7 @@ public class CupsReceiptTests
     });
 
     [Fact]
-    public Task A_missing_queue_is_not_found_and_a_disabled_one_is_in_error_and_takes_no_receipt() => Task.Run(async () =>
+    public Task A_missing_queue_is_not_found_and_a_disabled_one_is_in_error_takes_no_receipt_and_is_read_again() => Task.Run(async () =>
     {
         // A queue of the test's own, added without -E: CUPS keeps it disabled.
         string disabled = "KioskOff" + Guid.NewGuid().ToString("N")[..8];
@@ -79,6 +79,13 @@ public class CupsReceiptTests
             var refused = Assert.Throws<InvalidOperationException>(() =>
                 app.Services.GetRequiredService<ICheckPrint>().PrintCheck([found[1]], Receipt, Parameters("1"), fullCutt: true));
             Assert.Contains("Error", refused.Message);
+
+            // Read again (the status thread's check), the state follows the queue both ways.
+            var printer = (WindowsPrinter)found[1];
+            Run("cupsenable", disabled);
+            Assert.Equal((true, PrinterState.Ready, true), (printer.CheckPrinter(), printer.PrinterState, printer.Identify()));
+            Run("cupsdisable", disabled);
+            Assert.Equal((false, PrinterState.Error, false), (printer.CheckPrinter(), printer.PrinterState, printer.Identify()));
             await app.DisposeAsync();
         }
         finally

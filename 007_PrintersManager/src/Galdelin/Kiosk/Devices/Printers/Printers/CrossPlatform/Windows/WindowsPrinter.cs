@@ -168,8 +168,8 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
         public WindowsPrinter(IInstalledPrinter installedPrinter)
         {
             _installed = installedPrinter ?? throw new ArgumentNullException(nameof(installedPrinter));
-            InitializeFromInstalled(_installed);
             CommonCtorInit();
+            InitializeFromInstalled(_installed);
         }
 
         /// <summary>
@@ -211,9 +211,10 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
         /// </summary>
         private void CommonCtorInit()
         {
-            // Runs after InitializeFromInstalled in both constructors, so the states assigned here
-            // are the ones a new instance starts with: Ready, paper sensor NearEnd and cover
-            // closed.
+            // A new instance starts Ready, paper sensor NearEnd and cover closed. The name
+            // constructor runs this after InitializeFromInstalled (Open reads the state anew); the
+            // snapshot constructor runs it before, so the snapshot keeps the installed printer's
+            // state (Error when offline).
             PrinterState = PrinterState.Ready;
             PaperSensorState = PaperSensorState.NearEnd;
             CoverState = CoverState.Close;
@@ -1376,7 +1377,8 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
 
         /// <summary>
         /// Looks the printer up by name and builds a second WindowsPrinter from the record as a
-        /// snapshot; if the printer is missing or the snapshot has no driver name, nothing changes.
+        /// snapshot; if the printer is missing or, on Windows, the snapshot has no driver name (lpstat
+        /// names none), nothing changes.
         /// Otherwise each differing state sets its CallPrinterStateChangedEvent,
         /// CallCoverStateChangedEvent, CallErrorEvent or CallPaperSensorStateChangedEvent flag. The
         /// snapshot values are then copied over, and the base class receives the snapshot's
@@ -1392,7 +1394,7 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
 
             var status = new WindowsPrinter(installed);
 
-            if (status == null || string.IsNullOrEmpty(status.DriverName))
+            if (status == null || OperatingSystem.IsWindows() && string.IsNullOrEmpty(status.DriverName))
             {
                 return;
             }
