@@ -21,12 +21,10 @@ namespace Galdelin.Kiosk.Tests.Printers;
 [Collection("Settings")]
 public class CupsReceiptTests
 {
-    private const string Receipt = "<check><font align=\"center\">Receipt %number%</font>\n%service%\n<b>Sum: %sum%</b>\nCommission: %commission%\n<qrcode>%number%</qrcode>\n<barcode>%number%</barcode>\n</check>";
+    private static string Receipt(string number) =>
+        $"<check><font align=\"center\">Receipt {number}</font>\nMobile top-up\n<b>Sum: 100.00</b>\nCommission: 2.00\n<qrcode>{number}</qrcode>\n<barcode>{number}</barcode>\n</check>";
 
     private static readonly string PdfFolder = Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/root", "PDF");
-
-    private static StringDictionary Parameters(string number) =>
-        new() { ["service"] = "Mobile top-up", ["sum"] = "100.00", ["commission"] = "2.00", ["number"] = number };
 
     [Fact]
     public Task A_receipt_comes_out_of_the_CUPS_queue_as_a_PDF_with_its_text_QR_code_and_barcode() => Task.Run(async () =>
@@ -34,33 +32,37 @@ public class CupsReceiptTests
         string number = Random.Shared.NextInt64(100_000_000, 999_999_999).ToString();
         DateTime before = DateTime.Now.AddSeconds(-2);
         (WebApplication app, List<IPrinter> found) = Search("PDF");
-        IPrinter printer = Assert.Single(found);
-        Assert.Equal(PrinterState.Ready, printer.PrinterState);
-
-        app.Services.GetRequiredService<ICheckPrint>().PrintCheck(found, Receipt, Parameters(number), fullCutt: true);
-
-        // The job's document, the file the printer handed to lp, holds the receipt's text, and its
-        // QR code and barcode, drawn by SkiaSharp, read back as the receipt's number.
-        string document = Directory.GetFiles(Path.GetTempPath(), "receipt-*.pdf").Where(f => File.GetLastWriteTime(f) >= before)
-            .Single(f => Run("pdftotext", "-layout", f, "-").Contains("Receipt " + number));
-        string text = Run("pdftotext", "-layout", document, "-");
-        Assert.Contains("Mobile top-up", text);
-        Assert.Contains("Sum: 100.00", text);
-        Assert.Contains("Commission: 2.00", text);
-        Assert.Equal([(BarcodeFormat.CODE_128, number), (BarcodeFormat.QR_CODE, number)], Codes(document));
-
-        // cups-pdf writes the job, titled after the document, into the PDF folder of the user who
-        // printed it, through ghostscript, which keeps the glyphs but not their text, and turns the
-        // page: its QR code reads back as the receipt's number.
-        List<(BarcodeFormat, string)> codes = [];
-        for (int i = 0; i < 120 && !codes.Contains((BarcodeFormat.QR_CODE, number)); i++)
+        try
         {
-            await Task.Delay(500);
-            string pdf = Directory.Exists(PdfFolder) ? Directory.GetFiles(PdfFolder, Path.GetFileName(document) + "*").FirstOrDefault() : null;
-            codes = pdf == null ? [] : Codes(pdf);
+            Assert.Equal(PrinterState.Ready, Assert.Single(found).PrinterState);
+            app.Services.GetRequiredService<ICheckPrint>().PrintCheck(found, Receipt(number), new StringDictionary(), fullCutt: true);
+
+            // The job's document, the file the printer handed to lp, holds the receipt's text, and
+            // its QR code and barcode, drawn by SkiaSharp, read back as the receipt's number.
+            string document = Directory.GetFiles(Path.GetTempPath(), "receipt-*.pdf").Where(f => File.GetLastWriteTime(f) >= before)
+                .Single(f => Run("pdftotext", "-layout", f, "-").Contains("Receipt " + number));
+            string text = Run("pdftotext", "-layout", document, "-");
+            Assert.Contains("Mobile top-up", text);
+            Assert.Contains("Sum: 100.00", text);
+            Assert.Contains("Commission: 2.00", text);
+            Assert.Equal([(BarcodeFormat.CODE_128, number), (BarcodeFormat.QR_CODE, number)], Codes(document));
+
+            // cups-pdf writes the job, titled after the document, into the PDF folder of the user
+            // who printed it, through ghostscript, which keeps the glyphs but not their text, and
+            // turns the page: its QR code reads back as the receipt's number.
+            List<(BarcodeFormat, string)> codes = [];
+            for (int i = 0; i < 120 && !codes.Contains((BarcodeFormat.QR_CODE, number)); i++)
+            {
+                await Task.Delay(500);
+                string pdf = Directory.Exists(PdfFolder) ? Directory.GetFiles(PdfFolder, Path.GetFileName(document) + "*").FirstOrDefault() : null;
+                codes = pdf == null ? [] : Codes(pdf);
+            }
+            Assert.Contains((BarcodeFormat.QR_CODE, number), codes);
         }
-        Assert.Contains((BarcodeFormat.QR_CODE, number), codes);
-        await app.DisposeAsync();
+        finally
+        {
+            await app.DisposeAsync();
+        }
     });
 
     [Fact]
@@ -68,6 +70,7 @@ public class CupsReceiptTests
     {
         // A queue of the test's own, added without -E: CUPS keeps it disabled.
         string disabled = "KioskOff" + Guid.NewGuid().ToString("N")[..8];
+        int pollers = await Pollers(_ => true);
         Run("lpadmin", "-p", disabled, "-v", "cups-pdf:/", "-m", "lsb/usr/cups-pdf/CUPS-PDF_noopt.ppd");
         try
         {
@@ -77,7 +80,7 @@ public class CupsReceiptTests
             Assert.Equal((PrinterState.Ready, true), (found[0].PrinterState, found[0].Identify()));
             Assert.Equal((PrinterState.Error, ErrorType.ComunicationFailure, false), (found[1].PrinterState, found[1].ErrorType, found[1].Identify()));
             var refused = Assert.Throws<InvalidOperationException>(() =>
-                app.Services.GetRequiredService<ICheckPrint>().PrintCheck([found[1]], Receipt, Parameters("1"), fullCutt: true));
+                app.Services.GetRequiredService<ICheckPrint>().PrintCheck([found[1]], Receipt("1"), new StringDictionary(), fullCutt: true));
             Assert.Contains("Error", refused.Message);
 
             // Read again (the status thread's check), the state follows the queue both ways.
@@ -86,6 +89,13 @@ public class CupsReceiptTests
             Assert.Equal((true, PrinterState.Ready, true), (printer.CheckPrinter(), printer.PrinterState, printer.Identify()));
             Run("cupsdisable", disabled);
             Assert.Equal((false, PrinterState.Error, false), (printer.CheckPrinter(), printer.PrinterState, printer.Identify()));
+
+            // Init starts a printer's status thread (named after the class), as the Ready report
+            // above did for the second one; closing ends them.
+            found[0].Init();
+            Assert.Equal(pollers + 2, await Pollers(n => n == pollers + 2));
+            found.ForEach(p => p.Close());
+            Assert.Equal(pollers, await Pollers(n => n == pollers));
             await app.DisposeAsync();
         }
         finally
@@ -93,6 +103,15 @@ public class CupsReceiptTests
             Run("lpadmin", "-x", disabled);
         }
     });
+
+    /// <summary>The status threads of installed printers in this process, once done or after 10 s.</summary>
+    private static async Task<int> Pollers(Func<int, bool> done)
+    {
+        int Count() => Directory.GetDirectories("/proc/self/task").Count(task => File.ReadAllText(Path.Combine(task, "comm")).Trim() == nameof(WindowsPrinter));
+        for (int i = 0; i < 100 && !done(Count()); i++)
+            await Task.Delay(100);
+        return Count();
+    }
 
     /// <summary>The Code 128 barcode and the QR code on a PDF's first page, those found.</summary>
     private static List<(BarcodeFormat, string)> Codes(string pdf)
@@ -109,14 +128,20 @@ public class CupsReceiptTests
             .Where(code => code != null).Select(code => (code.BarcodeFormat, code.Text)).ToList();
     }
 
-    /// <summary>The program with these CUPS queues as its printers, and what its factory found.</summary>
-    private static (WebApplication, List<IPrinter>) Search(params string[] queues)
+    /// <summary>The program's printers: these CUPS queues.</summary>
+    private static void UseQueues(WebApplication app, params string[] queues)
     {
-        WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()));
         var printers = app.Services.GetRequiredService<SettingsManager>().Settings.PrintersSettings.Printers;
         printers.Clear();
         foreach (string queue in queues)
             printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.WindowsPrinter), Name = queue, CharSize = 12 });
+    }
+
+    /// <summary>The program with these CUPS queues as its printers, and what its factory found.</summary>
+    private static (WebApplication, List<IPrinter>) Search(params string[] queues)
+    {
+        WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()));
+        UseQueues(app, queues);
         return (app, app.Services.GetRequiredService<IPrinterFactory>().SearchPrinters().ToList());
     }
 

@@ -684,8 +684,9 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
         }
 
         /// <summary>
-        /// Teardown runs only if IsOpen. exitEvent is set and the status thread joined before
-        /// Close, so no status poll runs during or after closing. States are then reset, the serial
+        /// exitEvent is set and the status thread joined first, whether or not a port is open (a
+        /// printer of the spooler or of CUPS has none), so no status poll runs during or after
+        /// closing. The rest of the teardown runs only if IsOpen: states are reset, the serial
         /// port is released with errors ignored, and the identity fields are cleared. The base
         /// Dispose runs either way, and the two check events are closed in finally even if a step
         /// above throws.
@@ -694,19 +695,19 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
         {
             try
             {
-                //если открыть то закрываем и прибиваем потоки
+                //Убиваем дочерние потоки
+                if ((statusCodeThread != null) && statusCodeThread.IsAlive)
+                {
+                    exitEvent?.Set();
+                    // Join returns once any refresh already running finishes, because WaitOne
+                    // returns immediately after exitEvent is set.
+                    statusCodeThread.Join();
+                    statusCodeThread = null;
+                }
+
+                //если открыть то закрываем
                 if (IsOpen)
                 {
-                    //Убиваем дочерние потоки
-                    if ((statusCodeThread != null) && statusCodeThread.IsAlive)
-                    {
-                        exitEvent?.Set();
-                        // Join returns once any refresh already running finishes, because WaitOne
-                        // returns immediately after exitEvent is set.
-                        statusCodeThread.Join();
-                        statusCodeThread = null;
-                    }
-
                     Close();
                     SetDefaultPrinterStates();
                     try
