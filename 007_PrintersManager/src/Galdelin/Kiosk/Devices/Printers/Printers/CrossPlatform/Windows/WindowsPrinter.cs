@@ -2,7 +2,8 @@
  * Drives a Windows-installed receipt printer along two output paths. When UseCommands is set and
  * the Printer port is open, text and commands become bytes that collect in accumulatingBuffer and
  * are written to the port; otherwise text lines and images are queued in accumulatingStringBuffer
- * and drawn onto a single System.Drawing PrintDocument page sent to the spooler. Print calls
+ * and drawn onto a single System.Drawing PrintDocument page sent to the spooler (off Windows, onto a
+ * SkiaSharp PDF page handed to the printer's CUPS queue through lp). Print calls
  * normally only queue, while SendCommand or SendString with sendToBuffer false, WriteBuffer and
  * FullCuttingPaper drain the queues, spooler items first and raw bytes second, and then cut.
  * Printer state comes from InstalledPrinter lookups by PrinterName, refreshed by Identify,
