@@ -4,8 +4,11 @@
 # NetworkManager runs in a network namespace of its own ("kiosknet") so that it never touches this
 # machine's interfaces; there it manages two ifb links (NetworkManager's "generic" devices), each
 # with a profile of a static address and a default route. /sys is read-only for it, so it does not
-# wait for udev. Starts only what is not running yet; needs root and the packages dbus,
-# network-manager and modemmanager. Logs: /run/kiosk-network/*.log.
+# wait for udev. ModemManager runs with its Test interface and in debug mode (its Modem.Command
+# answers only then), from the run folder: a test's modem (stubs/Modem) is a socket there that
+# Test.SetProfile hands to it, and NetworkManager then shows that modem as a device. Starts only
+# what is not running yet; needs root and the packages dbus, network-manager and modemmanager.
+# Logs: /run/kiosk-network/*.log.
 set -euo pipefail
 run=/run/kiosk-network
 ns=kiosknet
@@ -54,12 +57,23 @@ path=$run/connections
 enabled=false
 CONF
 
+# A ModemManager without the Test interface is restarted, and NetworkManager with it (it would have
+# the bus start one without these options); ModemManager starts first for the same reason.
+mm_ifaces=$(busctl --system --auto-start=no introspect org.freedesktop.ModemManager1 /org/freedesktop/ModemManager1 2>/dev/null || true)
+if [ -n "$mm_ifaces" ] && [[ $mm_ifaces != *org.freedesktop.ModemManager1.Test* ]]; then
+  for name in org.freedesktop.NetworkManager org.freedesktop.ModemManager1; do
+    pid=$(busctl --system status "$name" 2>/dev/null | sed -n 's/^PID=//p')
+    [ -z "$pid" ] || kill "$pid"
+    for _ in $(seq 40); do busctl --system status "$name" >/dev/null 2>&1 || break; sleep 0.25; done
+  done
+fi
+if ! busctl --system status org.freedesktop.ModemManager1 >/dev/null 2>&1; then
+  (cd "$run" && exec ip netns exec "$ns" ModemManager --debug --test-enable) > "$run/ModemManager.log" 2>&1 &
+  for _ in $(seq 40); do busctl --system status org.freedesktop.ModemManager1 >/dev/null 2>&1 && break; sleep 0.25; done
+fi
 if ! busctl --system status org.freedesktop.NetworkManager >/dev/null 2>&1; then
   ip netns exec "$ns" sh -c "mount -o remount,ro /sys && exec NetworkManager --no-daemon --config=$run/NetworkManager.conf --state-file=$run/NetworkManager.state" \
     > "$run/NetworkManager.log" 2>&1 &
-fi
-if ! busctl --system status org.freedesktop.ModemManager1 >/dev/null 2>&1; then
-  ip netns exec "$ns" ModemManager > "$run/ModemManager.log" 2>&1 &
 fi
 
 for _ in $(seq 40); do busctl --system status org.freedesktop.NetworkManager >/dev/null 2>&1 && break; sleep 0.25; done

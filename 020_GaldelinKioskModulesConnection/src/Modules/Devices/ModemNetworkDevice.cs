@@ -137,9 +137,11 @@ internal class ModemNetworkDevice : NetworkDevice, IModemNetworkDevice
 
     /// <summary>
     /// The SIM's operator name is preferred; the 3GPP name is used when there is no SIM snapshot or
-    /// it has no name.
+    /// its name is empty (ModemManager's answer for a SIM without one).
     /// </summary>
-    public override string? OperatorName => _modemSimProperties?.OperatorName ?? _modem3GppProperties?.OperatorName;
+    public override string? OperatorName => string.IsNullOrEmpty(_modemSimProperties?.OperatorName)
+        ? _modem3GppProperties?.OperatorName
+        : _modemSimProperties.OperatorName;
 
     public override string? EMEI => _modem3GppProperties?.Imei;
 

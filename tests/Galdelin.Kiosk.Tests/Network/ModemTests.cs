@@ -1,0 +1,121 @@
+using System.Diagnostics;
+using System.Reflection;
+using Galdelin.Kiosk.Integration.Api;
+using Galdelin.Kiosk.Modules.Connection.Modules;
+using Galdelin.Kiosk.Processing.Mediator.Handlers;
+using Galdelin.Kiosk.Processing.Mediator.Requests;
+using Galdelin.Kiosk.Tests.Payments;
+using Garvifen.BusinessObjects.ATCommands;
+using Garvifen.BusinessObjects.Kiosk;
+using MediatR;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging.Abstractions;
+using Newtonsoft.Json;
+using SettingsConfig;
+
+namespace Galdelin.Kiosk.Tests.Network;
+
+/// <summary>
+/// Modem handling (020) through the registered facade, against Debian's ModemManager and
+/// NetworkManager of .ci/network-host.sh: the modem is the stand-in of stubs/Modem, handed to
+/// ModemManager as a virtual modem (Test.SetProfile); NetworkManager enables it and shows it as a
+/// device. The test takes the modem away again (InhibitDevice), so that the other network tests
+/// see only the two ifb links.
+/// </summary>
+[Collection("Settings")]
+public class ModemTests : IClassFixture<NetworkHostFixture>
+{
+    private const string Socket = "/run/kiosk-network/kmodem0";
+
+    private sealed class PingService : IPingService
+    {
+        public bool Ping() => true;
+        public Task<bool> PingAsync(CancellationToken token = default) => Task.FromResult(true);
+    }
+
+    private static async Task Until(Func<bool> condition, string what)
+    {
+        for (int i = 0; i < 300 && !condition(); i++)
+            await Task.Delay(100);
+        Assert.True(condition(), what);
+    }
+
+    private static Process StartModem()
+    {
+        string dir = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "stubs", "Modem", "at_modem.py")))
+            dir = Path.GetDirectoryName(dir)!;
+        var modem = Process.Start("python3", [Path.Combine(dir, "stubs", "Modem", "at_modem.py"), Socket]);
+        for (int i = 0; i < 50 && !File.Exists(Socket); i++)
+            Thread.Sleep(100);
+        return modem;
+    }
+
+    [Fact]
+    public async Task Servers_AT_commands_reach_the_modem_and_a_refused_one_fails_the_command()
+    {
+        using var modem = StartModem();
+        NetworkHostFixture.Run("busctl", "--system", "call", "org.freedesktop.ModemManager1", "/org/freedesktop/ModemManager1",
+            "org.freedesktop.ModemManager1.Test", "SetProfile", "ssas", "kiosk", "generic", "1", "kmodem0");
+        using var settings = new SettingsManager();
+        var mediator = new RecordingMediator();
+        using var provider = new ServiceCollection()
+            .AddLogging()
+            .AddSingleton<IMediator>(mediator)
+            .AddSingleton(settings)
+            .AddSingleton<IPingService>(new PingService())
+            .AddSingleton(DispatchProxy.Create<IUpdatesApiClient, RemoteCommandsTests.Server>())
+            .AddNetworkDeviceManager()
+            .BuildServiceProvider();
+        var facade = provider.GetRequiredService<INetworkDeviceManager>();
+        var hosted = Assert.Single(provider.GetServices<IHostedService>());
+        await hosted.StartAsync(CancellationToken.None);
+        try
+        {
+            // ModemManager's modem, as NetworkManager's device: once registered, its identity, SIM and
+            // operator (the SIM names none, so the network's name).
+            await Until(() => facade.Modems.FirstOrDefault()?.OperatorName == "Kiosk Mobile", "the modem is registered");
+            var device = Assert.Single(facade.Modems);
+            Assert.Contains(device, facade.Devices);
+            Assert.Equal("Galdelin Test Modems GT-100", device.Name);
+            Assert.Equal("356938035643809", device.EMEI);
+            Assert.Equal("255019876543210", device.IMSI);
+            Assert.Equal("GsmUmts", device.Mode);
+
+            // The server's command: three AT commands, the second one refused by the modem.
+            var commands = new RunATCommands
+            {
+                Commands =
+                [
+                    new() { CommandName = "Model", Command = "AT+CGMM" },
+                    new() { CommandName = "Voice", Command = "ATD+380441234567;", Timeout = 3 },
+                    new() { CommandName = "Signal", Command = "AT+CSQ" },
+                ],
+            };
+            var command = new KioskCommand { KioskCommandID = 91, RawArgs = JsonConvert.SerializeObject(commands) };
+            await new RunATCommandHandler(provider, NullLogger<RunATCommandHandler>.Instance)
+                .Handle(new RunATCommand(command), CancellationToken.None);
+
+            var status = Assert.Single(mediator.Of<SendCommandStatusSafeRequest>());
+            Assert.False(status.IsSuccess);
+            string[] lines = status.Message.Split('\n');
+            Assert.Equal(3, lines.Length);
+            Assert.Equal("Model - AT+CGMM (10 sec.): GT-100", lines[0]);
+            Assert.StartsWith("Voice - ATD+380441234567; (3 sec.): ", lines[1]);
+            Assert.Contains("Unknown error", lines[1]);
+            Assert.Equal("Signal - AT+CSQ (10 sec.): +CSQ: 21,99", lines[2]);
+        }
+        finally
+        {
+            await hosted.StopAsync(CancellationToken.None);
+            modem.Kill();
+            modem.WaitForExit();
+            File.Delete(Socket);
+            NetworkHostFixture.Run("busctl", "--system", "call", "org.freedesktop.ModemManager1", "/org/freedesktop/ModemManager1",
+                "org.freedesktop.ModemManager1", "InhibitDevice", "sb", "/virtual/kiosk", "true");
+            for (int i = 0; i < 50 && NetworkHostFixture.Run("nmcli", "-t", "-f", "DEVICE", "device").Contains("kmodem0"); i++)
+                await Task.Delay(100);
+        }
+    }
+}
