@@ -2,9 +2,10 @@
 """A GSM modem stand-in (a device) for ModemManager: answers AT commands on a unix socket, the form
 ModemManager gives the ports of a virtual modem (its Test.SetProfile, with ModemManager run with
 --test-enable; a port's name is the socket's path, relative to ModemManager's folder). One modem
-with a SIM that needs no PIN, registered at home while its radio is on. Its answers come from its
-own state: echo, radio (functional mode), operator format, registration report modes. A command it
-does not know gets ERROR.
+with a SIM that needs no PIN, text in IRA (ASCII), registered at home while its radio is on. Its
+answers come from its own state: echo, radio (functional mode), operator format, registration
+report modes; its operator answers the USSD codes of balance and own number, and no others. A
+command it does not know gets ERROR.
 
     at_modem.py SOCKET_PATH
 """
@@ -24,6 +25,8 @@ IDENTITY = {
     "+CPIN?": "+CPIN: READY",
 }
 OPERATOR_CODE, OPERATOR_NAME = "25501", "Kiosk Mobile"
+# the operator's USSD services: balance and own number (its other codes are not supported)
+USSD = {"*101#": "Balance 42.50 UAH", "*161#": "Your number +380671234567"}
 
 
 class Modem:
@@ -65,6 +68,20 @@ class Modem:
             return ["+CSQ: %d,99" % (21 if self.radio == 1 else 99), "OK"]
         if up == "+CMEE=1":
             return ["OK"]
+        if up == "+CSCS=?":
+            return ['+CSCS: ("IRA")', "OK"]
+        if up in ("+CSCS?", '+CSCS="IRA"'):
+            return ['+CSCS: "IRA"', "OK"] if up == "+CSCS?" else ["OK"]
+        if up == "+CUSD=?":
+            return ["+CUSD: (0-2)", "OK"]
+        if up in ("+CUSD=1", "+CUSD=2"):
+            return ["OK"]
+        if m := re.fullmatch(r'\+CUSD=1,"([0-9A-F]*)",15', up):
+            # the request and the answer are hex of the text (IRA, the characters of ASCII)
+            answer = USSD.get(bytes.fromhex(m.group(1)).decode("ascii"))
+            if answer is None or self.radio != 1:
+                return ["OK", "+CUSD: 4"]
+            return ["OK", '+CUSD: 0,"%s",15' % answer.encode("ascii").hex().upper()]
         return ["ERROR"]
 
 

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Galdelin.Kiosk.Integration.Api;
 using Galdelin.Kiosk.Modules.Connection.Modules;
 using Galdelin.Kiosk.Processing.Mediator.Handlers;
@@ -41,11 +42,20 @@ public class ModemTests : IClassFixture<NetworkHostFixture>
         Assert.True(condition(), what);
     }
 
+    private static string ModemManagerView()
+    {
+        using var mmcli = Process.Start(new ProcessStartInfo("mmcli", "-m any -K") { RedirectStandardOutput = true, RedirectStandardError = true })!;
+        string output = mmcli.StandardOutput.ReadToEnd();
+        mmcli.WaitForExit();
+        return output;
+    }
+
     private static Process StartModem()
     {
         string dir = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(dir, "stubs", "Modem", "at_modem.py")))
             dir = Path.GetDirectoryName(dir)!;
+        File.Delete(Socket);
         var modem = Process.Start("python3", [Path.Combine(dir, "stubs", "Modem", "at_modem.py"), Socket]);
         for (int i = 0; i < 50 && !File.Exists(Socket); i++)
             Thread.Sleep(100);
@@ -53,12 +63,16 @@ public class ModemTests : IClassFixture<NetworkHostFixture>
     }
 
     [Fact]
-    public async Task Servers_AT_commands_reach_the_modem_and_a_refused_one_fails_the_command()
+    public async Task Modem_reports_its_network_and_balance_and_runs_the_servers_AT_commands()
     {
         using var modem = StartModem();
         NetworkHostFixture.Run("busctl", "--system", "call", "org.freedesktop.ModemManager1", "/org/freedesktop/ModemManager1",
             "org.freedesktop.ModemManager1.Test", "SetProfile", "ssas", "kiosk", "generic", "1", "kmodem0");
+        // ModemManager enables the modem for NetworkManager; the device starts on a registered modem.
+        for (int i = 0; i < 100 && !Regex.IsMatch(ModemManagerView(), @"signal-quality\.value +: 67\s[\s\S]*operator-name +: Kiosk Mobile"); i++)
+            await Task.Delay(100);
         using var settings = new SettingsManager();
+        settings.Settings.NetworkSettings.NeedGetPhoneNumberFromOperator = true;
         var mediator = new RecordingMediator();
         using var provider = new ServiceCollection()
             .AddLogging()
@@ -73,15 +87,21 @@ public class ModemTests : IClassFixture<NetworkHostFixture>
         await hosted.StartAsync(CancellationToken.None);
         try
         {
-            // ModemManager's modem, as NetworkManager's device: once registered, its identity, SIM and
-            // operator (the SIM names none, so the network's name).
+            // ModemManager's modem, as NetworkManager's device: its identity, SIM, operator (the SIM
+            // names none, so the network's name) and signal (+CSQ 21 is 67%).
             await Until(() => facade.Modems.FirstOrDefault()?.OperatorName == "Kiosk Mobile", "the modem is registered");
             var device = Assert.Single(facade.Modems);
             Assert.Contains(device, facade.Devices);
             Assert.Equal("Galdelin Test Modems GT-100", device.Name);
             Assert.Equal("356938035643809", device.EMEI);
             Assert.Equal("255019876543210", device.IMSI);
+            Assert.Equal(67u, device.SignalQuality);
             Assert.Equal("GsmUmts", device.Mode);
+
+            // Balance and own number over USSD, with the operator's codes of the default profiles
+            // (25501: balance *101# and *777*1#, number *161#); the operator refuses *777*1#.
+            await Until(() => device.PhoneNumber == "+380671234567", "the number is asked");
+            Assert.Equal("Balance 42.50 UAH", device.Balance);
 
             // The server's command: three AT commands, the second one refused by the modem.
             var commands = new RunATCommands
