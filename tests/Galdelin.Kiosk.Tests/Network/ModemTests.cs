@@ -66,11 +66,6 @@ public class ModemTests : IClassFixture<NetworkHostFixture>
     public async Task Modem_reports_its_network_and_balance_and_runs_the_servers_AT_commands()
     {
         using var modem = StartModem();
-        NetworkHostFixture.Run("busctl", "--system", "call", "org.freedesktop.ModemManager1", "/org/freedesktop/ModemManager1",
-            "org.freedesktop.ModemManager1.Test", "SetProfile", "ssas", "kiosk", "generic", "1", "kmodem0");
-        // ModemManager enables the modem for NetworkManager; the device starts on a registered modem.
-        for (int i = 0; i < 100 && !Regex.IsMatch(ModemManagerView(), @"signal-quality\.value +: 67\s[\s\S]*operator-name +: Kiosk Mobile"); i++)
-            await Task.Delay(100);
         using var settings = new SettingsManager();
         settings.Settings.NetworkSettings.NeedGetPhoneNumberFromOperator = true;
         var mediator = new RecordingMediator();
@@ -84,9 +79,15 @@ public class ModemTests : IClassFixture<NetworkHostFixture>
             .BuildServiceProvider();
         var facade = provider.GetRequiredService<INetworkDeviceManager>();
         var hosted = Assert.Single(provider.GetServices<IHostedService>());
-        await hosted.StartAsync(CancellationToken.None);
         try
         {
+            NetworkHostFixture.Run("busctl", "--system", "call", "org.freedesktop.ModemManager1", "/org/freedesktop/ModemManager1",
+                "org.freedesktop.ModemManager1.Test", "SetProfile", "ssas", "kiosk", "generic", "1", "kmodem0");
+            // ModemManager enables the modem for NetworkManager; the device starts on a registered modem.
+            for (int i = 0; i < 100 && !Regex.IsMatch(ModemManagerView(), @"signal-quality\.value +: 67\s[\s\S]*operator-name +: Kiosk Mobile"); i++)
+                await Task.Delay(100);
+            await hosted.StartAsync(CancellationToken.None);
+
             // ModemManager's modem, as NetworkManager's device: its identity, SIM, operator (the SIM
             // names none, so the network's name) and signal (+CSQ 21 is 67%).
             await Until(() => facade.Modems.FirstOrDefault()?.OperatorName == "Kiosk Mobile", "the modem is registered");
