@@ -59,10 +59,10 @@ CONF
 
 # A ModemManager without the Test interface is restarted, and NetworkManager with it (it would have
 # the bus start one without these options); ModemManager starts first for the same reason.
-mm_ifaces=$(busctl --system --auto-start=no introspect org.freedesktop.ModemManager1 /org/freedesktop/ModemManager1 2>/dev/null || true)
-if [ -n "$mm_ifaces" ] && [[ $mm_ifaces != *org.freedesktop.ModemManager1.Test* ]]; then
+if busctl --system status org.freedesktop.ModemManager1 >/dev/null 2>&1 && [[ $(busctl --system introspect \
+    org.freedesktop.ModemManager1 /org/freedesktop/ModemManager1) != *org.freedesktop.ModemManager1.Test* ]]; then
   for name in org.freedesktop.NetworkManager org.freedesktop.ModemManager1; do
-    pid=$(busctl --system status "$name" 2>/dev/null | sed -n 's/^PID=//p')
+    pid=$(busctl --system status "$name" 2>/dev/null | sed -n 's/^PID=//p' || true)
     [ -z "$pid" ] || kill "$pid"
     for _ in $(seq 40); do busctl --system status "$name" >/dev/null 2>&1 || break; sleep 0.25; done
   done
