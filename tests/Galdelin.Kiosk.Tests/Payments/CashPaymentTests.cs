@@ -43,7 +43,7 @@ public class CashPaymentTests
     private const int KioskId = 4722;
     private const int ServiceId = 7;
 
-    private sealed class Kiosk : IAsyncDisposable
+    internal sealed class Kiosk : IAsyncDisposable
     {
         public ProcessingStandIn Server;
         public SerialPrinterStandIn Printer;
@@ -83,7 +83,7 @@ public class CashPaymentTests
     /// configuration, the printer in the settings, one service (its limits, a cash commission of
     /// 1 + 2 %) in the catalogue; then the program's start.
     /// </summary>
-    private static async Task<Kiosk> StartAsync(string port, int? minFirstBill, bool serverKnowsKiosk)
+    internal static async Task<Kiosk> StartAsync(string port, int? minFirstBill, bool serverKnowsKiosk)
     {
         string root = TestPaths.NewRoot();
         var kiosk = new Kiosk { Printer = new SerialPrinterStandIn(root), Validator = Device.Create("cashcode") };
@@ -120,7 +120,7 @@ public class CashPaymentTests
     }
 
     /// <summary>What the cash page does: the chosen service's payment with its details, then intake.</summary>
-    private static async Task<IClienveldeNix> OpenAsync(Kiosk kiosk)
+    internal static async Task<IClienveldeNix> OpenAsync(Kiosk kiosk)
     {
         Assert.True(await kiosk.Payments.AddAsync(ServiceId, CancellationToken.None));
         IClienveldeNix payment = kiosk.Payments.CurrentItem;
@@ -135,7 +135,7 @@ public class CashPaymentTests
     /// A note's money is counted before the payment it opens is stored and marked opened, and a
     /// close takes only opened payments: the close waits until the receiver has done with the notes.
     /// </summary>
-    private static Task NotesDoneAsync(Kiosk kiosk, IClienveldeNix payment, decimal total) =>
+    internal static Task NotesDoneAsync(Kiosk kiosk, IClienveldeNix payment, decimal total) =>
         PaymentsStartTests.Until(() => Task.FromResult(payment.TotalCashSum == total && !((Galdelin.Kiosk.Processing.PaymentsReceiver)kiosk.Receiver).IsBillStackingInProgress), $"the notes ({total}) are counted and booked");
 
     [Fact]
