@@ -7,6 +7,9 @@ using Galdelin.Kiosk.Ipc.Interfaces;
 using Galdelin.Kiosk.Utilities;
 using Garvifen.BusinessObjects.PR;
 using Utilities;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("Galdelin.Kiosk.Tests.Utilities.DispatcherTests+RunsFirst", "Galdelin.Kiosk.Tests")]
 
 namespace Galdelin.Kiosk.Tests.Utilities;
 
@@ -14,11 +17,21 @@ namespace Galdelin.Kiosk.Tests.Utilities;
 /// The kiosk's ordered exit as the start joins it: the dispatcher waits for a payment in progress,
 /// has the window close, the window's close stops the host through the shutdown coordinator, and
 /// after that the start carries out the exit reason. The dispatcher keeps its first exit reason for
-/// the whole process, so this is the only test that asks it for an exit.
+/// the whole process and takes the window, lifetime and coordinator of the first host that asks
+/// (a kiosk started against a server may ask for a restart), so this test runs before all others.
 /// </summary>
-[Collection("Utilities host")]
+[Collection(Name)]
 public class DispatcherTests
 {
+    public const string Name = "Exit dispatcher";
+
+    /// <summary>The collections in their found order, this test's first.</summary>
+    public class RunsFirst : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections) =>
+            testCollections.OrderBy(c => c.DisplayName == Name ? 0 : 1);
+    }
+
     /// <summary>The window (the shell's Photino window): closing it runs the start's shutdown action.</summary>
     public class ClosingWindow : DispatchProxy
     {
