@@ -9,6 +9,7 @@
  *                                           in the request; otherwise false, with a message
  *   POST .../ClientVerification/PhoneNumberVerification(/Zip), .../ClientFullName/ConfirmClientFullName(/Zip)
  *                                        -> ValidateResult true: like a sign-in service, it confirms every client
+ *                                           (a full name with the variable full_name_comfirmed=1)
  * Over plain http the kiosk sends the bodies of its default payment routes as {"Data": base64} of
  * DSTU 7624 (Kalyna-256, CBC, PKCS#7) ciphertext (header IsEncryptedRequest) and asks for the reply
  * in the same form (header EncryptResponse). The key is the one the kiosk derives from the RSA
@@ -125,7 +126,9 @@ static class Payments
             app.MapPost(Api + "/" + route, async (HttpRequest request) =>
             {
                 await ReadAsync(request, received, route);
-                return Results.Json(new { ValidateResult = true, Vars = Array.Empty<object>() });
+                // The kiosk reads a full name as confirmed from the variable the server sets.
+                return Results.Json(new { ValidateResult = true, Vars = route.StartsWith("ClientFullName")
+                    ? new[] { new { Name = "full_name_comfirmed", Value = "1" } } : [] });
             });
         }
     }

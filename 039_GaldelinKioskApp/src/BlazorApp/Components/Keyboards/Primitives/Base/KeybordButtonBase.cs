@@ -54,8 +54,9 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Keyboards.Primitives.Base
         protected virtual async Task OnMouseDownAsync(MouseEventArgs args)
         {
             // When the setting is Click, a mousedown does nothing, so the following click produces
-            // the only press.
-            if (ClickHandlerType != ClickHandlerType.MouseDown)
+            // the only press. Preview (the settings' default: the press on the pointer's preview
+            // event) is the mousedown too.
+            if (ClickHandlerType is not (ClickHandlerType.MouseDown or ClickHandlerType.OnMouseDown or ClickHandlerType.Preview))
                 return;
 
             await OnClickAsync();
@@ -63,7 +64,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Keyboards.Primitives.Base
 
         protected virtual async Task OnClickedAsync(MouseEventArgs args)
         {
-            if (ClickHandlerType != ClickHandlerType.Click)
+            if (ClickHandlerType is not (ClickHandlerType.Click or ClickHandlerType.OnClick))
                 return;
 
             await OnClickAsync();
