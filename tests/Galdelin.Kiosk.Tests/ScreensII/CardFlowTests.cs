@@ -1,0 +1,223 @@
+using System.Globalization;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
+using Galdelin.Kiosk.Data.Enums;
+using Galdelin.Kiosk.Data.Model.Kiosks;
+using Galdelin.Kiosk.Data.Model.Services;
+using Galdelin.Kiosk.Data.Repository.Context.Factory;
+using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Devices;
+using Galdelin.Kiosk.Tests.Payments;
+using Galdelin.Kiosk.Tests.Printers;
+using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.Services;
+using Garvifen.BusinessObjects.PR;
+using Garvifen.BusinessObjects.Printers;
+using Interfaces.Certificates;
+using Interfaces.DB;
+using Interfaces.DB.Enums;
+using Interfaces.Printers.Enum;
+using SettingsConfig;
+using ValidatorDevice;
+using Commission = Galdelin.Kiosk.Data.Model.Services.Commission;
+using Currency = Galdelin.Kiosk.Data.Model.Payments.Currency;
+using PaymentMethod = Galdelin.Kiosk.Data.Enums.PaymentMethod;
+using Provider = Galdelin.Kiosk.Data.Model.Services.Provider;
+
+namespace Galdelin.Kiosk.Tests.ScreensII;
+
+/// <summary>
+/// The card screens driven in the browser from the program's start, as a customer taps them. The
+/// kiosk is left as its service engineer leaves it: the card terminal (the ECR stand-in at
+/// 127.0.0.1:2100) found, the back office's payment methods for its serial fetched by the server's
+/// command (card payments, type Pos, and cash), the validator and printer stand-ins, a card top-up
+/// service and a mobile service in the catalogue, each with a card and a cash commission.
+/// </summary>
+[Collection(CertificateStoreCollection.Name)]
+public class CardFlowTests
+{
+    private const int KioskId = 4737;
+    private const string ValidatorPort = "/dev/ttyS77";
+
+    private sealed class Kiosk : IAsyncDisposable
+    {
+        public ProcessingStandIn Server;
+        public SerialPrinterStandIn Printer;
+        public Device Validator;
+        public WebApplication App;
+        public string Url;
+        public SettingsConfig.Settings Settings => App.Services.GetRequiredService<SettingsManager>().Settings;
+
+        public async ValueTask DisposeAsync()
+        {
+            if (App != null)
+            {
+                var accessor = App.Services.GetRequiredService<ICertificateAccessor>();
+                Settings.DeviceSettings.UsePosTerminal = false;
+                Settings.DeviceSettings.UseNfcReader = false;
+                await App.StopAsync();
+                await App.DisposeAsync();
+                CertificateStoreCollection.Clear(accessor);
+            }
+            Validator.Dispose();
+            Printer.Dispose();
+            await Server.DisposeAsync();
+        }
+    }
+
+    private static Service Service(int id, string name, string entryPage, Currency uah, ServiceGroup group, Provider provider) => new()
+    {
+        Id = id, Name = name, EntryPage = entryPage, Currency = uah, ServiceGroup = group, Provider = provider,
+        Activated = true, PayMin = 1, PayMax = 5000,
+        Commissions =
+        [
+            new Commission { PaymentMethod = PaymentMethod.Pos.GetId(), AmountFrom = 0, AmountTo = 100000, Sum = 1, Rate = 0.02m },
+            new Commission { PaymentMethod = PaymentMethod.Cash.GetId(), AmountFrom = 0, AmountTo = 100000, Sum = 1, Rate = 0.02m },
+        ],
+    };
+
+    private static async Task<Kiosk> StartAsync(bool nfc)
+    {
+        string root = TestPaths.NewRoot();
+        var kiosk = new Kiosk { Printer = new SerialPrinterStandIn(root), Validator = Device.Create("cashcode"), Url = TestPaths.FreeUrl() };
+        kiosk.Validator.Start(ValidatorPort);
+        kiosk.Server = await ProcessingStandIn.StartAsync();
+        (await kiosk.Server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", CertificateStoreCollection.ImportKiosk(KioskId).RawData)).EnsureSuccessStatusCode();
+        // The ECR stand-in's serial for the terminal's address (one per address in this process).
+        string serial = ((uint)"127.0.0.1:2100".GetHashCode(StringComparison.Ordinal)).ToString("D10", CultureInfo.InvariantCulture);
+        var methods = JsonDocument.Parse("""
+            {"PosPayMethodId":9,"PaymentMethodTypes":[
+              {"PayMethodId":9,"PayMethodTypeId":4,"IsPaymentMethodVerified":true},
+              {"PayMethodId":1,"PayMethodTypeId":1,"IsPaymentMethodVerified":true}]}
+            """);
+        (await kiosk.Server.Http.PostAsJsonAsync($"/stub/payment-methods?posSerial={serial}", methods)).EnsureSuccessStatusCode();
+
+        kiosk.App = Program.BuildApp([.. TestPaths.Args(root, kiosk.Url), $"--ApiOptions:Hosts:0={kiosk.Server.ApiUrl}"]);
+        var config = kiosk.App.Services.GetRequiredService<IDBSettingsConfig>();
+        await config.AddToKioskConfigSettingsAsync(KioskConfigParameters.DeviceName, "CashCode");
+        await config.AddToKioskConfigSettingsAsync(DeviceType.CashValidator.GetConfigParameter(KioskConfigParameters.DevicePort), ValidatorPort);
+        void Devices()
+        {
+            var device = kiosk.Settings.DeviceSettings;
+            (device.UseNfcReader, device.UsePosTerminal, device.PosType, device.PosConnectionType, device.PosIpAddress, device.PosIpPort) = (nfc, true, "", "TCP_IP", "127.0.0.1", "2100");
+            kiosk.Settings.ValidatorSettings.AllowWorkWithOutValidator = false;
+        }
+        Devices();
+        var printers = kiosk.Settings.PrintersSettings.Printers;
+        printers.Clear();
+        printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.Epson), Port = kiosk.Printer.Port, CutAfterPrint = true });
+        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+        {
+            // Checking in every 2 s; a kiosk with its properties (an empty table would be filled
+            // from the server and the machine restarted).
+            context.KioskProperties.Add(new KioskProperty { Key = nameof(KioskPropertyKeys.PingFrequency), Value = "2" });
+            var uah = new Currency { Id = 1, Name = "UAH" };
+            var provider = new Provider { Id = 1, IsActive = true };
+            var mobile = new ServiceGroup { Id = 1, Name = "Mobile" };
+            context.Services.Add(Service(1, "Card top-up", "CreditCard/CardNumberEnter", uah, mobile, provider));
+            context.Services.Add(Service(2, "Mobile top-up", "Mobile/Mobile_PhoneEnter", uah, mobile, provider));
+            await context.SaveChangesAsync();
+        }
+
+        // What the window's start runner does before the host starts: the loaders (the services'
+        // parameters among them).
+        foreach (var loader in kiosk.App.Services.GetServices<global::Interfaces.ILoader>())
+            await loader.LoadAsync();
+        await kiosk.App.StartAsync();
+        Devices();
+
+        // The engineer's terminal search (service menu), then the back office's command to fetch
+        // the payment methods of its serial.
+        using (var search = kiosk.App.Services.GetRequiredService<global::Interfaces.Device.IDeviceSearchManager<global::Interfaces.PosTerminal.IPosTerminal>>())
+            Assert.True(search.Search());
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = 32 })).EnsureSuccessStatusCode();
+        var store = kiosk.App.Services.GetRequiredService<IDBPaymentMethodManager>();
+        await PaymentsStartTests.Until(() => Task.FromResult(store.GeveldeNixMethodTypes().Count == 2), "the payment methods of the terminal's serial are stored", 60);
+        var receiver = kiosk.App.Services.GetRequiredService<Galdelin.Kiosk.Common.IPaymentsReceiver>();
+        await PaymentsStartTests.Until(() => Task.FromResult(receiver.State == PrState.PR_WAIT), "the receiver has found the validator and the printer", 90);
+        return kiosk;
+    }
+
+    [Fact]
+    public Task Card_top_up_refuses_a_number_with_a_wrong_check_digit_and_is_paid_to_the_final_page() => Task.Run(async () =>
+    {
+        await using var kiosk = await StartAsync(nfc: false);
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.TapAsync("Mobile");
+        await browser.TapAsync("Card top-up");
+        await browser.WaitForPageAsync("/CreditCard/CardNumberEnter");
+
+        await browser.PressKeysAsync("4111111111111112");
+        await browser.TapAsync("ДАЛІ");
+        await browser.WaitForTextAsync("Номер картки введено невірно");
+        await browser.TapButtonAsync("ДАЛІ", last: true);
+
+        await browser.TapAsync("Стерти все");
+        await browser.PressKeysAsync("4111111111111111");
+        await browser.TapAsync("ДАЛІ");
+        // A card top-up asks for the payer's full name, which the server confirms.
+        await browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage");
+        await browser.PressKeysAsync("шевченко тарас");
+        await browser.TapAsync("ДАЛІ");
+
+        await browser.WaitForPageAsync("/Receive/OneService/Cash");
+        await browser.WaitForTextAsync("411111******1111");
+        kiosk.Validator.Insert(100);
+        await browser.TapButtonAsync("СПЛАТИТИ 100.00 ₴");
+        await browser.WaitForTextAsync("ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
+        // The server's receipt: 97 paid on, 1 + 2 % commission.
+        await browser.WaitForTextAsync("Paid: 97.0");
+        var delivered = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"));
+        Assert.Contains("4111111111111111", delivered.ToJsonString());
+    });
+}
+
+/// <summary>The kiosk's on-screen keyboards and pages, as the screens' tests tap them.</summary>
+internal static class KioskBrowser
+{
+    /// <summary>Waits until the app has loaded the page (its path under /blazor).</summary>
+    public static Task WaitForPageAsync(this Browser browser, string page) =>
+        browser.WaitForAsync($"location.pathname === {JsonSerializer.Serialize("/blazor" + page)}", $"the page {page}");
+
+    /// <summary>
+    /// Presses the on-screen keyboard's keys (number or letter keys, a space for the space key) one
+    /// by one, each once the key before it has been sent.
+    /// </summary>
+    public static async Task PressKeysAsync(this Browser browser, string keys)
+    {
+        foreach (char key in keys)
+        {
+            string script = $$"""
+                (() => {
+                  const want = {{JsonSerializer.Serialize(key.ToString().Trim())}};
+                  const key = [...document.querySelectorAll('button.number-key, button.text-key')].find(b => b.offsetParent !== null
+                    && (want === '' ? b.className.includes('white-space')
+                        : (b.firstElementChild?.firstChild?.textContent || '').trim().toLowerCase() === want.toLowerCase()));
+                  if (!key) return false;
+                  for (const type of ['pointerdown', 'mousedown', 'pointerup', 'mouseup'])
+                    key.dispatchEvent(new MouseEvent(type, { bubbles: true }));
+                  key.click();
+                  return true;
+                })()
+                """;
+            await browser.WaitForAsync(script, $"the key '{key}'", 10);
+            await Task.Delay(300);
+        }
+    }
+
+    /// <summary>
+    /// Taps a visible, enabled button showing the text: the first, or the last (a popup's, above
+    /// the page's own).
+    /// </summary>
+    public static Task TapButtonAsync(this Browser browser, string text, bool last = false) => browser.WaitForAsync($$"""
+        (() => {
+          const all = [...document.querySelectorAll('button')].filter(b => b.offsetParent !== null && !b.disabled
+            && b.innerText.trim() === {{JsonSerializer.Serialize(text)}});
+          if (!all.length) return false;
+          all[{{(last ? "all.length - 1" : "0")}}].click();
+          return true;
+        })()
+        """, $"an enabled button '{text}'", 30);
+}
