@@ -103,6 +103,8 @@ public class CardFlowTests
             var device = kiosk.Settings.DeviceSettings;
             (device.UseNfcReader, device.UsePosTerminal, device.PosType, device.PosConnectionType, device.PosIpAddress, device.PosIpPort) = (nfc, true, "", "TCP_IP", "127.0.0.1", "2100");
             kiosk.Settings.ValidatorSettings.AllowWorkWithOutValidator = false;
+            // The settings file is the machine's: the customers' skin, whatever another run left.
+            kiosk.Settings.UISettings.Skin = "Default";
         }
         Devices();
         var printers = kiosk.Settings.PrintersSettings.Printers;
@@ -172,6 +174,64 @@ public class CardFlowTests
         var delivered = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"));
         Assert.Contains("4111111111111111", delivered.ToJsonString());
     });
+
+    [Fact]
+    public Task Nfc_card_fills_the_card_page_and_a_cart_of_two_services_is_paid_at_once() => Task.Run(async () =>
+    {
+        await using var kiosk = await StartAsync(nfc: true);
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.TapAsync("Mobile");
+        await browser.TapAsync("Card top-up");
+        await browser.WaitForPageAsync("/CreditCard/CardNumberEnter");
+
+        // A card whose number the reader cannot take (15 digits): the kiosk's message 2077 (its
+        // text comes with the server's translations) and the page stays.
+        var card = DeviceStandIns.Card("378282246310005", "2712");
+        await browser.WaitForTextAsync("2077", 30);
+        DeviceStandIns.Remove(card);
+        await browser.TapButtonAsync("ДАЛІ", last: true);
+
+        // A card read: its number is taken and the page moves on by itself.
+        card = DeviceStandIns.Card("5500000000000004", "2712", "mastercard");
+        await browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage");
+        DeviceStandIns.Remove(card);
+        await browser.PressKeysAsync("шевченко тарас");
+        await browser.TapAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/Receive/OneService/Cash");
+        await browser.WaitForTextAsync("550000******0004");
+
+        // Into the cart with its amount, then a second service.
+        await browser.TapAsync("ДОДАТИ ПЛАТІЖ У КОШИК");
+        await browser.WaitForPageAsync("/AdditionalPages/EnterAmount");
+        await browser.PressKeysAsync("20");
+        await browser.TapButtonAsync("СПЛАТИТИ 21.40 ₴");
+        await browser.WaitForPageAsync("/MultiplyServices/MultiplyServices");
+        await browser.TapSelectorAsync("button.add-service-btn");
+        await browser.WaitForPageAsync("/MultiplyServices/MultiplyServicesShow");
+        await browser.TapAsync("Mobile");
+        await browser.TapAsync("Mobile top-up");
+        await browser.WaitForPageAsync("/Mobile/Mobile_PhoneEnter");
+        await browser.PressKeysAsync("0501234567");
+        await browser.TapButtonAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/AdditionalPages/EnterAmount");
+        await browser.PressKeysAsync("30");
+        await browser.TapButtonAsync("СПЛАТИТИ 31.60 ₴");
+        await browser.WaitForPageAsync("/MultiplyServices/MultiplyServices");
+        await browser.WaitForTextAsync("2 платежів у кошику");
+
+        // Both at once: 20 + 30 with their commissions (1 + 2 % each), 53.00 in notes.
+        await browser.TapButtonAsync("СПЛАТИТИ 53.00 ₴");
+        await browser.WaitForPageAsync("/Receive/MultipleServices/Cash");
+        await browser.WaitForTextAsync("+38 (050) 123 45 67");
+        foreach (int note in new[] { 50, 2, 1 })
+            kiosk.Validator.Insert(note);
+        await browser.TapButtonAsync("СПЛАТИТИ 53.00 ₴");
+        await browser.WaitForTextAsync("ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
+        await PaymentsStartTests.Until(async () => (await kiosk.Server.ReceivedAsync("Payment/Delivery")).Length == 2, "both payments are delivered", 60);
+        var delivered = string.Join("\n", (await kiosk.Server.ReceivedAsync("Payment/Delivery")).Select(d => d.ToJsonString()));
+        Assert.Contains("5500000000000004", delivered);
+        Assert.Contains("(050) 123 45 67", delivered);
+    });
 }
 
 /// <summary>The kiosk's on-screen keyboards and pages, as the screens' tests tap them.</summary>
@@ -206,6 +266,16 @@ internal static class KioskBrowser
             await Task.Delay(300);
         }
     }
+
+    /// <summary>Taps the first visible element the CSS selector finds.</summary>
+    public static Task TapSelectorAsync(this Browser browser, string selector) => browser.WaitForAsync($$"""
+        (() => {
+          const el = [...document.querySelectorAll({{JsonSerializer.Serialize(selector)}})].find(e => e.offsetParent !== null && !e.disabled);
+          if (!el) return false;
+          el.click();
+          return true;
+        })()
+        """, $"an element '{selector}'", 30);
 
     /// <summary>
     /// Taps a visible, enabled button showing the text: the first, or the last (a popup's, above
