@@ -134,7 +134,7 @@ public class CardFlowTests
         // the payment methods of its serial.
         using (var search = kiosk.App.Services.GetRequiredService<global::Interfaces.Device.IDeviceSearchManager<global::Interfaces.PosTerminal.IPosTerminal>>())
             Assert.True(search.Search());
-        (await kiosk.Server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = 32 })).EnsureSuccessStatusCode();
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = 32, _args = "" })).EnsureSuccessStatusCode();
         var store = kiosk.App.Services.GetRequiredService<IDBPaymentMethodManager>();
         await PaymentsStartTests.Until(() => Task.FromResult(store.GeveldeNixMethodTypes().Count == 2), "the payment methods of the terminal's serial are stored", 60);
         var receiver = kiosk.App.Services.GetRequiredService<Galdelin.Kiosk.Common.IPaymentsReceiver>();
