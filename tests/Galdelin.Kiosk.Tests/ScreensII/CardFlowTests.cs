@@ -142,6 +142,19 @@ public class CardFlowTests
         return kiosk;
     }
 
+    /// <summary>A card lies on the reader while the page takes it, and is taken away whatever happens.</summary>
+    private static async Task OnReaderAsync(System.Diagnostics.Process card, Func<Task> seen)
+    {
+        try
+        {
+            await seen();
+        }
+        finally
+        {
+            DeviceStandIns.Remove(card);
+        }
+    }
+
     [Fact]
     public Task Card_top_up_refuses_a_number_with_a_wrong_check_digit_and_is_paid_to_the_final_page() => Task.Run(async () =>
     {
@@ -186,15 +199,11 @@ public class CardFlowTests
 
         // A card whose number the reader cannot take (15 digits): the kiosk's message 2077 (its
         // text comes with the server's translations) and the page stays.
-        var card = DeviceStandIns.Card("378282246310005", "2712");
-        await browser.WaitForTextAsync("2077", 30);
-        DeviceStandIns.Remove(card);
+        await OnReaderAsync(DeviceStandIns.Card("378282246310005", "2712"), () => browser.WaitForTextAsync("2077"));
         await browser.TapButtonAsync("ДАЛІ", last: true);
 
         // A card read: its number is taken and the page moves on by itself.
-        card = DeviceStandIns.Card("5500000000000004", "2712", "mastercard");
-        await browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage");
-        DeviceStandIns.Remove(card);
+        await OnReaderAsync(DeviceStandIns.Card("5500000000000004", "2712", "mastercard"), () => browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage"));
         await browser.PressKeysAsync("шевченко тарас");
         await browser.TapAsync("ДАЛІ");
         await browser.WaitForPageAsync("/Receive/OneService/Cash");
