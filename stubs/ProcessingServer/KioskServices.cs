@@ -154,7 +154,7 @@ static class KioskServices
         return XDocument.Load(entry);
     }
 
-    private static byte[] Zip(XElement root)
+    internal static byte[] Zip(XElement root)
     {
         using var stream = new MemoryStream();
         using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))

@@ -10,6 +10,9 @@
  *   POST v2.0/Kiosk/Update/DoPlannedConnect -> payments allowed, with the count of queued commands
  *   GET  .../Update/Command             -> the next queued command (null when none)
  *   GET  .../Payment/Info?payId=N       -> the last delivered payment whose Id is N
+ *   GET  v2.0/Kiosk/Payment/Info/GetAllZip?transactionId=N -> the delivered payment N, then those whose
+ *                                        parent it is, with the receipt below, as a zipped DataContract
+ *                                        PaymentsResponse (JSON base64); none: NotFound with no payments
  *   POST v1.1/kiosk/client/payment/status -> {"ResponseCode":100,"Payment": that payment}, or NotFound
  *   POST v2.0/Kiosk/Payment/Receipt     -> a check template with the sums of each delivered payment asked for
  *   GET/POST .../Messages/MessagePoll/... -> the client confirmed, poll ended: like a sign-in
@@ -35,6 +38,7 @@
 using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Xml.Linq;
 using Garvifen.BusinessObjects.KioskApi;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -110,11 +114,7 @@ app.Map("/api/{**route}", async (HttpContext context, string route) =>
     {
         // The receipts of delivered payments, as check templates the kiosk's printer prints.
         var receipts = (TryParse(body) as JsonArray ?? []).Select(n => Delivered(n!.GetValue<long>())).Where(p => p != null)
-            .Select(p => (JsonNode)new JsonObject
-            {
-                ["PayId"] = p["Id"]!.DeepClone(),
-                ["Receipt"] = $"<check>Payment {p["Id"]}\nService {p["ServiceID"]}\nCash: {p["CashAmount"]}\nPaid: {p["PayAmount"]}\nCommission: {p["CommAmount"]}\n</check>"
-            });
+            .Select(p => (JsonNode)new JsonObject { ["PayId"] = p["Id"]!.DeepClone(), ["Receipt"] = Receipt(p) });
         return Results.Json(new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.Ok, ["PaymentReceipts"] = new JsonArray(receipts.ToArray()) });
     }
     if (body != null)
@@ -124,6 +124,27 @@ app.Map("/api/{**route}", async (HttpContext context, string route) =>
     if (Is("Update/SynchronizeTime")) return Results.Json(DateTime.Now);
     if (Is("Update/CommandsCount")) return Results.Json(commands.Count);
     if (Is("Update/Command")) return commands.TryDequeue(out var command) ? Results.Json(command) : Results.Json<object>(null);
+    if (Is("Payment/Info/GetAllZip"))
+    {
+        string transactionId = request.Query["transactionId"];
+        var payments = DeliveredPayments().Where(p => Text(p["Id"]) == transactionId)
+            .Concat(DeliveredPayments().Where(p => Text(p["ParentPayID"]) == transactionId && Text(p["Id"]) != transactionId)).ToList();
+        XNamespace contracts = "http://schemas.datacontract.org/2004/07/Garvifen.BusinessObjects.KioskApi.Contracts.Responses";
+        XNamespace ns = contracts.NamespaceName + ".ClienveldeNix";
+        return Results.Json(KioskServices.Zip(new XElement(ns + "PaymentsResponse",
+            new XElement(contracts + "ResponseCode", (int)(payments.Count > 0 ? ApiStatusCode.Ok : ApiStatusCode.NotFound)),
+            new XElement(ns + "Payments", payments.Select(p => new XElement("Payment",
+                // The members the kiosk reads back, under their data member names, in the order
+                // DataContractSerializer expects them (ordinal).
+                new (string Name, string Value)[]
+                    {
+                        ("AllowRefund", Text(p["AllowRefund"])), ("Receipt", Receipt(p)), ("ReceiptPrintingAllowed", Text(p["ReceiptPrintingAllowed"])),
+                        ("cashAmount", Text(p["CashAmount"])), ("commAmount", Text(p["CommAmount"])), ("payAmount", Text(p["PayAmount"])),
+                        ("payId", Text(p["Id"])), ("properties", Text(p["Properties"])), ("serviceId", Text(p["ServiceID"])),
+                        ("statusCodeId", Text(p["StatusCodeId"]))
+                    }
+                    .Where(m => m.Value != null).OrderBy(m => m.Name, StringComparer.Ordinal).Select(m => new XElement(m.Name, m.Value))))))));
+    }
     if (Is("Payment/Info") && long.TryParse(request.Query["payId"], out var payId))
         return Results.Json(Delivered(payId));
     if (Is("Payment/EncashmentCheck"))
@@ -145,11 +166,21 @@ app.Map("/api/{**route}", async (HttpContext context, string route) =>
 app.Run();
 
 // The last payment delivered (Payment/Delivery) whose Id is id.
-JsonNode Delivered(long id) => received.Reverse()
+JsonNode Delivered(long id) => DeliveredPayments().FirstOrDefault(n => Text(n["Id"]) == id.ToString());
+
+// The payments delivered (Payment/Delivery), each as last delivered, the latest first.
+IEnumerable<JsonObject> DeliveredPayments() => received.Reverse()
     .Where(r => r.Route.Contains("Payment/Delivery", StringComparison.OrdinalIgnoreCase))
     .Select(r => TryParse(r.Body))
     .SelectMany(n => n is JsonArray a ? a.AsEnumerable() : new[] { n })
-    .FirstOrDefault(n => n is JsonObject o && o["Id"]?.GetValue<JsonElement>().ToString() == id.ToString());
+    .OfType<JsonObject>().DistinctBy(n => Text(n["Id"]));
+
+// A value as the kiosk wrote it (null when absent).
+static string Text(JsonNode value) => value?.GetValueKind() == JsonValueKind.String ? value.GetValue<string>() : value?.ToJsonString();
+
+// The server's receipt of a delivered payment: a check template the kiosk's printer prints.
+static string Receipt(JsonNode p) =>
+    $"<check>Payment {p["Id"]}\nService {p["ServiceID"]}\nCash: {p["CashAmount"]}\nPaid: {p["PayAmount"]}\nCommission: {p["CommAmount"]}\n</check>";
 
 // Names are matched as an ASP.NET Core server matches them, whatever their case (the kiosk's
 // System.Text.Json bodies come in camelCase).

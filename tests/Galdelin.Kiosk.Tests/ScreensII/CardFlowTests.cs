@@ -41,7 +41,7 @@ public class CardFlowTests
     private const int KioskId = 4737;
     private const string ValidatorPort = "/dev/ttyS77";
 
-    private sealed class Kiosk : IAsyncDisposable
+    internal sealed class Kiosk : IAsyncDisposable
     {
         public ProcessingStandIn Server;
         public SerialPrinterStandIn Printer;
@@ -78,7 +78,7 @@ public class CardFlowTests
         ],
     };
 
-    private static async Task<Kiosk> StartAsync(bool nfc)
+    internal static async Task<Kiosk> StartAsync(bool nfc)
     {
         string root = TestPaths.NewRoot();
         var kiosk = new Kiosk { Printer = new SerialPrinterStandIn(root), Validator = Device.Create("cashcode"), Url = TestPaths.FreeUrl() };
@@ -155,6 +155,23 @@ public class CardFlowTests
         }
     }
 
+    /// <summary>From the card number page: a good number, the payer's name, 100 in notes, to the final page.</summary>
+    internal static async Task PayCardTopUpAsync(Kiosk kiosk, Browser browser)
+    {
+        await browser.PressKeysAsync("4111111111111111");
+        await browser.TapAsync("ДАЛІ");
+        // A card top-up asks for the payer's full name, which the server confirms.
+        await browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage");
+        await browser.PressKeysAsync("шевченко тарас");
+        await browser.TapAsync("ДАЛІ");
+
+        await browser.WaitForPageAsync("/Receive/OneService/Cash");
+        await browser.WaitForTextAsync("411111******1111");
+        kiosk.Validator.Insert(100);
+        await browser.TapButtonAsync("СПЛАТИТИ 100.00 ₴");
+        await browser.WaitForTextAsync("ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
+    }
+
     [Fact]
     public Task Card_top_up_refuses_a_number_with_a_wrong_check_digit_and_is_paid_to_the_final_page() => Task.Run(async () =>
     {
@@ -170,18 +187,7 @@ public class CardFlowTests
         await browser.TapButtonAsync("ДАЛІ", last: true);
 
         await browser.TapAsync("Стерти все");
-        await browser.PressKeysAsync("4111111111111111");
-        await browser.TapAsync("ДАЛІ");
-        // A card top-up asks for the payer's full name, which the server confirms.
-        await browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage");
-        await browser.PressKeysAsync("шевченко тарас");
-        await browser.TapAsync("ДАЛІ");
-
-        await browser.WaitForPageAsync("/Receive/OneService/Cash");
-        await browser.WaitForTextAsync("411111******1111");
-        kiosk.Validator.Insert(100);
-        await browser.TapButtonAsync("СПЛАТИТИ 100.00 ₴");
-        await browser.WaitForTextAsync("ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
+        await PayCardTopUpAsync(kiosk, browser);
         // The server's receipt: 97 paid on, 1 + 2 % commission.
         await browser.WaitForTextAsync("Paid: 97.0");
         var delivered = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"));
