@@ -1,0 +1,286 @@
+using System.Net.Http.Json;
+using System.Text;
+using System.Text.Json;
+using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
+using Galdelin.Kiosk.Data.Enums;
+using Galdelin.Kiosk.Data.Model.Services;
+using Galdelin.Kiosk.Data.Repository.Context.Factory;
+using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Printers;
+using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.Services;
+using Garvifen.BusinessObjects.Printers;
+using Interfaces.Certificates;
+using Interfaces.DB;
+using Interfaces.DB.Enums;
+using Interfaces.Printers.Enum;
+using Microsoft.EntityFrameworkCore;
+using SettingsConfig;
+using ValidatorDevice;
+using Commission = Galdelin.Kiosk.Data.Model.Services.Commission;
+using Currency = Galdelin.Kiosk.Data.Model.Payments.Currency;
+using PaymentMethod = Galdelin.Kiosk.Data.Enums.PaymentMethod;
+using PaymentMethodType = Galdelin.Kiosk.Data.Model.Payments.PaymentMethodType;
+using Provider = Galdelin.Kiosk.Data.Model.Services.Provider;
+
+namespace Galdelin.Kiosk.Tests.Screens;
+
+/// <summary>
+/// The catalogue and the cash payment as a kiosk's customer goes through them, from the program's
+/// start, in headless Chromium: kiosk.db holds what the back office sent (30 services in two
+/// groups, each paid in cash or by card, the payment methods' types, English and Russian texts),
+/// the processing server stand-in knows the kiosk and one customer account, the printer stand-in
+/// takes the receipts, and the validator stand-in (or none, the null validator) takes the notes.
+/// </summary>
+[Collection(CertificateStoreCollection.Name)]
+public class CatalogueAndCashFlowTests
+{
+    private const int KioskId = 4724;
+
+    private sealed class Kiosk : IAsyncDisposable
+    {
+        public ProcessingStandIn Server;
+        public SerialPrinterStandIn Printer;
+        public Device Validator;
+        public WebApplication App;
+        public string Url;
+
+        public async ValueTask DisposeAsync()
+        {
+            if (App != null)
+            {
+                var accessor = App.Services.GetRequiredService<ICertificateAccessor>();
+                await App.StopAsync();
+                await App.DisposeAsync();
+                CertificateStoreCollection.Clear(accessor);
+            }
+            Validator?.Dispose();
+            Printer.Dispose();
+            await Server.DisposeAsync();
+        }
+    }
+
+    /// <param name="validatorPort">The validator stand-in's port; null: the kiosk works without one.</param>
+    private static async Task<Kiosk> StartAsync(string validatorPort)
+    {
+        string root = TestPaths.NewRoot();
+        var kiosk = new Kiosk { Printer = new SerialPrinterStandIn(root), Url = TestPaths.FreeUrl() };
+        if (validatorPort != null)
+        {
+            kiosk.Validator = Device.Create("cashcode");
+            kiosk.Validator.Start(validatorPort);
+        }
+        kiosk.Server = await ProcessingStandIn.StartAsync();
+        byte[] certificate = CertificateStoreCollection.ImportKiosk(KioskId).RawData;
+        (await kiosk.Server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", certificate)).EnsureSuccessStatusCode();
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/accounts",
+            new { ServiceID = 27, Props = new Dictionary<string, string> { ["tel_number"] = "+38 (067) 123 45 67" } })).EnsureSuccessStatusCode();
+
+        kiosk.App = Program.BuildApp([.. TestPaths.Args(root, kiosk.Url), $"--ApiOptions:Hosts:0={kiosk.Server.ApiUrl}"]);
+        var settings = kiosk.App.Services.GetRequiredService<SettingsManager>().Settings;
+        if (validatorPort != null)
+        {
+            var config = kiosk.App.Services.GetRequiredService<IDBSettingsConfig>();
+            await config.AddToKioskConfigSettingsAsync(KioskConfigParameters.DeviceName, "CashCode");
+            await config.AddToKioskConfigSettingsAsync(DeviceType.CashValidator.GetConfigParameter(KioskConfigParameters.DevicePort), validatorPort);
+            settings.ValidatorSettings.AllowWorkWithOutValidator = false;
+        }
+        settings.PrintersSettings.Printers.Clear();
+        settings.PrintersSettings.Printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.Epson), Port = kiosk.Printer.Port, CutAfterPrint = true });
+
+        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+        {
+            var uah = new Currency { Id = 1, Name = "UAH" };
+            var provider = new Provider { Id = 1, IsActive = true };
+            var mobile = new ServiceGroup { Id = 1, Name = "Mobile" };
+            var communal = new ServiceGroup { Id = 12, Name = "Communal" };
+            for (int id = 1; id <= 30; id++)
+            {
+                context.Services.Add(new Service
+                {
+                    Id = id, Name = $"Service {id}", SearchKeys = $"Service {id}", EntryPage = "Mobile/Mobile_PhoneEnter",
+                    Currency = uah, Provider = provider, ServiceGroup = id <= 27 ? mobile : communal, Activated = true,
+                    PayMin = 1, PayMax = 5000, OnlineValidation = id == 27,
+                    Commissions =
+                    [
+                        new Commission { PaymentMethod = PaymentMethod.Cash.GetId(), AmountFrom = 0, AmountTo = 100000, Sum = 1, Rate = 0.02m },
+                        new Commission { PaymentMethod = PaymentMethod.Pos.GetId(), AmountFrom = 0, AmountTo = 100000, Sum = 0, Rate = 0.01m },
+                    ]
+                });
+            }
+            context.PaymentMethodTypes.Add(new PaymentMethodType { PayMethodId = PaymentMethod.Cash.GetId(), PaymentMethod = PaymentMethod.Cash.GetId(), PayMethodTypeId = (int)PaymentMethodTypes.Cash });
+            context.PaymentMethodTypes.Add(new PaymentMethodType { PayMethodId = PaymentMethod.Pos.GetId(), PaymentMethod = PaymentMethod.Pos.GetId(), PayMethodTypeId = (int)PaymentMethodTypes.Pos });
+            // The footer's "НАЗАД" (uid 2571) in the other two languages.
+            context.Translations.Add(new Translation { Language = context.Languages.Single(l => l.Name == "English"), TranslationId = 2571, Value = "BACK" });
+            context.Translations.Add(new Translation { Language = context.Languages.Single(l => l.Name == "Russian"), TranslationId = 2571, Value = "ВЕРНУТЬСЯ" });
+            await context.SaveChangesAsync();
+        }
+
+        await kiosk.App.StartAsync();
+        // Ready once it has found the validator (or the null one) and the printer, and the server
+        // allowed payments.
+        var receiver = kiosk.App.Services.GetRequiredService<Galdelin.Kiosk.Common.IPaymentsReceiver>();
+        for (int i = 0; i < 900 && receiver.State != Garvifen.BusinessObjects.PR.PrState.PR_WAIT; i++)
+            await Task.Delay(100);
+        Assert.Equal(Garvifen.BusinessObjects.PR.PrState.PR_WAIT, receiver.State);
+        return kiosk;
+    }
+
+    [Fact]
+    public Task Catalogue_pages_languages_and_search_lead_to_a_service_whose_phone_the_server_checks() => Task.Run(async () =>
+    {
+        await using var kiosk = await StartAsync(validatorPort: null);
+        // The start page gives way to the catalogue once the payments receiver is ready.
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.WaitForTextAsync("Communal", 120);
+        Assert.EndsWith("/blazor/", (string)await browser.EvalAsync("location.href"));
+
+        // The language selector (on the main view): a group's footer follows the chosen language.
+        foreach (var (shown, chosen, back) in new[] { ("УКР", "English", "BACK"), ("ENG", "Русский", "ВЕРНУТЬСЯ"), ("РУС", "Українська", "НАЗАД") })
+        {
+            await browser.TapUntilShownAsync(shown, chosen);
+            await browser.TapAsync(chosen);
+            await browser.TapUntilShownAsync("Mobile", back);
+            await browser.TapAsync("ГОЛОВНЕ МЕНЮ");
+            await browser.WaitForAsync("!document.querySelector('.services-block.extended')", "the main view");
+        }
+
+        // A group's services, 25 a page.
+        await browser.TapUntilShownAsync("Mobile", "Service 25");
+        Assert.DoesNotContain("Service 26", await browser.TextAsync());
+        await browser.TapUntilShownAsync("ВПЕРЕД", "Service 27");
+        Assert.DoesNotContain("Service 25", await browser.TextAsync());
+
+        // The search, by the service's number, then the service found.
+        await browser.TapUntilShownAsync("ПОШУК ПОСЛУГ", "СТАТУС ПЛАТЕЖУ");
+        Assert.EndsWith("/blazor/Search/SearchPage", (string)await browser.EvalAsync("location.href"));
+        await browser.TypeAsync("27");
+        await browser.WaitForTextAsync("Service 27");
+        await browser.TapUntilShownAsync("Service 27", "ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ");
+
+        // A number the back office does not know: the server refuses it and the page says so.
+        await browser.TypeAsync("0501234567");
+        await browser.WaitForTextAsync("+38 (050) 123 45 67");
+        await browser.TapAsync("ДАЛІ");
+        await browser.WaitForTextAsync("не може бути здійснений");
+        Assert.Contains("+38 (050) 123 45 67", (string)await browser.EvalAsync("document.querySelector('.popup-container').innerText"));
+        await browser.PressAsync(".popup-container .btn-back");
+        await browser.WaitForAsync("!document.querySelector('.popup-container')", "the message closed");
+
+        // The customer's own number, which the server knows: the next step, the payer's full name.
+        await browser.TapAsync("Стерти все");
+        await browser.TypeAsync("0671234567");
+        await browser.WaitForTextAsync("+38 (067) 123 45 67");
+        await browser.TapAsync("ДАЛІ");
+        await browser.WaitForTextAsync("Введіть ваше П.І.Б.");
+        var checkedNumbers = (await kiosk.Server.ReceivedAsync("Payment/Validate")).Select(b => (string)b["Props"]["tel_number"]);
+        Assert.Equal(["+38 (050) 123 45 67", "+38 (067) 123 45 67"], checkedNumbers);
+    });
+
+    [Fact]
+    public Task Cash_payment_goes_from_the_service_through_the_full_name_and_the_notes_to_the_printed_receipt() => Task.Run(async () =>
+    {
+        await using var kiosk = await StartAsync("/dev/ttyS161");
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.WaitForTextAsync("Communal", 120);
+        await browser.TapUntilShownAsync("Mobile", "Service 25");
+        await browser.TapUntilShownAsync("Service 1", "ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ");
+        await browser.TypeAsync("0501234567");
+        await browser.TapAsync("ДАЛІ");
+
+        // Each payment asks for the payer's full name, which the server confirms.
+        await browser.WaitForTextAsync("Введіть ваше П.І.Б.");
+        await browser.TypeAsync("Шевченко Тарас");
+        await browser.WaitForTextAsync("Шевченко Тарас");
+        await browser.TapAsync("ДАЛІ");
+
+        // The cash page: the notes the validator takes, the service's cash commission (1 + 2 %).
+        await browser.WaitForTextAsync("ВНЕСІТЬ ГОТІВКУ");
+        Assert.Contains("+38 (050) 123 45 67", await browser.TextAsync());
+        await ReceivingAsync(kiosk.App.Services.GetRequiredService<Galdelin.Kiosk.Common.IPaymentsReceiver>());
+        kiosk.Validator.Insert(50);
+        kiosk.Validator.Insert(100);
+        await browser.WaitForAsync("[...document.querySelectorAll('button')].some(b => b.innerText.includes('СПЛАТИТИ 150.00') && !b.disabled)",
+            "the pay button, enabled once the notes are booked");
+        Assert.Contains("146.00 грн", await browser.TextAsync());
+        Assert.Contains("4.00 грн", await browser.TextAsync());
+        await browser.TapAsync("СПЛАТИТИ 150.00 ₴");
+
+        // The final page shows the receipt the server made; the customer has it printed.
+        await browser.WaitForTextAsync("ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
+        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+        {
+            var stored = await context.Payments.Include(p => p.Bills).AsNoTracking().SingleAsync();
+            Assert.Equal(1, stored.ServiceId);
+            Assert.NotNull(stored.CloseDate);
+            Assert.Equal(150m, stored.CashAmount);
+            Assert.Equal(146m, stored.PayAmount);
+            Assert.Equal(new[] { 50m, 100m }, stored.Bills.OrderBy(b => b.Id).Select(b => b.Denomination));
+            Assert.Contains($"Payment {stored.Id}", await browser.TextAsync());
+            var delivered = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"));
+            Assert.Equal(stored.Id, (long)delivered["Id"]);
+
+            await browser.TapAsync("ДРУКУВАТИ ЧЕК");
+            for (int i = 0; i < 100 && !Encoding.UTF8.GetString(kiosk.Printer.Printed()).Contains($"Payment {stored.Id}"); i++)
+                await Task.Delay(200);
+            string printed = Encoding.UTF8.GetString(kiosk.Printer.Printed());
+            Assert.Contains($"Payment {stored.Id}", printed);
+            Assert.Contains("Cash: 150", printed);
+        }
+    });
+
+    private static async Task ReceivingAsync(Galdelin.Kiosk.Common.IPaymentsReceiver receiver)
+    {
+        for (int i = 0; i < 300 && receiver.State != Garvifen.BusinessObjects.PR.PrState.PR_BUSY; i++)
+            await Task.Delay(100);
+        Assert.Equal(Garvifen.BusinessObjects.PR.PrState.PR_BUSY, receiver.State);
+    }
+}
+
+/// <summary>The customer's typing on the page's on-screen keyboard.</summary>
+public static class OnScreenKeyboard
+{
+    /// <summary>Taps each character's key; a space is the keyboard's wide key.</summary>
+    public static async Task TypeAsync(this Browser browser, string text)
+    {
+        foreach (char key in text)
+        {
+            if (key == ' ')
+                await browser.PressAsync(".text-key-white-space");
+            else
+                await browser.TapAsync(key.ToString());
+        }
+    }
+
+    /// <summary>
+    /// Taps until the page shows the text: the catalogue is drawn again whenever the payments
+    /// receiver's state changes, which may swallow a tap that came just before.
+    /// </summary>
+    public static async Task TapUntilShownAsync(this Browser browser, string tap, string shown)
+    {
+        for (int attempt = 0; attempt < 5; attempt++)
+        {
+            await browser.TapAsync(tap);
+            for (int i = 0; i < 20; i++, await Task.Delay(250))
+                if ((await browser.TextAsync()).Contains(shown, StringComparison.Ordinal)) return;
+        }
+        await browser.WaitForTextAsync(shown, 1);
+    }
+
+    /// <summary>Presses (pointer down, up and click) the first element the CSS selector finds.</summary>
+    public static async Task PressAsync(this Browser browser, string selector)
+    {
+        string script = $$"""
+            (() => {
+              const el = document.querySelector({{JsonSerializer.Serialize(selector)}});
+              if (!el) return false;
+              for (const type of ['pointerdown', 'mousedown', 'pointerup', 'mouseup'])
+                el.dispatchEvent(new MouseEvent(type, { bubbles: true }));
+              el.click();
+              return true;
+            })()
+            """;
+        Assert.True((bool)await browser.EvalAsync(script), $"nothing to press at '{selector}'");
+    }
+}
