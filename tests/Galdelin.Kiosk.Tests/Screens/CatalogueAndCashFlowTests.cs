@@ -111,6 +111,9 @@ public class CatalogueAndCashFlowTests
             }
             context.PaymentMethodTypes.Add(new PaymentMethodType { PayMethodId = PaymentMethod.Cash.GetId(), PaymentMethod = PaymentMethod.Cash.GetId(), PayMethodTypeId = (int)PaymentMethodTypes.Cash });
             context.PaymentMethodTypes.Add(new PaymentMethodType { PayMethodId = PaymentMethod.Pos.GetId(), PaymentMethod = PaymentMethod.Pos.GetId(), PayMethodTypeId = (int)PaymentMethodTypes.Pos });
+            // The back office's kiosk properties are there (ads off), so the remote control's first
+            // connect does not fetch them and restart the kiosk as it does after a fetch.
+            context.KioskProperties.Add(new Galdelin.Kiosk.Data.Model.Kiosks.KioskProperty { Key = "IsAdEnabled", Value = "0" });
             // The footer's "НАЗАД" (uid 2571) in the other two languages.
             context.Translations.Add(new Translation { Language = context.Languages.Single(l => l.Name == "English"), TranslationId = 2571, Value = "BACK" });
             context.Translations.Add(new Translation { Language = context.Languages.Single(l => l.Name == "Russian"), TranslationId = 2571, Value = "ВЕРНУТЬСЯ" });
@@ -162,8 +165,7 @@ public class CatalogueAndCashFlowTests
         // A number the back office does not know: the server refuses it and the page says so.
         await browser.TypeAsync("0501234567");
         await browser.WaitForTextAsync("+38 (050) 123 45 67");
-        await browser.TapAsync("ДАЛІ");
-        await browser.WaitForTextAsync("не може бути здійснений");
+        await browser.TapUntilShownAsync("ДАЛІ", "не може бути здійснений");
         Assert.Contains("+38 (050) 123 45 67", (string)await browser.EvalAsync("document.querySelector('.popup-container').innerText"));
         await browser.PressAsync(".popup-container .btn-back");
         await browser.WaitForAsync("!document.querySelector('.popup-container')", "the message closed");
@@ -172,8 +174,7 @@ public class CatalogueAndCashFlowTests
         await browser.TapAsync("Стерти все");
         await browser.TypeAsync("0671234567");
         await browser.WaitForTextAsync("+38 (067) 123 45 67");
-        await browser.TapAsync("ДАЛІ");
-        await browser.WaitForTextAsync("Введіть ваше П.І.Б.");
+        await browser.TapUntilShownAsync("ДАЛІ", "Введіть ваше П.І.Б.");
         var checkedNumbers = (await kiosk.Server.ReceivedAsync("Payment/Validate")).Select(b => (string)b["Props"]["tel_number"]);
         Assert.Equal(["+38 (050) 123 45 67", "+38 (067) 123 45 67"], checkedNumbers);
     });
@@ -187,16 +188,15 @@ public class CatalogueAndCashFlowTests
         await browser.TapUntilShownAsync("Mobile", "Service 25");
         await browser.TapUntilShownAsync("Service 1", "ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ");
         await browser.TypeAsync("0501234567");
-        await browser.TapAsync("ДАЛІ");
+        await browser.WaitForTextAsync("+38 (050) 123 45 67");
+        await browser.TapUntilShownAsync("ДАЛІ", "Введіть ваше П.І.Б.");
 
         // Each payment asks for the payer's full name, which the server confirms.
-        await browser.WaitForTextAsync("Введіть ваше П.І.Б.");
         await browser.TypeAsync("Шевченко Тарас");
         await browser.WaitForTextAsync("Шевченко Тарас");
-        await browser.TapAsync("ДАЛІ");
+        await browser.TapUntilShownAsync("ДАЛІ", "ВНЕСІТЬ ГОТІВКУ");
 
         // The cash page: the notes the validator takes, the service's cash commission (1 + 2 %).
-        await browser.WaitForTextAsync("ВНЕСІТЬ ГОТІВКУ");
         Assert.Contains("+38 (050) 123 45 67", await browser.TextAsync());
         await ReceivingAsync(kiosk.App.Services.GetRequiredService<Galdelin.Kiosk.Common.IPaymentsReceiver>());
         kiosk.Validator.Insert(50);
@@ -205,10 +205,9 @@ public class CatalogueAndCashFlowTests
             "the pay button, enabled once the notes are booked");
         Assert.Contains("146.00 грн", await browser.TextAsync());
         Assert.Contains("4.00 грн", await browser.TextAsync());
-        await browser.TapAsync("СПЛАТИТИ 150.00 ₴");
+        await browser.TapUntilShownAsync("СПЛАТИТИ 150.00 ₴", "ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
 
         // The final page shows the receipt the server made; the customer has it printed.
-        await browser.WaitForTextAsync("ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
         await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
         {
             var stored = await context.Payments.Include(p => p.Bills).AsNoTracking().SingleAsync();
