@@ -180,7 +180,7 @@ public class CatalogueAndCashFlowTests
     });
 
     [Fact]
-    public Task Cash_payment_goes_from_the_service_through_the_full_name_and_the_notes_to_the_printed_receipt() => Task.Run(async () =>
+    public Task Cash_payment_goes_from_the_service_through_the_full_name_the_amount_and_the_notes_to_the_printed_receipt() => Task.Run(async () =>
     {
         await using var kiosk = await StartAsync("/dev/ttyS161");
         await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
@@ -196,16 +196,29 @@ public class CatalogueAndCashFlowTests
         await browser.WaitForTextAsync("Шевченко Тарас");
         await browser.TapUntilShownAsync("ДАЛІ", "ВНЕСІТЬ ГОТІВКУ");
 
-        // The cash page: the notes the validator takes, the service's cash commission (1 + 2 %).
+        // The cash page, its exact amount: one over the service's maximum is refused with the
+        // limit's message; 50 is taken, 52 to pay with the cash commission (1 + 2 %).
+        await browser.WaitForTextAsync("ВНЕСІТЬ ГОТІВКУ");
         Assert.Contains("+38 (050) 123 45 67", await browser.TextAsync());
-        await ReceivingAsync(kiosk.App.Services.GetRequiredService<Galdelin.Kiosk.Common.IPaymentsReceiver>());
+        var receiver = kiosk.App.Services.GetRequiredService<Galdelin.Kiosk.Common.IPaymentsReceiver>();
+        await ReceivingAsync(receiver);
+        await browser.TapUntilShownAsync("ВКАЗАТИ ТОЧНУ СУМУ", "ВВЕДІТЬ СУМУ ПОПОВНЕННЯ");
+        await browser.TypeAsync("6000");
+        await browser.WaitForTextAsync("ЛІМІТ ПЕРЕВИЩЕНО!");
+        Assert.Contains("Максимальна сума платежу - 5 000.00 грн.", await browser.TextAsync());
+        await browser.PressAsync(".popup-container .message-box-close-btn");
+        await browser.WaitForAsync("!document.querySelector('.popup-container')", "the message closed");
+        await browser.TypeAsync("50");
+        await browser.WaitForTextAsync("СПЛАТИТИ 52.00 ₴");
+        await browser.TapUntilShownAsync("СПЛАТИТИ 52.00 ₴", "ВНЕСІТЬ ГОТІВКУ");
+
+        // The notes the validator takes, then the pay button.
+        await ReceivingAsync(receiver);
         kiosk.Validator.Insert(50);
-        kiosk.Validator.Insert(100);
-        await browser.WaitForAsync("[...document.querySelectorAll('button')].some(b => b.innerText.includes('СПЛАТИТИ 150.00') && !b.disabled)",
+        kiosk.Validator.Insert(2);
+        await browser.WaitForAsync("[...document.querySelectorAll('button')].some(b => b.innerText.includes('СПЛАТИТИ 52.00') && !b.disabled)",
             "the pay button, enabled once the notes are booked");
-        Assert.Contains("146.00 грн", await browser.TextAsync());
-        Assert.Contains("4.00 грн", await browser.TextAsync());
-        await browser.TapUntilShownAsync("СПЛАТИТИ 150.00 ₴", "ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
+        await browser.TapUntilShownAsync("СПЛАТИТИ 52.00 ₴", "ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
 
         // The final page shows the receipt the server made; the customer has it printed.
         await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
@@ -213,9 +226,10 @@ public class CatalogueAndCashFlowTests
             var stored = await context.Payments.Include(p => p.Bills).AsNoTracking().SingleAsync();
             Assert.Equal(1, stored.ServiceId);
             Assert.NotNull(stored.CloseDate);
-            Assert.Equal(150m, stored.CashAmount);
-            Assert.Equal(146m, stored.PayAmount);
-            Assert.Equal(new[] { 50m, 100m }, stored.Bills.OrderBy(b => b.Id).Select(b => b.Denomination));
+            Assert.Equal(52m, stored.CashAmount);
+            Assert.Equal(50m, stored.PayAmount);
+            Assert.Equal(2m, stored.CommAmount);
+            Assert.Equal(new[] { 50m, 2m }, stored.Bills.OrderBy(b => b.Id).Select(b => b.Denomination));
             Assert.Contains($"Payment {stored.Id}", await browser.TextAsync());
             var delivered = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"));
             Assert.Equal(stored.Id, (long)delivered["Id"]);
@@ -225,7 +239,7 @@ public class CatalogueAndCashFlowTests
                 await Task.Delay(200);
             string printed = Encoding.UTF8.GetString(kiosk.Printer.Printed());
             Assert.Contains($"Payment {stored.Id}", printed);
-            Assert.Contains("Cash: 150", printed);
+            Assert.Contains("Cash: 52", printed);
         }
     });
 
