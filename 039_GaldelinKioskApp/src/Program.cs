@@ -80,10 +80,16 @@ public static class Program
 
         PathHelper.CreateRequiredDirectories(builder.Configuration);
 
+        // The log file's name and lines as the service menu's log tab reads them (LogDisplayer:
+        // app-{KioskId}-<date>.log, KioskId from the kiosk's certificate, -1 without one).
+        int kioskId = new Galdelin.Kiosk.Processing.Certificates.Common.Implementations.TerminalIdAccessor(null,
+            new Galdelin.Kiosk.Processing.Certificates.Common.Implementations.CertificateAccessor(null)).TerminalId ?? -1;
         Log.Logger = new LoggerConfiguration()
             .ReadFrom.Configuration(builder.Configuration)
+            .Enrich.WithThreadId()
             .WriteTo.Console()
-            .WriteTo.File(Path.Combine(PathHelper.LogPath, $"app-{Environment.ProcessId}-.log"), rollingInterval: RollingInterval.Day)
+            .WriteTo.File(Path.Combine(PathHelper.LogPath, $"app-{kioskId}-.log"),
+                rollingInterval: RollingInterval.Day, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff} [{ThreadId}] {Level:u3} [{SourceContext}] {Message:lj}{NewLine}{Exception}")
             .CreateLogger();
         builder.Host.UseSerilog();
 
