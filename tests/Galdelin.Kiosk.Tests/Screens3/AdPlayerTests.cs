@@ -12,7 +12,7 @@ public class AdPlayerTests
     private static readonly byte[] Png = Convert.FromBase64String(
         "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
 
-    [Fact(Skip = "Open: since the kiosk's paths are one test root per process, the player shows the playlist's last image and stays on it (issue 18)")]
+    [Fact]
     public async Task Player_page_plays_the_playlist_in_turn_and_leaves_out_a_file_that_is_missing()
     {
         string root = TestPaths.NewRoot();
@@ -33,6 +33,9 @@ public class AdPlayerTests
                 ]);
 
             await using Browser browser = await Browser.OpenAsync(url + "/blazor/player");
+            // The browser's first document is the blank one it opens with: the record starts once
+            // the player shows its first item.
+            await browser.WaitForAsync("!!document.querySelector('.player-wrapper img')", "the player's first item");
             // Every media element the page puts in, in order.
             await browser.EvalAsync("""
                 window.shown = [];
@@ -46,8 +49,10 @@ public class AdPlayerTests
                 true
                 """);
             await browser.WaitForAsync("window.shown.length >= 3", "three items played");
-            Assert.Equal(["media/" + first, "media/" + second, "media/" + first],
-                (await browser.EvalAsync("window.shown.slice(0, 3)")).AsArray().Select(n => (string)n));
+            // In turn from whichever item the record began with, the missing file left out.
+            string[] shown = (await browser.EvalAsync("window.shown.slice(0, 3)")).AsArray().Select(n => (string)n).ToArray();
+            Assert.Equal(["media/" + first, "media/" + second], shown[..2].Order());
+            Assert.Equal(shown[0], shown[2]);
         }
         finally
         {
