@@ -315,6 +315,8 @@ namespace Galdelin.Kiosk.Data.Repository.Services
                         // per-pay-method technical breaks to filter by.)
                         return await context.Services
                             .AsNoTracking()
+                            // The cash desk checks the service's commissions for its payment method.
+                            .Include(s => s.Commissions)
                             .AsSingleQuery()
                             .Where(s => s.Position == Position.ServiceEntryPage && s.ServiceParams != null &&
                                         s.ServiceParams.Any(x =>

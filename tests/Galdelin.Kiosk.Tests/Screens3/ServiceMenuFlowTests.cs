@@ -9,7 +9,9 @@ using Garvifen.BusinessObjects.KioskToDo;
 using Garvifen.BusinessObjects.Printers;
 using Interfaces.Authorizer;
 using Interfaces.DB;
+using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using MediatR;
+using Microsoft.EntityFrameworkCore;
 using SettingsConfig;
 
 namespace Galdelin.Kiosk.Tests.Screens3;
@@ -96,6 +98,12 @@ public class ServiceMenuFlowTests
         }
         finally
         {
+            // kiosk.db is the process's: the engineers and the to-dos leave with this kiosk.
+            await using (var context = app.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+            {
+                await context.Users.Where(u => u.Id == 5 || u.Id == 6).ExecuteDeleteAsync();
+                await context.KioskToDos.Where(t => t.Id == 41 || t.Id == 42).ExecuteDeleteAsync();
+            }
             await app.StopAsync();
             printers.Clear();
             foreach (PrinterTypeSettings setting in before)

@@ -1,0 +1,157 @@
+using System.Net.Http.Json;
+using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
+using Galdelin.Kiosk.Data.Enums;
+using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
+using Galdelin.Kiosk.Data.Model.Services;
+using Galdelin.Kiosk.Data.Repository.Context.Factory;
+using Galdelin.Kiosk.Modules.SettingsConfig.Sections;
+using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Devices;
+using Galdelin.Kiosk.Tests.Payments;
+using Galdelin.Kiosk.Tests.Printers;
+using Galdelin.Kiosk.Tests.Services;
+using Garvifen.BusinessObjects.PR;
+using Garvifen.BusinessObjects.Printers;
+using Galdelin.Kiosk.Common;
+using Interfaces.Certificates;
+using Interfaces.DB;
+using Interfaces.DB.Enums;
+using MediatR;
+using Microsoft.EntityFrameworkCore;
+using SettingsConfig;
+
+using ValidatorDevice;
+using Currency = Galdelin.Kiosk.Data.Model.Payments.Currency;
+using PaymentMethodType = Galdelin.Kiosk.Data.Model.Payments.PaymentMethodType;
+using PaymentMethod = Galdelin.Kiosk.Data.Enums.PaymentMethod;
+
+namespace Galdelin.Kiosk.Tests.Screens3;
+
+/// <summary>
+/// A self-service cash desk's payment as its kiosk shows it: the kiosk set to the cash desk skin,
+/// the shop's cash register (the cash desk stand-in) asks for a sum through the bridge, the
+/// customer feeds notes into the validator stand-in, the payment closes by itself.
+/// </summary>
+[Collection(CertificateStoreCollection.Name)]
+public class CashDeskFlowTests
+{
+    private const int KioskId = 4786;
+    private const string Port = "/dev/ttyS93";
+
+    [Fact]
+    public Task Cash_register_asks_for_a_sum_the_customer_pays_it_in_notes_and_the_kiosk_shows_it_paid() => Task.Run(async () =>
+    {
+        string root = TestPaths.NewRoot();
+        using var printer = new SerialPrinterStandIn(root);
+        using var validator = Device.Create("cashcode");
+        validator.Start(Port);
+        await using var server = await ProcessingStandIn.StartAsync();
+        byte[] certificate = CertificateStoreCollection.ImportKiosk(KioskId).RawData;
+        (await server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", certificate)).EnsureSuccessStatusCode();
+        int deskPort = new Uri(TestPaths.FreeUrl()).Port;
+
+        WebApplication app = Program.BuildApp([.. TestPaths.Args(root, TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
+        // The process's settings, for this start only: the printer, the cash desk's link, the skin.
+        SettingsConfig.Settings settings = app.Services.GetRequiredService<SettingsManager>().Settings;
+        List<PrinterTypeSettings> printers = [.. settings.PrintersSettings.Printers];
+        string skin = settings.UISettings.Skin;
+        settings.PrintersSettings.Printers.Clear();
+        settings.PrintersSettings.Printers.Add(new PrinterTypeSettings { Type = "Epson", Port = printer.Port, CutAfterPrint = true });
+        settings.ValidatorSettings.AllowWorkWithOutValidator = false;
+        settings.CashDeskSettings.ConnectionType = CashDeskConnectionType.Tcp;
+        settings.CashDeskSettings.IpAddress = "127.0.0.1";
+        settings.CashDeskSettings.TcpPort = deskPort;
+        settings.CashDeskSettings.EnableCashDesk = true;
+        try
+        {
+            // As the server's syncs leave the kiosk: its skin, the cash desk's service; the
+            // validator as the engineer set it up.
+            await app.Services.GetRequiredService<IMediator>().Send(new UpdateKioskProperty(KioskPropertyKeys.Skin, "CashDeskQuavotra"));
+            var config = app.Services.GetRequiredService<IDBSettingsConfig>();
+            await config.AddToKioskConfigSettingsAsync(KioskConfigParameters.DeviceName, "CashCode");
+            await config.AddToKioskConfigSettingsAsync(DeviceType.CashValidator.GetConfigParameter(KioskConfigParameters.DevicePort), Port);
+            await using (var context = app.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+            {
+                context.Services.Add(new Service
+                {
+                    Id = 31, Name = "Cash desk", Activated = true, PayMin = 10, PayMax = 5000, Position = Position.ServiceEntryPage,
+                    EntryPage = Galdelin.Kiosk.Controls.Consts.Pages.BlazorPages.First(),
+                    Currency = await context.Currencies.FindAsync((int)global::Interfaces.CashValidator.Enums.ValidatorCurrency.UAH)
+                        ?? new Currency { Id = (int)global::Interfaces.CashValidator.Enums.ValidatorCurrency.UAH, Name = "UAH" },
+                    ServiceGroup = new ServiceGroup { Id = 31, Name = "Shop" }, Provider = new Provider { Id = 31, IsActive = true },
+                    ServiceParams =
+                    [
+                        new ServiceParam { Id = 3101, Name = "CashDeskService", StringValue = "1" },
+                        new ServiceParam { Id = 3102, Name = "PaymentMethod", StringValue = nameof(PaymentMethod.QuavotraCashdesk) },
+                        new ServiceParam { Id = 3103, Name = "SkipFinalPage", StringValue = "true" },
+                    ],
+                    ServicesXServiceGroups = [new ServicesXServiceGroups { ServiceGroupId = 31 }],
+                    Commissions = [new Commission { PaymentMethod = PaymentMethod.QuavotraCashdesk.GetId(), AmountFrom = 0, AmountTo = 100000 }],
+                });
+                context.PaymentMethodTypes.Add(new PaymentMethodType
+                {
+                    PayMethodId = PaymentMethod.QuavotraCashdesk.GetId(), PayMethodTypeId = (int)PaymentMethodTypes.CashDesk,
+                    PaymentMethod = PaymentMethod.QuavotraCashdesk.GetId(),
+                });
+                await context.SaveChangesAsync();
+            }
+
+            await app.StartAsync();
+            // The services' parameters, as the program's start runner loads them (a host without
+            // a window has no start runner).
+            await app.Services.GetRequiredService<global::Interfaces.IServiceDictionary>().LoadAsync();
+            var receiver = app.Services.GetRequiredService<IPaymentsReceiver>();
+            await PaymentsStartTests.Until(() => Task.FromResult(receiver.State == PrState.PR_WAIT), "the receiver is ready", 90);
+
+            await using Browser browser = await Browser.OpenAsync(app.Urls.First() + "/");
+            await browser.WaitForTextAsync("Каса самообслуговування");
+            for (int i = 0; i < 100 && !CashDeskLinkTests.Listening(deskPort); i++)
+                await Task.Delay(100);
+
+            // A sum under the service's minimum is refused; the one in range opens the cash page.
+            string transaction = Guid.NewGuid().ToString();
+            var answers = DeviceStandIns.CashDesk(deskPort, "GetStatus", $"StarveldeNix amount=5.00 transactionId={Guid.NewGuid()}",
+                $"StarveldeNix amount=150.00 transactionId={transaction}");
+            Assert.Equal(["0000", "1006", "0000"], answers.Select(a => (string)a["responseCode"]));
+            await browser.WaitForTextAsync("ВНЕСІТЬ ГОТІВКУ");
+            await browser.WaitForTextAsync("ЗАЛИШИЛОСЬ:150.00 грн");
+
+            validator.Insert(100);
+            validator.Insert(50);
+            await browser.WaitForTextAsync("Гроші успішно зараховано");
+            answers = DeviceStandIns.CashDesk(deskPort, $"GeveldeNixStatus transactionId={transaction}", "GetCashBalance");
+            Assert.Equal(["0000", "0000"], answers.Select(a => (string)a["responseCode"]));
+            Assert.Equal(("completed", "150.00"), ((string)answers[0]["params"]!["paymentState"], (string)answers[0]["params"]!["acceptedAmount"]));
+            Assert.Equal("150.00", (string)answers[1]["params"]!["cashBalance"]);
+        }
+        finally
+        {
+            var accessor = app.Services.GetRequiredService<ICertificateAccessor>();
+            var manager = app.Services.GetRequiredService<SettingsManager>();
+            manager.Settings.CashDeskSettings.EnableCashDesk = false;
+            // kiosk.db is the process's: what this kiosk was given leaves with it.
+            await using (var context = app.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+            {
+                await context.KioskProperties.Where(p => p.Key == nameof(KioskPropertyKeys.Skin)).ExecuteDeleteAsync();
+                await context.PaymentMethodTypes.Where(t => t.PayMethodId == PaymentMethod.QuavotraCashdesk.GetId()).ExecuteDeleteAsync();
+                await context.ServiceParams.Where(p => p.ServiceId == 31).ExecuteDeleteAsync();
+                await context.Commissions.Where(c => c.ServiceId == 31).ExecuteDeleteAsync();
+                await context.ServicesXServiceGroups.Where(x => x.ServiceId == 31).ExecuteDeleteAsync();
+                await context.Services.Where(x => x.Id == 31).ExecuteDeleteAsync();
+                await context.ServiceGroups.Where(x => x.Id == 31).ExecuteDeleteAsync();
+                await context.Providers.Where(x => x.Id == 31).ExecuteDeleteAsync();
+            }
+            await app.StopAsync();
+            // The skin manager follows the settings until the host is disposed.
+            await app.DisposeAsync();
+            CertificateStoreCollection.Clear(accessor);
+            // The settings as read now (the skin's save may have reloaded them from their file).
+            manager.Settings.PrintersSettings.Printers.Clear();
+            foreach (PrinterTypeSettings setting in printers)
+                manager.Settings.PrintersSettings.Printers.Add(setting);
+            manager.Settings.UISettings.Skin = skin;
+            manager.Save();
+        }
+    });
+}
