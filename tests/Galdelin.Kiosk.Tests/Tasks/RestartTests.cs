@@ -30,7 +30,8 @@ public class RestartTests
                 Environment.SetEnvironmentVariable(name, null);
         }
 
-        // The relaunched program's first log, named by its process id.
+        // The relaunched program's first log; the program is the last started with the test's
+        // folders in its environment (the restarter passes them on).
         string logs = Path.Combine(root, "logs");
         string[] started = [];
         for (int i = 0; i < 600 && started.Length == 0; i++)
@@ -38,8 +39,13 @@ public class RestartTests
             await Task.Delay(100);
             started = Directory.Exists(logs) ? Directory.GetFiles(logs, "app-*.log") : [];
         }
-        string log = Assert.Single(started);
-        int pid = int.Parse(Path.GetFileName(log).Split('-')[1]);
+        Assert.Single(started);
+        int pid = Process.GetProcesses().Where(p =>
+        {
+            try { return File.ReadAllText($"/proc/{p.Id}/environ").Contains($"KioskApplication__LogPath={root}/logs/"); }
+            catch (IOException) { return false; }
+            catch (UnauthorizedAccessException) { return false; }
+        }).OrderBy(p => p.StartTime).Last().Id;
         Assert.NotEqual(Environment.ProcessId, pid);
         try
         {
