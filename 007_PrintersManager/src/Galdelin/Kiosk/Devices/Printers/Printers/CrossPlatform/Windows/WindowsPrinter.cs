@@ -2,7 +2,8 @@
  * Drives a Windows-installed receipt printer along two output paths. When UseCommands is set and
  * the Printer port is open, text and commands become bytes that collect in accumulatingBuffer and
  * are written to the port; otherwise text lines and images are queued in accumulatingStringBuffer
- * and drawn onto a single System.Drawing PrintDocument page sent to the spooler. Print calls
+ * and drawn onto a single System.Drawing PrintDocument page sent to the spooler (off Windows, onto a
+ * SkiaSharp PDF page handed to the printer's CUPS queue through lp). Print calls
  * normally only queue, while SendCommand or SendString with sendToBuffer false, WriteBuffer and
  * FullCuttingPaper drain the queues, spooler items first and raw bytes second, and then cut.
  * Printer state comes from InstalledPrinter lookups by PrinterName, refreshed by Identify,
@@ -31,7 +32,7 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
     /// <summary>
     /// Класс управления принтером для ОС Windows.
     /// </summary>
-    public class WindowsPrinter : BasePrinter, IDisposable
+    public class WindowsPrinter : BasePrinter, IWindowsPrinter, IDisposable
     {
         #region Fields
 
@@ -168,8 +169,8 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
         public WindowsPrinter(IInstalledPrinter installedPrinter)
         {
             _installed = installedPrinter ?? throw new ArgumentNullException(nameof(installedPrinter));
-            InitializeFromInstalled(_installed);
             CommonCtorInit();
+            InitializeFromInstalled(_installed);
         }
 
         /// <summary>
@@ -211,9 +212,10 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
         /// </summary>
         private void CommonCtorInit()
         {
-            // Runs after InitializeFromInstalled in both constructors, so the states assigned here
-            // are the ones a new instance starts with: Ready, paper sensor NearEnd and cover
-            // closed.
+            // A new instance starts Ready, paper sensor NearEnd and cover closed. The name
+            // constructor runs this after InitializeFromInstalled (Open reads the state anew); the
+            // snapshot constructor runs it before, so the snapshot keeps the installed printer's
+            // state (Error when offline).
             PrinterState = PrinterState.Ready;
             PaperSensorState = PaperSensorState.NearEnd;
             CoverState = CoverState.Close;
@@ -525,7 +527,9 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                 }
 
                 var bmp = image.ResizeBitmap(_maxWidth);
-                var bitmap = bmp.ToBitmap();
+                // Off Windows System.Drawing does not run: the queue keeps a copy of the SKBitmap
+                // (the caller may dispose its image), which PrintViaCups draws.
+                object bitmap = OperatingSystem.IsWindows() ? bmp.ToBitmap() : bmp.Copy();
                 SendImage(bitmap, sendToBuffer: true, cuttPaper: false);
             }
         }
@@ -556,7 +560,9 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                 }
 
                 var bmp = image.ResizeBitmap(_maxWidth);
-                var bitmap = bmp.ToBitmap();
+                // Off Windows System.Drawing does not run: the queue keeps a copy of the SKBitmap
+                // (the caller may dispose its image), which PrintViaCups draws.
+                object bitmap = OperatingSystem.IsWindows() ? bmp.ToBitmap() : bmp.Copy();
                 SendImage(bitmap, sendToBuffer: true, cuttPaper: false);
             }
         }
@@ -596,7 +602,8 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                 return;
             }
 
-            if (PrinterTextAsImage)
+            // Off Windows, where PrintDocument does not run, the barcode is queued as an image too.
+            if (PrinterTextAsImage || !OperatingSystem.IsWindows())
             {
                 // maxWidth caps the rendered barcode width at _maxWidth, and the text is placed
                 // before the bars and centered.
@@ -678,8 +685,9 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
         }
 
         /// <summary>
-        /// Teardown runs only if IsOpen. exitEvent is set and the status thread joined before
-        /// Close, so no status poll runs during or after closing. States are then reset, the serial
+        /// exitEvent is set and the status thread joined first, whether or not a port is open (a
+        /// printer of the spooler or of CUPS has none), so no status poll runs during or after
+        /// closing. The rest of the teardown runs only if IsOpen: states are reset, the serial
         /// port is released with errors ignored, and the identity fields are cleared. The base
         /// Dispose runs either way, and the two check events are closed in finally even if a step
         /// above throws.
@@ -688,19 +696,19 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
         {
             try
             {
-                //если открыть то закрываем и прибиваем потоки
+                //Убиваем дочерние потоки
+                if ((statusCodeThread != null) && statusCodeThread.IsAlive)
+                {
+                    exitEvent?.Set();
+                    // Join returns once any refresh already running finishes, because WaitOne
+                    // returns immediately after exitEvent is set.
+                    statusCodeThread.Join();
+                    statusCodeThread = null;
+                }
+
+                //если открыть то закрываем
                 if (IsOpen)
                 {
-                    //Убиваем дочерние потоки
-                    if ((statusCodeThread != null) && statusCodeThread.IsAlive)
-                    {
-                        exitEvent?.Set();
-                        // Join returns once any refresh already running finishes, because WaitOne
-                        // returns immediately after exitEvent is set.
-                        statusCodeThread.Join();
-                        statusCodeThread = null;
-                    }
-
                     Close();
                     SetDefaultPrinterStates();
                     try
@@ -1022,6 +1030,12 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                 // queued, through PrintPage, which is why callers pass an empty string to flush.
                 try
                 {
+                    if (!OperatingSystem.IsWindows())
+                    {
+                        PrintViaCups();
+                        return;
+                    }
+
                     var pd = new PrintDocument();
                     pd.PrintPage += PrintPage;
 
@@ -1058,6 +1072,66 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                     throw new PrinterException(StatusCode.NoPaper);
                 }
             }
+        }
+
+        /// <summary>
+        /// Off Windows, where PrintDocument does not run, the queue goes to the printer's CUPS queue:
+        /// the items are laid out as PrintPage lays them (text runs on along the line, a newline
+        /// moves down a line, an image starts at the cursor, shrunk to the width, and ends its line)
+        /// on one PDF page drawn with SkiaSharp, in the units of the driver's own receipt images
+        /// (MaxImageWidth across, the font size at 96 dpi), and the file is handed to
+        /// InstalledPrinter.Print, which runs lp.
+        /// </summary>
+        private void PrintViaCups()
+        {
+            float width = MaxImageWidth, x = _defautOffsetX, y = 0, size = FontSettings.CharSize * 96f / 72f, lineHeight = size * 1.2f;
+            using var recorder = new SkiaSharp.SKPictureRecorder();
+            var canvas = recorder.BeginRecording(new SkiaSharp.SKRect(0, 0, width, 100000));
+            using var paint = new SkiaSharp.SKPaint { Color = SkiaSharp.SKColors.Black, IsAntialias = true };
+            using var regular = new SkiaSharp.SKFont(SkiaSharp.SKTypeface.FromFamilyName("Tahoma"), size);
+            using var bold = new SkiaSharp.SKFont(SkiaSharp.SKTypeface.FromFamilyName("Tahoma", SkiaSharp.SKFontStyle.Bold), size);
+
+            while (AccumulatingStringBuffer.Count > 0)
+            {
+                var item = AccumulatingStringBuffer.Dequeue();
+                if (item is string[] text)
+                {
+                    var font = text[1] == "1" ? bold : regular;
+                    var lines = text[0].Split('\n');
+                    for (var i = 0; i < lines.Length; i++)
+                    {
+                        if (i > 0)
+                        {
+                            y += lineHeight;
+                            x = _defautOffsetX;
+                        }
+
+                        var line = lines[i].TrimEnd('\r');
+                        canvas.DrawText(line, x, y - font.Metrics.Ascent, font, paint);
+                        x += font.MeasureText(line);
+                    }
+                }
+                else if (item is SkiaSharp.SKBitmap image)
+                {
+                    var scale = Math.Min(1f, (width - x) / image.Width);
+                    canvas.DrawBitmap(image, SkiaSharp.SKRect.Create(x, y, image.Width * scale, image.Height * scale));
+                    y += image.Height * scale;
+                    x = _defautOffsetX;
+                    image.Dispose();
+                }
+            }
+
+            using var picture = recorder.EndRecording();
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "receipt-" + Guid.NewGuid().ToString("N") + ".pdf");
+            using (var stream = System.IO.File.Create(path))
+            using (var document = SkiaSharp.SKDocument.CreatePdf(stream))
+            {
+                document.BeginPage(width, y + lineHeight).DrawPicture(picture);
+                document.EndPage();
+                document.Close();
+            }
+
+            InstalledPrinter.Print(PrinterName, path);
         }
 
         /// <summary>
@@ -1305,7 +1379,8 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
 
         /// <summary>
         /// Looks the printer up by name and builds a second WindowsPrinter from the record as a
-        /// snapshot; if the printer is missing or the snapshot has no driver name, nothing changes.
+        /// snapshot; if the printer is missing or, on Windows, the snapshot has no driver name (lpstat
+        /// names none), nothing changes.
         /// Otherwise each differing state sets its CallPrinterStateChangedEvent,
         /// CallCoverStateChangedEvent, CallErrorEvent or CallPaperSensorStateChangedEvent flag. The
         /// snapshot values are then copied over, and the base class receives the snapshot's
@@ -1321,7 +1396,7 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
 
             var status = new WindowsPrinter(installed);
 
-            if (status == null || string.IsNullOrEmpty(status.DriverName))
+            if (status == null || OperatingSystem.IsWindows() && string.IsNullOrEmpty(status.DriverName))
             {
                 return;
             }
