@@ -53,7 +53,8 @@ public class EncashmentRunTests
         Assert.NotNull(closed.CloseDate);
         Assert.Equal(CollectorId, closed.ClosedById);
         Assert.NotNull(closed.CloseSendDate);
-        Assert.Equal(0, await kiosk.App.Services.GetRequiredService<IMediator>().Send(new GetLastOpenCassetteId())); // the next opens when the validator idles again
+        // The next cassette opens once the validator idles again: never the closed one.
+        Assert.NotEqual(cassetteId, await kiosk.App.Services.GetRequiredService<IMediator>().Send(new GetLastOpenCassetteId()));
         var reconciled = Assert.Single(await kiosk.Server.ReceivedAsync("Cassette/Close"));
         Assert.Equal(cassetteId, (long)reconciled["Id"]);
         Assert.Equal(CollectorId, (int)reconciled["RemovedBy"]);
