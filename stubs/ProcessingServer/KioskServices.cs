@@ -6,6 +6,7 @@
  *   GET  .../ServiceCard/Zip?version=V  -> the approved cards, zipped, or Unchanged when V is their
  *                                          version (the sorted registration ids, SHA-256)
  *   POST .../ServiceCard/Lookup         -> the approved cards with that hash
+ *   GET  .../Setting/User               -> the engineers and collectors the back office set
  *   POST .../KioskToDo/GetKioskToDoItems -> the to-dos the kiosk does not hold yet
  *   POST .../KioskToDo/SendToDos        -> takes the kiosk's answers into the to-dos
  *   POST .../GenerateNewCertificate/Zip, GenerateCertificate/Zip, GenerateCertificate/NewKioskZip
@@ -16,6 +17,7 @@
  *   GET  .../Bank/GetCardNumberFromToken?token=T -> {"RealCardNumber": the number given for T}
  * Its own routes, the back office's part:
  *   POST /stub/service-cards/approve?registrationId=R   approve a registered card
+ *   POST /stub/users            set the users (a JSON array of User under its data member names)
  *   POST /stub/todos            add a to-do ({"KioskTaskId":1,"Message":"..."}); GET lists them
  *   POST /stub/card-tokens?token=T&number=N             the real number behind a wallet token
  */
@@ -45,6 +47,7 @@ static class KioskServices
         var cards = new ConcurrentDictionary<string, Dictionary<string, string>>();
         var todos = new ConcurrentDictionary<long, JsonObject>();
         var tokens = new ConcurrentDictionary<string, string>();
+        JsonNode users = new JsonArray();
         var authority = new Lazy<(AsymmetricCipherKeyPair Keys, X509Certificate Root)>(NewAuthority);
 
         List<Dictionary<string, string>> Approved() => cards.Values.Where(c => c.ContainsKey("ApprovedAt")).ToList();
@@ -81,6 +84,9 @@ static class KioskServices
             card["ApprovedAt"] = DateTime.UtcNow.ToString("o");
             return Results.Ok();
         });
+
+        app.MapPost("/stub/users", async (HttpRequest request) => Results.Json(users = await JsonNode.ParseAsync(request.Body)));
+        app.MapGet(Api + "/Setting/User", () => Results.Json(users));
 
         app.MapPost("/stub/todos", async (HttpRequest request) =>
         {

@@ -60,9 +60,9 @@ public static class DeviceStandIns
     /// device settings set before the start and again after it (the settings file is shared by the
     /// process and reloaded when another one writes it).
     /// </summary>
-    public static async Task<(WebApplication Kiosk, ProcessingStandIn Server)> StartKioskAsync(Action<SettingsConfig.Settings> settings)
+    public static async Task<(WebApplication Kiosk, ProcessingStandIn Server)> StartKioskAsync(Action<SettingsConfig.Settings> settings, ProcessingStandIn server = null)
     {
-        var server = await ProcessingStandIn.StartAsync();
+        server ??= await ProcessingStandIn.StartAsync();
         // kiosk.db is keyed from the store's certificate as it is now, not one an earlier kiosk kept.
         new CertificateAccessor(NullLogger<CertificateAccessor>.Instance).NewCertificateImported();
         WebApplication kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
