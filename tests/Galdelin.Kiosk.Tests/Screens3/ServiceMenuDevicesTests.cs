@@ -60,8 +60,11 @@ public class ServiceMenuDevicesTests
         }
         finally
         {
-            app.Services.GetRequiredService<SettingsManager>().Settings.DeviceSettings.UsePosTerminal = false;
+            var manager = app.Services.GetRequiredService<SettingsManager>();
             await DeviceStandIns.StopKioskAsync(app, server);
+            // The tab saved the settings file, which the machine shares: the terminal goes off there too.
+            manager.Settings.DeviceSettings.UsePosTerminal = false;
+            manager.Save();
         }
     }
 }
