@@ -60,12 +60,12 @@ public static class DeviceStandIns
     /// device settings set before the start and again after it (the settings file is shared by the
     /// process and reloaded when another one writes it).
     /// </summary>
-    public static async Task<(WebApplication Kiosk, ProcessingStandIn Server)> StartKioskAsync(Action<SettingsConfig.Settings> settings, ProcessingStandIn server = null)
+    public static async Task<(WebApplication Kiosk, ProcessingStandIn Server)> StartKioskAsync(Action<SettingsConfig.Settings> settings, ProcessingStandIn server = null, Galdelin.Kiosk.Interfaces.UI.IWindowManager window = null)
     {
         server ??= await ProcessingStandIn.StartAsync();
         // kiosk.db is keyed from the store's certificate as it is now, not one an earlier kiosk kept.
         new CertificateAccessor(NullLogger<CertificateAccessor>.Instance).NewCertificateImported();
-        WebApplication kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
+        WebApplication kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"], window == null ? null : () => window);
         settings(kiosk.Services.GetRequiredService<SettingsManager>().Settings);
         await kiosk.StartAsync();
         settings(kiosk.Services.GetRequiredService<SettingsManager>().Settings);

@@ -1,0 +1,131 @@
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text;
+using Galdelin.Kiosk.Data.Enums;
+using Galdelin.Kiosk.Data.Handlers.Requests.Kiosks;
+using Galdelin.Kiosk.Data.Handlers.Requests.Users;
+using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Devices;
+using Galdelin.Kiosk.Tests.Payments;
+using Galdelin.Kiosk.Tests.Services;
+using MediatR;
+using SettingsConfig;
+
+namespace Galdelin.Kiosk.Tests.Screens3;
+
+/// <summary>
+/// The service menu's tabs, as an engineer the back office holds signs in with his password: the
+/// devices tab with the card terminal on (the ECR stand-in over TCP/IP), the settings tab.
+/// </summary>
+[Collection(CertificateStoreCollection.Name)]
+public class ServiceMenuTabsTests
+{
+    [Fact]
+    public async Task Engineer_closes_the_pos_terminals_day_on_the_devices_tab()
+    {
+        var server = await ProcessingStandIn.StartAsync();
+        (await server.Http.PostAsJsonAsync("/stub/users", new[]
+        {
+            new { userId = 5, userLogin = "eng", userName = "Engineer", userPassword = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("2580"))), _userRoleId = 7 },
+        })).EnsureSuccessStatusCode();
+        var (app, _) = await DeviceStandIns.StartKioskAsync(settings =>
+        {
+            var device = settings.DeviceSettings;
+            device.UsePosTerminal = true;
+            device.PosType = "";
+            device.PosConnectionType = "TCP_IP";
+            device.PosIpAddress = "127.0.0.1";
+            device.PosIpPort = "2101";
+        }, server);
+        try
+        {
+            await using Browser browser = await Browser.OpenAsync(app.Urls.First() + "/blazor/ServiceMenu/Authorization");
+            await browser.WaitForTextAsync("Пароль:");
+            using (IServiceScope scope = app.Services.CreateScope())
+            {
+                var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
+                await PaymentsStartTests.Until(async () => await mediator.Send(new GetUserById(5)) != null, "the engineer from the server", 60);
+            }
+            await browser.TypeAsync("eng");
+            await browser.TapSelectorAsync(".password-line .mi-overlay");
+            await browser.TypeAsync("2580");
+            await browser.TapAsync("ДАЛІ");
+            await browser.WaitForAsync("location.pathname.endsWith('/ServiceMenu/Main')", "the main menu", 60);
+
+            // Not searched for yet: the engineer searches for it at the settings' address.
+            await browser.TapTabAsync("Пристрої");
+            await browser.WaitForAsync("document.querySelector('.pos-info')?.innerText.includes('Статус: Не знайдено')", "the terminal not found yet", 30);
+            await browser.TapInAsync(".pos-btns", "Пошук");
+            await browser.WaitForAsync("document.querySelector('.pos-info')?.innerText.includes('Статус: ОК')", "the terminal found", 30);
+            await browser.TapInAsync(".pos-btns", "Звірка підсумків");
+            await browser.WaitForTextAsync("Звірка пройшла успішно");
+        }
+        finally
+        {
+            var manager = app.Services.GetRequiredService<SettingsManager>();
+            await DeviceStandIns.StopKioskAsync(app, server);
+            // The tab saved the settings file, which the machine shares: the terminal goes off there too.
+            manager.Settings.DeviceSettings.UsePosTerminal = false;
+            manager.Save();
+        }
+    }
+
+    [Fact]
+    public async Task Engineer_sets_the_cassette_capacity_on_the_settings_tab_and_a_zero_is_not_taken()
+    {
+        var server = await ProcessingStandIn.StartAsync();
+        (await server.Http.PostAsJsonAsync("/stub/users", new[]
+        {
+            new { userId = 5, userLogin = "eng", userName = "Engineer", userPassword = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("2580"))), _userRoleId = 7 },
+        })).EnsureSuccessStatusCode();
+        // The settings tab lists the window's monitors.
+        var (app, _) = await DeviceStandIns.StartKioskAsync(_ => { }, server, Tasks.AdPlayerTests.TwoMonitorWindow.Create().Window);
+        try
+        {
+            await using Browser browser = await Browser.OpenAsync(app.Urls.First() + "/blazor/ServiceMenu/Authorization");
+            await browser.WaitForTextAsync("Пароль:");
+            using (IServiceScope scope = app.Services.CreateScope())
+            {
+                var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
+                await PaymentsStartTests.Until(async () => await mediator.Send(new GetUserById(5)) != null, "the engineer from the server", 60);
+            }
+            await browser.TypeAsync("eng");
+            await browser.TapSelectorAsync(".password-line .mi-overlay");
+            await browser.TypeAsync("2580");
+            await browser.TapAsync("ДАЛІ");
+            await browser.WaitForAsync("location.pathname.endsWith('/ServiceMenu/Main')", "the main menu", 60);
+
+            // The capacity typed on the tab's keyboard is stored when the engineer leaves the tab;
+            // a zero is not taken.
+            async Task<string> LeaveWithCapacityAsync(string digits)
+            {
+                await browser.TapTabAsync("Налаштування");
+                await browser.WaitForAsync("""
+                    (() => {
+                      const label = [...document.querySelectorAll('div')].find(e => e.innerText.trim() === 'Ємність касети:' && e.children.length === 0);
+                      const box = label?.nextElementSibling?.querySelector('.mi-overlay');
+                      if (!box) return false;
+                      for (const type of ['pointerdown', 'mousedown', 'pointerup', 'mouseup'])
+                        box.dispatchEvent(new MouseEvent(type, { bubbles: true }));
+                      box.click();
+                      return true;
+                    })()
+                    """, "the cassette capacity to tap", 20);
+                await browser.TapInAsync(".popup-service-page", "Стерти все");
+                foreach (char key in digits)
+                    await browser.TapInAsync(".popup-service-page", key.ToString());
+                await browser.TapInAsync(".popup-service-page", "ДАЛІ");
+                await browser.TapTabAsync("Головна");
+                await browser.WaitForTextAsync("Версія ПЗ:");
+                using IServiceScope scope = app.Services.CreateScope();
+                return await scope.ServiceProvider.GetRequiredService<IMediator>().Send(new GetKioskProperty(KioskPropertyKeys.CassetteCapacity));
+            }
+            Assert.Equal("600", await LeaveWithCapacityAsync("600"));
+            Assert.Equal("600", await LeaveWithCapacityAsync("0"));
+        }
+        finally
+        {
+            await DeviceStandIns.StopKioskAsync(app, server);
+        }
+    }
+}
