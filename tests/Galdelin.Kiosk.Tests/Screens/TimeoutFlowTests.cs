@@ -1,0 +1,43 @@
+using System.Diagnostics;
+using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.Services;
+
+namespace Galdelin.Kiosk.Tests.Screens;
+
+/// <summary>
+/// A customer who leaves a service page alone, as the program's page timer runs it (the input
+/// pages' 60 seconds, which no setting shortens): at half time the page asks "are you here?".
+/// </summary>
+[Collection(CertificateStoreCollection.Name)]
+public class TimeoutFlowTests
+{
+    [Fact]
+    public Task Idle_page_asks_are_you_here_stays_on_yes_and_goes_home_when_nobody_answers() => Task.Run(async () =>
+    {
+        await using var kiosk = await CatalogueAndCashFlowTests.StartAsync(validatorPort: null);
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.WaitForTextAsync("Communal", 120);
+        await browser.TapUntilShownAsync("Mobile", "Service 25");
+        await browser.TapUntilShownAsync("Service 1", "ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ");
+        await browser.TypeAsync("050");
+        await browser.WaitForTextAsync("+38 (050");
+
+        // Half the page's minute without a touch: the question, counting down the other half.
+        await browser.WaitForTextAsync("ВИ ЩЕ ТУТ?", 45);
+        Assert.Contains("Новий клієнт", await browser.TextAsync());
+
+        // "Yes": the question goes, the page keeps what was typed and its timer starts again.
+        await browser.TapAsync("Так");
+        var sinceYes = Stopwatch.StartNew();
+        await browser.WaitForAsync("!document.querySelector('.are-you-here-container')", "the question closed", 10);
+        Assert.Contains("+38 (050", await browser.TextAsync());
+
+        // Nobody answers the next question: the kiosk goes home a full minute after the "yes".
+        await browser.WaitForTextAsync("ВИ ЩЕ ТУТ?", 45);
+        Assert.Contains("ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ", await browser.TextAsync());
+        await browser.WaitForAsync("!document.body.innerText.includes('ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ')"
+            + " && document.body.innerText.includes('Communal') && !document.querySelector('.are-you-here-container')",
+            "the catalogue again", 60);
+        Assert.InRange(sinceYes.Elapsed.TotalSeconds, 55, 100);
+    });
+}
