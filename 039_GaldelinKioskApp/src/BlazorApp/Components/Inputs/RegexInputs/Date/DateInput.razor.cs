@@ -30,8 +30,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Date
 
 
     private const int SegmentCount = 3;
-    private string[] _segmentsText;
-    private RegexInput[] _refs;
+    private string[] _segmentsText = Enumerable.Repeat(string.Empty, SegmentCount).ToArray();
+    private readonly RegexInput[] _refs = new RegexInput[SegmentCount];
     private int _activeIndex;
     /// <summary>
     /// Holds the last combined value this component produced or loaded, so OnParametersSetAsync can
@@ -60,7 +60,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Date
     [Parameter]
     public bool UseManualSelect { get; set; }
     [Parameter]
-    public string TextSeparator { get; set; }
+    public string TextSeparator { get; set; } = ".";
     [Parameter]
     public bool ToggleInputOnSpace { get; set; }
     public List<string> _completeMasks { get; set; }
@@ -76,7 +76,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Date
     /// Reads _refs, which only holds components after BuildRenderTree has captured them.
     /// </summary>
     protected RegexInput Current => _refs[_activeIndex];
-  private List<int?> _defaultdigitCount = new List<int?>(){6, 4, 4};
+  private List<int?> _defaultdigitCount = new List<int?>(){2, 2, 4};
   /// <summary>
   /// One Translate label per segment, in segment order, with the text to show when no translation
   /// exists.
