@@ -116,6 +116,12 @@ public class CashPaymentTests
 
         await kiosk.App.StartAsync();
         await PaymentsStartTests.Until(() => Task.FromResult(kiosk.Receiver.State == PrState.PR_WAIT), "the receiver is ready once it has found the validator and the printer", 90);
+        // The start looks for the validator once (the receiver counts as ready without it, as the
+        // POS search's fault bit clears the validator's); a search that missed the stand-in is
+        // made again, as the service menu's reinitialisation makes it.
+        if (kiosk.Receiver.Validator == null)
+            await kiosk.Receiver.InitializeValidator();
+        Assert.NotNull(kiosk.Receiver.Validator);
         return kiosk;
     }
 
