@@ -61,13 +61,15 @@ public class DateInputFlowTests
             await browser.WaitForAsync("!!document.querySelector('.mig-root .error-input')", "the date marked wrong", 10);
             Assert.True((bool)await browser.EvalAsync(NextDisabled));
 
-            // All erased and a past date typed: Next takes it to the server, which knows the payer.
+            // All erased and a past date typed: Next takes it to the server with the number.
             await browser.TapAsync("Стерти все");
             await browser.WaitForAsync($"{Typed} === ''", "the date erased", 10);
             await TypeDateAsync(browser, "", "25051990");
             await browser.WaitForAsync($"!document.querySelector('.mig-root .error-input') && !{NextDisabled}", "the date accepted", 10);
-            await browser.TapUntilShownAsync("ДАЛІ", "Введіть ваше П.І.Б.");
-            var sent = (await kiosk.Server.ReceivedAsync("Payment/Validate")).Select(b => (string)b["Props"]["date_of_birth"]);
+            await browser.TapAsync("ДАЛІ");
+            string[] sent = [];
+            for (int i = 0; i < 100 && sent.Length < 2; i++, await Task.Delay(200))
+                sent = (await kiosk.Server.ReceivedAsync("Payment/Validate")).Select(b => (string)b["Props"]["date_of_birth"]).ToArray();
             Assert.Equal([null, "25.05.1990"], sent);
         }
         finally
