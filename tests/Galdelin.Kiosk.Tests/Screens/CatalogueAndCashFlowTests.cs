@@ -38,7 +38,7 @@ public class CatalogueAndCashFlowTests
 {
     private const int KioskId = 4724;
 
-    internal sealed class Kiosk : IAsyncDisposable
+    private sealed class Kiosk : IAsyncDisposable
     {
         public ProcessingStandIn Server;
         public SerialPrinterStandIn Printer;
@@ -62,7 +62,7 @@ public class CatalogueAndCashFlowTests
     }
 
     /// <param name="validatorPort">The validator stand-in's port; null: the kiosk works without one.</param>
-    internal static async Task<Kiosk> StartAsync(string validatorPort)
+    private static async Task<Kiosk> StartAsync(string validatorPort)
     {
         string root = TestPaths.NewRoot();
         var kiosk = new Kiosk { Printer = new SerialPrinterStandIn(root), Url = TestPaths.FreeUrl() };
@@ -243,7 +243,7 @@ public class CatalogueAndCashFlowTests
         }
     });
 
-    internal static async Task ReceivingAsync(Galdelin.Kiosk.Common.IPaymentsReceiver receiver)
+    private static async Task ReceivingAsync(Galdelin.Kiosk.Common.IPaymentsReceiver receiver)
     {
         for (int i = 0; i < 300 && receiver.State != Garvifen.BusinessObjects.PR.PrState.PR_BUSY; i++)
             await Task.Delay(100);

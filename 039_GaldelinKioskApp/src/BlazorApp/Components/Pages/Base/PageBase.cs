@@ -193,16 +193,13 @@ public abstract class PageBase : ConfigPage, IPageNotification
     }
 
     /// <summary>
-    /// Handles SyncContext.OnAllAsyncReady, once per page: the circuit's one context is reset and
-    /// raised again by a popup opened over the page, which must not load the page a second time
-    /// (a cash page would start its receive again). NeedSkipThisPage is checked both before and
-    /// after the wait for the first render, because a subclass may set it in OnLoadedAsync or while
-    /// the wait is pending. A cancelled wait means the page was disposed first. OnPageReadyAsync
-    /// runs through InvokeAsync, and its exceptions are logged, not rethrown.
+    /// Handles SyncContext.OnAllAsyncReady. NeedSkipThisPage is checked both before and after the
+    /// wait for the first render, because a subclass may set it in OnLoadedAsync or while the wait
+    /// is pending. A cancelled wait means the page was disposed first. OnPageReadyAsync runs
+    /// through InvokeAsync, and its exceptions are logged, not rethrown.
     /// </summary>
     private async Task OnAllAsyncReadyAsync()
     {
-        SyncContext.OnAllAsyncReady -= OnAllAsyncReadyAsync;
         await OnLoadedAsync();
 
         if (NeedSkipThisPage) return;
