@@ -38,7 +38,7 @@ public class CatalogueAndCashFlowTests
 {
     private const int KioskId = 4724;
 
-    private sealed class Kiosk : IAsyncDisposable
+    internal sealed class Kiosk : IAsyncDisposable
     {
         public ProcessingStandIn Server;
         public SerialPrinterStandIn Printer;
@@ -62,7 +62,7 @@ public class CatalogueAndCashFlowTests
     }
 
     /// <param name="validatorPort">The validator stand-in's port; null: the kiosk works without one.</param>
-    private static async Task<Kiosk> StartAsync(string validatorPort)
+    internal static async Task<Kiosk> StartAsync(string validatorPort)
     {
         string root = TestPaths.NewRoot();
         var kiosk = new Kiosk { Printer = new SerialPrinterStandIn(root), Url = TestPaths.FreeUrl() };
@@ -184,17 +184,7 @@ public class CatalogueAndCashFlowTests
     {
         await using var kiosk = await StartAsync("/dev/ttyS161");
         await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
-        await browser.WaitForTextAsync("Communal", 120);
-        await browser.TapUntilShownAsync("Mobile", "Service 25");
-        await browser.TapUntilShownAsync("Service 1", "ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ");
-        await browser.TypeAsync("0501234567");
-        await browser.WaitForTextAsync("+38 (050) 123 45 67");
-        await browser.TapUntilShownAsync("ДАЛІ", "Введіть ваше П.І.Б.");
-
-        // Each payment asks for the payer's full name, which the server confirms.
-        await browser.TypeAsync("Шевченко Тарас");
-        await browser.WaitForTextAsync("Шевченко Тарас");
-        await browser.TapUntilShownAsync("ДАЛІ", "ВНЕСІТЬ ГОТІВКУ");
+        await ToCashPageAsync(browser);
 
         // The cash page, its exact amount: one over the service's maximum is refused with the
         // limit's message; 50 is taken, 52 to pay with the cash commission (1 + 2 %).
@@ -243,7 +233,23 @@ public class CatalogueAndCashFlowTests
         }
     });
 
-    private static async Task ReceivingAsync(Galdelin.Kiosk.Common.IPaymentsReceiver receiver)
+    /// <summary>From the catalogue: service 1 for a phone number, the payer's name, to its cash page.</summary>
+    internal static async Task ToCashPageAsync(Browser browser)
+    {
+        await browser.WaitForTextAsync("Communal", 120);
+        await browser.TapUntilShownAsync("Mobile", "Service 25");
+        await browser.TapUntilShownAsync("Service 1", "ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ");
+        await browser.TypeAsync("0501234567");
+        await browser.WaitForTextAsync("+38 (050) 123 45 67");
+        await browser.TapUntilShownAsync("ДАЛІ", "Введіть ваше П.І.Б.");
+
+        // Each payment asks for the payer's full name, which the server confirms.
+        await browser.TypeAsync("Шевченко Тарас");
+        await browser.WaitForTextAsync("Шевченко Тарас");
+        await browser.TapUntilShownAsync("ДАЛІ", "ВНЕСІТЬ ГОТІВКУ");
+    }
+
+    internal static async Task ReceivingAsync(Galdelin.Kiosk.Common.IPaymentsReceiver receiver)
     {
         for (int i = 0; i < 300 && receiver.State != Garvifen.BusinessObjects.PR.PrState.PR_BUSY; i++)
             await Task.Delay(100);

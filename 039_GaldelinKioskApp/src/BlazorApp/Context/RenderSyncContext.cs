@@ -2,7 +2,9 @@
  * Tells a page (or popup) when all of its components have rendered for the first time. Each
  * component registers when it is initialized and reports its first synchronous and asynchronous
  * render; when every registered component has reported, OnAllSyncReady (then OnAllAsyncReady)
- * is raised, once until the next Reset. One context serves one circuit.
+ * is raised, once until the next Reset. One context serves one circuit: a popup resets it over
+ * the page, so Reset lets go of the handlers already raised (the page's), and the popup's round
+ * does not load the page again; a handler not raised yet waits for the next round.
  */
 namespace Galdelin.Kiosk.App.BlazorApp.Context;
 
@@ -23,6 +25,8 @@ public class RenderSyncContext
     {
         lock (_sync)
         {
+            if (_syncRaised) OnAllSyncReady = null;
+            if (_asyncRaised) OnAllAsyncReady = null;
             _registered = _syncReady = _asyncReady = 0;
             _syncRaised = _asyncRaised = false;
         }
