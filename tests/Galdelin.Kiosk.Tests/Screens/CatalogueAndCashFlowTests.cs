@@ -225,7 +225,8 @@ public class CatalogueAndCashFlowTests
             Assert.Equal(stored.Id, (long)delivered["Id"]);
 
             await browser.TapAsync("ДРУКУВАТИ ЧЕК");
-            for (int i = 0; i < 100 && !Encoding.UTF8.GetString(kiosk.Printer.Printed()).Contains($"Payment {stored.Id}"); i++)
+            // The receipt comes through the serial line a line at a time: wait for its last line.
+            for (int i = 0; i < 100 && !Encoding.UTF8.GetString(kiosk.Printer.Printed()).Contains("Commission: 2"); i++)
                 await Task.Delay(200);
             string printed = Encoding.UTF8.GetString(kiosk.Printer.Printed());
             Assert.Contains($"Payment {stored.Id}", printed);
