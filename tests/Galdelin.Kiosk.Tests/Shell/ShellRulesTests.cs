@@ -75,10 +75,23 @@ public class ShellRulesTests
         context.NotifySyncReady();
         Assert.Equal((1, 1), (sync, async));
 
+        // A popup resets it over the page: its round raises the popup's handler, not the page's again.
         context.Reset();
+        int popup = 0;
+        context.OnAllSyncReady += () => popup++;
         context.Register();
         context.NotifySyncReady();
-        Assert.Equal(2, sync);
+        Assert.Equal((1, 1), (sync, popup));
+
+        // A popup opened before the page has rendered: the page's handler waits for the next round.
+        var early = new RenderSyncContext();
+        int page = 0;
+        early.OnAllAsyncReady += () => { page++; return Task.CompletedTask; };
+        early.Register();
+        early.Reset();
+        early.Register();
+        await early.NotifyAsyncReady();
+        Assert.Equal(1, page);
     }
 
     [Fact]
