@@ -52,10 +52,11 @@ public class ServiceMenuTabsTests
             await browser.TapAsync("ДАЛІ");
             await browser.WaitForAsync("location.pathname.endsWith('/ServiceMenu/Main')", "the main menu", 60);
 
-            // Not searched for yet: the engineer searches for it at the settings' address.
+            // A terminal not searched for yet (in this process) is searched for at the settings' address.
             await browser.TapTabAsync("Пристрої");
-            await browser.WaitForAsync("document.querySelector('.pos-info')?.innerText.includes('Статус: Не знайдено')", "the terminal not found yet", 30);
-            await browser.TapInAsync(".pos-btns", "Пошук");
+            await browser.WaitForAsync("/Статус: (ОК|Не знайдено)/.test(document.querySelector('.pos-info')?.innerText)", "the terminal's probe", 30);
+            if (((string)await browser.EvalAsync("document.querySelector('.pos-info').innerText")).Contains("Не знайдено"))
+                await browser.TapInAsync(".pos-btns", "Пошук");
             await browser.WaitForAsync("document.querySelector('.pos-info')?.innerText.includes('Статус: ОК')", "the terminal found", 30);
             await browser.TapInAsync(".pos-btns", "Звірка підсумків");
             await browser.WaitForTextAsync("Звірка пройшла успішно");
