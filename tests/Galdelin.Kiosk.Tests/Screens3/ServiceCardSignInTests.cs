@@ -1,19 +1,13 @@
 using System.Diagnostics;
 using System.Net.Http.Json;
-using System.Security.Cryptography;
-using System.Text;
 using Galdelin.Kiosk.AuthorizeLocker.ServiceCards;
-using Galdelin.Kiosk.Data.Handlers.Requests.Users;
-using Galdelin.Kiosk.Tests.Api;
 using Galdelin.Kiosk.Tests.Devices;
-using Galdelin.Kiosk.Tests.Payments;
 using Galdelin.Kiosk.Tests.Services;
 using Garvifen.BusinessObjects.Archiver;
 using Garvifen.BusinessObjects.User;
 using Interfaces.Authorizer;
 using Interfaces.Device;
 using Interfaces.Device.Readers.Nfc;
-using MediatR;
 using SettingsConfig;
 
 namespace Galdelin.Kiosk.Tests.Screens3;
@@ -28,14 +22,9 @@ public class ServiceCardSignInTests
     [Fact]
     public async Task Engineer_signs_in_with_a_service_card_after_an_unknown_card_and_a_wrong_pin()
     {
-        // The back office, before the kiosk's first check-in: the engineer (his password as its
-        // MD5) and his approved card, hashed with the server's pepper. The start's sync takes the
-        // users (kiosk.db has none yet) and then the cards from the server.
-        var server = await ProcessingStandIn.StartAsync();
-        (await server.Http.PostAsJsonAsync("/stub/users", new[]
-        {
-            new { userId = 5, userLogin = "eng", userName = "Engineer", userPassword = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("2580"))), _userRoleId = 7 },
-        })).EnsureSuccessStatusCode();
+        // The back office, before the kiosk's first check-in: the engineer and his approved card,
+        // hashed with the server's pepper. The start's sync takes the users and then the cards.
+        var server = await ServiceMenuTabsTests.ServerWithEngineerAsync();
         string pepper = (await server.Http.GetFromJsonAsync<ServiceCardPepperResponse>("/api/v1.0/Kiosk/Setting/ServiceCard/Pepper")).Pepper;
         byte[] salt = ServiceCardCrypto.NewSalt();
         var registration = new ServiceCardRegistration
@@ -53,13 +42,7 @@ public class ServiceCardSignInTests
         Process card = null;
         try
         {
-            await using Browser browser = await Browser.OpenAsync(app.Urls.First() + "/blazor/ServiceMenu/Authorization");
-            await browser.WaitForTextAsync("Пароль:");
-            using (IServiceScope scope = app.Services.CreateScope())
-            {
-                var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
-                await PaymentsStartTests.Until(async () => await mediator.Send(new GetUserById(5)) != null, "the engineer from the server", 60);
-            }
+            await using Browser browser = await ServiceMenuTabsTests.OpenSignInAsync(app);
 
             // A card not stored here nor on the server.
             card = DeviceStandIns.Card("5500000000000004", "2712", "mastercard");

@@ -23,11 +23,7 @@ public class ServiceMenuTabsTests
     [Fact]
     public async Task Engineer_closes_the_pos_terminals_day_on_the_devices_tab()
     {
-        var server = await ProcessingStandIn.StartAsync();
-        (await server.Http.PostAsJsonAsync("/stub/users", new[]
-        {
-            new { userId = 5, userLogin = "eng", userName = "Engineer", userPassword = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("2580"))), _userRoleId = 7 },
-        })).EnsureSuccessStatusCode();
+        var server = await ServerWithEngineerAsync();
         var (app, _) = await DeviceStandIns.StartKioskAsync(settings =>
         {
             var device = settings.DeviceSettings;
@@ -39,18 +35,7 @@ public class ServiceMenuTabsTests
         }, server);
         try
         {
-            await using Browser browser = await Browser.OpenAsync(app.Urls.First() + "/blazor/ServiceMenu/Authorization");
-            await browser.WaitForTextAsync("Пароль:");
-            using (IServiceScope scope = app.Services.CreateScope())
-            {
-                var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
-                await PaymentsStartTests.Until(async () => await mediator.Send(new GetUserById(5)) != null, "the engineer from the server", 60);
-            }
-            await browser.TypeAsync("eng");
-            await browser.TapSelectorAsync(".password-line .mi-overlay");
-            await browser.TypeAsync("2580");
-            await browser.TapAsync("ДАЛІ");
-            await browser.WaitForAsync("location.pathname.endsWith('/ServiceMenu/Main')", "the main menu", 60);
+            await using Browser browser = await SignInAsync(app);
 
             // A terminal not searched for yet (in this process) is searched for at the settings' address.
             await browser.TapTabAsync("Пристрої");
@@ -74,27 +59,12 @@ public class ServiceMenuTabsTests
     [Fact]
     public async Task Engineer_sets_the_cassette_capacity_on_the_settings_tab_and_a_zero_is_not_taken()
     {
-        var server = await ProcessingStandIn.StartAsync();
-        (await server.Http.PostAsJsonAsync("/stub/users", new[]
-        {
-            new { userId = 5, userLogin = "eng", userName = "Engineer", userPassword = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("2580"))), _userRoleId = 7 },
-        })).EnsureSuccessStatusCode();
+        var server = await ServerWithEngineerAsync();
         // The settings tab lists the window's monitors.
         var (app, _) = await DeviceStandIns.StartKioskAsync(_ => { }, server, Tasks.AdPlayerTests.TwoMonitorWindow.Create().Window);
         try
         {
-            await using Browser browser = await Browser.OpenAsync(app.Urls.First() + "/blazor/ServiceMenu/Authorization");
-            await browser.WaitForTextAsync("Пароль:");
-            using (IServiceScope scope = app.Services.CreateScope())
-            {
-                var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
-                await PaymentsStartTests.Until(async () => await mediator.Send(new GetUserById(5)) != null, "the engineer from the server", 60);
-            }
-            await browser.TypeAsync("eng");
-            await browser.TapSelectorAsync(".password-line .mi-overlay");
-            await browser.TypeAsync("2580");
-            await browser.TapAsync("ДАЛІ");
-            await browser.WaitForAsync("location.pathname.endsWith('/ServiceMenu/Main')", "the main menu", 60);
+            await using Browser browser = await SignInAsync(app);
 
             // The capacity typed on the tab's keyboard is stored when the engineer leaves the tab;
             // a zero is not taken.
@@ -128,5 +98,41 @@ public class ServiceMenuTabsTests
         {
             await DeviceStandIns.StopKioskAsync(app, server);
         }
+    }
+
+    /// <summary>
+    /// The stand-in with the back office's engineer (his password as its MD5), set before the
+    /// kiosk's first check-in, whose sync takes the users (kiosk.db has none yet).
+    /// </summary>
+    internal static async Task<ProcessingStandIn> ServerWithEngineerAsync()
+    {
+        var server = await ProcessingStandIn.StartAsync();
+        (await server.Http.PostAsJsonAsync("/stub/users", new[]
+        {
+            new { userId = 5, userLogin = "eng", userName = "Engineer", userPassword = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("2580"))), _userRoleId = 7 },
+        })).EnsureSuccessStatusCode();
+        return server;
+    }
+
+    /// <summary>Opens the sign-in page and waits for the start's sync to bring the engineer.</summary>
+    internal static async Task<Browser> OpenSignInAsync(WebApplication app)
+    {
+        Browser browser = await Browser.OpenAsync(app.Urls.First() + "/blazor/ServiceMenu/Authorization");
+        await browser.WaitForTextAsync("Пароль:");
+        using IServiceScope scope = app.Services.CreateScope();
+        var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
+        await PaymentsStartTests.Until(async () => await mediator.Send(new GetUserById(5)) != null, "the engineer from the server", 60);
+        return browser;
+    }
+
+    private static async Task<Browser> SignInAsync(WebApplication app)
+    {
+        Browser browser = await OpenSignInAsync(app);
+        await browser.TypeAsync("eng");
+        await browser.TapSelectorAsync(".password-line .mi-overlay");
+        await browser.TypeAsync("2580");
+        await browser.TapAsync("ДАЛІ");
+        await browser.WaitForAsync("location.pathname.endsWith('/ServiceMenu/Main')", "the main menu", 60);
+        return browser;
     }
 }
