@@ -7,9 +7,9 @@
  *   POST .../Payment/Validate            -> OutValidateArgs: ValidateResult true, with the account's Vars,
  *                                           when an account of that ServiceID has every one of its Props
  *                                           in the request; otherwise false, with a message
- *   POST .../ClientVerification/PhoneNumberVerification(/Zip), .../ClientFullName/ConfirmClientFullName(/Zip)
- *                                        -> ValidateResult true: like a sign-in service, it confirms every client
- *                                           (a full name with the variable full_name_comfirmed=1)
+ *   POST .../ClientFullName/ConfirmClientFullName(/Zip)
+ *                                        -> ValidateResult true: like a sign-in service, it confirms every client's
+ *                                           full name, with the variable full_name_comfirmed=1
  * Over plain http the kiosk sends the bodies of its default payment routes as {"Data": base64} of
  * DSTU 7624 (Kalyna-256, CBC, PKCS#7) ciphertext (header IsEncryptedRequest) and asks for the reply
  * in the same form (header EncryptResponse). The key is the one the kiosk derives from the RSA
@@ -119,7 +119,6 @@ static class Payments
         });
         foreach (string route in new[]
                  {
-                     "ClientVerification/PhoneNumberVerification", "ClientVerification/PhoneNumberVerification/Zip",
                      "ClientFullName/ConfirmClientFullName", "ClientFullName/ConfirmClientFullName/Zip"
                  })
         {

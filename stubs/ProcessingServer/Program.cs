@@ -71,6 +71,7 @@ app.MapGet("/stub/received", (string route) => Results.Json(received
     .Select(r => r.Body).ToArray()));
 
 KioskServices.Map(app);
+PhoneVerification.Map(app);
 
 app.Map("/api/{**route}", async (HttpContext context, string route) =>
 {

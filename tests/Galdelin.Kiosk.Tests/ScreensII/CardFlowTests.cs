@@ -41,7 +41,7 @@ public class CardFlowTests
     private const int KioskId = 4737;
     private const string ValidatorPort = "/dev/ttyS77";
 
-    private sealed class Kiosk : IAsyncDisposable
+    internal sealed class Kiosk : IAsyncDisposable
     {
         public ProcessingStandIn Server;
         public SerialPrinterStandIn Printer;
@@ -78,7 +78,7 @@ public class CardFlowTests
         ],
     };
 
-    private static async Task<Kiosk> StartAsync(bool nfc)
+    internal static async Task<Kiosk> StartAsync(bool nfc)
     {
         string root = TestPaths.NewRoot();
         var kiosk = new Kiosk { Printer = new SerialPrinterStandIn(root), Validator = Device.Create("cashcode"), Url = TestPaths.FreeUrl() };
