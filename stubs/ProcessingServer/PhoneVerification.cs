@@ -6,7 +6,8 @@
  *       -> a new 4-digit code "sent by SMS" to the phone of Props fin_tel_number (or tel_number);
  *          ValidateResult true with the variable use_sms_for_payment_confirm=1
  *   validate_otp_code_ft -> ValidateResult true with client_confirmed=1 when Props otp_code_ft is the
- *          code last sent to that phone; otherwise false with a message
+ *          code last sent to that phone; otherwise false with a message and error_code=1000005 (the
+ *          code the kiosk's code pages read as a wrong code)
  *   any other type       -> ValidateResult false with a message
  *   GET /stub/sms        the SMS sent so far, as [{Phone, Code}], oldest first
  */
@@ -57,10 +58,10 @@ static class PhoneVerification
                 return Refused("Тип запиту не підтримується");
             return codes.TryGetValue(phone, out var expected) && props.GetValueOrDefault("otp_code_ft") == expected
                 ? Results.Json(new { ValidateResult = true, Vars = new[] { new { Name = "client_confirmed", Value = "1" } } })
-                : Refused("Невірний код підтвердження");
+                : Refused("Невірний код підтвердження", new { Name = "error_code", Value = "1000005" });
         }
     }
 
-    private static IResult Refused(string message) =>
-        Results.Json(new { ValidateResult = false, ValidateMessage = message, Vars = Array.Empty<object>() });
+    private static IResult Refused(string message, params object[] vars) =>
+        Results.Json(new { ValidateResult = false, ValidateMessage = message, Vars = vars });
 }

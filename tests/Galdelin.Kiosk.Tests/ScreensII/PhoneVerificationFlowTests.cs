@@ -1,4 +1,6 @@
 using System.Net.Http.Json;
+using Galdelin.Kiosk.Data.Enums;
+using Galdelin.Kiosk.Data.Model.Kiosks;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Tests.Screens3;
 using Galdelin.Kiosk.Tests.Services;
@@ -22,6 +24,8 @@ public class PhoneVerificationFlowTests
         await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
         {
             (await context.Services.FindAsync(1))!.OnlineValidation = true;
+            // The back office's interval of the code page's message poller (a property every kiosk gets).
+            context.KioskProperties.Add(new KioskProperty { Key = nameof(KioskPropertyKeys.MessagePollerTimeout), Value = "30" });
             await context.SaveChangesAsync();
         }
         await kiosk.App.Services.GetRequiredService<global::Interfaces.IServiceDictionary>().LoadAsync();
@@ -45,10 +49,9 @@ public class PhoneVerificationFlowTests
         string wrong = ((int.Parse(sms.Code) + 1) % 10000).ToString("D4");
         await browser.PressKeysAsync(wrong);
         await browser.TapButtonAsync("ДАЛІ");
-        // Refused: the page stays for another code (the server's message is not shown on it).
-        await Task.Delay(5000);
+        // Refused: the server's wrong-code answer (error_code 1000005) opens the kiosk's wrong-code popup.
+        await browser.TapAsync("ВВЕСТИ ЩЕ РАЗ");
         await browser.WaitForPageAsync("/PhoneNumberVerification/SmsConfirmAfterCallCallingNumber");
-
         await browser.TapAsync("Стерти все");
         await browser.PressKeysAsync(sms.Code);
         await browser.TapButtonAsync("ДАЛІ");
