@@ -10,6 +10,14 @@
  *          code the kiosk's code pages read as a wrong code)
  *   any other type       -> ValidateResult false with a message
  *   GET /stub/sms        the SMS sent so far, as [{Phone, Code}], oldest first
+ * and of the refund of a delivered payment, confirmed the same way (JSON bodies):
+ *   POST .../Payment/Refund/RefundPayment {PayId, PhoneNumber}
+ *       -> a new code sent by SMS to that phone, Result true with ConfirmMethod 1 (SMS), when the
+ *          payment was delivered and is not refunded yet; otherwise Result false with an ErrorMessage
+ *   POST .../Payment/Refund/RefundPaymentSmsConfirm {PayId, PhoneNumber, OtpCode}
+ *       -> the payment refunded: Result true with RefundedPayments [{PayId, RefundId, Receipt}], when
+ *          OtpCode is the code last sent to that phone; otherwise Result false with an ErrorMessage
+ * A refunded payment is no longer offered for a refund (Refunded, read by Payment/Info).
  */
 using System.Collections.Concurrent;
 using System.IO.Compression;
@@ -20,12 +28,23 @@ using System.Xml.Linq;
 static class PhoneVerification
 {
     private const string Api = "/api/{apiVersion}/Kiosk/ClientVerification/PhoneNumberVerification";
+    private const string Refund = "/api/{apiVersion}/Kiosk/Payment/Refund/";
     private static readonly string[] SendCode = ["try_send_telegram_code", "confirm_ft_call", "generate_otp_code_ft", "resend_generate_otp_code_ft"];
+    private static readonly ConcurrentDictionary<long, long> refunds = new();
 
-    public static void Map(WebApplication app)
+    public static bool Refunded(long payId) => refunds.ContainsKey(payId);
+
+    public static void Map(WebApplication app, Func<long, bool> delivered)
     {
         var codes = new ConcurrentDictionary<string, string>();
         var sent = new ConcurrentQueue<object>();
+        string Send(string phone)
+        {
+            string code = RandomNumberGenerator.GetInt32(10000).ToString("D4");
+            codes[phone] = code;
+            sent.Enqueue(new { Phone = phone, Code = code });
+            return code;
+        }
 
         app.MapGet("/stub/sms", () => Results.Json(sent.ToArray()));
         app.MapPost(Api, async (HttpRequest request) => Answer(XDocument.Load(request.Body)));
@@ -49,9 +68,7 @@ static class PhoneVerification
                 return Refused("Номер телефону не вказано");
             if (SendCode.Contains(type))
             {
-                string code = RandomNumberGenerator.GetInt32(10000).ToString("D4");
-                codes[phone] = code;
-                sent.Enqueue(new { Phone = phone, Code = code });
+                Send(phone);
                 return Results.Json(new { ValidateResult = true, Vars = new[] { new { Name = "use_sms_for_payment_confirm", Value = "1" } } });
             }
             if (type != "validate_otp_code_ft")
@@ -60,7 +77,35 @@ static class PhoneVerification
                 ? Results.Json(new { ValidateResult = true, Vars = new[] { new { Name = "client_confirmed", Value = "1" } } })
                 : Refused("Невірний код підтвердження", new { Name = "error_code", Value = "1000005" });
         }
+
+        app.MapPost(Refund + "RefundPayment", async (HttpRequest request) =>
+        {
+            var args = await JsonNode.ParseAsync(request.Body, CaseInsensitive);
+            long payId = args!["PayId"]!.GetValue<long>();
+            if (!delivered(payId) || Refunded(payId))
+                return Results.Json(new { Result = false, ErrorMessage = "Платіж не можна відкликати" });
+            Send(args["PhoneNumber"]!.GetValue<string>());
+            return Results.Json(new { Result = true, ConfirmMethod = 1 });
+        });
+        app.MapPost(Refund + "RefundPaymentSmsConfirm", async (HttpRequest request) =>
+        {
+            var args = await JsonNode.ParseAsync(request.Body, CaseInsensitive);
+            long payId = args!["PayId"]!.GetValue<long>();
+            string phone = args["PhoneNumber"]!.GetValue<string>();
+            if (!codes.TryGetValue(phone, out var expected) || args["OtpCode"]?.GetValue<string>() != expected)
+                return Results.Json(new { Result = false, ErrorMessage = "Невірний код підтвердження" });
+            codes.TryRemove(phone, out _);
+            if (!delivered(payId) || !refunds.TryAdd(payId, refunds.Count + 1))
+                return Results.Json(new { Result = false, ErrorMessage = "Платіж не можна відкликати" });
+            return Results.Json(new
+            {
+                Result = true,
+                RefundedPayments = new[] { new { PayId = payId, RefundId = refunds[payId], Receipt = $"<check>Refund {refunds[payId]}\nPayment {payId}\n</check>" } }
+            });
+        });
     }
+
+    private static readonly JsonNodeOptions CaseInsensitive = new() { PropertyNameCaseInsensitive = true };
 
     private static IResult Refused(string message, params object[] vars) =>
         Results.Json(new { ValidateResult = false, ValidateMessage = message, Vars = vars });

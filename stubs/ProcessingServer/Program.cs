@@ -75,7 +75,7 @@ app.MapGet("/stub/received", (string route) => Results.Json(received
     .Select(r => r.Body).ToArray()));
 
 KioskServices.Map(app);
-PhoneVerification.Map(app);
+PhoneVerification.Map(app, id => Delivered(id) != null);
 
 app.Map("/api/{**route}", async (HttpContext context, string route) =>
 {
@@ -139,7 +139,7 @@ app.Map("/api/{**route}", async (HttpContext context, string route) =>
                 // DataContractSerializer expects them (ordinal).
                 new (string Name, string Value)[]
                     {
-                        ("AllowRefund", Text(p["AllowRefund"])), ("Receipt", Receipt(p)), ("ReceiptPrintingAllowed", Text(p["ReceiptPrintingAllowed"])),
+                        ("AllowRefund", PhoneVerification.Refunded(long.Parse(Text(p["Id"])!)) ? "false" : "true"), ("Receipt", Receipt(p)), ("ReceiptPrintingAllowed", Text(p["ReceiptPrintingAllowed"])),
                         ("cashAmount", Text(p["CashAmount"])), ("commAmount", Text(p["CommAmount"])), ("payAmount", Text(p["PayAmount"])),
                         ("payId", Text(p["Id"])), ("properties", Text(p["Properties"])), ("serviceId", Text(p["ServiceID"])),
                         ("statusCodeId", Text(p["StatusCodeId"]))

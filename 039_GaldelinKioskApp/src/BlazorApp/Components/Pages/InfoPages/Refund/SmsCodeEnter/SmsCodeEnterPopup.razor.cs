@@ -3,9 +3,10 @@
  * keyboard. It renders inside PopupServicePageLayout, fills the footer, header icon and header
  * text sections, and passes ComponentParams down as a named cascading value. The code input
  * reports completeness into InputComplete, which together with _nextButtonDisabled drives the Next
- * button. SendRefundConfirm reads the pay id, phone number and code from RefundContext and sends
- * them through RefundPaymentClient. On a non-empty refund result it stores the refunded payments
- * in RefundContext, logs the pay id and loads the summary page.
+ * button; Next stores the typed code in RefundContext and calls SendRefundConfirm, which reads
+ * the pay id, phone number and code from RefundContext and sends them through RefundPaymentClient.
+ * On a non-empty refund result it stores the refunded payments in RefundContext, logs the pay id
+ * and loads the summary page.
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Base.CascadingParameters;
 using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
@@ -76,9 +77,10 @@ public class SmsCodeEnterPopup : BaseRefundPopup<SmsCodeEnterModel>
 
     private Task OnNext()
     {
-        // Navigation only: loads the refund summary page through UIManager.
-        UIManager.LoadRefundSummaryPage();
-        return Task.CompletedTask;
+        // The code typed is sent for confirmation; the summary page loads once the server has
+        // refunded the payment.
+        RefundContext.OtpCode = _input.Text;
+        return SendRefundConfirm();
     }
 
     private Task OnBack()

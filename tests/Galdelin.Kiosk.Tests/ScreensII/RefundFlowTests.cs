@@ -1,0 +1,72 @@
+using System.Net.Http.Json;
+using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.Services;
+
+namespace Galdelin.Kiosk.Tests.ScreensII;
+
+/// <summary>
+/// The refund of a payment, driven in the browser: the payment found on the payment information
+/// page, its refund confirmed by the code the processing server (the stand-in) sends by SMS to the
+/// phone the payer gives, on the kiosk that CardFlowTests sets up.
+/// </summary>
+[Collection(CertificateStoreCollection.Name)]
+public class RefundFlowTests
+{
+    private sealed record Sms(string Phone, string Code);
+
+    [Fact]
+    public Task A_found_payment_is_refunded_with_the_sms_code_and_a_wrong_code_is_refused() => Task.Run(async () =>
+    {
+        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.TapAsync("Mobile");
+        await browser.TapAsync("Card top-up");
+        await browser.WaitForPageAsync("/CreditCard/CardNumberEnter");
+        await CardFlowTests.PayCardTopUpAsync(kiosk, browser);
+        string payId = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"))["Id"]!.ToJsonString();
+
+        await browser.TapButtonAsync("ГОЛОВНЕ МЕНЮ");
+        await browser.TapAsync("ПОШУК ПЛАТЕЖУ");
+        await browser.WaitForPageAsync("/InfoPages/PaymentInfo");
+        await browser.PressKeysAsync(payId);
+        await browser.TapAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/Summary/PaymentSummary");
+
+        // The refund asked for, the payer's phone given: the server sends a code to it.
+        async Task<string> AskForRefundAsync(int sent)
+        {
+            // Tapped again until its popup shows: the page closes what is open once it has loaded.
+            await browser.WaitForAsync("""
+                (() => {
+                  if (document.querySelector('.popup-container')) return true;
+                  [...document.querySelectorAll('button')].find(b => !b.disabled && b.innerText.trim() === 'ВІДКЛИКАТИ ПЛАТІЖНУ ІНСТРУКЦІЮ')?.click();
+                  return false;
+                })()
+                """, "the refund's popup", 30);
+            await browser.TapAsync("ТАК");
+            await browser.WaitForTextAsync("Введіть номер телефону:");
+            await browser.TapAsync("Стерти все");
+            await browser.PressKeysAsync("0501234567");
+            await browser.TapButtonAsync("ДАЛІ", last: true);
+            await browser.WaitForTextAsync("Введіть код з смс:");
+            var sms = await kiosk.Server.Http.GetFromJsonAsync<Sms[]>("/stub/sms");
+            Assert.Equal(sent, sms!.Length);
+            Assert.Contains("501234567", sms[^1].Phone);
+            return sms[^1].Code;
+        }
+
+        // A wrong code: the server's refusal is shown, and the refund is asked for again.
+        string code = await AskForRefundAsync(1);
+        await browser.PressKeysAsync(((int.Parse(code) + 1) % 10000).ToString("D4"));
+        await browser.TapButtonAsync("ДАЛІ", last: true);
+        await browser.WaitForTextAsync("Невірний код підтвердження");
+        await browser.TapButtonAsync("ДАЛІ", last: true);
+        await browser.WaitForPageAsync("/Summary/PaymentSummary");
+
+        code = await AskForRefundAsync(2);
+        await browser.PressKeysAsync(code);
+        await browser.TapButtonAsync("ДАЛІ", last: true);
+        await browser.WaitForPageAsync("/InfoPages/Refund/RefundSummary");
+        await browser.WaitForTextAsync("ПЛАТІЖНУ ОПЕРАЦІЮ АНУЛЬОВАНО");
+    });
+}
