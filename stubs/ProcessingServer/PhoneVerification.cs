@@ -12,7 +12,7 @@
  *   GET /stub/sms        the SMS sent so far, as [{Phone, Code}], oldest first
  * and of the refund of a delivered payment, confirmed the same way (JSON bodies):
  *   POST .../Payment/Refund/RefundPayment {PayId, PhoneNumber}
- *       -> a new code sent by SMS to that phone, Result true with ConfirmMethod 1 (SMS), when the
+ *       -> a new 6-digit code sent by SMS to that phone, Result true with ConfirmMethod 1 (SMS), when the
  *          payment was delivered and is not refunded yet; otherwise Result false with an ErrorMessage
  *   POST .../Payment/Refund/RefundPaymentSmsConfirm {PayId, PhoneNumber, OtpCode}
  *       -> the payment refunded: Result true with RefundedPayments [{PayId, RefundId, Receipt}], when
@@ -38,9 +38,9 @@ static class PhoneVerification
     {
         var codes = new ConcurrentDictionary<string, string>();
         var sent = new ConcurrentQueue<object>();
-        string Send(string phone)
+        string Send(string phone, int digits = 4)
         {
-            string code = RandomNumberGenerator.GetInt32(10000).ToString("D4");
+            string code = RandomNumberGenerator.GetInt32((int)Math.Pow(10, digits)).ToString("D" + digits);
             codes[phone] = code;
             sent.Enqueue(new { Phone = phone, Code = code });
             return code;
@@ -84,7 +84,7 @@ static class PhoneVerification
             long payId = args!["PayId"]!.GetValue<long>();
             if (!delivered(payId) || Refunded(payId))
                 return Results.Json(new { Result = false, ErrorMessage = "Платіж не можна відкликати" });
-            Send(args["PhoneNumber"]!.GetValue<string>());
+            Send(args["PhoneNumber"]!.GetValue<string>(), 6);
             return Results.Json(new { Result = true, ConfirmMethod = 1 });
         });
         app.MapPost(Refund + "RefundPaymentSmsConfirm", async (HttpRequest request) =>

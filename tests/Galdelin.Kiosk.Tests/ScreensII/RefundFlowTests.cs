@@ -1,4 +1,7 @@
 using System.Net.Http.Json;
+using Galdelin.Kiosk.Data.Enums;
+using Galdelin.Kiosk.Data.Model.Kiosks;
+using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Tests.Screens3;
 using Galdelin.Kiosk.Tests.Services;
 
@@ -18,6 +21,13 @@ public class RefundFlowTests
     public Task A_found_payment_is_refunded_with_the_sms_code_and_a_wrong_code_is_refused() => Task.Run(async () =>
     {
         await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
+        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+        {
+            // The back office's masks of the payer's phone and of a code (properties every kiosk gets).
+            context.KioskProperties.Add(new KioskProperty { Key = nameof(KioskPropertyKeys.PhoneNumberVeificationMask), Value = "+38 (000) 000 00 00" });
+            context.KioskProperties.Add(new KioskProperty { Key = nameof(KioskPropertyKeys.CreditCardCompleteMask), Value = @"^\d{6}$" });
+            await context.SaveChangesAsync();
+        }
         await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
         await browser.TapAsync("Mobile");
         await browser.TapAsync("Card top-up");
@@ -35,6 +45,7 @@ public class RefundFlowTests
         // The refund asked for, the payer's phone given: the server sends a code to it.
         async Task<string> AskForRefundAsync(int sent)
         {
+            await browser.WaitForAsync("!document.querySelector('.popup-container')", "no popup", 30);
             // Tapped again until its popup shows: the page closes what is open once it has loaded.
             await browser.WaitForAsync("""
                 (() => {
@@ -51,13 +62,13 @@ public class RefundFlowTests
             await browser.WaitForTextAsync("Введіть код з смс:");
             var sms = await kiosk.Server.Http.GetFromJsonAsync<Sms[]>("/stub/sms");
             Assert.Equal(sent, sms!.Length);
-            Assert.Contains("501234567", sms[^1].Phone);
+            Assert.Equal("+38 (050) 123 45 67", sms[^1].Phone);
             return sms[^1].Code;
         }
 
         // A wrong code: the server's refusal is shown, and the refund is asked for again.
         string code = await AskForRefundAsync(1);
-        await browser.PressKeysAsync(((int.Parse(code) + 1) % 10000).ToString("D4"));
+        await browser.PressKeysAsync(code[..^1] + (code[^1] == '9' ? '0' : (char)(code[^1] + 1)));
         await browser.TapButtonAsync("ДАЛІ", last: true);
         await browser.WaitForTextAsync("Невірний код підтвердження");
         await browser.TapButtonAsync("ДАЛІ", last: true);

@@ -1,7 +1,7 @@
 /*
  * Base class for the refund popups that runs a refund request on a background task and reacts to
  * its outcome. It first shows the validation window and starts the timer, then awaits the supplied
- * request. A response with Result true goes to the complete callback. A failed response, a null
+ * request. A response with Result true closes the popup, then goes to the complete callback. A failed response, a null
  * response or an exception shows a translated message box. The optional error callback then
  * decides whether the popup closes. Subclasses get the injected refund context and payment client.
  */
@@ -43,7 +43,7 @@ public class BaseRefundPopup<TModel>  : PopupBase<TModel> where TModel: BasePopu
         // failures must therefore be handled inside the lambda.
         _ = Task.Run(async () =>
         {
-            // Starts true, so a successful response always closes the popup in the finally block.
+            // Starts true, so an exception before the response closes the popup in the finally block.
             var needClose = true;
             try
             {
@@ -51,7 +51,13 @@ public class BaseRefundPopup<TModel>  : PopupBase<TModel> where TModel: BasePopu
                 if (result != null)
                 {
                     if (result.Result)
+                    {
+                        // This popup closes before the next step opens its own popup (a later
+                        // close would clear that one too).
+                        needClose = false;
+                        UIManager.CloseDialogWindow(Model, true);
                         await complete.InvokeNullable(result);
+                    }
                     else
                     {
                         // Falls back to a fixed warning text when the response has no Error.
