@@ -17,7 +17,7 @@ public class RefundFlowTests
 {
     private sealed record Sms(string Phone, string Code);
 
-    [Fact(Skip = "Not yet seen green to its end: it passed the wrong code's refusal, then the kiosk start failed on the machine's shared validator tty and settings file in every run; run it alone and drop this Skip")]
+    [Fact]
     public Task A_found_payment_is_refunded_with_the_sms_code_and_a_wrong_code_is_refused() => Task.Run(async () =>
     {
         await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
