@@ -79,7 +79,7 @@ public class ServiceCardSignInTests
             if (card != null)
                 DeviceStandIns.Remove(card);
             app.Services.GetRequiredService<SettingsManager>().Settings.DeviceSettings.UseNfcReader = false;
-            await DeviceStandIns.StopKioskAsync(app, server);
+            await ServiceMenuTabsTests.StopAsync(app, server);
         }
     }
 }

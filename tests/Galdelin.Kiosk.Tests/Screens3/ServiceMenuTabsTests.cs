@@ -8,6 +8,7 @@ using Galdelin.Kiosk.Tests.Api;
 using Galdelin.Kiosk.Tests.Devices;
 using Galdelin.Kiosk.Tests.Payments;
 using Galdelin.Kiosk.Tests.Services;
+using Interfaces.Certificates;
 using MediatR;
 using SettingsConfig;
 
@@ -20,6 +21,8 @@ namespace Galdelin.Kiosk.Tests.Screens3;
 [Collection(CertificateStoreCollection.Name)]
 public class ServiceMenuTabsTests
 {
+    private const int KioskId = 4741;
+
     [Fact]
     public async Task Engineer_closes_the_pos_terminals_day_on_the_devices_tab()
     {
@@ -49,7 +52,7 @@ public class ServiceMenuTabsTests
         finally
         {
             var manager = app.Services.GetRequiredService<SettingsManager>();
-            await DeviceStandIns.StopKioskAsync(app, server);
+            await StopAsync(app, server);
             // The tab saved the settings file, which the machine shares: the terminal goes off there too.
             manager.Settings.DeviceSettings.UsePosTerminal = false;
             manager.Save();
@@ -96,7 +99,7 @@ public class ServiceMenuTabsTests
         }
         finally
         {
-            await DeviceStandIns.StopKioskAsync(app, server);
+            await StopAsync(app, server);
         }
     }
 
@@ -107,6 +110,10 @@ public class ServiceMenuTabsTests
     internal static async Task<ProcessingStandIn> ServerWithEngineerAsync()
     {
         var server = await ProcessingStandIn.StartAsync();
+        // The kiosk the back office knows: its certificate in the store and on the server (without
+        // one the kiosk's requests are refused and nothing syncs).
+        byte[] certificate = CertificateStoreCollection.ImportKiosk(KioskId).RawData;
+        (await server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", certificate)).EnsureSuccessStatusCode();
         (await server.Http.PostAsJsonAsync("/stub/users", new[]
         {
             new { userId = 5, userLogin = "eng", userName = "Engineer", userPassword = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("2580"))), _userRoleId = 7 },
@@ -114,14 +121,26 @@ public class ServiceMenuTabsTests
         return server;
     }
 
+    /// <summary>Stops the kiosk and the server, and takes the kiosk's certificate out of the store.</summary>
+    internal static async Task StopAsync(WebApplication app, ProcessingStandIn server)
+    {
+        var accessor = app.Services.GetRequiredService<ICertificateAccessor>();
+        await DeviceStandIns.StopKioskAsync(app, server);
+        CertificateStoreCollection.Clear(accessor);
+    }
+
     /// <summary>Opens the sign-in page and waits for the start's sync to bring the engineer.</summary>
     internal static async Task<Browser> OpenSignInAsync(WebApplication app)
     {
+        // A kiosk with no users, no certificate and no service password lets anyone in: the page
+        // asks for a sign-in once the start's sync has brought the engineer.
+        using (IServiceScope scope = app.Services.CreateScope())
+        {
+            var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
+            await PaymentsStartTests.Until(async () => await mediator.Send(new GetUserById(5)) != null, "the engineer from the server", 60);
+        }
         Browser browser = await Browser.OpenAsync(app.Urls.First() + "/blazor/ServiceMenu/Authorization");
         await browser.WaitForTextAsync("Пароль:");
-        using IServiceScope scope = app.Services.CreateScope();
-        var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
-        await PaymentsStartTests.Until(async () => await mediator.Send(new GetUserById(5)) != null, "the engineer from the server", 60);
         return browser;
     }
 
