@@ -67,6 +67,11 @@ public class ServiceMenuTabsTests
         var (app, _) = await DeviceStandIns.StartKioskAsync(_ => { }, server, Tasks.AdPlayerTests.TwoMonitorWindow.Create().Window);
         try
         {
+            // The tab lists the system tasks, whose defaults the start runner's task dispatcher
+            // sets on a new kiosk (a host without a window has no start runner).
+            app.Services.GetRequiredService<Galdelin.Kiosk.SystemTasks.SystemTask.SystemTaskDispatcher>().RunTask();
+            var settings = app.Services.GetRequiredService<SettingsManager>().Settings;
+            await PaymentsStartTests.Until(() => Task.FromResult(settings.SystemTaskSettings.Settings != null), "the system tasks' defaults", 30);
             await using Browser browser = await SignInAsync(app);
 
             // The capacity typed on the tab's keyboard is stored when the engineer leaves the tab;
