@@ -127,8 +127,16 @@ public sealed class NfcReader(ILogger<NfcReader> logger) : INfcReader
             }
 
             var wasPresent = state.HasFlag(SCardState.Present);
+            // A card taken away and another put on while the last one was handled: still present,
+            // but the reader's event count (the upper 16 bits) has moved on.
+            var swapped = wasPresent && newState.HasFlag(SCardState.Present) && (int)newState >> 16 != (int)state >> 16;
             state = newState;
-            if (newState.HasFlag(SCardState.Present) && !wasPresent)
+            if (swapped)
+            {
+                CardRemoved?.Invoke(this, EventArgs.Empty);
+            }
+
+            if (newState.HasFlag(SCardState.Present) && (!wasPresent || swapped))
             {
                 ReadCard();
             }

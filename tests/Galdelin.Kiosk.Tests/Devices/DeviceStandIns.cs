@@ -84,5 +84,17 @@ public static class DeviceStandIns
         card.Kill();
         card.WaitForExit();
         card.Dispose();
+        // pcscd looks at the reader a few times a second: the next card goes on once it has seen this one go.
+        using var context = new PCSC.SCardContext();
+        if (context.Establish() != PCSC.SCardError.Success || context.GetReaders() is not [var reader, ..]) return;
+        var state = PCSC.SCardState.Unaware;
+        for (var until = DateTime.UtcNow.AddSeconds(5); DateTime.UtcNow < until;)
+        {
+            if (context.GetStatusChange(reader, state, TimeSpan.FromMilliseconds(500), out var now) == PCSC.SCardError.Success)
+            {
+                if (!now.HasFlag(PCSC.SCardState.Present)) return;
+                state = now;
+            }
+        }
     }
 }

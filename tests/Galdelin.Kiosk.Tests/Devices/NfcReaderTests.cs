@@ -59,6 +59,23 @@ public class NfcReaderTests
             // A 15-digit number is not taken as a card number.
             var amex = Read(reader, "378282246310005", "2712", "visa");
             Assert.Equal(OperationResult.NotFound, amex.Result);
+
+            // A card taken away and another put on while the first one's event is still handled:
+            // the second is read too.
+            var numbers = new BlockingCollection<string>();
+            var swapped = new ManualResetEventSlim();
+            EventHandler<CommandResult<CardData>> slow = (_, e) => { numbers.Add(e.Value?.Number); swapped.Wait(TimeSpan.FromSeconds(20)); };
+            reader.Device.CardInserted += slow;
+            var first = DeviceStandIns.Card("4111111111111111", "2712", "visa");
+            Assert.True(numbers.TryTake(out var number, TimeSpan.FromSeconds(20)), "no card read");
+            DeviceStandIns.Remove(first);
+            var second = DeviceStandIns.Card("5500000000000004", "2712", "mastercard");
+            Thread.Sleep(2000);
+            swapped.Set();
+            Assert.True(numbers.TryTake(out number, TimeSpan.FromSeconds(20)), "the second card was not read");
+            Assert.Equal("5500000000000004", number);
+            reader.Device.CardInserted -= slow;
+            DeviceStandIns.Remove(second);
             reader.Close();
         }
         finally
