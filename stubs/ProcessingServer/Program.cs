@@ -21,7 +21,7 @@
  *   GET  .../PaymentMethods/Types?posSerial=S -> the payment methods the back office set for S, or
  *                                        NotFound when it set none for that serial
  *   Verification and other replies with a ResponseCode -> {"ResponseCode":100} (ApiStatusCode.Ok)
- *   Validate, phone and full-name confirmation, encrypted bodies: Payments.cs
+ *   Validate, phone and full-name confirmation, encrypted bodies: Payments.cs; IBAN transfers: Iban.cs
  *   any other GET -> [] for a list route, {} otherwise;  any other POST -> {"ResponseCode":100}
  * Its own routes, for a run or a test:
  *   POST /stub/commands        queue a remote command (a KioskCommand as JSON; KioskCommandID given
@@ -59,6 +59,7 @@ var paymentMethods = new ConcurrentDictionary<string, JsonNode>();
 int nextCommandId = 0;
 JsonObject Ok() => new() { ["ResponseCode"] = (int)ApiStatusCode.Ok };
 Payments.Map(app, received);
+Iban.Map(app, received);
 
 app.MapPost("/stub/commands", async (HttpRequest request) =>
 {

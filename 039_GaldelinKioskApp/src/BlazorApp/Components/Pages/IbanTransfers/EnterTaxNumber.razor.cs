@@ -12,6 +12,7 @@ using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.Inputs;
 using Galdelin.Kiosk.CommonExtentions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Sections;
+using Garvifen.BusinessObjects;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.IbanTransfers;
 
@@ -32,4 +33,14 @@ public partial class EnterTaxNumber : PageBase
     /// the input.
     /// </summary>
     protected override bool IsNextButtonDisabled => !IsAgreed || !InputComplete;
+
+    /// <summary>
+    /// The server's request for the tax number is taken off before validation, as IbanEnter does
+    /// with its own, so the validation's end does not open this page again.
+    /// </summary>
+    public override Task OnNext()
+    {
+        ClienveldeNix.Remove(ValidationDataKey.IbanTransfers.NeedShowTaxNumEnterPage);
+        return base.OnNext();
+    }
 }

@@ -1,0 +1,64 @@
+/*
+ * The stand-in processing server's side of IBAN transfers: the recipients the back office knows
+ * for a transfer service, and the validation of a transfer's details for such a service (taken
+ * before the accounts of Payments.cs, on the decrypted body):
+ *   POST /stub/iban-recipients  a recipient, e.g. {"ServiceID":3,"Iban":"UA74...","TaxNumber":"3111111116"}
+ *   POST .../Payment/Validate of a service with recipients, by its Props:
+ *       iban of no recipient       -> ValidateResult false, with validate_message
+ *       no recipient_inn           -> ValidateResult true with need_show_tax_num_enter_page=1 (the
+ *                                     kiosk asks the customer for the recipient's tax number)
+ *       recipient_inn not the one of that IBAN's recipient -> ValidateResult false, with validate_message
+ *       otherwise                  -> ValidateResult true
+ */
+using System.Collections.Concurrent;
+using System.Text.Json.Nodes;
+
+static class Iban
+{
+    private static readonly JsonNodeOptions CaseInsensitive = new() { PropertyNameCaseInsensitive = true };
+
+    public static void Map(WebApplication app, ConcurrentQueue<(string Route, string Body)> received)
+    {
+        var recipients = new ConcurrentBag<JsonObject>();
+
+        app.MapPost("/stub/iban-recipients", async (HttpRequest request) =>
+        {
+            var recipient = (await JsonNode.ParseAsync(request.Body, CaseInsensitive))!.AsObject();
+            recipients.Add(recipient);
+            return Results.Json(recipient);
+        });
+
+        app.Use(async (context, next) =>
+        {
+            var request = context.Request;
+            if (!HttpMethods.IsPost(request.Method) || !request.Path.Value!.EndsWith("/Kiosk/Payment/Validate", StringComparison.OrdinalIgnoreCase))
+            {
+                await next();
+                return;
+            }
+
+            request.EnableBuffering();
+            string body = await new StreamReader(request.Body).ReadToEndAsync();
+            request.Body.Position = 0;
+            var args = JsonNode.Parse(body, CaseInsensitive)!.AsObject();
+            int serviceId = args["ServiceID"]!.GetValue<int>();
+            if (!recipients.Any(r => r["ServiceID"]!.GetValue<int>() == serviceId))
+            {
+                await next();
+                return;
+            }
+
+            received.Enqueue(("Payment/Validate", body));
+            string Prop(string name) => args["Props"]?[name]?.GetValue<string>();
+            var recipient = recipients.FirstOrDefault(r => r["ServiceID"]!.GetValue<int>() == serviceId && r["Iban"]!.GetValue<string>() == Prop("iban"));
+            object Var(string name, string value) => new { Name = name, Value = value };
+            await context.Response.WriteAsJsonAsync(recipient is null
+                ? new { ValidateResult = false, Vars = new[] { Var("validate_message", "Рахунок отримувача не знайдено") } }
+                : Prop("recipient_inn") is null
+                    ? new { ValidateResult = true, Vars = new[] { Var("need_show_tax_num_enter_page", "1") } }
+                    : Prop("recipient_inn") != recipient["TaxNumber"]!.GetValue<string>()
+                        ? new { ValidateResult = false, Vars = new[] { Var("validate_message", "ІПН не відповідає рахунку отримувача") } }
+                        : new { ValidateResult = true, Vars = Array.Empty<object>() });
+        });
+    }
+}
