@@ -67,7 +67,7 @@ public class CardFlowTests
         }
     }
 
-    private static Service Service(int id, string name, string entryPage, Currency uah, ServiceGroup group, Provider provider) => new()
+    internal static Service Service(int id, string name, string entryPage, Currency uah, ServiceGroup group, Provider provider) => new()
     {
         Id = id, Name = name, EntryPage = entryPage, Currency = uah, ServiceGroup = group, Provider = provider,
         Activated = true, PayMin = 1, PayMax = 5000,
