@@ -59,6 +59,7 @@ var paymentMethods = new ConcurrentDictionary<string, JsonNode>();
 int nextCommandId = 0;
 JsonObject Ok() => new() { ["ResponseCode"] = (int)ApiStatusCode.Ok };
 Payments.Map(app, received);
+GenericInputs.Map(app);
 
 app.MapPost("/stub/commands", async (HttpRequest request) =>
 {

@@ -99,9 +99,10 @@ public class CatalogueAndCashFlowTests
             {
                 context.Services.Add(new Service
                 {
-                    Id = id, Name = $"Service {id}", SearchKeys = $"Service {id}", EntryPage = "Mobile/Mobile_PhoneEnter",
+                    // Service 28's payment details are the fields the server gives its generic page.
+                    Id = id, Name = $"Service {id}", SearchKeys = $"Service {id}", EntryPage = id == 28 ? "Generic/GenericPage" : "Mobile/Mobile_PhoneEnter",
                     Currency = uah, Provider = provider, ServiceGroup = id <= 27 ? mobile : communal, Activated = true,
-                    PayMin = 1, PayMax = 5000, OnlineValidation = id == 27,
+                    PayMin = 1, PayMax = 5000, OnlineValidation = id is 27 or 28,
                     Commissions =
                     [
                         new Commission { PaymentMethod = PaymentMethod.Cash.GetId(), AmountFrom = 0, AmountTo = 100000, Sum = 1, Rate = 0.02m },

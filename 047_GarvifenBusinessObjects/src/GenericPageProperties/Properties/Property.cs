@@ -2,10 +2,15 @@
  * One field of a generic page as the server describes it and the kiosk sends it back: its key,
  * texts and flags, and a value that each kind of field keeps in its own shape. SerializeValue gives
  * the text the kiosk stores as the payment variable named by Key; DeserializeValue reads that text
- * back. The display and plain values default to the serialized text.
+ * back. The display and plain values default to the serialized text. The server names each field's
+ * kind by its class's name in the member Type, e.g. {"Type":"SelectProperty","Key":"tariff",...}.
  */
+using JsonSubTypes;
+using Newtonsoft.Json;
+
 namespace Garvifen.BusinessObjects.GenericPageProperties.Properties;
 
+[JsonConverter(typeof(JsonSubtypes), "Type")]
 public abstract class Property
 {
     public string Key { get; set; }

@@ -145,12 +145,16 @@ public class PropertiesMapperProfile : Profile
             .ForMember(d => d.ListKey, opt => opt.MapFrom(src => src.SelectedItem.Key))
             .ForMember(d => d.ListValue, opt => opt.MapFrom(src => src.SelectedItem.Val));
 
-        // A new LiveValue is rebuilt from the stored key and value. Value and ItemsList are
-        // ignored, so the stored pair sets only SelectedItem and the available items must come
-        // from somewhere other than the property.
+        // A new LiveValue is rebuilt from the stored key and value; with no key stored nothing is
+        // picked yet and SelectedItem stays null. Value and ItemsList are ignored, so the stored
+        // pair sets only SelectedItem and the available items must come from somewhere other
+        // than the property.
         CreateMap<ListProperty, LookupListInput>()
-            .ForMember(d => d.SelectedItem,
-                opt => opt.MapFrom(src => new LiveValue(src.ListKey, src.ListValue)))
+            .ForMember(d => d.SelectedItem, opt =>
+            {
+                opt.PreCondition(src => src.ListKey != null);
+                opt.MapFrom(src => new LiveValue(src.ListKey, src.ListValue));
+            })
             .ForMember(d => d.Value, opt => opt.Ignore())
             .ForMember(d => d.ItemsList, opt => opt.Ignore())
             .ForMember(d => d.ShowInput, opt => opt.Ignore())
@@ -164,8 +168,11 @@ public class PropertiesMapperProfile : Profile
         // Rebuilds SelectedItem as the lookup list does. SelectInput has no ItemsList rule here,
         // so its own members are mapped by name.
         CreateMap<SelectProperty, SelectInput>()
-            .ForMember(d => d.SelectedItem,
-                opt => opt.MapFrom(src => new LiveValue(src.ListKey, src.ListValue)))
+            .ForMember(d => d.SelectedItem, opt =>
+            {
+                opt.PreCondition(src => src.ListKey != null);
+                opt.MapFrom(src => new LiveValue(src.ListKey, src.ListValue));
+            })
             .ForMember(d => d.Value, opt => opt.Ignore())
             .ForMember(d => d.ShowInput, opt => opt.Ignore())
             .ForMember(d => d.IsInputComplete, opt => opt.Ignore());
