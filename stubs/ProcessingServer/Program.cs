@@ -60,6 +60,7 @@ int nextCommandId = 0;
 JsonObject Ok() => new() { ["ResponseCode"] = (int)ApiStatusCode.Ok };
 Payments.Map(app, received);
 Iban.Map(app, received);
+GenericInputs.Map(app);
 
 app.MapPost("/stub/commands", async (HttpRequest request) =>
 {
