@@ -11,7 +11,9 @@
  *   POST .../KioskToDo/SendToDos        -> takes the kiosk's answers into the to-dos
  *   POST .../GenerateNewCertificate/Zip, GenerateCertificate/Zip, GenerateCertificate/NewKioskZip
  *                                       -> a PKCS#12 (password: the kiosk id) with the run's CA as
- *                                          "Root" and the certificate issued for the request's CSR
+ *                                          "Root" and the certificate issued for the request's CSR;
+ *                                          the first two refuse (401) a login and password not
+ *                                          among the users
  *   GET  .../Setting/SmtpClient         -> the mail server given with --smtp host:port and the
  *                                          kiosk's mail account (its sender) with --smtp-user
  *   GET  .../Bank/GetCardNumberFromToken?token=T -> {"RealCardNumber": the number given for T}
@@ -119,6 +121,10 @@ static class KioskServices
         {
             app.MapPost(Api + "/Command/" + route, async (HttpRequest request) =>
             {
+                // The service menu's requests carry the engineer's login and password (UserInfo:
+                // base64 of "login||password"); the back office checks them against its users.
+                if (route != "GenerateCertificate/NewKioskZip" && !KnownUser(users, request.Headers["UserInfo"].ToString()))
+                    return Results.Text("Невірний логін або пароль", statusCode: 401);
                 var args = Unzip(await request.ReadFromJsonAsync<byte[]>()).Root!;
                 string kioskId = args.Element("KioskID")!.Value;
                 var csr = new Pkcs10CertificationRequest(Convert.FromBase64String(string.Concat(args.Element("CsrPem")!.Value
@@ -147,6 +153,15 @@ static class KioskServices
         app.MapPost("/stub/card-tokens", (string token, string number) => Results.Json(tokens[token] = number));
         app.MapGet(Api + "/Payment/Bank/GetCardNumberFromToken", (string token) =>
             Results.Json(new { RealCardNumber = tokens.TryGetValue(token, out var number) ? number : null }));
+    }
+
+    /// <summary>A user the back office set, with this login and password (kept as its MD5).</summary>
+    private static bool KnownUser(JsonNode users, string userInfo)
+    {
+        string[] credentials = Encoding.UTF8.GetString(Convert.FromBase64String(userInfo)).Split("||");
+        string hash = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(credentials[^1])));
+        return users.AsArray().Any(user => (string)user?["userLogin"] == credentials[0]
+            && string.Equals((string)user?["userPassword"], hash, StringComparison.OrdinalIgnoreCase));
     }
 
     /// <summary>

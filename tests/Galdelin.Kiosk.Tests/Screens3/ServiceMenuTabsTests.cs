@@ -1,11 +1,15 @@
 using System.Net.Http.Json;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using Galdelin.Kiosk.Data.Enums;
+using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
 using Galdelin.Kiosk.Data.Handlers.Requests.Kiosks;
 using Galdelin.Kiosk.Data.Handlers.Requests.Users;
+using Galdelin.Kiosk.Modules.Connection.Modules;
 using Galdelin.Kiosk.Tests.Api;
 using Galdelin.Kiosk.Tests.Devices;
+using Galdelin.Kiosk.Tests.Network;
 using Galdelin.Kiosk.Tests.Payments;
 using Galdelin.Kiosk.Tests.Services;
 using Interfaces.Certificates;
@@ -16,10 +20,12 @@ namespace Galdelin.Kiosk.Tests.Screens3;
 
 /// <summary>
 /// The service menu's tabs, as an engineer the back office holds signs in with his password: the
-/// devices tab with the card terminal on (the ECR stand-in over TCP/IP), the settings tab.
+/// devices tab with the card terminal on (the ECR stand-in over TCP/IP) and its network interfaces
+/// (NetworkManager's links of .ci/network-host.sh), the settings tab, the main tab's kiosk
+/// information, the certificate tab.
 /// </summary>
 [Collection(CertificateStoreCollection.Name)]
-public class ServiceMenuTabsTests
+public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
 {
     private const int KioskId = 4741;
 
@@ -101,6 +107,82 @@ public class ServiceMenuTabsTests
             }
             Assert.Equal("600", await LeaveWithCapacityAsync("600"));
             Assert.Equal("600", await LeaveWithCapacityAsync("0"));
+        }
+        finally
+        {
+            await StopAsync(app, server);
+        }
+    }
+
+    [Fact]
+    public async Task Main_tab_shows_the_kiosks_number_address_version_and_network_links()
+    {
+        var server = await ServerWithEngineerAsync();
+        var (app, _) = await DeviceStandIns.StartKioskAsync(_ => { }, server);
+        try
+        {
+            // The address as the server's sync stores it.
+            await app.Services.GetRequiredService<IMediator>().Send(new UpdateKioskProperty(KioskPropertyKeys.KioskAddress1, "Київ, вул. Хрещатик, 22"));
+            await using Browser browser = await SignInAsync(app);
+            foreach (string shown in new[] { $"{KioskId}", "Київ, вул. Хрещатик, 22", Assembly.GetEntryAssembly()!.GetName().Version!.ToString(), "kifb0", "kifb1" })
+                await browser.WaitForTextAsync(shown);
+        }
+        finally
+        {
+            await StopAsync(app, server);
+        }
+    }
+
+    [Fact]
+    public async Task Engineer_raises_the_second_network_interface_and_the_manager_keeps_the_new_priorities()
+    {
+        var server = await ServerWithEngineerAsync();
+        var (app, _) = await DeviceStandIns.StartKioskAsync(_ => { }, server);
+        try
+        {
+            var network = app.Services.GetRequiredService<INetworkDeviceManager>();
+            await PaymentsStartTests.Until(() => Task.FromResult(network.Interfaces.Count() == 2), "NetworkManager's two links");
+            await using Browser browser = await SignInAsync(app);
+
+            // The rows in the manager's order; the second is raised, and the order is kept when
+            // the engineer leaves the tab.
+            await browser.TapTabAsync("Пристрої");
+            await browser.WaitForAsync("document.querySelectorAll('.network-interface-item').length === 2", "the interfaces' rows", 30);
+            string raised = (string)await browser.EvalAsync("document.querySelectorAll('.network-interface-item')[1].innerText.split(' ')[0]");
+            await browser.TapSelectorAsync(".network-interface-item:nth-child(2)");
+            await browser.TapInAsync(".network-interfaces-priority-btns", "Підвищити");
+            await browser.WaitForAsync($"document.querySelector('.network-interface-item').innerText.startsWith('{raised} ')", "the raised row first");
+            await browser.TapTabAsync("Головна");
+            string[] names = [raised, network.Interfaces.Select(i => i.Interface.Name).Single(name => name != raised)];
+            await PaymentsStartTests.Until(() => Task.FromResult(network.CurrentSettings.OrderBy(s => s.Name == names[1]).Select(s => s.Priority).SequenceEqual([0, 1])), "the priorities 0 and 1");
+        }
+        finally
+        {
+            await StopAsync(app, server);
+        }
+    }
+
+    [Fact]
+    public async Task Certificate_tab_shows_the_kiosks_certificate_and_the_server_refuses_a_new_one_for_a_wrong_password()
+    {
+        var server = await ServerWithEngineerAsync();
+        var (app, _) = await DeviceStandIns.StartKioskAsync(_ => { }, server);
+        try
+        {
+            var certificate = app.Services.GetRequiredService<ICertificateAccessor>().Certificate;
+            await using Browser browser = await SignInAsync(app);
+            await browser.TapTabAsync("Сертифікат");
+            await browser.WaitForTextAsync(certificate.Thumbprint);
+
+            // The request is filled with the kiosk's number and its certificate's serial; the
+            // engineer's password is typed wrong.
+            await browser.TapAsync("Новий...");
+            await browser.WaitForTextAsync(certificate.SerialNumber);
+            await browser.TapSelectorAsync(".login-inputs dd:nth-of-type(2) .mi-overlay");
+            await browser.TypeAsync("1111");
+            await browser.TapAsync("ДАЛІ");
+            await browser.WaitForTextAsync("Невірний логін або пароль");
+            Assert.Equal(certificate.Thumbprint, app.Services.GetRequiredService<ICertificateAccessor>().Certificate.Thumbprint);
         }
         finally
         {

@@ -163,6 +163,8 @@ namespace Galdelin.Kiosk.Modules.Connection.Modules.Devices
         public virtual string? Description => $"{DeviceProperties.Driver} ({DeviceProperties.DriverVersion})";
 
         public virtual string Info => $"{Name} [{Status}]";
+        // The service menu's interface list shows each device by its text.
+        public override string ToString() => Info;
         public virtual string? Name => DeviceProperties.Interface;
 
         /// <summary>
