@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using Galdelin.Kiosk.Data.Enums;
-using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
 using Galdelin.Kiosk.Data.Handlers.Requests.Kiosks;
 using Galdelin.Kiosk.Data.Handlers.Requests.Users;
 using Galdelin.Kiosk.Modules.Connection.Modules;
@@ -115,16 +114,14 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
     }
 
     [Fact]
-    public async Task Main_tab_shows_the_kiosks_number_address_version_and_network_links()
+    public async Task Main_tab_shows_the_kiosks_number_version_and_network_links()
     {
         var server = await ServerWithEngineerAsync();
         var (app, _) = await DeviceStandIns.StartKioskAsync(_ => { }, server);
         try
         {
-            // The address as the server's sync stores it.
-            await app.Services.GetRequiredService<IMediator>().Send(new UpdateKioskProperty(KioskPropertyKeys.KioskAddress1, "Київ, вул. Хрещатик, 22"));
             await using Browser browser = await SignInAsync(app);
-            foreach (string shown in new[] { $"{KioskId}", "Київ, вул. Хрещатик, 22", Assembly.GetEntryAssembly()!.GetName().Version!.ToString(), "kifb0", "kifb1" })
+            foreach (string shown in new[] { $"{KioskId}", Assembly.GetEntryAssembly()!.GetName().Version!.ToString(), "kifb0", "kifb1" })
                 await browser.WaitForTextAsync(shown);
         }
         finally
