@@ -6,7 +6,8 @@
  *   POST /stub/certificates?kioskId=N    the kiosk's certificate (its DER bytes as a JSON base64 string)
  *   POST .../Payment/Validate            -> OutValidateArgs: ValidateResult true, with the account's Vars,
  *                                           when an account of that ServiceID has every one of its Props
- *                                           in the request; otherwise false, with a message
+ *                                           in the request (the first such, in the order given); otherwise
+ *                                           false, with a message
  *   POST .../ClientFullName/ConfirmClientFullName(/Zip)
  *                                        -> ValidateResult true: like a sign-in service, it confirms every client's
  *                                           full name, with the variable full_name_comfirmed=1
@@ -36,7 +37,7 @@ static class Payments
 
     public static void Map(WebApplication app, ConcurrentQueue<(string Route, string Body)> received)
     {
-        var accounts = new ConcurrentBag<JsonObject>();
+        var accounts = new ConcurrentQueue<JsonObject>();
         var moduli = new ConcurrentDictionary<string, byte[]>();
 
         app.Use(async (context, next) =>
@@ -97,7 +98,7 @@ static class Payments
         app.MapPost("/stub/accounts", async (HttpRequest request) =>
         {
             var account = (await ReadAsync(request))!.AsObject();
-            accounts.Add(account);
+            accounts.Enqueue(account);
             return Results.Json(account);
         });
 

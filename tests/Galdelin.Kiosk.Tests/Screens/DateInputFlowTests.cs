@@ -36,7 +36,8 @@ public class DateInputFlowTests
         try
         {
             await using var kiosk = await CatalogueAndCashFlowTests.StartAsync(validatorPort: null);
-            // The account of the number with its date of birth; the number alone: the date is needed.
+            // The account of the number with its date of birth, which the server tries first; the
+            // number alone: the date is needed.
             const string number = "+38 (050) 765 43 21";
             foreach (object account in new object[]
                      {
@@ -61,15 +62,14 @@ public class DateInputFlowTests
             await browser.WaitForAsync("!!document.querySelector('.mig-root .error-input')", "the date marked wrong", 10);
             Assert.True((bool)await browser.EvalAsync(NextDisabled));
 
-            // All erased and a past date typed: Next takes it to the server with the number.
+            // All erased and a past date typed: Next takes it to the server, which knows the payer.
             await browser.TapAsync("Стерти все");
             await browser.WaitForAsync($"{Typed} === ''", "the date erased", 10);
             await TypeDateAsync(browser, "", "25051990");
             await browser.WaitForAsync($"!document.querySelector('.mig-root .error-input') && !{NextDisabled}", "the date accepted", 10);
             await browser.TapAsync("ДАЛІ");
-            string[] sent = [];
-            for (int i = 0; i < 100 && sent.Length < 2; i++, await Task.Delay(200))
-                sent = (await kiosk.Server.ReceivedAsync("Payment/Validate")).Select(b => (string)b["Props"]["date_of_birth"]).ToArray();
+            await browser.WaitForTextAsync("Введіть ваше П.І.Б.");
+            var sent = (await kiosk.Server.ReceivedAsync("Payment/Validate")).Select(b => (string)b["Props"]["date_of_birth"]);
             Assert.Equal([null, "25.05.1990"], sent);
         }
         finally
