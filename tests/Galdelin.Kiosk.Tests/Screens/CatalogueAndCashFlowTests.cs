@@ -127,6 +127,14 @@ public class CatalogueAndCashFlowTests
         var receiver = kiosk.App.Services.GetRequiredService<Galdelin.Kiosk.Common.IPaymentsReceiver>();
         for (int i = 0; i < 900 && receiver.State != Garvifen.BusinessObjects.PR.PrState.PR_WAIT; i++)
             await Task.Delay(100);
+        // The start looks for the validator once; a search that missed the stand-in is made again,
+        // as the service menu's reinitialisation makes it.
+        if (validatorPort != null && receiver.Validator == null)
+        {
+            await receiver.InitializeValidator();
+            for (int i = 0; i < 300 && receiver.State != Garvifen.BusinessObjects.PR.PrState.PR_WAIT; i++)
+                await Task.Delay(100);
+        }
         Assert.Equal(Garvifen.BusinessObjects.PR.PrState.PR_WAIT, receiver.State);
         return kiosk;
     }
