@@ -31,30 +31,12 @@ static class GenericInputs
             return Results.Json(service);
         });
 
-        // After Payments' decryption: the plain body is read here, and a reply written here is
-        // encrypted there.
-        app.Use(async (context, next) =>
+        Payments.UseValidate(app, async (context, args, body) =>
         {
-            var request = context.Request;
-            if (!request.Path.Value!.EndsWith("/Payment/Validate", StringComparison.OrdinalIgnoreCase))
-            {
-                await next();
-                return;
-            }
-
-            var body = new MemoryStream();
-            await request.Body.CopyToAsync(body);
-            body.Position = 0;
-            request.Body = body;
-            var args = JsonNode.Parse(body.ToArray(), CaseInsensitive)?.AsObject();
-            body.Position = 0;
-            string type = args?["RequestType"]?.GetValue<string>();
+            string type = args["RequestType"]?.GetValue<string>();
             if (type is not ("generic_retrieve_properties" or "generic_retrieve_live_values")
                 || !services.TryGetValue(args["ServiceID"]!.GetValue<int>(), out var service))
-            {
-                await next();
-                return;
-            }
+                return false;
 
             var props = args["Props"]?.AsObject();
             string Prop(string name) => props?[name]?.GetValue<string>();
@@ -72,6 +54,7 @@ static class GenericInputs
                 ValidateResult = true,
                 Vars = new[] { new { Name = variable.Name, Value = variable.Value?.ToJsonString() } }
             });
+            return true;
         });
     }
 }

@@ -28,25 +28,11 @@ static class Iban
             return Results.Json(recipient);
         });
 
-        app.Use(async (context, next) =>
+        Payments.UseValidate(app, async (context, args, body) =>
         {
-            var request = context.Request;
-            if (!HttpMethods.IsPost(request.Method) || !request.Path.Value!.EndsWith("/Kiosk/Payment/Validate", StringComparison.OrdinalIgnoreCase))
-            {
-                await next();
-                return;
-            }
-
-            request.EnableBuffering();
-            string body = await new StreamReader(request.Body).ReadToEndAsync();
-            request.Body.Position = 0;
-            var args = JsonNode.Parse(body, CaseInsensitive)!.AsObject();
             int serviceId = args["ServiceID"]!.GetValue<int>();
             if (!recipients.Any(r => r["ServiceID"]!.GetValue<int>() == serviceId))
-            {
-                await next();
-                return;
-            }
+                return false;
 
             received.Enqueue(("Payment/Validate", body));
             string Prop(string name) => args["Props"]?[name]?.GetValue<string>();
@@ -59,6 +45,7 @@ static class Iban
                     : Prop("recipient_inn") != recipient["TaxNumber"]!.GetValue<string>()
                         ? new { ValidateResult = false, Vars = new[] { Var("validate_message", "ІПН не відповідає рахунку отримувача") } }
                         : new { ValidateResult = true, Vars = Array.Empty<object>() });
+            return true;
         });
     }
 }

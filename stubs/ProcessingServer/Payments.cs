@@ -21,6 +21,7 @@
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using System.Text.Json.Nodes;
 using Garvifen.BusinessObjects.KioskApi;
 using Org.BouncyCastle.Crypto.Engines;
@@ -148,6 +149,31 @@ static class Payments
     {
         context.Response.StatusCode = StatusCodes.Status400BadRequest;
         return context.Response.WriteAsJsonAsync(new { ResponseCode = (int)ApiStatusCode.BadRequestData, Message = message });
+    }
+
+    /// <summary>
+    /// Lets answer reply to a decrypted POST .../Kiosk/Payment/Validate before the accounts do: the body is read
+    /// once, parsed, and handed on to the next step when answer returns false.
+    /// </summary>
+    public static void UseValidate(WebApplication app, Func<HttpContext, JsonObject, string, Task<bool>> answer)
+    {
+        app.Use(async (context, next) =>
+        {
+            var request = context.Request;
+            if (!HttpMethods.IsPost(request.Method) || request.Path.Value?.EndsWith("/Kiosk/Payment/Validate", StringComparison.OrdinalIgnoreCase) != true)
+            {
+                await next();
+                return;
+            }
+
+            var buffer = new MemoryStream();
+            await request.Body.CopyToAsync(buffer);
+            buffer.Position = 0;
+            request.Body = buffer;
+            string body = Encoding.UTF8.GetString(buffer.ToArray());
+            if (JsonNode.Parse(body, CaseInsensitive) is not JsonObject args || !await answer(context, args, body))
+                await next();
+        });
     }
 
     /// <summary>

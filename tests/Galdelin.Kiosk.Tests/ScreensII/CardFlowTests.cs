@@ -172,6 +172,16 @@ public class CardFlowTests
         await browser.WaitForTextAsync("ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
     }
 
+    /// <summary>From the catalogue: a card top-up paid to the final page; the id of the payment delivered.</summary>
+    internal static async Task<string> PaidCardTopUpAsync(Kiosk kiosk, Browser browser)
+    {
+        await browser.TapAsync("Mobile");
+        await browser.TapAsync("Card top-up");
+        await browser.WaitForPageAsync("/CreditCard/CardNumberEnter");
+        await PayCardTopUpAsync(kiosk, browser);
+        return Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"))["Id"]!.ToJsonString();
+    }
+
     [Fact]
     public Task Card_top_up_refuses_a_number_with_a_wrong_check_digit_and_is_paid_to_the_final_page() => Task.Run(async () =>
     {

@@ -16,11 +16,7 @@ public class PaymentInfoFlowTests
     {
         await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
         await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
-        await browser.TapAsync("Mobile");
-        await browser.TapAsync("Card top-up");
-        await browser.WaitForPageAsync("/CreditCard/CardNumberEnter");
-        await CardFlowTests.PayCardTopUpAsync(kiosk, browser);
-        string payId = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"))["Id"]!.ToJsonString();
+        string payId = await CardFlowTests.PaidCardTopUpAsync(kiosk, browser);
 
         // A number the server does not know: the kiosk's message 2449 (its text comes with the
         // server's translations) and the page stays.

@@ -29,11 +29,7 @@ public class RefundFlowTests
             await context.SaveChangesAsync();
         }
         await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
-        await browser.TapAsync("Mobile");
-        await browser.TapAsync("Card top-up");
-        await browser.WaitForPageAsync("/CreditCard/CardNumberEnter");
-        await CardFlowTests.PayCardTopUpAsync(kiosk, browser);
-        string payId = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"))["Id"]!.ToJsonString();
+        string payId = await CardFlowTests.PaidCardTopUpAsync(kiosk, browser);
 
         await browser.TapButtonAsync("ГОЛОВНЕ МЕНЮ");
         await browser.TapAsync("ПОШУК ПЛАТЕЖУ");
