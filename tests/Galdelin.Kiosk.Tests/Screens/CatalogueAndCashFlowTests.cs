@@ -48,16 +48,23 @@ public class CatalogueAndCashFlowTests
 
         public async ValueTask DisposeAsync()
         {
-            if (App != null)
+            try
             {
-                var accessor = App.Services.GetRequiredService<ICertificateAccessor>();
-                await App.StopAsync();
-                await App.DisposeAsync();
-                CertificateStoreCollection.Clear(accessor);
+                if (App != null)
+                {
+                    var accessor = App.Services.GetRequiredService<ICertificateAccessor>();
+                    await App.StopAsync();
+                    await App.DisposeAsync();
+                    CertificateStoreCollection.Clear(accessor);
+                }
             }
-            Validator?.Dispose();
-            Printer.Dispose();
-            await Server.DisposeAsync();
+            finally
+            {
+                Validator?.Dispose();
+                Printer.Dispose();
+                if (Server != null)
+                    await Server.DisposeAsync();
+            }
         }
     }
 
@@ -66,6 +73,21 @@ public class CatalogueAndCashFlowTests
     {
         string root = TestPaths.NewRoot();
         var kiosk = new Kiosk { Printer = new SerialPrinterStandIn(root), Url = TestPaths.FreeUrl() };
+        try
+        {
+            await SetUpAsync(kiosk, root, validatorPort);
+            return kiosk;
+        }
+        catch
+        {
+            // A kiosk that did not start leaves no stand-in behind.
+            await kiosk.DisposeAsync();
+            throw;
+        }
+    }
+
+    private static async Task SetUpAsync(Kiosk kiosk, string root, string validatorPort)
+    {
         if (validatorPort != null)
         {
             kiosk.Validator = Device.Create("cashcode");
@@ -136,7 +158,6 @@ public class CatalogueAndCashFlowTests
                 await Task.Delay(100);
         }
         Assert.Equal(Garvifen.BusinessObjects.PR.PrState.PR_WAIT, receiver.State);
-        return kiosk;
     }
 
     [Fact]

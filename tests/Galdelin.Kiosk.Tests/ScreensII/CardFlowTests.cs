@@ -52,18 +52,25 @@ public class CardFlowTests
 
         public async ValueTask DisposeAsync()
         {
-            if (App != null)
+            try
             {
-                var accessor = App.Services.GetRequiredService<ICertificateAccessor>();
-                Settings.DeviceSettings.UsePosTerminal = false;
-                Settings.DeviceSettings.UseNfcReader = false;
-                await App.StopAsync();
-                await App.DisposeAsync();
-                CertificateStoreCollection.Clear(accessor);
+                if (App != null)
+                {
+                    var accessor = App.Services.GetRequiredService<ICertificateAccessor>();
+                    Settings.DeviceSettings.UsePosTerminal = false;
+                    Settings.DeviceSettings.UseNfcReader = false;
+                    await App.StopAsync();
+                    await App.DisposeAsync();
+                    CertificateStoreCollection.Clear(accessor);
+                }
             }
-            Validator.Dispose();
-            Printer.Dispose();
-            await Server.DisposeAsync();
+            finally
+            {
+                Validator.Dispose();
+                Printer.Dispose();
+                if (Server != null)
+                    await Server.DisposeAsync();
+            }
         }
     }
 
@@ -82,6 +89,21 @@ public class CardFlowTests
     {
         string root = TestPaths.NewRoot();
         var kiosk = new Kiosk { Printer = new SerialPrinterStandIn(root), Validator = Device.Create("cashcode"), Url = TestPaths.FreeUrl() };
+        try
+        {
+            await SetUpAsync(kiosk, root, nfc);
+            return kiosk;
+        }
+        catch
+        {
+            // A kiosk that did not start leaves no stand-in behind.
+            await kiosk.DisposeAsync();
+            throw;
+        }
+    }
+
+    private static async Task SetUpAsync(Kiosk kiosk, string root, bool nfc)
+    {
         kiosk.Validator.Start(ValidatorPort);
         kiosk.Server = await ProcessingStandIn.StartAsync();
         (await kiosk.Server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", CertificateStoreCollection.ImportKiosk(KioskId).RawData)).EnsureSuccessStatusCode();
@@ -139,7 +161,10 @@ public class CardFlowTests
         await PaymentsStartTests.Until(() => Task.FromResult(store.GeveldeNixMethodTypes().Count == 2), "the payment methods of the terminal's serial are stored", 60);
         var receiver = kiosk.App.Services.GetRequiredService<Galdelin.Kiosk.Common.IPaymentsReceiver>();
         await PaymentsStartTests.Until(() => Task.FromResult(receiver.State == PrState.PR_WAIT), "the receiver has found the validator and the printer", 90);
-        return kiosk;
+        // As the cash payment tests' kiosk: a start's search that missed the validator stand-in is made again.
+        if (receiver.Validator == null)
+            await receiver.InitializeValidator();
+        Assert.NotNull(receiver.Validator);
     }
 
     /// <summary>A card lies on the reader while the page takes it, and is taken away whatever happens.</summary>
