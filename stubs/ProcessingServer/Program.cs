@@ -61,6 +61,7 @@ JsonObject Ok() => new() { ["ResponseCode"] = (int)ApiStatusCode.Ok };
 Payments.Map(app, received);
 Iban.Map(app, received);
 GenericInputs.Map(app);
+Communal.Map(app, received);
 
 app.MapPost("/stub/commands", async (HttpRequest request) =>
 {
