@@ -1,0 +1,98 @@
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
+using Galdelin.Kiosk.Data.Model.Services;
+using Galdelin.Kiosk.Data.Repository.Context.Factory;
+using Galdelin.Kiosk.Tests.Screens;
+using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.Services;
+using Currency = Galdelin.Kiosk.Data.Model.Payments.Currency;
+
+namespace Galdelin.Kiosk.Tests.ScreensII;
+
+/// <summary>
+/// A communal (utility) payment driven in the browser from the program's start: the back office
+/// knows one account's bill (an electricity bill with a meter, and a bill whose amount the payer
+/// types), which the server gives the kiosk when it validates the account the payer enters.
+/// </summary>
+[Collection(CertificateStoreCollection.Name)]
+public class CommunalFlowTests
+{
+    private const int ServiceId = 3;
+
+    [Fact]
+    public Task Communal_bill_refuses_an_unknown_account_and_is_paid_with_a_meter_reading_and_an_amount() => Task.Run(async () =>
+    {
+        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
+        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+        {
+            var service = CardFlowTests.Service(ServiceId, "Communal bills", "Communal/CommunalAccountEnter", await context.Set<Currency>().FindAsync(1),
+                new ServiceGroup { Id = 2, Name = "Communal" }, await context.Set<Provider>().FindAsync(1));
+            service.OnlineValidation = true;
+            // The account is seven digits.
+            service.ServiceParams = [new ServiceParam { Id = 301, SubItem = "AgreementID", Name = "CompleteMask", StringValue = @"^\d{7}$" }];
+            context.Services.Add(service);
+            await context.SaveChangesAsync();
+        }
+        foreach (var loader in kiosk.App.Services.GetServices<global::Interfaces.ILoader>())
+            await loader.LoadAsync();
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/communal-bills", new
+        {
+            ServiceID = ServiceId, Account = "1002003",
+            Bill = new
+            {
+                PayerInfos = new[] { new { Icon = "Person", Value = "Коваленко А.Б." } },
+                CommunalUtilities = new object[]
+                {
+                    new
+                    {
+                        ServiceName = "Електропостачання", PersonalAccountNumber = "1002003-01", Debt = 141.12, PayAmount = 141.12,
+                        NeedEnterSum = true, SelectionAllowed = true, ServiceType = "Electricity",
+                        Counters = new[] { new { Id = 1, CounterType = "Peak", Name = "1 Зона", PreviousIndicators = 11545, Tariff = 4.32, PaySum = 100 } },
+                    },
+                    new { ServiceName = "Вивіз сміття", PersonalAccountNumber = "1002003-02", Debt = 50, PayAmountRequired = true },
+                },
+            },
+        })).EnsureSuccessStatusCode();
+
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.TapAsync("Communal");
+        await browser.TapAsync("Communal bills");
+        await browser.WaitForPageAsync("/Communal/CommunalAccountEnter");
+        await browser.PressKeysAsync("7654321");
+        await browser.TapUntilShownAsync("ДАЛІ", "Особовий рахунок не знайдено");
+        await browser.TapButtonAsync("НАЗАД", last: true);
+
+        await browser.TapAsync("Стерти все");
+        await browser.PressKeysAsync("1002003");
+        await browser.TapButtonAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/Communal/CommunalItemsList");
+        await browser.WaitForTextAsync("Вивіз сміття");
+
+        // The meter's reading (above the previous one): the bill is paid by its tariff's sum.
+        await browser.TapSelectorAsync("button.counter-icon-small-btn");
+        await browser.WaitForPageAsync("/Communal/CounterEditPage");
+        await browser.PressKeysAsync("11600");
+        await browser.TapButtonAsync("ЗБЕРЕГТИ ЗМІНИ");
+        await browser.WaitForPageAsync("/Communal/CommunalItemsList");
+        // The second bill's amount.
+        await browser.TapSelectorAsync("button.btn-check-box-enter-sum");
+        await browser.WaitForPageAsync("/Communal/EnterAmountPage");
+        await browser.PressKeysAsync("50");
+        await browser.TapButtonAsync("ЗБЕРЕГТИ СУМУ");
+        await browser.WaitForPageAsync("/Communal/CommunalItemsList");
+
+        // 100 + 50 with the commission (1 + 2 %), checked by the server and paid from the cart, 154.00 in notes.
+        await browser.TapSelectorAsync("button.btn-next-big-margin-default");
+        await browser.WaitForPageAsync("/MultiplyServices/MultiplyServices");
+        await browser.TapButtonAsync("СПЛАТИТИ 154.00 ₴");
+        await browser.WaitForPageAsync("/Receive/MultipleServices/Cash");
+        foreach (int note in new[] { 100, 50, 2, 2 })
+            kiosk.Validator.Insert(note);
+        await browser.TapButtonAsync("СПЛАТИТИ 154.00 ₴");
+        await browser.WaitForTextAsync("ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
+        var delivered = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"));
+        var payment = delivered is JsonArray payments ? Assert.Single(payments) : delivered;
+        Assert.Contains("acc_number=1002003", payment.ToJsonString());
+        Assert.Equal(150m, (decimal)payment["PayAmount"]);
+    });
+}
