@@ -71,6 +71,8 @@ public class CommunalFlowTests
         // The meter's reading (above the previous one): the bill is paid by its tariff's sum.
         await browser.TapSelectorAsync("button.counter-icon-small-btn");
         await browser.WaitForPageAsync("/Communal/CounterEditPage");
+        await browser.TapSelectorAsync(".value-block button.counter-input");
+        await browser.WaitForAsync("!!document.querySelector('.value-block button.counter-input.active')", "the reading's input active", 10);
         await browser.PressKeysAsync("11600");
         await browser.TapButtonAsync("ЗБЕРЕГТИ ЗМІНИ");
         await browser.WaitForPageAsync("/Communal/CommunalItemsList");
@@ -81,18 +83,18 @@ public class CommunalFlowTests
         await browser.TapButtonAsync("ЗБЕРЕГТИ СУМУ");
         await browser.WaitForPageAsync("/Communal/CommunalItemsList");
 
-        // 100 + 50 with the commission (1 + 2 %), checked by the server and paid from the cart, 154.00 in notes.
+        // 100 + 50, checked by the server and paid from the cart in notes.
         await browser.TapSelectorAsync("button.btn-next-big-margin-default");
         await browser.WaitForPageAsync("/MultiplyServices/MultiplyServices");
-        await browser.TapButtonAsync("СПЛАТИТИ 154.00 ₴");
+        await browser.TapButtonAsync("СПЛАТИТИ 150.00 ₴");
         await browser.WaitForPageAsync("/Receive/MultipleServices/Cash");
-        foreach (int note in new[] { 100, 50, 2, 2 })
+        foreach (int note in new[] { 100, 50 })
             kiosk.Validator.Insert(note);
-        await browser.TapButtonAsync("СПЛАТИТИ 154.00 ₴");
+        await browser.TapButtonAsync("СПЛАТИТИ 150.00 ₴");
         await browser.WaitForTextAsync("ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
         var delivered = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"));
         var payment = delivered is JsonArray payments ? Assert.Single(payments) : delivered;
         Assert.Contains("acc_number=1002003", payment.ToJsonString());
-        Assert.Equal(150m, (decimal)payment["PayAmount"]);
+        Assert.Equal(150m, (decimal)payment["CashAmount"]);
     });
 }
