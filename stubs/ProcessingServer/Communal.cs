@@ -1,8 +1,8 @@
 /*
  * The stand-in processing server's side of communal (utility) bills: the back office's bills by
  * service and personal account, and its answers to the kiosk's validations of them. The kiosk asks
- * through POST .../Payment/Validate (its body decrypted by Payments.cs first); a request for a
- * service that has bills is answered here, any other goes on to Payments.cs:
+ * through POST .../Payment/Validate (read by Payments.UseValidate); a request for a service that
+ * has bills is answered here, any other goes on to Payments.cs:
  *   POST /stub/communal-bills      a bill, e.g. {"ServiceID":5,"Account":"1234567","Bill":{"CommunalUtilities":[...]}}
  *                                  (Bill: the communal_template JSON, utilities, counters, payer infos)
  *   ValidateAccount                -> ValidateResult true with the variable communal_template (the bill of the
@@ -12,7 +12,6 @@
  *                                     chosen utilities before paying), otherwise false with a message
  */
 using System.Collections.Concurrent;
-using System.Text;
 using System.Text.Json.Nodes;
 
 static class Communal
@@ -30,34 +29,20 @@ static class Communal
             return Results.Json(bill);
         });
 
-        app.Use(async (context, next) =>
+        Payments.UseValidate(app, async (context, args, body) =>
         {
-            var request = context.Request;
-            if (!HttpMethods.IsPost(request.Method) || request.Path.Value?.EndsWith("/Kiosk/Payment/Validate", StringComparison.OrdinalIgnoreCase) != true)
-            {
-                await next();
-                return;
-            }
-
-            using var reader = new StreamReader(request.Body);
-            string body = await reader.ReadToEndAsync();
-            var args = JsonNode.Parse(body, CaseInsensitive);
-            int service = args?["ServiceID"]?.GetValue<int>() ?? 0;
+            int service = args["ServiceID"]?.GetValue<int>() ?? 0;
             if (!bills.Keys.Any(k => k.Service == service))
-            {
-                request.Body = new MemoryStream(Encoding.UTF8.GetBytes(body));
-                await next();
-                return;
-            }
+                return false;
 
             received.Enqueue(("Payment/Validate", body));
-            string account = args!["Props"]?["acc_number"]?.GetValue<string>();
+            string account = args["Props"]?["acc_number"]?.GetValue<string>();
             if (account is null || !bills.TryGetValue((service, account), out var bill))
             {
                 // The kiosk shows a refusal's validate_message in its validation error box.
                 const string message = "Особовий рахунок не знайдено";
                 await context.Response.WriteAsJsonAsync(new { ValidateResult = false, ValidateMessage = message, Vars = new[] { new { Name = "validate_message", Value = message } } });
-                return;
+                return true;
             }
 
             // The account's bill goes to the kiosk with the account's validation; its later check of the
@@ -66,6 +51,7 @@ static class Communal
                 ? new[] { new { Name = "communal_template", Value = bill.ToJsonString() } }
                 : [];
             await context.Response.WriteAsJsonAsync(new { ValidateResult = true, Vars = vars });
+            return true;
         });
     }
 }
