@@ -83,18 +83,22 @@ public class CommunalFlowTests
         await browser.TapButtonAsync("ЗБЕРЕГТИ СУМУ");
         await browser.WaitForPageAsync("/Communal/CommunalItemsList");
 
-        // 100 + 50, checked by the server and paid from the cart in notes.
+        // 100 + 50, checked by the server; from the cart the payer's full name, then paid in notes
+        // with the commission (1 + 2 %).
         await browser.TapSelectorAsync("button.btn-next-big-margin-default");
         await browser.WaitForPageAsync("/MultiplyServices/MultiplyServices");
         await browser.TapButtonAsync("СПЛАТИТИ 150.00 ₴");
+        await browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage");
+        await browser.PressKeysAsync("коваленко андрій");
+        await browser.TapAsync("ДАЛІ");
         await browser.WaitForPageAsync("/Receive/MultipleServices/Cash");
-        foreach (int note in new[] { 100, 50 })
+        foreach (int note in new[] { 100, 50, 2, 2 })
             kiosk.Validator.Insert(note);
-        await browser.TapButtonAsync("СПЛАТИТИ 150.00 ₴");
+        await browser.TapButtonAsync("СПЛАТИТИ 154.00 ₴");
         await browser.WaitForTextAsync("ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
         var delivered = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"));
         var payment = delivered is JsonArray payments ? Assert.Single(payments) : delivered;
         Assert.Contains("acc_number=1002003", payment.ToJsonString());
-        Assert.Equal(150m, (decimal)payment["CashAmount"]);
+        Assert.Equal(154m, (decimal)payment["CashAmount"]);
     });
 }
