@@ -1,6 +1,7 @@
 using System.Net.Http.Json;
 using System.Reflection;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Requests.Kiosks;
@@ -160,7 +161,7 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
     }
 
     [Fact]
-    public async Task Certificate_tab_shows_the_kiosks_certificate_and_the_server_refuses_a_new_one_for_a_wrong_password()
+    public async Task Certificate_tab_shows_the_kiosks_certificate_and_a_new_one_is_installed_for_the_right_password_only()
     {
         var server = await ServerWithEngineerAsync();
         var (app, _) = await DeviceStandIns.StartKioskAsync(_ => { }, server);
@@ -180,6 +181,19 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
             await browser.TapAsync("ДАЛІ");
             await browser.WaitForTextAsync("Невірний логін або пароль");
             Assert.Equal(certificate.Thumbprint, app.Services.GetRequiredService<ICertificateAccessor>().Certificate.Thumbprint);
+
+            // The right password: the server's certificate for the kiosk's request is installed
+            // and the restart asked for (the dispatcher keeps a test process's first exit reason,
+            // so the kiosk's log shows it).
+            await browser.TapSelectorAsync(".login-inputs dd:nth-of-type(2) .mi-overlay");
+            foreach (char _ in "1111")
+                await browser.TapAsync("Стерти");
+            await browser.TypeAsync("2580");
+            await browser.TapAsync("ДАЛІ");
+            string logs = app.Configuration["KioskApplication:LogPath"]!;
+            await PaymentsStartTests.Until(() => Task.FromResult(Directory.GetFiles(logs, "app-*.log").Any(log => File.ReadAllText(log).Contains("Перезапуск ПЗ..."))), "the restart asked for", 60);
+            X509Certificate2 installed = app.Services.GetRequiredService<ICertificateAccessor>().Certificate;
+            Assert.Equal(("CN=Processing stand-in CA", true), (installed.Issuer, installed.HasPrivateKey));
         }
         finally
         {

@@ -77,7 +77,8 @@ public class CertificatesTests : IDisposable
 
 /// <summary>
 /// The certificate stores of the user and the accessor's cached certificate are per process: the
-/// tests that touch them run one after another and take out what their test CA issued.
+/// tests that touch them run one after another and take out what their test CA (or the
+/// processing stand-in's) issued.
 /// </summary>
 [CollectionDefinition(Name, DisableParallelization = true)]
 public class CertificateStoreCollection
@@ -126,6 +127,7 @@ public class CertificateStoreCollection
             using var store = new X509Store(name, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite);
             store.RemoveRange(store.Certificates.Find(X509FindType.FindByIssuerName, "Kiosk test CA", false));
+            store.RemoveRange(store.Certificates.Find(X509FindType.FindByIssuerName, "Processing stand-in CA", false));
         }
         accessor.NewCertificateImported();
     }
