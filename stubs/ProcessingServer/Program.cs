@@ -22,6 +22,7 @@
  *                                        NotFound when it set none for that serial
  *   Verification and other replies with a ResponseCode -> {"ResponseCode":100} (ApiStatusCode.Ok)
  *   Validate, phone and full-name confirmation, encrypted bodies: Payments.cs; IBAN transfers: Iban.cs
+ *   the client's confirmation by a push to the bank app: Push.cs; verification by Diia sharing: Diia.cs
  *   any other GET -> [] for a list route, {} otherwise;  any other POST -> {"ResponseCode":100}
  * Its own routes, for a run or a test:
  *   POST /stub/commands        queue a remote command (a KioskCommand as JSON; KioskCommandID given
@@ -61,6 +62,8 @@ JsonObject Ok() => new() { ["ResponseCode"] = (int)ApiStatusCode.Ok };
 Payments.Map(app, received);
 Iban.Map(app, received);
 GenericInputs.Map(app);
+Push.Map(app);
+Diia.Map(app);
 
 app.MapPost("/stub/commands", async (HttpRequest request) =>
 {
