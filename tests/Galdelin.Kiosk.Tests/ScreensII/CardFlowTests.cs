@@ -143,7 +143,7 @@ public class CardFlowTests
     }
 
     /// <summary>A card lies on the reader while the page takes it, and is taken away whatever happens.</summary>
-    internal static async Task OnReaderAsync(System.Diagnostics.Process card, Func<Task> seen)
+    private static async Task OnReaderAsync(System.Diagnostics.Process card, Func<Task> seen)
     {
         try
         {

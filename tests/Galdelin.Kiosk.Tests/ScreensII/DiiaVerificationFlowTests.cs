@@ -41,8 +41,14 @@ public class DiiaVerificationFlowTests
         var sharing = Assert.Single(await kiosk.Server.Http.GetFromJsonAsync<Sharing[]>("/stub/diia"));
         Assert.Contains(sharing.RequestId.ToString("N"), sharing.Link);
 
-        // Shared in the app: the kiosk's poll sees it, the payment is validated again and goes on.
+        // Shared in the app: the kiosk's poll sees it and reloads the page the verification began on
+        // (a reload clears the mark set here); the payment, validated again, goes on.
+        await browser.EvalAsync("window.beforeSharing = true");
         (await kiosk.Server.Http.PostAsync($"/stub/diia/share?requestId={sharing.RequestId}&clientFullName=ШЕВЧЕНКО ТАРАС", null)).EnsureSuccessStatusCode();
+        await browser.WaitForAsync("!window.beforeSharing && location.pathname === '/blazor/CreditCard/CardNumberEnter'", "the card page reloaded");
+        await browser.TapAsync("Стерти все");
+        await browser.PressKeysAsync("4111111111111111");
+        await browser.TapAsync("ДАЛІ");
         await browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage");
     });
 }

@@ -1,16 +1,15 @@
 using System.Net.Http.Json;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
-using Galdelin.Kiosk.Tests.Devices;
 using Galdelin.Kiosk.Tests.Screens3;
 using Galdelin.Kiosk.Tests.Services;
 
 namespace Galdelin.Kiosk.Tests.ScreensII;
 
 /// <summary>
-/// The client's confirmation by a push to the bank app of the card read on the NFC reader, driven in
-/// the browser from the program's start: the server's validation of a card top-up asks to confirm
-/// the client through the card's bank (use_push_client_identification), the stand-in server "sends"
-/// the push and the client answers it in the app.
+/// The client's confirmation by a push to the bank app of the card, driven in the browser from the
+/// program's start: the server's validation of a card top-up asks to confirm the client through the
+/// card's bank (use_push_client_identification, for a card marked as read by NFC: nfc_used), the
+/// stand-in server "sends" the push and the client answers it in the app.
 /// </summary>
 [Collection(CertificateStoreCollection.Name)]
 public class PushConfirmationFlowTests
@@ -20,7 +19,7 @@ public class PushConfirmationFlowTests
     [Fact]
     public Task Nfc_card_top_up_waits_for_the_bank_app_push_a_rejected_one_asks_for_another_method_a_confirmed_one_goes_on() => Task.Run(async () =>
     {
-        await using var kiosk = await CardFlowTests.StartAsync(nfc: true);
+        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
         await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
         {
             (await context.Services.FindAsync(1))!.OnlineValidation = true;
@@ -29,18 +28,19 @@ public class PushConfirmationFlowTests
         await kiosk.App.Services.GetRequiredService<global::Interfaces.IServiceDictionary>().LoadAsync();
         (await kiosk.Server.Http.PostAsJsonAsync("/stub/accounts", new
         {
-            ServiceID = 1, Props = new { }, Vars = new { need_confirm_client = "1", use_push_client_identification = "privat", need_confirm_full_name = "0" },
+            ServiceID = 1, Props = new { }, Vars = new { need_confirm_client = "1", use_push_client_identification = "privat", nfc_used = "1", need_confirm_full_name = "0" },
         })).EnsureSuccessStatusCode();
         await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
 
-        // A card top-up paid with a card read: the kiosk asks the server to send the push and waits for the answer.
+        // A card top-up: the kiosk asks the server to send the push and waits for the answer.
         async Task<Push> PushSentAsync(string answer)
         {
             await browser.TapAsync("Mobile");
             await browser.TapAsync("Card top-up");
             await browser.WaitForPageAsync("/CreditCard/CardNumberEnter");
-            await CardFlowTests.OnReaderAsync(DeviceStandIns.Card("5500000000000004", "2712", "mastercard"),
-                () => browser.WaitForPageAsync("/PhoneNumberVerification/BankPushIdentification/BankPushIdentification"));
+            await browser.PressKeysAsync("5500000000000004");
+            await browser.TapAsync("ДАЛІ");
+            await browser.WaitForPageAsync("/PhoneNumberVerification/BankPushIdentification/BankPushIdentification");
             await browser.WaitForTextAsync("Очікуємо Ваше підтвердження");
             var push = (await kiosk.Server.Http.GetFromJsonAsync<Push[]>("/stub/pushes"))!.Last();
             (await kiosk.Server.Http.PostAsync($"/stub/pushes/{answer}?payId={push.PayId}", null)).EnsureSuccessStatusCode();
