@@ -16,10 +16,10 @@ public class PushConfirmationFlowTests
 {
     private sealed record Push(long PayId, string Bank, string Answer);
 
-    [Fact]
-    public Task Nfc_card_top_up_waits_for_the_bank_app_push_a_rejected_one_asks_for_another_method_a_confirmed_one_goes_on() => Task.Run(async () =>
+    /// <summary>A card top-up whose validation asks for the bank's push: the push page, the push answered in the app.</summary>
+    private static async Task<(CardFlowTests.Kiosk, Browser, Push)> PushAnsweredAsync(string answer)
     {
-        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
+        var kiosk = await CardFlowTests.StartAsync(nfc: false);
         await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
         {
             (await context.Services.FindAsync(1))!.OnlineValidation = true;
@@ -30,32 +30,41 @@ public class PushConfirmationFlowTests
         {
             ServiceID = 1, Props = new { }, Vars = new { need_confirm_client = "1", use_push_client_identification = "privat", nfc_used = "1", need_confirm_full_name = "0" },
         })).EnsureSuccessStatusCode();
-        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        var browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.TapAsync("Mobile");
+        await browser.TapAsync("Card top-up");
+        await browser.WaitForPageAsync("/CreditCard/CardNumberEnter");
+        await browser.PressKeysAsync("5500000000000004");
+        await browser.TapAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/PhoneNumberVerification/BankPushIdentification/BankPushIdentification");
+        await browser.WaitForTextAsync("Очікуємо Ваше підтвердження");
+        var push = (await kiosk.Server.Http.GetFromJsonAsync<Push[]>("/stub/pushes"))!.Last();
+        (await kiosk.Server.Http.PostAsync($"/stub/pushes/{answer}?payId={push.PayId}", null)).EnsureSuccessStatusCode();
+        return (kiosk, browser, push);
+    }
 
-        // A card top-up: the kiosk asks the server to send the push and waits for the answer.
-        async Task<Push> PushSentAsync(string answer)
+    [Fact]
+    public Task Card_top_up_waits_for_the_bank_app_push_and_goes_on_once_it_is_confirmed() => Task.Run(async () =>
+    {
+        var (kiosk, browser, push) = await PushAnsweredAsync("confirm");
+        await using (kiosk)
+        await using (browser)
         {
-            await browser.TapAsync("Mobile");
-            await browser.TapAsync("Card top-up");
-            await browser.WaitForPageAsync("/CreditCard/CardNumberEnter");
-            await browser.PressKeysAsync("5500000000000004");
-            await browser.TapAsync("ДАЛІ");
-            await browser.WaitForPageAsync("/PhoneNumberVerification/BankPushIdentification/BankPushIdentification");
-            await browser.WaitForTextAsync("Очікуємо Ваше підтвердження");
-            var push = (await kiosk.Server.Http.GetFromJsonAsync<Push[]>("/stub/pushes"))!.Last();
-            (await kiosk.Server.Http.PostAsync($"/stub/pushes/{answer}?payId={push.PayId}", null)).EnsureSuccessStatusCode();
-            return push;
+            Assert.Equal("privat", push.Bank);
+            await browser.WaitForPageAsync("/Receive/OneService/Cash");
+            await browser.WaitForTextAsync("550000******0004");
         }
+    });
 
-        // Rejected in the app: the kiosk's popup asks for another method, the payer's phone.
-        Assert.Equal("privat", (await PushSentAsync("reject")).Bank);
-        await browser.TapButtonAsync("ОБРАТИ ІНШИЙ СПОСІБ", last: true);
-        await browser.WaitForPageAsync("/PhoneNumberVerification/PhoneEnter");
-        await browser.TapAsync("ГОЛОВНЕ МЕНЮ");
-
-        // Confirmed in the app: the client is confirmed and the flow goes on to the payment.
-        await PushSentAsync("confirm");
-        await browser.WaitForPageAsync("/Receive/OneService/Cash");
-        await browser.WaitForTextAsync("550000******0004");
+    [Fact]
+    public Task A_push_rejected_in_the_bank_app_asks_for_another_method() => Task.Run(async () =>
+    {
+        var (kiosk, browser, _) = await PushAnsweredAsync("reject");
+        await using (kiosk)
+        await using (browser)
+        {
+            await browser.TapButtonAsync("ОБРАТИ ІНШИЙ СПОСІБ", last: true);
+            await browser.WaitForPageAsync("/PhoneNumberVerification/PhoneEnter");
+        }
     });
 }
