@@ -1,0 +1,70 @@
+using System.Net.Http.Json;
+using Galdelin.Kiosk.Data.Repository.Context.Factory;
+using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.Services;
+
+namespace Galdelin.Kiosk.Tests.ScreensII;
+
+/// <summary>
+/// The client's confirmation by a push to the bank app of the card, driven in the browser from the
+/// program's start: the server's validation of a card top-up asks to confirm the client through the
+/// card's bank (use_push_client_identification, for a card marked as read by NFC: nfc_used), the
+/// stand-in server "sends" the push and the client answers it in the app.
+/// </summary>
+[Collection(CertificateStoreCollection.Name)]
+public class PushConfirmationFlowTests
+{
+    private sealed record Push(long PayId, string Bank, string Answer);
+
+    /// <summary>A card top-up whose validation asks for the bank's push: the push page, the push answered in the app.</summary>
+    private static async Task<(CardFlowTests.Kiosk, Browser, Push)> PushAnsweredAsync(string answer)
+    {
+        var kiosk = await CardFlowTests.StartAsync(nfc: false);
+        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+        {
+            (await context.Services.FindAsync(1))!.OnlineValidation = true;
+            await context.SaveChangesAsync();
+        }
+        await kiosk.App.Services.GetRequiredService<global::Interfaces.IServiceDictionary>().LoadAsync();
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/accounts", new
+        {
+            ServiceID = 1, Props = new { }, Vars = new { need_confirm_client = "1", use_push_client_identification = "privat", nfc_used = "1", need_confirm_full_name = "0" },
+        })).EnsureSuccessStatusCode();
+        var browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.TapAsync("Mobile");
+        await browser.TapAsync("Card top-up");
+        await browser.WaitForPageAsync("/CreditCard/CardNumberEnter");
+        await browser.PressKeysAsync("5500000000000004");
+        await browser.TapAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/PhoneNumberVerification/BankPushIdentification/BankPushIdentification");
+        await browser.WaitForTextAsync("Очікуємо Ваше підтвердження");
+        var push = (await kiosk.Server.Http.GetFromJsonAsync<Push[]>("/stub/pushes"))!.Last();
+        (await kiosk.Server.Http.PostAsync($"/stub/pushes/{answer}?payId={push.PayId}", null)).EnsureSuccessStatusCode();
+        return (kiosk, browser, push);
+    }
+
+    [Fact]
+    public Task Card_top_up_waits_for_the_bank_app_push_and_goes_on_once_it_is_confirmed() => Task.Run(async () =>
+    {
+        var (kiosk, browser, push) = await PushAnsweredAsync("confirm");
+        await using (kiosk)
+        await using (browser)
+        {
+            Assert.Equal("privat", push.Bank);
+            await browser.WaitForPageAsync("/Receive/OneService/Cash");
+            await browser.WaitForTextAsync("550000******0004");
+        }
+    });
+
+    [Fact]
+    public Task A_push_rejected_in_the_bank_app_asks_for_another_method() => Task.Run(async () =>
+    {
+        var (kiosk, browser, _) = await PushAnsweredAsync("reject");
+        await using (kiosk)
+        await using (browser)
+        {
+            await browser.TapButtonAsync("ОБРАТИ ІНШИЙ СПОСІБ", last: true);
+            await browser.WaitForPageAsync("/PhoneNumberVerification/PhoneEnter");
+        }
+    });
+}
