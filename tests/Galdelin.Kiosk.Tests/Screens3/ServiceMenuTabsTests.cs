@@ -190,8 +190,9 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
                 await browser.TapAsync("Стерти");
             await browser.TypeAsync("2580");
             await browser.TapAsync("ДАЛІ");
-            string logs = app.Configuration["KioskApplication:LogPath"]!;
-            await PaymentsStartTests.Until(() => Task.FromResult(Directory.GetFiles(logs, "app-*.log").Any(log => File.ReadAllText(log).Contains("Перезапуск ПЗ..."))), "the restart asked for", 60);
+            // The program's log folder, set once per process (the first kiosk's in a run of the suite).
+            string logs = Galdelin.KioskConsts.PathData.PathHelper.LogPath;
+            await PaymentsStartTests.Until(() => Task.FromResult(Directory.Exists(logs) && Directory.GetFiles(logs, "app-*.log").Any(log => File.ReadAllText(log).Contains("Перезапуск ПЗ..."))), "the restart asked for", 60);
             X509Certificate2 installed = app.Services.GetRequiredService<ICertificateAccessor>().Certificate;
             Assert.Equal(("CN=Processing stand-in CA", true), (installed.Issuer, installed.HasPrivateKey));
         }
