@@ -38,7 +38,8 @@ public sealed class Browser : IAsyncDisposable
         browser._process.BeginOutputReadLine();
 
         string portFile = Path.Combine(profile, "DevToolsActivePort");
-        for (int i = 0; i < 200 && !File.Exists(portFile); i++)
+        // The file is there before its port is written in it.
+        for (int i = 0; i < 200 && !(File.Exists(portFile) && File.ReadAllLines(portFile).Length > 0); i++)
             await Task.Delay(100);
         string port = File.ReadAllLines(portFile)[0];
         using var http = new HttpClient();
