@@ -92,7 +92,8 @@ public class CashDeskLinkTests
             Assert.Equal("0000", (string)DeviceStandIns.CashDesk(second, "GetCashBalance")[0]["responseCode"]);
 
             cashDesk.IpAddress = "127.0.0.300";
-            await WaitFor(() => !link.IsRunning);
+            // The bridge counts as down before its listener has closed.
+            await WaitFor(() => !link.IsRunning && !Listening(second));
             Assert.False(Listening(second));
 
             cashDesk.IpAddress = "127.0.0.1";
