@@ -102,6 +102,32 @@ public class CardFlowTests
         }
     }
 
+    /// <summary>
+    /// A card kiosk whose card top-up (service 1) the server validates, answering the card number with
+    /// the account's variables <paramref name="vars"/>; beside it the back office's kiosk <paramref name="properties"/>.
+    /// </summary>
+    internal static async Task<Kiosk> StartValidatedOnlineAsync(object vars, params KioskProperty[] properties)
+    {
+        var kiosk = await StartAsync(nfc: false);
+        try
+        {
+            await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+            {
+                (await context.Services.FindAsync(1))!.OnlineValidation = true;
+                context.KioskProperties.AddRange(properties);
+                await context.SaveChangesAsync();
+            }
+            await kiosk.App.Services.GetRequiredService<global::Interfaces.IServiceDictionary>().LoadAsync();
+            (await kiosk.Server.Http.PostAsJsonAsync("/stub/accounts", new { ServiceID = 1, Props = new { }, Vars = vars })).EnsureSuccessStatusCode();
+            return kiosk;
+        }
+        catch
+        {
+            await kiosk.DisposeAsync();
+            throw;
+        }
+    }
+
     private static async Task SetUpAsync(Kiosk kiosk, string root, bool nfc)
     {
         kiosk.Validator.Start(ValidatorPort);

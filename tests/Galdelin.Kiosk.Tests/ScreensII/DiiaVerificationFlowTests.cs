@@ -1,5 +1,4 @@
 using System.Net.Http.Json;
-using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Tests.Screens3;
 using Galdelin.Kiosk.Tests.Services;
 
@@ -18,14 +17,7 @@ public class DiiaVerificationFlowTests
     [Fact]
     public Task Card_top_up_of_a_client_not_verified_shows_the_diia_qr_and_goes_on_once_the_documents_are_shared() => Task.Run(async () =>
     {
-        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
-        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
-        {
-            (await context.Services.FindAsync(1))!.OnlineValidation = true;
-            await context.SaveChangesAsync();
-        }
-        await kiosk.App.Services.GetRequiredService<global::Interfaces.IServiceDictionary>().LoadAsync();
-        (await kiosk.Server.Http.PostAsJsonAsync("/stub/accounts", new { ServiceID = 1, Props = new { }, Vars = new { } })).EnsureSuccessStatusCode();
+        await using var kiosk = await CardFlowTests.StartValidatedOnlineAsync(new { });
         (await kiosk.Server.Http.PostAsync("/stub/verification-required?serviceId=1", null)).EnsureSuccessStatusCode();
 
         await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");

@@ -1,7 +1,6 @@
 using System.Net.Http.Json;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Model.Kiosks;
-using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Tests.Screens3;
 using Galdelin.Kiosk.Tests.Services;
 
@@ -23,16 +22,16 @@ public class PhoneVerificationFlowTests
     [Fact]
     public Task Card_top_up_asks_for_the_phone_refuses_a_wrong_sms_code_and_goes_on_with_the_right_one() => Task.Run(async () =>
     {
-        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
-        await using Browser browser = await PhoneEnterAsync(kiosk, chooseMethod: false);
+        await using var kiosk = await StartAsync(chooseMethod: false);
+        await using Browser browser = await PhoneEnterAsync(kiosk);
         await ConfirmAsync(kiosk, browser, "/PhoneNumberVerification/SmsConfirmAfterCallCallingNumber", "sms");
     });
 
     [Fact]
     public Task A_call_to_the_payer_is_confirmed_by_the_last_digits_of_the_calling_number() => Task.Run(async () =>
     {
-        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
-        await using Browser browser = await PhoneEnterAsync(kiosk, chooseMethod: true);
+        await using var kiosk = await StartAsync(chooseMethod: true);
+        await using Browser browser = await PhoneEnterAsync(kiosk);
         await browser.TapAsync("Виклик на мобільний");
         await ConfirmAsync(kiosk, browser, "/PhoneNumberVerification/EnterLastDigitsOfCallingNumber", "call");
     });
@@ -40,8 +39,8 @@ public class PhoneVerificationFlowTests
     [Fact]
     public Task The_payer_calling_the_server_is_confirmed_by_the_code_it_says() => Task.Run(async () =>
     {
-        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
-        await using Browser browser = await PhoneEnterAsync(kiosk, chooseMethod: true);
+        await using var kiosk = await StartAsync(chooseMethod: true);
+        await using Browser browser = await PhoneEnterAsync(kiosk);
         await browser.TapAsync("Подзвонити самостійно");
         await ConfirmAsync(kiosk, browser, "/PhoneNumberVerification/CallYourselfEnterCode", "dictated");
     });
@@ -49,9 +48,9 @@ public class PhoneVerificationFlowTests
     [Fact]
     public Task A_voice_call_to_the_payer_is_confirmed_by_the_code_it_says_once_typed() => Task.Run(async () =>
     {
-        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
+        await using var kiosk = await StartAsync(chooseMethod: true);
         (await kiosk.Server.Http.PostAsJsonAsync("/stub/phones", new { Phone, Voice = true })).EnsureSuccessStatusCode();
-        await using Browser browser = await PhoneEnterAsync(kiosk, chooseMethod: true);
+        await using Browser browser = await PhoneEnterAsync(kiosk);
         await browser.TapAsync("Виклик на мобільний");
         // The voice call's page takes the code once its 4 digits are in, without ДАЛІ.
         await ConfirmAsync(kiosk, browser, "/PhoneNumberVerification/IvrCodeEnter", "voice", next: false);
@@ -60,17 +59,17 @@ public class PhoneVerificationFlowTests
     [Fact]
     public Task A_payer_with_telegram_is_confirmed_by_the_code_sent_there() => Task.Run(async () =>
     {
-        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
+        await using var kiosk = await StartAsync(chooseMethod: false);
         (await kiosk.Server.Http.PostAsJsonAsync("/stub/phones", new { Phone, Telegram = true })).EnsureSuccessStatusCode();
-        await using Browser browser = await PhoneEnterAsync(kiosk, chooseMethod: false);
+        await using Browser browser = await PhoneEnterAsync(kiosk);
         await ConfirmAsync(kiosk, browser, "/PhoneNumberVerification/MessengerSmsConfirmAfterCall", "telegram");
     });
 
     [Fact]
     public Task A_payer_without_telegram_gets_the_bots_qr_and_once_linked_is_confirmed_by_the_code_sent_there() => Task.Run(async () =>
     {
-        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
-        await using Browser browser = await PhoneEnterAsync(kiosk, chooseMethod: true);
+        await using var kiosk = await StartAsync(chooseMethod: true);
+        await using Browser browser = await PhoneEnterAsync(kiosk);
         await browser.TapAsync("Відправити код в Telegram");
         // Refused: the server knows no Telegram of the phone and sends its bot's link, which the kiosk shows as a QR.
         await browser.WaitForTextAsync("СКАНУЙТЕ QR-КОД");
@@ -81,25 +80,26 @@ public class PhoneVerificationFlowTests
     });
 
     /// <summary>
-    /// Walks a card top-up to the payer's phone and sends it: the kiosk first tries Telegram, or, with
+    /// A card kiosk whose server asks to confirm the client: the kiosk first tries Telegram, or, with
     /// that off in the back office, opens its choose-method popup.
     /// </summary>
-    private static async Task<Browser> PhoneEnterAsync(CardFlowTests.Kiosk kiosk, bool chooseMethod)
+    private static Task<CardFlowTests.Kiosk> StartAsync(bool chooseMethod)
     {
-        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+        // The back office's intervals of the code page's message poller and the QR's poller (properties every kiosk gets).
+        var properties = new List<KioskProperty>
         {
-            (await context.Services.FindAsync(1))!.OnlineValidation = true;
-            // The back office's intervals of the code page's message poller and the QR's poller (properties every kiosk gets).
-            context.KioskProperties.Add(new KioskProperty { Key = nameof(KioskPropertyKeys.MessagePollerTimeout), Value = "30" });
-            context.KioskProperties.Add(new KioskProperty { Key = nameof(KioskPropertyKeys.TelegramIdentificationCheckInterval), Value = "1" });
-            if (chooseMethod)
-                context.KioskProperties.Add(new KioskProperty { Key = nameof(KioskPropertyKeys.TrySendTelegramCode), Value = "0" });
-            await context.SaveChangesAsync();
-        }
-        await kiosk.App.Services.GetRequiredService<global::Interfaces.IServiceDictionary>().LoadAsync();
+            new() { Key = nameof(KioskPropertyKeys.MessagePollerTimeout), Value = "30" },
+            new() { Key = nameof(KioskPropertyKeys.TelegramIdentificationCheckInterval), Value = "1" },
+        };
+        if (chooseMethod)
+            properties.Add(new() { Key = nameof(KioskPropertyKeys.TrySendTelegramCode), Value = "0" });
         // The back office's answer to the card number's validation asks the kiosk to confirm the client.
-        (await kiosk.Server.Http.PostAsJsonAsync("/stub/accounts", new { ServiceID = 1, Props = new { }, Vars = new { need_confirm_client = "1" } })).EnsureSuccessStatusCode();
+        return CardFlowTests.StartValidatedOnlineAsync(new { need_confirm_client = "1" }, [.. properties]);
+    }
 
+    /// <summary>Walks a card top-up to the payer's phone and sends it.</summary>
+    private static async Task<Browser> PhoneEnterAsync(CardFlowTests.Kiosk kiosk)
+    {
         Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
         await browser.TapAsync("Mobile");
         await browser.TapAsync("Card top-up");

@@ -1,5 +1,4 @@
 using System.Net.Http.Json;
-using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Tests.Screens3;
 using Galdelin.Kiosk.Tests.Services;
 
@@ -17,20 +16,8 @@ public class PushConfirmationFlowTests
     private sealed record Push(long PayId, string Bank, string Answer);
 
     /// <summary>A card top-up whose validation asks for the bank's push: the push page, the push answered in the app.</summary>
-    private static async Task<(CardFlowTests.Kiosk, Browser, Push)> PushAnsweredAsync(string answer)
+    private static async Task<Push> PushAnsweredAsync(CardFlowTests.Kiosk kiosk, Browser browser, string answer)
     {
-        var kiosk = await CardFlowTests.StartAsync(nfc: false);
-        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
-        {
-            (await context.Services.FindAsync(1))!.OnlineValidation = true;
-            await context.SaveChangesAsync();
-        }
-        await kiosk.App.Services.GetRequiredService<global::Interfaces.IServiceDictionary>().LoadAsync();
-        (await kiosk.Server.Http.PostAsJsonAsync("/stub/accounts", new
-        {
-            ServiceID = 1, Props = new { }, Vars = new { need_confirm_client = "1", use_push_client_identification = "privat", nfc_used = "1", need_confirm_full_name = "0" },
-        })).EnsureSuccessStatusCode();
-        var browser = await Browser.OpenAsync(kiosk.Url + "/");
         await browser.TapAsync("Mobile");
         await browser.TapAsync("Card top-up");
         await browser.WaitForPageAsync("/CreditCard/CardNumberEnter");
@@ -40,31 +27,30 @@ public class PushConfirmationFlowTests
         await browser.WaitForTextAsync("Очікуємо Ваше підтвердження");
         var push = (await kiosk.Server.Http.GetFromJsonAsync<Push[]>("/stub/pushes"))!.Last();
         (await kiosk.Server.Http.PostAsync($"/stub/pushes/{answer}?payId={push.PayId}", null)).EnsureSuccessStatusCode();
-        return (kiosk, browser, push);
+        return push;
     }
+
+    private static Task<CardFlowTests.Kiosk> StartAsync() => CardFlowTests.StartValidatedOnlineAsync(
+        new { need_confirm_client = "1", use_push_client_identification = "privat", nfc_used = "1", need_confirm_full_name = "0" });
 
     [Fact]
     public Task Card_top_up_waits_for_the_bank_app_push_and_goes_on_once_it_is_confirmed() => Task.Run(async () =>
     {
-        var (kiosk, browser, push) = await PushAnsweredAsync("confirm");
-        await using (kiosk)
-        await using (browser)
-        {
-            Assert.Equal("privat", push.Bank);
-            await browser.WaitForPageAsync("/Receive/OneService/Cash");
-            await browser.WaitForTextAsync("550000******0004");
-        }
+        await using var kiosk = await StartAsync();
+        await using var browser = await Browser.OpenAsync(kiosk.Url + "/");
+        var push = await PushAnsweredAsync(kiosk, browser, "confirm");
+        Assert.Equal("privat", push.Bank);
+        await browser.WaitForPageAsync("/Receive/OneService/Cash");
+        await browser.WaitForTextAsync("550000******0004");
     });
 
     [Fact]
     public Task A_push_rejected_in_the_bank_app_asks_for_another_method() => Task.Run(async () =>
     {
-        var (kiosk, browser, _) = await PushAnsweredAsync("reject");
-        await using (kiosk)
-        await using (browser)
-        {
-            await browser.TapButtonAsync("ОБРАТИ ІНШИЙ СПОСІБ", last: true);
-            await browser.WaitForPageAsync("/PhoneNumberVerification/PhoneEnter");
-        }
+        await using var kiosk = await StartAsync();
+        await using var browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await PushAnsweredAsync(kiosk, browser, "reject");
+        await browser.TapButtonAsync("ОБРАТИ ІНШИЙ СПОСІБ", last: true);
+        await browser.WaitForPageAsync("/PhoneNumberVerification/PhoneEnter");
     });
 }
