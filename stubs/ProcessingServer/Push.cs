@@ -1,9 +1,11 @@
 /*
  * The stand-in processing server's side of the client's confirmation by a push to the bank app of
  * the card the client paid with (the bank named by the variable use_push_client_identification):
- *   POST .../Payment/Validate of RequestType send_BANK_push
+ *   POST .../Payment/Validate of RequestType send_BANK_push, or, for monobank, telriren and
+ *   vostokbank, POST .../ClientVerification/PhoneNumberVerification/Zip of requestType send_BANK_push
+ *   (a JSON base64 string of a zip whose first entry is the DataContract XML of the InValidateArgs)
  *       -> a push "sent" to that bank's app for the payment's PayId (a new one replaces the last of
- *          that payment), ValidateResult true
+ *          that payment), ValidateResult true; other request types go on to the next routes
  *   POST .../Messages/MessagePoll/Check{Bank,Mono,TelriRen,BankVostok}PushResponse {PayId, PayIds}
  *       -> the answer to the push of PayId (or of one of PayIds): none yet, ClientConfirmed false;
  *          confirmed, ClientConfirmed true with a new ClientCnsId; rejected, or no push sent,
@@ -13,8 +15,11 @@
  *   POST /stub/pushes/reject?payId=N    the client rejects it (NotFound when none was sent)
  */
 using System.Collections.Concurrent;
+using System.IO.Compression;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 
 static class Push
 {
@@ -31,15 +36,39 @@ static class Push
         var pushes = new ConcurrentDictionary<long, Sent>();
         int clients = 0;
 
-        Payments.UseValidate(app, async (context, args, body) =>
+        async Task<bool> SendAsync(HttpContext context, string requestType, long payId)
         {
-            var type = Regex.Match(args["RequestType"]?.GetValue<string>() ?? "", "^send_(.+)_push$");
+            var type = Regex.Match(requestType ?? "", "^send_(.+)_push$");
             if (!type.Success)
                 return false;
-            long payId = args["PayId"]!.GetValue<long>();
             pushes[payId] = new Sent(payId, type.Groups[1].Value);
             await context.Response.WriteAsJsonAsync(new { ValidateResult = true, Vars = Array.Empty<object>() });
             return true;
+        }
+
+        Payments.UseValidate(app, (context, args, body) =>
+            SendAsync(context, args["RequestType"]?.GetValue<string>(), args["PayId"]?.GetValue<long>() ?? 0));
+
+        app.Use(async (context, next) =>
+        {
+            var request = context.Request;
+            if (!HttpMethods.IsPost(request.Method) || request.Path.Value?.EndsWith("/ClientVerification/PhoneNumberVerification/Zip", StringComparison.OrdinalIgnoreCase) != true)
+            {
+                await next();
+                return;
+            }
+
+            var buffer = new MemoryStream();
+            await request.Body.CopyToAsync(buffer);
+            request.Body = buffer;
+            using var archive = new ZipArchive(new MemoryStream(JsonSerializer.Deserialize<byte[]>(buffer.ToArray())!));
+            XElement args;
+            await using (var entry = archive.Entries[0].Open())
+                args = XDocument.Load(entry).Root!;
+            buffer.Position = 0;
+            string Element(string name) => args.Elements().FirstOrDefault(e => e.Name.LocalName == name)?.Value;
+            if (!await SendAsync(context, Element("requestType"), long.Parse(Element("payId")!)))
+                await next();
         });
 
         app.MapPost(Poll, async (HttpRequest request) =>
