@@ -1,21 +1,29 @@
 /*
- * The stand-in processing server's side of the client's verification by sharing documents from the
- * Diia app (the verification method DiiaQr): a payment of a service that needs it is refused until
- * the client has shared them through the QR code the kiosk shows.
- *   POST /stub/verification-required?serviceId=N  payments of service N need the client verified
+ * The stand-in processing server's side of the client's verification through the Diia app: a payment
+ * of a service that needs it is refused until the client has shared documents (and, where the
+ * service asks, signed them) through the QR codes the kiosk shows.
+ *   POST /stub/verification-required?serviceId=N[&methods=M1,M2..][&documentTypes=T1,T2..]
+ *       payments of service N need the client verified through the pages M1, M2.. in turn (DiiaQr
+ *       when not given; DiiaQrSign, DiiaQrInTwoStep): the first is the method offered, each later
+ *       one the next page of a new verification. The first page shares documents (a lone DiiaQrSign
+ *       signs), every later page signs them. With documentTypes the method offers those documents
+ *       (ids 1, 2.. in that order) and the client shares the one the kiosk names.
  *   POST .../Payment/Validate of such a payment not verified yet
  *       -> ValidateResult false with verification_required=1 and allowverification=1
- *   POST .../Payment/Verification/Services {UserServiceVerifications:[{PayId,..}]}
+ *   POST .../Payment/Verification/Services {UserServiceVerifications:[{PayId,ServiceId,..}]}
  *       -> a verification of those payments (the one already made for them, if any): VerificationAllowed
- *          with the one method DiiaQr, and TotalPayMax 50000
- *   POST .../Payment/Verification/FieldsToFill {VerificationId}
- *       -> a new sharing request of that verification, as a QrProperty whose Value is its deep link
+ *          with the first page of the service as its one method, and TotalPayMax 50000
+ *   POST .../Payment/Verification/FieldsToFill {VerificationId,Fields:{SelectedVerificationDocTypeId}}
+ *       -> a new request of that verification (sharing or signing), as a QrProperty whose Value is its
+ *          deep link; a document type the method does not offer (or none where it offers some):
+ *          ResponseCode ValidationFailed
  *   POST .../Payment/Verification/ValidateFields {VerificationId}
- *       -> shared: no properties, with the ClientFullName shared; not yet: the QrProperty again (the
- *          kiosk polls on); an unknown verification: ResponseCode NotFound
- *   GET  /stub/diia                          the sharing requests, as [{RequestId, VerificationId, Link, ClientFullName}]
- *   POST /stub/diia/share?requestId=R&clientFullName=F  the client shares the documents of request R
- *                                            in the app; its payments are verified (NotFound for another R)
+ *       -> done: no properties, with the ClientFullName shared and, where a page follows, that page as
+ *          LoadNextVerificationPage with the NewVerificationId of its verification; not yet: the
+ *          QrProperty again (the kiosk polls on); an unknown verification: ResponseCode NotFound
+ *   GET  /stub/diia                          the requests, as [{RequestId, VerificationId, Kind, DocumentTypeId, Link, ClientFullName}]
+ *   POST /stub/diia/share?requestId=R&clientFullName=F  the client does in the app what request R asks
+ *                                            (NotFound for another R)
  */
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
@@ -25,21 +33,25 @@ static class Diia
 {
     private const string Api = "/api/{apiVersion}/Kiosk/Payment/Verification/";
     private static readonly JsonNodeOptions CaseInsensitive = new() { PropertyNameCaseInsensitive = true };
+    private static readonly string[] MethodNames = ["DiiaQr", "DiiaQrSign", "DiiaQrInTwoStep"];
 
-    private sealed record Verification(long VerificationId, long[] PayIds);
+    private sealed record Service(string[] Methods, string[] DocumentTypes);
 
-    private sealed record Request(Guid RequestId, long VerificationId, string Link)
+    private sealed record Verification(long VerificationId, long[] PayIds, Service Service, int Step, Verification First);
+
+    private sealed record Request(Guid RequestId, long VerificationId, string Kind, int? DocumentTypeId, string Link)
     {
         public string ClientFullName { get; set; }
     }
 
     public static void Map(WebApplication app)
     {
-        var services = new ConcurrentDictionary<int, bool>();
+        var services = new ConcurrentDictionary<int, Service>();
         var verifications = new ConcurrentDictionary<long, Verification>();
         var requests = new ConcurrentDictionary<Guid, Request>();
         long nextId = 0;
-        bool Verified(long payId) => requests.Values.Any(r => r.ClientFullName != null && verifications[r.VerificationId].PayIds.Contains(payId));
+        Request Done(long verificationId) => requests.Values.FirstOrDefault(r => r.VerificationId == verificationId && r.ClientFullName != null);
+        bool Verified(long payId) => verifications.Values.Any(v => v.Step == v.Service.Methods.Length - 1 && v.PayIds.Contains(payId) && Done(v.VerificationId) != null);
         async Task<JsonNode> Body(HttpRequest request) => (await JsonNode.ParseAsync(request.Body, CaseInsensitive))!;
         // The replies are read with Newtonsoft.Json, whose ResponseCode check is case-sensitive.
         IResult Reply(ApiStatusCode code, JsonObject members)
@@ -48,7 +60,8 @@ static class Diia
             return Results.Text(members.ToJsonString(), "application/json");
         }
 
-        app.MapPost("/stub/verification-required", (int serviceId) => Results.Json(services[serviceId] = true));
+        app.MapPost("/stub/verification-required", (int serviceId, string methods = null, string documentTypes = null) =>
+            Results.Json(services[serviceId] = new Service((methods ?? "DiiaQr").Split(','), documentTypes?.Split(',') ?? [])));
 
         Payments.UseValidate(app, async (context, args, body) =>
         {
@@ -62,15 +75,25 @@ static class Diia
             return true;
         });
 
+        Verification Add(long[] payIds, Service service, int step, Verification first) =>
+            verifications.GetOrAdd(Interlocked.Increment(ref nextId), id => new Verification(id, payIds, service, step, first));
+
         app.MapPost(Api + "Services", async (HttpRequest request) =>
         {
-            var payIds = (await Body(request))["UserServiceVerifications"]!.AsArray().Select(s => s!["PayId"]!.GetValue<long>()).ToArray();
-            var verification = verifications.Values.FirstOrDefault(v => v.PayIds.SequenceEqual(payIds))
-                ?? verifications.GetOrAdd(Interlocked.Increment(ref nextId), id => new Verification(id, payIds));
+            var payments = (await Body(request))["UserServiceVerifications"]!.AsArray();
+            var payIds = payments.Select(s => s!["PayId"]!.GetValue<long>()).ToArray();
+            var service = services.GetValueOrDefault(payments[0]!["ServiceId"]!.GetValue<int>()) ?? new Service(["DiiaQr"], []);
+            var verification = verifications.Values.FirstOrDefault(v => v.Step == 0 && v.PayIds.SequenceEqual(payIds)) ?? Add(payIds, service, 0, null);
+            var method = verification.Service.Methods[0];
             return Reply(ApiStatusCode.Ok, new JsonObject
             {
                 ["VerificationId"] = verification.VerificationId, ["VerificationAllowed"] = true, ["TotalPayMax"] = 50000,
-                ["VerificationMethods"] = new JsonArray(new JsonObject { ["VerificationTypeId"] = 1, ["VerificationMethodName"] = "DiiaQr" }),
+                ["VerificationMethods"] = new JsonArray(new JsonObject
+                {
+                    ["VerificationTypeId"] = Array.IndexOf(MethodNames, method) + 1, ["VerificationMethodName"] = method,
+                    ["AvaliableVerificationDocumentTypes"] = new JsonArray(verification.Service.DocumentTypes.Select((name, i) =>
+                        (JsonNode)new JsonObject { ["DocumentTypeId"] = i + 1, ["DocumentTypeName"] = name }).ToArray()),
+                }),
                 ["VerifiedServices"] = new JsonArray(), ["CategoriesLimits"] = new JsonArray(),
             });
         });
@@ -79,11 +102,16 @@ static class Diia
 
         app.MapPost(Api + "FieldsToFill", async (HttpRequest request) =>
         {
-            long verificationId = (await Body(request))["VerificationId"]!.GetValue<long>();
-            if (!verifications.ContainsKey(verificationId))
+            var body = await Body(request);
+            if (!verifications.TryGetValue(body["VerificationId"]!.GetValue<long>(), out var verification))
                 return Reply(ApiStatusCode.NotFound, new JsonObject { ["Message"] = "Верифікацію не знайдено" });
+            int? documentTypeId = body["Fields"]?["SelectedVerificationDocTypeId"]?.GetValue<int>();
+            if (verification.Step == 0 && verification.Service.DocumentTypes.Length > 0 && !(documentTypeId >= 1 && documentTypeId <= verification.Service.DocumentTypes.Length))
+                return Reply(ApiStatusCode.ValidationFailed, new JsonObject { ["Message"] = "Оберіть документ" });
             var id = Guid.NewGuid();
-            var sharing = requests[id] = new Request(id, verificationId, $"https://diia.app/acquirers/document-sharing?requestId={id:N}");
+            string kind = verification.Step == 0 && verification.Service.Methods[0] != "DiiaQrSign" ? "sharing" : "signing";
+            var sharing = requests[id] = new Request(id, verification.VerificationId, kind, verification.Step == 0 ? documentTypeId : null,
+                $"https://diia.app/acquirers/document-{kind}?requestId={id:N}");
             return Reply(ApiStatusCode.Ok, new JsonObject { ["Properties"] = new JsonArray(Qr(sharing)) });
         });
 
@@ -93,9 +121,18 @@ static class Diia
             var sharing = requests.Values.Where(r => r.VerificationId == verificationId).OrderBy(r => r.ClientFullName == null).FirstOrDefault();
             if (sharing is null)
                 return Reply(ApiStatusCode.NotFound, new JsonObject { ["Message"] = "Верифікацію не знайдено" });
-            return Reply(ApiStatusCode.Ok, sharing.ClientFullName is null
-                ? new JsonObject { ["Properties"] = new JsonArray(Qr(sharing)) }
-                : new JsonObject { ["Properties"] = new JsonArray(), ["ClientFullName"] = sharing.ClientFullName });
+            if (sharing.ClientFullName is null)
+                return Reply(ApiStatusCode.Ok, new JsonObject { ["Properties"] = new JsonArray(Qr(sharing)) });
+            var done = new JsonObject { ["Properties"] = new JsonArray(), ["ClientFullName"] = sharing.ClientFullName };
+            var verification = verifications[verificationId];
+            if (verification.Step + 1 < verification.Service.Methods.Length)
+            {
+                var next = verifications.Values.FirstOrDefault(v => v.First == (verification.First ?? verification) && v.Step == verification.Step + 1)
+                    ?? Add(verification.PayIds, verification.Service, verification.Step + 1, verification.First ?? verification);
+                done["LoadNextVerificationPage"] = verification.Service.Methods[next.Step];
+                done["NewVerificationId"] = next.VerificationId;
+            }
+            return Reply(ApiStatusCode.Ok, done);
         });
 
         app.MapGet("/stub/diia", () => Results.Json(requests.Values));

@@ -5,42 +5,82 @@ using Galdelin.Kiosk.Tests.Services;
 namespace Galdelin.Kiosk.Tests.ScreensII;
 
 /// <summary>
-/// The client's verification by sharing documents from the Diia app, driven in the browser from the
-/// program's start: the server refuses a card top-up of a client not verified (verification_required),
-/// the kiosk offers the verification, shows the server's QR code and polls until the client has shared.
+/// The client's verification through the Diia app, driven in the browser from the program's start:
+/// the server refuses a card top-up of a client not verified (verification_required), the kiosk
+/// offers the verification, shows the server's QR codes and polls until the client has shared the
+/// documents (and signed them, where the server asks).
 /// </summary>
 [Collection(CertificateStoreCollection.Name)]
 public class DiiaVerificationFlowTests
 {
-    private sealed record Sharing(Guid RequestId, long VerificationId, string Link, string ClientFullName);
+    private sealed record Request(Guid RequestId, long VerificationId, string Kind, int? DocumentTypeId, string Link, string ClientFullName);
 
-    [Fact]
-    public Task Card_top_up_of_a_client_not_verified_shows_the_diia_qr_and_goes_on_once_the_documents_are_shared() => Task.Run(async () =>
+    /// <summary>Service 1 needs the client verified through the stand-in's pages (the query); a card top-up is refused and the verification accepted.</summary>
+    private static async Task OfferedAsync(CardFlowTests.Kiosk kiosk, Browser browser, string query)
     {
-        await using var kiosk = await CardFlowTests.StartValidatedOnlineAsync(new { });
-        (await kiosk.Server.Http.PostAsync("/stub/verification-required?serviceId=1", null)).EnsureSuccessStatusCode();
-
-        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        (await kiosk.Server.Http.PostAsync("/stub/verification-required?serviceId=1" + query, null)).EnsureSuccessStatusCode();
         await browser.TapAsync("Mobile");
         await browser.TapAsync("Card top-up");
         await browser.WaitForPageAsync("/CreditCard/CardNumberEnter");
         await browser.PressKeysAsync("4111111111111111");
         await browser.TapAsync("ДАЛІ");
-
-        // Refused until verified: the kiosk offers the verification, and its one method shows the QR code.
         await browser.TapButtonAsync("ТАК", last: true);
-        await browser.WaitForTextAsync("СКАНУЙТЕ QR-КОД");
-        var sharing = Assert.Single(await kiosk.Server.Http.GetFromJsonAsync<Sharing[]>("/stub/diia"));
-        Assert.Contains(sharing.RequestId.ToString("N"), sharing.Link);
+    }
 
-        // Shared in the app: the kiosk's poll sees it and reloads the page the verification began on
-        // (a reload clears the mark set here); the payment, validated again, goes on.
+    /// <summary>The request the kiosk's QR code shows, once the kiosk has asked for it.</summary>
+    private static async Task<Request> PendingAsync(CardFlowTests.Kiosk kiosk)
+    {
+        for (int i = 0; i < 120; i++, await Task.Delay(250))
+            if ((await kiosk.Server.Http.GetFromJsonAsync<Request[]>("/stub/diia")).SingleOrDefault(r => r.ClientFullName == null) is { } pending)
+                return pending;
+        throw new TimeoutException("no pending Diia request");
+    }
+
+    private static async Task<HttpResponseMessage> DoneInAppAsync(CardFlowTests.Kiosk kiosk, Request request) =>
+        await kiosk.Server.Http.PostAsync($"/stub/diia/share?requestId={request.RequestId}&clientFullName=ШЕВЧЕНКО ТАРАС", null);
+
+    /// <summary>
+    /// The last request done in the app: the kiosk's poll sees it and reloads the page the verification
+    /// began on (a reload clears the mark set here), the card number kept; the payment, validated
+    /// again (the kiosk starts that itself after the reload, but the reloaded page may miss its answer), goes on.
+    /// </summary>
+    private static async Task VerifiedAsync(CardFlowTests.Kiosk kiosk, Browser browser, Request request)
+    {
         await browser.EvalAsync("window.beforeSharing = true");
-        (await kiosk.Server.Http.PostAsync($"/stub/diia/share?requestId={sharing.RequestId}&clientFullName=ШЕВЧЕНКО ТАРАС", null)).EnsureSuccessStatusCode();
-        await browser.WaitForAsync("!window.beforeSharing && location.pathname === '/blazor/CreditCard/CardNumberEnter'", "the card page reloaded");
-        await browser.TapAsync("Стерти все");
-        await browser.PressKeysAsync("4111111111111111");
+        (await DoneInAppAsync(kiosk, request)).EnsureSuccessStatusCode();
+        await browser.WaitForAsync("!window.beforeSharing", "the page reloaded");
         await browser.TapAsync("ДАЛІ");
         await browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage");
+    }
+
+    [Fact]
+    public Task Card_top_up_of_a_client_not_verified_shows_the_diia_qr_and_goes_on_once_the_documents_are_shared() => Task.Run(async () =>
+    {
+        await using var kiosk = await CardFlowTests.StartValidatedOnlineAsync(new { });
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await OfferedAsync(kiosk, browser, "");
+
+        // Refused until verified: the kiosk offers the verification, and its one method shows the QR code.
+        await browser.WaitForTextAsync("СКАНУЙТЕ QR-КОД");
+        var sharing = await PendingAsync(kiosk);
+        Assert.Contains(sharing.RequestId.ToString("N"), sharing.Link);
+        await VerifiedAsync(kiosk, browser, sharing);
+    });
+
+    [Fact]
+    public Task Documents_shared_then_signed_when_the_server_sends_the_sign_page_next() => Task.Run(async () =>
+    {
+        await using var kiosk = await CardFlowTests.StartValidatedOnlineAsync(new { });
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await OfferedAsync(kiosk, browser, "&methods=DiiaQr,DiiaQrSign");
+        await browser.WaitForTextAsync("СКАНУЙТЕ QR-КОД");
+        var sharing = await PendingAsync(kiosk);
+        (await DoneInAppAsync(kiosk, sharing)).EnsureSuccessStatusCode();
+
+        // The poll sees the next page: the sign popup asks for a request of the new verification.
+        var signing = await PendingAsync(kiosk);
+        Assert.Equal(("sharing", "signing"), (sharing.Kind, signing.Kind));
+        Assert.NotEqual(sharing.VerificationId, signing.VerificationId);
+        await VerifiedAsync(kiosk, browser, signing);
     });
 }
