@@ -83,4 +83,17 @@ public class DiiaVerificationFlowTests
         Assert.NotEqual(sharing.VerificationId, signing.VerificationId);
         await VerifiedAsync(kiosk, browser, signing);
     });
+
+    [Fact]
+    public Task The_document_type_chosen_is_the_one_the_sharing_request_asks_for() => Task.Run(async () =>
+    {
+        await using var kiosk = await CardFlowTests.StartValidatedOnlineAsync(new { });
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await OfferedAsync(kiosk, browser, "&documentTypes=ID-картка,Закордонний паспорт");
+        await browser.TapAsync("Закордонний паспорт");
+        await browser.WaitForTextAsync("СКАНУЙТЕ QR-КОД");
+        var sharing = await PendingAsync(kiosk);
+        Assert.Equal(2, sharing.DocumentTypeId);
+        await VerifiedAsync(kiosk, browser, sharing);
+    });
 }
