@@ -96,4 +96,20 @@ public class DiiaVerificationFlowTests
         Assert.Equal(2, sharing.DocumentTypeId);
         await VerifiedAsync(kiosk, browser, sharing);
     });
+
+    [Fact]
+    public Task Two_step_popup_shares_the_documents_then_signs_them() => Task.Run(async () =>
+    {
+        await using var kiosk = await CardFlowTests.StartValidatedOnlineAsync(new { });
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await OfferedAsync(kiosk, browser, "&methods=DiiaQrInTwoStep,DiiaQrInTwoStep");
+        await browser.WaitForTextAsync("надати документи через Застосунок Дія");
+        (await DoneInAppAsync(kiosk, await PendingAsync(kiosk))).EnsureSuccessStatusCode();
+
+        // The poll sees the popup named again with a new verification: its second step greets the client who shared.
+        await browser.WaitForTextAsync("ШЕВЧЕНКО ТАРАС");
+        var signing = await PendingAsync(kiosk);
+        Assert.Equal("signing", signing.Kind);
+        await VerifiedAsync(kiosk, browser, signing);
+    });
 }
