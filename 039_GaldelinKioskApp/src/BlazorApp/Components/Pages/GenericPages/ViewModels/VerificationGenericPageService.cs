@@ -59,6 +59,8 @@ public class VerificationGenericPageService(
     /// </summary>
     private VerificationMethodModel _methodModel;
 
+    public override string VerificationMethodName => _verificationMethodName;
+
     public async Task InitVerification(VerificationMethodModel method)
     {
         // The id is read only here, so when LoadNextPage later stores a new "verification_id",
