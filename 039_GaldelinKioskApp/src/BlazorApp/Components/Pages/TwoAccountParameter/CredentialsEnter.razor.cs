@@ -110,7 +110,7 @@ public class CredentialsEnter:InputPage
 
     public async Task OnNext()
     {
-        
+        await base.OnNext();
     }
 
     /// <summary>
