@@ -19,6 +19,37 @@ public class CredentialsFlowTests
     private const int ServiceId = 3;
 
     [Fact]
+    public Task Login_asks_for_the_payers_phone_refuses_another_operators_code_and_an_unknown_login_and_goes_on_to_the_payment() => Task.Run(async () =>
+    {
+        // The back office's login service: a login of 4 signs or more, the payer's phone of code 050 asked for.
+        await using var kiosk = await StartAsync("Login/CredentialsEnter", new { acc_number = "тарас" },
+            new() { Id = 301, SubItem = "AgreementID", Name = "CompleteMask", StringValue = @"^\S{4,}$" },
+            new() { Id = 302, Name = "NeedEnterPhoneNumber", StringValue = "1" },
+            new() { Id = 303, SubItem = "Phone", Name = "Codes", StringValue = "050" });
+        await using Browser browser = await OpenAsync(kiosk, "/Login/CredentialsEnter");
+        await browser.PressKeysAsync("тарасе");
+        await browser.TapButtonAsync("ДАЛІ");
+
+        // The phone page takes no 9 after the 0 of code 050.
+        await browser.WaitForPageAsync("/MiddlewarePages/PhoneEnter");
+        await browser.PressKeysAsync("09");
+        await browser.WaitForAsync("!!document.querySelector('.error-input')", "the phone refused", 10);
+        await browser.TapAsync("Стерти все");
+        await browser.PressKeysAsync("0501234567");
+        // The server knows no such login: back to the login page.
+        await browser.TapUntilShownAsync("ДАЛІ", "не може бути здійснений");
+        await browser.TapButtonAsync("НАЗАД", last: true);
+        await browser.TapButtonAsync("НАЗАД");
+        await browser.WaitForPageAsync("/Login/CredentialsEnter");
+        await browser.TapAsync("Стерти");
+        await browser.TapButtonAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/MiddlewarePages/PhoneEnter");
+        await browser.TapButtonAsync("ДАЛІ");
+        await PayAsync(kiosk, browser, "шевченко тарас");
+        Assert.Contains("(050) 123 45 67", Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery")).ToJsonString());
+    });
+
+    [Fact]
     public Task Two_account_parameters_are_typed_in_keyboard_popups_an_unknown_pair_is_refused_and_the_right_one_goes_on_to_the_payment() => Task.Run(async () =>
     {
         // The contract's CS number of 6 digits and its ID of 4.
