@@ -1,0 +1,56 @@
+using Galdelin.Kiosk.Data.Model.Services;
+using Galdelin.Kiosk.Data.Repository.Context.Factory;
+using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.Services;
+
+namespace Galdelin.Kiosk.Tests.ScreensII;
+
+/// <summary>
+/// The combined card-or-IBAN page driven in the browser, on the kiosk that CardFlowTests sets up.
+/// </summary>
+[Collection(CertificateStoreCollection.Name)]
+public class CardAndTransferFlowTests
+{
+    private const string Iban = "UA743052990000026007233566001";
+
+    [Fact]
+    public Task Card_or_iban_page_refuses_a_wrong_check_digit_and_opens_the_iban_service_with_the_iban() => Task.Run(async () =>
+    {
+        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
+        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+        {
+            var uah = await context.Currencies.FindAsync(1);
+            var group = await context.ServiceGroups.FindAsync(1);
+            var provider = await context.Providers.FindAsync(1);
+            context.Services.Add(CardFlowTests.Service(3, "IBAN transfer", "IbanTransfers/IbanEnter", uah, group, provider));
+            // The combined page's services: the card top-up (1) and the IBAN transfer (3).
+            var combined = CardFlowTests.Service(4, "Card or IBAN", "CombinatedCreditCard/CreditCard", uah, group, provider);
+            combined.ServiceParams = [new() { Id = 1, Name = "CreditCardServiceId", StringValue = "1" }, new() { Id = 2, Name = "IbanServiceId", StringValue = "3" }];
+            context.Services.Add(combined);
+            await context.SaveChangesAsync();
+        }
+        foreach (var loader in kiosk.App.Services.GetServices<global::Interfaces.ILoader>())
+            await loader.LoadAsync();
+
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.TapAsync("Mobile");
+        await browser.TapAsync("Card or IBAN");
+        await browser.WaitForPageAsync("/CombinatedCreditCard/CreditCard");
+        await browser.TapAsync("НА РАХУНОК");
+        await browser.WaitForAsync("!!document.querySelector('.cc-iban-field .highlighted-field-active')", "the IBAN field taking the keys");
+        // The 27 digits after UA, the last one wrong: the kiosk's message 2411 and the page stays.
+        await browser.PressKeysAsync(Iban[2..^1] + "2");
+        await browser.TapButtonAsync("ДАЛІ");
+        await browser.WaitForTextAsync("2411");
+        await browser.TapButtonAsync("ДАЛІ", last: true);
+        await browser.WaitForPageAsync("/CombinatedCreditCard/CreditCard");
+        await browser.TapAsync("Стерти все");
+        await browser.PressKeysAsync(Iban[2..]);
+        await browser.TapButtonAsync("ДАЛІ");
+
+        // The IBAN service opens with the IBAN entered, ready to go on.
+        await browser.WaitForPageAsync("/IbanTransfers/IbanEnter");
+        await browser.WaitForTextAsync("IBAN transfer");
+        await browser.TapButtonAsync("ПРОДОВЖИТИ");
+    });
+}
