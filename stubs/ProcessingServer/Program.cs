@@ -23,6 +23,7 @@
  *   Verification and other replies with a ResponseCode -> {"ResponseCode":100} (ApiStatusCode.Ok)
  *   Validate, phone and full-name confirmation, encrypted bodies: Payments.cs; IBAN transfers: Iban.cs
  *   the client's confirmation by a push to the bank app: Push.cs; verification by Diia sharing: Diia.cs
+ *   the confirmation of a recipient's full name: Recipients.cs
  *   any other GET -> [] for a list route, {} otherwise;  any other POST -> {"ResponseCode":100}
  * Its own routes, for a run or a test:
  *   POST /stub/commands        queue a remote command (a KioskCommand as JSON; KioskCommandID given
@@ -65,6 +66,7 @@ GenericInputs.Map(app);
 Communal.Map(app, received);
 Push.Map(app);
 Diia.Map(app);
+Recipients.Map(app, received);
 
 app.MapPost("/stub/commands", async (HttpRequest request) =>
 {

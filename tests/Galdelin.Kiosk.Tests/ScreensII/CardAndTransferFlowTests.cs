@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Tests.Screens3;
@@ -6,7 +7,8 @@ using Galdelin.Kiosk.Tests.Services;
 namespace Galdelin.Kiosk.Tests.ScreensII;
 
 /// <summary>
-/// The combined card-or-IBAN page driven in the browser, on the kiosk that CardFlowTests sets up.
+/// The combined card-or-IBAN page and the recipient's full-name page driven in the browser, on the
+/// kiosk that CardFlowTests sets up.
 /// </summary>
 [Collection(CertificateStoreCollection.Name)]
 public class CardAndTransferFlowTests
@@ -52,5 +54,30 @@ public class CardAndTransferFlowTests
         await browser.WaitForPageAsync("/IbanTransfers/IbanEnter");
         await browser.WaitForTextAsync("IBAN transfer");
         await browser.TapButtonAsync("ПРОДОВЖИТИ");
+    });
+
+    [Fact]
+    public Task Recipient_full_name_is_refused_when_not_the_account_holders_and_the_holders_goes_on_to_the_payment() => Task.Run(async () =>
+    {
+        // The server's answer to the card number asks for the recipient's full name (not the payer's).
+        await using var kiosk = await CardFlowTests.StartValidatedOnlineAsync(new { need_confirm_full_name = "0", need_confirm_recipient_full_name = "1" });
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/recipients", new { ServiceID = 1, Account = "4111111111111111", FullName = "Шевченко Тарас" })).EnsureSuccessStatusCode();
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.TapAsync("Mobile");
+        await browser.TapAsync("Card top-up");
+        await browser.WaitForPageAsync("/CreditCard/CardNumberEnter");
+        await browser.PressKeysAsync("4111111111111111");
+        await browser.TapAsync("ДАЛІ");
+
+        await browser.WaitForPageAsync("/FullNameConfirm/EnterRecipientFullName");
+        await browser.PressKeysAsync("шевченко тарасе");
+        await browser.TapButtonAsync("ДАЛІ");
+        await browser.WaitForTextAsync("ПІБ отримувача не відповідає рахунку");
+        await browser.TapButtonAsync("ДАЛІ", last: true);
+        await browser.WaitForPageAsync("/FullNameConfirm/EnterRecipientFullName");
+        await browser.TapAsync("Стерти");
+        await browser.TapButtonAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/Receive/OneService/Cash");
+        await browser.WaitForTextAsync("411111******1111");
     });
 }
