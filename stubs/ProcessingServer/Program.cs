@@ -23,7 +23,7 @@
  *   Verification and other replies with a ResponseCode -> {"ResponseCode":100} (ApiStatusCode.Ok)
  *   Validate, phone and full-name confirmation, encrypted bodies: Payments.cs; IBAN transfers: Iban.cs
  *   the client's confirmation by a push to the bank app: Push.cs; verification by Diia sharing: Diia.cs
- *   the confirmation of a recipient's full name: Recipients.cs
+ *   the confirmation of a recipient's full name: Recipients.cs; a delivered payment held: HeldPayments.cs
  *   any other GET -> [] for a list route, {} otherwise;  any other POST -> {"ResponseCode":100}
  * Its own routes, for a run or a test:
  *   POST /stub/commands        queue a remote command (a KioskCommand as JSON; KioskCommandID given
@@ -67,6 +67,7 @@ Communal.Map(app, received);
 Push.Map(app);
 Diia.Map(app);
 Recipients.Map(app, received);
+HeldPayments.Map(app, received);
 
 app.MapPost("/stub/commands", async (HttpRequest request) =>
 {

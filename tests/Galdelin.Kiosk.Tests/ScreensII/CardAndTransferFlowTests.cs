@@ -7,8 +7,8 @@ using Galdelin.Kiosk.Tests.Services;
 namespace Galdelin.Kiosk.Tests.ScreensII;
 
 /// <summary>
-/// The combined card-or-IBAN page and the recipient's full-name page driven in the browser, on the
-/// kiosk that CardFlowTests sets up.
+/// The combined card-or-IBAN page, the recipient's full-name page and a held payment's information
+/// page driven in the browser, on the kiosk that CardFlowTests sets up.
 /// </summary>
 [Collection(CertificateStoreCollection.Name)]
 public class CardAndTransferFlowTests
@@ -79,5 +79,22 @@ public class CardAndTransferFlowTests
         await browser.TapButtonAsync("ДАЛІ");
         await browser.WaitForPageAsync("/Receive/OneService/Cash");
         await browser.WaitForTextAsync("411111******1111");
+    });
+
+    [Fact]
+    public Task A_payment_the_server_holds_is_found_as_not_processed() => Task.Run(async () =>
+    {
+        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        string payId = await CardFlowTests.PaidCardTopUpAsync(kiosk, browser);
+        (await kiosk.Server.Http.PostAsync($"/stub/held-payments?payId={payId}", null)).EnsureSuccessStatusCode();
+
+        await browser.TapButtonAsync("ГОЛОВНЕ МЕНЮ");
+        await browser.TapAsync("ПОШУК ПЛАТЕЖУ");
+        await browser.WaitForPageAsync("/InfoPages/PaymentInfo");
+        await browser.PressKeysAsync(payId);
+        await browser.TapAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/InfoPages/PaymentInfoResult");
+        await browser.WaitForTextAsync("ПЛАТІЖ НЕ ОБРОБЛЕНО");
     });
 }
