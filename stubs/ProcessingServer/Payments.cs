@@ -19,10 +19,13 @@
  * without one, or one that does not decrypt, gets 400 with an ErrorResponse (BadRequestData).
  */
 using System.Collections.Concurrent;
+using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Xml.Linq;
 using Garvifen.BusinessObjects.KioskApi;
 using Org.BouncyCastle.Crypto.Engines;
 using Org.BouncyCastle.Crypto.Modes;
@@ -175,6 +178,38 @@ static class Payments
                 await next();
         });
     }
+
+    /// <summary>
+    /// Lets answer reply to a POST ending in route whose body is zipped (a JSON base64 string of a zip whose first
+    /// entry is the DataContract XML of the request's InValidateArgs): the body is read once, its XML root handed to
+    /// answer, and the body handed on to the next step when answer returns false.
+    /// </summary>
+    public static void UseZip(WebApplication app, string route, Func<HttpContext, XElement, Task<bool>> answer)
+    {
+        app.Use(async (context, next) =>
+        {
+            var request = context.Request;
+            if (!HttpMethods.IsPost(request.Method) || request.Path.Value?.EndsWith(route, StringComparison.OrdinalIgnoreCase) != true)
+            {
+                await next();
+                return;
+            }
+
+            var buffer = new MemoryStream();
+            await request.Body.CopyToAsync(buffer);
+            request.Body = buffer;
+            XElement args;
+            using (var zip = new ZipArchive(new MemoryStream(JsonSerializer.Deserialize<byte[]>(buffer.ToArray())!)))
+            await using (var entry = zip.Entries[0].Open())
+                args = XDocument.Load(entry).Root!;
+            buffer.Position = 0;
+            if (!await answer(context, args))
+                await next();
+        });
+    }
+
+    /// <summary>The value of args' member of that data member name.</summary>
+    public static string Member(XElement args, string name) => args?.Elements().FirstOrDefault(e => e.Name.LocalName == name)?.Value;
 
     /// <summary>
     /// Salt, IV and ciphertext in one array, as the kiosk writes them.

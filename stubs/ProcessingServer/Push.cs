@@ -15,11 +15,8 @@
  *   POST /stub/pushes/reject?payId=N    the client rejects it (NotFound when none was sent)
  */
 using System.Collections.Concurrent;
-using System.IO.Compression;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using System.Xml.Linq;
 
 static class Push
 {
@@ -49,27 +46,8 @@ static class Push
         Payments.UseValidate(app, (context, args, body) =>
             SendAsync(context, args["RequestType"]?.GetValue<string>(), args["PayId"]?.GetValue<long>() ?? 0));
 
-        app.Use(async (context, next) =>
-        {
-            var request = context.Request;
-            if (!HttpMethods.IsPost(request.Method) || request.Path.Value?.EndsWith("/ClientVerification/PhoneNumberVerification/Zip", StringComparison.OrdinalIgnoreCase) != true)
-            {
-                await next();
-                return;
-            }
-
-            var buffer = new MemoryStream();
-            await request.Body.CopyToAsync(buffer);
-            request.Body = buffer;
-            using var archive = new ZipArchive(new MemoryStream(JsonSerializer.Deserialize<byte[]>(buffer.ToArray())!));
-            XElement args;
-            await using (var entry = archive.Entries[0].Open())
-                args = XDocument.Load(entry).Root!;
-            buffer.Position = 0;
-            string Element(string name) => args.Elements().FirstOrDefault(e => e.Name.LocalName == name)?.Value;
-            if (!await SendAsync(context, Element("requestType"), long.Parse(Element("payId")!)))
-                await next();
-        });
+        Payments.UseZip(app, "/ClientVerification/PhoneNumberVerification/Zip", (context, args) =>
+            SendAsync(context, Payments.Member(args, "requestType"), long.Parse(Payments.Member(args, "payId")!)));
 
         app.MapPost(Poll, async (HttpRequest request) =>
         {

@@ -9,8 +9,6 @@
  * Any other request goes on to the client's confirmation (Payments.cs).
  */
 using System.Collections.Concurrent;
-using System.IO.Compression;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Xml.Linq;
 
@@ -29,38 +27,21 @@ static class Recipients
             return Results.Json(recipient);
         });
 
-        app.Use(async (context, next) =>
+        Payments.UseZip(app, "/ClientFullName/ConfirmClientFullName/Zip", async (context, args) =>
         {
-            var request = context.Request;
-            if (!HttpMethods.IsPost(request.Method) || request.Path.Value?.EndsWith("/ClientFullName/ConfirmClientFullName/Zip", StringComparison.OrdinalIgnoreCase) != true)
-            {
-                await next();
-                return;
-            }
-
-            var buffer = new MemoryStream();
-            await request.Body.CopyToAsync(buffer);
-            request.Body = buffer;
-            // The request's InValidateArgs, a zipped DataContract (its members under their data member names).
-            using var zip = new ZipArchive(new MemoryStream(JsonSerializer.Deserialize<byte[]>(buffer.ToArray())));
-            var args = XDocument.Load(zip.Entries[0].Open()).Root!;
-            string Member(XElement parent, string name) => parent?.Elements().FirstOrDefault(e => e.Name.LocalName == name)?.Value;
-            buffer.Position = 0;
-            if (Member(args, "requestType") != "validate_recipient_full_name")
-            {
-                await next();
-                return;
-            }
+            if (Payments.Member(args, "requestType") != "validate_recipient_full_name")
+                return false;
 
             received.Enqueue(("ClientFullName/ConfirmClientFullName/Zip", args.ToString()));
-            var props = args.Elements().FirstOrDefault(e => e.Name.LocalName == "properties")?.Elements().ToDictionary(p => Member(p, "Key"), p => Member(p, "Value")) ?? [];
-            bool known = recipients.Any(r => r["ServiceID"]!.GetValue<int>().ToString() == Member(args, "serviceId")
+            var props = args.Elements().FirstOrDefault(e => e.Name.LocalName == "properties")?.Elements().ToDictionary(p => Payments.Member(p, "Key"), p => Payments.Member(p, "Value")) ?? [];
+            bool known = recipients.Any(r => r["ServiceID"]!.GetValue<int>().ToString() == Payments.Member(args, "serviceId")
                 && r["Account"]!.GetValue<string>() == props.GetValueOrDefault("acc_number")
                 && string.Equals(r["FullName"]!.GetValue<string>(), props.GetValueOrDefault("recipient_fio")?.Trim(), StringComparison.OrdinalIgnoreCase));
             object Var(string name, string value) => new { Name = name, Value = value };
             await context.Response.WriteAsJsonAsync(known
                 ? new { ValidateResult = true, Vars = new[] { Var("recipient_full_name_comfirmed", "1") } }
                 : new { ValidateResult = false, Vars = new[] { Var("validate_message", "ПІБ отримувача не відповідає рахунку") } });
+            return true;
         });
     }
 }
