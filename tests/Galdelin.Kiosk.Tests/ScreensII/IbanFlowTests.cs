@@ -71,4 +71,66 @@ public class IbanFlowTests
         var delivered = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"));
         Assert.Contains(Iban, delivered.ToJsonString());
     });
+
+    [Fact]
+    public Task Bank_transfer_refuses_a_wrong_check_digit_takes_the_payers_details_and_is_paid_to_the_final_page() => Task.Run(async () =>
+    {
+        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
+        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+        {
+            var service = CardFlowTests.Service(3, "Bank transfer", "BNK/UserEnter", await context.Currencies.FindAsync(1),
+                await context.ServiceGroups.FindAsync(1), await context.Providers.FindAsync(1));
+            service.OnlineValidation = true;
+            // The form's inputs, each a service parameter with its complete mask.
+            string[][] inputs = [["IBAN", @"^UA\d{27}$"], ["DestOKPO", @"^\d{8,10}$"], ["PayerName", ".{3}"], ["DestName", ".{3}"], ["TranDest", ".{3}"]];
+            service.ServiceParams = [.. inputs.SelectMany((input, i) => new ServiceParam[]
+                { new() { Id = 2 * i + 1, Name = input[0] }, new() { Id = 2 * i + 2, ParentId = 2 * i + 1, Name = "CompleteMask", StringValue = input[1] } })];
+            context.Services.Add(service);
+            await context.SaveChangesAsync();
+        }
+        foreach (var loader in kiosk.App.Services.GetServices<global::Interfaces.ILoader>())
+            await loader.LoadAsync();
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/iban-recipients", new { ServiceID = 3, Iban, TaxNumber = "31111111" })).EnsureSuccessStatusCode();
+
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.TapAsync("Mobile");
+        await browser.TapAsync("Bank transfer");
+        await browser.WaitForPageAsync("/BNK/UserEnter");
+        // The 27 digits after UA, the last one wrong: the kiosk's message 2411 and the page stays.
+        await browser.PressKeysAsync(Iban[2..^1] + "2");
+        await browser.TapButtonAsync("ДАЛІ");
+        await browser.WaitForTextAsync("2411");
+        await browser.TapButtonAsync("ДАЛІ", last: true);
+        await browser.TapAsync("Стерти все");
+        await browser.PressKeysAsync(Iban[2..]);
+        await browser.TapButtonAsync("ДАЛІ");
+
+        // The form, the IBAN filled in: the keyboard opens on each empty field in turn (phone,
+        // recipient's tax number, payer, recipient, purpose); once it closes, the page's Next (the
+        // offer is agreed by default) and the server's check; then the amount and the payer's full name.
+        await browser.WaitForPageAsync("/BNK/IbanEnterPage");
+        foreach (string keys in new[] { "0671234567", "31111111", "шевченко тарас", "ромашка", "оплата" })
+        {
+            await browser.WaitForAsync("![...document.querySelectorAll('button')].some(b => b.offsetParent !== null && !b.disabled && b.innerText.trim() === 'ДАЛІ')",
+                "the next empty field's keyboard");
+            await browser.PressKeysAsync(keys);
+            await browser.TapButtonAsync("ДАЛІ", last: true);
+        }
+        await browser.WaitForAsync("![...document.querySelectorAll('button.number-key, button.text-key')].some(b => b.offsetParent !== null)", "the keyboard closed");
+        await browser.TapButtonAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/AdditionalPages/EnterAmount");
+        await browser.PressKeysAsync("50");
+        await browser.TapButtonAsync("СПЛАТИТИ 52.00 ₴");
+        await browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage");
+        await browser.PressKeysAsync("шевченко тарас");
+        await browser.TapAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/Receive/OneService/Cash");
+        kiosk.Validator.Insert(50);
+        kiosk.Validator.Insert(2);
+        await browser.TapButtonAsync("СПЛАТИТИ 52.00 ₴");
+        await browser.WaitForTextAsync("ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
+        await browser.WaitForTextAsync("Paid: 50.0");
+        var delivered = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"));
+        Assert.Contains(Iban, delivered.ToJsonString());
+    });
 }
