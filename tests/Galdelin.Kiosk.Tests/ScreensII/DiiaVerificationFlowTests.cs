@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using Galdelin.Kiosk.Tests.Screens;
 using Galdelin.Kiosk.Tests.Screens3;
 using Galdelin.Kiosk.Tests.Services;
 
@@ -42,14 +43,15 @@ public class DiiaVerificationFlowTests
     /// <summary>
     /// The last request done in the app: the kiosk's poll sees it and reloads the page the verification
     /// began on (a reload clears the mark set here), the card number kept; the payment, validated
-    /// again (the kiosk starts that itself after the reload, but the reloaded page may miss its answer), goes on.
+    /// again (the kiosk starts that itself after the reload, but the reloaded page may miss its answer and a tap
+    /// made as it loads: the payer taps again), goes on.
     /// </summary>
     private static async Task VerifiedAsync(CardFlowTests.Kiosk kiosk, Browser browser, Request request)
     {
         await browser.EvalAsync("window.beforeSharing = true");
         (await DoneInAppAsync(kiosk, request)).EnsureSuccessStatusCode();
         await browser.WaitForAsync("!window.beforeSharing", "the page reloaded");
-        await browser.TapAsync("ДАЛІ");
+        await browser.TapUntilShownAsync("ДАЛІ", "Введіть ваше П.І.Б. повністю:");
         await browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage");
     }
 
