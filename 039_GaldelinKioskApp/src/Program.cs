@@ -239,6 +239,8 @@ public static class Program
 
         // request pipeline (issue 15)
         app.UseMiddleware<Galdelin.Kiosk.App.Middlewares.RootRedirectMiddleware>();
+        // The pages name some images by the absolute /static/media/... (push, card and cash desk pages).
+        app.UseStaticFiles(Galdelin.Kiosk.App.Middlewares.Configuration.StaticFileConfigs.WwwRootFiles());
         app.UseBlazorApp(app.Environment);
 
         return app;
