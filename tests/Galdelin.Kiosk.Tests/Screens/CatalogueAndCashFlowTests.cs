@@ -197,7 +197,7 @@ public class CatalogueAndCashFlowTests
         await browser.WaitForTextAsync("+38 (050) 123 45 67");
         await browser.TapUntilShownAsync("ДАЛІ", "не може бути здійснений");
         Assert.Contains("+38 (050) 123 45 67", (string)await browser.EvalAsync("document.querySelector('.popup-container').innerText"));
-        await browser.PressAsync(".popup-container .btn-back");
+        await browser.TapSelectorAsync(".popup-container .btn-back");
         await browser.WaitForAsync("!document.querySelector('.popup-container')", "the message closed");
 
         // The customer's own number, which the server knows: the next step, the payer's full name.
@@ -226,7 +226,7 @@ public class CatalogueAndCashFlowTests
         await browser.TypeAsync("6000");
         await browser.WaitForTextAsync("ЛІМІТ ПЕРЕВИЩЕНО!");
         Assert.Contains("Максимальна сума платежу - 5 000.00 грн.", await browser.TextAsync());
-        await browser.PressAsync(".popup-container .message-box-close-btn");
+        await browser.TapSelectorAsync(".popup-container .message-box-close-btn");
         await browser.WaitForAsync("!document.querySelector('.popup-container')", "the message closed");
         await browser.TypeAsync("50");
         await browser.WaitForTextAsync("СПЛАТИТИ 52.00 ₴");
@@ -285,52 +285,5 @@ public class CatalogueAndCashFlowTests
         for (int i = 0; i < 300 && receiver.State != Garvifen.BusinessObjects.PR.PrState.PR_BUSY; i++)
             await Task.Delay(100);
         Assert.Equal(Garvifen.BusinessObjects.PR.PrState.PR_BUSY, receiver.State);
-    }
-}
-
-/// <summary>The customer's typing on the page's on-screen keyboard.</summary>
-public static class OnScreenKeyboard
-{
-    /// <summary>Taps each character's key; a space is the keyboard's wide key.</summary>
-    public static async Task TypeAsync(this Browser browser, string text)
-    {
-        foreach (char key in text)
-        {
-            if (key == ' ')
-                await browser.PressAsync(".text-key-white-space");
-            else
-                await browser.TapAsync(key.ToString());
-        }
-    }
-
-    /// <summary>
-    /// Taps until the page shows the text: the catalogue is drawn again whenever the payments
-    /// receiver's state changes, which may swallow a tap that came just before.
-    /// </summary>
-    public static async Task TapUntilShownAsync(this Browser browser, string tap, string shown)
-    {
-        for (int attempt = 0; attempt < 5; attempt++)
-        {
-            await browser.TapAsync(tap);
-            for (int i = 0; i < 20; i++, await Task.Delay(250))
-                if ((await browser.TextAsync()).Contains(shown, StringComparison.Ordinal)) return;
-        }
-        await browser.WaitForTextAsync(shown, 1);
-    }
-
-    /// <summary>Presses (pointer down, up and click) the first element the CSS selector finds.</summary>
-    public static async Task PressAsync(this Browser browser, string selector)
-    {
-        string script = $$"""
-            (() => {
-              const el = document.querySelector({{JsonSerializer.Serialize(selector)}});
-              if (!el) return false;
-              for (const type of ['pointerdown', 'mousedown', 'pointerup', 'mouseup'])
-                el.dispatchEvent(new MouseEvent(type, { bubbles: true }));
-              el.click();
-              return true;
-            })()
-            """;
-        Assert.True((bool)await browser.EvalAsync(script), $"nothing to press at '{selector}'");
     }
 }

@@ -88,7 +88,7 @@ public class ChangeFlowTests
         await using Browser browser = await ToChangePopupAsync(kiosk);
 
         // The mobile account: a number of no operator the kiosk knows is refused, then one of 067.
-        await browser.PressAsync(".change-btn:has(.mobile-footer-img)");
+        await browser.TapSelectorAsync(".change-btn:has(.mobile-footer-img)");
         await browser.WaitForTextAsync("Зарахування решти на мобільний");
         await browser.TypeAsync("0441234567");
         await browser.WaitForTextAsync("Оператора за цим номером не знайдено");

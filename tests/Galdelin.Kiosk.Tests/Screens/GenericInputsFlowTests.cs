@@ -39,14 +39,14 @@ public class GenericInputsFlowTests
         await browser.WaitForTextAsync("Service 28");
         // The page opens the list of the first field to pick from; the customer leaves it for now.
         await browser.TapUntilShownAsync("Service 28", "Преміум");
-        await browser.PressAsync(".popup-container .btn-back");
+        await browser.TapSelectorAsync(".popup-container .btn-back");
         await browser.WaitForTextAsync("Вулиця");
 
         // Nothing picked yet: Next stays off.
         Assert.True((bool)await browser.EvalAsync(NextDisabled));
 
         // The street's text goes to the server, which answers with the streets that hold it.
-        await browser.PressAsync(".input-item-block .mi-root");
+        await browser.TapSelectorAsync(".input-item-block .mi-root");
         await browser.PressKeysAsync("шевч");
         await browser.TapButtonAsync("ДАЛІ", last: true);
         await browser.WaitForTextAsync("пров. Шевченківський");
@@ -57,7 +57,7 @@ public class GenericInputsFlowTests
 
         // The tariff, picked from its list, sends the page to the server's check; the payer's name
         // next, then the cash page.
-        await browser.PressAsync(".input-item-block button");
+        await browser.TapSelectorAsync(".input-item-block button");
         await browser.TapAsync("Преміум");
         await browser.WaitForTextAsync("Введіть ваше П.І.Б.");
         var check = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Validate"));

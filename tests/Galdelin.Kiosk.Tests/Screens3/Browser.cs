@@ -8,10 +8,16 @@ namespace Galdelin.Kiosk.Tests.Screens3;
 
 /// <summary>
 /// Debian's Chromium, headless, on a page of the kiosk, driven over its DevTools protocol: the
-/// screens' tests read and tap the pages as the kiosk's window shows them.
+/// screens' tests read the pages as the kiosk's window shows them and tap them as a user does.
 /// </summary>
 public sealed class Browser : IAsyncDisposable
 {
+    /// <summary>
+    /// The kiosk's window on README's 1920x1080 display: the 1280x1024 design at the largest zoom
+    /// the screen holds, 105%, rounded up (PhotinoUI/WindowManager.GetScaledDesignSize).
+    /// </summary>
+    public const int WindowWidth = 1344, WindowHeight = 1076;
+
     private readonly Process _process;
     private readonly string _profile;
     private readonly ClientWebSocket _socket = new();
@@ -29,7 +35,7 @@ public sealed class Browser : IAsyncDisposable
         Directory.CreateDirectory(profile);
         var info = new ProcessStartInfo("chromium") { RedirectStandardError = true, RedirectStandardOutput = true };
         foreach (string arg in new[] { "--headless=new", "--no-sandbox", "--disable-gpu", "--no-first-run",
-                     "--remote-debugging-port=0", $"--user-data-dir={profile}", "--window-size=1920,1080", url })
+                     "--remote-debugging-port=0", $"--user-data-dir={profile}", $"--window-size={WindowWidth},{WindowHeight}", "about:blank" })
             info.ArgumentList.Add(arg);
         var browser = new Browser(Process.Start(info), profile);
         browser._process.ErrorDataReceived += (_, _) => { };
@@ -51,8 +57,30 @@ public sealed class Browser : IAsyncDisposable
             if (pages.Count == 0) await Task.Delay(100);
         }
         await browser._socket.ConnectAsync(new Uri((string)pages![0]!["webSocketDebuggerUrl"]), CancellationToken.None);
-        await browser.WaitForAsync("document.readyState === 'complete' && !!document.body", "the page loaded");
+        await browser.SendAsync("Emulation.setDeviceMetricsOverride", new JsonObject
+        {
+            ["width"] = WindowWidth, ["height"] = WindowHeight, ["deviceScaleFactor"] = 1, ["mobile"] = false,
+        });
+        await browser.SendAsync("Page.navigate", new JsonObject { ["url"] = url });
+        await browser.WaitForAsync("location.href !== 'about:blank' && document.readyState === 'complete' && !!document.body", "the page loaded");
         return browser;
+    }
+
+    /// <summary>Opens the kiosk's start page, then the service menu as an engineer does: three taps on the header's logo.</summary>
+    public static async Task<Browser> OpenServiceMenuAsync(string kioskUrl)
+    {
+        Browser browser = await OpenAsync(kioskUrl + "/");
+        try
+        {
+            for (int i = 0; i < 3; i++)
+                await browser.TapSelectorAsync("button.main-header-logo-image-margin");
+            return browser;
+        }
+        catch
+        {
+            await browser.DisposeAsync();
+            throw;
+        }
     }
 
     /// <summary>The value of a script run in the page (promises awaited).</summary>
@@ -87,26 +115,114 @@ public sealed class Browser : IAsyncDisposable
         Assert.Fail($"{what} not seen in {seconds} s; the page shows:\n{await EvalAsync("document.body ? document.body.outerHTML : ''")}");
     }
 
-    /// <summary>Taps (pointer down, up and click) the innermost visible element whose text is the text given.</summary>
-    public async Task TapAsync(string text)
+    /// <summary>
+    /// Taps as a finger does: the mouse pressed and released at the centre of the element the
+    /// script gives (an expression, null while there is none), once the element at that point is
+    /// that element or inside it. Fails when the element is not found in time, or stays out of the
+    /// window or under another element, as no user could tap it there.
+    /// </summary>
+    public async Task TapElementAsync(string element, string what, int seconds = 30)
     {
         string script = $$"""
             (() => {
-              const want = {{JsonSerializer.Serialize(text)}};
-              const all = [...document.querySelectorAll('body *')].filter(e => e.offsetParent !== null
-                && (e.innerText || '').trim() === want);
-              const el = all.find(e => ![...e.children].some(c => all.includes(c))) || all[0];
-              if (!el) return false;
-              for (const type of ['pointerdown', 'mousedown', 'pointerup', 'mouseup'])
-                el.dispatchEvent(new MouseEvent(type, { bubbles: true }));
-              el.click();
-              return true;
+              const visible = e => e.checkVisibility({ checkVisibilityCSS: true, visibilityProperty: true });
+              const el = {{element}};
+              if (!el) return null;
+              const box = el.getBoundingClientRect(), x = box.left + box.width / 2, y = box.top + box.height / 2;
+              const at = document.elementFromPoint(x, y);
+              return { x, y, reached: !!at && el.contains(at), seen: `${at ? at.outerHTML.slice(0, 300) : 'nothing, out of the window'}`
+                + ` at (${Math.round(x)}, ${Math.round(y)}) of ${innerWidth}x${innerHeight}; its box ${Math.round(box.width)}x${Math.round(box.height)}` };
             })()
             """;
-        for (int i = 0; i < 40; i++, await Task.Delay(250))
-            if ((bool)await EvalAsync(script)) return;
-        Assert.Fail($"nothing to tap showing '{text}'; the page shows:\n{await TextAsync()}");
+        string seen = null;
+        for (DateTime end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; await Task.Delay(250))
+        {
+            if (await EvalAsync(script) is not JsonObject found)
+                continue;
+            if ((bool)found["reached"])
+            {
+                foreach (string type in new[] { "mousePressed", "mouseReleased" })
+                    await SendAsync("Input.dispatchMouseEvent", new JsonObject
+                    {
+                        ["type"] = type, ["x"] = (double)found["x"], ["y"] = (double)found["y"], ["button"] = "left", ["clickCount"] = 1,
+                    });
+                return;
+            }
+            seen = (string)found["seen"];
+        }
+        Assert.Fail(seen == null ? $"{what} not found in {seconds} s; the page shows:\n{await TextAsync()}"
+            : $"{what} is not there to tap: the point at its centre shows {seen}");
     }
+
+    /// <summary>Taps the innermost visible, enabled element whose text is the text given.</summary>
+    public Task TapAsync(string text) => TapInAsync("body", text);
+
+    /// <summary>Taps the first visible, enabled element the CSS selector finds.</summary>
+    public Task TapSelectorAsync(string selector) => TapElementAsync($$"""
+        [...document.querySelectorAll({{JsonSerializer.Serialize(selector)}})].find(e => visible(e) && !e.disabled)
+        """, $"'{selector}'");
+
+    /// <summary>Taps the innermost visible, enabled element showing the text inside the first visible element the selector finds.</summary>
+    public Task TapInAsync(string selector, string text) => TapElementAsync($$"""
+        (() => {
+          const scope = [...document.querySelectorAll({{JsonSerializer.Serialize(selector)}})].find(visible);
+          const all = !scope ? [] : [...scope.querySelectorAll('*')].filter(e => visible(e)
+            && (e.innerText || '').trim() === {{JsonSerializer.Serialize(text)}} && !e.closest(':disabled'));
+          return all.find(e => ![...e.children].some(c => all.includes(c))) || all[0];
+        })()
+        """, $"'{text}' in '{selector}'");
+
+    /// <summary>
+    /// Taps a visible, enabled button showing the text: the first, or the last (a popup's, above
+    /// the page's own).
+    /// </summary>
+    public Task TapButtonAsync(string text, bool last = false) => TapElementAsync($$"""
+        [...document.querySelectorAll('button')].filter(b => visible(b) && !b.disabled && b.innerText.trim() === {{JsonSerializer.Serialize(text)}})
+          .at({{(last ? -1 : 0)}})
+        """, $"an enabled button '{text}'");
+
+    /// <summary>Taps the service menu's tab (its text after the badge of a count).</summary>
+    public Task TapTabAsync(string tab) => TapElementAsync($$"""
+        [...document.querySelectorAll('.tab-menu-button')].find(e => e.innerText.trim().endsWith({{JsonSerializer.Serialize(tab)}}))
+        """, $"the tab '{tab}'", 20);
+
+    /// <summary>
+    /// Taps until the page shows the text: the catalogue is drawn again whenever the payments
+    /// receiver's state changes, which may swallow a tap that came just before.
+    /// </summary>
+    public async Task TapUntilShownAsync(string tap, string shown)
+    {
+        for (int attempt = 0; attempt < 5; attempt++)
+        {
+            await TapAsync(tap);
+            for (int i = 0; i < 20; i++, await Task.Delay(250))
+                if ((await TextAsync()).Contains(shown, StringComparison.Ordinal)) return;
+        }
+        await WaitForTextAsync(shown, 1);
+    }
+
+    /// <summary>
+    /// Taps the on-screen keyboard's keys (number or letter keys, the wide key for a space) one by
+    /// one, each once the key before it has been sent.
+    /// </summary>
+    public async Task PressKeysAsync(string keys)
+    {
+        foreach (char key in keys)
+        {
+            await TapElementAsync($$"""
+                (() => {
+                  const want = {{JsonSerializer.Serialize(key.ToString().Trim())}};
+                  return [...document.querySelectorAll('button.number-key, button.text-key')].find(b => visible(b)
+                    && (want === '' ? b.className.includes('white-space')
+                        : (b.firstElementChild?.firstChild?.textContent || '').trim().toLowerCase() === want.toLowerCase()));
+                })()
+                """, $"the key '{key}'", 10);
+            await Task.Delay(300);
+        }
+    }
+
+    /// <summary>Types the text on the page's on-screen keyboard.</summary>
+    public Task TypeAsync(string text) => PressKeysAsync(text);
 
     private async Task<JsonNode> SendAsync(string method, JsonObject parameters)
     {

@@ -46,7 +46,7 @@ public class ServiceMenuFlowTests
             await toDos.UpsertKioskToDoAsync(new KioskToDoItem { KioskTaskId = 42, Message = "Почистити купюроприймач" });
             var authorizer = app.Services.GetRequiredService<IAuthorizer>();
 
-            await using Browser browser = await Browser.OpenAsync(app.Urls.First() + "/blazor/ServiceMenu/Authorization");
+            await using Browser browser = await Browser.OpenServiceMenuAsync(app.Urls.First());
             await browser.WaitForTextAsync("Пароль:");
             await browser.TypeAsync("eng");
             await browser.TapSelectorAsync(".password-line .mi-overlay");
@@ -110,49 +110,4 @@ public class ServiceMenuFlowTests
                 printers.Add(setting);
         }
     }
-}
-
-/// <summary>The service menu's on-screen keyboard and inputs, as an engineer taps them.</summary>
-internal static class ServiceMenuBrowser
-{
-    /// <summary>Taps each character's key on the page's on-screen keyboard.</summary>
-    public static async Task TypeAsync(this Browser browser, string text)
-    {
-        foreach (char key in text)
-            await browser.TapAsync(key.ToString());
-    }
-
-    /// <summary>Taps the side menu's tab (its text after the badge of a count).</summary>
-    public static Task TapTabAsync(this Browser browser, string tab) =>
-        browser.WaitForAsync($$"""
-            (() => {
-              const el = [...document.querySelectorAll('.tab-menu-button')].find(e => e.innerText.trim().endsWith({{JsonSerializer.Serialize(tab)}}));
-              if (!el) return false;
-              el.click();
-              return true;
-            })()
-            """, $"the tab '{tab}' to tap", 20);
-
-    /// <summary>Taps the first visible element the CSS selector finds.</summary>
-    public static Task TapSelectorAsync(this Browser browser, string selector) =>
-        browser.WaitForAsync(TapScript(selector, null), $"'{selector}' to tap", 10);
-
-    /// <summary>Taps the innermost visible element showing the text inside the first element the selector finds.</summary>
-    public static Task TapInAsync(this Browser browser, string selector, string text) =>
-        browser.WaitForAsync(TapScript(selector, text), $"'{text}' in '{selector}' to tap", 20);
-
-    private static string TapScript(string selector, string text) => $$"""
-        (() => {
-          const scope = [...document.querySelectorAll({{JsonSerializer.Serialize(selector)}})].find(e => e.offsetParent !== null);
-          const want = {{JsonSerializer.Serialize(text)}};
-          const all = !scope ? [] : want === null ? [scope] : [...scope.querySelectorAll('*')].filter(e => e.offsetParent !== null
-            && (e.innerText || '').trim() === want && !e.disabled && !e.closest('button:disabled'));
-          const el = all.find(e => ![...e.children].some(c => all.includes(c))) || all[0];
-          if (!el) return false;
-          for (const type of ['pointerdown', 'mousedown', 'pointerup', 'mouseup'])
-            el.dispatchEvent(new MouseEvent(type, { bubbles: true }));
-          el.click();
-          return true;
-        })()
-        """;
 }

@@ -85,17 +85,10 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
             async Task<string> LeaveWithCapacityAsync(string digits)
             {
                 await browser.TapTabAsync("Налаштування");
-                await browser.WaitForAsync("""
-                    (() => {
-                      const label = [...document.querySelectorAll('div')].find(e => e.innerText.trim() === 'Ємність касети:' && e.children.length === 0);
-                      const box = label?.nextElementSibling?.querySelector('.mi-overlay');
-                      if (!box) return false;
-                      for (const type of ['pointerdown', 'mousedown', 'pointerup', 'mouseup'])
-                        box.dispatchEvent(new MouseEvent(type, { bubbles: true }));
-                      box.click();
-                      return true;
-                    })()
-                    """, "the cassette capacity to tap", 20);
+                await browser.TapElementAsync("""
+                    [...document.querySelectorAll('div')].find(e => e.innerText.trim() === 'Ємність касети:' && e.children.length === 0)
+                      ?.nextElementSibling?.querySelector('.mi-overlay')
+                    """, "the cassette capacity", 20);
                 await browser.TapInAsync(".popup-service-page", "Стерти все");
                 foreach (char key in digits)
                     await browser.TapInAsync(".popup-service-page", key.ToString());
@@ -238,7 +231,7 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
             var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
             await PaymentsStartTests.Until(async () => await mediator.Send(new GetUserById(5)) != null, "the engineer from the server", 60);
         }
-        Browser browser = await Browser.OpenAsync(app.Urls.First() + "/blazor/ServiceMenu/Authorization");
+        Browser browser = await Browser.OpenServiceMenuAsync(app.Urls.First());
         await browser.WaitForTextAsync("Пароль:");
         return browser;
     }

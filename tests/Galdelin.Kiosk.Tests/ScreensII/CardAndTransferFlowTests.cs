@@ -24,7 +24,7 @@ public class CardAndTransferFlowTests
             var uah = await context.Currencies.FindAsync(1);
             var group = await context.ServiceGroups.FindAsync(1);
             var provider = await context.Providers.FindAsync(1);
-            context.Services.Add(CardFlowTests.Service(3, "IBAN transfer", "IbanTransfers/IbanEnter", uah, group, provider));
+            context.Services.Add(CardFlowTests.Service(3, "IBAN transfer", "BNK/UserEnter", uah, group, provider));
             // The combined page's services: the card top-up (1) and the IBAN transfer (3).
             var combined = CardFlowTests.Service(4, "Card or IBAN", "CombinatedCreditCard/CreditCard", uah, group, provider);
             combined.ServiceParams = [new() { Id = 1, Name = "CreditCardServiceId", StringValue = "1" }, new() { Id = 2, Name = "IbanServiceId", StringValue = "3" }];
@@ -50,10 +50,11 @@ public class CardAndTransferFlowTests
         await browser.PressKeysAsync(Iban[2..]);
         await browser.TapButtonAsync("ДАЛІ");
 
-        // The IBAN service opens with the IBAN entered, ready to go on.
-        await browser.WaitForPageAsync("/IbanTransfers/IbanEnter");
-        await browser.WaitForTextAsync("IBAN transfer");
-        await browser.TapButtonAsync("ПРОДОВЖИТИ");
+        // The IBAN service opens with the IBAN entered and goes on by itself (its entry page takes
+        // the combined page's hand-over) to the transfer's form, the IBAN filled in.
+        await browser.WaitForPageAsync("/BNK/IbanEnterPage");
+        await browser.WaitForTextAsync(Iban);
+        await browser.WaitForAsync("!document.querySelector('.validation-container')", "the check's window closed");
     });
 
     [Fact]

@@ -310,60 +310,10 @@ public class CardFlowTests
     });
 }
 
-/// <summary>The kiosk's on-screen keyboards and pages, as the screens' tests tap them.</summary>
+/// <summary>The kiosk's pages, as the screens' tests wait for them.</summary>
 internal static class KioskBrowser
 {
     /// <summary>Waits until the app has loaded the page (its path under /blazor).</summary>
     public static Task WaitForPageAsync(this Browser browser, string page) =>
         browser.WaitForAsync($"location.pathname === {JsonSerializer.Serialize("/blazor" + page)}", $"the page {page}");
-
-    /// <summary>
-    /// Presses the on-screen keyboard's keys (number or letter keys, a space for the space key) one
-    /// by one, each once the key before it has been sent.
-    /// </summary>
-    public static async Task PressKeysAsync(this Browser browser, string keys)
-    {
-        foreach (char key in keys)
-        {
-            string script = $$"""
-                (() => {
-                  const want = {{JsonSerializer.Serialize(key.ToString().Trim())}};
-                  const key = [...document.querySelectorAll('button.number-key, button.text-key')].find(b => b.offsetParent !== null
-                    && (want === '' ? b.className.includes('white-space')
-                        : (b.firstElementChild?.firstChild?.textContent || '').trim().toLowerCase() === want.toLowerCase()));
-                  if (!key) return false;
-                  for (const type of ['pointerdown', 'mousedown', 'pointerup', 'mouseup'])
-                    key.dispatchEvent(new MouseEvent(type, { bubbles: true }));
-                  key.click();
-                  return true;
-                })()
-                """;
-            await browser.WaitForAsync(script, $"the key '{key}'", 10);
-            await Task.Delay(300);
-        }
-    }
-
-    /// <summary>Taps the first visible element the CSS selector finds.</summary>
-    public static Task TapSelectorAsync(this Browser browser, string selector) => browser.WaitForAsync($$"""
-        (() => {
-          const el = [...document.querySelectorAll({{JsonSerializer.Serialize(selector)}})].find(e => e.offsetParent !== null && !e.disabled);
-          if (!el) return false;
-          el.click();
-          return true;
-        })()
-        """, $"an element '{selector}'", 30);
-
-    /// <summary>
-    /// Taps a visible, enabled button showing the text: the first, or the last (a popup's, above
-    /// the page's own).
-    /// </summary>
-    public static Task TapButtonAsync(this Browser browser, string text, bool last = false) => browser.WaitForAsync($$"""
-        (() => {
-          const all = [...document.querySelectorAll('button')].filter(b => b.offsetParent !== null && !b.disabled
-            && b.innerText.trim() === {{JsonSerializer.Serialize(text)}});
-          if (!all.length) return false;
-          all[{{(last ? "all.length - 1" : "0")}}].click();
-          return true;
-        })()
-        """, $"an enabled button '{text}'", 30);
 }

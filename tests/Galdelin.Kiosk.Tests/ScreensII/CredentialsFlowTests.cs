@@ -129,7 +129,7 @@ public class CredentialsFlowTests
     /// <summary>Taps the page's input of the index; its keyboard popup, cleared, takes the keys and is closed with ДАЛІ.</summary>
     private static async Task TypeInPopupAsync(Browser browser, int index, string keys)
     {
-        await browser.WaitForAsync($"(() => {{ const i = document.querySelectorAll('.service-page-content-wrapper .mi-root')[{index}]; i?.click(); return !!i; }})()", "the input", 10);
+        await browser.TapElementAsync($"document.querySelectorAll('.service-page-content-wrapper .mi-root')[{index}]", "the input", 10);
         await browser.WaitForAsync("!!document.querySelector('.keyboard-popup-content-block .is-active')", "the keyboard popup's input", 10);
         // The popup's input takes the keys once it has taken the keyboard over from the last one.
         await Task.Delay(1000);

@@ -43,13 +43,8 @@ public class RefundFlowTests
         {
             await browser.WaitForAsync("!document.querySelector('.popup-container')", "no popup", 30);
             // Tapped again until its popup shows: the page closes what is open once it has loaded.
-            await browser.WaitForAsync("""
-                (() => {
-                  if (document.querySelector('.popup-container')) return true;
-                  [...document.querySelectorAll('button')].find(b => !b.disabled && b.innerText.trim() === 'ВІДКЛИКАТИ ПЛАТІЖНУ ІНСТРУКЦІЮ')?.click();
-                  return false;
-                })()
-                """, "the refund's popup", 30);
+            for (int i = 0; i < 30 && (bool)await browser.EvalAsync("!document.querySelector('.popup-container')"); i++, await Task.Delay(1000))
+                await browser.TapButtonAsync("ВІДКЛИКАТИ ПЛАТІЖНУ ІНСТРУКЦІЮ");
             await browser.TapAsync("ТАК");
             await browser.WaitForTextAsync("Введіть номер телефону:");
             await browser.TapAsync("Стерти все");
