@@ -19,22 +19,37 @@ public class CommunalFlowTests
 {
     private const int ServiceId = 3;
 
+    /// <summary>The card kiosk with the communal service, whose account the server validates.</summary>
+    private static async Task<CardFlowTests.Kiosk> StartAsync()
+    {
+        var kiosk = await CardFlowTests.StartAsync(nfc: false);
+        try
+        {
+            await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+            {
+                var service = CardFlowTests.Service(ServiceId, "Communal bills", "Communal/CommunalAccountEnter", await context.Set<Currency>().FindAsync(1),
+                    new ServiceGroup { Id = 2, Name = "Communal" }, await context.Set<Provider>().FindAsync(1));
+                service.OnlineValidation = true;
+                // The account is seven digits.
+                service.ServiceParams = [new ServiceParam { Id = 301, SubItem = "AgreementID", Name = "CompleteMask", StringValue = @"^\d{7}$" }];
+                context.Services.Add(service);
+                await context.SaveChangesAsync();
+            }
+            foreach (var loader in kiosk.App.Services.GetServices<global::Interfaces.ILoader>())
+                await loader.LoadAsync();
+            return kiosk;
+        }
+        catch
+        {
+            await kiosk.DisposeAsync();
+            throw;
+        }
+    }
+
     [Fact]
     public Task Communal_bill_refuses_an_unknown_account_and_is_paid_with_a_meter_reading_and_an_amount() => Task.Run(async () =>
     {
-        await using var kiosk = await CardFlowTests.StartAsync(nfc: false);
-        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
-        {
-            var service = CardFlowTests.Service(ServiceId, "Communal bills", "Communal/CommunalAccountEnter", await context.Set<Currency>().FindAsync(1),
-                new ServiceGroup { Id = 2, Name = "Communal" }, await context.Set<Provider>().FindAsync(1));
-            service.OnlineValidation = true;
-            // The account is seven digits.
-            service.ServiceParams = [new ServiceParam { Id = 301, SubItem = "AgreementID", Name = "CompleteMask", StringValue = @"^\d{7}$" }];
-            context.Services.Add(service);
-            await context.SaveChangesAsync();
-        }
-        foreach (var loader in kiosk.App.Services.GetServices<global::Interfaces.ILoader>())
-            await loader.LoadAsync();
+        await using var kiosk = await StartAsync();
         (await kiosk.Server.Http.PostAsJsonAsync("/stub/communal-bills", new
         {
             ServiceID = ServiceId, Account = "1002003",
@@ -100,5 +115,41 @@ public class CommunalFlowTests
         var payment = delivered is JsonArray payments ? Assert.Single(payments) : delivered;
         Assert.Contains("acc_number=1002003", payment.ToJsonString());
         Assert.Equal(154m, (decimal)payment["CashAmount"]);
+    });
+
+    [Fact]
+    public Task Communal_select_value_page_lists_the_servers_values_and_a_value_searched_and_chosen_reaches_the_server() => Task.Run(async () =>
+    {
+        await using var kiosk = await StartAsync();
+        string[] payers = ["Коваленко Андрій Борисович", "Коваленко Ганна Іванівна", "Петренко Олег Петрович"];
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/communal-bills", new
+        {
+            ServiceID = ServiceId, Account = "1002003",
+            Bill = new { SelectValuePage = new { InputIcon = "Person", SelectValues = payers.Select(p => new { Value = p }) } },
+        })).EnsureSuccessStatusCode();
+
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.TapAsync("Communal");
+        await browser.TapAsync("Communal bills");
+        await browser.WaitForPageAsync("/Communal/CommunalAccountEnter");
+        await browser.PressKeysAsync("1002003");
+        await browser.TapButtonAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/Communal/SelectValuePage");
+        foreach (string payer in payers)
+            await browser.WaitForTextAsync(payer);
+
+        // The search narrows the server's values to the one typed.
+        await browser.TapSelectorAsync("button.header-search");
+        await browser.WaitForPageAsync("/Communal/SelectValueSearchPage");
+        await browser.PressKeysAsync("ганна");
+        await browser.WaitForAsync("[...document.querySelectorAll('button.btn-select-value')].map(b => b.innerText.trim()).join('|') === 'Коваленко Ганна Іванівна'", "the one value found");
+        await browser.TapAsync("Коваленко Ганна Іванівна");
+        // Validated again with the value chosen: on to the payer's full name and the cash page.
+        await browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage");
+        await browser.PressKeysAsync("коваленко ганна");
+        await browser.TapAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/Receive/OneService/Cash");
+        var validated = (await kiosk.Server.ReceivedAsync("Payment/Validate")).Last();
+        Assert.Equal("""{"Value":"Коваленко Ганна Іванівна"}""", (string)validated["Props"]!["communal_selected_value_data"]);
     });
 }
