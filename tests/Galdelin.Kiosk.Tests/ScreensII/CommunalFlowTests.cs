@@ -121,11 +121,11 @@ public class CommunalFlowTests
     public Task Communal_select_value_page_lists_the_servers_values_and_a_value_searched_and_chosen_reaches_the_server() => Task.Run(async () =>
     {
         await using var kiosk = await StartAsync();
-        string[] payers = ["Коваленко Андрій Борисович", "Коваленко Ганна Іванівна", "Петренко Олег Петрович"];
+        string[] addresses = ["вул. Садова 14, кв. 3", "вул. Садова 14, кв. 21", "вул. Лісова 2, кв. 5"];
         (await kiosk.Server.Http.PostAsJsonAsync("/stub/communal-bills", new
         {
             ServiceID = ServiceId, Account = "1002003",
-            Bill = new { SelectValuePage = new { InputIcon = "Person", SelectValues = payers.Select(p => new { Value = p }) } },
+            Bill = new { SelectValuePage = new { InputIcon = "Tag", SelectValues = addresses.Select(a => new { Value = a }) } },
         })).EnsureSuccessStatusCode();
 
         await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
@@ -135,21 +135,22 @@ public class CommunalFlowTests
         await browser.PressKeysAsync("1002003");
         await browser.TapButtonAsync("ДАЛІ");
         await browser.WaitForPageAsync("/Communal/SelectValuePage");
-        foreach (string payer in payers)
-            await browser.WaitForTextAsync(payer);
+        foreach (string address in addresses)
+            await browser.WaitForTextAsync(address);
 
-        // The search narrows the server's values to the one typed.
+        // The search narrows the server's values to the one typed (the search page's digit keys are
+        // those on the screen).
         await browser.TapSelectorAsync("button.header-search");
         await browser.WaitForPageAsync("/Communal/SelectValueSearchPage");
-        await browser.PressKeysAsync("ганна");
-        await browser.WaitForAsync("[...document.querySelectorAll('button.btn-select-value')].map(b => b.innerText.trim()).join('|') === 'Коваленко Ганна Іванівна'", "the one value found");
-        await browser.TapAsync("Коваленко Ганна Іванівна");
+        await browser.PressKeysAsync("21");
+        await browser.WaitForAsync("[...document.querySelectorAll('button.btn-select-value')].map(b => b.innerText.trim()).join('|') === 'вул. Садова 14, кв. 21'", "the one value found");
+        await browser.TapAsync("вул. Садова 14, кв. 21");
         // Validated again with the value chosen: on to the payer's full name and the cash page.
         await browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage");
         await browser.PressKeysAsync("коваленко ганна");
         await browser.TapAsync("ДАЛІ");
         await browser.WaitForPageAsync("/Receive/OneService/Cash");
         var validated = (await kiosk.Server.ReceivedAsync("Payment/Validate")).Last();
-        Assert.Equal("""{"Value":"Коваленко Ганна Іванівна"}""", (string)validated["Props"]!["communal_selected_value_data"]);
+        Assert.Equal("""{"Value":"вул. Садова 14, кв. 21"}""", (string)validated["Props"]!["communal_selected_value_data"]);
     });
 }
