@@ -24,6 +24,7 @@
  *   Validate, phone and full-name confirmation, encrypted bodies: Payments.cs; IBAN transfers: Iban.cs
  *   the client's confirmation by a push to the bank app: Push.cs; verification by Diia sharing: Diia.cs
  *   the confirmation of a recipient's full name: Recipients.cs; a delivered payment held: HeldPayments.cs
+ *   the back office's catalogue, kiosk properties, languages and other update data: BackOffice.cs
  *   any other GET -> [] for a list route, {} otherwise;  any other POST -> {"ResponseCode":100}
  * Its own routes, for a run or a test:
  *   POST /stub/commands        queue a remote command (a KioskCommand as JSON; KioskCommandID given
@@ -68,6 +69,7 @@ Push.Map(app);
 Diia.Map(app);
 Recipients.Map(app, received);
 HeldPayments.Map(app, received);
+BackOffice.Map(app, files);
 
 app.MapPost("/stub/commands", async (HttpRequest request) =>
 {
@@ -127,6 +129,8 @@ app.Map("/api/{**route}", async (HttpContext context, string route) =>
             .Select(p => (JsonNode)new JsonObject { ["PayId"] = p["Id"]!.DeepClone(), ["Receipt"] = Receipt(p) });
         return Results.Json(new JsonObject { ["ResponseCode"] = (int)ApiStatusCode.Ok, ["PaymentReceipts"] = new JsonArray(receipts.ToArray()) });
     }
+    if (BackOffice.Answer(route, request.Query, body) is { } held)
+        return held;
     if (body != null)
         return Results.Json(Ok());
 

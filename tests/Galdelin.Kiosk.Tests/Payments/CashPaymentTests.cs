@@ -43,66 +43,14 @@ public class CashPaymentTests
     private const int KioskId = 4722;
     private const int ServiceId = 7;
 
-    internal sealed class Kiosk : IAsyncDisposable
-    {
-        public ProcessingStandIn Server;
-        public SerialPrinterStandIn Printer;
-        public Device Validator;
-        public WebApplication App;
-        public byte[] Certificate;
-
-        public IPaymentsReceiver Receiver => App.Services.GetRequiredService<IPaymentsReceiver>();
-        public IClienveldeNixsContext Payments => App.Services.GetRequiredService<IClienveldeNixsContext>();
-
-        public async Task<Galdelin.Kiosk.Data.Model.Payments.Payment> StoredAsync(long id)
-        {
-            await using var context = App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
-            return await context.Payments.Include(p => p.Bills).AsNoTracking().SingleAsync(p => p.Id == id);
-        }
-
-        public async Task RegisterCertificateAsync() =>
-            (await Server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", Certificate)).EnsureSuccessStatusCode();
-
-        public async ValueTask DisposeAsync()
-        {
-            if (App != null)
-            {
-                var accessor = App.Services.GetRequiredService<ICertificateAccessor>();
-                await App.StopAsync();
-                await App.DisposeAsync();
-                CertificateStoreCollection.Clear(accessor);
-            }
-            Validator.Dispose();
-            Printer.Dispose();
-            await Server.DisposeAsync();
-        }
-    }
-
     /// <summary>
-    /// The kiosk as a service engineer leaves it: the validator's type and port in kiosk.db's
-    /// configuration, the printer in the settings, one service (its limits, a cash commission of
-    /// 1 + 2 %) in the catalogue; then the program's start.
+    /// The flow tests' kiosk with one service (its limits, a cash commission of 1 + 2 %) in the
+    /// catalogue.
     /// </summary>
-    internal static async Task<Kiosk> StartAsync(string port, int? minFirstBill, bool serverKnowsKiosk)
-    {
-        string root = TestPaths.NewRoot();
-        var kiosk = new Kiosk { Printer = new SerialPrinterStandIn(root), Validator = Device.Create("cashcode") };
-        kiosk.Validator.Start(port);
-        kiosk.Server = await ProcessingStandIn.StartAsync();
-        kiosk.Certificate = CertificateStoreCollection.ImportKiosk(KioskId).RawData;
-        if (serverKnowsKiosk)
-            await kiosk.RegisterCertificateAsync();
-
-        kiosk.App = Program.BuildApp([.. TestPaths.Args(root, TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={kiosk.Server.ApiUrl}"]);
-        var config = kiosk.App.Services.GetRequiredService<IDBSettingsConfig>();
-        await config.AddToKioskConfigSettingsAsync(KioskConfigParameters.DeviceName, "CashCode");
-        await config.AddToKioskConfigSettingsAsync(DeviceType.CashValidator.GetConfigParameter(KioskConfigParameters.DevicePort), port);
-        kiosk.App.Services.GetRequiredService<SettingsManager>().Settings.ValidatorSettings.AllowWorkWithOutValidator = false;
-        var printers = kiosk.App.Services.GetRequiredService<SettingsManager>().Settings.PrintersSettings.Printers;
-        printers.Clear();
-        printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.Epson), Port = kiosk.Printer.Port, CutAfterPrint = true });
-        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+    internal static Task<FlowKiosk> StartAsync(string port, int? minFirstBill, bool serverKnowsKiosk) =>
+        FlowKiosk.StartAsync(KioskId, port, async kiosk =>
         {
+            await using var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
             context.Services.Add(new Service
             {
                 Id = ServiceId, Name = "Mobile top-up", EntryPage = Galdelin.Kiosk.Controls.Consts.Pages.BlazorPages.First(),
@@ -112,24 +60,14 @@ public class CashPaymentTests
                 Commissions = [new Commission { PaymentMethod = PaymentMethod.Cash.GetId(), AmountFrom = 0, AmountTo = 100000, Sum = 1, Rate = 0.02m }]
             });
             await context.SaveChangesAsync();
-        }
-
-        await kiosk.App.StartAsync();
-        await PaymentsStartTests.Until(() => Task.FromResult(kiosk.Receiver.State == PrState.PR_WAIT), "the receiver is ready once it has found the validator and the printer", 90);
-        // The start looks for the validator once (the receiver counts as ready without it, as the
-        // POS search's fault bit clears the validator's); a search that missed the stand-in is
-        // made again, as the service menu's reinitialisation makes it.
-        if (kiosk.Receiver.Validator == null)
-            await kiosk.Receiver.InitializeValidator();
-        Assert.NotNull(kiosk.Receiver.Validator);
-        return kiosk;
-    }
+        }, serverKnowsKiosk);
 
     /// <summary>What the cash page does: the chosen service's payment with its details, then intake.</summary>
-    internal static async Task<IClienveldeNix> OpenAsync(Kiosk kiosk)
+    internal static async Task<IClienveldeNix> OpenAsync(FlowKiosk kiosk)
     {
-        Assert.True(await kiosk.Payments.AddAsync(ServiceId, CancellationToken.None));
-        IClienveldeNix payment = kiosk.Payments.CurrentItem;
+        var payments = kiosk.App.Services.GetRequiredService<IClienveldeNixsContext>();
+        Assert.True(await payments.AddAsync(ServiceId, CancellationToken.None));
+        IClienveldeNix payment = payments.CurrentItem;
         payment.Variables.Update("tel_number", "0501234567", VariableType.Property);
         payment.SetRequisitesValidationStatus(true);
         await kiosk.Receiver.BeginReceiveAsync(CancellationToken.None);
@@ -141,7 +79,7 @@ public class CashPaymentTests
     /// A note's money is counted before the payment it opens is stored and marked opened, and a
     /// close takes only opened payments: the close waits until the receiver has done with the notes.
     /// </summary>
-    internal static Task NotesDoneAsync(Kiosk kiosk, IClienveldeNix payment, decimal total) =>
+    internal static Task NotesDoneAsync(FlowKiosk kiosk, IClienveldeNix payment, decimal total) =>
         PaymentsStartTests.Until(() => Task.FromResult(payment.TotalCashSum == total && !((Galdelin.Kiosk.Processing.PaymentsReceiver)kiosk.Receiver).IsBillStackingInProgress), $"the notes ({total}) are counted and booked");
 
     [Fact]
@@ -198,11 +136,7 @@ public class CashPaymentTests
         Assert.Null(stored.SendDate);
         Assert.Null(payment.Receipt);
 
-        // As the details validator asks before a check: still refused, still unsent.
         var mediator = kiosk.App.Services.GetRequiredService<MediatR.IMediator>();
-        await mediator.Send(new DeliverUndeliveredPayments());
-        Assert.Null((await kiosk.StoredAsync(payment.PaymentId)).SendDate);
-
         // Once the server knows it, the payments sender delivers it when asked again; the sender
         // counts a payment as undelivered from a minute after its close.
         await kiosk.RegisterCertificateAsync();

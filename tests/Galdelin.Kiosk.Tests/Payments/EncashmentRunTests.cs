@@ -27,7 +27,7 @@ public class EncashmentRunTests
     private const int CollectorId = 15;
 
     /// <summary>The client's payment of 50 and 100, closed; the id of the cassette holding it.</summary>
-    private static async Task<long> PayAsync(CashPaymentTests.Kiosk kiosk)
+    private static async Task<long> PayAsync(FlowKiosk kiosk)
     {
         var payment = await CashPaymentTests.OpenAsync(kiosk);
         kiosk.Validator.Insert(50);
@@ -40,14 +40,14 @@ public class EncashmentRunTests
         return cassetteId;
     }
 
-    private static async Task<Galdelin.Kiosk.Data.Model.Payments.Cassette> CassetteAsync(CashPaymentTests.Kiosk kiosk, long id)
+    private static async Task<Galdelin.Kiosk.Data.Model.Payments.Cassette> CassetteAsync(FlowKiosk kiosk, long id)
     {
         await using var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
         return await context.Cassettes.Include(c => c.Bills).AsNoTracking().SingleAsync(c => c.Id == id);
     }
 
     /// <summary>The cassette closed by the collector in kiosk.db, and reconciled with the server once.</summary>
-    private static async Task AssertClosedAsync(CashPaymentTests.Kiosk kiosk, long cassetteId)
+    private static async Task AssertClosedAsync(FlowKiosk kiosk, long cassetteId)
     {
         var closed = await CassetteAsync(kiosk, cassetteId);
         Assert.NotNull(closed.CloseDate);

@@ -7,6 +7,7 @@ using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Payments;
 using Galdelin.Kiosk.Tests.Printers;
 using Galdelin.Kiosk.Tests.Screens3;
 using Galdelin.Kiosk.Tests.Services;
@@ -38,127 +39,89 @@ public class CatalogueAndCashFlowTests
 {
     private const int KioskId = 4724;
 
-    internal sealed class Kiosk : IAsyncDisposable
+    /// <summary>
+    /// A service of the back office's catalogue as the kiosk's update reads it (the data contract's
+    /// member names): its group, provider, limits, entry page, logo (a file the server serves) and
+    /// a cash (1 + 2 %) and a card commission. Service 28's payment details are the fields the
+    /// server gives its generic page; 27 and 28 are validated online.
+    /// </summary>
+    private static object Catalogued(FlowKiosk kiosk, int id, string name)
     {
-        public ProcessingStandIn Server;
-        public SerialPrinterStandIn Printer;
-        public Device Validator;
-        public WebApplication App;
-        public string Url;
-
-        public async ValueTask DisposeAsync()
+        string logo = Path.Combine(kiosk.ServerFiles, "content", "logos", $"{id}.svg");
+        Directory.CreateDirectory(Path.GetDirectoryName(logo));
+        File.WriteAllText(logo, $"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"8\" height=\"8\"><title>{id}</title></svg>");
+        var group = id <= 27 ? new { groupId = 1, groupName = "Mobile" } : new { groupId = 12, groupName = "Communal" };
+        return new
         {
-            try
+            service = new
             {
-                if (App != null)
+                serviceId = id, serviceName = name, searchKeys = name, activated = true, payMin = 1, payMax = 5000, onlineValidation = id is 27 or 28,
+                currency = new { currencyId = 1, currencyName = "UAH" }, group, groups = new[] { group }, provider = new { providerId = 1, activated = true },
+                servParams = new object[]
                 {
-                    var accessor = App.Services.GetRequiredService<ICertificateAccessor>();
-                    await App.StopAsync();
-                    await App.DisposeAsync();
-                    CertificateStoreCollection.Clear(accessor);
-                }
-            }
-            finally
+                    new { page_param_id = id * 10 + 1, page_param_name = "EntryPage", varchar_value = id == 28 ? "Generic/GenericPage" : "Mobile/Mobile_PhoneEnter" },
+                    new { page_param_id = id * 10 + 2, page_param_type = 3, page_param_name = "LogoImage", multimedia = new { MultimediaId = id, MultimediaCatalog = "logos", MultimediaName = $"{id}.svg" } },
+                },
+            },
+            PayCommissions = new[]
             {
-                Validator?.Dispose();
-                Printer.Dispose();
-                if (Server != null)
-                    await Server.DisposeAsync();
-            }
-        }
+                new { commId = id * 10 + 1, PayMethodId = PaymentMethod.Cash.GetId(), amountFrom = 0, amountTo = 100000, commSum = 1m, commRate = 0.02m },
+                new { commId = id * 10 + 2, PayMethodId = PaymentMethod.Pos.GetId(), amountFrom = 0, amountTo = 100000, commSum = 0m, commRate = 0.01m },
+            },
+        };
     }
 
-    /// <param name="validatorPort">The validator stand-in's port; null: the kiosk works without one.</param>
-    internal static async Task<Kiosk> StartAsync(string validatorPort)
-    {
-        string root = TestPaths.NewRoot();
-        var kiosk = new Kiosk { Printer = new SerialPrinterStandIn(root), Url = TestPaths.FreeUrl() };
-        try
-        {
-            await SetUpAsync(kiosk, root, validatorPort);
-            return kiosk;
-        }
-        catch
-        {
-            // A kiosk that did not start leaves no stand-in behind.
-            await kiosk.DisposeAsync();
-            throw;
-        }
-    }
+    private static async Task PostCatalogueAsync(FlowKiosk kiosk, IEnumerable<object> services) =>
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/back-office", new { ServicesInfo = services }, JsonSerializerOptions.Default)).EnsureSuccessStatusCode();
 
-    private static async Task SetUpAsync(Kiosk kiosk, string root, string validatorPort)
+    /// <summary>
+    /// The flow tests' kiosk (<paramref name="validatorPort"/> null: the kiosk works without a
+    /// validator) whose catalogue, 30 services in two groups, the back office has; the program's
+    /// start fetches it (the kiosk has none yet). kiosk.db holds the rest of what the back office
+    /// sent: the payment methods' types, the kiosk's properties (ads off, checking in every 2 s),
+    /// English and Russian texts; the server knows one customer account.
+    /// </summary>
+    internal static Task<FlowKiosk> StartAsync(string validatorPort) => FlowKiosk.StartAsync(KioskId, validatorPort, async kiosk =>
     {
-        if (validatorPort != null)
-        {
-            kiosk.Validator = Device.Create("cashcode");
-            kiosk.Validator.Start(validatorPort);
-        }
-        kiosk.Server = await ProcessingStandIn.StartAsync();
-        byte[] certificate = CertificateStoreCollection.ImportKiosk(KioskId).RawData;
-        (await kiosk.Server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", certificate)).EnsureSuccessStatusCode();
         (await kiosk.Server.Http.PostAsJsonAsync("/stub/accounts",
             new { ServiceID = 27, Props = new Dictionary<string, string> { ["tel_number"] = "+38 (067) 123 45 67" } })).EnsureSuccessStatusCode();
+        await PostCatalogueAsync(kiosk, Enumerable.Range(1, 30).Select(id => Catalogued(kiosk, id, $"Service {id}")));
 
-        kiosk.App = Program.BuildApp([.. TestPaths.Args(root, kiosk.Url), $"--ApiOptions:Hosts:0={kiosk.Server.ApiUrl}"]);
-        var settings = kiosk.App.Services.GetRequiredService<SettingsManager>().Settings;
-        if (validatorPort != null)
-        {
-            var config = kiosk.App.Services.GetRequiredService<IDBSettingsConfig>();
-            await config.AddToKioskConfigSettingsAsync(KioskConfigParameters.DeviceName, "CashCode");
-            await config.AddToKioskConfigSettingsAsync(DeviceType.CashValidator.GetConfigParameter(KioskConfigParameters.DevicePort), validatorPort);
-            settings.ValidatorSettings.AllowWorkWithOutValidator = false;
-        }
-        settings.PrintersSettings.Printers.Clear();
-        settings.PrintersSettings.Printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.Epson), Port = kiosk.Printer.Port, CutAfterPrint = true });
+        await using var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
+        context.PaymentMethodTypes.Add(new PaymentMethodType { PayMethodId = PaymentMethod.Cash.GetId(), PaymentMethod = PaymentMethod.Cash.GetId(), PayMethodTypeId = (int)PaymentMethodTypes.Cash });
+        context.PaymentMethodTypes.Add(new PaymentMethodType { PayMethodId = PaymentMethod.Pos.GetId(), PaymentMethod = PaymentMethod.Pos.GetId(), PayMethodTypeId = (int)PaymentMethodTypes.Pos });
+        // The back office's kiosk properties are there, so the remote control's first connect
+        // does not fetch them and restart the kiosk as it does after a fetch.
+        context.KioskProperties.Add(new Galdelin.Kiosk.Data.Model.Kiosks.KioskProperty { Key = "IsAdEnabled", Value = "0" });
+        context.KioskProperties.Add(new Galdelin.Kiosk.Data.Model.Kiosks.KioskProperty { Key = nameof(KioskPropertyKeys.PingFrequency), Value = "2" });
+        // The footer's "НАЗАД" (uid 2571) in the other two languages.
+        context.Translations.Add(new Translation { Language = context.Languages.Single(l => l.Name == "English"), TranslationId = 2571, Value = "BACK" });
+        context.Translations.Add(new Translation { Language = context.Languages.Single(l => l.Name == "Russian"), TranslationId = 2571, Value = "ВЕРНУТЬСЯ" });
+        await context.SaveChangesAsync();
+    });
 
-        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
-        {
-            var uah = new Currency { Id = 1, Name = "UAH" };
-            var provider = new Provider { Id = 1, IsActive = true };
-            var mobile = new ServiceGroup { Id = 1, Name = "Mobile" };
-            var communal = new ServiceGroup { Id = 12, Name = "Communal" };
-            for (int id = 1; id <= 30; id++)
-            {
-                context.Services.Add(new Service
-                {
-                    // Service 28's payment details are the fields the server gives its generic page.
-                    Id = id, Name = $"Service {id}", SearchKeys = $"Service {id}", EntryPage = id == 28 ? "Generic/GenericPage" : "Mobile/Mobile_PhoneEnter",
-                    Currency = uah, Provider = provider, ServiceGroup = id <= 27 ? mobile : communal, Activated = true,
-                    PayMin = 1, PayMax = 5000, OnlineValidation = id is 27 or 28,
-                    Commissions =
-                    [
-                        new Commission { PaymentMethod = PaymentMethod.Cash.GetId(), AmountFrom = 0, AmountTo = 100000, Sum = 1, Rate = 0.02m },
-                        new Commission { PaymentMethod = PaymentMethod.Pos.GetId(), AmountFrom = 0, AmountTo = 100000, Sum = 0, Rate = 0.01m },
-                    ]
-                });
-            }
-            context.PaymentMethodTypes.Add(new PaymentMethodType { PayMethodId = PaymentMethod.Cash.GetId(), PaymentMethod = PaymentMethod.Cash.GetId(), PayMethodTypeId = (int)PaymentMethodTypes.Cash });
-            context.PaymentMethodTypes.Add(new PaymentMethodType { PayMethodId = PaymentMethod.Pos.GetId(), PaymentMethod = PaymentMethod.Pos.GetId(), PayMethodTypeId = (int)PaymentMethodTypes.Pos });
-            // The back office's kiosk properties are there (ads off), so the remote control's first
-            // connect does not fetch them and restart the kiosk as it does after a fetch.
-            context.KioskProperties.Add(new Galdelin.Kiosk.Data.Model.Kiosks.KioskProperty { Key = "IsAdEnabled", Value = "0" });
-            // The footer's "НАЗАД" (uid 2571) in the other two languages.
-            context.Translations.Add(new Translation { Language = context.Languages.Single(l => l.Name == "English"), TranslationId = 2571, Value = "BACK" });
-            context.Translations.Add(new Translation { Language = context.Languages.Single(l => l.Name == "Russian"), TranslationId = 2571, Value = "ВЕРНУТЬСЯ" });
-            await context.SaveChangesAsync();
-        }
+    [Fact]
+    public Task Back_offices_changed_catalogue_shows_after_the_update_command() => Task.Run(async () =>
+    {
+        await using var kiosk = await StartAsync(validatorPort: null);
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.WaitForTextAsync("Communal", 120);
+        await browser.TapUntilShownAsync("Mobile", "Service 25");
+        Assert.Contains("Service 3", await browser.TextAsync());
+        Assert.Contains("Service 5", await browser.TextAsync());
 
-        await kiosk.App.StartAsync();
-        // Ready once it has found the validator (or the null one) and the printer, and the server
-        // allowed payments.
-        var receiver = kiosk.App.Services.GetRequiredService<Galdelin.Kiosk.Common.IPaymentsReceiver>();
-        for (int i = 0; i < 900 && receiver.State != Garvifen.BusinessObjects.PR.PrState.PR_WAIT; i++)
-            await Task.Delay(100);
-        // The start looks for the validator once; a search that missed the stand-in is made again,
-        // as the service menu's reinitialisation makes it.
-        if (validatorPort != null && receiver.Validator == null)
-        {
-            await receiver.InitializeValidator();
-            for (int i = 0; i < 300 && receiver.State != Garvifen.BusinessObjects.PR.PrState.PR_WAIT; i++)
-                await Task.Delay(100);
-        }
-        Assert.Equal(Garvifen.BusinessObjects.PR.PrState.PR_WAIT, receiver.State);
-    }
+        // The back office renames service 3 and takes service 5 away; its command has the kiosk
+        // update its services.
+        await PostCatalogueAsync(kiosk, Enumerable.Range(1, 30).Where(id => id != 5).Select(id => Catalogued(kiosk, id, id == 3 ? "Prepaid 3" : $"Service {id}")));
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = 4, _args = "" })).EnsureSuccessStatusCode();
+        await PaymentsStartTests.Until(async () => (await kiosk.Server.Http.GetStringAsync("/stub/commands/status")).Contains("Всего сервисов: 29"), "the update's status", 60);
+        Assert.Contains("Обновлено: 1", await kiosk.Server.Http.GetStringAsync("/stub/commands/status"));
+
+        await browser.TapAsync("ГОЛОВНЕ МЕНЮ");
+        await browser.TapUntilShownAsync("Mobile", "Prepaid 3");
+        Assert.DoesNotContain("Service 5", await browser.TextAsync());
+        Assert.DoesNotContain("Service 3", await browser.TextAsync());
+    });
 
     [Fact]
     public Task Catalogue_pages_languages_and_search_lead_to_a_service_whose_phone_the_server_checks() => Task.Run(async () =>

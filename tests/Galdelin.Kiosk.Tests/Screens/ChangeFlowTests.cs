@@ -21,7 +21,7 @@ public class ChangeFlowTests
     /// From the catalogue to service 1's cash page, 50 to pay (52 with the commission, 1 + 2 %),
     /// and a 100 note in: the change popup.
     /// </summary>
-    private static async Task<Browser> ToChangePopupAsync(CatalogueAndCashFlowTests.Kiosk kiosk)
+    private static async Task<Browser> ToChangePopupAsync(FlowKiosk kiosk)
     {
         // What the window's start runner does: the loaders (the services' parameters, which the
         // popup's search for a change service reads).

@@ -5,6 +5,7 @@ using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
 using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
+using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Modules.SettingsConfig.Sections;
 using Galdelin.Kiosk.Tests.Api;
 using Galdelin.Kiosk.Tests.Devices;
@@ -42,37 +43,21 @@ public class CashDeskFlowTests
     [Fact]
     public Task Cash_register_asks_for_a_sum_the_customer_pays_it_in_notes_and_the_kiosk_shows_it_paid() => Task.Run(async () =>
     {
-        string root = TestPaths.NewRoot();
-        using var printer = new SerialPrinterStandIn(root);
-        using var validator = Device.Create("cashcode");
-        validator.Start(Port);
-        await using var server = await ProcessingStandIn.StartAsync();
-        byte[] certificate = CertificateStoreCollection.ImportKiosk(KioskId).RawData;
-        (await server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", certificate)).EnsureSuccessStatusCode();
         int deskPort = new Uri(TestPaths.FreeUrl()).Port;
-
-        WebApplication app = Program.BuildApp([.. TestPaths.Args(root, TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
         // The process's settings, for this start only: the printer, the cash desk's link, the skin.
-        SettingsConfig.Settings settings = app.Services.GetRequiredService<SettingsManager>().Settings;
-        List<PrinterTypeSettings> printers = [.. settings.PrintersSettings.Printers];
-        string skin = settings.UISettings.Skin;
-        settings.PrintersSettings.Printers.Clear();
-        settings.PrintersSettings.Printers.Add(new PrinterTypeSettings { Type = "Epson", Port = printer.Port, CutAfterPrint = true });
-        settings.ValidatorSettings.AllowWorkWithOutValidator = false;
-        settings.CashDeskSettings.ConnectionType = CashDeskConnectionType.Tcp;
-        settings.CashDeskSettings.IpAddress = "127.0.0.1";
-        settings.CashDeskSettings.TcpPort = deskPort;
-        settings.CashDeskSettings.EnableCashDesk = true;
+        SettingsManager manager = SettingsManagerContainer.SettingsManager;
+        List<PrinterTypeSettings> printers = [.. manager.Settings.PrintersSettings.Printers];
+        string skin = manager.Settings.UISettings.Skin;
+        FlowKiosk kiosk = null;
         try
         {
-            // As the server's syncs leave the kiosk: its skin, the cash desk's service; the
-            // validator as the engineer set it up.
-            await app.Services.GetRequiredService<IMediator>().Send(new UpdateKioskProperty(KioskPropertyKeys.Skin, "CashDeskQuavotra"));
-            var config = app.Services.GetRequiredService<IDBSettingsConfig>();
-            await config.AddToKioskConfigSettingsAsync(KioskConfigParameters.DeviceName, "CashCode");
-            await config.AddToKioskConfigSettingsAsync(DeviceType.CashValidator.GetConfigParameter(KioskConfigParameters.DevicePort), Port);
-            await using (var context = app.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+            kiosk = await FlowKiosk.StartAsync(KioskId, Port, async kiosk =>
             {
+                var settings = kiosk.Settings.CashDeskSettings;
+                (settings.ConnectionType, settings.IpAddress, settings.TcpPort, settings.EnableCashDesk) = (CashDeskConnectionType.Tcp, "127.0.0.1", deskPort, true);
+                // As the server's syncs leave the kiosk: its skin, the cash desk's service.
+                await kiosk.App.Services.GetRequiredService<IMediator>().Send(new UpdateKioskProperty(KioskPropertyKeys.Skin, "CashDeskQuavotra"));
+                await using var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
                 context.Services.Add(new Service
                 {
                     Id = 31, Name = "Cash desk", Activated = true, PayMin = 10, PayMax = 5000, Position = Position.ServiceEntryPage,
@@ -95,16 +80,9 @@ public class CashDeskFlowTests
                     PaymentMethod = PaymentMethod.QuavotraCashdesk.GetId(),
                 });
                 await context.SaveChangesAsync();
-            }
+            });
 
-            await app.StartAsync();
-            // The services' parameters, as the program's start runner loads them (a host without
-            // a window has no start runner).
-            await app.Services.GetRequiredService<global::Interfaces.IServiceDictionary>().LoadAsync();
-            var receiver = app.Services.GetRequiredService<IPaymentsReceiver>();
-            await PaymentsStartTests.Until(() => Task.FromResult(receiver.State == PrState.PR_WAIT), "the receiver is ready", 90);
-
-            await using Browser browser = await Browser.OpenAsync(app.Urls.First() + "/");
+            await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
             await browser.WaitForTextAsync("Каса самообслуговування");
             for (int i = 0; i < 100 && !CashDeskLinkTests.Listening(deskPort); i++)
                 await Task.Delay(100);
@@ -117,8 +95,8 @@ public class CashDeskFlowTests
             await browser.WaitForTextAsync("ВНЕСІТЬ ГОТІВКУ");
             await browser.WaitForTextAsync("ЗАЛИШИЛОСЬ:150.00 грн");
 
-            validator.Insert(100);
-            validator.Insert(50);
+            kiosk.Validator.Insert(100);
+            kiosk.Validator.Insert(50);
             await browser.WaitForTextAsync("Гроші успішно зараховано");
             answers = DeviceStandIns.CashDesk(deskPort, $"GeveldeNixStatus transactionId={transaction}", "GetCashBalance");
             Assert.Equal(["0000", "0000"], answers.Select(a => (string)a["responseCode"]));
@@ -127,25 +105,23 @@ public class CashDeskFlowTests
         }
         finally
         {
-            var accessor = app.Services.GetRequiredService<ICertificateAccessor>();
-            var manager = app.Services.GetRequiredService<SettingsManager>();
-            manager.Settings.CashDeskSettings.EnableCashDesk = false;
             // kiosk.db is the process's: what this kiosk was given leaves with it.
-            await using (var context = app.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+            if (kiosk != null)
             {
-                await context.KioskProperties.Where(p => p.Key == nameof(KioskPropertyKeys.Skin)).ExecuteDeleteAsync();
-                await context.PaymentMethodTypes.Where(t => t.PayMethodId == PaymentMethod.QuavotraCashdesk.GetId()).ExecuteDeleteAsync();
-                await context.ServiceParams.Where(p => p.ServiceId == 31).ExecuteDeleteAsync();
-                await context.Commissions.Where(c => c.ServiceId == 31).ExecuteDeleteAsync();
-                await context.ServicesXServiceGroups.Where(x => x.ServiceId == 31).ExecuteDeleteAsync();
-                await context.Services.Where(x => x.Id == 31).ExecuteDeleteAsync();
-                await context.ServiceGroups.Where(x => x.Id == 31).ExecuteDeleteAsync();
-                await context.Providers.Where(x => x.Id == 31).ExecuteDeleteAsync();
+                await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+                {
+                    await context.KioskProperties.Where(p => p.Key == nameof(KioskPropertyKeys.Skin)).ExecuteDeleteAsync();
+                    await context.PaymentMethodTypes.Where(t => t.PayMethodId == PaymentMethod.QuavotraCashdesk.GetId()).ExecuteDeleteAsync();
+                    await context.ServiceParams.Where(p => p.ServiceId == 31).ExecuteDeleteAsync();
+                    await context.Commissions.Where(c => c.ServiceId == 31).ExecuteDeleteAsync();
+                    await context.ServicesXServiceGroups.Where(x => x.ServiceId == 31).ExecuteDeleteAsync();
+                    await context.Services.Where(x => x.Id == 31).ExecuteDeleteAsync();
+                    await context.ServiceGroups.Where(x => x.Id == 31).ExecuteDeleteAsync();
+                    await context.Providers.Where(x => x.Id == 31).ExecuteDeleteAsync();
+                }
+                // The skin manager follows the settings until the host is disposed.
+                await kiosk.DisposeAsync();
             }
-            await app.StopAsync();
-            // The skin manager follows the settings until the host is disposed.
-            await app.DisposeAsync();
-            CertificateStoreCollection.Clear(accessor);
             // The settings as read now (the skin's save may have reloaded them from their file).
             manager.Settings.PrintersSettings.Printers.Clear();
             foreach (PrinterTypeSettings setting in printers)

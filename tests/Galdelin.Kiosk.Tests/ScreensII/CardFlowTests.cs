@@ -41,39 +41,6 @@ public class CardFlowTests
     private const int KioskId = 4737;
     private const string ValidatorPort = "/dev/ttyS77";
 
-    internal sealed class Kiosk : IAsyncDisposable
-    {
-        public ProcessingStandIn Server;
-        public SerialPrinterStandIn Printer;
-        public Device Validator;
-        public WebApplication App;
-        public string Url;
-        public SettingsConfig.Settings Settings => App.Services.GetRequiredService<SettingsManager>().Settings;
-
-        public async ValueTask DisposeAsync()
-        {
-            try
-            {
-                if (App != null)
-                {
-                    var accessor = App.Services.GetRequiredService<ICertificateAccessor>();
-                    Settings.DeviceSettings.UsePosTerminal = false;
-                    Settings.DeviceSettings.UseNfcReader = false;
-                    await App.StopAsync();
-                    await App.DisposeAsync();
-                    CertificateStoreCollection.Clear(accessor);
-                }
-            }
-            finally
-            {
-                Validator.Dispose();
-                Printer.Dispose();
-                if (Server != null)
-                    await Server.DisposeAsync();
-            }
-        }
-    }
-
     internal static Service Service(int id, string name, string entryPage, Currency uah, ServiceGroup group, Provider provider) => new()
     {
         Id = id, Name = name, EntryPage = entryPage, Currency = uah, ServiceGroup = group, Provider = provider,
@@ -85,18 +52,52 @@ public class CardFlowTests
         ],
     };
 
-    internal static async Task<Kiosk> StartAsync(bool nfc)
+    internal static async Task<FlowKiosk> StartAsync(bool nfc)
     {
-        string root = TestPaths.NewRoot();
-        var kiosk = new Kiosk { Printer = new SerialPrinterStandIn(root), Validator = Device.Create("cashcode"), Url = TestPaths.FreeUrl() };
+        void Devices(FlowKiosk kiosk)
+        {
+            var device = kiosk.Settings.DeviceSettings;
+            (device.UseNfcReader, device.UsePosTerminal, device.PosType, device.PosConnectionType, device.PosIpAddress, device.PosIpPort) = (nfc, true, "", "TCP_IP", "127.0.0.1", "2100");
+            kiosk.Settings.ValidatorSettings.AllowWorkWithOutValidator = false;
+            // The settings file is the machine's: the customers' skin, whatever another run left.
+            kiosk.Settings.UISettings.Skin = "Default";
+        }
+        var kiosk = await FlowKiosk.StartAsync(KioskId, ValidatorPort, async kiosk =>
+        {
+            Devices(kiosk);
+            await using var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
+            // Checking in every 2 s; a kiosk with its properties (an empty table would be filled
+            // from the server and the machine restarted).
+            context.KioskProperties.Add(new KioskProperty { Key = nameof(KioskPropertyKeys.PingFrequency), Value = "2" });
+            var uah = new Currency { Id = 1, Name = "UAH" };
+            var provider = new Provider { Id = 1, IsActive = true };
+            var mobile = new ServiceGroup { Id = 1, Name = "Mobile" };
+            context.Services.Add(Service(1, "Card top-up", "CreditCard/CardNumberEnter", uah, mobile, provider));
+            context.Services.Add(Service(2, "Mobile top-up", "Mobile/Mobile_PhoneEnter", uah, mobile, provider));
+            await context.SaveChangesAsync();
+        });
         try
         {
-            await SetUpAsync(kiosk, root, nfc);
+            Devices(kiosk);
+            // The ECR stand-in's serial for the terminal's address (one per address in this process).
+            string serial = ((uint)"127.0.0.1:2100".GetHashCode(StringComparison.Ordinal)).ToString("D10", CultureInfo.InvariantCulture);
+            var methods = JsonDocument.Parse("""
+                {"PosPayMethodId":9,"PaymentMethodTypes":[
+                  {"PayMethodId":9,"PayMethodTypeId":4,"IsPaymentMethodVerified":true},
+                  {"PayMethodId":1,"PayMethodTypeId":1,"IsPaymentMethodVerified":true}]}
+                """);
+            (await kiosk.Server.Http.PostAsJsonAsync($"/stub/payment-methods?posSerial={serial}", methods)).EnsureSuccessStatusCode();
+            // The engineer's terminal search (service menu), then the back office's command to fetch
+            // the payment methods of its serial.
+            using (var search = kiosk.App.Services.GetRequiredService<global::Interfaces.Device.IDeviceSearchManager<global::Interfaces.PosTerminal.IPosTerminal>>())
+                Assert.True(search.Search());
+            (await kiosk.Server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = 32, _args = "" })).EnsureSuccessStatusCode();
+            var store = kiosk.App.Services.GetRequiredService<IDBPaymentMethodManager>();
+            await PaymentsStartTests.Until(() => Task.FromResult(store.GeveldeNixMethodTypes().Count == 2), "the payment methods of the terminal's serial are stored", 60);
             return kiosk;
         }
         catch
         {
-            // A kiosk that did not start leaves no stand-in behind.
             await kiosk.DisposeAsync();
             throw;
         }
@@ -106,7 +107,7 @@ public class CardFlowTests
     /// A card kiosk whose card top-up (service 1) the server validates, answering the card number with
     /// the account's variables <paramref name="vars"/>; beside it the back office's kiosk <paramref name="properties"/>.
     /// </summary>
-    internal static async Task<Kiosk> StartValidatedOnlineAsync(object vars, params KioskProperty[] properties)
+    internal static async Task<FlowKiosk> StartValidatedOnlineAsync(object vars, params KioskProperty[] properties)
     {
         var kiosk = await StartAsync(nfc: false);
         try
@@ -128,71 +129,6 @@ public class CardFlowTests
         }
     }
 
-    private static async Task SetUpAsync(Kiosk kiosk, string root, bool nfc)
-    {
-        kiosk.Validator.Start(ValidatorPort);
-        kiosk.Server = await ProcessingStandIn.StartAsync();
-        (await kiosk.Server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", CertificateStoreCollection.ImportKiosk(KioskId).RawData)).EnsureSuccessStatusCode();
-        // The ECR stand-in's serial for the terminal's address (one per address in this process).
-        string serial = ((uint)"127.0.0.1:2100".GetHashCode(StringComparison.Ordinal)).ToString("D10", CultureInfo.InvariantCulture);
-        var methods = JsonDocument.Parse("""
-            {"PosPayMethodId":9,"PaymentMethodTypes":[
-              {"PayMethodId":9,"PayMethodTypeId":4,"IsPaymentMethodVerified":true},
-              {"PayMethodId":1,"PayMethodTypeId":1,"IsPaymentMethodVerified":true}]}
-            """);
-        (await kiosk.Server.Http.PostAsJsonAsync($"/stub/payment-methods?posSerial={serial}", methods)).EnsureSuccessStatusCode();
-
-        kiosk.App = Program.BuildApp([.. TestPaths.Args(root, kiosk.Url), $"--ApiOptions:Hosts:0={kiosk.Server.ApiUrl}"]);
-        var config = kiosk.App.Services.GetRequiredService<IDBSettingsConfig>();
-        await config.AddToKioskConfigSettingsAsync(KioskConfigParameters.DeviceName, "CashCode");
-        await config.AddToKioskConfigSettingsAsync(DeviceType.CashValidator.GetConfigParameter(KioskConfigParameters.DevicePort), ValidatorPort);
-        void Devices()
-        {
-            var device = kiosk.Settings.DeviceSettings;
-            (device.UseNfcReader, device.UsePosTerminal, device.PosType, device.PosConnectionType, device.PosIpAddress, device.PosIpPort) = (nfc, true, "", "TCP_IP", "127.0.0.1", "2100");
-            kiosk.Settings.ValidatorSettings.AllowWorkWithOutValidator = false;
-            // The settings file is the machine's: the customers' skin, whatever another run left.
-            kiosk.Settings.UISettings.Skin = "Default";
-        }
-        Devices();
-        var printers = kiosk.Settings.PrintersSettings.Printers;
-        printers.Clear();
-        printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.Epson), Port = kiosk.Printer.Port, CutAfterPrint = true });
-        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
-        {
-            // Checking in every 2 s; a kiosk with its properties (an empty table would be filled
-            // from the server and the machine restarted).
-            context.KioskProperties.Add(new KioskProperty { Key = nameof(KioskPropertyKeys.PingFrequency), Value = "2" });
-            var uah = new Currency { Id = 1, Name = "UAH" };
-            var provider = new Provider { Id = 1, IsActive = true };
-            var mobile = new ServiceGroup { Id = 1, Name = "Mobile" };
-            context.Services.Add(Service(1, "Card top-up", "CreditCard/CardNumberEnter", uah, mobile, provider));
-            context.Services.Add(Service(2, "Mobile top-up", "Mobile/Mobile_PhoneEnter", uah, mobile, provider));
-            await context.SaveChangesAsync();
-        }
-
-        // What the window's start runner does before the host starts: the loaders (the services'
-        // parameters among them).
-        foreach (var loader in kiosk.App.Services.GetServices<global::Interfaces.ILoader>())
-            await loader.LoadAsync();
-        await kiosk.App.StartAsync();
-        Devices();
-
-        // The engineer's terminal search (service menu), then the back office's command to fetch
-        // the payment methods of its serial.
-        using (var search = kiosk.App.Services.GetRequiredService<global::Interfaces.Device.IDeviceSearchManager<global::Interfaces.PosTerminal.IPosTerminal>>())
-            Assert.True(search.Search());
-        (await kiosk.Server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = 32, _args = "" })).EnsureSuccessStatusCode();
-        var store = kiosk.App.Services.GetRequiredService<IDBPaymentMethodManager>();
-        await PaymentsStartTests.Until(() => Task.FromResult(store.GeveldeNixMethodTypes().Count == 2), "the payment methods of the terminal's serial are stored", 60);
-        var receiver = kiosk.App.Services.GetRequiredService<Galdelin.Kiosk.Common.IPaymentsReceiver>();
-        await PaymentsStartTests.Until(() => Task.FromResult(receiver.State == PrState.PR_WAIT), "the receiver has found the validator and the printer", 90);
-        // As the cash payment tests' kiosk: a start's search that missed the validator stand-in is made again.
-        if (receiver.Validator == null)
-            await receiver.InitializeValidator();
-        Assert.NotNull(receiver.Validator);
-    }
-
     /// <summary>A card lies on the reader while the page takes it, and is taken away whatever happens.</summary>
     private static async Task OnReaderAsync(System.Diagnostics.Process card, Func<Task> seen)
     {
@@ -207,7 +143,7 @@ public class CardFlowTests
     }
 
     /// <summary>From the card number page: a good number, the payer's name, 100 in notes, to the final page.</summary>
-    internal static async Task PayCardTopUpAsync(Kiosk kiosk, Browser browser)
+    internal static async Task PayCardTopUpAsync(FlowKiosk kiosk, Browser browser)
     {
         await browser.PressKeysAsync("4111111111111111");
         await browser.TapAsync("ДАЛІ");
@@ -224,7 +160,7 @@ public class CardFlowTests
     }
 
     /// <summary>From the catalogue: a card top-up paid to the final page; the id of the payment delivered.</summary>
-    internal static async Task<string> PaidCardTopUpAsync(Kiosk kiosk, Browser browser)
+    internal static async Task<string> PaidCardTopUpAsync(FlowKiosk kiosk, Browser browser)
     {
         await browser.TapAsync("Mobile");
         await browser.TapAsync("Card top-up");

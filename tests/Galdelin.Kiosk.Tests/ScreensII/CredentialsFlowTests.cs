@@ -91,7 +91,7 @@ public class CredentialsFlowTests
     /// The card kiosk with the service of the entry page in its catalogue, validated by the server,
     /// which knows the account's requisites.
     /// </summary>
-    private static async Task<CardFlowTests.Kiosk> StartAsync(string entryPage, object account, params ServiceParam[] parameters)
+    private static async Task<FlowKiosk> StartAsync(string entryPage, object account, params ServiceParam[] parameters)
     {
         var kiosk = await CardFlowTests.StartAsync(nfc: false);
         try
@@ -117,7 +117,7 @@ public class CredentialsFlowTests
         }
     }
 
-    private static async Task<Browser> OpenAsync(CardFlowTests.Kiosk kiosk, string page)
+    private static async Task<Browser> OpenAsync(FlowKiosk kiosk, string page)
     {
         Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
         await browser.TapAsync("Mobile");
@@ -140,7 +140,7 @@ public class CredentialsFlowTests
     }
 
     /// <summary>From the validated requisites: the payer's full name confirmed, 100 in notes, to the final page.</summary>
-    private static async Task PayAsync(CardFlowTests.Kiosk kiosk, Browser browser, string fullName)
+    private static async Task PayAsync(FlowKiosk kiosk, Browser browser, string fullName)
     {
         await browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage");
         await browser.PressKeysAsync(fullName);

@@ -17,7 +17,7 @@ public class DiiaVerificationFlowTests
     private sealed record Request(Guid RequestId, long VerificationId, string Kind, int? DocumentTypeId, string Link, string ClientFullName);
 
     /// <summary>Service 1 needs the client verified through the stand-in's pages (the query); a card top-up is refused and the verification accepted.</summary>
-    private static async Task OfferedAsync(CardFlowTests.Kiosk kiosk, Browser browser, string query)
+    private static async Task OfferedAsync(FlowKiosk kiosk, Browser browser, string query)
     {
         (await kiosk.Server.Http.PostAsync("/stub/verification-required?serviceId=1" + query, null)).EnsureSuccessStatusCode();
         await browser.TapAsync("Mobile");
@@ -29,7 +29,7 @@ public class DiiaVerificationFlowTests
     }
 
     /// <summary>The request the kiosk's QR code shows, once the kiosk has asked for it.</summary>
-    private static async Task<Request> PendingAsync(CardFlowTests.Kiosk kiosk)
+    private static async Task<Request> PendingAsync(FlowKiosk kiosk)
     {
         for (int i = 0; i < 120; i++, await Task.Delay(250))
             if ((await kiosk.Server.Http.GetFromJsonAsync<Request[]>("/stub/diia")).SingleOrDefault(r => r.ClientFullName == null) is { } pending)
@@ -37,7 +37,7 @@ public class DiiaVerificationFlowTests
         throw new TimeoutException("no pending Diia request");
     }
 
-    private static async Task<HttpResponseMessage> DoneInAppAsync(CardFlowTests.Kiosk kiosk, Request request) =>
+    private static async Task<HttpResponseMessage> DoneInAppAsync(FlowKiosk kiosk, Request request) =>
         await kiosk.Server.Http.PostAsync($"/stub/diia/share?requestId={request.RequestId}&clientFullName=ШЕВЧЕНКО ТАРАС", null);
 
     /// <summary>
@@ -46,7 +46,7 @@ public class DiiaVerificationFlowTests
     /// again (the kiosk starts that itself after the reload, but the reloaded page may miss its answer and a tap
     /// made as it loads: the payer taps again), goes on.
     /// </summary>
-    private static async Task VerifiedAsync(CardFlowTests.Kiosk kiosk, Browser browser, Request request)
+    private static async Task VerifiedAsync(FlowKiosk kiosk, Browser browser, Request request)
     {
         await browser.EvalAsync("window.beforeSharing = true");
         (await DoneInAppAsync(kiosk, request)).EnsureSuccessStatusCode();

@@ -83,7 +83,7 @@ public class PhoneVerificationFlowTests
     /// A card kiosk whose server asks to confirm the client: the kiosk first tries Telegram, or, with
     /// that off in the back office, opens its choose-method popup.
     /// </summary>
-    private static Task<CardFlowTests.Kiosk> StartAsync(bool chooseMethod)
+    private static Task<FlowKiosk> StartAsync(bool chooseMethod)
     {
         // The back office's intervals of the code page's message poller and the QR's poller (properties every kiosk gets).
         var properties = new List<KioskProperty>
@@ -98,7 +98,7 @@ public class PhoneVerificationFlowTests
     }
 
     /// <summary>Walks a card top-up to the payer's phone and sends it.</summary>
-    private static async Task<Browser> PhoneEnterAsync(CardFlowTests.Kiosk kiosk)
+    private static async Task<Browser> PhoneEnterAsync(FlowKiosk kiosk)
     {
         Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
         await browser.TapAsync("Mobile");
@@ -117,7 +117,7 @@ public class PhoneVerificationFlowTests
     /// opens the kiosk's wrong-code popup); the right one confirms the client, and the flow goes on to
     /// the payer's full name, then to the payment.
     /// </summary>
-    private static async Task ConfirmAsync(CardFlowTests.Kiosk kiosk, Browser browser, string page, string way, bool next = true)
+    private static async Task ConfirmAsync(FlowKiosk kiosk, Browser browser, string page, string way, bool next = true)
     {
         await browser.WaitForPageAsync(page);
         var sent = Assert.Single(await kiosk.Server.Http.GetFromJsonAsync<Sent[]>("/stub/sms"));

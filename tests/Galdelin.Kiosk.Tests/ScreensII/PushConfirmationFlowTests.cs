@@ -16,7 +16,7 @@ public class PushConfirmationFlowTests
     private sealed record Push(long PayId, string Bank, string Answer);
 
     /// <summary>A card top-up whose validation asks for the bank's push: the push page, the push answered in the app.</summary>
-    private static async Task<Push> PushAnsweredAsync(CardFlowTests.Kiosk kiosk, Browser browser, string answer, string page = "BankPushIdentification")
+    private static async Task<Push> PushAnsweredAsync(FlowKiosk kiosk, Browser browser, string answer, string page = "BankPushIdentification")
     {
         await browser.TapAsync("Mobile");
         await browser.TapAsync("Card top-up");
@@ -30,7 +30,7 @@ public class PushConfirmationFlowTests
         return push;
     }
 
-    private static Task<CardFlowTests.Kiosk> StartAsync(string bank = "privat") => CardFlowTests.StartValidatedOnlineAsync(
+    private static Task<FlowKiosk> StartAsync(string bank = "privat") => CardFlowTests.StartValidatedOnlineAsync(
         new { need_confirm_client = "1", use_push_client_identification = bank, nfc_used = "1", need_confirm_full_name = "0" });
 
     [Fact]
