@@ -209,5 +209,5 @@ static bool IsList(string route) => new[]
 {
     "ServicesInfo", "ButtonsInfo", "ButtonsType", "StatisticsTypes", "Setting/User", "PlayList", "GetCurrencyRates",
     "News", "Weather", "AddressTable", "Languages", "BillAcceptInfos", "KioskListForSite", "SurveyQuestions",
-    "SurveyProfileQuestions", "GetKioskToDoItems", "Payment/ServiceParameters"
+    "SurveyProfileQuestions", "GetKioskToDoItems", "Payment/ServiceParameters", "PaymentDetailsDictionary", "Blacklist"
 }.Any(t => route.EndsWith(t, StringComparison.OrdinalIgnoreCase));

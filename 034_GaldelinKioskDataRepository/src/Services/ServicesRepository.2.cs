@@ -145,14 +145,15 @@ namespace Galdelin.Kiosk.Data.Repository.Services
         {
             await using var context = await KioskDbContextFactory.CreateDbContextAsync(cancellationToken);
             // A single UPDATE over every group. A group stays visible only if it has a service
-            // that lacks the None flag. (The model has no web-only flag and no nesting of groups.)
+            // that lacks the Hidden flag (None is 0, a flag every position has). (The model has no
+            // web-only flag and no nesting of groups.)
             await context.ServiceGroups.AsQueryable().ExecuteUpdateAsync(x => x.SetProperty(
                     p => p.IsHidden,
                     p =>
                         // there can not be invisible services in group ->
                         // ServiceGroups we need to make hidden 
                         !context.Services.Any(x => x.ServiceGroupId == p.Id
-                                                  && !x.Position.HasFlag(Position.None))),
+                                                  && !x.Position.HasFlag(Position.Hidden))),
                 cancellationToken: cancellationToken);
         }
 

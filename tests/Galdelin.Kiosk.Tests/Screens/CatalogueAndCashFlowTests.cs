@@ -41,7 +41,7 @@ public class CatalogueAndCashFlowTests
 
     /// <summary>
     /// A service of the back office's catalogue as the kiosk's update reads it (the data contract's
-    /// member names): its group, provider, limits, entry page, logo (a file the server serves) and
+    /// member names): its group, provider, category, limits, entry page, logo (a file the server serves) and
     /// a cash (1 + 2 %) and a card commission. Service 28's payment details are the fields the
     /// server gives its generic page; 27 and 28 are validated online.
     /// </summary>
@@ -57,6 +57,7 @@ public class CatalogueAndCashFlowTests
             {
                 serviceId = id, serviceName = name, searchKeys = name, activated = true, payMin = 1, payMax = 5000, onlineValidation = id is 27 or 28,
                 currency = new { currencyId = 1, currencyName = "UAH" }, group, groups = new[] { group }, provider = new { providerId = 1, activated = true },
+                serviceCategory = new { ServiceCategoryId = 1, ServiceCategoryName = "Top-up" },
                 servParams = new object[]
                 {
                     new { page_param_id = id * 10 + 1, page_param_name = "EntryPage", varchar_value = id == 28 ? "Generic/GenericPage" : "Mobile/Mobile_PhoneEnter" },
@@ -65,8 +66,8 @@ public class CatalogueAndCashFlowTests
             },
             PayCommissions = new[]
             {
-                new { commId = id * 10 + 1, PayMethodId = PaymentMethod.Cash.GetId(), amountFrom = 0, amountTo = 100000, commSum = 1m, commRate = 0.02m },
-                new { commId = id * 10 + 2, PayMethodId = PaymentMethod.Pos.GetId(), amountFrom = 0, amountTo = 100000, commSum = 0m, commRate = 0.01m },
+                new { commId = id * 10 + 1, serviceId = id, PayMethodId = PaymentMethod.Cash.GetId(), amountFrom = 0, amountTo = 100000, commSum = 1m, commRate = 0.02m },
+                new { commId = id * 10 + 2, serviceId = id, PayMethodId = PaymentMethod.Pos.GetId(), amountFrom = 0, amountTo = 100000, commSum = 0m, commRate = 0.01m },
             },
         };
     }
