@@ -1,29 +1,16 @@
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
-using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
-using Galdelin.Kiosk.Tests.Api;
 using Galdelin.Kiosk.Tests.Payments;
-using Galdelin.Kiosk.Tests.Printers;
 using Galdelin.Kiosk.Tests.Screens3;
 using Galdelin.Kiosk.Tests.Services;
-using Garvifen.BusinessObjects.Printers;
-using Interfaces.Certificates;
-using Interfaces.DB;
-using Interfaces.DB.Enums;
-using Interfaces.Printers.Enum;
 using Microsoft.EntityFrameworkCore;
-using SettingsConfig;
-using ValidatorDevice;
-using Commission = Galdelin.Kiosk.Data.Model.Services.Commission;
-using Currency = Galdelin.Kiosk.Data.Model.Payments.Currency;
 using PaymentMethod = Galdelin.Kiosk.Data.Enums.PaymentMethod;
 using PaymentMethodType = Galdelin.Kiosk.Data.Model.Payments.PaymentMethodType;
-using Provider = Galdelin.Kiosk.Data.Model.Services.Provider;
 
 namespace Galdelin.Kiosk.Tests.Screens;
 

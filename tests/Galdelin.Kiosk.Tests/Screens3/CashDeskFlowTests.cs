@@ -1,5 +1,3 @@
-using System.Net.Http.Json;
-using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
@@ -7,22 +5,14 @@ using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Modules.SettingsConfig.Sections;
-using Galdelin.Kiosk.Tests.Api;
 using Galdelin.Kiosk.Tests.Devices;
 using Galdelin.Kiosk.Tests.Payments;
-using Galdelin.Kiosk.Tests.Printers;
 using Galdelin.Kiosk.Tests.Services;
-using Garvifen.BusinessObjects.PR;
 using Garvifen.BusinessObjects.Printers;
-using Galdelin.Kiosk.Common;
-using Interfaces.Certificates;
-using Interfaces.DB;
-using Interfaces.DB.Enums;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 using SettingsConfig;
 
-using ValidatorDevice;
 using Currency = Galdelin.Kiosk.Data.Model.Payments.Currency;
 using PaymentMethodType = Galdelin.Kiosk.Data.Model.Payments.PaymentMethodType;
 using PaymentMethod = Galdelin.Kiosk.Data.Enums.PaymentMethod;
