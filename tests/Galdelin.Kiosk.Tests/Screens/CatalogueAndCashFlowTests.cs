@@ -34,9 +34,11 @@ public class CatalogueAndCashFlowTests
     /// </summary>
     private static object Catalogued(FlowKiosk kiosk, int id, string name)
     {
-        string logo = Path.Combine(kiosk.ServerFiles, "content", "logos", $"{id}.svg");
+        // Its logo is no picture a browser draws, so the tile shows the service's name, as the
+        // kiosk shows it for a logo that fails to load.
+        string logo = Path.Combine(kiosk.ServerFiles, "content", "logos", $"{id}.png");
         Directory.CreateDirectory(Path.GetDirectoryName(logo));
-        File.WriteAllText(logo, $"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"8\" height=\"8\"><title>{id}</title></svg>");
+        File.WriteAllText(logo, name);
         var group = id <= 27 ? new { groupId = 1, groupName = "Mobile" } : new { groupId = 12, groupName = "Communal" };
         return new
         {
@@ -48,7 +50,7 @@ public class CatalogueAndCashFlowTests
                 servParams = new object[]
                 {
                     new { page_param_id = id * 10 + 1, page_param_name = "EntryPage", varchar_value = id == 28 ? "Generic/GenericPage" : "Mobile/Mobile_PhoneEnter" },
-                    new { page_param_id = id * 10 + 2, page_param_type = 3, page_param_name = "LogoImage", multimedia = new { MultimediaId = id, MultimediaCatalog = "logos", MultimediaName = $"{id}.svg" } },
+                    new { page_param_id = id * 10 + 2, page_param_type = 3, page_param_name = "LogoImage", multimedia = new { MultimediaId = id, MultimediaCatalog = "logos", MultimediaName = $"{id}.png" } },
                 },
             },
             PayCommissions = new[]
