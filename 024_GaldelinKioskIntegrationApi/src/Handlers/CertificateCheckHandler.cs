@@ -1,9 +1,11 @@
 /*
  * Fails a request before it is sent when no certificate is available, neither loaded in the shared
- * accessor nor attached to the request as an override. The CertificateNotLoadedException it throws
+ * accessor nor attached to the request as an override, unless the request goes without authorization
+ * (the service menu's request for the kiosk's first certificate). The CertificateNotLoadedException it throws
  * is the one type that ErrorRequestHandler does not count as a server failure, so a missing
  * certificate does not switch the server address.
  */
+using Galdelin.Kiosk.Integration.Api.Extensions;
 using Galdelin.Kiosk.Modules.Connection.Extensions;
 using Galdelin.Kiosk.Processing.Certificates.Common.Exceptions;
 using Interfaces.Certificates;
@@ -33,7 +35,7 @@ namespace Galdelin.Kiosk.Integration.Api.Handlers
 			HttpRequestMessage request,
 			CancellationToken cancellationToken)
 		{
-			if (!HasCertificate && !request.HasOverrideCertificate())
+			if (!HasCertificate && !request.HasOverrideCertificate() && !request.IgnoreAuth())
 			{
 				throw new CertificateNotLoadedException("Неможливо здійснити запит. Відсутній сертифікат!");
 			}
