@@ -20,7 +20,7 @@ public class CommunalFlowTests
     private const int ServiceId = 3;
 
     /// <summary>The card kiosk with the communal service, whose account the server validates.</summary>
-    private static async Task<CardFlowTests.Kiosk> StartAsync()
+    private static async Task<FlowKiosk> StartAsync()
     {
         var kiosk = await CardFlowTests.StartAsync(nfc: false);
         try
