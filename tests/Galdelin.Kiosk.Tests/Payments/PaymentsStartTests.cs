@@ -80,6 +80,21 @@ public class PaymentsStartTests
         }
     }
 
+    /// <summary>A kiosk with its catalogue, checking in every 2 s rather than every 10 minutes.</summary>
+    private static async Task CheckingInEvery2sAsync(WebApplication app)
+    {
+        await using var context = app.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
+        context.KioskProperties.Add(new KioskProperty { Key = nameof(KioskPropertyKeys.PingFrequency), Value = "2" });
+        context.Services.Add(new Galdelin.Kiosk.Data.Model.Services.Service
+        {
+            Id = 7, Name = "Mobile top-up", EntryPage = Galdelin.Kiosk.Controls.Consts.Pages.BlazorPages.First(), Activated = true,
+            Currency = new Galdelin.Kiosk.Data.Model.Payments.Currency { Id = 1, Name = "UAH" },
+            ServiceGroup = new Galdelin.Kiosk.Data.Model.Services.ServiceGroup { Id = 1, Name = "Mobile" },
+            Provider = new Galdelin.Kiosk.Data.Model.Services.Provider { Id = 1, IsActive = true }
+        });
+        await context.SaveChangesAsync();
+    }
+
     [Fact]
     public async Task Remote_commands_queued_on_the_server_run_and_their_results_go_back()
     {
@@ -88,20 +103,7 @@ public class PaymentsStartTests
         // sent back carries the parsed arguments) and the shell command.
         (await server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = CommandTypeExtensions.RunCmdCommand, _args = "", ExtendedData = "echo kiosk-$((6*7))" })).EnsureSuccessStatusCode();
         (await server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = CommandTypeExtensions.RunCmdCommand, _args = "", ExtendedData = "ls /no/such/folder" })).EnsureSuccessStatusCode();
-        var kiosk = await StartKioskAsync(server, TestPaths.NewRoot(), [], async app =>
-        {
-            // A kiosk with its catalogue, checking in every 2 s rather than every 10 minutes.
-            await using var context = app.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
-            context.KioskProperties.Add(new KioskProperty { Key = nameof(KioskPropertyKeys.PingFrequency), Value = "2" });
-            context.Services.Add(new Galdelin.Kiosk.Data.Model.Services.Service
-            {
-                Id = 7, Name = "Mobile top-up", EntryPage = Galdelin.Kiosk.Controls.Consts.Pages.BlazorPages.First(), Activated = true,
-                Currency = new Galdelin.Kiosk.Data.Model.Payments.Currency { Id = 1, Name = "UAH" },
-                ServiceGroup = new Galdelin.Kiosk.Data.Model.Services.ServiceGroup { Id = 1, Name = "Mobile" },
-                Provider = new Galdelin.Kiosk.Data.Model.Services.Provider { Id = 1, IsActive = true }
-            });
-            await context.SaveChangesAsync();
-        });
+        var kiosk = await StartKioskAsync(server, TestPaths.NewRoot(), [], CheckingInEvery2sAsync);
         try
         {
             Assert.Contains(kiosk.Services.GetRequiredService<global::Interfaces.IRemoteController>(), kiosk.Services.GetServices<IHostedService>());
@@ -110,6 +112,35 @@ public class PaymentsStartTests
             Assert.Equal([true, false], statuses.Select(s => (bool)s["ExecutedSuccess"]));
             Assert.Equal("kiosk-42", (string)statuses[0]["ErrorMessage"]);
             Assert.Contains("No such file", (string)statuses[1]["ErrorMessage"]);
+        }
+        finally
+        {
+            await StopKioskAsync(kiosk, server);
+        }
+    }
+
+    [Fact]
+    public async Task Dependency_cache_command_has_the_kiosk_read_its_properties_again_and_reports_success()
+    {
+        var server = await ProcessingStandIn.StartAsync();
+        var kiosk = await StartKioskAsync(server, TestPaths.NewRoot(), [], CheckingInEvery2sAsync);
+        try
+        {
+            // The property provider keeps what it has read; the value is then changed in kiosk.db.
+            var properties = kiosk.Services.GetRequiredService<Galdelin.Kiosk.Interfaces.Providers.IKioskPropertyProvider>();
+            Assert.Equal(2, properties.GetInt(KioskPropertyKeys.PingFrequency));
+            await using (var context = kiosk.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+            {
+                context.KioskProperties.Single(p => p.Key == nameof(KioskPropertyKeys.PingFrequency)).Value = "3";
+                await context.SaveChangesAsync();
+            }
+            Assert.Equal(2, properties.GetInt(KioskPropertyKeys.PingFrequency));
+
+            (await server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = CommandTypeExtensions.ClearDependencyCache, _args = "" })).EnsureSuccessStatusCode();
+            JsonArray statuses = [];
+            await Until(async () => (statuses = JsonNode.Parse(await server.Http.GetStringAsync("/stub/commands/status"), new JsonNodeOptions { PropertyNameCaseInsensitive = true }).AsArray()).Count == 1, "the command reports back", 60);
+            Assert.True((bool)statuses[0]["ExecutedSuccess"], (string)statuses[0]["ErrorMessage"]);
+            Assert.Equal(3, properties.GetInt(KioskPropertyKeys.PingFrequency));
         }
         finally
         {
