@@ -147,4 +147,40 @@ public class PaymentsStartTests
             await StopKioskAsync(kiosk, server);
         }
     }
+
+    [Fact]
+    public async Task Configuration_command_copies_the_servers_sections_into_the_settings_and_saves_them()
+    {
+        var server = await ProcessingStandIn.StartAsync();
+        var kiosk = await StartKioskAsync(server, TestPaths.NewRoot(), [], CheckingInEvery2sAsync);
+        var settings = kiosk.Services.GetRequiredService<SettingsConfig.SettingsManager>();
+        try
+        {
+            // The server's AT commands and a startup scripts' member, as the command's model holds them.
+            var configuration = new Galdelin.Kiosk.Processing.Model.UpdateConfigurationCommand
+            {
+                UiConfiguration = new(),
+                NetworkConfiguration = new() { RetryCount = 4, ATCommands = [new() { CommandName = "Balance", Command = "AT+CUSD=1,\"*111#\"" }] },
+                StartupScriptsSettings = new() { AlwaysSyncStartxService = true },
+            };
+            (await server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = CommandTypeExtensions.UpdateKioskConfiguration, _args = Newtonsoft.Json.JsonConvert.SerializeObject(configuration) })).EnsureSuccessStatusCode();
+            JsonArray statuses = [];
+            await Until(async () => (statuses = JsonNode.Parse(await server.Http.GetStringAsync("/stub/commands/status"), new JsonNodeOptions { PropertyNameCaseInsensitive = true }).AsArray()).Count >= 1, "the command reports back", 60);
+            Assert.True((bool)statuses[0]["ExecutedSuccess"], (string)statuses[0]["ErrorMessage"]);
+
+            using var saved = new SettingsConfig.SettingsManager();
+            Assert.Equal(4, saved.Settings.NetworkSettings.RetryCount);
+            Assert.Equal("Balance", Assert.Single(saved.Settings.NetworkSettings.ATCommands).CommandName);
+            Assert.True(saved.Settings.StartupScriptsSettings.AlwaysSyncStartxService);
+        }
+        finally
+        {
+            await StopKioskAsync(kiosk, server);
+            // The settings file is the machine's: the server's values go.
+            settings.Settings.NetworkSettings.RetryCount = 3;
+            settings.Settings.NetworkSettings.ATCommands = [];
+            settings.Settings.StartupScriptsSettings.AlwaysSyncStartxService = false;
+            settings.Save();
+        }
+    }
 }

@@ -5,6 +5,7 @@
  * is stored through ConnectionTimeoutValue as an ISO 8601 duration.
  */
 using System;
+using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
 using Galdelin.Kiosk.Modules.Connection.Modules;
@@ -39,7 +40,7 @@ namespace SettingsConfig.Sections
         private int _biosRestartMinutesTimespan;
         private ModemSettings _modemSettings = new ModemSettings();
         private NetworkInterfaceSetting[] _interfaceSettings;
-        private ATCommandData[] _atCommands = Array.Empty<ATCommandData>();
+        private List<ATCommandData> _atCommands = new();
 
         public string KioskApiURL { get => _kioskApiURL; set => Set(ref _kioskApiURL, value); }
 
@@ -74,6 +75,6 @@ namespace SettingsConfig.Sections
         public int BiosRestartMinutesTimespan { get => _biosRestartMinutesTimespan; set => Set(ref _biosRestartMinutesTimespan, value); }
         public ModemSettings ModemSettings { get => _modemSettings; set => Set(ref _modemSettings, value); }
         public NetworkInterfaceSetting[] InterfaceSettings { get => _interfaceSettings; set => Set(ref _interfaceSettings, value); }
-        public ATCommandData[] ATCommands { get => _atCommands; set => Set(ref _atCommands, value); }
+        public List<ATCommandData> ATCommands { get => _atCommands; set => Set(ref _atCommands, value); }
     }
 }

@@ -32,6 +32,7 @@ namespace Galdelin.Kiosk.Modules.SettingsConfig.Sections
         /// bounds.
         /// </summary>
         private bool _manageStartx = true;
+        private bool _alwaysSyncStartxService;
         private bool _useFastDiskWriteback = true;
         private int _kernelWritebackIntervalSeconds = 5;
         private int _journaldSyncIntervalSeconds = 5;
@@ -47,6 +48,19 @@ namespace Galdelin.Kiosk.Modules.SettingsConfig.Sections
                 {
                     _manageStartx = value;
                     NotifyPropertyChanged(nameof(ManageStartx));
+                }
+            }
+        }
+
+        public bool AlwaysSyncStartxService
+        {
+            get => _alwaysSyncStartxService;
+            set
+            {
+                if (_alwaysSyncStartxService != value)
+                {
+                    _alwaysSyncStartxService = value;
+                    NotifyPropertyChanged(nameof(AlwaysSyncStartxService));
                 }
             }
         }
