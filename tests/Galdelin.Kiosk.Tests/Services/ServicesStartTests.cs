@@ -124,14 +124,16 @@ public class ServicesStartTests
             await breaks.SetServiceInTechnicalBreaksAsync([new ServiceTechnicalBreak { ServiceId = 9 }]);
             Assert.Equal([9], InBreak());
 
-            // Mail to two addresses through the SMTP server the processing server names; settings
-            // without a server are refused.
+            // Mail to two addresses through the SMTP server the processing server names, its body
+            // the HTML the service menu gives (the encashment check); settings without a server are
+            // refused.
             using var scope = kiosk.Services.CreateScope();
             var email = scope.ServiceProvider.GetRequiredService<IEmailService>();
-            await email.SendEmailAsync("engineer@kiosk.test; office@kiosk.test", "Інкасація", "Касета 1: 1500 грн");
+            await email.SendEmailAsync("engineer@kiosk.test; office@kiosk.test", "Інкасація", "<p>Касета 1: 1500 грн</p>");
             await Until(() => Task.FromResult(mail.Output.Contains("END MESSAGE")), "the mail arrives");
             Assert.Contains("From: \"kiosk4713@kiosk.test\" <kiosk4713@kiosk.test>", mail.Output);
             Assert.Contains("To: engineer@kiosk.test, office@kiosk.test", mail.Output);
+            Assert.Contains("Content-Type: text/html", mail.Output);
             await Assert.ThrowsAsync<InvalidOperationException>(() => email.SendEmailAsync("engineer@kiosk.test", "s", "b", settings: new SmtpSettings()));
         }
         finally

@@ -1,8 +1,9 @@
 /*
  * Sends one mail through MailKit. Without settings from the caller it asks the processing server
  * for the kiosk's SMTP settings (Setting/SmtpClient) on every send. The sender is the SMTP user,
- * the address may hold several recipients (comma or semicolon separated), and a file path adds
- * that file as an attachment. Login happens only when the settings carry a user and password.
+ * the address may hold several recipients (comma or semicolon separated), the body goes as the
+ * HTML the callers give (the service menu's encashment check), and a file path adds that file as an
+ * attachment. Login happens only when the settings carry a user and password.
  */
 using Galdelin.Kiosk.Integration.Api;
 using Galdelin.Kiosk.Interfaces.KioskServices;
@@ -30,7 +31,7 @@ public class MailKitEmailService(ILogger<MailKitEmailService> logger, IUpdatesAp
         message.To.AddRange(toAddress.Split([',', ';'], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
             .Select(MailboxAddress.Parse));
         message.Subject = subject;
-        var builder = new BodyBuilder { TextBody = body };
+        var builder = new BodyBuilder { HtmlBody = body };
         if (!string.IsNullOrEmpty(filePath))
         {
             await builder.Attachments.AddAsync(filePath, ct);
