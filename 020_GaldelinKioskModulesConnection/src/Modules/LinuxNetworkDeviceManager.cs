@@ -272,7 +272,13 @@ public class LinuxNetworkDeviceManager : INetworkDeviceManager, IHostedService, 
             return Unit.Default;
         }
 
-        _interfaces.Add(new NetworkInterfaceWrapper(networkDevice));
+        // A priority the service menu's order saved (Reorder) comes back with its device, and its
+        // route metric with it.
+        var saved = _settingsManager.Settings.NetworkSettings.InterfaceSettings?.FirstOrDefault(s => s.Name == interfaceName);
+        if (saved != null)
+            await networkDevice.SetPriorityAsync(saved.Priority);
+        _interfaces.Add(new NetworkInterfaceWrapper(networkDevice) { Priority = saved?.Priority ?? 0 });
+        _interfaces.Sort();
 
         OnDeviceAdded(new DeviceEventArgs(networkDevice));
 
@@ -729,8 +735,21 @@ public class LinuxNetworkDeviceManager : INetworkDeviceManager, IHostedService, 
 
     #region INetworkManager
 
+    /// <summary>
+    /// Sorts the interfaces by the priorities the service menu set, gives each device's connection
+    /// the route metric of its priority (NetworkManager's, through SetPriorityAsync), puts the order
+    /// into the settings the caller saves and tells listeners the collection changed.
+    /// </summary>
     public void Reorder()
     {
+        _interfaces.Sort();
+        TaskHelper.RunSync(async () =>
+        {
+            foreach (INetworkInterfaceWrapper wrapper in _interfaces)
+                await wrapper.Interface.SetPriorityAsync(wrapper.Priority);
+        });
+        _settingsManager.Settings.NetworkSettings.InterfaceSettings = CurrentSettings;
+        NotifyPropertyChanged(nameof(Interfaces));
     }
 
     public event EventHandler<NetworkInterfaceEventArgs>? ActiveInterfaceChanged;

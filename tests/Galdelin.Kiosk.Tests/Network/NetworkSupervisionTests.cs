@@ -39,7 +39,7 @@ public class NetworkSupervisionTests : IClassFixture<NetworkHostFixture>
         Assert.True(condition(), what);
     }
 
-    private static string Routes() => NetworkHostFixture.Run("ip", "-n", "kiosknet", "route", "show", "default");
+    internal static string Routes() => NetworkHostFixture.Run("ip", "-n", "kiosknet", "route", "show", "default");
 
     [Fact]
     public async Task Started_manager_registers_the_devices_and_reports_the_connection()

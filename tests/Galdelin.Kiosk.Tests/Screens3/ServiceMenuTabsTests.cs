@@ -132,10 +132,11 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
     }
 
     [Fact]
-    public async Task Engineer_raises_the_second_network_interface_and_the_manager_keeps_the_new_priorities()
+    public async Task Engineer_raises_the_second_network_interface_and_its_route_leads_also_after_a_restart()
     {
         var server = await ServerWithEngineerAsync();
         var (app, _) = await DeviceStandIns.StartKioskAsync(_ => { }, server);
+        var settings = app.Services.GetRequiredService<SettingsManager>();
         try
         {
             var network = app.Services.GetRequiredService<INetworkDeviceManager>();
@@ -152,11 +153,33 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
             await browser.WaitForAsync($"document.querySelector('.network-interface-item').innerText.startsWith('{raised} ')", "the raised row first");
             await browser.TapTabAsync("Головна");
             string[] names = [raised, network.Interfaces.Select(i => i.Interface.Name).Single(name => name != raised)];
-            await PaymentsStartTests.Until(() => Task.FromResult(network.CurrentSettings.OrderBy(s => s.Name == names[1]).Select(s => s.Priority).SequenceEqual([0, 1])), "the priorities 0 and 1");
+
+            // NetworkManager's default routes take the new order, and the settings file keeps it.
+            await PaymentsStartTests.Until(() => Task.FromResult(Network.NetworkSupervisionTests.Routes().Contains($"dev {names[0]} proto static metric 100")), "the raised link's route first");
+            Assert.Contains($"dev {names[1]} proto static metric 200", Network.NetworkSupervisionTests.Routes());
+            using (var saved = new SettingsManager())
+                Assert.Equal(names, saved.Settings.NetworkSettings.InterfaceSettings.OrderBy(s => s.Priority).Select(s => s.Name));
+
+            // A restart, NetworkManager's profiles brought up again as at the machine's: the kiosk
+            // lists the links in the saved order and their routes take it again.
+            await StopAsync(app, server);
+            NetworkHostFixture.Run("nmcli", "connection", "up", "kiosk-lan0");
+            NetworkHostFixture.Run("nmcli", "connection", "up", "kiosk-lan1");
+            server = await ServerWithEngineerAsync();
+            (app, _) = await DeviceStandIns.StartKioskAsync(_ => { }, server);
+            network = app.Services.GetRequiredService<INetworkDeviceManager>();
+            await PaymentsStartTests.Until(() => Task.FromResult(network.Interfaces.Count() == 2), "NetworkManager's two links");
+            Assert.Equal(names, network.Interfaces.Select(i => i.Interface.Name));
+            await PaymentsStartTests.Until(() => Task.FromResult(Network.NetworkSupervisionTests.Routes().Contains($"dev {names[0]} proto static metric 100")), "the raised link's route first again");
         }
         finally
         {
             await StopAsync(app, server);
+            // The settings file and NetworkManager are the machine's: the order goes.
+            settings.Settings.NetworkSettings.InterfaceSettings = null;
+            settings.Save();
+            NetworkHostFixture.Run("nmcli", "connection", "up", "kiosk-lan0");
+            NetworkHostFixture.Run("nmcli", "connection", "up", "kiosk-lan1");
         }
     }
 
