@@ -138,6 +138,17 @@ public class DownloadersTests : IDisposable
     }
 
     [Fact]
+    public async Task Watchdog_version_comes_from_the_start_script_the_watchdog_is_started_by()
+    {
+        // The watchdog's folders as the program's settings give them (the test leaves them as they are).
+        await using WebApplication app = Galdelin.Kiosk.App.Program.BuildApp(TestPaths.Args(_root, TestPaths.FreeUrl()));
+        var watchdog = app.Services.GetRequiredService<Microsoft.Extensions.Options.IOptions<WatchdogOptions>>().Value;
+        // The script the installed dotnet-watchdog.sh starts the watchdog with, in the folder 042 makes for it.
+        Assert.Contains($"START_SCRIPT={watchdog.StartScriptPath}\n", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Scripts", "Linux", "dotnet-watchdog.sh")));
+        Assert.Equal(Galdelin.KioskConsts.PathData.WatchdogPathHelper.AppPath, watchdog.AppPath);
+    }
+
+    [Fact]
     public async Task Content_is_downloaded_into_the_content_folder_and_checked_by_md5()
     {
         ServerFile("content/services/logo.png", "logo bytes");
