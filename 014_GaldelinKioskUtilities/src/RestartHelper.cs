@@ -42,8 +42,11 @@ public static class RestartHelper
     public static void RunRestartWatcher(int startTimeout, ExitReason? exitCode = null)
     {
         // The timeout and the enum name become two arguments, for example "5 Restart". A null
-        // exitCode leaves only the timeout followed by a space.
-        string args = $"{startTimeout} {exitCode}";
+        // exitCode leaves only the timeout followed by a space. After an update the start script,
+        // whose "cd" line now names the new version, comes third: the restarter runs it.
+        string args = exitCode == ExitReason.RestartAfterUpdate
+            ? $"{startTimeout} {exitCode} \"{Galdelin.KioskConsts.PathData.PathHelper.StartScriptPath}\""
+            : $"{startTimeout} {exitCode}";
 
         var startInfo = new ProcessStartInfo
         {

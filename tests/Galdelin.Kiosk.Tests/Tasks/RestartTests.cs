@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using Galdelin.Kiosk.Utilities;
+using Galdelin.KioskConsts.PathData;
 using Interfaces;
 
 namespace Galdelin.Kiosk.Tests.Tasks;
@@ -55,5 +56,22 @@ public class RestartTests
         {
             // It has already ended (no display for its window here).
         }
+    }
+
+    [Fact]
+    public async Task Restart_after_an_update_runs_the_start_script_which_names_the_new_version()
+    {
+        // The start script as the update left it: its "cd" line names the new version's folder,
+        // whose program here only writes down where it started.
+        string version = Directory.CreateDirectory(Path.Combine(TestPaths.NewRoot(), "2.1.0.5")).FullName;
+        Directory.CreateDirectory(Path.GetDirectoryName(PathHelper.StartScriptPath));
+        File.WriteAllText(PathHelper.StartScriptPath, $"#!/bin/bash\ncd {version}\npwd > started\n");
+
+        RestartHelper.RunRestartWatcher(1, ExitReason.RestartAfterUpdate);
+
+        string started = Path.Combine(version, "started");
+        for (int i = 0; i < 100 && !(File.Exists(started) && File.ReadAllText(started).EndsWith('\n')); i++)
+            await Task.Delay(100);
+        Assert.Equal(version, File.ReadAllText(started).Trim());
     }
 }
