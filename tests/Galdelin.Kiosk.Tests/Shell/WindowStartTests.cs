@@ -7,7 +7,7 @@ namespace Galdelin.Kiosk.Tests.Shell;
 
 /// <summary>
 /// The program as the README starts it: Main with the window stand-in (-p:PhotinoStandIn=true,
-/// built here into a folder of its own) on a virtual display. The stand-in's browser is Chromium
+/// built here from a clean copy of the sources) on a virtual display. The stand-in's browser is Chromium
 /// behind a script that writes down each page the window opens.
 /// </summary>
 [Collection("Window")]
@@ -159,14 +159,18 @@ public class WindowStartTests
         Assert.True(condition());
     }
 
+    /// <summary>
+    /// The program as README's Start builds it on a clean checkout: the sources copied without any
+    /// build's output (bin/, obj/), then built there with the stand-in.
+    /// </summary>
     private static string BuildWithStandIn()
     {
-        string output = Path.Combine(AppContext.BaseDirectory, "standin");
-        var info = new ProcessStartInfo("dotnet", ["build", Path.Combine(Repo, "039_GaldelinKioskApp", "src", "Galdelin.Kiosk.App.csproj"),
-            "-c", "Debug", "-v", "q", "-nologo", "-nodeReuse:false", "-p:PhotinoStandIn=true",
-            // the usual build's obj/ stays out of the sources, as it does in that build
-            "-p:DefaultItemExcludes=obj/**",
-            $"-p:BaseIntermediateOutputPath={output}/obj/", $"-p:BaseOutputPath={output}/bin/"]) { RedirectStandardOutput = true };
+        string checkout = Path.Combine(AppContext.BaseDirectory, "standin");
+        if (Directory.Exists(checkout))
+            Directory.Delete(checkout, recursive: true);
+        CopySources(Repo, checkout);
+        var info = new ProcessStartInfo("dotnet", ["build", Path.Combine(checkout, "039_GaldelinKioskApp", "src", "Galdelin.Kiosk.App.csproj"),
+            "-c", "Debug", "-v", "q", "-nologo", "-nodeReuse:false", "-p:PhotinoStandIn=true"]) { RedirectStandardOutput = true };
         info.Environment.Remove("LD_PRELOAD");
         foreach (string name in info.Environment.Keys.Where(k => k.StartsWith("MSBuild", StringComparison.OrdinalIgnoreCase)).ToList())
             info.Environment.Remove(name);
@@ -174,7 +178,16 @@ public class WindowStartTests
         string log = build.StandardOutput.ReadToEnd();
         build.WaitForExit();
         Assert.True(build.ExitCode == 0, log);
-        return Path.Combine(output, "bin", "Debug", "net10.0", "Galdelin.Kiosk.App.dll");
+        return Path.Combine(checkout, "039_GaldelinKioskApp", "src", "bin", "Debug", "net10.0", "Galdelin.Kiosk.App.dll");
+    }
+
+    private static void CopySources(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (string file in Directory.GetFiles(from).Where(f => Path.GetFileName(f) != ".git"))
+            File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+        foreach (string dir in Directory.GetDirectories(from).Where(d => Path.GetFileName(d) is not ("bin" or "obj" or ".git")))
+            CopySources(dir, Path.Combine(to, Path.GetFileName(dir)));
     }
 
     private static string FindRepo()
