@@ -9,7 +9,7 @@ using System.Diagnostics;
 
 int seconds = args.Length > 0 && int.TryParse(args[0], out int value) ? value : 5;
 string reason = args.Length > 1 ? args[1] : string.Empty;
-string? startScript = args.Length > 2 ? args[2] : null;
+string startScript = args.Length > 2 ? args[2] : null;
 string appDirectory = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", ".."));
 Console.WriteLine($"RestarterApp: {reason}, the kiosk starts in {seconds} s");
 Thread.Sleep(TimeSpan.FromSeconds(seconds));
