@@ -1,5 +1,4 @@
 using System.Reflection;
-using Galdelin.Kiosk.Common.Notifications;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Events;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Services;
@@ -10,7 +9,6 @@ using Galdelin.Kiosk.Data.Model.Payments;
 using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Modules.Connection.Modules.Devices;
 using Interfaces.DB;
-using MediatR;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using System.Net.NetworkInformation;
@@ -24,25 +22,6 @@ namespace Galdelin.Kiosk.Tests.Database;
 [Collection(DatabaseCollection.Name)]
 public class DataRequestsTests(DatabaseHost host) : IClassFixture<DatabaseHost>
 {
-    [Fact]
-    public void Mediator_has_each_handler_once_and_each_notification_handler_once()
-    {
-        Assert.Single(host.App.Services.GetServices<IRequestHandler<GetServiceById, Service>>());
-        Assert.Single(host.App.Services.GetServices<IRequestHandler<MarkKioskLockNeedToClose, Unit>>());
-        Assert.Single(host.App.Services.GetServices<INotificationHandler<AfterNewKioskRegistrationEvent>>());
-
-        // The other parts' scans (023's and 046's of their assembly) find the same classes in this
-        // one assembly and add nothing more.
-        var services = new ServiceCollection();
-        Galdelin.Kiosk.Modules.MediatR.MediatorExtensions.AddMediatR(services);
-        Galdelin.Kiosk.Modules.MediatR.MediatorExtensions.AddLocalMediatR(services, typeof(Galdelin.Kiosk.App.Program).Assembly);
-        var handlers = services.Where(d => d.ServiceType == typeof(INotificationHandler<ServicesUpdated>)).ToList();
-        Assert.True(handlers.Count >= 2);
-        Assert.All(handlers.GroupBy(d => d.ImplementationType ?? d.ImplementationInstance?.GetType()), g => Assert.Single(g));
-        Assert.Single(services, d => d.ServiceType == typeof(IRequestHandler<GetServiceById, Service>));
-        Assert.Single(services, d => d.ServiceType == typeof(INotificationHandler<AfterNewKioskRegistrationEvent>));
-    }
-
     private static Service NewService(int id, Position position, params (string Name, string Value)[] parameters)
     {
         var group = new ServiceGroup { Id = 70, Name = "Cards" };

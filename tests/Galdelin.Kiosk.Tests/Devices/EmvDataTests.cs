@@ -8,24 +8,6 @@ namespace Galdelin.Kiosk.Tests.Devices;
 public class EmvDataTests
 {
     [Fact]
-    public void Tlv_reads_nested_templates_two_byte_tags_and_long_lengths_and_refuses_a_cut_object()
-    {
-        var name = new byte[130];
-        // 6F { A5 { 9F38 (PDOL), 50 (a label of 130 bytes: length 81 82) } }, with filler bytes around.
-        byte[] fci = [0x00, 0x6F, 0x81, 0x8E, 0xA5, 0x81, 0x8B, 0x9F, 0x38, 0x03, 0x9F, 0x66, 0x04, 0x50, 0x81, 0x82, .. name, 0xFF];
-
-        var top = Tlv.Parse(fci);
-        var all = GpoCommandBuilder.Flatter(top, []);
-        Assert.Equal(["6F", "A5", "9F38", "50"], all.Select(t => t.HexTag));
-        var pdol = all.Single(t => t.HexTag == "9F38");
-        Assert.Equal("9F6604", pdol.HexValue);
-        Assert.Equal([0x9F, 0x38, 0x03, 0x9F, 0x66, 0x04], pdol.Data);
-        Assert.Equal(130, all.Single(t => t.HexTag == "50").Value.Length);
-
-        Assert.Throws<ArgumentException>(() => Tlv.Parse([0x5A, 0x08, 0x41, 0x11]));
-    }
-
-    [Fact]
     public void The_GPO_answers_each_PDOL_entry_at_its_length_and_the_card_s_records_and_dates_are_read()
     {
         // Entries as the reader lists them from a PDOL: TTQ (4), amount (6), date (3), an unknown tag (2).

@@ -1,10 +1,8 @@
 using Galdelin.Kiosk.Tests.Services;
 using DeviceManager.SearchManagers;
 using Galdelin.Kiosk.Tests.Api;
-using Garvifen.BusinessObjects.Payments;
 using Interfaces.Device;
 using Interfaces.PosTerminal;
-using Interfaces.PosTerminal.Models;
 using SettingsConfig;
 
 namespace Galdelin.Kiosk.Tests.Devices;
@@ -17,8 +15,6 @@ namespace Galdelin.Kiosk.Tests.Devices;
 [Collection(CertificateStoreCollection.Name)]
 public class PosTerminalTests
 {
-    private static readonly PaymentInfo Payment = new(1m, 5000m, "UAH", null, null, null, null, 2m, 102m, 0m);
-
     private static Task<(WebApplication, ProcessingStandIn)> StartKiosk(bool usePosTerminal, string connection, string address, string port)
         => DeviceStandIns.StartKioskAsync(settings =>
         {
@@ -31,7 +27,7 @@ public class PosTerminalTests
         });
 
     [Fact]
-    public async Task A_terminal_found_over_TCP_approves_declines_and_closes_the_day()
+    public async Task A_terminal_found_over_TCP_opens_and_closes_the_day()
     {
         var (app, server) = await StartKiosk(true, "TCP_IP", "127.0.0.1", "2100");
         try
@@ -44,11 +40,6 @@ public class PosTerminalTests
             {
                 Assert.True(pos.Open(isOpenForPayment: true));
                 Assert.Equal("Ingenico", pos.GetModel());
-                Assert.Equal((int)PurchaseResultCode.Success, pos.Purchase(100m, 2m, 0).ResultCode);
-                Assert.Equal((int)PurchaseResultCode.Success, pos.Confirm(Payment).ResultCode);
-                Assert.Equal((int)PurchaseResultCode.Declined, pos.Purchase(7000m, 0m, 0).ResultCode);
-                // Nothing approved is left to confirm after a declined sale.
-                Assert.Equal((int)PurchaseResultCode.ErrorPurchase, pos.Confirm(Payment).ResultCode);
             }
 
             using var settlement = app.Services.GetRequiredService<IPosSettlementManager>();

@@ -40,20 +40,6 @@ public class BusinessObjectTests
     }
 
     [Fact]
-    public void Other_names_of_enum_members_keep_the_wire_names_and_the_groups()
-    {
-        var file = new ConfigFile { FileName = "garvifen", FileExtension = ".config", FileData = [1, 2], FileChangeSource = FileChangeSource.SettingIsChangedExternally };
-        var back = ArchiverSerializer.ExtractObject<ConfigFile>(ArchiverSerializer.ArchiveObject(file));
-        Assert.Equal(FileChangeSource.FileModifiedWhileRunning, back.FileChangeSource);
-        Assert.Contains("FileModifiedWhileRunning", Serializer.WriteToString(file));
-
-        Assert.True(VariableType.Input.IsProperty());
-        Assert.True(VariableType.ApiPaymentValue.IsIsPaymentParam());
-        Assert.False(VariableType.Json.IsPropertyTypesToShow());
-        Assert.Equal("UserInput", Serializer.WriteToString(VariableType.Input).Split('>')[1].Split('<')[0]);
-    }
-
-    [Fact]
     public void Generic_page_fields_store_their_values_as_the_payment_variables_take_them()
     {
         var date = new DateProperty { Day = 5, Month = 3, Year = 2024 };

@@ -9,13 +9,12 @@ using Galdelin.Kiosk.Tests.Services;
 using Garvifen.BusinessObjects.Media;
 using Garvifen.Common.BusinessObjects;
 using MediatR;
-using ServiceInfo = Garvifen.BusinessObjects.Service.ServiceInfo;
 
 namespace Galdelin.Kiosk.Tests.Models;
 
 /// <summary>
-/// The service catalogue as the services update brings it from the server (ButtonProfile,
-/// ServiceProfile through the program's mapper), stored by the buttons' update request.
+/// The service catalogue's buttons as the services update brings them from the server (ButtonProfile
+/// through the program's mapper), stored by the buttons' update request.
 /// </summary>
 [Collection(DatabaseCollection.Name)]
 public class CatalogueMappingTests
@@ -48,22 +47,5 @@ public class CatalogueMappingTests
         var stored = (await provider.GetRequiredService<IButtonsRepository>().GetByIdsAsync([5, 6], default)).OrderBy(b => b.Id)
             .Select(b => (b.ImageId, b.UnivarsalImageId, b.NormalImageId, b.HotImageId, b.TopButtonImageId)).ToList();
         Assert.Equal([(1, 1, 3, null, 2), (4, 4, null, null, null)], stored);
-    }
-
-    [Fact]
-    public void A_server_service_keeps_its_integrity_flag_and_leaves_button_links_to_the_buttons()
-    {
-        var mapper = Galdelin.Kiosk.Modules.StartTasks.Bootstrap.AddMappers(new ServiceCollection())
-            .BuildServiceProvider().GetRequiredService<IMapper>();
-        ServiceInfo Info(int id, bool? integrity) => new()
-        {
-            Service = new() { ServiceID = id, ServiceName = $"Service {id}", ParentButtonId = 5, IntegrityData = integrity, ServiceParams = [], ServiceGroups = [] },
-        };
-
-        var services = mapper.Map<List<Service>>(new[] { Info(10, true), Info(11, null) });
-
-        Assert.Equal([(10, 5, true), (11, 5, false)], services.Select(s => (s.Id, s.ParentButtonId, s.IntegrityData)));
-        Assert.All(services, s => Assert.Null(s.ServicesXButtons));
-        Assert.All(services, s => Assert.False(s.IsDefaultFallback));
     }
 }

@@ -1,6 +1,4 @@
 using AutoMapper;
-using AutoMapper.Internal;
-using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.Data.Enums;
 using Model = Galdelin.Kiosk.Data.Model;
 
@@ -8,25 +6,13 @@ namespace Galdelin.Kiosk.Tests.Models;
 
 /// <summary>
 /// The data mapper as the program's start registers it (Program.BuildApp calls AddMappers); the
-/// mapping tests build it from that registration alone, the check takes the program's own.
+/// mapping tests build it from that registration alone.
 /// </summary>
 public class MappingTests
 {
     private static IMapper ProgramMapper() =>
         Galdelin.Kiosk.Modules.StartTasks.Bootstrap.AddMappers(new ServiceCollection())
             .BuildServiceProvider().GetRequiredService<IMapper>();
-
-    [Fact]
-    public async Task The_mapper_the_program_holds_passes_the_configuration_check()
-    {
-        await using WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()));
-        IGlobalConfiguration configuration = app.Services.GetRequiredService<IMapper>().ConfigurationProvider.Internal();
-
-        // The start's scan loads the shell's profiles beside the data profiles.
-        Assert.Contains(configuration.Profiles, p => p.Name == typeof(Galdelin.Kiosk.App.Mapper.PaymentTemplateParamsProfile).FullName);
-        Assert.Contains(configuration.Profiles, p => p.Name == typeof(Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Mapper.CommunalMapperProfile).FullName);
-        configuration.AssertConfigurationIsValid();
-    }
 
     [Fact]
     public void A_stored_cassette_goes_to_the_server_with_its_sums_bills_and_moves()

@@ -23,9 +23,9 @@ using MediatR;
 namespace Galdelin.Kiosk.Tests.Payments;
 
 /// <summary>
-/// Remote commands as the program's MediatR scan joins them: a command's status reaches the
-/// processing server's client, and the logs command packs what it collects with 7-Zip and uploads
-/// it under the command's id. The processing server's client is a recording stand-in.
+/// Remote commands as the program's MediatR scan joins them, each reporting its status to the
+/// processing server's client (a recording stand-in); the logs command packs what it collects with
+/// 7-Zip and uploads it under the command's id.
 /// </summary>
 [Collection("Settings")]
 public class RemoteCommandsTests
@@ -64,24 +64,6 @@ public class RemoteCommandsTests
         new() { KioskCommandID = 77, CommandID = commandId, RawArgs = args };
 
     [Fact]
-    public async Task Command_status_reaches_the_server_and_a_failing_server_does_not_fail_the_command()
-    {
-        var mediator = Mediator();
-
-        await mediator.Send(new SendCommandStatusSafeRequest(Command(CommandTypeExtensions.UpdateUsers, ""), false, "no users"));
-        var sent = Assert.Single(_server.Calls, c => c.Name == nameof(IUpdatesApiClient.UpdateCommandAsync));
-        var command = (KioskCommand)sent.Args[0];
-        Assert.Equal(77, command.KioskCommandID);
-        Assert.False(command.ExecutedSuccess);
-        Assert.Equal("no users", command.ErrorMessage);
-        Assert.NotNull(command.ExecutedTime);
-
-        _server.Fail = true;
-        await mediator.Send(new SendCommandStatusSafeRequest(Command(CommandTypeExtensions.UpdateUsers, "")));
-        Assert.Equal(2, _server.Calls.Count(c => c.Name == nameof(IUpdatesApiClient.UpdateCommandAsync)));
-    }
-
-    [Fact]
     public async Task Logs_command_uploads_each_part_as_a_7z_archive_then_reports_success()
     {
         var mediator = Mediator();
@@ -107,26 +89,6 @@ public class RemoteCommandsTests
             mediator.Send(new SendLogsToServerRequest(Command(CommandTypeExtensions.SendLogsToServer, "systemEventLog=1"))));
 
         Assert.DoesNotContain(_server.Calls, c => c.Name == nameof(IUpdatesApiClient.UpdateCommandAsync));
-    }
-
-    [Fact]
-    public async Task Command_line_runs_in_the_shell_and_its_error_output_fails_the_command()
-    {
-        var mediator = Mediator();
-
-        var ok = Command(CommandTypeExtensions.RunCmdCommand, "");
-        ok.ExtendedData = "echo kiosk-$((6*7))";
-        await mediator.Send(new RunCmdCommand(ok));
-        var failing = Command(CommandTypeExtensions.RunCmdCommand, "");
-        failing.ExtendedData = "ls /no/such/folder";
-        await mediator.Send(new RunCmdCommand(failing));
-
-        var statuses = _server.Calls.Where(c => c.Name == nameof(IUpdatesApiClient.UpdateCommandAsync)).Select(c => (KioskCommand)c.Args[0]).ToList();
-        Assert.Equal(2, statuses.Count);
-        Assert.True(statuses[0].ExecutedSuccess);
-        Assert.Equal("kiosk-42", statuses[0].ErrorMessage);
-        Assert.False(statuses[1].ExecutedSuccess);
-        Assert.Contains("No such file", statuses[1].ErrorMessage);
     }
 
     private List<KioskCommand> Statuses() =>

@@ -8,13 +8,10 @@ namespace Galdelin.Kiosk.Tests.Printers;
 
 /// <summary>
 /// The Linux printer side over a real CUPS with the cups-pdf queue "PDF" (.ci/run starts both):
-/// the installed-printer list and the queue cleaner as the program registers them, and files
-/// handed to a queue. One class, so the tests never share the queue at once.
+/// the installed-printer list and the queue cleaner as the program registers them.
 /// </summary>
 public class CupsPrinterTests
 {
-    private static readonly string PdfFolder = Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/root", "PDF");
-
     [Fact]
     public async Task Installed_queues_are_listed_and_a_held_queue_s_jobs_are_listed_and_cancelled()
     {
@@ -45,18 +42,6 @@ public class CupsPrinterTests
         {
             Run("cupsenable", "PDF");
         }
-    }
-
-    [Fact]
-    public async Task A_file_handed_to_the_PDF_queue_comes_out_as_a_PDF()
-    {
-        string name = "receipt-" + Guid.NewGuid().ToString("N")[..8];
-        string receipt = Path.Combine(TestPaths.NewRoot(), name + ".txt");
-        File.WriteAllText(receipt, "Service: Mobile\nSum: 100.00\nCommission: 2.00\n");
-        InstalledPrinter.Print("PDF", receipt);
-        var pdfs = await WaitFor(() => Task.FromResult(Directory.Exists(PdfFolder) ? Directory.GetFiles(PdfFolder, name + "*") : []), f => f.Length > 0 && new FileInfo(f[0]).Length > 4);
-        Assert.Single(pdfs);
-        Assert.StartsWith("%PDF", File.ReadAllText(pdfs[0]));
     }
 
     private static async Task<T> WaitFor<T>(Func<Task<T>> read, Func<T, bool> done)

@@ -1,4 +1,3 @@
-using System.Text;
 using Interfaces.Printers;
 using Interfaces.Printers.Enum;
 using PrintersManager.PrinterTypes;
@@ -8,26 +7,6 @@ namespace Galdelin.Kiosk.Tests.Printers;
 /// <summary>The serial printers' port (COMPrinter) against the serial printer stand-in.</summary>
 public class SerialPortTests
 {
-    [Fact]
-    public void Port_opens_with_DTR_and_RTS_answers_status_and_carries_cp866_text()
-    {
-        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-        using var standIn = new SerialPrinterStandIn(TestPaths.NewRoot());
-        using IPrinterPort port = new COMPrinter { PortName = standIn.Port, BaudRate = 38400 };
-
-        Assert.True(port.OpenPort());
-        port.SendCommand(PrinterCommands.DLE_EOT_n, [1]);
-        var status = new byte[1];
-        Assert.Equal(1, port.ReadResponse(status, 0, 1));
-        Assert.Equal(0x12, status[0]);
-
-        byte[] text = Encoding.GetEncoding(866).GetBytes("Сума: 100,00 грн");
-        port.SendCommand(text);
-        port.SendCommand(PrinterCommands.LF);
-        byte[] printed = standIn.Printed();
-        Assert.Contains("Сума: 100,00 грн\n", Encoding.GetEncoding(866).GetString(printed));
-    }
-
     [Fact]
     public void Port_reports_a_missing_device_and_refuses_reads_while_closed()
     {

@@ -11,10 +11,9 @@ using Interfaces.DB;
 namespace Galdelin.Kiosk.Tests.Services;
 
 /// <summary>
-/// A service engineer's card registered on the kiosk's card registration page, sent to the
-/// processing server, approved there and synced back, as AddAuthorizeLocker registers the card
-/// services. The server's client is put in its place here: the integration API's registration
-/// (AddIntegrationApi) is not in the build yet (see README).
+/// A service engineer's card refused or kept pending by the card services AddAuthorizeLocker
+/// registers (ServicesJobStartTests registers and approves one on a started kiosk). The server's
+/// client is put in its place here, so that it can be down.
 /// </summary>
 [Collection(DatabaseCollection.Name)]
 public class ServiceCardRegistrationTests : IAsyncLifetime
@@ -92,31 +91,6 @@ public class ServiceCardRegistrationTests : IAsyncLifetime
     {
         CertificateStoreCollection.Clear(_provider.GetRequiredService<ICertificateAccessor>());
         await _provider.DisposeAsync();
-    }
-
-    [Fact]
-    public async Task Card_works_here_at_once_and_after_the_server_approves_it_it_comes_back_approved()
-    {
-        var card = new CardData { Number = "4111 1111 1111 1111" };
-        Assert.Equal(ServiceCardRegisterResult.NotConfigured, await _registration.RegisterAsync(card, "0420", 7));
-        Assert.True(await _sync.RefreshPepperAsync());
-
-        Assert.Equal(ServiceCardRegisterResult.Success, await _registration.RegisterAsync(card, "0420", 7));
-        var check = await _login.CheckAsync(card);
-        Assert.Equal((ServiceCardCheckResult.Valid, true), (check.Result, check.IsUnapproved));
-
-        Assert.Equal(1, await _registration.SendPendingAsync());
-        var sent = Assert.Single(_server.Cards);
-        Assert.Equal(check.CardHash, sent.CardHash.ToLowerInvariant());
-        Assert.Empty(await _cards.GetServiceCardsToSendAsync());
-        Assert.Equal(0, await _sync.SyncApprovedCardsAsync());
-
-        sent.ApprovedAt = DateTime.UtcNow;
-        Assert.Equal(1, await _sync.SyncApprovedCardsAsync());
-        check = await _login.CheckAsync(card);
-        Assert.Equal((ServiceCardCheckResult.Valid, false), (check.Result, check.IsUnapproved));
-        Assert.True(ServiceCardLoginService.VerifyPin(check.Card, "0420"));
-        Assert.Equal(1, await _sync.SyncApprovedCardsAsync());
     }
 
     [Fact]

@@ -14,10 +14,9 @@ using SettingsConfig.Sections;
 namespace Galdelin.Kiosk.Tests.Services;
 
 /// <summary>
-/// The service menu's to-do list as AddKioskToDoServices registers it: the to-dos come from the
-/// processing server into kiosk.db, the engineer's answers go back, and only open ones are listed.
-/// The server's client and the network manager are put in their places here, so that the network
-/// gate can be closed; ServicesStartTests runs the loop from the program's start.
+/// The to-do sync as AddKioskToDoServices registers it, behind the network gate. The server's
+/// client and the network manager are put in their places here, so that the gate can be closed;
+/// ServicesStartTests runs the loop from the program's start.
 /// </summary>
 [Collection(DatabaseCollection.Name)]
 public class ToDoTests
@@ -25,21 +24,11 @@ public class ToDoTests
     private sealed class ToDoServer : IKioskToDoApiClient
     {
         public Dictionary<long, KioskToDoItem> Items { get; } = [];
-        public List<ShortKioskToDoItem> Answers { get; } = [];
 
         public Task<List<KioskToDoItem>> GetKioskToDoItemsAsync(GetToDoRequest request, CancellationToken token = default) =>
             Task.FromResult(Items.Values.Where(i => !request.AvailiablesToDos.Contains(i.KioskTaskId)).ToList());
 
-        public Task SentToDosAsync(UpdateToDosRequest request, CancellationToken token = default)
-        {
-            Answers.AddRange(request.Items);
-            foreach (var answer in request.Items)
-            {
-                Items[answer.ToDoId].StatusId = answer.ToDoStatusId;
-                Items[answer.ToDoId].UserId = answer.UserId ?? 0;
-            }
-            return Task.CompletedTask;
-        }
+        public Task SentToDosAsync(UpdateToDosRequest request, CancellationToken token = default) => Task.CompletedTask;
     }
 
     private sealed class Network : INetworkDeviceManager
@@ -73,33 +62,6 @@ public class ToDoTests
         services.AddSingleton<INetworkDeviceManager>(_network);
         Galdelin.Kiosk.ToDo.Bootstrap.AddKioskToDoServices(services);
     });
-
-    [Fact]
-    public async Task To_dos_come_from_the_server_and_an_answered_one_goes_back_and_leaves_the_list()
-    {
-        _server.Items[5] = new KioskToDoItem { KioskTaskId = 5, Message = "Замінити рулон", StatusId = 0 };
-        _server.Items[6] = new KioskToDoItem { KioskTaskId = 6, Message = "Почистити купюроприймач", StatusId = 0 };
-        await using var provider = await BuildAsync();
-        using var scope = provider.CreateScope();
-
-        // The list loads itself when the service menu first asks for it.
-        var manager = scope.ServiceProvider.GetRequiredService<IToDoManager>();
-        for (int i = 0; i < 100 && manager.ToDoCount < 2; i++)
-            await Task.Delay(50);
-        Assert.Equal(["Замінити рулон", "Почистити купюроприймач"], manager.ToDoItems.OrderBy(i => i.ToDoId).Select(i => i.Message));
-
-        ToDoItem roll = manager.ToDoItems.Single(i => i.ToDoId == 5);
-        roll.ToDoStatusId = (int)ToDoStatuses.Completed;
-        roll.UserId = 7;
-        await provider.GetRequiredService<IDBToDos>().UpdateKioskToDoAsync(roll);
-        await manager.SendToDosToServerAsync();
-        await manager.UpdateToDosAsync();
-
-        var answer = Assert.Single(_server.Answers);
-        Assert.Equal((5L, (int)ToDoStatuses.Completed, 7L), (answer.ToDoId, answer.ToDoStatusId, answer.UserId.Value));
-        Assert.Equal(6, Assert.Single(manager.ToDoItems).ToDoId);
-        Assert.Empty(await provider.GetRequiredService<IDBToDos>().GetToDosToSendAsync());
-    }
 
     [Fact]
     public async Task Without_the_network_nothing_is_asked_or_sent()

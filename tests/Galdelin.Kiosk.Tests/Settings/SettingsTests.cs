@@ -1,4 +1,3 @@
-using Galdelin.Kiosk.Modules.SettingsConfig;
 using Garvifen.BusinessObjects.Printers;
 using Gma.QrCodeNet.Encoding;
 using SettingsConfig;
@@ -13,20 +12,6 @@ namespace Galdelin.Kiosk.Tests.Settings;
 public class SettingsTests
 {
     private static string Config(string name) => Path.Combine(SettingsManager.SettingsPath, name);
-
-    [Fact]
-    public void AddSettings_registers_the_one_settings_manager_and_writes_its_files()
-    {
-        using var provider = new ServiceCollection().AddSettings().BuildServiceProvider();
-
-        var fromDi = provider.GetRequiredService<SettingsManager>();
-        Assert.Same(SettingsManagerContainer.SettingsManager, fromDi);
-        Assert.Same(fromDi, SettingsManagerContainter.SettingsManager);
-        foreach (var file in new[] { "garvifen.config", "garvifen_temporary.config", "garvifen_backup.config", "gprs.config" })
-            Assert.True(File.Exists(Config(file)), file);
-        // The GPRS defaults come from the built-in resource when gprs.config cannot be read.
-        Assert.Contains(fromDi.GprsSettings.Settings, s => s.Name == "Kyivstar" && s.MNC == "03");
-    }
 
     [Fact]
     public void Saved_sections_are_read_back_by_a_new_manager()

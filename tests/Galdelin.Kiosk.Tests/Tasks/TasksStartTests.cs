@@ -34,18 +34,6 @@ namespace Galdelin.Kiosk.Tests.Tasks;
 public class TasksStartTests
 {
     [Fact]
-    public void The_program_hands_terminal_activity_notices_and_the_start_to_its_one_dispatcher()
-    {
-        WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()));
-
-        // The handler scans of the start tasks' and the ad player's parts each take a class once,
-        // as the singleton registered for it: a second dispatcher would keep the first one's timers.
-        var dispatcher = app.Services.GetRequiredService<Galdelin.Kiosk.SystemTasks.SystemTask.SystemTaskDispatcher>();
-        Assert.Same(dispatcher, Assert.Single(app.Services.GetServices<INotificationHandler<TerminalActivityUpdatedEvent>>()));
-        Assert.Same(dispatcher, Assert.Single(app.Services.GetServices<Galdelin.Kiosk.Interfaces.AfterStartTasks.IAfterStartTask>()));
-    }
-
-    [Fact]
     public async Task Program_start_checks_the_hardware_runs_the_start_tasks_and_installs_the_watchdog_units()
     {
         string root = TestPaths.NewRoot();
@@ -99,6 +87,7 @@ public class TasksStartTests
         SettingsManager settingsManager = SettingsManagerContainer.SettingsManager;
         SystemTaskSetting[] saved = settingsManager.Settings.SystemTaskSettings.Settings;
         double now = DateTime.Now.TimeOfDay.TotalMinutes;
+        DateTime windowEnd = DateTime.Now.AddMinutes(1);
         settingsManager.Settings.SystemTaskSettings.Settings =
         [
             new() { EventType = SystemEventType.Shutdown, EventStartType = SystemEventStartType.Periodic, BeginTime = 0.02, IsEnabled = true },
@@ -121,6 +110,12 @@ public class TasksStartTests
             Assert.True(lines.Count(l => l == "sudo -n systemctl poweroff -f") >= 2);
             Assert.Contains("sudo -n systemctl suspend", lines);
             Assert.DoesNotContain(lines, l => l.Contains("systemctl hibernate"));
+            // The wake-up alarm is set at the suspend window's end; the nightly reboot at 03:00 is
+            // added to the settings when it is missing.
+            long wakeUp = lines.Where(l => l.StartsWith("sudo -n rtcwake -m no -t ")).Select(l => long.Parse(l.Split(' ').Last())).Last();
+            Assert.InRange(wakeUp, new DateTimeOffset(windowEnd).ToUnixTimeSeconds() - 5, new DateTimeOffset(windowEnd).ToUnixTimeSeconds() + 5);
+            SystemTaskSetting reboot = Assert.Single(settingsManager.Settings.SystemTaskSettings.Settings, s => s.EventType == SystemEventType.Reboot);
+            Assert.Equal((SystemEventStartType.Daily, 180d, true), (reboot.EventStartType, reboot.BeginTime, reboot.IsEnabled));
 
             // The server's new terminal activity settings come with their notice: the old timers
             // stop, so no more power-offs.

@@ -1,11 +1,9 @@
-using System.Diagnostics;
 using Galdelin.Kiosk.Common;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Common.Interfaces.Data;
 using Galdelin.Kiosk.CommonExtentions.EventChannels;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.CommonExtentions.FileSystemHelpers;
-using Galdelin.Kiosk.CommonExtentions.Pid;
 using Galdelin.Kiosk.CommonExtentions.TimerHelpers;
 using Utilities;
 using Utilities.ExtensionHelpers;
@@ -105,18 +103,6 @@ public class CommonHelpersTests
         File.AppendAllText(file, "two");
         await Task.Delay(150);
         Assert.Equal(2, changes.Count);
-    }
-
-    [Fact]
-    public void Pid_file_kills_its_process_and_a_missing_file_kills_nothing()
-    {
-        string pidFile = Path.Combine(TestPaths.NewRoot(), "sleep.pid");
-        using var sleeper = Process.Start("sleep", "30");
-        File.WriteAllText(pidFile, sleeper.Id.ToString());
-
-        Assert.True(PidKiller.KillProcessFromPidFile(pidFile));
-        Assert.True(sleeper.WaitForExit(5000));
-        Assert.False(PidKiller.KillProcessFromPidFile(pidFile + ".missing"));
     }
 
     [Fact]

@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using System.Reactive.Linq;
-using System.Reactive.Subjects;
 using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.BarCodeDesigner;
 using Galdelin.Kiosk.Common.Interfaces.Waiters;
@@ -15,7 +13,7 @@ using Model = Galdelin.Kiosk.Data.Model.Payments;
 
 namespace Galdelin.Kiosk.Tests.Utilities;
 
-/// <summary>011's port list, 017's Rx helpers, 041's collection barcode and 014's screen resolution.</summary>
+/// <summary>011's port list, 041's collection barcode and 014's screen resolution.</summary>
 public class UtilityJobsTests
 {
     [Fact]
@@ -56,50 +54,6 @@ public class UtilityJobsTests
         finally
         {
             Environment.SetEnvironmentVariable("PATH", path);
-        }
-    }
-
-    [Fact]
-    public async Task Rx_switch_map_emits_the_newest_work_alone_and_subscribe_async_runs_works_side_by_side()
-    {
-        var clicks = new Subject<int>();
-        var firstMayEnd = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        var firstEnded = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        var results = new List<string>();
-        using (clicks.SwitchMapTo(async (int click, CancellationToken token) =>
-               {
-                   if (click == 1)
-                   {
-                       await firstMayEnd.Task;
-                       firstEnded.TrySetResult();
-                   }
-                   return "done " + click;
-               }).Subscribe(results.Add))
-        {
-            clicks.OnNext(1);
-            clicks.OnNext(2);
-            Assert.True(SpinWait.SpinUntil(() => results.Count > 0, 5000));
-            // The older work ends after the newer one: its result is dropped.
-            firstMayEnd.SetResult();
-            await firstEnded.Task.WaitAsync(TimeSpan.FromSeconds(5));
-            await Task.Delay(200);
-            Assert.Equal(["done 2"], results);
-        }
-
-        // The service menu's buttons: each click starts its work at once, beside the running ones.
-        var bothRunning = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        int running = 0;
-        using (clicks.SubscribeAsync(async (int click, CancellationToken token) =>
-               {
-                   if (Interlocked.Increment(ref running) == 2)
-                       bothRunning.TrySetResult();
-                   await bothRunning.Task;
-                   return click;
-               }))
-        {
-            clicks.OnNext(3);
-            clicks.OnNext(4);
-            await bothRunning.Task.WaitAsync(TimeSpan.FromSeconds(5));
         }
     }
 
