@@ -9,7 +9,6 @@ using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Galdelin.Kiosk.Utilities.Common.DI.Resolvers;
 using Galdelin.KioskConsts.PathData;
-using Microsoft.Extensions.DependencyInjection.Extensions;
 using Serilog;
 
 namespace Galdelin.Kiosk.App;
@@ -129,10 +128,8 @@ public static class Program
         Galdelin.Kiosk.ToDo.Bootstrap.AddKioskToDoServices(services);
 
         // database (issue 6): AddDatabase's check of kiosk.db already opens it with its key (045's
-        // DbCryptoProvider over the certificate), registered here unless AddCertificates came
-        // first; then the schema is brought up to date.
-        services.TryAddSingleton<AESCrypto.AES>();
-        services.TryAddSingleton<Galdelin.Kiosk.Interfaces.Certificates.IDbCryptoProvider, Galdelin.Kiosk.Processing.Certificates.DbCryptoProvider>();
+        // DbCryptoProvider over the certificate, registered by AddCertificates above); then the
+        // schema is brought up to date.
         services.AddDatabase(configuration);
         using (ServiceProvider database = services.BuildServiceProvider())
         using (Galdelin.Kiosk.Data.Repository.KioskDbContext context = database
