@@ -19,8 +19,7 @@ namespace Galdelin.Kiosk.Data.Mapper.Profiles
                 .ForMember(dest => dest.Denomination, opt => opt.MapFrom(x => x.Denomination))
                 .ForMember(dest => dest.CanAccept, opt => opt.MapFrom(x => x.Allowed))
                 .ForMember(dest => dest.SaveInPayout, opt => opt.MapFrom(x => x.SaveInPayout))
-                .ForMember(dest => dest.TimeAdded, opt => opt.MapFrom(x => DateTime.Now))
-                .ForMember(dest => dest.Id, opt => opt.Ignore());
+                .ForMember(dest => dest.TimeAdded, opt => opt.MapFrom(x => DateTime.Now));
         }
     }
 }

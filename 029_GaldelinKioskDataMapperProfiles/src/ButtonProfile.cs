@@ -40,24 +40,6 @@ namespace Galdelin.Kiosk.Data.Mapper.Profiles
             CreateMap<Button, ClientServiceButton>()
 			    .ForMember(o=>o.ImageUrl, m=>m.MapFrom(o=>o.Image.Path))
                 .ForMember(o => o.TopImageUrl, m => m.MapFrom(o => o.TopButtonImage.Path))
-                // A button has no disabled or in-group images, no technical break and no groups or
-                // buttons of its own; the rest is worked out from its children once they are added.
-                .ForMember(o => o.TopImageDisabledUrl, opt => opt.Ignore())
-                .ForMember(o => o.IconForServiceInGroupUrl, opt => opt.Ignore())
-                .ForMember(o => o.IconForServiceInGroupDisabledUrl, opt => opt.Ignore())
-                .ForMember(o => o.InTechnicalBrake, opt => opt.Ignore())
-                .ForMember(o => o.Groups, opt => opt.Ignore())
-                .ForMember(o => o.Buttons, opt => opt.Ignore())
-                .ForMember(o => o.IsActive, opt => opt.Ignore())
-                .ForMember(o => o.GroupPriority, opt => opt.Ignore())
-                .ForMember(o => o.MainPriority, opt => opt.Ignore())
-                .ForMember(o => o.NewPriority, opt => opt.Ignore())
-                .ForMember(o => o.Position, opt => opt.Ignore())
-                .ForMember(o => o.Importance, opt => opt.Ignore())
-                .ForMember(o => o.PaymentsCount, opt => opt.Ignore())
-                .ForMember(o => o.IsFreeCommission, opt => opt.Ignore())
-                .ForMember(o => o.IsNew, opt => opt.Ignore())
-                .ForMember(o => o.PayMethods, opt => opt.Ignore())
                 .ForMember(dest => dest.ChildItems, opt => opt.Ignore())
                 .ForMember(o => o.Services, m => m.MapFrom(o => o.ServicesXButtons.Select(x=>x.Service)));
 		}

@@ -26,8 +26,7 @@ public class CassetteProfile : Profile
             .ForMember(dest => dest.Amount, opt =>
                 opt.MapFrom(x => x.Bills.Sum(b => b.Denomination)))
             .ForMember(dest => dest.PayoutBillsSum, opt =>
-                opt.MapFrom(x => x.PayoutBills.Sum(b => b.Denomination)))
-            .ForMember(dest => dest.CassetteRefill, opt => opt.Ignore());
+                opt.MapFrom(x => x.PayoutBills.Sum(b => b.Denomination)));
 
         // The cassette's bill moves travel with it, under the server's names.
         CreateMap<Galdelin.Kiosk.Data.Model.Payouts.PayoutBillsMoveHistory, Garvifen.BusinessObjects.Payouts.BillMoveHistory>()

@@ -19,7 +19,6 @@ public class CommissionProfile : Profile
         ForMember(dest => dest.Rate, opt => opt.MapFrom(x => x.CommissionRate)).
         ForMember(dest => dest.Sum, opt => opt.MapFrom(x => x.CommissionSum)).
         ForMember(dest => dest.Min, opt => opt.MapFrom(x => x.CommissionMin)).
-        ForMember(dest => dest.Max, opt => opt.MapFrom(x => x.CommissionMax)).
-        ForMember(dest => dest.Id, opt => opt.Ignore());
+        ForMember(dest => dest.Max, opt => opt.MapFrom(x => x.CommissionMax));
     }
 }

@@ -20,7 +20,6 @@ public class ConnectionSettingsConfigProfile : Profile
             .ForMember(dest => dest.SettingValue, opt => opt.MapFrom(x => x.SettingValue))
             .ForMember(dest => dest.ChangeDate, opt => opt.MapFrom(x => x.ChangeDate))
             .ForMember(dest => dest.UserId, opt => opt.MapFrom(x => x.UserId))
-            .ForMember(dest => dest.SentDate, opt => opt.Ignore())
-            .ForMember(dest => dest.EnableRoute, opt => opt.Ignore());
+            .ForMember(dest => dest.SentDate, opt => opt.Ignore());
     }
 }

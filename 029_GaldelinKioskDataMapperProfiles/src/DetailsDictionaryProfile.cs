@@ -23,7 +23,6 @@ namespace Galdelin.Kiosk.Data.Mapper.Profiles
                     opt => opt.MapFrom(x => x.Priority))
                 .ForMember(dest => dest.ShowOnlyOnFullDetails,
                     opt => opt.MapFrom(x => x.ShowOnlyOnFullDetails))
-                .ForMember(dest => dest.Id, opt => opt.Ignore())
                 .ReverseMap();
         }
 

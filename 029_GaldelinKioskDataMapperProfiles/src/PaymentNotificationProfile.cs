@@ -20,7 +20,6 @@ namespace Galdelin.Kiosk.Data.Mapper.Profiles
                 .ForMember(o => o.ContentType, opt => opt.MapFrom(x => (int)x.ContentType))
                 .ForMember(o => o.Recipient, opt => opt.MapFrom(x => x.Recipient))
                 .ForMember(o => o.BatchId, opt => opt.MapFrom(x => x.BathchId))
-                .ForMember(o => o.SendDate, opt => opt.Ignore())
                 .ReverseMap();
         }
     }

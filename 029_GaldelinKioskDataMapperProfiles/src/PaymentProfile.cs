@@ -25,9 +25,9 @@ namespace Galdelin.Kiosk.Data.Mapper.Profiles
         public PaymentProfile()
         {
             // Every member with the same name on both sides is copied by convention. The ForMember
-            // calls only cover renamed fields, plus DealerCommAmount, KioskIdAdd and the server's
-            // own members, which stay unset. AfterMap runs once all members are assigned, so
-            // SignPaymentAction sees the final PayID, dates, status and KioskId.
+            // calls only cover renamed fields, plus DealerCommAmount and KioskIdAdd, which stay
+            // unset. AfterMap runs once all members are assigned, so SignPaymentAction sees the
+            // final PayID, dates, status and KioskId.
             CreateMap<Model.Payments.Payment, Garvifen.BusinessObjects.Payments.Payment>()
                 .ForMember(dest => dest.DealerCommAmount, opt => opt.Ignore())
                 .ForMember(dest => dest.PayID, opt => opt.MapFrom(x => x.Id))
@@ -49,33 +49,6 @@ namespace Galdelin.Kiosk.Data.Mapper.Profiles
                 .ForMember(dest => dest.KioskIdAdd, opt => opt.Ignore())
                 .ForMember(dest => dest.KioskId, opt => opt.MapFrom<KioskIdResolver>())
                 .ForMember(dest => dest.PaymentSource, opt => opt.MapFrom(x => x.PaymentSource))
-
-                // The server's own members (receipt and refund permissions, confirmation, batches,
-                // fraud mark, ...): the kiosk stores none of them, so they keep their defaults.
-                .ForMember(dest => dest.ReceiptPrintingAllowed, opt => opt.Ignore())
-                .ForMember(dest => dest.UtmTags, opt => opt.Ignore())
-                .ForMember(dest => dest.ExtNcpId, opt => opt.Ignore())
-                .ForMember(dest => dest.ExtNcpDate, opt => opt.Ignore())
-                .ForMember(dest => dest.ServiceNane, opt => opt.Ignore())
-                .ForMember(dest => dest.NFCCardNumber, opt => opt.Ignore())
-                .ForMember(dest => dest.FinTelNumber, opt => opt.Ignore())
-                .ForMember(dest => dest.OtpCode, opt => opt.Ignore())
-                .ForMember(dest => dest.ConfirmDate, opt => opt.Ignore())
-                .ForMember(dest => dest.OtpGenerateDate, opt => opt.Ignore())
-                .ForMember(dest => dest.ConfirmMethod, opt => opt.Ignore())
-                .ForMember(dest => dest.NeedEnterEmail, opt => opt.Ignore())
-                .ForMember(dest => dest.AllowEditSum, opt => opt.Ignore())
-                .ForMember(dest => dest.IsFraud, opt => opt.Ignore())
-                .ForMember(dest => dest.PaySource, opt => opt.Ignore())
-                .ForMember(dest => dest.SignCertSn, opt => opt.Ignore())
-                .ForMember(dest => dest.ConfirmSourcePhoneNumber, opt => opt.Ignore())
-                .ForMember(dest => dest.ConfirmSourcePhoneType, opt => opt.Ignore())
-                .ForMember(dest => dest.PaymentBatchId, opt => opt.Ignore())
-                .ForMember(dest => dest.PaymentBatchDataId, opt => opt.Ignore())
-                .ForMember(dest => dest.IsPaidBefore, opt => opt.Ignore())
-                .ForMember(dest => dest.LastPayId, opt => opt.Ignore())
-                .ForMember(dest => dest.PayMethodTypeId, opt => opt.Ignore())
-                .ForMember(dest => dest.AllowRefund, opt => opt.Ignore())
 
                 .AfterMap<SignPaymentAction>();
 

@@ -17,9 +17,7 @@ namespace Galdelin.Kiosk.Data.Mapper.Profiles
                 .ForMember(dest => dest.Services, opt => opt.Ignore())
                 .ForMember(dest => dest.Id, opt => opt.MapFrom(x => x.GroupID))
                 .ForMember(dest => dest.Name, opt => opt.MapFrom(x => x.GroupName))
-                .ForMember(dest => dest.GroupDescr, opt => opt.MapFrom(x => x.GroupDescription))
-                .ForMember(dest => dest.IsHidden, opt => opt.Ignore())
-                .ForMember(dest => dest.ServicesXServiceGroups, opt => opt.Ignore());
+                .ForMember(dest => dest.GroupDescr, opt => opt.MapFrom(x => x.GroupDescription));
         }
     }
 }

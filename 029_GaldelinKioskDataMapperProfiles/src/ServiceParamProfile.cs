@@ -25,8 +25,7 @@ namespace Galdelin.Kiosk.Data.Mapper.Profiles
 
             // No member rules, so AutoMapper matches members by name and leaves any unmatched
             // ClienveldeNixParam member unset.
-            CreateMap<ServiceParam, Galdelin.Kiosk.Common.Interfaces.Data.ClienveldeNixParam>()
-                .ForMember(dest => dest.ChildItems, opt => opt.Ignore());
+            CreateMap<ServiceParam, Galdelin.Kiosk.Common.Interfaces.Data.ClienveldeNixParam>();
         }
     }
 }

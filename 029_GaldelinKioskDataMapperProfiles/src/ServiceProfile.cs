@@ -40,9 +40,7 @@ public class ServiceProfile : AutoMapper.Profile
         // the matching name, type 3 and a set Multimedia. Both use the same filter, so they agree,
         // and with no match both get their default. EntryPage takes the VarcharValue of the first
         // parameter named EntryPage, whatever its type. Button, Rate, Hash and InTechnicalBrake
-        // are left unset, and so are ServicesXButtons (the buttons' update writes those links)
-        // and IsDefaultFallback (the repository marks it). Join rows take ServiceId from
-        // ServiceInfo.ID.
+        // are left unset. Join rows take ServiceId from ServiceInfo.ID.
         CreateMap<Garvifen.BusinessObjects.Service.ServiceInfo, Galdelin.Kiosk.Data.Model.Services.Service>()
             .ForMember(dest => dest.Id, opt => opt.MapFrom(x => x.Service.ServiceID))
             .ForMember(dest => dest.ParentButtonId, opt => opt.MapFrom(x => x.Service.ParentButtonId))
@@ -51,8 +49,6 @@ public class ServiceProfile : AutoMapper.Profile
             .ForMember(dest => dest.Name, opt => opt.MapFrom(x => x.Service.ServiceName))
             .ForMember(dest => dest.Hash, opt => opt.Ignore())
             .ForMember(dest => dest.IntegrityData, opt => opt.MapFrom(x => x.Service.IntegrityData))
-            .ForMember(dest => dest.ServicesXButtons, opt => opt.Ignore())
-            .ForMember(dest => dest.IsDefaultFallback, opt => opt.Ignore())
             .ForMember(dest => dest.NameLanguageId,
                 opt => opt.MapFrom(x => x.Service.ServiceLanguage != null ? (int)x.Service.ServiceLanguage.LanguageId : (int?)null))
             .ForMember(dest => dest.NameTranslations,
@@ -148,8 +144,7 @@ public class ServiceProfile : AutoMapper.Profile
         // MapFrom member chains gives a null URL when the service has no such image. Name shows
         // OfficialName unless it is null or empty: Name "Water" with OfficialName "" gives
         // "Water", while OfficialName "City Water Supply" replaces it. IsActive, IsFreeCommission
-        // and PayMethods are computed by resolver classes. PaymentsCount and IsNew are left unset
-        // (the services context sets them), and DefaultName is the same text as Name.
+        // and PayMethods are computed by resolver classes, and PaymentsCount is left unset.
         // Buttons and Groups unwrap the join rows. Rows built by the first map set only
         // ServiceGroupId and ServiceId, so Groups holds ServiceGroup objects only once that
         // navigation is filled.
@@ -163,8 +158,6 @@ public class ServiceProfile : AutoMapper.Profile
             .ForMember(o => o.MainPriority, m => m.MapFrom(o => o.MainPriority))
             .ForMember(o => o.NewPriority, m => m.MapFrom(o => o.NewPriority))
             .ForMember(o => o.Name, m => m.MapFrom(o => string.IsNullOrEmpty(o.OfficialName) ? o.Name : o.OfficialName))
-            .ForMember(o => o.DefaultName, opt => opt.Ignore())
-            .ForMember(o => o.IsNew, opt => opt.Ignore())
             .ForMember(dest => dest.IsActive, opt => opt.MapFrom<ServiceIsActiveResolver>())
             .ForMember(dest => dest.IsFreeCommission, opt => opt.MapFrom<IsFreeCommissionResolver>())
             .ForMember(dest => dest.IsExcludedFromCart, opt => opt.MapFrom(x => x.IsExcludedFromCart))
