@@ -35,13 +35,6 @@ public class ModemTests : IClassFixture<NetworkHostFixture>
         public Task<bool> PingAsync(CancellationToken token = default) => Task.FromResult(true);
     }
 
-    private static async Task Until(Func<bool> condition, string what)
-    {
-        for (int i = 0; i < 300 && !condition(); i++)
-            await Task.Delay(100);
-        Assert.True(condition(), what);
-    }
-
     private static string ModemManagerView()
     {
         using var mmcli = Process.Start(new ProcessStartInfo("mmcli", "-m any -K") { RedirectStandardOutput = true, RedirectStandardError = true })!;
@@ -90,7 +83,7 @@ public class ModemTests : IClassFixture<NetworkHostFixture>
 
             // ModemManager's modem, as NetworkManager's device: its identity, SIM, operator (the SIM
             // names none, so the network's name) and signal (+CSQ 21 is 67%).
-            await Until(() => facade.Modems.FirstOrDefault()?.OperatorName == "Kiosk Mobile", "the modem is registered");
+            await PaymentsStartTests.Until(() => facade.Modems.FirstOrDefault()?.OperatorName == "Kiosk Mobile", "the modem is registered");
             var device = Assert.Single(facade.Modems);
             Assert.Contains(device, facade.Devices);
             Assert.Equal("Galdelin Test Modems GT-100", device.Name);
@@ -101,7 +94,7 @@ public class ModemTests : IClassFixture<NetworkHostFixture>
 
             // Balance and own number over USSD, with the operator's codes of the default profiles
             // (25501: balance *101# and *777*1#, number *161#); the operator refuses *777*1#.
-            await Until(() => device.PhoneNumber == "+380671234567", "the number is asked");
+            await PaymentsStartTests.Until(() => device.PhoneNumber == "+380671234567", "the number is asked");
             Assert.Equal("Balance 42.50 UAH", device.Balance);
 
             // The server's command: three AT commands, the second one refused by the modem.

@@ -3,6 +3,7 @@ using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Modules.Connection.Modules;
 using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Payments;
 using Galdelin.Kiosk.Tests.Services;
 using Interfaces.Certificates;
 using Microsoft.EntityFrameworkCore;
@@ -21,13 +22,6 @@ public class NetworkStartTests : IClassFixture<NetworkHostFixture>
 {
     private const int KioskId = 4712;
 
-    private static async Task Until(Func<Task<bool>> condition, string what)
-    {
-        for (int i = 0; i < 100 && !await condition(); i++)
-            await Task.Delay(100);
-        Assert.True(await condition(), what);
-    }
-
     [Fact]
     public async Task Started_program_supervises_the_connection_pings_the_server_and_records_the_hours_traffic()
     {
@@ -45,7 +39,7 @@ public class NetworkStartTests : IClassFixture<NetworkHostFixture>
             Assert.True(network.IsConnected);
 
             // Connectivity: NetworkManager's state, then the server's ping route.
-            await Until(() => network.CheckConnectionExists(CancellationToken.None), "the server answers the ping");
+            await PaymentsStartTests.Until(() => network.CheckConnectionExists(CancellationToken.None), "the server answers the ping");
 
             // The start records the hour's traffic (UTC hour) through the traffic handler.
             await using (var context = kiosk.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())

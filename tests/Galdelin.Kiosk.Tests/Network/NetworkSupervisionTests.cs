@@ -2,6 +2,7 @@ using Galdelin.Kiosk.Common.Notifications;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
 using Galdelin.Kiosk.Integration.Api;
 using Galdelin.Kiosk.Modules.Connection.Modules;
+using Galdelin.Kiosk.Tests.Payments;
 using Interfaces.Network.Enums;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -25,13 +26,6 @@ public class NetworkSupervisionTests : IClassFixture<NetworkHostFixture>
         public Task<bool> PingAsync(CancellationToken token = default) => Task.FromResult(answer);
     }
 
-    private static async Task Until(Func<bool> condition, string what)
-    {
-        for (int i = 0; i < 100 && !condition(); i++)
-            await Task.Delay(100);
-        Assert.True(condition(), what);
-    }
-
     private static string Routes() => NetworkHostFixture.Run("ip", "-n", "kiosknet", "route", "show", "default");
 
     [Fact]
@@ -48,15 +42,15 @@ public class NetworkSupervisionTests : IClassFixture<NetworkHostFixture>
         {
             foreach (var device in manager.Devices)
                 Assert.True(await device.DisconnectAsync());
-            await Until(() => broken >= 1, "connection broken");
+            await PaymentsStartTests.Until(() => broken >= 1, "connection broken");
             Assert.NotEqual(NetworkStatus.Established, manager.Status);
             Assert.False(manager.IsConnected);
-            await Until(() => mediator.Of<DisableReceivePayments>().Any(), "payments disabled after the timeout");
+            await PaymentsStartTests.Until(() => mediator.Of<DisableReceivePayments>().Any(), "payments disabled after the timeout");
 
             // ConnectAsync asks every device to connect again.
             await manager.ConnectAsync();
-            await Until(() => manager.Status == NetworkStatus.Established, "connection back");
-            await Until(() => mediator.Of<EnableReceivePayments>().Count() == 2, "payments enabled again");
+            await PaymentsStartTests.Until(() => manager.Status == NetworkStatus.Established, "connection back");
+            await PaymentsStartTests.Until(() => mediator.Of<EnableReceivePayments>().Count() == 2, "payments enabled again");
         }
         finally
         {
@@ -78,7 +72,7 @@ public class NetworkSupervisionTests : IClassFixture<NetworkHostFixture>
             // activated device has its applied connection changed in place.
             var ordered = manager.Devices.OrderByDescending(d => d.Name).ToArray();
             await Task.WhenAll(ordered.Select((device, i) => device.SetPriorityAsync(i)));
-            await Until(() => Routes().Contains("dev kifb1 proto static metric 100"), Routes());
+            await PaymentsStartTests.Until(() => Routes().Contains("dev kifb1 proto static metric 100"), Routes());
             Assert.Contains("dev kifb0 proto static metric 200", Routes());
         }
         finally

@@ -53,6 +53,8 @@ public class PaymentsStartTests
         Assert.True(await condition(), what);
     }
 
+    internal static Task Until(Func<bool> condition, string what, int seconds = 30) => Until(() => Task.FromResult(condition()), what, seconds);
+
     [Fact]
     public async Task Event_log_entries_reach_the_server_through_the_started_events_sender()
     {

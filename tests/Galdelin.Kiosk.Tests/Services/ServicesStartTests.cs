@@ -7,6 +7,7 @@ using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Interfaces.KioskServices;
 using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Payments;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.KioskToDo;
 using Garvifen.BusinessObjects.Service;
@@ -47,13 +48,6 @@ public class ServicesStartTests
         await server.DisposeAsync();
     }
 
-    private static async Task Until(Func<Task<bool>> condition, string what)
-    {
-        for (int i = 0; i < 150 && !await condition(); i++)
-            await Task.Delay(100);
-        Assert.True(await condition(), what);
-    }
-
     [Fact]
     public async Task Server_to_dos_come_in_through_the_started_sync_loop_and_an_answer_goes_back()
     {
@@ -66,12 +60,12 @@ public class ServicesStartTests
             var toDos = kiosk.Services.GetRequiredService<IDBToDos>();
             var sender = kiosk.Services.GetRequiredService<IToDoSender>();
             Assert.Contains(sender, kiosk.Services.GetServices<IHostedService>());
-            await Until(async () => (await toDos.GetKioskToDosAsync()).Count == 2, "the loop's first pass brings both to-dos");
+            await PaymentsStartTests.Until(async () => (await toDos.GetKioskToDosAsync()).Count == 2, "the loop's first pass brings both to-dos");
 
             using var scope = kiosk.Services.CreateScope();
             // The service menu's list loads itself when it is first asked for.
             var manager = scope.ServiceProvider.GetRequiredService<IToDoManager>();
-            await Until(() => Task.FromResult(manager.ToDoCount == 2), "the list loads");
+            await PaymentsStartTests.Until(() => Task.FromResult(manager.ToDoCount == 2), "the list loads");
             Assert.Equal(["Замінити рулон", "Почистити купюроприймач"], manager.ToDoItems.OrderBy(i => i.ToDoId).Select(i => i.Message));
 
             // The engineer completes one; the service menu sends it at once.
@@ -129,7 +123,7 @@ public class ServicesStartTests
             using var scope = kiosk.Services.CreateScope();
             var email = scope.ServiceProvider.GetRequiredService<IEmailService>();
             await email.SendEmailAsync("engineer@kiosk.test; office@kiosk.test", "Інкасація", "Касета 1: 1500 грн");
-            await Until(() => Task.FromResult(mail.Output.Contains("END MESSAGE")), "the mail arrives");
+            await PaymentsStartTests.Until(() => Task.FromResult(mail.Output.Contains("END MESSAGE")), "the mail arrives");
             Assert.Contains("From: \"kiosk4713@kiosk.test\" <kiosk4713@kiosk.test>", mail.Output);
             Assert.Contains("To: engineer@kiosk.test, office@kiosk.test", mail.Output);
             await Assert.ThrowsAsync<InvalidOperationException>(() => email.SendEmailAsync("engineer@kiosk.test", "s", "b", settings: new SmtpSettings()));

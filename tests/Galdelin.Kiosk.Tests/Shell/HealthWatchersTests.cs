@@ -5,6 +5,7 @@ using Galdelin.Kiosk.App.BlazorApp.Services.Health;
 using Galdelin.Kiosk.Common;
 using Galdelin.Kiosk.Common.Interfaces.Health;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
+using Galdelin.Kiosk.Tests.Payments;
 using Garvifen.BusinessObjects.PR;
 using Microsoft.JSInterop;
 using EventCode = Galdelin.Kiosk.Data.Enums.EventCode;
@@ -19,14 +20,6 @@ namespace Galdelin.Kiosk.Tests.Shell;
 public class HealthWatchersTests
 {
     private static WebApplication BuildKiosk(string root) => Program.BuildApp(TestPaths.Args(root, TestPaths.FreeUrl()));
-
-    private static async Task Until(Func<bool> condition, string what, int seconds)
-    {
-        var watch = Stopwatch.StartNew();
-        while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(seconds))
-            await Task.Delay(100);
-        Assert.True(condition(), what);
-    }
 
     /// <summary>A window's JS runtime: the script takes the watchdog's registration, or is missing.</summary>
     private sealed class WindowScript(bool missing) : IJSRuntime
@@ -130,10 +123,10 @@ public class HealthWatchersTests
             Assert.Equal(0, health.SlowBeats);
 
             kestrel.HeartbeatSlow("now", "00:00:03", "00:00:01");
-            await Until(() => health.SlowBeats == 1, "a 3 s beat reaches the health service", 10);
+            await PaymentsStartTests.Until(() => health.SlowBeats == 1, "a 3 s beat reaches the health service", 10);
             // Unreadable: counted as just over the threshold, after the five seconds the loop rests.
             kestrel.HeartbeatSlow("now", "a while", "00:00:01");
-            await Until(() => health.SlowBeats == 2, "an unreadable beat reaches the health service", 15);
+            await PaymentsStartTests.Until(() => health.SlowBeats == 2, "an unreadable beat reaches the health service", 15);
         }
         finally
         {
@@ -163,7 +156,7 @@ public class HealthWatchersTests
 
             // 40 MB free on the temp folder's disk: under the 50 MB the watcher allows.
             await watcher.StartAsync(CancellationToken.None);
-            await Until(() => Events().Count == 1, "the first check finds the disk short and logs it", 10);
+            await PaymentsStartTests.Until(() => Events().Count == 1, "the first check finds the disk short and logs it", 10);
             await watcher.StopAsync(CancellationToken.None);
             Assert.Equal(EventCode.ERROR_OUT_OF_SPACE, Events()[0]);
             Assert.True(watcher.HasError && watcher.HasWarning);
@@ -174,7 +167,7 @@ public class HealthWatchersTests
             // 100 MB: enough to work, still under the 500 MB warning.
             Run("mount", $"-o remount,size=100m {small}");
             await watcher.StartAsync(CancellationToken.None);
-            await Until(() => Events().Count == 2, "the next check finds room again and logs it", 10);
+            await PaymentsStartTests.Until(() => Events().Count == 2, "the next check finds room again and logs it", 10);
             await watcher.StopAsync(CancellationToken.None);
             Assert.Equal(EventCode.INFO_RETURN_TO_WORK, Events()[1]);
             Assert.True(!watcher.HasError && watcher.HasWarning);

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Text;
 using Galdelin.Kiosk.Modules.SettingsConfig;
+using Galdelin.Kiosk.Tests.Payments;
 using SettingsConfig;
 
 namespace Galdelin.Kiosk.Tests.Shell;
@@ -149,15 +150,11 @@ public class WindowStartTests
 
     private static string[] Pages(string browserLog) => File.Exists(browserLog) ? File.ReadAllLines(browserLog).Select(line => line.Split(' ')[0]).ToArray() : [];
 
-    private static async Task Until(Func<bool> condition, Process kiosk)
+    private static Task Until(Func<bool> condition, Process kiosk) => PaymentsStartTests.Until(() =>
     {
-        for (int i = 0; i < 1200 && !condition(); i++)
-        {
-            Assert.False(kiosk.HasExited, "the kiosk ended early");
-            await Task.Delay(100);
-        }
-        Assert.True(condition());
-    }
+        Assert.False(kiosk.HasExited, "the kiosk ended early");
+        return condition();
+    }, "the page is shown", 120);
 
     private static string BuildWithStandIn()
     {
