@@ -10,6 +10,7 @@ namespace Galdelin.Kiosk.Tests.Api;
 public sealed class ProcessingStandIn : IAsyncDisposable
 {
     private readonly Process _process;
+    private bool _stopped;
 
     private ProcessingStandIn(Process process, string url)
     {
@@ -54,8 +55,12 @@ public sealed class ProcessingStandIn : IAsyncDisposable
         (await Http.GetFromJsonAsync<string[]>($"/stub/received?route={Uri.EscapeDataString(route)}"))
         .Select(b => JsonNode.Parse(b, new JsonNodeOptions { PropertyNameCaseInsensitive = true })).ToArray();
 
+    /// <summary>Stops the stand-in; a test that stopped it before its kiosk may stop it again.</summary>
     public async ValueTask DisposeAsync()
     {
+        if (_stopped)
+            return;
+        _stopped = true;
         Http.Dispose();
         _process.Kill();
         await _process.WaitForExitAsync();

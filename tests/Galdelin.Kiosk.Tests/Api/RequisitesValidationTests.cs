@@ -7,9 +7,8 @@ using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
-using Galdelin.Kiosk.Tests.Payments;
+using Galdelin.Kiosk.Tests.Devices;
 using Galdelin.Kiosk.Tests.Services;
-using Interfaces.Certificates;
 using Currency = Galdelin.Kiosk.Data.Model.Payments.Currency;
 using Provider = Galdelin.Kiosk.Data.Model.Services.Provider;
 
@@ -30,29 +29,25 @@ public class RequisitesValidationTests
     /// <summary>The account typed into the page, validated; the payment and where the client went.</summary>
     private static async Task<(IClienveldeNix Payment, string Page)> ValidateAsync(ProcessingStandIn server, string account)
     {
-        (await server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", CertificateStoreCollection.ImportKiosk(KioskId).RawData)).EnsureSuccessStatusCode();
         (await server.Http.PostAsJsonAsync("/stub/accounts", new
         {
             ServiceID = ServiceId,
             Props = new Dictionary<string, string> { ["account"] = "1234" },
             Vars = new Dictionary<string, string> { ["client_name"] = "Shevchenko" }
         })).EnsureSuccessStatusCode();
-        var kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
-        var accessor = kiosk.Services.GetRequiredService<ICertificateAccessor>();
+        var (kiosk, _) = await DeviceStandIns.StartKioskAsync(server: server, kioskId: KioskId, prepare: async app =>
+        {
+            await using var context = app.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
+            context.Services.Add(new Service
+            {
+                Id = ServiceId, Name = "Utilities", EntryPage = Galdelin.Kiosk.Controls.Consts.Pages.BlazorPages.First(), Activated = true, OnlineValidation = true,
+                Currency = new Currency { Id = 1, Name = "UAH" }, ServiceGroup = new ServiceGroup { Id = 1, Name = "Utilities" },
+                Provider = new Provider { Id = 1, IsActive = true }
+            });
+            await context.SaveChangesAsync();
+        });
         try
         {
-            await using (var context = kiosk.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
-            {
-                context.Services.Add(new Service
-                {
-                    Id = ServiceId, Name = "Utilities", EntryPage = Galdelin.Kiosk.Controls.Consts.Pages.BlazorPages.First(), Activated = true, OnlineValidation = true,
-                    Currency = new Currency { Id = 1, Name = "UAH" }, ServiceGroup = new ServiceGroup { Id = 1, Name = "Utilities" },
-                    Provider = new Provider { Id = 1, IsActive = true }
-                });
-                await context.SaveChangesAsync();
-            }
-            await kiosk.StartAsync();
-
             var payments = kiosk.Services.GetRequiredService<IClienveldeNixsContext>();
             Assert.True(await payments.AddAsync(ServiceId, CancellationToken.None));
             IClienveldeNix payment = payments.CurrentItem;
@@ -62,9 +57,7 @@ public class RequisitesValidationTests
         }
         finally
         {
-            await kiosk.StopAsync();
-            await kiosk.DisposeAsync();
-            CertificateStoreCollection.Clear(accessor);
+            await DeviceStandIns.StopKioskAsync(kiosk);
         }
     }
 

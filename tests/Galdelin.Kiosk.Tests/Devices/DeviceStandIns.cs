@@ -3,12 +3,17 @@ using System.Text.Json.Nodes;
 using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Services;
+using Interfaces.Certificates;
 using Microsoft.Extensions.Logging.Abstractions;
 using SettingsConfig;
 
 namespace Galdelin.Kiosk.Tests.Devices;
 
-/// <summary>Runs the Python stand-ins of stubs/ (the cash desk, the contactless card).</summary>
+/// <summary>
+/// Runs the Python stand-ins of stubs/ (the cash desk, the contactless card), and the kiosk against
+/// the processing server stand-in.
+/// </summary>
 public static class DeviceStandIns
 {
     private static string Script(string folder, string name)
@@ -56,27 +61,41 @@ public static class DeviceStandIns
     }
 
     /// <summary>
-    /// Starts the kiosk as the program does, against the processing server stand-in, with the
-    /// device settings set before the start and again after it (the settings file is shared by the
-    /// process and reloaded when another one writes it).
+    /// Starts the kiosk as the program does, against the processing server stand-in (a new one
+    /// unless given), with the device settings set before the start and again after it (the
+    /// settings file is shared by the process and reloaded when another one writes it). With a
+    /// kiosk id, that kiosk's certificate is put in its store and given to the server first;
+    /// prepare gets the built kiosk before its start (kiosk.db's rows).
     /// </summary>
-    public static async Task<(WebApplication Kiosk, ProcessingStandIn Server)> StartKioskAsync(Action<SettingsConfig.Settings> settings, ProcessingStandIn server = null, Galdelin.Kiosk.Interfaces.UI.IWindowManager window = null)
+    public static async Task<(WebApplication Kiosk, ProcessingStandIn Server)> StartKioskAsync(Action<SettingsConfig.Settings> settings = null, ProcessingStandIn server = null,
+        Galdelin.Kiosk.Interfaces.UI.IWindowManager window = null, int kioskId = 0, Func<WebApplication, Task> prepare = null)
     {
         server ??= await ProcessingStandIn.StartAsync();
-        // kiosk.db is keyed from the store's certificate as it is now, not one an earlier kiosk kept.
-        new CertificateAccessor(NullLogger<CertificateAccessor>.Instance).NewCertificateImported();
+        if (kioskId != 0)
+            (await server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={kioskId}", CertificateStoreCollection.ImportKiosk(kioskId).RawData)).EnsureSuccessStatusCode();
+        else
+            // kiosk.db is keyed from the store's certificate as it is now, not one an earlier kiosk kept.
+            new CertificateAccessor(NullLogger<CertificateAccessor>.Instance).NewCertificateImported();
         WebApplication kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"], window == null ? null : () => window);
-        settings(kiosk.Services.GetRequiredService<SettingsManager>().Settings);
+        settings?.Invoke(kiosk.Services.GetRequiredService<SettingsManager>().Settings);
+        if (prepare != null)
+            await prepare(kiosk);
         await kiosk.StartAsync();
-        settings(kiosk.Services.GetRequiredService<SettingsManager>().Settings);
+        settings?.Invoke(kiosk.Services.GetRequiredService<SettingsManager>().Settings);
         return (kiosk, server);
     }
 
-    public static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server)
+    /// <summary>
+    /// Stops the kiosk first (its device search writes kiosk.db, which the store's certificate
+    /// keys), takes the test certificates out of the store, and stops the server when given.
+    /// </summary>
+    public static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server = null)
     {
         await kiosk.StopAsync();
+        CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
         await kiosk.DisposeAsync();
-        await server.DisposeAsync();
+        if (server != null)
+            await server.DisposeAsync();
     }
 
     public static void Remove(Process card)

@@ -1,11 +1,10 @@
-using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Modules.Connection.Modules;
 using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Devices;
 using Galdelin.Kiosk.Tests.Payments;
 using Galdelin.Kiosk.Tests.Services;
-using Interfaces.Certificates;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Hosting;
 
@@ -25,11 +24,8 @@ public class NetworkStartTests : IClassFixture<NetworkHostFixture>
     [Fact]
     public async Task Started_program_supervises_the_connection_pings_the_server_and_records_the_hours_traffic()
     {
-        var server = await ProcessingStandIn.StartAsync();
-        CertificateStoreCollection.ImportKiosk(KioskId);
         var hour = DateTime.UtcNow;
-        await using var kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
-        await kiosk.StartAsync();
+        var (kiosk, server) = await DeviceStandIns.StartKioskAsync(kioskId: KioskId);
         try
         {
             var network = kiosk.Services.GetRequiredService<INetworkDeviceManager>();
@@ -51,16 +47,12 @@ public class NetworkStartTests : IClassFixture<NetworkHostFixture>
 
             // The server stops answering: the connection stays, the check fails.
             await server.DisposeAsync();
-            server = null;
             Assert.True(network.IsConnected);
             Assert.False(await network.CheckConnectionExists(CancellationToken.None));
         }
         finally
         {
-            if (server != null)
-                await server.DisposeAsync();
-            await kiosk.StopAsync();
-            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
+            await DeviceStandIns.StopKioskAsync(kiosk, server);
         }
     }
 }

@@ -1,5 +1,4 @@
 using Galdelin.Kiosk.Common.Notifications;
-using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
 using Galdelin.Kiosk.Integration.Api;
 using Galdelin.Kiosk.Modules.Connection.Modules;
 using Galdelin.Kiosk.Tests.Payments;

@@ -1,11 +1,10 @@
-using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.Common;
 using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Devices;
 using Galdelin.Kiosk.Tests.Services;
 using Garvifen.BusinessObjects.PR;
 using Interfaces;
-using Interfaces.Certificates;
 
 namespace Galdelin.Kiosk.Tests.Payments;
 
@@ -17,11 +16,7 @@ public class EncashmentStartTests
     [Fact]
     public async Task Remote_encashment_is_refused_while_the_payments_receiver_is_not_ready()
     {
-        await using var server = await ProcessingStandIn.StartAsync();
-        CertificateStoreCollection.ImportKiosk(4731);
-        await using var kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
-        kiosk.Services.GetRequiredService<SettingsConfig.SettingsManager>().Settings.ValidatorSettings.AllowWorkWithOutValidator = false;
-        await kiosk.StartAsync();
+        var (kiosk, server) = await DeviceStandIns.StartKioskAsync(settings => settings.ValidatorSettings.AllowWorkWithOutValidator = false, kioskId: 4731);
         try
         {
             // No cash validator answers here: the receiver is in error, and the cassette is left alone.
@@ -32,8 +27,7 @@ public class EncashmentStartTests
         }
         finally
         {
-            await kiosk.StopAsync();
-            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
+            await DeviceStandIns.StopKioskAsync(kiosk, server);
         }
     }
 }

@@ -1,4 +1,3 @@
-using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Requests.Kiosks;
 using Galdelin.Kiosk.Data.Model.Kiosks;
@@ -8,9 +7,9 @@ using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Devices;
 using Galdelin.Kiosk.Tests.Services;
 using Garvifen.BusinessObjects.Archiver;
-using Interfaces.Certificates;
 using Interfaces.Modules;
 using MediatR;
 using Microsoft.Extensions.Hosting;
@@ -27,25 +26,6 @@ public class PaymentsStartTests
 {
     private const int KioskId = 4721;
 
-    /// <param name="prepare">What is in kiosk.db before the start.</param>
-    private static async Task<WebApplication> StartKioskAsync(ProcessingStandIn server, string root, string[] args = null, Func<WebApplication, Task> prepare = null)
-    {
-        CertificateStoreCollection.ImportKiosk(KioskId);
-        var kiosk = Program.BuildApp([.. TestPaths.Args(root, TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}", .. args ?? []]);
-        if (prepare != null)
-            await prepare(kiosk);
-        await kiosk.StartAsync();
-        return kiosk;
-    }
-
-    private static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server)
-    {
-        await kiosk.StopAsync();
-        CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
-        await kiosk.DisposeAsync();
-        await server.DisposeAsync();
-    }
-
     internal static async Task Until(Func<Task<bool>> condition, string what, int seconds = 30)
     {
         for (int i = 0; i < seconds * 10 && !await condition(); i++)
@@ -58,8 +38,7 @@ public class PaymentsStartTests
     [Fact]
     public async Task Event_log_entries_reach_the_server_through_the_started_events_sender()
     {
-        var server = await ProcessingStandIn.StartAsync();
-        var kiosk = await StartKioskAsync(server, TestPaths.NewRoot());
+        var (kiosk, server) = await DeviceStandIns.StartKioskAsync(kioskId: KioskId);
         try
         {
             Assert.Contains(kiosk.Services.GetRequiredService<IEventsSender>(), kiosk.Services.GetServices<IHostedService>());
@@ -78,7 +57,7 @@ public class PaymentsStartTests
         }
         finally
         {
-            await StopKioskAsync(kiosk, server);
+            await DeviceStandIns.StopKioskAsync(kiosk, server);
         }
     }
 
@@ -90,7 +69,7 @@ public class PaymentsStartTests
         // sent back carries the parsed arguments) and the shell command.
         (await server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = CommandTypeExtensions.RunCmdCommand, _args = "", ExtendedData = "echo kiosk-$((6*7))" })).EnsureSuccessStatusCode();
         (await server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = CommandTypeExtensions.RunCmdCommand, _args = "", ExtendedData = "ls /no/such/folder" })).EnsureSuccessStatusCode();
-        var kiosk = await StartKioskAsync(server, TestPaths.NewRoot(), [], async app =>
+        var (kiosk, _) = await DeviceStandIns.StartKioskAsync(server: server, kioskId: KioskId, prepare: async app =>
         {
             // A kiosk with its catalogue, checking in every 2 s rather than every 10 minutes.
             await using var context = app.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
@@ -115,7 +94,7 @@ public class PaymentsStartTests
         }
         finally
         {
-            await StopKioskAsync(kiosk, server);
+            await DeviceStandIns.StopKioskAsync(kiosk, server);
         }
     }
 }

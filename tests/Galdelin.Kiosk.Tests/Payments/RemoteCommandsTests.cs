@@ -50,7 +50,7 @@ public class RemoteCommandsTests
         // command and the ad player's playlist the film command reloads.
         SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_sqlite3mc());
         services.AddOptions<DatabaseOptions>().Configure(o => o.DbPath = Path.Combine(TestPaths.NewRoot(), "kiosk.db"));
-        services.AddSingleton(DispatchProxy.Create<IDbCryptoService, Server>());
+        services.AddSingleton<IDbCryptoService, Galdelin.Kiosk.Tests.Services.ServicesDatabase.UnusedCryptoService>();
         services.AddSingleton<IKioskDbContextFactory, KioskDbContextFactory>();
         services.AddDbContextFactory<KioskDbContext>((_, _) => { }, ServiceLifetime.Singleton);
         services.AddScoped<IExecuteQuery, ExecuteUniversalQuery>();

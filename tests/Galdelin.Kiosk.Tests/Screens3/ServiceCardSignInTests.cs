@@ -79,7 +79,7 @@ public class ServiceCardSignInTests
             if (card != null)
                 DeviceStandIns.Remove(card);
             app.Services.GetRequiredService<SettingsManager>().Settings.DeviceSettings.UseNfcReader = false;
-            await ServiceMenuTabsTests.StopAsync(app, server);
+            await DeviceStandIns.StopKioskAsync(app, server);
         }
     }
 }

@@ -58,7 +58,7 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
         finally
         {
             var manager = app.Services.GetRequiredService<SettingsManager>();
-            await StopAsync(app, server);
+            await DeviceStandIns.StopKioskAsync(app, server);
             // The tab saved the settings file, which the machine shares: the terminal goes off there too.
             manager.Settings.DeviceSettings.UsePosTerminal = false;
             manager.Save();
@@ -110,7 +110,7 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
         }
         finally
         {
-            await StopAsync(app, server);
+            await DeviceStandIns.StopKioskAsync(app, server);
         }
     }
 
@@ -127,7 +127,7 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
         }
         finally
         {
-            await StopAsync(app, server);
+            await DeviceStandIns.StopKioskAsync(app, server);
         }
     }
 
@@ -156,7 +156,7 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
         }
         finally
         {
-            await StopAsync(app, server);
+            await DeviceStandIns.StopKioskAsync(app, server);
         }
     }
 
@@ -198,7 +198,7 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
         }
         finally
         {
-            await StopAsync(app, server);
+            await DeviceStandIns.StopKioskAsync(app, server);
         }
     }
 
@@ -218,14 +218,6 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
             new { userId = 5, userLogin = "eng", userName = "Engineer", userPassword = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("2580"))), _userRoleId = 7 },
         })).EnsureSuccessStatusCode();
         return server;
-    }
-
-    /// <summary>Stops the kiosk and the server, and takes the kiosk's certificate out of the store.</summary>
-    internal static async Task StopAsync(WebApplication app, ProcessingStandIn server)
-    {
-        var accessor = app.Services.GetRequiredService<ICertificateAccessor>();
-        await DeviceStandIns.StopKioskAsync(app, server);
-        CertificateStoreCollection.Clear(accessor);
     }
 
     /// <summary>Opens the sign-in page and waits for the start's sync to bring the engineer.</summary>

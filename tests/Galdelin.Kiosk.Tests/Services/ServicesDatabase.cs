@@ -15,12 +15,13 @@ namespace Galdelin.Kiosk.Tests.Services;
 /// <summary>
 /// The service menu's parts as the start registers them (AddCertificatesCommon, AddAuthorizeLocker, AddKioskProviders,
 /// the mapper and the MediatR handlers), over the repositories the database part's AddDatabase
-/// registers for them, on a migrated kiosk.db of the test's own. AddDatabase itself is not in the
-/// build yet (see README).
+/// registers for them, on a migrated kiosk.db of the test's own without a key (the started kiosk's
+/// tests go through AddDatabase itself).
 /// </summary>
 public static class ServicesDatabase
 {
-    private sealed class UnusedCryptoService : IDbCryptoService
+    /// <summary>The database's key service, which kiosk.db's context takes and never calls here.</summary>
+    internal sealed class UnusedCryptoService : IDbCryptoService
     {
         public void ResetDbPassword() => throw new NotSupportedException();
         public void ResetDbPassword(DatabaseFacade db) => throw new NotSupportedException();

@@ -1,7 +1,6 @@
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
-using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Galdelin.Kiosk.Interfaces.KioskServices;
 using Galdelin.Kiosk.AuthorizeLocker.ServiceCards;
@@ -10,8 +9,8 @@ using Galdelin.Kiosk.Data.BusinessObjects.Payments;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
 using Galdelin.Kiosk.Interfaces.Providers;
-using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Devices;
 using Garvifen.BusinessObjects.Archiver;
 using Garvifen.BusinessObjects.Payments;
 using Interfaces;
@@ -20,32 +19,16 @@ using MediatR;
 
 namespace Galdelin.Kiosk.Tests.Services;
 
-/// <summary>One started kiosk (BuildApp, certificate of kiosk 4714) and the stand-in, for the job tests below.</summary>
+/// <summary>One started kiosk (certificate of kiosk 4714) and the stand-in, for the job tests below.</summary>
 public sealed class StartedKiosk : IAsyncLifetime
 {
     public const int KioskId = 4714;
     public ProcessingStandIn Server { get; private set; }
     public WebApplication Kiosk { get; private set; }
 
-    public async Task InitializeAsync()
-    {
-        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-        Server = await ProcessingStandIn.StartAsync();
-        var certificate = Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(KioskId), KioskId.ToString());
-        // The payment routes' replies go encrypted with the kiosk's certificate.
-        (await Server.Http.PostAsJsonAsync($"/stub/certificates?kioskId={KioskId}", certificate.RawData)).EnsureSuccessStatusCode();
-        Kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={Server.ApiUrl}"]);
-        await Kiosk.StartAsync();
-    }
+    public async Task InitializeAsync() => (Kiosk, Server) = await DeviceStandIns.StartKioskAsync(kioskId: KioskId);
 
-    public async Task DisposeAsync()
-    {
-        // The store keys kiosk.db: the kiosk stops (its device search writes there) first.
-        await Kiosk.StopAsync();
-        CertificateStoreCollection.Clear(Kiosk.Services.GetRequiredService<ICertificateAccessor>());
-        await Kiosk.DisposeAsync();
-        await Server.DisposeAsync();
-    }
+    public Task DisposeAsync() => DeviceStandIns.StopKioskAsync(Kiosk, Server);
 }
 
 /// <summary>Payment signing, service-card login and kiosk properties on a started kiosk.</summary>

@@ -2,16 +2,15 @@ using System.Diagnostics;
 using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
-using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Interfaces.KioskServices;
 using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Devices;
 using Galdelin.Kiosk.Tests.Payments;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.KioskToDo;
 using Garvifen.BusinessObjects.Service;
-using Interfaces.Certificates;
 using Interfaces.DB;
 using Interfaces.KioskToDo;
 using Microsoft.Extensions.Hosting;
@@ -32,29 +31,13 @@ public class ServicesStartTests
 {
     private const int KioskId = 4713;
 
-    private static async Task<WebApplication> StartKioskAsync(ProcessingStandIn server)
-    {
-        CertificateStoreCollection.ImportKiosk(KioskId);
-        var kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
-        await kiosk.StartAsync();
-        return kiosk;
-    }
-
-    private static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server)
-    {
-        await kiosk.StopAsync();
-        CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
-        await kiosk.DisposeAsync();
-        await server.DisposeAsync();
-    }
-
     [Fact]
     public async Task Server_to_dos_come_in_through_the_started_sync_loop_and_an_answer_goes_back()
     {
         var server = await ProcessingStandIn.StartAsync();
         (await server.Http.PostAsJsonAsync("/stub/todos", new { KioskTaskId = 5, Message = "Замінити рулон", StatusId = 0 })).EnsureSuccessStatusCode();
         (await server.Http.PostAsJsonAsync("/stub/todos", new { KioskTaskId = 6, Message = "Почистити купюроприймач", StatusId = 0 })).EnsureSuccessStatusCode();
-        var kiosk = await StartKioskAsync(server);
+        var (kiosk, _) = await DeviceStandIns.StartKioskAsync(server: server, kioskId: KioskId);
         try
         {
             var toDos = kiosk.Services.GetRequiredService<IDBToDos>();
@@ -84,7 +67,7 @@ public class ServicesStartTests
         }
         finally
         {
-            await StopKioskAsync(kiosk, server);
+            await DeviceStandIns.StopKioskAsync(kiosk, server);
         }
     }
 
@@ -93,7 +76,7 @@ public class ServicesStartTests
     {
         using var mail = new SmtpSink();
         var server = await ProcessingStandIn.StartAsync("--smtp", mail.Address, "--smtp-user", "kiosk4713@kiosk.test");
-        var kiosk = await StartKioskAsync(server);
+        var (kiosk, _) = await DeviceStandIns.StartKioskAsync(server: server, kioskId: KioskId);
         try
         {
             await using (var context = kiosk.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
@@ -130,7 +113,7 @@ public class ServicesStartTests
         }
         finally
         {
-            await StopKioskAsync(kiosk, server);
+            await DeviceStandIns.StopKioskAsync(kiosk, server);
         }
     }
 

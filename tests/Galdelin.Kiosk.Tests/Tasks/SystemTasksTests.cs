@@ -1,6 +1,3 @@
-using Galdelin.Kiosk.Common.Interfaces.Waiters;
-using Galdelin.Kiosk.Interfaces.DBus.Notifiers;
-using Galdelin.Kiosk.Interfaces.UI.UserActivity;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Events;
 using Galdelin.Kiosk.SystemTasks.Watchers;
 using Galdelin.Kiosk.Tests.Utilities;

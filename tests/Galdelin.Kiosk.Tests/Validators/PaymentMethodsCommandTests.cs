@@ -1,13 +1,11 @@
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
-using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Interfaces.DB;
-using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Processing.Domain.Features;
 using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Devices;
 using Galdelin.Kiosk.Tests.Services;
-using Interfaces.Certificates;
 using Interfaces.DB;
 
 namespace Galdelin.Kiosk.Tests.Validators;
@@ -24,16 +22,14 @@ public class PaymentMethodsCommandTests
     [Fact]
     public async Task The_servers_methods_for_a_pos_serial_are_stored_and_an_unknown_serial_fails_with_a_message()
     {
-        await using var server = await ProcessingStandIn.StartAsync();
+        var server = await ProcessingStandIn.StartAsync();
         var methods = JsonNode.Parse("""
             {"PosPayMethodId":7,"PaymentMethodTypes":[
               {"PayMethodId":11,"PayMethodTypeId":1,"IsPaymentMethodVerified":true},
               {"PayMethodId":12,"PayMethodTypeId":2,"IsPaymentMethodVerified":false}]}
             """);
         (await server.Http.PostAsJsonAsync("/stub/payment-methods?posSerial=POS-A", methods)).EnsureSuccessStatusCode();
-        Certificates.ImportFromPFX(CertificateStoreCollection.IssueKioskBundle(KioskId), KioskId.ToString());
-        var kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
-        await kiosk.StartAsync();
+        var (kiosk, _) = await DeviceStandIns.StartKioskAsync(server: server, kioskId: KioskId);
         try
         {
             var command = kiosk.Services.GetRequiredService<IUpdatePaymentMethodsDomainCommand>();
@@ -54,10 +50,7 @@ public class PaymentMethodsCommandTests
         }
         finally
         {
-            // The store keys kiosk.db: the kiosk stops (its device search writes there) first.
-            await kiosk.StopAsync();
-            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
-            await kiosk.DisposeAsync();
+            await DeviceStandIns.StopKioskAsync(kiosk, server);
         }
     }
 }
