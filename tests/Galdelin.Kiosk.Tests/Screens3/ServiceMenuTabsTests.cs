@@ -58,7 +58,7 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
         finally
         {
             var manager = app.Services.GetRequiredService<SettingsManager>();
-            await StopAsync(app, server);
+            await DeviceStandIns.StopKioskAsync(app, server);
             // The tab saved the settings file, which the machine shares: the terminal goes off there too.
             manager.Settings.DeviceSettings.UsePosTerminal = false;
             manager.Save();
@@ -110,7 +110,7 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
         }
         finally
         {
-            await StopAsync(app, server);
+            await DeviceStandIns.StopKioskAsync(app, server);
         }
     }
 
@@ -127,7 +127,7 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
         }
         finally
         {
-            await StopAsync(app, server);
+            await DeviceStandIns.StopKioskAsync(app, server);
         }
     }
 
@@ -162,7 +162,7 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
 
             // A restart, NetworkManager's profiles brought up again as at the machine's: the kiosk
             // lists the links in the saved order and their routes take it again.
-            await StopAsync(app, server);
+            await DeviceStandIns.StopKioskAsync(app, server);
             NetworkHostFixture.Run("nmcli", "connection", "up", "kiosk-lan0");
             NetworkHostFixture.Run("nmcli", "connection", "up", "kiosk-lan1");
             server = await ServerWithEngineerAsync();
@@ -174,7 +174,7 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
         }
         finally
         {
-            await StopAsync(app, server);
+            await DeviceStandIns.StopKioskAsync(app, server);
             // The settings file and NetworkManager are the machine's: the order goes.
             settings.Settings.NetworkSettings.InterfaceSettings = null;
             settings.Save();
@@ -221,7 +221,7 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
         }
         finally
         {
-            await StopAsync(app, server);
+            await DeviceStandIns.StopKioskAsync(app, server);
         }
     }
 
@@ -241,14 +241,6 @@ public class ServiceMenuTabsTests : IClassFixture<NetworkHostFixture>
             new { userId = 5, userLogin = "eng", userName = "Engineer", userPassword = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("2580"))), _userRoleId = 7 },
         })).EnsureSuccessStatusCode();
         return server;
-    }
-
-    /// <summary>Stops the kiosk and the server, and takes the kiosk's certificate out of the store.</summary>
-    internal static async Task StopAsync(WebApplication app, ProcessingStandIn server)
-    {
-        var accessor = app.Services.GetRequiredService<ICertificateAccessor>();
-        await DeviceStandIns.StopKioskAsync(app, server);
-        CertificateStoreCollection.Clear(accessor);
     }
 
     /// <summary>Opens the sign-in page and waits for the start's sync to bring the engineer.</summary>
