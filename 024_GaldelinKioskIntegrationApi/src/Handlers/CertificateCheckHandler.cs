@@ -1,7 +1,7 @@
 /*
  * Fails a request before it is sent when no certificate is available, neither loaded in the shared
- * accessor nor attached to the request as an override, unless the request goes without the kiosk's
- * authorization (the new certificate's request, made before the kiosk has one). The CertificateNotLoadedException it throws
+ * accessor nor attached to the request as an override, unless the request goes without authorization
+ * (the service menu's request for the kiosk's first certificate). The CertificateNotLoadedException it throws
  * is the one type that ErrorRequestHandler does not count as a server failure, so a missing
  * certificate does not switch the server address.
  */

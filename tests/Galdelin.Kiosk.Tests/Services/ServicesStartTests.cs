@@ -2,15 +2,15 @@ using System.Diagnostics;
 using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
-using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Interfaces.KioskServices;
 using Galdelin.Kiosk.Processing.Certificates.Common.Implementations;
 using Galdelin.Kiosk.Tests.Api;
+using Galdelin.Kiosk.Tests.Devices;
+using Galdelin.Kiosk.Tests.Payments;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.KioskToDo;
 using Garvifen.BusinessObjects.Service;
-using Interfaces.Certificates;
 using Interfaces.DB;
 using Interfaces.KioskToDo;
 using Microsoft.Extensions.Hosting;
@@ -31,47 +31,24 @@ public class ServicesStartTests
 {
     private const int KioskId = 4713;
 
-    private static async Task<WebApplication> StartKioskAsync(ProcessingStandIn server)
-    {
-        CertificateStoreCollection.ImportKiosk(KioskId);
-        var kiosk = Program.BuildApp([.. TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()), $"--ApiOptions:Hosts:0={server.ApiUrl}"]);
-        await kiosk.StartAsync();
-        return kiosk;
-    }
-
-    private static async Task StopKioskAsync(WebApplication kiosk, ProcessingStandIn server)
-    {
-        await kiosk.StopAsync();
-        CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
-        await kiosk.DisposeAsync();
-        await server.DisposeAsync();
-    }
-
-    private static async Task Until(Func<Task<bool>> condition, string what)
-    {
-        for (int i = 0; i < 150 && !await condition(); i++)
-            await Task.Delay(100);
-        Assert.True(await condition(), what);
-    }
-
     [Fact]
     public async Task Server_to_dos_come_in_through_the_started_sync_loop_and_an_answer_goes_back()
     {
         var server = await ProcessingStandIn.StartAsync();
         (await server.Http.PostAsJsonAsync("/stub/todos", new { KioskTaskId = 5, Message = "Замінити рулон", StatusId = 0 })).EnsureSuccessStatusCode();
         (await server.Http.PostAsJsonAsync("/stub/todos", new { KioskTaskId = 6, Message = "Почистити купюроприймач", StatusId = 0 })).EnsureSuccessStatusCode();
-        var kiosk = await StartKioskAsync(server);
+        var (kiosk, _) = await DeviceStandIns.StartKioskAsync(server: server, kioskId: KioskId);
         try
         {
             var toDos = kiosk.Services.GetRequiredService<IDBToDos>();
             var sender = kiosk.Services.GetRequiredService<IToDoSender>();
             Assert.Contains(sender, kiosk.Services.GetServices<IHostedService>());
-            await Until(async () => (await toDos.GetKioskToDosAsync()).Count == 2, "the loop's first pass brings both to-dos");
+            await PaymentsStartTests.Until(async () => (await toDos.GetKioskToDosAsync()).Count == 2, "the loop's first pass brings both to-dos");
 
             using var scope = kiosk.Services.CreateScope();
             // The service menu's list loads itself when it is first asked for.
             var manager = scope.ServiceProvider.GetRequiredService<IToDoManager>();
-            await Until(() => Task.FromResult(manager.ToDoCount == 2), "the list loads");
+            await PaymentsStartTests.Until(() => Task.FromResult(manager.ToDoCount == 2), "the list loads");
             Assert.Equal(["Замінити рулон", "Почистити купюроприймач"], manager.ToDoItems.OrderBy(i => i.ToDoId).Select(i => i.Message));
 
             // The engineer completes one; the service menu sends it at once.
@@ -90,7 +67,7 @@ public class ServicesStartTests
         }
         finally
         {
-            await StopKioskAsync(kiosk, server);
+            await DeviceStandIns.StopKioskAsync(kiosk, server);
         }
     }
 
@@ -99,7 +76,7 @@ public class ServicesStartTests
     {
         using var mail = new SmtpSink();
         var server = await ProcessingStandIn.StartAsync("--smtp", mail.Address, "--smtp-user", "kiosk4713@kiosk.test");
-        var kiosk = await StartKioskAsync(server);
+        var (kiosk, _) = await DeviceStandIns.StartKioskAsync(server: server, kioskId: KioskId);
         try
         {
             await using (var context = kiosk.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
@@ -124,19 +101,21 @@ public class ServicesStartTests
             await breaks.SetServiceInTechnicalBreaksAsync([new ServiceTechnicalBreak { ServiceId = 9 }]);
             Assert.Equal([9], InBreak());
 
-            // Mail to two addresses through the SMTP server the processing server names; settings
-            // without a server are refused.
+            // Mail to two addresses through the SMTP server the processing server names, its body
+            // the HTML the service menu gives (the encashment check); settings without a server are
+            // refused.
             using var scope = kiosk.Services.CreateScope();
             var email = scope.ServiceProvider.GetRequiredService<IEmailService>();
-            await email.SendEmailAsync("engineer@kiosk.test; office@kiosk.test", "Інкасація", "Касета 1: 1500 грн");
-            await Until(() => Task.FromResult(mail.Output.Contains("END MESSAGE")), "the mail arrives");
+            await email.SendEmailAsync("engineer@kiosk.test; office@kiosk.test", "Інкасація", "<p>Касета 1: 1500 грн</p>");
+            await PaymentsStartTests.Until(() => Task.FromResult(mail.Output.Contains("END MESSAGE")), "the mail arrives");
             Assert.Contains("From: \"kiosk4713@kiosk.test\" <kiosk4713@kiosk.test>", mail.Output);
             Assert.Contains("To: engineer@kiosk.test, office@kiosk.test", mail.Output);
+            Assert.Contains("Content-Type: text/html", mail.Output);
             await Assert.ThrowsAsync<InvalidOperationException>(() => email.SendEmailAsync("engineer@kiosk.test", "s", "b", settings: new SmtpSettings()));
         }
         finally
         {
-            await StopKioskAsync(kiosk, server);
+            await DeviceStandIns.StopKioskAsync(kiosk, server);
         }
     }
 
