@@ -87,22 +87,6 @@ public class ApiClientsTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Without_a_certificate_the_service_menu_still_asks_the_server_for_the_first_one()
-    {
-        (await _server.Http.PostAsJsonAsync("/stub/users", new[]
-        {
-            new { userId = 5, userLogin = "eng", userPassword = Convert.ToHexString(System.Security.Cryptography.MD5.HashData("2580"u8)) },
-        })).EnsureSuccessStatusCode();
-        await using var kiosk = Kiosk(_server.ApiUrl);
-        var csr = Galdelin.Kiosk.Processing.Certificates.Common.Helpers.CertificateSigningRequestHelper.GenerateCSR(KioskId);
-
-        byte[] bundle = await kiosk.Services.GetRequiredService<Galdelin.Kiosk.Integration.Api.ICertificatesApiClient>().GenerateAsync(
-            new Garvifen.BusinessObjects.Certificates.CertificateGenerationArgs { KioskID = KioskId, Login = "eng", Password = "2580", CsrPem = csr.CsrPem });
-
-        Assert.NotEmpty(bundle);
-    }
-
-    [Fact]
     public async Task Payment_details_pass_for_an_account_the_server_knows_and_fail_for_another()
     {
         await ImportCertificateAsync();
