@@ -72,8 +72,15 @@ public sealed class Browser : IAsyncDisposable
         Browser browser = await OpenAsync(kioskUrl + "/");
         try
         {
-            for (int i = 0; i < 3; i++)
-                await browser.TapSelectorAsync("button.main-header-logo-image-margin");
+            // Taps made while the page's circuit still connects are lost: the engineer taps again.
+            for (int attempt = 0; attempt < 5; attempt++)
+            {
+                for (int i = 0; i < 3; i++)
+                    await browser.TapSelectorAsync("button.main-header-logo-image-margin");
+                for (int i = 0; i < 20; i++, await Task.Delay(250))
+                    if (await browser.EvalAsync("location.pathname.includes('/ServiceMenu')") is JsonValue value && value.TryGetValue(out bool shown) && shown)
+                        return browser;
+            }
             return browser;
         }
         catch
