@@ -2,7 +2,8 @@
  * STAND-IN for the Photino.NET window (renderer stand-in), built only with -p:PhotinoStandIn=true.
  * Photino.Native needs glibc 2.38 and these machines have 2.36, so the real window cannot open here.
  * This class offers the members WindowManager calls: each window is Debian's Chromium in app mode on
- * the current X display (--no-sandbox, a profile folder of its own). Load restarts the browser on
+ * the current X display (--no-sandbox, --test-type so that no warning bar takes the top of the
+ * window, a profile folder of its own). Load restarts the browser on
  * the new URL, Close kills it (and those of the windows made with it as parent), WaitForClose
  * returns once the window is closed. Monitors are
  * PHOTINO_STANDIN_SCREEN when it is set (WxH+X+Y, several separated by commas: Xvfb has one), else
@@ -181,7 +182,7 @@ namespace Photino.NET
             foreach (string arg in new[]
             {
                 "--no-sandbox", "--no-first-run", "--disable-background-networking", "--disable-component-update",
-                "--disable-sync", "--disable-gpu", "--allow-file-access-from-files",
+                "--disable-sync", "--disable-gpu", "--allow-file-access-from-files", "--test-type",
                 $"--user-data-dir={profile}", $"--app={_url}",
                 $"--window-position={Location.X},{Location.Y}", $"--window-size={Width},{Height}",
                 $"--force-device-scale-factor={Zoom / 100.0:0.##}".Replace(',', '.'),
