@@ -73,11 +73,18 @@ public class ServiceMenuFlowTests
                 await Task.Delay(250);
             Assert.Contains("ABCDEFGHIJ", Encoding.ASCII.GetString(printer.Printed()));
 
-            // Encashment with an empty stacker, and the receipt's e-mail without an address.
+            // Encashment with an empty stacker, and the receipt's e-mail without an address, then with one.
             await browser.TapTabAsync("Інкасація");
             await browser.WaitForTextAsync("Інкасація не може бути проведена. Купюри в стекері відсутні");
             await browser.TapAsync("Відіслати чек на e-mail");
             await browser.WaitForTextAsync("Вкажiть пошту, куди вiдправити");
+            // The address typed on the Latin pop-up keyboard the e-mail box opens goes to the send.
+            await browser.TapSelectorAsync(".email-wrapper .mi-overlay");
+            await browser.TypeAsync("eng@kiosk.test");
+            await browser.TapAsync("ДАЛІ");
+            await browser.WaitForTextAsync("eng@kiosk.test");
+            await browser.TapAsync("Відіслати чек на e-mail");
+            await browser.WaitForAsync("!document.body.innerText.includes('Вкажiть пошту')", "the address sent on");
 
             // Today's log, newest first, then its errors only.
             await browser.TapTabAsync("Логи");

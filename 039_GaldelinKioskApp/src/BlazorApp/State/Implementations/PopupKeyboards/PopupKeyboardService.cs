@@ -105,6 +105,7 @@ public class PopupKeyboardService
                 await ShowPhoneKeyboard(input, payment, logoImageUrl, onClose, onBack, onNext);
                 break;
             case KeyboardType.Text:
+            case KeyboardType.EngInput:
                 await ShowTextKeyboard(input, payment, logoImageUrl, onClose, onBack, onNext);
                 break;
             case KeyboardType.DatePicker:

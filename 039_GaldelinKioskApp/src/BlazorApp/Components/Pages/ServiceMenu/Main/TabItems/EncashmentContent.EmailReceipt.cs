@@ -24,6 +24,7 @@ public partial class EncashmentContent
         builder.AddComponentParameter(4, "Tag", "Email");
         builder.AddComponentParameter(5, "LabelText", "E-mail:");
         builder.AddComponentParameter(6, "KeyboardType", KeyboardType.EngInput);
+        builder.AddComponentParameter(25, "LockedLanguage", "en-US");
         builder.AddComponentParameter(7, "NeedOpenKeyboard", true);
         builder.AddComponentParameter(8, "HighlightIsActive", true);
         builder.AddComponentParameter(9, "IsActive", true);
