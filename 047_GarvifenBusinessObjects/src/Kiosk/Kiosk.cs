@@ -715,6 +715,7 @@ public class KioskCommand
 	/// <summary>
 	/// Получение разобранных аргументов.
 	/// </summary>
+	[System.Text.Json.Serialization.JsonIgnore]
 	public Dictionary<string, string> ParsedRawArgs
     {
         // Parses RawArgs afresh on every read, so callers that need the dictionary repeatedly

@@ -80,8 +80,8 @@ public class PaymentsStartTests
     public async Task Remote_commands_queued_on_the_server_run_and_their_results_go_back()
     {
         var server = await ProcessingStandIn.StartAsync();
-        // Each command as the server keeps it: its type, its argument string (empty: the status
-        // sent back carries the parsed arguments) and the shell command.
+        // Each command as the server keeps it: its type, its argument string (empty) and the shell
+        // command.
         (await server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = CommandTypeExtensions.RunCmdCommand, _args = "", ExtendedData = "echo kiosk-$((6*7))" })).EnsureSuccessStatusCode();
         (await server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = CommandTypeExtensions.RunCmdCommand, _args = "", ExtendedData = "ls /no/such/folder" })).EnsureSuccessStatusCode();
         var (kiosk, _) = await DeviceStandIns.StartKioskAsync(server: server, kioskId: KioskId, prepare: CheckingInEvery2sAsync);
@@ -137,11 +137,12 @@ public class PaymentsStartTests
         var settings = kiosk.Services.GetRequiredService<SettingsConfig.SettingsManager>();
         try
         {
-            // The server's AT commands and a startup scripts' member, as the command's model holds them.
+            // The server's AT commands and a startup scripts' member, as the command's model holds them:
+            // arguments that are not name=value pairs, which the status sent back must not parse.
             var configuration = new Galdelin.Kiosk.Processing.Model.UpdateConfigurationCommand
             {
                 UiConfiguration = new(),
-                NetworkConfiguration = new() { RetryCount = 4, ATCommands = [new() { CommandName = "Balance", Command = "AT+CUSD=1,\"*111#\"" }] },
+                NetworkConfiguration = new() { RetryCount = 4, ATCommands = [new() { CommandName = "Balance", Command = "AT+CUSD=1,\"*111#\"" }, new() { CommandName = "Number", Command = "AT+CUSD=1,\"*161#\"" }] },
                 StartupScriptsSettings = new() { AlwaysSyncStartxService = true },
             };
             (await server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = CommandTypeExtensions.UpdateKioskConfiguration, _args = Newtonsoft.Json.JsonConvert.SerializeObject(configuration) })).EnsureSuccessStatusCode();
@@ -151,7 +152,7 @@ public class PaymentsStartTests
 
             using var saved = new SettingsConfig.SettingsManager();
             Assert.Equal(4, saved.Settings.NetworkSettings.RetryCount);
-            Assert.Equal("Balance", Assert.Single(saved.Settings.NetworkSettings.ATCommands).CommandName);
+            Assert.Equal(["Balance", "Number"], saved.Settings.NetworkSettings.ATCommands.Select(c => c.CommandName));
             Assert.True(saved.Settings.StartupScriptsSettings.AlwaysSyncStartxService);
         }
         finally
