@@ -27,8 +27,8 @@
  *   the back office's catalogue, kiosk properties, languages and other update data: BackOffice.cs
  *   any other GET -> [] for a list route, {} otherwise;  any other POST -> {"ResponseCode":100}
  * Its own routes, for a run or a test:
- *   POST /stub/commands        queue a remote command (a KioskCommand as JSON; KioskCommandID given
- *                              if absent)
+ *   POST /stub/commands        queue a remote command (a KioskCommand as JSON under its data member
+ *                              names; kioskCommandId given if absent)
  *   GET  /stub/commands/status the statuses the kiosk sent back (Update/CommandStatus)
  *   GET  /stub/received?route=Payment/Delivery  the bodies kept for routes ending with that text
  *   POST /stub/payment-methods?posSerial=S  the back office's payment methods for a POS serial
@@ -74,7 +74,7 @@ BackOffice.Map(app, files);
 app.MapPost("/stub/commands", async (HttpRequest request) =>
 {
     var command = (await JsonNode.ParseAsync(request.Body))?.AsObject() ?? new JsonObject();
-    command["KioskCommandID"] ??= Interlocked.Increment(ref nextCommandId);
+    command["kioskCommandId"] ??= Interlocked.Increment(ref nextCommandId);
     commands.Enqueue(command);
     return Results.Json(command);
 });

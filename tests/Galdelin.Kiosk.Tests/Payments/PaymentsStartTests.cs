@@ -145,10 +145,11 @@ public class PaymentsStartTests
                 NetworkConfiguration = new() { RetryCount = 4, ATCommands = [new() { CommandName = "Balance", Command = "AT+CUSD=1,\"*111#\"" }, new() { CommandName = "Number", Command = "AT+CUSD=1,\"*161#\"" }] },
                 StartupScriptsSettings = new() { AlwaysSyncStartxService = true },
             };
-            (await server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = CommandTypeExtensions.UpdateKioskConfiguration, _args = Newtonsoft.Json.JsonConvert.SerializeObject(configuration) })).EnsureSuccessStatusCode();
+            var queued = await (await server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = CommandTypeExtensions.UpdateKioskConfiguration, _args = Newtonsoft.Json.JsonConvert.SerializeObject(configuration) })).EnsureSuccessStatusCode().Content.ReadFromJsonAsync<JsonObject>();
             JsonArray statuses = [];
             await Until(async () => (statuses = JsonNode.Parse(await server.Http.GetStringAsync("/stub/commands/status"), new JsonNodeOptions { PropertyNameCaseInsensitive = true }).AsArray()).Count >= 1, "the command reports back", 60);
             Assert.True((bool)statuses[0]["ExecutedSuccess"], (string)statuses[0]["ErrorMessage"]);
+            Assert.Equal((int)queued["kioskCommandId"], (int)statuses[0]["KioskCommandID"]);
 
             using var saved = new SettingsConfig.SettingsManager();
             Assert.Equal(4, saved.Settings.NetworkSettings.RetryCount);
