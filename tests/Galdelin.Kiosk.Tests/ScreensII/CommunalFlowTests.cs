@@ -144,6 +144,8 @@ public class CommunalFlowTests
         await browser.WaitForPageAsync("/Communal/SelectValueSearchPage");
         await browser.PressKeysAsync("21");
         await browser.WaitForAsync("[...document.querySelectorAll('button.btn-select-value')].map(b => b.innerText.trim()).join('|') === 'вул. Садова 14, кв. 21'", "the one value found");
+        // Shown whole: its button is as wide as its text.
+        Assert.True((bool)await browser.EvalAsync("[...document.querySelectorAll('button.btn-select-value')].every(b => b.scrollWidth <= b.clientWidth)"), "the value found is cut off");
         await browser.TapAsync("вул. Садова 14, кв. 21");
         // Validated again with the value chosen: on to the payer's full name and the cash page.
         await browser.WaitForPageAsync("/FullNameConfirm/EnterFullNamePage");
