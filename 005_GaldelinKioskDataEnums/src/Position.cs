@@ -53,7 +53,6 @@ public enum Position
     ExCategory = 0b100_0000,
     NonExCategory = 0b1000_0000,
     ServiceEntryButton = 0b1_0000_0000,
-    ServiceEntryPage = 0b10_0000_0000,
     СтраницаОплаты = 0b100_0000_0000,
     Save = 0b1000_0000_0000,
     Print = 0b1_0000_0000_0000,

@@ -309,17 +309,17 @@ namespace Galdelin.Kiosk.Data.Repository.Services
                     await throttle.WaitAsync(token);
                     try
                     {
-                        // A service qualifies when its Position is exactly ServiceEntryPage and it
-                        // has a parameter with this name. Its group must have at least one group
-                        // link. With includePayoutService set, only the payout service passes.
-                        // (The model has no pages on buttons, no group positions and no
-                        // per-pay-method technical breaks to filter by.)
+                        // A service qualifies when it has a parameter with this name. Its group
+                        // must have at least one group link. With includePayoutService set, only
+                        // the payout service passes. (The model has no pages on buttons, no service
+                        // or group positions for such pages and no per-pay-method technical breaks
+                        // to filter by.)
                         return await context.Services
                             .AsNoTracking()
                             // The cash desk checks the service's commissions for its payment method.
                             .Include(s => s.Commissions)
                             .AsSingleQuery()
-                            .Where(s => s.Position == Position.ServiceEntryPage && s.ServiceParams != null &&
+                            .Where(s => s.ServiceParams != null &&
                                         s.ServiceParams.Any(x =>
                                             x.Name == paramName
                                             && s.ServiceGroup.ServicesXServiceGroups.Any()

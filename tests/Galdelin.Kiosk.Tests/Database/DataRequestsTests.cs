@@ -44,7 +44,7 @@ public class DataRequestsTests(DatabaseHost host) : IClassFixture<DatabaseHost>
         await host.Mediator.Send(new UpdateServices([
             NewService(9101, Position.None, ("CardBINs", "4149,5168"), ("CashToCardAdditionalService", null)),
             NewService(9102, Position.None, ("DefaultCardReplenishment", "1")),
-            NewService(9103, Position.ServiceEntryPage, ("CashDeskService", "1")),
+            NewService(9103, Position.None, ("CashDeskService", "1")),
         ]));
 
         Assert.Equal(9101, (await host.Mediator.Send(new GetServiceByCardBin("5168123412341234"))).Id);

@@ -30,9 +30,10 @@ public class CatalogueAndCashFlowTests
     /// A service of the back office's catalogue as the kiosk's update reads it (the data contract's
     /// member names): its group, provider, category, limits, entry page, logo (a file the server serves) and
     /// a cash (1 + 2 %) and a card commission. Service 28's payment details are the fields the
-    /// server gives its generic page; 27 and 28 are validated online.
+    /// server gives its generic page; 27 and 28 are validated online. <paramref name="pageParam"/>:
+    /// a parameter that puts the service on a place of the pages (FirstTopButton: the first top tile).
     /// </summary>
-    private static object Catalogued(FlowKiosk kiosk, int id, string name)
+    private static object Catalogued(FlowKiosk kiosk, int id, string name, string pageParam = null)
     {
         // Its logo is no picture a browser draws, so the tile shows the service's name, as the
         // kiosk shows it for a logo that fails to load.
@@ -51,7 +52,8 @@ public class CatalogueAndCashFlowTests
                 {
                     new { page_param_id = id * 10 + 1, page_param_name = "EntryPage", varchar_value = id == 28 ? "Generic/GenericPage" : "Mobile/Mobile_PhoneEnter" },
                     new { page_param_id = id * 10 + 2, page_param_type = 3, page_param_name = "LogoImage", multimedia = new { MultimediaId = id, MultimediaCatalog = "logos", MultimediaName = $"{id}.png" } },
-                },
+                    new { page_param_id = id * 10 + 3, page_param_name = pageParam, varchar_value = "1" },
+                }[..(pageParam == null ? 2 : 3)],
             },
             PayCommissions = new[]
             {
@@ -111,6 +113,29 @@ public class CatalogueAndCashFlowTests
         await browser.TapUntilShownAsync("Mobile", "Prepaid 3");
         Assert.DoesNotContain("Service 5", await browser.TextAsync());
         Assert.DoesNotContain("Service 3", await browser.TextAsync());
+    });
+
+    [Fact]
+    public Task Service_the_back_office_puts_in_the_first_top_tile_shows_there_after_the_update_command_and_is_paid_from_it() => Task.Run(async () =>
+    {
+        await using var kiosk = await StartAsync("/dev/ttyS164");
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.WaitForTextAsync("Communal", 120);
+
+        // The back office marks service 1 FirstTopButton; its command has the kiosk update its services.
+        await PostCatalogueAsync(kiosk, Enumerable.Range(1, 30).Select(id => Catalogued(kiosk, id, $"Service {id}", id == 1 ? "FirstTopButton" : null)));
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = 4, _args = "" })).EnsureSuccessStatusCode();
+        await PaymentsStartTests.Until(async () => (await kiosk.Server.Http.GetStringAsync("/stub/commands/status")).Contains("Обновлено: 1"), "the update's status", 60);
+        await browser.WaitForAsync("document.querySelector('.btn-top-service')?.innerText.trim() === 'Service 1'", "service 1 in the first top tile");
+
+        // Tapped there: its phone page, the payer's name, the cash page; a note pays it.
+        await ToCashPageAsync(browser, fromTopTile: true);
+        await ReceivingAsync(kiosk.Receiver);
+        kiosk.Validator.Insert(50);
+        await browser.WaitForAsync("[...document.querySelectorAll('button')].some(b => b.innerText.includes('СПЛАТИТИ 50.00') && !b.disabled)",
+            "the pay button, enabled once the note is booked");
+        await browser.TapUntilShownAsync("СПЛАТИТИ 50.00 ₴", "ПЛАТІЖ УСПІШНО ОБРОБЛЕНИЙ");
+        Assert.Equal(1, (int)Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"))["ServiceID"]);
     });
 
     [Fact]
@@ -217,11 +242,15 @@ public class CatalogueAndCashFlowTests
         }
     });
 
-    /// <summary>From the catalogue: service 1 for a phone number, the payer's name, to its cash page.</summary>
-    internal static async Task ToCashPageAsync(Browser browser)
+    /// <summary>
+    /// From the catalogue: service 1 (in its group, or in the main view's top tile) for a phone
+    /// number, the payer's name, to its cash page.
+    /// </summary>
+    internal static async Task ToCashPageAsync(Browser browser, bool fromTopTile = false)
     {
         await browser.WaitForTextAsync("Communal", 120);
-        await browser.TapUntilShownAsync("Mobile", "Service 25");
+        if (!fromTopTile)
+            await browser.TapUntilShownAsync("Mobile", "Service 25");
         await browser.TapUntilShownAsync("Service 1", "ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ");
         await browser.TypeAsync("0501234567");
         await browser.WaitForTextAsync("+38 (050) 123 45 67");

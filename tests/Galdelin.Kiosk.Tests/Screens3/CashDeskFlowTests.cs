@@ -1,7 +1,8 @@
+using System.Net.Http.Json;
+using System.Text.Json;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Kiosks;
-using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Modules.SettingsConfig;
 using Galdelin.Kiosk.Modules.SettingsConfig.Sections;
@@ -13,7 +14,6 @@ using MediatR;
 using Microsoft.EntityFrameworkCore;
 using SettingsConfig;
 
-using Currency = Galdelin.Kiosk.Data.Model.Payments.Currency;
 using PaymentMethodType = Galdelin.Kiosk.Data.Model.Payments.PaymentMethodType;
 using PaymentMethod = Galdelin.Kiosk.Data.Enums.PaymentMethod;
 
@@ -45,25 +45,26 @@ public class CashDeskFlowTests
             {
                 var settings = kiosk.Settings.CashDeskSettings;
                 (settings.ConnectionType, settings.IpAddress, settings.TcpPort, settings.EnableCashDesk) = (CashDeskConnectionType.Tcp, "127.0.0.1", deskPort, true);
-                // As the server's syncs leave the kiosk: its skin, the cash desk's service.
+                // The back office's cash desk service (its logo a file the server serves), which the
+                // kiosk's start fetches, having none yet.
+                string logo = Path.Combine(kiosk.ServerFiles, "content", "logos", "31.png");
+                Directory.CreateDirectory(Path.GetDirectoryName(logo));
+                File.WriteAllText(logo, "Cash desk");
+                var services = JsonDocument.Parse("""
+                    {"ServicesInfo":[{"service":{"serviceId":31,"serviceName":"Cash desk","activated":true,"payMin":10,"payMax":5000,
+                      "currency":{"currencyId":1,"currencyName":"UAH"},"group":{"groupId":31,"groupName":"Shop"},"groups":[{"groupId":31,"groupName":"Shop"}],
+                      "provider":{"providerId":31,"activated":true},"serviceCategory":{"ServiceCategoryId":31,"ServiceCategoryName":"Shop"},
+                      "servParams":[{"page_param_id":3100,"page_param_name":"EntryPage","varchar_value":"Receive/CashDesk"},
+                        {"page_param_id":3101,"page_param_name":"CashDeskService","varchar_value":"1"},
+                        {"page_param_id":3102,"page_param_name":"PaymentMethod","varchar_value":"QuavotraCashdesk"},
+                        {"page_param_id":3103,"page_param_name":"SkipFinalPage","varchar_value":"true"},
+                        {"page_param_id":3104,"page_param_type":3,"page_param_name":"LogoImage","multimedia":{"MultimediaId":31,"MultimediaCatalog":"logos","MultimediaName":"31.png"}}]},
+                      "PayCommissions":[{"commId":3101,"serviceId":31,"PayMethodId":116,"amountFrom":0,"amountTo":100000}]}]}
+                    """);
+                (await kiosk.Server.Http.PostAsJsonAsync("/stub/back-office", services)).EnsureSuccessStatusCode();
+                // As the server's syncs leave the kiosk: its skin, the cash desk method's type.
                 await kiosk.App.Services.GetRequiredService<IMediator>().Send(new UpdateKioskProperty(KioskPropertyKeys.Skin, "CashDeskQuavotra"));
                 await using var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
-                context.Services.Add(new Service
-                {
-                    Id = 31, Name = "Cash desk", Activated = true, PayMin = 10, PayMax = 5000, Position = Position.ServiceEntryPage,
-                    EntryPage = Galdelin.Kiosk.Controls.Consts.Pages.BlazorPages.First(),
-                    Currency = await context.Currencies.FindAsync((int)global::Interfaces.CashValidator.Enums.ValidatorCurrency.UAH)
-                        ?? new Currency { Id = (int)global::Interfaces.CashValidator.Enums.ValidatorCurrency.UAH, Name = "UAH" },
-                    ServiceGroup = new ServiceGroup { Id = 31, Name = "Shop" }, Provider = new Provider { Id = 31, IsActive = true },
-                    ServiceParams =
-                    [
-                        new ServiceParam { Id = 3101, Name = "CashDeskService", StringValue = "1" },
-                        new ServiceParam { Id = 3102, Name = "PaymentMethod", StringValue = nameof(PaymentMethod.QuavotraCashdesk) },
-                        new ServiceParam { Id = 3103, Name = "SkipFinalPage", StringValue = "true" },
-                    ],
-                    ServicesXServiceGroups = [new ServicesXServiceGroups { ServiceGroupId = 31 }],
-                    Commissions = [new Commission { PaymentMethod = PaymentMethod.QuavotraCashdesk.GetId(), AmountFrom = 0, AmountTo = 100000 }],
-                });
                 context.PaymentMethodTypes.Add(new PaymentMethodType
                 {
                     PayMethodId = PaymentMethod.QuavotraCashdesk.GetId(), PayMethodTypeId = (int)PaymentMethodTypes.CashDesk,
