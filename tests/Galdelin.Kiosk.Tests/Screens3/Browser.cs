@@ -72,14 +72,21 @@ public sealed class Browser : IAsyncDisposable
         Browser browser = await OpenAsync(kioskUrl + "/");
         try
         {
-            // Taps made while the page's circuit still connects are lost: the engineer taps again.
+            // Taps made while the page's circuit still connects are lost, and a menu opened while the
+            // start page still hands over to the catalogue is closed by it: the engineer taps again.
+            async Task<bool> Shown() => await browser.EvalAsync("location.pathname.includes('/ServiceMenu')") is JsonValue value && value.TryGetValue(out bool shown) && shown;
             for (int attempt = 0; attempt < 5; attempt++)
             {
                 for (int i = 0; i < 3; i++)
                     await browser.TapSelectorAsync("button.main-header-logo-image-margin");
                 for (int i = 0; i < 20; i++, await Task.Delay(250))
-                    if (await browser.EvalAsync("location.pathname.includes('/ServiceMenu')") is JsonValue value && value.TryGetValue(out bool shown) && shown)
-                        return browser;
+                    if (await Shown())
+                    {
+                        await Task.Delay(2000);
+                        if (await Shown())
+                            return browser;
+                        break;
+                    }
             }
             return browser;
         }

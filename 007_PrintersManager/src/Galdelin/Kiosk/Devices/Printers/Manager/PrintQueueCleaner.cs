@@ -1093,8 +1093,10 @@ public class PrintQueueCleaner : IPrintQueueCleaner
         {
             try
             {
-                // The async readers are stopped before the text is collected; any exception from
-                // stopping them is ignored.
+                // Exited may come before the last lines are read: WaitForExit waits for both
+                // streams' end. The async readers are stopped before the text is collected; any
+                // exception from stopping them is ignored.
+                p.WaitForExit();
                 p.CancelOutputRead();
                 p.CancelErrorRead();
             }
