@@ -169,9 +169,9 @@ namespace Photino.NET
             {
                 return;
             }
-            // A profile folder per browser start: a browser just killed may still hold the last one,
-            // and Chromium would hand the new page to it and end at once.
-            string profile = Path.Combine(_profilePath ?? Path.GetTempPath(), $"standin-{Title ?? "window"}-{Interlocked.Increment(ref _starts)}");
+            // A profile folder per browser start and per program: Chromium hands the page to a browser
+            // still running on the same folder (also another program's on the same HOME) and ends at once.
+            string profile = Path.Combine(_profilePath ?? Path.GetTempPath(), $"standin-{Title ?? "window"}-{Environment.ProcessId}-{Interlocked.Increment(ref _starts)}");
             Directory.CreateDirectory(profile);
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("PHOTINO_STANDIN_BROWSER") ?? "chromium")
             {
