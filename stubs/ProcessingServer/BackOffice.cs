@@ -107,16 +107,16 @@ static class BackOffice
                     list == null || query["tokensHash"] == Md5(list) ? null : new XElement(update + "VirtualTokensBinsList", list))));
             }
             string name = Held.Select(p => p.Key).FirstOrDefault(n => Is("/Update/" + n));
-            return name == null ? null : Results.Json(Held[name]);
+            return name == null ? null : Results.Json(Held[name] is { } held ? Filled(held) : null);
         }
     }
 
     private static IEnumerable<JsonObject> List(string name) => (Held[name] as JsonArray ?? []).OfType<JsonObject>();
 
     /// <summary>A copy of what was posted, its media files given the MD5 of the files served.</summary>
-    private static JsonObject Filled(JsonObject posted)
+    private static T Filled<T>(T posted) where T : JsonNode
     {
-        var copy = posted.DeepClone().AsObject();
+        var copy = (T)posted.DeepClone();
         foreach (var media in Objects(copy).Where(o => o["MultimediaName"] != null && o["MultimediaMd5"] == null).ToList())
         {
             string file = Path.Combine(_content, (string)media["MultimediaCatalog"] ?? "", (string)media["MultimediaName"]);

@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
 using Galdelin.Kiosk.Common;
@@ -181,5 +182,28 @@ public class DownloadersTests : IDisposable
         await Assert.ThrowsAnyAsync<Exception>(() => downloader.DownloadAsync(new Content { Path = "../escape.txt", Hash = Md5("x") }, CancellationToken.None));
         Assert.False(File.Exists(Path.Combine(_root, "escape.txt")));
         await Assert.ThrowsAnyAsync<Exception>(() => downloader.DownloadAsync(new Content { Path = "ads/bad.jpg", Hash = Md5("expected") }, CancellationToken.None));
+    }
+
+    [Fact]
+    public async Task Multimedia_command_downloads_the_back_offices_files_into_the_content_folder()
+    {
+        // The back office names a file the stand-in serves, without its MD5, which the stand-in works out.
+        ServerFile("files/content/ads/banner.jpg", "banner bytes");
+        await using var server = await Api.ProcessingStandIn.StartAsync("--files", Path.Combine(_root, "server", "files"));
+        (await server.Http.PostAsJsonAsync("/stub/back-office", System.Text.Json.Nodes.JsonNode.Parse(
+            """{"Multimedia":{"ResponseCode":100,"Multimedia":[{"MultimediaId":1,"MultimediaCatalog":"ads","MultimediaName":"banner.jpg"}]}}"""))).EnsureSuccessStatusCode();
+        Services.CertificateStoreCollection.ImportKiosk(42);
+        await using WebApplication app = Galdelin.Kiosk.App.Program.BuildApp([.. TestPaths.Args(_root, TestPaths.FreeUrl()),
+            $"--ApiOptions:Hosts:0={server.ApiUrl}", $"--KioskApplication:ContentUrl={server.Url}/files/content/"]);
+        try
+        {
+            await app.Services.GetRequiredService<MediatR.IMediator>().Send(new Galdelin.Kiosk.Processing.Mediator.Requests.DownloadMultimedia(
+                new Garvifen.BusinessObjects.Kiosk.KioskCommand { KioskCommandID = 1, CommandID = Galdelin.Kiosk.Processing.CommandTypeExtensions.DownloadMultimedia }));
+            Assert.Equal("banner bytes", File.ReadAllText(Path.Combine(_root, "content", "ads", "banner.jpg")));
+        }
+        finally
+        {
+            Services.CertificateStoreCollection.Clear(app.Services.GetRequiredService<global::Interfaces.Certificates.ICertificateAccessor>());
+        }
     }
 }
