@@ -133,4 +133,40 @@ public class ModemTests : IClassFixture<NetworkHostFixture>
                 await Task.Delay(100);
         }
     }
+
+    [Fact]
+    public async Task Modem_handed_over_while_the_kiosk_runs_is_added_before_its_registration()
+    {
+        using var modem = StartModem();
+        using var settings = new SettingsManager();
+        using var provider = new ServiceCollection()
+            .AddLogging()
+            .AddSingleton<IMediator>(new RecordingMediator())
+            .AddSingleton(settings)
+            .AddSingleton<IPingService>(new PingService())
+            .AddSingleton(DispatchProxy.Create<IUpdatesApiClient, RemoteCommandsTests.Server>())
+            .AddNetworkDeviceManager()
+            .BuildServiceProvider();
+        var facade = provider.GetRequiredService<INetworkDeviceManager>();
+        var hosted = Assert.Single(provider.GetServices<IHostedService>());
+        try
+        {
+            // The kiosk runs first; NetworkManager shows the modem while ModemManager still enables it.
+            await hosted.StartAsync(CancellationToken.None);
+            NetworkHostFixture.Run("busctl", "--system", "call", "org.freedesktop.ModemManager1", "/org/freedesktop/ModemManager1",
+                "org.freedesktop.ModemManager1.Test", "SetProfile", "ssas", "kiosk", "generic", "1", "kmodem0");
+            await PaymentsStartTests.Until(() => facade.Modems.FirstOrDefault()?.Balance == "Balance 42.50 UAH", "the modem is added and asked its balance once registered", 60);
+        }
+        finally
+        {
+            await hosted.StopAsync(CancellationToken.None);
+            modem.Kill();
+            modem.WaitForExit();
+            File.Delete(Socket);
+            NetworkHostFixture.Run("busctl", "--system", "call", "org.freedesktop.ModemManager1", "/org/freedesktop/ModemManager1",
+                "org.freedesktop.ModemManager1", "InhibitDevice", "sb", "/virtual/kiosk", "true");
+            for (int i = 0; i < 50 && NetworkHostFixture.Run("nmcli", "-t", "-f", "DEVICE", "device").Contains("kmodem0"); i++)
+                await Task.Delay(100);
+        }
+    }
 }

@@ -297,9 +297,12 @@ internal class ModemNetworkDevice : NetworkDevice, IModemNetworkDevice
             return Unit.Default;
 
         // The operator code is read live rather than from the snapshot, so the settings match the
-        // current network even before properties reload.
+        // current network even before properties reload. A modem not registered yet has no
+        // operator code, so no settings: its check waits for the registration's.
         var operatorCode = await _mmModem3Gpp.GetOperatorCodeAsync();
         var settings = GetGPRSSettings(operatorCode);
+        if (settings == null)
+            return Unit.Default;
 
         // Previous values are kept so a change notification is raised only when the balance or
         // phone number actually changes.
