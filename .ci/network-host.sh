@@ -79,4 +79,7 @@ fi
 for _ in $(seq 40); do busctl --system status org.freedesktop.NetworkManager >/dev/null 2>&1 && break; sleep 0.25; done
 for i in 0 1; do nmcli device set "kifb$i" managed yes; done
 for _ in $(seq 40); do [ "$(nmcli -t -f STATE general)" = connected ] && break; sleep 0.25; done
+# NetworkManager's first activation of a link it was just given to manage may leave the link down,
+# without its default route, while it reports the profile connected: that one is activated again.
+for i in 0 1; do ip -n "$ns" link show "kifb$i" | grep -q '[<,]UP[,>]' || nmcli connection up "kiosk-lan$i" >/dev/null; done
 nmcli -t -f STATE,CONNECTIVITY general
