@@ -56,7 +56,8 @@ namespace Galdelin.Kiosk.Data.Mapper.Profiles
             // close and send dates, bills, cassette, signature and receipt unfilled at this stage.
             // Params takes only the variables that pass IsIsPaymentParam. RequestedAmount becomes
             // null when ExternalId is null or empty; with ExternalId "A1" and UserMoneyInput 500
-            // it is 500. CommissionId is null when no UsedCommission is set.
+            // it is 500. CommissionId is the server's id of the UsedCommission (its commId), null
+            // when none is set.
             CreateMap<Common.Interfaces.ClientService.IClienveldeNix, Model.Payments.Payment>()
                 .ForMember(dest => dest.Id, opt => opt.MapFrom(x => x.PaymentId))
                 .ForMember(dest => dest.CashAmount, opt => opt.MapFrom(x => x.TotalCashSum))
@@ -81,7 +82,7 @@ namespace Galdelin.Kiosk.Data.Mapper.Profiles
                 .ForMember(dest => dest.RequestedAmount, opt => opt.MapFrom(x => string.IsNullOrEmpty(x.ExternalId)
                                                                                     ? default(decimal?)
                                                                                     : x.UserMoneyInput))
-                .ForMember(dest => dest.CommissionId, opt => opt.MapFrom(x => x.UsedCommission != null ? x.UsedCommission.Id : default(decimal?)));
+                .ForMember(dest => dest.CommissionId, opt => opt.MapFrom(x => x.UsedCommission != null ? x.UsedCommission.ServerCommId : default(long?)));
         }
     }
 }

@@ -44,7 +44,7 @@ public class CashPaymentTests
                 Currency = new Currency { Id = (int)global::Interfaces.CashValidator.Enums.ValidatorCurrency.UAH, Name = "UAH" },
                 ServiceGroup = new ServiceGroup { Id = 1, Name = "Mobile" }, Provider = new Provider { Id = 1, IsActive = true },
                 Activated = true, PayMin = 1, PayMax = 5000, MinFirstBill = minFirstBill,
-                Commissions = [new Commission { PaymentMethod = PaymentMethod.Cash.GetId(), AmountFrom = 0, AmountTo = 100000, Sum = 1, Rate = 0.02m }]
+                Commissions = [new Commission { ServerCommId = 71, PaymentMethod = PaymentMethod.Cash.GetId(), AmountFrom = 0, AmountTo = 100000, Sum = 1, Rate = 0.02m }]
             });
             await context.SaveChangesAsync();
         }, serverKnowsKiosk);
@@ -91,6 +91,7 @@ public class CashPaymentTests
         Assert.NotNull(stored.SendDate);
         var delivered = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Delivery"));
         Assert.Equal(payment.PaymentId, (long)delivered["Id"]);
+        Assert.Equal(71, (int)delivered["CommId"]); // the back office's id of the commission taken
 
         // The receipt the server made, kept for the final page, which prints it.
         Assert.Contains($"Payment {payment.PaymentId}", payment.Receipt?.Receipt);
