@@ -39,5 +39,7 @@ public class TimeoutFlowTests
             + " && document.body.innerText.includes('Communal') && !document.querySelector('.are-you-here-container')",
             "the catalogue again", 60);
         Assert.InRange(sinceYes.Elapsed.TotalSeconds, 55, 100);
+        // The top tiles the back office left empty stay empty: not the dropped payment's service.
+        await browser.WaitForAsync("[...document.querySelectorAll('.btn-top-service')].every(b => b.disabled && !b.innerText.trim())", "the empty top tiles", 10);
     });
 }
