@@ -62,8 +62,8 @@ namespace Ecr.StandIn
         {
             _address = address;
             Model = model;
-            // A serial number of its own for each address, stable between opens.
-            SerialNumber = ((uint)address.GetHashCode(StringComparison.Ordinal)).ToString("D10", CultureInfo.InvariantCulture);
+            // A serial number of its own for each address, the same in every run (string hash codes differ between processes).
+            SerialNumber = BitConverter.ToUInt32(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.ASCII.GetBytes(address))).ToString("D10", CultureInfo.InvariantCulture);
             Days.TryAdd(address, new List<decimal>());
             return true;
         }

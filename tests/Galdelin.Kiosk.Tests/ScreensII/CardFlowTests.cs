@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
@@ -69,8 +68,7 @@ public class CardFlowTests
         try
         {
             Devices(kiosk);
-            // The ECR stand-in's serial for the terminal's address (one per address in this process).
-            string serial = ((uint)"127.0.0.1:2100".GetHashCode(StringComparison.Ordinal)).ToString("D10", CultureInfo.InvariantCulture);
+            string serial = PosTerminalTests.Serial2100;
             var methods = JsonDocument.Parse("""
                 {"PosPayMethodId":9,"PaymentMethodTypes":[
                   {"PayMethodId":9,"PayMethodTypeId":4,"IsPaymentMethodVerified":true},
