@@ -58,8 +58,8 @@ public static class LinuxSystemLogProvider
         string timeTo = to.ToString("yyyy-MM-dd HH:mm:ss");
 
         // The bounds are quoted because each contains a space; journalctl reads them as local
-        // time.
-        string cmdLine = $"journalctl --since \"{timeFrom}\" --until \"{timeTo}\" --output short";
+        // time. An open end (MinValue, MaxValue) is left out: journalctl refuses years 1 and 9999.
+        string cmdLine = $"journalctl{(from == DateTime.MinValue ? "" : $" --since \"{timeFrom}\"")}{(to == DateTime.MaxValue ? "" : $" --until \"{timeTo}\"")} --output short";
         var (output, error) = await BashHelper.BashGetAllOutputAsync(cmdLine, token);
 
         // Any standard-error output, even alongside normal output, makes the method return the

@@ -80,6 +80,17 @@ public class RemoteCommandsTests
     }
 
     [Fact]
+    public async Task System_log_of_a_logs_command_without_dates_is_the_journals_not_its_refusal_of_the_open_range()
+    {
+        // The command's range without dateFrom and dateTo, as the handler makes it; code page 1251
+        // as the program's start registers it (007's bootstrap).
+        System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+        byte[] log = await Galdelin.Kiosk.Processing.SendLog.LinuxSystemLogProvider.GetLogsAsync(DateTime.MinValue, DateTime.MaxValue);
+
+        Assert.DoesNotContain("Failed to parse timestamp", System.Text.Encoding.ASCII.GetString(log));
+    }
+
+    [Fact]
     public async Task Logs_command_whose_upload_fails_reports_no_success()
     {
         var mediator = Mediator();
