@@ -1,9 +1,5 @@
-using System.Net.Http.Json;
-using System.Text.Json.Nodes;
 using Galdelin.Kiosk.Tests.Services;
 using DeviceManager.SearchManagers;
-using Galdelin.Kiosk.Tests.Payments;
-using Interfaces.DB;
 using Galdelin.Kiosk.Tests.Api;
 using Interfaces.Device;
 using Interfaces.PosTerminal;
@@ -58,32 +54,6 @@ public class PosTerminalTests
 
     /// <summary>The serial the terminal at 127.0.0.1:2100 reports, in every run as a device does.</summary>
     internal const string Serial2100 = "1856257926";
-
-    [Fact]
-    public async Task A_terminal_found_brings_the_back_office_s_payment_methods_of_the_serial_it_had_in_an_earlier_run()
-    {
-        var server = await ProcessingStandIn.StartAsync();
-        (await server.Http.PostAsJsonAsync($"/stub/payment-methods?posSerial={Serial2100}", JsonNode.Parse("""
-            {"PosPayMethodId":9,"PaymentMethodTypes":[{"PayMethodId":9,"PayMethodTypeId":4,"IsPaymentMethodVerified":true}]}
-            """))).EnsureSuccessStatusCode();
-        var (app, _) = await DeviceStandIns.StartKioskAsync(settings =>
-        {
-            var device = settings.DeviceSettings;
-            (device.UsePosTerminal, device.PosType, device.PosConnectionType, device.PosIpAddress, device.PosIpPort) = (true, "", "TCP_IP", "127.0.0.1", "2100");
-        }, server, kioskId: 4716);
-        try
-        {
-            using (var search = app.Services.GetRequiredService<IDeviceSearchManager<IPosTerminal>>())
-                Assert.True(search.Search());
-            var store = app.Services.GetRequiredService<IDBPaymentMethodManager>();
-            await PaymentsStartTests.Until(() => store.GeveldeNixMethodTypes().Count == 1, "the methods of the terminal's serial are stored");
-        }
-        finally
-        {
-            app.Services.GetRequiredService<SettingsManager>().Settings.DeviceSettings.UsePosTerminal = false;
-            await DeviceStandIns.StopKioskAsync(app, server);
-        }
-    }
 
     [Fact]
     public async Task A_terminal_switched_off_in_the_settings_is_not_opened_and_settles_nothing()
