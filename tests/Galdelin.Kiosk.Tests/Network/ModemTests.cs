@@ -55,6 +55,31 @@ public class ModemTests : IClassFixture<NetworkHostFixture>
         return modem;
     }
 
+    private static ServiceProvider Kiosk(SettingsManager settings, IMediator mediator) => new ServiceCollection()
+        .AddLogging()
+        .AddSingleton(mediator)
+        .AddSingleton(settings)
+        .AddSingleton<IPingService>(new PingService())
+        .AddSingleton(DispatchProxy.Create<IUpdatesApiClient, RemoteCommandsTests.Server>())
+        .AddNetworkDeviceManager()
+        .BuildServiceProvider();
+
+    private static void HandModemOver() =>
+        NetworkHostFixture.Run("busctl", "--system", "call", "org.freedesktop.ModemManager1", "/org/freedesktop/ModemManager1",
+            "org.freedesktop.ModemManager1.Test", "SetProfile", "ssas", "kiosk", "generic", "1", "kmodem0");
+
+    private static async Task TakeModemAwayAsync(IHostedService hosted, Process modem)
+    {
+        await hosted.StopAsync(CancellationToken.None);
+        modem.Kill();
+        modem.WaitForExit();
+        File.Delete(Socket);
+        NetworkHostFixture.Run("busctl", "--system", "call", "org.freedesktop.ModemManager1", "/org/freedesktop/ModemManager1",
+            "org.freedesktop.ModemManager1", "InhibitDevice", "sb", "/virtual/kiosk", "true");
+        for (int i = 0; i < 50 && NetworkHostFixture.Run("nmcli", "-t", "-f", "DEVICE", "device").Contains("kmodem0"); i++)
+            await Task.Delay(100);
+    }
+
     [Fact]
     public async Task Modem_reports_its_network_and_balance_and_runs_the_servers_AT_commands()
     {
@@ -62,20 +87,12 @@ public class ModemTests : IClassFixture<NetworkHostFixture>
         using var settings = new SettingsManager();
         settings.Settings.NetworkSettings.NeedGetPhoneNumberFromOperator = true;
         var mediator = new RecordingMediator();
-        using var provider = new ServiceCollection()
-            .AddLogging()
-            .AddSingleton<IMediator>(mediator)
-            .AddSingleton(settings)
-            .AddSingleton<IPingService>(new PingService())
-            .AddSingleton(DispatchProxy.Create<IUpdatesApiClient, RemoteCommandsTests.Server>())
-            .AddNetworkDeviceManager()
-            .BuildServiceProvider();
+        using var provider = Kiosk(settings, mediator);
         var facade = provider.GetRequiredService<INetworkDeviceManager>();
         var hosted = Assert.Single(provider.GetServices<IHostedService>());
         try
         {
-            NetworkHostFixture.Run("busctl", "--system", "call", "org.freedesktop.ModemManager1", "/org/freedesktop/ModemManager1",
-                "org.freedesktop.ModemManager1.Test", "SetProfile", "ssas", "kiosk", "generic", "1", "kmodem0");
+            HandModemOver();
             // ModemManager enables the modem for NetworkManager; the device starts on a registered modem.
             for (int i = 0; i < 100 && !Regex.IsMatch(ModemManagerView(), @"signal-quality\.value +: 67\s[\s\S]*operator-name +: Kiosk Mobile"); i++)
                 await Task.Delay(100);
@@ -123,14 +140,7 @@ public class ModemTests : IClassFixture<NetworkHostFixture>
         }
         finally
         {
-            await hosted.StopAsync(CancellationToken.None);
-            modem.Kill();
-            modem.WaitForExit();
-            File.Delete(Socket);
-            NetworkHostFixture.Run("busctl", "--system", "call", "org.freedesktop.ModemManager1", "/org/freedesktop/ModemManager1",
-                "org.freedesktop.ModemManager1", "InhibitDevice", "sb", "/virtual/kiosk", "true");
-            for (int i = 0; i < 50 && NetworkHostFixture.Run("nmcli", "-t", "-f", "DEVICE", "device").Contains("kmodem0"); i++)
-                await Task.Delay(100);
+            await TakeModemAwayAsync(hosted, modem);
         }
     }
 
@@ -139,34 +149,19 @@ public class ModemTests : IClassFixture<NetworkHostFixture>
     {
         using var modem = StartModem();
         using var settings = new SettingsManager();
-        using var provider = new ServiceCollection()
-            .AddLogging()
-            .AddSingleton<IMediator>(new RecordingMediator())
-            .AddSingleton(settings)
-            .AddSingleton<IPingService>(new PingService())
-            .AddSingleton(DispatchProxy.Create<IUpdatesApiClient, RemoteCommandsTests.Server>())
-            .AddNetworkDeviceManager()
-            .BuildServiceProvider();
+        using var provider = Kiosk(settings, new RecordingMediator());
         var facade = provider.GetRequiredService<INetworkDeviceManager>();
         var hosted = Assert.Single(provider.GetServices<IHostedService>());
         try
         {
             // The kiosk runs first; NetworkManager shows the modem while ModemManager still enables it.
             await hosted.StartAsync(CancellationToken.None);
-            NetworkHostFixture.Run("busctl", "--system", "call", "org.freedesktop.ModemManager1", "/org/freedesktop/ModemManager1",
-                "org.freedesktop.ModemManager1.Test", "SetProfile", "ssas", "kiosk", "generic", "1", "kmodem0");
+            HandModemOver();
             await PaymentsStartTests.Until(() => facade.Modems.FirstOrDefault()?.Balance == "Balance 42.50 UAH", "the modem is added and asked its balance once registered", 60);
         }
         finally
         {
-            await hosted.StopAsync(CancellationToken.None);
-            modem.Kill();
-            modem.WaitForExit();
-            File.Delete(Socket);
-            NetworkHostFixture.Run("busctl", "--system", "call", "org.freedesktop.ModemManager1", "/org/freedesktop/ModemManager1",
-                "org.freedesktop.ModemManager1", "InhibitDevice", "sb", "/virtual/kiosk", "true");
-            for (int i = 0; i < 50 && NetworkHostFixture.Run("nmcli", "-t", "-f", "DEVICE", "device").Contains("kmodem0"); i++)
-                await Task.Delay(100);
+            await TakeModemAwayAsync(hosted, modem);
         }
     }
 }
