@@ -52,9 +52,6 @@ public class PosTerminalTests
         }
     }
 
-    /// <summary>The serial the terminal at 127.0.0.1:2100 reports, in every run as a device does.</summary>
-    internal const string Serial2100 = "1856257926";
-
     [Fact]
     public async Task A_terminal_switched_off_in_the_settings_is_not_opened_and_settles_nothing()
     {

@@ -68,7 +68,8 @@ public class CardFlowTests
         try
         {
             Devices(kiosk);
-            string serial = PosTerminalTests.Serial2100;
+            // The ECR stand-in's serial for the terminal's address, the same in every run.
+            string serial = "1856257926";
             var methods = JsonDocument.Parse("""
                 {"PosPayMethodId":9,"PaymentMethodTypes":[
                   {"PayMethodId":9,"PayMethodTypeId":4,"IsPaymentMethodVerified":true},
