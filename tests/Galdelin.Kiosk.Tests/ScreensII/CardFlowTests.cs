@@ -219,6 +219,16 @@ public class CardFlowTests
         await browser.TapButtonAsync("СПЛАТИТИ 31.60 ₴");
         await browser.WaitForPageAsync("/MultiplyServices/MultiplyServices");
         await browser.WaitForTextAsync("2 платежів у кошику");
+        // Each control a payer uses there (each payment's checkbox, sum and delete, the pager's two
+        // buttons, the footer's three) lies inside the window, the element a tap at its centre reaches.
+        var controls = (await browser.EvalAsync("""
+            [...document.querySelectorAll('.checkbox-rest input, .btn-user-money-input-with-commission, .btn-delete-service, .paging-communal-button, footer button')]
+              .map(e => { const b = e.getBoundingClientRect(), at = document.elementFromPoint(b.left + b.width / 2, b.top + b.height / 2);
+                          return b.left >= 0 && b.top >= 0 && b.right <= innerWidth && b.bottom <= innerHeight && !!at && e.contains(at)
+                            ? 'tappable' : `${e.className}: ${at ? at.outerHTML.slice(0, 100) : 'out of the window'}`; })
+            """))!.AsArray().Select(c => (string)c).ToArray();
+        Assert.Equal(11, controls.Length);
+        Assert.All(controls, c => Assert.Equal("tappable", c));
 
         // Both at once: 20 + 30 with their commissions (1 + 2 % each), 53.00 in notes.
         await browser.TapButtonAsync("СПЛАТИТИ 53.00 ₴");
