@@ -104,10 +104,16 @@ public class CupsReceiptTests
         }
     });
 
-    /// <summary>The status threads of installed printers in this process, once done or after 10 s.</summary>
+    /// <summary>The status threads of installed printers in this process, once done or after 10 s
+    /// (a thread that ends between the listing and the read of its name is none of them).</summary>
     private static async Task<int> Pollers(Func<int, bool> done)
     {
-        int Count() => Directory.GetDirectories("/proc/self/task").Count(task => File.ReadAllText(Path.Combine(task, "comm")).Trim() == nameof(WindowsPrinter));
+        int Count() => Directory.GetDirectories("/proc/self/task").Count(task => Name(task) == nameof(WindowsPrinter));
+        static string? Name(string task)
+        {
+            try { return File.ReadAllText(Path.Combine(task, "comm")).Trim(); }
+            catch (IOException) { return null; }
+        }
         for (int i = 0; i < 100 && !done(Count()); i++)
             await Task.Delay(100);
         return Count();
