@@ -209,6 +209,8 @@ public class CardFlowTests
         await browser.WaitForPageAsync("/MultiplyServices/MultiplyServices");
         await browser.TapSelectorAsync("button.add-service-btn");
         await browser.WaitForPageAsync("/MultiplyServices/MultiplyServicesShow");
+        // The top tiles the back office left empty are empty and take no tap: not the cart's payment.
+        await browser.WaitForAsync("(t => t.length === 2 && t.every(b => b.disabled && !b.innerText.trim()))([...document.querySelectorAll('.btn-top-service')])", "the empty top tiles", 10);
         await browser.TapAsync("Mobile");
         await browser.TapAsync("Mobile top-up");
         await browser.WaitForPageAsync("/Mobile/Mobile_PhoneEnter");

@@ -49,7 +49,7 @@ public class ServiceButton : BaseButton
 
     [Parameter] public IClientService ServiceData { get; set; }
 
-    protected IClientService Service => ServiceData ?? ClienveldeNix?.Service ?? ClienveldeNixsContext?.CurrentItem?.Service;
+    protected virtual IClientService Service => ServiceData ?? ClienveldeNix?.Service ?? ClienveldeNixsContext?.CurrentItem?.Service;
 
     [Parameter] public bool UseFreeLabel { get; set; }
 

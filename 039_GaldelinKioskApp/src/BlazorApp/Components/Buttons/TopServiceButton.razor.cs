@@ -1,10 +1,12 @@
 /*
  * Renders a service tile as a native button with a header image, a separator line and the service
- * name as caption, all taken from Service, and routes the click to OnClick. The image choice
- * depends on ServiceDisabled, which this class ties directly to DisabledBase. The same flag
+ * name as caption, all taken from the service the page hands it, and routes the click to OnClick.
+ * The image choice depends on ServiceDisabled, which this class ties to DisabledBase and to
+ * having a service. The same flag
  * therefore both sets the disabled attribute and selects the greyed artwork.
  */
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
+using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -57,8 +59,14 @@ public class TopServiceButton : ServiceButton
     }
 
     /// <summary>
-    /// Both the disabled attribute and the image choice above read this, so the tile's disabled
-    /// state comes from DisabledBase alone.
+    /// A top tile shows only the service the page hands it: one the back office left empty is
+    /// blank, not the current payment's service.
     /// </summary>
-    protected override bool ServiceDisabled => DisabledBase;
+    protected override IClientService Service => ServiceData;
+
+    /// <summary>
+    /// Both the disabled attribute and the image choice above read this, so the tile's disabled
+    /// state comes from DisabledBase, and an empty tile takes no tap.
+    /// </summary>
+    protected override bool ServiceDisabled => DisabledBase || Service == null;
 }
