@@ -159,10 +159,8 @@ public partial class ServicesPage : CardReaderPage
     protected override async Task OnFirstRenderAsync() 
     {
         // Any payment items left in the payments context are cleared before the base first-render
-        // work runs; the page is drawn again, so the tiles that show the current payment's
-        // service (the top tiles the back office left empty) no longer show the dropped one.
+        // work runs.
         await ClienveldeNixsContext.ClearAsync(PageDisposedToken);
-        StateHasChanged();
         await base.OnFirstRenderAsync();
     }
 
