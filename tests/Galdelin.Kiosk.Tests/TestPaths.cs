@@ -26,13 +26,28 @@ public static class TestPaths
         return root;
     }
 
+    // Below the system's ephemeral range (32768 and up), so that no port the system hands out
+    // (another listener's port 0, an outgoing connection) takes a port between its choice and the
+    // host's start; each call of the process a port of its own.
+    private static int _nextPort = Random.Shared.Next(20000, 26000);
+
     public static string FreeUrl()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return $"http://localhost:{port}";
+        while (true)
+        {
+            int port = Interlocked.Increment(ref _nextPort);
+            var listener = new TcpListener(IPAddress.Loopback, port);
+            try
+            {
+                listener.Start();
+            }
+            catch (SocketException)
+            {
+                continue;
+            }
+            listener.Stop();
+            return $"http://localhost:{port}";
+        }
     }
 
     /// <summary>
