@@ -28,6 +28,7 @@ public abstract class BasePollingDevice<TDevice>(
     /// </summary>
     private static Task PollThread;
     private static readonly object Locker = new object();
+    private static ManualResetEvent PollExitEvent;
 
     private readonly ILogger<TDevice> Logger = DependencyManager.Resolve<ILogger<TDevice>>();
     private readonly ManualResetEvent _mExitEvent = new ManualResetEvent(false);
@@ -59,6 +60,7 @@ public abstract class BasePollingDevice<TDevice>(
             if (PollThread is not null)
                 return;
             Logger.LogInformation($"Запуск потока опрашивания {eventSource}");
+            PollExitEvent = _mExitEvent;
             PollThread = Task.Run(() =>
             {
                 var isPollingTransition = false;
@@ -77,19 +79,21 @@ public abstract class BasePollingDevice<TDevice>(
                             continue;
                         }
 
-                        // If ping throws, isPolling keeps its last value and the catch only logs.
+                        // If ping throws, isPolling is treated as false and the catch logs.
                         isPolling = ping.Invoke();
 
-                        // A success after a false previous result clears the error and skips the
-                        // state update below.
+                        // A success after a false previous result clears the error, records the
+                        // result and skips the state update below.
                         if (isPollingTransition is false && isPolling is true)
                         {
                             PaymentsReceiver.SetErrorType(deviceError, false);
+                            isPollingTransition = true;
                             continue;
                         }
                     }
                     catch (Exception e)
                     {
+                        isPolling = false;
                         Logger.LogError($"Отсуствует соединение с {eventSource}");
                         Logger.LogError(e, e.Message);
                     }
@@ -122,10 +126,10 @@ public abstract class BasePollingDevice<TDevice>(
     {
         lock (Locker)
         {
-            _mExitEvent?.Set();
+            PollExitEvent?.Set();
             PollThread?.Wait();
             PollThread = null;
-            _mExitEvent?.Reset();
+            PollExitEvent?.Reset();
         }
     }
 
