@@ -306,6 +306,8 @@ public class PosPaymentManager : DeviceManagerBase<IPosTerminal>, IPosPaymentMan
     /// </summary>
     public void Dispose()
     {
+        _posTerminal.Device.PaymentStateChanged -= PosTerminalOnPaymentStateChanged;
+
         try
         {
             DeviceManager.Close();
