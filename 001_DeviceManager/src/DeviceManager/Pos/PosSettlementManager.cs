@@ -46,6 +46,7 @@ public class PosSettlementManager(
     /// request.
     /// </summary>
     private static Timer RegularSettlementTimer;
+    private static readonly object TimerLock = new();
     private static volatile bool _forceSettlement;
     /// <summary>
     /// Pos not implemented for current device, dummy return
@@ -107,7 +108,7 @@ public class PosSettlementManager(
         }
         catch (Exception ex)
         {
-            Logger.LogError(ex.Message, ex);
+            Logger.LogError(ex, "{Message}", ex.Message);
             binData = ex.Message + ex?.ToString();
         }
 
@@ -115,11 +116,11 @@ public class PosSettlementManager(
 
         if (!sent)
         {
-            binData = "Failed to connect to the POS";
+            binData ??= "Failed to connect to the POS";
         }
         else
         {
-            binData = settlementResult ? "Ok" : "Settlement operation failed";
+            binData ??= settlementResult ? "Ok" : "Settlement operation failed";
         }
 
         return SettlementPerformed(sent, settlementResult, result, binData);
@@ -128,8 +129,19 @@ public class PosSettlementManager(
     private void RegularSettlement()
     {
         // The timer callback waits synchronously on both mediator results.
-        EventLog lastSuccessfulSettlement = Mediator.Send(new GetLastEventLog(EventSource.SystemPOS, EventCode.SettlementOk)).Result;
-        EventLog lastFailedSettlement = Mediator.Send(new GetLastEventLog(EventSource.SystemPOS, EventCode.SettlementBad)).Result;
+        EventLog lastSuccessfulSettlement;
+        EventLog lastFailedSettlement;
+        try
+        {
+            lastSuccessfulSettlement = Mediator.Send(new GetLastEventLog(EventSource.SystemPOS, EventCode.SettlementOk)).Result;
+            lastFailedSettlement = Mediator.Send(new GetLastEventLog(EventSource.SystemPOS, EventCode.SettlementBad)).Result;
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError(ex, "Failed to read settlement event log");
+            PlanNextSettlement(TimeSpan.FromMinutes(10));
+            return;
+        }
 
         //первый успешный или неуспешный баланс
         if (lastSuccessfulSettlement is null && lastFailedSettlement is null)
@@ -233,10 +245,13 @@ public class PosSettlementManager(
 
         Logger.LogInformation($"Запуск завдання на автоматичну звірку через {period}");
 
-        RegularSettlementTimer?.Dispose();
-        // The previous timer is disposed first. A period of TimeSpan.Zero makes the new timer fire
-        // once; each run schedules the next one itself.
-        RegularSettlementTimer = new Timer(_ => RegularSettlement(), null, period.Value, TimeSpan.Zero);
+        lock (TimerLock)
+        {
+            RegularSettlementTimer?.Dispose();
+            // The previous timer is disposed first. A period of TimeSpan.Zero makes the new timer fire
+            // once; each run schedules the next one itself.
+            RegularSettlementTimer = new Timer(_ => RegularSettlement(), null, period.Value, TimeSpan.Zero);
+        }
     }
 
     /// <summary>
@@ -283,7 +298,8 @@ public class PosSettlementManager(
     }
 
     /// <summary>
-    /// Hosting calls these; both complete synchronously and ignore the cancellation token.
+    /// Hosting calls these; both complete synchronously and ignore the cancellation token. Stopping
+    /// the host also drops the pending settlement timer.
     /// </summary>
     public Task StartAsync(CancellationToken cancellationToken)
     {
@@ -293,6 +309,11 @@ public class PosSettlementManager(
 
     public Task StopAsync(CancellationToken cancellationToken)
     {
+        lock (TimerLock)
+        {
+            RegularSettlementTimer?.Dispose();
+            RegularSettlementTimer = null;
+        }
         Uninitialize();
         return Task.CompletedTask;
     }
