@@ -301,6 +301,7 @@ namespace DeviceManager.SearchManagers {
             }
 
             _dbSettingsConfig.AddToKioskConfigSettings(_deviceBuilder.DeviceType.GetConfigParameter(KioskConfigParameters.Port), usedPort.ToString());
+            _devicePort = (byte)usedPort;
 
             _mediator?.Send(new AddEventLog(
                     _deviceBuilder.EventSource,
@@ -325,6 +326,7 @@ namespace DeviceManager.SearchManagers {
             }
 
             await _dbSettingsConfig.AddToKioskConfigSettingsAsync(_deviceBuilder.DeviceType.GetConfigParameter(KioskConfigParameters.Port), usedPort.ToString(), token: token);
+            _devicePort = (byte)usedPort;
 
             await _mediator.Send(new AddEventLog(
                     _deviceBuilder.EventSource,

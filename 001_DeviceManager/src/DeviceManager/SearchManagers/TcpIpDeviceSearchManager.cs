@@ -453,6 +453,7 @@ public class TcpIpDeviceSearchManager<T> : DeviceSearchManager<T>, Interfaces.De
 
         _dbSettingsConfig.AddToKioskConfigSettings($"{KioskConfigParametersHelper.GetConfigParameter(_deviceBuilder.DeviceType, KioskConfigParameters.LastUsedAddress)}"
             , JsonConvert.SerializeObject(usedAddress));
+        _deviceAddress = usedAddress;
 
         _mediator.Send(new AddEventLog(_deviceBuilder.EventSource, EventCode.AddressChanged, $"{usedAddress.IpAddress}:{usedAddress.Port}", false)).RunSync();
        
@@ -473,6 +474,7 @@ public class TcpIpDeviceSearchManager<T> : DeviceSearchManager<T>, Interfaces.De
 
         await _dbSettingsConfig.AddToKioskConfigSettingsAsync($"{KioskConfigParametersHelper.GetConfigParameter(_deviceBuilder.DeviceType, KioskConfigParameters.LastUsedAddress)}"
             , JsonConvert.SerializeObject(usedAddress),null,token);
+        _deviceAddress = usedAddress;
 
         await _mediator.Send(new AddEventLog(_deviceBuilder.EventSource, EventCode.AddressChanged, $"{usedAddress.IpAddress}:{usedAddress.Port}", false));
 
