@@ -36,17 +36,19 @@ public class EventQueueManager(CancellationToken token) : IDisposable
         Action<EventHandler> add, Action<EventHandler> remove, 
         Func<object, EventArgs, Task> asyncHandler, CancellationToken token)
     {
+        var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(_cts.Token, token);
         var subscription = new EventQueueSubscription(
             source,
             add,
             remove,
             asyncHandler,
-            CancellationTokenSource.CreateLinkedTokenSource(_cts.Token, token).Token);
+            linkedCts.Token);
 
         if (!_subscriptions.ContainsKey(source))
             _subscriptions[source] = [];
 
         _subscriptions[source].Add(subscription);
+        _subscriptions[source].Add(linkedCts);
     }
 
     public void Subscribe<TEventArgs>(object source,
@@ -67,17 +69,19 @@ public class EventQueueManager(CancellationToken token) : IDisposable
         Action<EventHandler<TEventArgs>> remove, 
         Func<object, TEventArgs, Task> asyncHandler, CancellationToken token)
     {
+        var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(_cts.Token, token);
         var subscription = new EventQueueSubscription<TEventArgs>(
             source,
             add,
             remove,
             asyncHandler,
-            CancellationTokenSource.CreateLinkedTokenSource(_cts.Token, token).Token);
+            linkedCts.Token);
 
         if (!_subscriptions.ContainsKey(source))
             _subscriptions[source] = [];
 
         _subscriptions[source].Add(subscription);
+        _subscriptions[source].Add(linkedCts);
     }
     
 
