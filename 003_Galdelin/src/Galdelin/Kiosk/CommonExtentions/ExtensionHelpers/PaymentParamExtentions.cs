@@ -60,6 +60,13 @@ namespace Galdelin.Kiosk.CommonExtentions.ExtensionHelpers
             if (targetType == typeof(decimal) || targetType == typeof(decimal?))
                 return param.NumberValue;
 
+            if (targetType == typeof(long) || targetType == typeof(long?)
+                || targetType == typeof(double) || targetType == typeof(double?)
+                || targetType == typeof(float) || targetType == typeof(float?))
+                return param.NumberValue is { } number
+                    ? Convert.ChangeType(number, Nullable.GetUnderlyingType(targetType) ?? targetType)
+                    : param.StringValue;
+
             // Convert.ToInt32 rounds a decimal to the nearest integer with ties to even, so 2.5
             // gives 2 and 3.5 gives 4.
             if (targetType == typeof(int) || targetType == typeof(int?))
