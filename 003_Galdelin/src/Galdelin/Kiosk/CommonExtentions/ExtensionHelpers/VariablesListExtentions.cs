@@ -2,8 +2,9 @@
  * Reads, writes and removes named entries in a session variable list. Lookups take the first entry
  * whose Name matches exactly and, when a VariableType is given, whose VarType equals it; a null
  * type matches any. The Pop methods remove the found entry, and the reserve methods keep a copy
- * under the name plus "_reserv" with session scope. Typed reads return null or false when the
- * entry is missing or its value is not of the requested type.
+ * under the name plus "_reserv" with session scope. Typed reads return null or false, and the
+ * OrDefault reads their given default, when the entry is missing or its value is not of the
+ * requested type.
  */
 using Galdelin.Kiosk.Data.Enums;
 using Garvifen.BusinessObjects;
@@ -80,13 +81,15 @@ public static class VariablesListExtentions
 
     public static T? ValueForOrDefault<T>(this IEnumerable<Variable> items, string name, T? defValue = null, VariableType? variableType = null) where T : class
     {
-        return items?.FirstOrDefault(x => (x.Name == name) && ((variableType == null) || (x.VarType == variableType)))?.Value as T;
+        return (items?.FirstOrDefault(x => (x.Name == name) && ((variableType == null) || (x.VarType == variableType)))?.Value as T) ?? defValue;
     }
 
     public static bool ValueForOrDefault<T>(this IEnumerable<Variable> items, string name, out T? value, T? defValue = null, VariableType? variableType = null) where T : class
     {
         value= items?.FirstOrDefault(x => (x.Name == name) && ((variableType == null) || (x.VarType == variableType)))?.Value as T;
-        return value is not null;
+        var found = value is not null;
+        value ??= defValue;
+        return found;
     }
 
 
@@ -94,7 +97,7 @@ public static class VariablesListExtentions
     {
         return (items?.FirstOrDefault(x => (x.Name == name) && ((variableType == null) || (x.VarType == variableType)))?.Value is T)
             ? (T?)items?.FirstOrDefault(x => (x.Name == name) && ((variableType == null) || (x.VarType == variableType)))?.Value
-            : null;
+            : defValue;
     }
 
 
