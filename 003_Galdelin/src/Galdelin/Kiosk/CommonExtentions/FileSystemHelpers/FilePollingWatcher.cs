@@ -31,6 +31,7 @@ namespace Galdelin.Kiosk.CommonExtentions.FileSystemHelpers
 
         public void Start()
         {
+            Stop();
             _cts = CancellationTokenSource.CreateLinkedTokenSource(_externalToken);
             _ = Task.Run(() => MonitorAsync(_cts.Token));
         }
@@ -82,6 +83,7 @@ namespace Galdelin.Kiosk.CommonExtentions.FileSystemHelpers
         {
             _cts?.Cancel();
             _cts?.Dispose();
+            _cts = null;
         }
 
     }
