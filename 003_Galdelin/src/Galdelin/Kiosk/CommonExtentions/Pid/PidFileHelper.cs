@@ -77,7 +77,7 @@ namespace Galdelin.Kiosk.CommonExtentions.Pid
             {
                 // GetProcessById throws when no such process is running; the catch turns that into
                 // a logged false.
-                var proc = Process.GetProcessById(pid);
+                using var proc = Process.GetProcessById(pid);
                 _log.Information($"Found process PID={pid}, killing...");
                 proc.Kill();   // той самий ефект, що taskkill /PID x /F
                 return true;
@@ -92,7 +92,7 @@ namespace Galdelin.Kiosk.CommonExtentions.Pid
         {
             try
             {
-                var proc = Process.GetProcessById(pid);
+                using var proc = Process.GetProcessById(pid);
                 bool closed = false;
                 // On Windows, CloseMainWindow asks the main window to close and returns false when
                 // there is none, which leads straight to Kill.
@@ -103,7 +103,7 @@ namespace Galdelin.Kiosk.CommonExtentions.Pid
                 else 
                 {
                     // Linux/macOS
-                    Process.Start("kill", $"-TERM {pid}");
+                    Process.Start("kill", $"-TERM {pid}")?.Dispose();
                     // The TERM signal is assumed delivered, so on other platforms the wait below
                     // always runs.
                     closed = true;
