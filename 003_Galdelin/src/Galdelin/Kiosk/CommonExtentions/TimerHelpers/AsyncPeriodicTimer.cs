@@ -37,13 +37,20 @@ namespace Galdelin.Kiosk.CommonExtentions.TimerHelpers
 
             _isRunning = true;
 
+            if (_cts.IsCancellationRequested)
+            {
+                _cts.Dispose();
+                _cts = new CancellationTokenSource();
+            }
+            var token = _cts.Token;
+
             _ = Task.Run(async () =>
             {
                 try
                 {
                     // WaitForNextTickAsync throws OperationCanceledException once the token is
                     // cancelled, which is how Stop ends this loop.
-                    while (await _timer.WaitForNextTickAsync(_cts.Token))
+                    while (await _timer.WaitForNextTickAsync(token))
                     {
                         try
                         {
