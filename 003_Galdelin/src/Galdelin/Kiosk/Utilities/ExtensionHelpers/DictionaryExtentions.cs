@@ -176,7 +176,8 @@ namespace Galdelin.Kiosk.Utilities.ExtensionHelpers
 
         /// <summary>
         /// Keys are sorted first so the same pairs in a different insertion order give the same
-        /// text, e.g. {b:2, a:1} becomes a:1,b:2 before hashing. The result is uppercase hex byte
+        /// text. Each key and value is prefixed by its length and a colon, and a null value is
+        /// written as -1:, e.g. {b:2, a:1} becomes 1:a1:1,1:b1:2 before hashing. The result is uppercase hex byte
         /// pairs joined by hyphens, as BitConverter.ToString formats them.
         /// </summary>
         public static string GetDictionaryHash(this IDictionary<string, string> dict)
@@ -185,7 +186,7 @@ namespace Galdelin.Kiosk.Utilities.ExtensionHelpers
             {
                 // Сортуємо ключі для детермінованого порядку
                 var sortedEntries = dict.OrderBy(kv => kv.Key)
-                                        .Select(kv => $"{kv.Key}:{kv.Value}");
+                                        .Select(kv => $"{kv.Key.Length}:{kv.Key}" + (kv.Value == null ? "-1:" : $"{kv.Value.Length}:{kv.Value}"));
                 string joined = string.Join(",", sortedEntries.ToArray());
 
                 byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(joined);
