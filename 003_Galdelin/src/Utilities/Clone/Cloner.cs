@@ -166,15 +166,18 @@ namespace Utilities.Clone
             }
 
             // Any other type needs a parameterless constructor, public or not. Each instance field
-            // that GetFields returns is then copied over with its cloned value.
+            // declared on the type or any of its base types is then copied over with its cloned value.
             var newObject = Activator.CreateInstance(type, nonPublic: true);
             visited[source] = newObject!;
 
-            foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+            for (var current = type; current != null; current = current.BaseType)
             {
-                var fieldValue = field.GetValue(source);
-                var clonedValue = DeepCloneInternal(fieldValue, visited);
-                field.SetValue(newObject, clonedValue);
+                foreach (var field in current.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    var fieldValue = field.GetValue(source);
+                    var clonedValue = DeepCloneInternal(fieldValue, visited);
+                    field.SetValue(newObject, clonedValue);
+                }
             }
 
             return newObject;
