@@ -42,6 +42,8 @@ namespace Utilities.DataStructures
             if (_data != null && !_data.Equals(local))
                 return;
 
+            lock (_writeLock)
+            {
             _writeLock.WaitOne();
             try
             {
@@ -56,6 +58,7 @@ namespace Utilities.DataStructures
             finally
             {
                 _writeLock.Set();
+            }
             }
         }
     }
