@@ -44,7 +44,7 @@ namespace Utilities.DataStructures
         public bool Contains(T item)
         {
             RemoveExpired();
-            return _storage.Any(t => t.Value.Equals(item));
+            return _storage.Any(t => EqualityComparer<T>.Default.Equals(t.Value, item));
         }
         public void Clear()
         {
@@ -53,7 +53,7 @@ namespace Utilities.DataStructures
         public void Remove(T item)
         {
             RemoveExpired();
-            _storage.RemoveAll(v => v.Value.Equals(item));
+            _storage.RemoveAll(v => EqualityComparer<T>.Default.Equals(v.Value, item));
         }
 
         private void RemoveExpired()
