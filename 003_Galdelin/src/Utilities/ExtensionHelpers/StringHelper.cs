@@ -125,7 +125,7 @@ namespace Utilities.ExtensionHelpers
                 {
                     result.Add(pair[0], pair[1]);
                 }
-                else
+                else if (pair.Length > 0)
                 {
                     result.Add(pair[0], string.Empty);
                 }
