@@ -71,12 +71,12 @@ namespace Utilities.ExtensionHelpers
 
         /// <summary>
         /// Returns null instead of 0 when the element is missing or its text is not a number, and
-        /// parses in the current culture.
+        /// parses in the given culture, or the current culture when none is given.
         /// </summary>
         public static float? ToNullableSingleValue(this XElement source, CultureInfo culture = null)
         {
             float value;
-            if (source != null && float.TryParse(ToStringValue(source), out value))
+            if (source != null && float.TryParse(ToStringValue(source), NumberStyles.Float | NumberStyles.AllowThousands, culture ?? CultureInfo.CurrentCulture, out value))
                 return value;
 
             return null;
