@@ -36,7 +36,7 @@ namespace Galdelin.Kiosk.Services.Implementations
             {
                 // Якщо є зміни то ми їх оновлюємо в базі.
                 if (ServicesInTechnicalBrake?.Any() == true && technicalBreaksServices?.Any() != true
-                  || technicalBreaksServices?.Any() == true && !technicalBreaksServices.Select(x => x.ServiceId).SequenceEqual(ServicesInTechnicalBrake))
+                  || technicalBreaksServices?.Any() == true && !technicalBreaksServices.Select(x => x.ServiceId).SequenceEqual(ServicesInTechnicalBrake ?? []))
                 {
 
                     await Mediator.Send(new UpdateServicesInTechnicalBrakeRequest(technicalBreaksServices ?? []), token);
