@@ -46,10 +46,15 @@ namespace PrintersManager
         private StringDictionary _parameters;
         private string _printData;
         /// <summary>
-        /// Counter of the running for loop, used for the [i], [i--] and [i++] substitutions. One
-        /// field serves every for element, so nested loops share a single counter.
+        /// Counter of the running for loop, used for the [i], [i--] and [i++] substitutions. Each
+        /// for element counts in a local of its own and copies it here before every pass, so inside
+        /// a nested loop it holds the inner loop's value and the outer loop keeps its own count.
         /// </summary>
         private int _iteratorValue;
+        /// <summary>
+        /// Whitespace nodes that are not printed the next time they are reached.
+        /// </summary>
+        private readonly HashSet<XmlNode> _skippedWhitespace = new HashSet<XmlNode>();
 
         public CheckPrint()
         {
@@ -100,15 +105,20 @@ namespace PrintersManager
 
             // The root goes through PrintElement too, so its children are printed by the child
             // loop at the end of that method.
-            PrintElement(xmll.DocumentElement);
-            _printer.ResetPrintParams();
-            // Image mode always ends with a full cut, even when fullCutt is false.
-            if (fullCutt || _printer.PrinterTextAsImage)
+            try
             {
-                _printer.FullCuttingPaper();
+                PrintElement(xmll.DocumentElement);
+                _printer.ResetPrintParams();
+                // Image mode always ends with a full cut, even when fullCutt is false.
+                if (fullCutt || _printer.PrinterTextAsImage)
+                {
+                    _printer.FullCuttingPaper();
+                }
             }
-
-            _printer.PrinterTextAsImage = textAsImageSettings;
+            finally
+            {
+                _printer.PrinterTextAsImage = textAsImageSettings;
+            }
         }
 
         /// <summary>
@@ -159,7 +169,8 @@ namespace PrintersManager
                             {
                                 element.InnerText = GetSignature();
                                 DigitalSignature = element.InnerText;
-                                PrintElement(element);
+                                if (!string.IsNullOrEmpty(element.InnerText))
+                                    PrintElement(element);
                             }
 
                             break;
@@ -173,7 +184,7 @@ namespace PrintersManager
                         case "img":
                             var attributes = element.Attributes;
                             var src = attributes != null
-                                ? attributes["src"].Value
+                                ? attributes["src"]?.Value
                                 : null;
                             if (string.IsNullOrEmpty(src))
                                 break;
@@ -220,13 +231,14 @@ namespace PrintersManager
                             else
                                 int.TryParse(endValue, out end);
 
-                            // Removes the whitespace node right after the for element, so the line
+                            // Skips the whitespace node right after the for element, so the line
                             // break after the closing tag does not print as an extra empty line.
                             DeleteExtraWhitespace(element);
 
-                            _iteratorValue = start;
-                            while (_iteratorValue < end)
+                            var loopValue = start;
+                            while (loopValue < end)
                             {
+                                _iteratorValue = loopValue;
                                 // The for element prints its own children here, which is why the
                                 // child loop at the end of this method skips for elements.
                                 foreach (XmlNode childNode in element.ChildNodes)
@@ -234,8 +246,10 @@ namespace PrintersManager
                                     PrintElement(childNode);
                                 }
 
-                                _iteratorValue++;
+                                loopValue++;
                             }
+
+                            _iteratorValue = loopValue;
 
                             break;
                         case "font":
@@ -319,7 +333,7 @@ namespace PrintersManager
 
                             // On a match the children are printed here, since the child loop at
                             // the end skips is_equal. Otherwise the whitespace node that follows
-                            // is removed, so the skipped block leaves no blank line.
+                            // is not printed, so the skipped block leaves no blank line.
                             if (v1.Equals(v2))
                             {
                                 foreach (XmlNode childNode in element.ChildNodes)
@@ -433,6 +447,8 @@ namespace PrintersManager
                 // Each whitespace node prints exactly one line break, however many it contains,
                 // using the font size of the nearest preceding font sibling.
                 case XmlNodeType.Whitespace:
+                    if (_skippedWhitespace.Remove(element))
+                        break;
                     SetFontSize(element);
                     _printer.PrintText(Environment.NewLine, false);
                     break;
@@ -440,9 +456,10 @@ namespace PrintersManager
 
             // Children are printed here for every node except for and the two conditions, which
             // print their own children, and cut_paper, whose children are never printed.
+            var elementName = element.Name.ToLower();
             foreach (XmlNode childNode in element.ChildNodes)
             {
-                if (element.Name != "for" && element.Name != "is_equal" && element.Name != "is_not_equal" && element.Name != "cut_paper")
+                if (elementName != "for" && elementName != "is_equal" && elementName != "is_not_equal" && elementName != "cut_paper")
                     PrintElement(childNode);
             }
 
@@ -465,14 +482,13 @@ namespace PrintersManager
         /// <param name="element">Element</param>
         private void DeleteExtraWhitespace(XmlNode element)
         {
-            // Only a whitespace node directly after the element is removed. It is taken out of the
-            // loaded document itself, so it is also gone for any later pass over the same
-            // siblings.
+            // Only a whitespace node directly after the element is skipped. It stays in the loaded
+            // document and is skipped only the next time it is reached, so a later pass over the
+            // same siblings still sees it.
             if (element.NextSibling == null || element.NextSibling.NodeType != XmlNodeType.Whitespace)
                 return;
 
-            var parent = element.ParentNode;
-            parent?.RemoveChild(element.NextSibling);
+            _skippedWhitespace.Add(element.NextSibling);
         }
 
         /// <summary>
@@ -504,8 +520,8 @@ namespace PrintersManager
         private static XmlNode GetFontNode(XmlNode element)
         {
             // Returns the element itself when it is a font element. Otherwise it returns the first
-            // direct child whose subtree contains a font element (that child, not the font
-            // element), or null when there is none.
+            // font element found in the subtrees of the direct children, or null when there is
+            // none.
             if (element != null)
             {
                 if (element.Name == "font")
@@ -515,8 +531,9 @@ namespace PrintersManager
                 if (element.HasChildNodes)
                 {
                     var resultNode = (from XmlNode node in element.ChildNodes
-                                      where GetFontNode(node) != null
-                                      select node).FirstOrDefault();
+                                      let fontNode = GetFontNode(node)
+                                      where fontNode != null
+                                      select fontNode).FirstOrDefault();
                     return resultNode;
                 }
             }
