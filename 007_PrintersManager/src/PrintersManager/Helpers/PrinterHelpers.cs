@@ -277,7 +277,7 @@ public static class PrinterHelpers
         var y = 0;
         byte b = 0;
         var p = 0;
-        while (p < (width * height))
+        while (p < originalWidth * height)
         {
             for (byte j = 0; j < 8; j++)
             {
@@ -330,8 +330,9 @@ public static class PrinterHelpers
         using (var image = SKImage.FromBitmap(skBitmap))
         using (var data = image.Encode(SKEncodedImageFormat.Png, 100)) // Кодируем в PNG
         using (var stream = new MemoryStream(data.ToArray()))
+        using (var loaded = new System.Drawing.Bitmap(stream))
         {
-            return new System.Drawing.Bitmap(stream);
+            return new System.Drawing.Bitmap(loaded);
         }
     }
 
@@ -361,7 +362,7 @@ public static class PrinterHelpers
         using (var skTypeface = SKTypeface.FromFamilyName(fontName, skWeight, SKFontStyleWidth.Normal, skSlant))
         {
             // Создание шрифта SkiaSharp
-            var paint = new SKPaint
+            using var paint = new SKPaint
             {
                 Typeface = skTypeface,
                 TextSize = pixelSize,
@@ -565,8 +566,9 @@ public static class PrinterHelpers
         using (var image = SKImage.FromBitmap(skBitmap))
         using (var data = image.Encode(SKEncodedImageFormat.Png, 100)) // Кодируем в PNG
         using (var stream = new MemoryStream(data.ToArray()))
+        using (var loaded = new System.Drawing.Bitmap(stream))
         {
-            return new System.Drawing.Bitmap(stream);
+            return new System.Drawing.Bitmap(loaded);
         }
     }
 
