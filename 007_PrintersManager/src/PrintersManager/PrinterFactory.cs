@@ -115,7 +115,7 @@ namespace PrintersManager
             {
                 // Catches failures while listing the assembly's types, so the method returns null
                 // instead of throwing.
-                Logger.Error("Ошибка при определении принтеров", ex);
+                Logger.Error(ex, "Ошибка при определении принтеров");
             }
             return null;
         }
@@ -139,12 +139,22 @@ namespace PrintersManager
 
 
             // UseCommands and the encoding are applied only to an exact WindowsPrinter, not its
-            // subclasses. An encoding name that Encoding.GetEncoding does not know makes it throw.
+            // subclasses. An encoding name that Encoding.GetEncoding does not know is logged and the
+            // printer keeps its default encoding.
             if (printer is WindowsPrinter && !printer.GetType().IsSubclassOf(typeof(WindowsPrinter)))
             {
                 ((IWindowsPrinter)printer).UseCommands = settings.UseCommands;
                 if (!string.IsNullOrEmpty(settings.Encoding))
-                    printer.DefaultEncoding = Encoding.GetEncoding(settings.Encoding);
+                {
+                    try
+                    {
+                        printer.DefaultEncoding = Encoding.GetEncoding(settings.Encoding);
+                    }
+                    catch (ArgumentException ex)
+                    {
+                        Logger.Warning(ex, "Неизвестная кодировка {0}", settings.Encoding);
+                    }
+                }
             }
         }
 
