@@ -54,6 +54,8 @@ public class LinuxUSBPrinter : IPrinterPort, IDisposable, IUSBPrinter
 
     public bool OpenPort()
     {
+        lock (_readLocker)
+        lock (_writeLocker)
         lock (_stateLocker)
         {
             // ClosePort locks _stateLocker again; C# locks are reentrant on the same thread, so
@@ -107,6 +109,7 @@ public class LinuxUSBPrinter : IPrinterPort, IDisposable, IUSBPrinter
             catch (Exception e)
             {
                 Log.Logger.Warning(e, e.Message);
+                device.Close();
                 throw;
             }
 
@@ -118,6 +121,8 @@ public class LinuxUSBPrinter : IPrinterPort, IDisposable, IUSBPrinter
     {
         try
         {
+            lock (_readLocker)
+            lock (_writeLocker)
             lock (_stateLocker)
             {
                 // The fields are cleared even when the device is already closed, so the next
@@ -185,10 +190,16 @@ public class LinuxUSBPrinter : IPrinterPort, IDisposable, IUSBPrinter
     public int ReadResponse(byte[] buffer, int offset, int count)
     {
         // Unlike COMPrinter, a closed device gives 0 bytes instead of throwing.
-        if (!IsOpen)
-            return 0;
+        lock (_readLocker)
+        {
+            if (!IsOpen)
+                return 0;
 
-        return ReadFromPort(buffer);
+            var temp = new byte[count];
+            int read = ReadFromPort(temp);
+            Array.Copy(temp, 0, buffer, offset, read);
+            return read;
+        }
     }
 
     public void Dispose()
