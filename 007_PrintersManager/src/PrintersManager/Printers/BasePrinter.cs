@@ -524,7 +524,7 @@ namespace PrintersManager.Printers
                 catch (Exception exception)
                 {
                     // Read errors never end the loop; they are only logged.
-                    Logger.Error("Ошибка при чтении статуса", exception);
+                    Logger.Error(exception, "Ошибка при чтении статуса");
                 }
 
                 if (ExitEvent.WaitOne(StatusCheckTimeOut, false))
@@ -647,7 +647,8 @@ namespace PrintersManager.Printers
         /// and the height in rows, each as a low and a high byte, together with the pixel array
         /// from ImageToArray. Up to 255 the low byte is the value and the high byte 0, so a
         /// 576-wide slice gives 72 and 0. Above 255 the low byte is the value truncated to 8 bits
-        /// and the high byte the value divided by 255, so 1152 rows give 128 and 4.
+        /// and the high byte the value divided by 255 for the width or 256 for the height, so 1152
+        /// rows give 128 and 4.
         /// </summary>
         private void PrintRaterImageIntenal(SKBitmap bitmap)
         {
@@ -656,8 +657,8 @@ namespace PrintersManager.Printers
             var widthData = size.X / 8;
             var widthLessByte = widthData > byte.MaxValue ? (byte)widthData : (byte)(widthData % byte.MaxValue);
             var widthMoreByte = widthData > byte.MaxValue ? (byte)(widthData / byte.MaxValue) : (byte)0;
-            var heightLessByte = size.Y > byte.MaxValue ? (byte)size.Y : (byte)(size.Y % byte.MaxValue);
-            var heightMoreByte = size.Y > byte.MaxValue ? (byte)(size.Y / byte.MaxValue) : (byte)0;
+            var heightLessByte = (byte)(size.Y % (byte.MaxValue + 1));
+            var heightMoreByte = (byte)(size.Y / (byte.MaxValue + 1));
             Printer.SendCommand(new byte[] { 29, 118, 48, 48, widthLessByte, widthMoreByte, heightLessByte, heightMoreByte }, image);
             // Waits 1.3 ms per row before the next slice, so a full 1152-row slice pauses 1497 ms.
             Thread.Sleep((int)(bitmap.Height * 1.3));
@@ -792,13 +793,13 @@ namespace PrintersManager.Printers
         }
 
         /// <summary>
-        /// Used when a port name is already known. If the port fails to open, Identify is still
-        /// tried and the port is closed when that also fails; Open then throws if the port is not
+        /// Used when a port name is already known. Once the port opens, Identify is tried and the
+        /// port is closed when it fails; Open then throws if the port is not
         /// open.
         /// </summary>
         protected void OpenPrinter()
         {
-            if (!Printer.OpenPort())
+            if (Printer.OpenPort())
             {
                 if (!Identify())
                 {
@@ -1044,22 +1045,24 @@ namespace PrintersManager.Printers
                         ProductIds.Add(ProductId);
                     }
 
+                    var found = false;
                     foreach (var productId in ProductIds)
                     {
                         if (SearchUsbPrinter(VendorId, productId, readFromPort))
                         {
+                            found = true;
                             break;
                         }
                     }
-                    if (!Printer.IsOpen)
+                    if (!found || !Printer.IsOpen)
                     {
                         Printer.Dispose();
                         Printer = null;
                     }
                     else
                     {
-                        // Successful USB and serial searches return here, before the ExitEvent
-                        // handling at the end, which therefore runs only after OpenPrinter.
+                        // Successful USB and serial searches re-arm the ExitEvent and return here.
+                        ResetExitEvent();
                         return;
                     }
                 }
@@ -1070,6 +1073,7 @@ namespace PrintersManager.Printers
                 {
                     if (Printer != null && Printer.IsOpen)
                     {
+                        ResetExitEvent();
                         return;
                     }
                 }
@@ -1087,6 +1091,18 @@ namespace PrintersManager.Printers
             }
 
             // Re-arms the event the status loop waits on.
+            if (!ExitEvent.SafeWaitHandle.IsClosed)
+            {
+                ExitEvent.Reset();
+            }
+            else
+            {
+                ExitEvent = new ManualResetEvent(false);
+            }
+        }
+
+        private void ResetExitEvent()
+        {
             if (!ExitEvent.SafeWaitHandle.IsClosed)
             {
                 ExitEvent.Reset();
@@ -1151,6 +1167,10 @@ namespace PrintersManager.Printers
         {
             try
             {
+                if (Printer != null && Printer.IsOpen)
+                {
+                    Printer.Dispose();
+                }
                 Printer = GetPrinter();
                 ((IUSBPrinter)Printer).VendorID = vendorId;
                 ((IUSBPrinter)Printer).ProductID = productId;
@@ -1179,8 +1199,9 @@ namespace PrintersManager.Printers
         }
 
         /// <summary>
-        /// Two or more separators draw every part on its own line. With exactly one separator only
-        /// the first non-empty part is drawn and the cursor moves down, so "Total" followed by
+        /// Two or more separators, or one with text on both sides, draw every part on its own line.
+        /// With one separator and an empty side only the non-empty part is drawn and the cursor
+        /// moves down, so "Total" followed by
         /// NewLine prints "Total"; a lone NewLine passes null, which DrawString turns into a blank
         /// line. Text without a separator is drawn at the current X, and the next call continues on
         /// the same line.
@@ -1190,7 +1211,7 @@ namespace PrintersManager.Printers
             if (printText.Contains(Environment.NewLine))
             {
                 var nline = printText.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
-                if (nline.Count() > 2)
+                if (nline.Count() > 2 || nline.All(o => !string.IsNullOrEmpty(o)))
                 {
                     foreach (var item in nline)
                     {
@@ -1262,7 +1283,9 @@ namespace PrintersManager.Printers
 
             // Grows the canvas before drawing so the new lines fit; the old content is copied to
             // the top and the width is always MaxImageWidth.
+            var previousImage = BufferImage;
             BufferImage = NewImage(BufferImage, new SKSize(MaxImageWidth, _offsetY + sizeText.Height));
+            previousImage.Dispose();
             var metrics = textFont.Metrics;
             // Font Ascent is negative, so subtracting it puts the baseline below the top of the
             // cursor line.
@@ -1913,18 +1936,18 @@ namespace PrintersManager.Printers
 
                 // Choose a color matrix filter to remove color and create a grayscale effect
                 float[] colorMatrix = {
-                0.3f, 0.3f, 0.3f, 0, 0,  // Red channel
-                0.59f, 0.59f, 0.59f, 0, 0,  // Green channel
-                0.11f, 0.11f, 0.11f, 0, 0,  // Blue channel
+                0.3f, 0.59f, 0.11f, 0, 0,  // Red channel
+                0.3f, 0.59f, 0.11f, 0, 0,  // Green channel
+                0.3f, 0.59f, 0.11f, 0, 0,  // Blue channel
                 0, 0, 0, 1, 0   // Alpha channel
             };
-                var colorFilter = SKColorFilter.CreateColorMatrix(colorMatrix);
+                using var colorFilter = SKColorFilter.CreateColorMatrix(colorMatrix);
 
                 // Construct a filter that processes the origin bitmap with colorFilter
-                var imageFilter = SKImageFilter.CreateColorFilter(colorFilter);
+                using var imageFilter = SKImageFilter.CreateColorFilter(colorFilter);
 
                 // Satisfy imageFilter to draw bitmap with SKPaint
-                var paint = new SKPaint
+                using var paint = new SKPaint
                 {
                     ImageFilter = imageFilter
                 };
