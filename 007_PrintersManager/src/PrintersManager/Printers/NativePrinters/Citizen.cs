@@ -106,10 +106,9 @@ namespace PrintersManager.Printers.NativePrinters
                 if (((asb[1] & 8) == 8)) error |= ErrorType.Cutter;
                 if (((asb[1] & 32) == 32)) error |= ErrorType.PaperJam;
                 if (((asb[1] & 64) == 64)) error |= ErrorType.OverVoltageChangeReset;
-                // Paper-out is set only when the 4 bit of the third byte is on and the stored
-                // CoverState is not Close; that stored value is still the one from the previous
-                // response, because it is assigned just below.
-                if (((asb[2] & 4) == 4) && CoverState != CoverState.Close) paperFeedSensor |= PaperSensorState.Out;
+                // Paper-out is set whenever the 4 bit of the third byte is on, whatever the cover
+                // state.
+                if ((asb[2] & 4) == 4) paperFeedSensor |= PaperSensorState.Out;
                 if (CoverState != coverState) CallCoverStateChangedEvent = true;
                 CoverState = coverState;
                 if (IsPaperFeed != paperFeedBtnState && paperFeedBtnState) CallPaperFeedEvent = true;
