@@ -31,10 +31,11 @@ namespace PrintersManager.Printers.NativePrinters {
 
         /// <summary>
         /// Limits MadeInChina's recursive retries: a retry happens only while
-        /// _countChanizeExceptions is below this value. Each retry raises it by one, and a pass
-        /// that completes sets it to 0.
+        /// _countChanizeRetries is below this value. Each retry raises that count by one, and a
+        /// pass that completes sets it to 0.
         /// </summary>
         private int _maxCountChanizeUnExceptions = 5;
+        private int _countChanizeRetries = 0;
         /// <summary>
         /// Product ids the printers report. Tpl82_5 is written in decimal: 370 is 0x0172, the
         /// literal used elsewhere in this class.
@@ -522,11 +523,12 @@ namespace PrintersManager.Printers.NativePrinters {
                     Init();
                 }
 
-                _maxCountChanizeUnExceptions = 0;
-            } catch (Exception) {
+                _countChanizeRetries = 0;
+            } catch (Exception exception) {
+                Logger.Error(exception, exception.Message);
 
-                if (_countChanizeExceptions < _maxCountChanizeUnExceptions) {
-                    _maxCountChanizeUnExceptions++;
+                if (_countChanizeRetries < _maxCountChanizeUnExceptions) {
+                    _countChanizeRetries++;
                     MadeInChina();
                 }
                 
