@@ -62,7 +62,7 @@ namespace PrintersManager.Printers.NativePrinters {
             int bytesRead = Printer.ReadResponse(buffer, 0, buffer.Length);
 
             if (bytesRead > 0) {
-                foreach (var b in buffer) {
+                foreach (var b in buffer.Take(bytesRead)) {
                     if (b == splitter) {
                         if (comandStarted) //fin de la reponse
                             return bytes.ToArray();
@@ -75,7 +75,7 @@ namespace PrintersManager.Printers.NativePrinters {
                 }
             }
 
-            if (!comandStarted && bytes.Count == 0)
+            if (bytesRead <= 0 || (!comandStarted && bytes.Count == 0))
                 return null;
 
             // From here on comandStarted is true, so each later read adds every byte until the
