@@ -36,6 +36,7 @@ namespace PrintersManager.Printers.NativePrinters {
         /// </summary>
         private int _maxCountChanizeUnExceptions = 5;
         private int _countChanizeRetries = 0;
+        private PrinterState? _recoveryState;
         /// <summary>
         /// Product ids the printers report. Tpl82_5 is written in decimal: 370 is 0x0172, the
         /// literal used elsewhere in this class.
@@ -510,11 +511,11 @@ namespace PrintersManager.Printers.NativePrinters {
         /// anywhere here leads to the bounded recursive retry.
         /// </summary>
         private void MadeInChina() {
+            // Captured before RefreshPrinterState overwrites the state with NotReady, so the
+            // reopen decision uses the earlier value; a retry keeps the value of the first pass.
+            var state = _recoveryState ?? PrinterState;
             try {
                 Logger.Error("Ошибка при чтении статуса принтера");
-                // Captured before RefreshPrinterState overwrites the state with NotReady, so the
-                // reopen decision uses the earlier value.
-                var state = PrinterState;
                 RefreshPrinterState(PrinterState.NotReady);
                 Close();
                 if (state == PrinterState.Ready) {
@@ -524,12 +525,16 @@ namespace PrintersManager.Printers.NativePrinters {
                 }
 
                 _countChanizeRetries = 0;
+                _recoveryState = null;
             } catch (Exception exception) {
                 Logger.Error(exception, exception.Message);
 
                 if (_countChanizeRetries < _maxCountChanizeUnExceptions) {
                     _countChanizeRetries++;
+                    _recoveryState = state;
                     MadeInChina();
+                } else {
+                    _recoveryState = null;
                 }
                 
             }

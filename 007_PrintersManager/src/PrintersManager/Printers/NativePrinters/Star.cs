@@ -29,6 +29,7 @@ public class Star : Printers.BasePrinter
     /// </summary>
     private const int MaxCountChanizeExceptionsInRow = 120;
     private int _maxCountChanizeUnExceptions = 5;
+    private PrinterState? _recoveryState;
     #endregion
 
     #region Constructors
@@ -286,10 +287,10 @@ public class Star : Printers.BasePrinter
     /// </summary>
     private void MadeInChina()
     {
+        PrinterState curState = _recoveryState ?? PrinterState;
         try
         {
             Logger.Error("Ошибка при чтении статуса принтера");
-            PrinterState curState = PrinterState;
             RefreshPrinterState(PrinterState.NotReady);
             Close();
 
@@ -301,16 +302,23 @@ public class Star : Printers.BasePrinter
             }
 
             _countChanizeExceptions = 0;
+            _recoveryState = null;
         }
-        catch (Exception)
+        catch (Exception ex)
         {
             // Any exception reruns the whole method recursively, up to five times in a row. At the
-            // limit the exception is swallowed and the counter stays at 5, so later calls make one
+            // limit the exception is logged and the counter stays at 5, so later calls make one
             // attempt each until a pass that completes resets it.
             if (_countChanizeExceptions < _maxCountChanizeUnExceptions)
             {
                 _countChanizeExceptions++;
+                _recoveryState = curState;
                 MadeInChina();
+            }
+            else
+            {
+                _recoveryState = null;
+                Logger.Error(ex.ToString());
             }
         }
     }
