@@ -81,6 +81,8 @@ namespace PrintersManager.Printers.Other
                 localPrinters.Add(installedPrinter);
             }
 
+            collection.Dispose();
+            searcher.Dispose();
             return localPrinters;
         }
 
@@ -123,6 +125,8 @@ namespace PrintersManager.Printers.Other
                 }
             }
 
+            process.WaitForExit();
+            process.Dispose();
             return localPrinters;
         }
 
@@ -139,11 +143,11 @@ namespace PrintersManager.Printers.Other
                 var startInfo = new ProcessStartInfo("print");
                 startInfo.ArgumentList.Add("/D:" + printerName);
                 startInfo.ArgumentList.Add(filePath);
-                Process.Start(startInfo);
+                Process.Start(startInfo)?.Dispose();
             }
             else
             {
-                Process.Start("/bin/sh", new[] { "-c", "lp -d " + EscapeShellArg(printerName) + " " + EscapeShellArg(filePath) });
+                Process.Start("/bin/sh", new[] { "-c", "lp -d " + EscapeShellArg(printerName) + " " + EscapeShellArg(filePath) })?.Dispose();
             }
         }
 
@@ -176,8 +180,8 @@ namespace PrintersManager.Printers.Other
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 {
                     // Prepares the name for a single-quoted WQL literal by doubling backslashes
-                    // and single quotes, so \\srv\Q becomes \\\\srv\\Q and Bob's becomes Bob''s.
-                    var escapedName = search.Replace("\\", "\\\\").Replace("'", "''");
+                    // and backslash-escaping single quotes, so \\srv\Q becomes \\\\srv\\Q and Bob's becomes Bob\'s.
+                    var escapedName = search.Replace("\\", "\\\\").Replace("'", "\\'");
                     var wmiQuery = "SELECT * FROM Win32_Printer WHERE Name = '" + escapedName + "'";
 
                     using (var searcher = new ManagementObjectSearcher(wmiQuery))
