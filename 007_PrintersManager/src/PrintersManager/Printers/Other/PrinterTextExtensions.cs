@@ -75,7 +75,14 @@ namespace PrintersManager.Printers.Other
             var value = new[] { c };
             // A character counts as supported when encoding and then decoding it gives back that
             // same single character; a fallback result such as '?' fails the test.
-            return encoding.GetString(encoding.GetBytes(value)) == new string(value);
+            try
+            {
+                return encoding.GetString(encoding.GetBytes(value)) == new string(value);
+            }
+            catch (EncoderFallbackException)
+            {
+                return false;
+            }
         }
 
         private static string Replace(string text, Dictionary<char, string> replacements)
