@@ -178,7 +178,7 @@ namespace Galdelin.Kiosk.Processing
                     {
                         // Before disabling intake, polls once a second until IsBusy is false.
                         while (IsBusy)
-                            await Task.Delay(1000);
+                            await Task.Delay(1000, cancellationToken);
 
                         await _mediator.Publish(new DisableReceivePayments(NotificationModuleType.PaymentModule), cancellationToken);
                         receivePaymentsEnabled = false;
