@@ -43,21 +43,23 @@ namespace Galdelin.Kiosk.Processing.Senders
             if (item == null) 
                 throw new ArgumentNullException(nameof(item));
 
-            if (ItemsInProcess.Contains(_getIdFn(item)))
-                return false;
+            lock (Locker)
+            {
+                if (ItemsInProcess.Contains(_getIdFn(item)))
+                    return false;
 
-            if (ItemsInProcess.Contains(_getIdFn(item)))
-                return false;
+                ItemsInProcess.Add(_getIdFn(item), 2);
+            }
 
             try
             {
-                ItemsInProcess.Add(_getIdFn(item), 2);
                 var res = await SendItemInnerAsync(item, client, cancellationToken);
                 return res;
             }
             finally
             {
-                ItemsInProcess.Remove(_getIdFn(item));
+                lock (Locker)
+                    ItemsInProcess.Remove(_getIdFn(item));
             }
         }
 
