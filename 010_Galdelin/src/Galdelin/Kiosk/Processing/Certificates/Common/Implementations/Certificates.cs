@@ -24,11 +24,11 @@ namespace Galdelin.Kiosk.Processing.Certificates.Common.Implementations
             X509Certificate2 importedCertificate = null;
 
             var certificateCollection = new X509Certificate2Collection();
-            // The key flags differ from the injected importer: Exportable on macOS, and the user
-            // key set on every other platform.
+            // The key flags differ from the injected importer: Exportable on macOS, and the
+            // persisted user key set on every other platform.
             var keyStorageFlags = RuntimeInformation.IsOSPlatform(OSPlatform.OSX)
                 ? X509KeyStorageFlags.Exportable
-                : X509KeyStorageFlags.UserKeySet;
+                : X509KeyStorageFlags.UserKeySet | X509KeyStorageFlags.PersistKeySet;
 
             certificateCollection.Import(rawData, password, keyStorageFlags);
 
@@ -56,6 +56,9 @@ namespace Galdelin.Kiosk.Processing.Certificates.Common.Implementations
 
             rootStore.Close();
             clientStore.Close();
+
+            _certificate = null;
+            _terminalId = -1;
 
             return importedCertificate;
         }
