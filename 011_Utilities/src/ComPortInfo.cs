@@ -71,10 +71,12 @@ namespace Utilities
 			{
 			}
 
-			process.WaitForExit();
-
+			var errorTask = process.StandardError.ReadToEndAsync();
 			var output = process.StandardOutput.ReadToEnd();
-			var error = process.StandardError.ReadToEnd();
+			var error = errorTask.Result;
+
+			process.WaitForExit();
+			process.Dispose();
 
 			// A name can appear anywhere in a line and a line may hold several, since every match
 			// is taken, not only the first.
