@@ -26,7 +26,10 @@ namespace Galdelin.Kiosk.Modules.Downloaders
                 return;
 
             string contentPath = content.Path.TrimStart('/');
-            string localPath = Path.Combine(_appOptions.Value.ContentPath, contentPath);
+            string contentRoot = Path.GetFullPath(_appOptions.Value.ContentPath);
+            string localPath = Path.GetFullPath(Path.Combine(contentRoot, contentPath));
+            if (!localPath.StartsWith(contentRoot.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                throw new Exception($"Недопустимый путь к файлу {contentPath}.");
 
             if (File.Exists(localPath))
             {
