@@ -125,7 +125,7 @@ namespace Galdelin.Kiosk.Modules.Downloaders.Implementations.Base
         {
             EnsureDirectoryForFile(destFilePath);
             await using var file = File.Create(destFilePath);
-            var stream = await HttpClient.GetStreamAsync(fileUrl, cancellationToken);
+            await using var stream = await HttpClient.GetStreamAsync(fileUrl, cancellationToken);
             await stream.CopyToAsync(file, cancellationToken);
             return;
         }
