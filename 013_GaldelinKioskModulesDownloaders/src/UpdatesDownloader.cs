@@ -60,7 +60,7 @@ namespace Galdelin.Kiosk.Modules.Downloaders
         {
             EnsureDirectoryForFile(destFilePath);
             await using var file = File.Create(destFilePath);
-            Stream httpStream = await _httpClient.GetStreamAsync(fileUrl, cancellationToken);
+            await using Stream httpStream = await _httpClient.GetStreamAsync(fileUrl, cancellationToken);
             await httpStream.CopyToAsync(file, cancellationToken);
             return;
         }
