@@ -23,11 +23,13 @@ public static class CardNumberRestrictions
         if (string.IsNullOrEmpty(cardNumber) || mode == CardRestrictionsCheckMode.SkipAll)
             return true;
 
-        // The prefix is only enforced when the card is at least as long as it. For prefix "4111",
+        // A card shorter than the prefix must itself be a leading part of the prefix. For prefix "4111",
         // the partial card "41" passes.
-        if (!string.IsNullOrEmpty(patternBin) && cardNumber.Length >= patternBin.Length)
+        if (!string.IsNullOrEmpty(patternBin))
         {
-            if (cardNumber[..patternBin.Length] != patternBin)
+            if (cardNumber.Length >= patternBin.Length
+                    ? cardNumber[..patternBin.Length] != patternBin
+                    : !patternBin.StartsWith(cardNumber, StringComparison.Ordinal))
                 return false;
         }
 
