@@ -64,6 +64,8 @@ public class WindowsDisplay : IDisplay
         devMode.dmBitsPerPel = bitsPerPel ?? devMode.dmBitsPerPel;
 
         devMode.dmFields = 0x00180000; // DM_PELSWIDTH | DM_PELSHEIGHT
+        if (bitsPerPel.HasValue)
+            devMode.dmFields |= 0x00040000; // DM_BITSPERPEL
 
         // CDS_TEST asks whether the mode would be accepted without switching to it. Any non-zero
         // result ends in the "not supported" log.
