@@ -24,6 +24,7 @@ public class HardwareInformationService : IHardwareInformation
     /// query.
     /// </summary>
     private bool _isLoaded = false;
+    private readonly SemaphoreSlim _loadLock = new SemaphoreSlim(1, 1);
     /// <summary>
     /// Static, so every instance shares the probe chosen by the most recently constructed one; it
     /// stays unassigned when the OS is neither Windows nor Linux.
@@ -51,18 +52,29 @@ public class HardwareInformationService : IHardwareInformation
     {
         if (!_isLoaded)
         {
-            await Task.Run(() =>
+            await _loadLock.WaitAsync(token);
+            try
             {
-                try
+                if (!_isLoaded)
                 {
-                    _hardwareInfo.RefreshAll();
-                    _isLoaded = true;
+                    await Task.Run(() =>
+                    {
+                        try
+                        {
+                            _hardwareInfo.RefreshAll();
+                            _isLoaded = true;
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Error(ex, "Помилка при RefreshAll()");
+                        }
+                    }, token);
                 }
-                catch (Exception ex)
-                {
-                    Logger.Error(ex, "Помилка при RefreshAll()");
-                }
-            }, token);
+            }
+            finally
+            {
+                _loadLock.Release();
+            }
         }
     }
 
@@ -226,7 +238,7 @@ public class HardwareInformationService : IHardwareInformation
             T? result = await getter();
             return result == null ? fallback : result;
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException)
         {
             Logger.Error(ex, "Помилка при асинхронному доступі до Hardware.Info");
             return fallback;
