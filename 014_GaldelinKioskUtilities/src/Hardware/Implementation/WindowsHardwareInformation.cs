@@ -96,8 +96,8 @@ public class WindowsHardwareInformation : IHardwareInformation {
     /// <param name="token">Cancellation token for async operation.</param>
     /// <returns>Motherboard name.</returns>
     public Task<string?> MotherBoardName(CancellationToken token = default) {
-        // The board name comes from the Model property of Win32_ComputerSystem.
-        return Task.FromResult(WmiQuery.ExecuteWmiQuery<string>(requestType: "Win32_ComputerSystem", fieldName: "Model"));
+        // The board name comes from the Product property of Win32_BaseBoard.
+        return Task.FromResult(WmiQuery.ExecuteWmiQuery<string>(requestType: "Win32_BaseBoard", fieldName: "Product"));
     }
 
     /// <summary>
@@ -123,7 +123,7 @@ public class WindowsHardwareInformation : IHardwareInformation {
 
     /// <summary>
     /// Maps the NT version to a product name: 3.x gives NT 3.51, 4.x gives NT 4.0, 5.0 gives 2000,
-    /// other 5.x gives XP, 6.0 Vista, 6.1 7, 6.2 8, and 10.0 gives 10 or 11. Any other version, or
+    /// other 5.x gives XP, 6.0 Vista, 6.1 7, 6.2 8, 6.3 8.1, and 10.0 gives 10 or 11. Any other version, or
     /// a non-NT platform, leaves the name empty, and then an empty string is returned without the
     /// "Windows" prefix.
     /// </summary>
@@ -147,11 +147,12 @@ public class WindowsHardwareInformation : IHardwareInformation {
                     break;
                 case 6:
                     // The discard arm keeps the current value, which is still empty at this point,
-                    // so 6.3 and higher 6.x versions produce no name.
+                    // so 6.4 and higher 6.x versions produce no name.
                     operatingSystem = vs.Minor switch {
                         0 => "Vista",
                         1 => "7",
                         2 => "8",
+                        3 => "8.1",
                         _ => operatingSystem
                     };
 
