@@ -67,8 +67,8 @@ namespace Galdelin.Kiosk.Utilities.Managers.Implementations
         }
 
         /// <summary>
-        /// Returns false when /swapfile already has exactly sizeMb MB, and true once the file has
-        /// been switched on at that size. A lack of disk space or a failed creation throws
+        /// Returns false when /swapfile already has exactly sizeMb MB, is active and forceReplace is
+        /// off, and true once the file has been switched on at that size. A lack of disk space or a failed creation throws
         /// InvalidOperationException. The comparison uses only the file's size from stat, not the
         /// kernel's total swap, so a partition never counts towards sizeMb. Both branches delete
         /// the old file before measuring free space, because its blocks would otherwise count
@@ -87,7 +87,7 @@ namespace Galdelin.Kiosk.Utilities.Managers.Implementations
 
             // A missing file reads as 0, which never equals a positive sizeMb, so a missing file
             // always goes on to creation.
-            if (currentMb == sizeMb)
+            if (currentMb == sizeMb && !forceReplace && await IsSwapFileActiveAsync(token).ConfigureAwait(false))
             {
                 _logger.LogInformation("Розмір swap відповідає бажаному. Змін не потрібно.");
                 return false;
@@ -387,6 +387,16 @@ namespace Galdelin.Kiosk.Utilities.Managers.Implementations
             }
 
             return (has, maxPrio);
+        }
+
+        /// <summary>
+        /// Reports whether /swapfile is listed among the active swap areas.
+        /// </summary>
+        private async Task<bool> IsSwapFileActiveAsync(CancellationToken token)
+        {
+            var (stdout, _) = await RunSudoAsyncWithResult("swapon --show=NAME --noheadings || true", token).ConfigureAwait(false);
+            return stdout.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries)
+                .Any(l => l.Trim() == SwapFilePath);
         }
 
         /// <summary>
