@@ -56,7 +56,7 @@ public static class RestartHelper
             CreateNoWindow = false,
         };
 
-        var process = Process.Start(startInfo);
+        using var process = Process.Start(startInfo);
 
         if (process == null)
         {
@@ -148,11 +148,11 @@ public static class RestartHelper
     {
         try
         {
-            if (IsProcessRunning("RestartHelper"))
+            if (IsProcessRunning("RestarterApp"))
             {
                 Logger.Information("В системі запущено RestartHelper. Зупиняємо процес...");
                 // Kills every process with this name. Any failure is logged and not rethrown.
-                var restarterProcesses = Process.GetProcessesByName("RestartHelper");
+                var restarterProcesses = Process.GetProcessesByName("RestarterApp");
                 if (restarterProcesses is null || !restarterProcesses.Any())
                 {
                     return;
