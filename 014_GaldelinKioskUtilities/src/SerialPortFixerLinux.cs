@@ -39,7 +39,15 @@ internal class SerialPortFixerLinux : IDisposable
             throw new IOException("Failed to open port " + portName);
         }
 
-        InitializeTermios();
+        try
+        {
+            InitializeTermios();
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
     }
 
     private static SafeFileHandle OpenPort(string portName)
@@ -106,6 +114,6 @@ internal class SerialPortFixerLinux : IDisposable
 
     private static class TermiosConstants
     {
-        public const uint CLOCAL = 0x00008000;
+        public const uint CLOCAL = 0x00000800;
     }
 }
