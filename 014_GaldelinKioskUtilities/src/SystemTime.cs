@@ -83,7 +83,7 @@ namespace Galdelin.Kiosk.Utilities
                 CreateNoWindow = true,
             };
 
-            var process = Process.Start(psi);
+            using var process = Process.Start(psi);
             if (process != null)
             {
                 process.WaitForExit();
@@ -239,7 +239,7 @@ namespace Galdelin.Kiosk.Utilities
                 // Only the first resolved address is used. DNS, connect and timeout errors all
                 // fall through to the catch and yield null.
                 var ipEndPoint = new IPEndPoint(addresses[0], 123);
-                using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                using Socket socket = new Socket(ipEndPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
 
                 //The UDP port number assigned to NTP is 123
                 socket.Connect(ipEndPoint);
