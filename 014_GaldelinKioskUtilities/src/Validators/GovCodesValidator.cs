@@ -12,7 +12,7 @@ namespace Galdelin.Kiosk.Utilities.Validators
     {
         public static INN CheckInnData(this string inn)
         {
-            if (inn.Length != 10 || !long.TryParse(inn, out _))
+            if (inn.Length != 10 || inn.Any(c => c < '0' || c > '9'))
                 return new INN();
 
             // Перевірка контрольної цифри
@@ -85,13 +85,11 @@ namespace Galdelin.Kiosk.Utilities.Validators
                 int[] alternativeWeights1 = { 3, 4, 5, 6, 7, 8, 9 };
                 int[] alternativeWeights2 = { 9, 3, 4, 5, 6, 7, 8 };
 
-                sum = digits.Take(7).Select((digit, i) => digit * alternativeWeights1[i]).Sum();
+                var firstThree = digits[0] * 100 + digits[1] * 10 + digits[2];
+                var alternativeWeights = firstThree >= 300 && firstThree < 600 ? alternativeWeights2 : alternativeWeights1;
+
+                sum = digits.Take(7).Select((digit, i) => digit * alternativeWeights[i]).Sum();
                 mod11 = sum % 11;
-                if (mod11 == 10)
-                {
-                    sum = digits.Take(7).Select((digit, i) => digit * alternativeWeights2[i]).Sum();
-                    mod11 = sum % 11;
-                }
 
                 if (mod11 == 10)
                 {
