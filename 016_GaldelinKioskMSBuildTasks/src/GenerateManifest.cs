@@ -1,6 +1,6 @@
 /*
  * Runs as an MSBuild task that first writes a version JSON file into OutputPath and then writes a
- * manifest of every file under OutputPath. Both steps read the executable's file version through
+ * manifest of every file under OutputPath but the manifest itself. Both steps read the executable's file version through
  * FileVersionInfo, so ExecutableFileName must name a file inside OutputPath. Each step catches and
  * logs its own exceptions, so a failed version file does not stop the manifest, and the task
  * result depends only on whether any error was logged.
@@ -40,7 +40,11 @@ namespace Galdelin.Kiosk.MSBuildTasks
                 var targetDir = Path.Combine(OutputPath, ExecutableFileName);
                 var versionInfo = FileVersionInfo.GetVersionInfo(targetDir);
                 var targetVersion = versionInfo.FileVersion;
-                var files = Directory.GetFiles(OutputPath, "*.*", SearchOption.AllDirectories);
+                var manifestFileName = string.IsNullOrEmpty(ManifestFileName) ? $"{targetVersion}.json" : ManifestFileName;
+                var manifestPath = Path.Combine(OutputPath, manifestFileName);
+                var files = Directory.GetFiles(OutputPath, "*.*", SearchOption.AllDirectories)
+                    .Where(x => !string.Equals(Path.GetFullPath(x), Path.GetFullPath(manifestPath), StringComparison.OrdinalIgnoreCase))
+                    .ToArray();
                 // FileName removes every occurrence of OutputPath and switches to forward slashes:
                 // with OutputPath "out" the file "out\sub\a.dll" becomes "/sub/a.dll", and with
                 // "out\" it becomes "sub/a.dll".
@@ -52,8 +56,6 @@ namespace Galdelin.Kiosk.MSBuildTasks
                         FileSize = ComputeSize(x)
                     }).ToList();
                 var json = JsonConvert.SerializeObject(items, Formatting.Indented);
-                var manifestFileName = string.IsNullOrEmpty(ManifestFileName) ? $"{targetVersion}.json" : ManifestFileName;
-                var manifestPath = Path.Combine(OutputPath, manifestFileName);
                 File.WriteAllText(manifestPath, json);
                 Log.LogMessage(MessageImportance.High, $"[GenerateManifest] Manifest for {Path.GetFileName(targetDir)} successfully generated and saved to {manifestPath} file.");
             }
