@@ -1,6 +1,6 @@
 /*
  * Starts a task for every source value without waiting for earlier ones, so tasks may overlap, and
- * discards their results.
+ * discards their results; a failed task is dropped and later values still start theirs.
  */
 using System.Reactive.Linq;
 using System.Threading;
@@ -14,7 +14,7 @@ public static class SubscribeAsyncExtensions {
     /// </summary>
     public static IDisposable SubscribeAsync<T, TV>(this IObservable<T> source, Func<CancellationToken, Task<TV>> taskFunc)
 #pragma warning disable CS8621
-        => source.SelectMany(_ => Observable.DeferAsync(async token => Observable.Return(await taskFunc(token))))
+        => source.SelectMany(_ => Observable.DeferAsync(async token => Observable.Return(await taskFunc(token))).Catch(Observable.Empty<TV>()))
 #pragma warning restore CS8621
                  .Subscribe();
 
@@ -23,7 +23,7 @@ public static class SubscribeAsyncExtensions {
     /// </summary>
     public static IDisposable SubscribeAsync<T, TV>(this IObservable<T> source, Func<T, CancellationToken, Task<TV>> taskFunc)
 #pragma warning disable CS8621
-        => source.SelectMany(value => Observable.DeferAsync(async token => Observable.Return(await taskFunc(value, token))))
+        => source.SelectMany(value => Observable.DeferAsync(async token => Observable.Return(await taskFunc(value, token))).Catch(Observable.Empty<TV>()))
 #pragma warning restore CS8621
                  .Subscribe();
 }
