@@ -24,12 +24,10 @@ namespace Galdelin.Kiosk.AppConfigurator.Implementations.Factories
 				throw new InvalidOperationException("ServiceProvider не ініціалізований!");
 			}
 
-			// The scope is disposed as soon as Resolve returns, which ends the lifetime of
-			// whatever that scope owns.
-			using (var scope = _serviceProvider.CreateScope())
-			{
-				return scope.ServiceProvider.GetRequiredService<T>();
-			}
+			// The scope is left open after Resolve returns, so whatever that scope owns
+			// stays usable by the caller.
+			var scope = _serviceProvider.CreateScope();
+			return scope.ServiceProvider.GetRequiredService<T>();
 		}
 	}
 }
