@@ -161,6 +161,7 @@ public class ExecuteQueryLogic : RCLogic
         {
             _logger.LogError(ex, ex.Message);
             OnException();
+            throw;
         }
     }
 
