@@ -375,7 +375,7 @@ public class RemoteController(IMediator mediator,
         try
         {
             // Создание процесса в Linux для выполнения команды timedatectl
-            var process = new System.Diagnostics.Process()
+            using var process = new System.Diagnostics.Process()
             {
                 StartInfo = new System.Diagnostics.ProcessStartInfo()
                 {
@@ -1151,7 +1151,7 @@ public class RemoteController(IMediator mediator,
             }
 
             // Создание процесса для выполнения команды ntpdate
-            var process = new System.Diagnostics.Process()
+            using var process = new System.Diagnostics.Process()
             {
                 StartInfo = new System.Diagnostics.ProcessStartInfo()
                 {
