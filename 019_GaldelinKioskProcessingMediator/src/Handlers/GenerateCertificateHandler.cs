@@ -156,7 +156,8 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
                     byte[] newCertificate = await _certificatesApiClient.GenerateRemoteAsync(command1, default);
 
                     // Only a non-null certificate from the API leads to import, the database and
-                    // key steps, the result report and the restart.
+                    // key steps, the result report and the restart; a null one is reported as a
+                    // failed command.
                     if (newCertificate != null)
                     {
                         // Получаем старый сертификат
@@ -199,14 +200,17 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
                         try
                         {
                             // Old payment signing keys are cleared before new ones are generated
-                            // for the imported certificate. A failure here is only logged, so the
-                            // result is still sent and the application still restarts.
+                            // for the imported certificate. A failure here marks the command as
+                            // failed, so the server is told; the restart still follows, and the
+                            // start generates the missing keys.
                             _certificateManager.ClearSignKeys();
                             _certificateManager.GenerateNewKeys(cert, true);
                         }
                         catch (Exception ex)
                         {
                             Logger.Error(ex, "Помилка під час генерації ключів підпису платежів.\n" + ex.Message);
+                            command.ExecutedSuccess = false;
+                            command.ErrorMessage = "Помилка під час генерації ключів підпису платежів. " + ex.Message;
                         }
 
                         LogEndCommand("Перерегистрация в системе закончена");
@@ -214,6 +218,11 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
                         // restart, which is the last step.
                         await SendCommandResultSafe(command, oldCertificate, cancellationToken);
                         ApplicationController.Restart();
+                    }
+                    else
+                    {
+                        Logger.LogWarning("Перерегистрация невозможна. Сертификат не получен.");
+                        await SendCommandResult(command, false, "Перерегистрация невозможна. Сертификат не получен.", default);
                     }
                 }
             }

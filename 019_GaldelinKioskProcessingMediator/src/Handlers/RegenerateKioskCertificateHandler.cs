@@ -185,13 +185,15 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
                     }
                     catch (Exception keysEx)
                     {
-                        // A key-generation failure is only logged. The command is still reported
-                        // as successful and the software still restarts.
+                        // A key-generation failure is reported as a failed command. The software
+                        // still restarts, and the start generates the missing keys.
                         Logger.Error(keysEx, $"Помилка під час генерації ключів підпису платежів.\n{keysEx.Message}");
+                        kioskCommand.ExecutedSuccess = false;
+                        kioskCommand.ErrorMessage = $"Помилка під час генерації ключів підпису платежів. {keysEx.Message}";
                     }
 
                     LogEndCommand("Генерація нового сертифікату завершена.");
-                    // The success result is sent before Restart is called, while the encashment
+                    // The result is sent before Restart is called, while the encashment
                     // lock is still held.
                     await SendCommandResultSafe(kioskCommand, token: cancellationToken);
                     ApplicationController.Restart();
