@@ -78,14 +78,14 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
                         {
                             // Если режим не достигнут, значит касета не заполнена.
                             // Необходимо сместить все напольные банкноты из XDispenser'а в Stacker
+                            ValidatorFloated.Reset();
+                            validator.SmartEmptied += Validator_SmartEmptied;
                             if (_paymentsReceiver.MoveAllBillsFromPayoutToStacker(out var errorMessage, PrState.PayoutOperation))
                             {
                                 // Ожидаем, пока все напольные банкноты будут перемещены в стэкер
-                                ValidatorFloated.Reset();
-                                // The event was reset just before, so a Set from an earlier run
-                                // does not release this wait. WaitOne then blocks this thread for
-                                // up to 6 minutes until the callback sets it.
-                                validator.SmartEmptied += Validator_SmartEmptied;
+                                // The event was reset before the move started, so a Set from an
+                                // earlier run does not release this wait. WaitOne then blocks this
+                                // thread for up to 6 minutes until the callback sets it.
                                 if (!ValidatorFloated.WaitOne(TimeSpan.FromMinutes(6)))
                                 {
                                     // Messages are appended with a newline, so several failures in
@@ -113,7 +113,6 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
                 if (!doEncashment)
                 {
                     executingCommand!.ExecutedSuccess = false;
-                    await SendCommandResult(executingCommand, cancellationToken);
                 }
                 else if (_encashmentManager != null)
                 {
