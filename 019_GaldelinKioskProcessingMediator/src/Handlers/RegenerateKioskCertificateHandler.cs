@@ -145,7 +145,7 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
                 // Викликаємо API, отримуємо DER цертифікату
                 byte[] certificateData = await _certificatesApiClient.GenerateRemoteAsync(certificateGenerationArgs);
                 // When the API returns null, this branch is skipped: no certificate is imported,
-                // no result is sent and no restart happens.
+                // a failed result is sent and no restart happens.
                 if (certificateData is not null)
                 {
                     // Додаємо приватний ключ до отриманого сертифікату
@@ -197,6 +197,12 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
                     // lock is still held.
                     await SendCommandResultSafe(kioskCommand, token: cancellationToken);
                     ApplicationController.Restart();
+                }
+                else
+                {
+                    string message = "Генерація нового сертифікату неможлива, не вдалось отримати дані сертифікату.";
+                    Logger.LogWarning(message);
+                    await SendCommandResult(kioskCommand, false, message, cancellationToken);
                 }
             }
             catch (Exception ex)
