@@ -89,8 +89,14 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
                 // The 500 ms pause sits between Close and Open. A cancelled token ends the wait
                 // with OperationCanceledException, which the outer filter does not catch, so no
                 // result is sent in that case.
-                await Task.Delay(500, cancellationToken);
-                validator.Open();
+                try
+                {
+                    await Task.Delay(500, cancellationToken);
+                }
+                finally
+                {
+                    validator.Open();
+                }
 
                 await SendCommandResult(kioskCommand, cancellationToken);
             }
