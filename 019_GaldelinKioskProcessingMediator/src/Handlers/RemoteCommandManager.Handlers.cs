@@ -145,7 +145,7 @@ public class UpdateCultureHandler : BaseCommandHandler, IRequestHandler<UpdateCu
         var defaultSetFlag = false;
         // Without raw arguments all three values stay empty or false, so no change is attempted
         // and the command is reported as failed.
-        if (!string.IsNullOrEmpty(command.RawArgs))
+        if (!string.IsNullOrEmpty(command?.RawArgs))
         {
             var arguments = new KioskArguments(command.RawArgs);
             userID = arguments["user_id"]?.ToString();
@@ -322,7 +322,7 @@ public class UpdateKioskConfigurationHandler : BaseCommandHandler,
         // compares the request against the current UISettings.Language, and copying first would
         // make the two equal and skip the switch. An invalid culture throws here, before any
         // section is copied, saved or the application restarted.
-        if (!string.IsNullOrEmpty(configuration.UiConfiguration.Language))
+        if (!string.IsNullOrEmpty(configuration.UiConfiguration?.Language))
             SetLanguage(configuration.UiConfiguration.Language, configuration.UserId);
 
         // Each call copies only the non-null server values onto the matching local section. A null
