@@ -60,15 +60,19 @@ public class UpdatePlayListHandler : BaseCommandHandler, IRequestHandler<UpdateP
             else
             {
                 // A null response stores nothing and publishes no notification.
-                request.Command.ErrorMessage = "Полученный с сервера список воспроизведения пуст";
+                if (request.Command != null)
+                    request.Command.ErrorMessage = "Полученный с сервера список воспроизведения пуст";
             }
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
             // Cancellation propagates. Other errors mark the command failed, and no notification
             // is published.
-            request.Command.ExecutedSuccess = false;
-            request.Command.ErrorMessage = ex.Message;
+            if (request.Command != null)
+            {
+                request.Command.ExecutedSuccess = false;
+                request.Command.ErrorMessage = ex.Message;
+            }
             _logger.LogError(ex, "Ошибка при обновлении списка воспроизведения: {0}", ex.Message);
         }
         LogEndCommand("Обновление списка файлов воспроизведения с сервера завершено");
