@@ -142,8 +142,6 @@ public class UpdateServiceHandler : BaseCommandHandler, IRequestHandler<UpdateSe
 
                     // Runs once after all passes, however many services failed.
                     await _serviceGroupsRepository.ClearGroupsAsync(cancellationToken);
-
-                    await SendCommandResult(request, cancellationToken);
                 }
                 else
                 {
