@@ -67,7 +67,18 @@ public class ValidateContentHandler : IRequestHandler<ValidateContent, int>
         _logger.LogInformation("Завантаження невалідних файлів мультимедії: {Count}.", invalid.Count);
         await _contentDownloader.DownloadAllAsync(invalid, cancellationToken);
 
-        var failed = invalid.Count(x => !IsFileValid(x));
+        var failed = invalid.Count(x =>
+        {
+            try
+            {
+                return !IsFileValid(x);
+            }
+            catch (Exception ex) when (ex is not OperationCanceledException)
+            {
+                _logger.LogError(ex, "Помилка перевірки файлу {ContentId}, path = {Path}", x.Id, x.Path);
+                return true;
+            }
+        });
         var loaded = invalid.Count - failed;
         _logger.LogInformation("Завантажено файлів мультимедії: {Loaded}, не вдалося: {Failed}.", loaded, failed);
 
