@@ -97,12 +97,11 @@ namespace Galdelin.Kiosk.Modules.Connection.DBus.Services.NetworkManager
                     return state;
                 }
                 // if not, we wait for the event
-                await activatedEvent.WaitAsync(TimeSpan.FromSeconds(15), token);
-                // The boolean from WaitAsync is dropped, so the caller learns of a timeout only by
-                // comparing this value with desiredState; for example, if only Activating arrives
-                // within 15 seconds, Activating is returned. A cancelled token makes WaitAsync
-                // throw instead of returning.
-                return state;
+                bool reached = await activatedEvent.WaitAsync(TimeSpan.FromSeconds(15), token);
+                // The caller learns of a timeout only by comparing this value with desiredState;
+                // for example, if only Activating arrives within 15 seconds, Activating is
+                // returned. A cancelled token makes WaitAsync throw instead of returning.
+                return reached ? desiredState : state;
             }
 
         }
@@ -1113,9 +1112,9 @@ namespace Galdelin.Kiosk.Modules.Connection.DBus.Services.NetworkManager
         {
             get
             {
-                // Decoded as ASCII, so any byte above 127 comes out as '?'; if _Ssid was never
-                // filled, GetString is handed null and throws.
-                return System.Text.Encoding.ASCII.GetString(_Ssid);
+                // Decoded as UTF-8, so bytes that are not valid UTF-8 come out as replacement
+                // characters; if _Ssid was never filled, GetString is handed null and throws.
+                return System.Text.Encoding.UTF8.GetString(_Ssid);
             }
         }
 
