@@ -33,7 +33,9 @@ namespace Galdelin.Kiosk.Modules.Connection.Extensions
         public static string ReadCommandResponse(this SerialPort port, string command)
         {
             port.SendCommand(command);
-            return port.ReadResponse();
+            // Wait (up to the port's ReadTimeout) for the modem to start answering, then take the rest.
+            var first = (char)port.ReadChar();
+            return first + port.ReadResponse();
         }
     }
 }
