@@ -400,6 +400,8 @@ namespace Galdelin.Kiosk.Modules.Connection.Modules.Devices
                 UpdateSettingsPriority(priority, record.Connection);
 
                 await Device.ReapplyAsync(record.Connection, record.VersionId, default);
+
+                return true;
             }
             else
             {
@@ -449,7 +451,7 @@ namespace Galdelin.Kiosk.Modules.Connection.Modules.Devices
                 var settings = (from o in GprsSettings.Settings
                                 where o.MCC + o.MNC == MCCMNC
                                 select o).FirstOrDefault() ?? (from o in GprsSettings.Settings
-                                                               where o.Name == Settings.NetworkSettings.ModemSettings.Brand
+                                                               where ModemSettings != null && o.Name == ModemSettings.Brand
                                                                select o).FirstOrDefault();
 
                 return settings;
