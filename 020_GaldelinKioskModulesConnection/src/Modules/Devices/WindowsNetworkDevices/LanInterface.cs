@@ -44,7 +44,7 @@ public class LanInterface : INetworkDevice
         // The passed adapter is not kept; a fresh lookup by the same description is used instead,
         // and it is null if no adapter currently matches.
         _networkInterface = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(o => o.Description == Name);
-        Init(_networkInterface);
+        Init(netInterface);
     }
 
     public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
@@ -323,7 +323,7 @@ public class LanInterface : INetworkDevice
             catch (Exception ex)
             {
                 _networkInterface = null;
-                Logger.Error(ex.Message, ex);
+                Logger.Error(ex, "{Message}", ex.Message);
             }
 
             return 0;
@@ -334,8 +334,8 @@ public class LanInterface : INetworkDevice
 
     public string Id
     {
-        // Reads the cached field directly, without the lookup that PhysicalInterface performs.
-        get { return _networkInterface.Id; }
+        // Reads the adapter through PhysicalInterface, and is empty when no adapter is found.
+        get { return PhysicalInterface == null ? string.Empty : PhysicalInterface.Id; }
     }
 
     NetworkInterfaceType INetworkDevice.Type
@@ -369,15 +369,15 @@ public class LanInterface : INetworkDevice
     protected bool Equals(LanInterface other)
     {
         // Two instances are equal only when they are of the same runtime type, share the same data
-        // provider and resolve to equal adapters.
-        return Equals(dataProvider, other.dataProvider) && Equals(PhysicalInterface == null ? null : PhysicalInterface, other.PhysicalInterface == null ? null : other.PhysicalInterface);
+        // provider and have the same adapter description.
+        return Equals(dataProvider, other.dataProvider) && string.Equals(Name, other.Name);
     }
 
     public override int GetHashCode()
     {
-        // The hash uses only the adapter, which is consistent with Equals because equal instances
-        // resolve to equal adapters.
-        return PhysicalInterface == null ? 0 : PhysicalInterface.GetHashCode();
+        // The hash uses only the adapter description, which is consistent with Equals because equal
+        // instances have the same description.
+        return Name == null ? 0 : Name.GetHashCode();
     }
 
     public void Dispose()

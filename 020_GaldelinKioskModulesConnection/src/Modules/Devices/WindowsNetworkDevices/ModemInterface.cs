@@ -963,7 +963,7 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
             }
             catch (Exception ex)
             {
-                Logger.Error(ex.Message, ex);
+                Logger.Error(ex, "{Message}", ex.Message);
             }
 
             return savedTrafficUsage;
