@@ -441,9 +441,9 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
     }
 
     /// <summary>
-    /// Tries each detected slot in turn until one connects. The loop index, not the slot value, is
-    /// passed to SwitchToSimCard. Example with slots {0,1} and current slot 0: index 0 dials
-    /// without switching; if that fails, index 1 sends AT+QDSIM=1, refreshes device info, then
+    /// Tries each detected slot in turn until one connects. The slot value is passed to
+    /// SwitchToSimCard. Example with slots {1,2} and current slot 1: the first slot dials
+    /// without switching; if that fails, the second sends AT+QDSIM=2, refreshes device info, then
     /// dials.
     /// </summary>
     private bool ConnectInternalMulti()
@@ -454,11 +454,11 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
         {
             var isSkippedFirstSlot = true;
             var isSlotReady = true;
-            // The only case that skips switching is index 0 while slot 0 is already active. Every
-            // other case switches, even to the slot that is already current.
-            if (index == 0 && currentSlot != 0 || index != 0)
+            // The only case that skips switching is index 0 while the first slot is already
+            // active. Every other case switches, even to the slot that is already current.
+            if (index == 0 && currentSlot != availableSimSlots[0] || index != 0)
             {
-                isSlotReady = SwitchToSimCard(index);
+                isSlotReady = SwitchToSimCard(availableSimSlots[index]);
             }
             else
             {
@@ -501,7 +501,7 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
 
     /// <summary>
     /// Returns 0 when the port cannot be opened or QDSIM cannot be parsed, which
-    /// ConnectInternalMulti then treats as slot 0 being current.
+    /// ConnectInternalMulti then compares with the first detected slot.
     /// </summary>
     private int CurrentSimNumber
     {
@@ -836,7 +836,7 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
         {
             // DetectPorts also sets modemAttachedSerialName from the registry, so it must run
             // before the main port is filtered out and before InitializeSerial.
-            var detectedPorts = DetectPorts();
+            var detectedPorts = DetectPorts() ?? new HashSet<string>();
             detectedPorts.RemoveWhere(o => o == modemAttachedSerialName);
             if (detectedPorts.Count == 0)
             {
@@ -1350,7 +1350,7 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
 
     /// <summary>
     /// Maps the first +CSQ number from 0–31 to a percentage with integer division. Example: 20
-    /// gives 2000/31 = 64. Any value above 31 gives 100, and a failed query gives 0.
+    /// gives 2000/31 = 64. Any value above 31 gives 0, and a failed query gives 0.
     /// </summary>
     private int GetSignalLevel(SerialPort port)
     {
@@ -1365,7 +1365,7 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
                 var rssi = Convert.ToInt32(match.Groups[1].ToString());
                 if (rssi > 31)
                 {
-                    return 100;
+                    return 0;
                 }
                 return rssi * 100 / 31;
             }
@@ -1441,14 +1441,14 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
     }
 
     /// <summary>
-    /// A correct reply always means Ready and a null reply means Missing. Otherwise the reply text
+    /// A correct reply naming no PIN or PUK means Ready and a null reply means Missing. Otherwise the reply text
     /// is matched; text matching no case leaves the previous status unchanged.
     /// </summary>
     private void ParseSimStatus(ATCommand command)
     {
         var response = command.Response;
         Logger.Debug("Sim response: {0}, {1}", command.Response, command.IsCorrect);
-        if (command.IsCorrect)
+        if (command.IsCorrect && response?.Contains("SIM P") != true)
         {
             SimStatus = Galdelin.Kiosk.Modules.Connection.Data.WinData.SimStatus.Ready;
             return;
@@ -1715,7 +1715,13 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
             if (activeConnection is not null)
             {
                 var stats = activeConnection.GetConnectionStatistics();
-                lastSeanceTrafficUsage = stats.BytesReceived + stats.BytesTransmitted;
+                lock (trafficSaveTimer)
+                {
+                    if (trafficSaveTimer.Enabled)
+                    {
+                        lastSeanceTrafficUsage = stats.BytesReceived + stats.BytesTransmitted;
+                    }
+                }
             }
         }
         catch (Exception ex)
@@ -1735,6 +1741,11 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
             var activeConnection = CurrentConnection;
             if (activeConnection is not null)
             {
+                lock (trafficSaveTimer)
+                {
+                    trafficSaveTimer.Stop();
+                }
+
                 var stats = activeConnection.GetConnectionStatistics();
                 savedTrafficUsage += stats.BytesReceived + stats.BytesTransmitted;
 
@@ -1932,7 +1943,7 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
         try
         {
             var initString = GprsSetting.InitializeCommand;
-            var key = FindModemRegistryKey(Name, true);
+            using var key = FindModemRegistryKey(Name, true);
             var value = key.GetValue("UserInit");
             if (!Equals(value, initString))
             {
@@ -2032,7 +2043,7 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
     /// </summary>
     private RegistryKey FindModemRegistryKey(string name, bool writable = false)
     {
-        var modemsKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\Class\\{4d36e96d-e325-11ce-bfc1-08002be10318}");
+        using var modemsKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\Class\\{4d36e96d-e325-11ce-bfc1-08002be10318}");
         if (modemsKey != null)
         {
             foreach (var id in modemsKey.GetSubKeyNames())
@@ -2044,6 +2055,8 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
                     {
                         return idKey;
                     }
+
+                    idKey?.Close();
                 }
             }
         }
@@ -2099,6 +2112,11 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
             if (ProvideRealtimeData)
             {
                 using var port = WorkingPort;
+                if (port == null)
+                {
+                    return locationData;
+                }
+
                 return GetCellData(port.InternalPort);
             }
 
@@ -2118,6 +2136,11 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
             if (ProvideRealtimeData)
             {
                 using var port = WorkingPort;
+                if (port == null)
+                {
+                    return signalQuality;
+                }
+
                 return GetSignalLevel(port.InternalPort);
             }
 
@@ -2136,6 +2159,11 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
             if (ProvideRealtimeData)
             {
                 using var port = WorkingPort;
+                if (port == null)
+                {
+                    return balance;
+                }
+
                 return GetBalance(port.InternalPort);
             }
 
@@ -2167,7 +2195,7 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
                 }
 
                 var phone = GetPhoneNumber(port.InternalPort);
-                if (string.IsNullOrEmpty(phone)) //на МТС нет короткого номера
+                if (!string.IsNullOrEmpty(phone)) //на МТС нет короткого номера
                 {
                     _phoneNumber = phone;
                 }
@@ -2290,12 +2318,14 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
     }
 
     /// <summary>
-    /// Disposing hangs up the connection through Uninitialize; the balance and traffic timers are
-    /// left as they are.
+    /// Disposing hangs up the connection through Uninitialize and disposes the balance and traffic
+    /// timers.
     /// </summary>
     public void Dispose()
     {
         Uninitialize();
+        _timer?.Dispose();
+        trafficSaveTimer.Dispose();
     }
 
     /// <summary>
