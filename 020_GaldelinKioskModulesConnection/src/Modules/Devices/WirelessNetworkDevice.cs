@@ -48,5 +48,5 @@ internal class WirelessNetworkDevice : NetworkDevice
     /// The frequency is shown as reported, and the bitrate is divided by 1000, so 54000 shows as
     /// 54.
     /// </summary>
-    public override string Mode => _accessPointProperties == null ? null : $"{_accessPointProperties.Frequency} Hz | {_accessPointProperties.MaxBitrate / 1000} mbit/s";
+    public override string Mode => _accessPointProperties == null ? null : $"{_accessPointProperties.Frequency} MHz | {_accessPointProperties.MaxBitrate / 1000} mbit/s";
 }
