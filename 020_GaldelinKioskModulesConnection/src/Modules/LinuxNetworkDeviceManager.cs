@@ -226,7 +226,18 @@ public class LinuxNetworkDeviceManager : INetworkDeviceManager, IHostedService, 
     {
         if (IsConnected) return;
 
-        foreach (INetworkDevice device in Devices)
+        INetworkDevice[] devices;
+        await _deviceLock.WaitAsync();
+        try
+        {
+            devices = Devices.ToArray();
+        }
+        finally
+        {
+            _deviceLock.Release();
+        }
+
+        foreach (INetworkDevice device in devices)
             await device.ConnectAsync();
 
         OnActiveInterfaceChanged(CurrentInterface);
@@ -477,7 +488,9 @@ public class LinuxNetworkDeviceManager : INetworkDeviceManager, IHostedService, 
             {
                 Task<IDisposable> addedWatcher = _networkManager.WatchDeviceAddedAsync(d => observer.OnNext((d, true)));
                 Task<IDisposable> removedWatcher = _networkManager.WatchDeviceRemovedAsync(d => observer.OnNext((d, false)));
-                return new CompositeDisposable(addedWatcher, removedWatcher);
+                return new CompositeDisposable(
+                    Disposable.Create(() => addedWatcher.ContinueWith(t => t.Result.Dispose(), TaskContinuationOptions.OnlyOnRanToCompletion)),
+                    Disposable.Create(() => removedWatcher.ContinueWith(t => t.Result.Dispose(), TaskContinuationOptions.OnlyOnRanToCompletion)));
             })
             .TakeUntil(_disposed)
             .Select(change => change.Added ? HandleDeviceAddedAsync(change.Device) : HandleDeviceRemovedAsync(change.Device))
@@ -650,6 +663,7 @@ public class LinuxNetworkDeviceManager : INetworkDeviceManager, IHostedService, 
     /// </summary>
     private void UpdateTrafficUsage()
     {
+        _deviceLock.Wait();
         try
         {
             _logger.LogInformation(
@@ -676,6 +690,10 @@ public class LinuxNetworkDeviceManager : INetworkDeviceManager, IHostedService, 
         catch (Exception ex)
         {
             _logger.LogError(ex, ex.Message);
+        }
+        finally
+        {
+            _deviceLock.Release();
         }
     }
 
