@@ -154,6 +154,7 @@ public class WindowsNetworkDeviceManager : INetworkDeviceManager, IHostedService
     private IDBTrafficManager _idbTrafficManager;
     private static SettingsConfig.SettingsManager _settingsManager;
     private volatile object _kioskApiClientLocker = new object();
+    private readonly RasConnectionWatcher _rasConnectionWatcher;
 
     /// <summary>
     /// Resolved from the container on first use and cached after that.
@@ -177,9 +178,9 @@ public class WindowsNetworkDeviceManager : INetworkDeviceManager, IHostedService
         _trafficCounterTimer.Elapsed += TrafficCounterTimerFire;
         // The watcher reports dial-up links coming up and dropping. Its handlers log the link, and
         // on a drop they re-run the connection check.
-        var ctrlRasConnected = new RasConnectionWatcher {EnableRaisingEvents = true};
-        ctrlRasConnected.Connected += ConnectionWatcherOnConnected;
-        ctrlRasConnected.Disconnected += ConnectionWatcherDisconnected;
+        _rasConnectionWatcher = new RasConnectionWatcher {EnableRaisingEvents = true};
+        _rasConnectionWatcher.Connected += ConnectionWatcherOnConnected;
+        _rasConnectionWatcher.Disconnected += ConnectionWatcherDisconnected;
     }
 
     /// <summary>
@@ -645,15 +646,15 @@ public class WindowsNetworkDeviceManager : INetworkDeviceManager, IHostedService
                     .ToArray();
 
                 // Each modem is fully initialized before its wrapper is added to the shared list.
-                modemDevices.ParallelForEach(async device =>
+                foreach (var device in modemDevices)
                 {
                     var modem = new ModemInterface(device, SettingsManager);
                     modem.SetDataProvider(this);
-                    await modem.InitializeAsync().ConfigureAwait(false);
+                    modem.InitializeAsync().ConfigureAwait(false).GetAwaiter().GetResult();
 
                     _interfaces.Add(new NetworkInterfaceWrapper(modem));
                     Logger.Information(@"Добавлен модем " + modem.FullName);
-                });
+                }
 
                 if (modemDevices.Any())
                 {
@@ -703,6 +704,7 @@ public class WindowsNetworkDeviceManager : INetworkDeviceManager, IHostedService
         try
         {
             Logger.Debug(@"Запуск сетевых подключений");
+            _rasConnectionWatcher.EnableRaisingEvents = true;
             _trafficCounterTimer.Start();
             _connectionCheckTimer.Start();
             await CheckAndConnect(token, true).ConfigureAwait(false);
@@ -723,6 +725,7 @@ public class WindowsNetworkDeviceManager : INetworkDeviceManager, IHostedService
     {
         Logger.Information(@"Деинициализация модуля...");
         _uninitializingEvent.Set();
+        _rasConnectionWatcher.EnableRaisingEvents = false;
         _connectionCheckAllowEvent.WaitOne(TimeSpan.FromMinutes(5));
         try
         {
@@ -1281,7 +1284,7 @@ public class WindowsNetworkDeviceManager : INetworkDeviceManager, IHostedService
 
     /// <summary>
     /// Runs the command through the shell, with the runas verb on Windows major version 6 and
-    /// later. It waits only 100 ms, so the command may still be running when the next call starts.
+    /// later. It waits for the command to exit, so the next call starts after it.
     /// Failures are logged, not thrown.
     /// </summary>
     private void RunProcessElevated(string process, string arguments)
@@ -1305,7 +1308,7 @@ public class WindowsNetworkDeviceManager : INetworkDeviceManager, IHostedService
                     proc.StartInfo.Verb = "runas";
                 }
                 proc.Start();
-                proc.WaitForExit(100);
+                proc.WaitForExit();
             }
         }
         catch (Exception ex)
@@ -1441,8 +1444,19 @@ public class WindowsNetworkDeviceManager : INetworkDeviceManager, IHostedService
                 {
                     Logger.Debug(@"Соединение с сетью...");
 
-                    // Not awaited; the loop goes on without waiting for this disconnect.
-                    CurrentInterface?.DisconnectAsync();
+                    // Awaited, so the loop starts after this disconnect; its errors are logged.
+                    var currentInterface = CurrentInterface;
+                    if (currentInterface != null)
+                    {
+                        try
+                        {
+                            await currentInterface.DisconnectAsync().ConfigureAwait(false);
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Warning(ex, "{Message}", ex.Message);
+                        }
+                    }
 
                     var networkInterfaceWrappers = Interfaces.ToArray();
                     // With route updating on and either an active Ethernet adapter or more than
@@ -1651,7 +1665,7 @@ public class WindowsNetworkDeviceManager : INetworkDeviceManager, IHostedService
         try
         {
             var regKeyRoot = Registry.LocalMachine;
-            var regKey = regKeyRoot.OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP");
+            using var regKey = regKeyRoot.OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP");
 
             var tmp = regKey.GetSubKeyNames();
             var list = new List<double>();
