@@ -486,14 +486,20 @@ namespace Galdelin.Kiosk.Devices.CardReaders.NfcBankCardReader
 
 
         /// <summary>
-        /// Takes the value of tag 80, or of tag 77 when 80 is absent, and drops its first two
-        /// bytes, which in the tag 80 format are the Application Interchange Profile, leaving the
-        /// AFL; returns null when neither tag is present.
+        /// Takes the value of tag 80 and drops its first two bytes, which in the tag 80 format are
+        /// the Application Interchange Profile, leaving the AFL. When 80 is absent it returns the
+        /// AFL tag 94 inside tag 77; returns null when neither is present.
         /// </summary>
         private static byte[] VisaAflSelector(ICollection<Tlv> tlv)
         {
-            var aflValue = (tlv.FirstOrDefault(x => x.HexTag == "80") ??
-                            tlv.FirstOrDefault(x => x.HexTag == "77"))?.Value;
+            var tlv80 = tlv.FirstOrDefault(x => x.HexTag == "80");
+            if (tlv80 == null)
+            {
+                var tlv77 = tlv.FirstOrDefault(x => x.HexTag == "77");
+                return tlv77?.Children == null ? null : FindTag(tlv77.Children, "94")?.Value;
+            }
+
+            var aflValue = tlv80.Value;
             var afl = aflValue?.Skip(2).Take(aflValue.Length - 2).ToArray();
             return afl;
         }
@@ -606,9 +612,9 @@ namespace Galdelin.Kiosk.Devices.CardReaders.NfcBankCardReader
                         continue;
                     }
 
-                    // Acts as a quick filter on the raw template bytes: the byte 0x5A anywhere in
-                    // the value, not only as a tag, lets the record through to full parsing.
-                    if (!tlv70.Value.Contains((byte)0x5A))
+                    // Acts as a quick filter on the raw template bytes: the byte 0x5A or 0x57
+                    // anywhere in the value, not only as a tag, lets the record through to full parsing.
+                    if (!tlv70.Value.Contains((byte)0x5A) && !tlv70.Value.Contains((byte)0x57))
                     {
                         continue;
                     }
@@ -776,7 +782,7 @@ namespace Galdelin.Kiosk.Devices.CardReaders.NfcBankCardReader
                 }
 
                 // Support 4F Tag (ApplicationId)
-                var applicationIdTag = tlvA5.Children?.FirstOrDefault(x => x.HexTag == "BF0C")?.Children?.FirstOrDefault(x => x.HexTag == "61")?.Children?.FirstOrDefault(x => x.HexTag == "4F").Value;
+                var applicationIdTag = tlvA5.Children?.FirstOrDefault(x => x.HexTag == "BF0C")?.Children?.FirstOrDefault(x => x.HexTag == "61")?.Children?.FirstOrDefault(x => x.HexTag == "4F")?.Value;
                 if (applicationIdTag != null)
                 {
                     return applicationIdTag;
