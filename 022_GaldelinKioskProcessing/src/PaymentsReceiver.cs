@@ -140,6 +140,8 @@ public partial class PaymentsReceiver : IPaymentsReceiver, IHostedService, INoti
     /// </summary>
     private readonly ManualResetEventSlim _completeReceiveEvent = new ManualResetEventSlim(true);
 
+    private readonly object _completeReceiveGateLocker = new object();
+
     /// <summary>
     /// Raised by SetErrorType when a close is needed while the validator is busy.
     /// ClosePaymentsIfNeeded clears it under a lock, so the deferred close starts once even though
@@ -1440,6 +1442,7 @@ public partial class PaymentsReceiver : IPaymentsReceiver, IHostedService, INoti
         if (string.IsNullOrEmpty(lastDeviceName))
         {
             _logger.LogWarning($"Ініціалізація валідатора неможлива не задано тип валідатора.");
+            lastDeviceName = Validators.UNDEFINED.ToString();
         }
 
         if (string.IsNullOrEmpty(comPort))
@@ -2091,13 +2094,16 @@ public partial class PaymentsReceiver : IPaymentsReceiver, IHostedService, INoti
     /// </summary>
     private async Task ShowMessageBoxAndCompleteReceiveInternal(PaymentStatus status, CancellationToken cancellationToken, bool force = false, int retryCounter = 0)
     {
-        if (!_completeReceiveEvent.Wait(0))
+        lock (_completeReceiveGateLocker)
         {
-            _logger.LogWarning("Модуль вже в процесі закриття платежу.");
-            return;
-        }
+            if (!_completeReceiveEvent.Wait(0))
+            {
+                _logger.LogWarning("Модуль вже в процесі закриття платежу.");
+                return;
+            }
 
-        _completeReceiveEvent.Reset();
+            _completeReceiveEvent.Reset();
+        }
 
         var sendErrorCode = -1;
         var needModalMessage = true;
