@@ -85,8 +85,9 @@ public abstract class SystemTaskBase : IDisposable
                 return (EndTime - DateTime.Now.TimeOfDay).TotalMilliseconds;
 
             // Window crossing midnight: for 22:00–06:00 entered at 23:00, the result is 24h − 23h
-            // + 6h = 7 hours.
-            return (TimeSpan.FromDays(1) - DateTime.Now.TimeOfDay + EndTime).TotalMilliseconds;
+            // + 6h = 7 hours. Entered after midnight, at 05:00, the result is 6h − 5h = 1 hour.
+            TimeSpan now = DateTime.Now.TimeOfDay;
+            return now < EndTime ? (EndTime - now).TotalMilliseconds : (TimeSpan.FromDays(1) - now + EndTime).TotalMilliseconds;
         }
     }
     
@@ -159,16 +160,28 @@ public abstract class SystemTaskBase : IDisposable
 
     private async Task RunDispatchAsync(double intervalMs, CancellationToken token)
     {
-	    var timer = new PeriodicTimer(TimeSpan.FromMilliseconds(intervalMs));
+	    using var timer = new PeriodicTimer(TimeSpan.FromMilliseconds(intervalMs));
 	    
 	    try
 	    {
 		    while (await timer.WaitForNextTickAsync(token))
 		    {
-			    await FireTaskAsync();
-			    // Only Periodic tasks keep ticking; Daily and Interval tasks stop after one start.
+			    try
+			    {
+				    await FireTaskAsync();
+			    }
+			    catch (Exception ex) when (ex is not OperationCanceledException)
+			    {
+				    Logger.LogError(ex, "Помилка запуску завдання {Task}", this);
+			    }
+			    // Only Periodic tasks keep ticking; a Daily task re-arms for its next BeginTime and an
+			    // Interval task is re-armed by its end timer.
 			    if (EventStartType != SystemEventStartType.Periodic)
+			    {
+				    if (EventStartType != SystemEventStartType.Interval && !token.IsCancellationRequested)
+					    RestartDispatchTimer();
 				    break;
+			    }
 		    }
 	    }
 	    catch (OperationCanceledException)
@@ -213,7 +226,7 @@ public abstract class SystemTaskBase : IDisposable
     }
     private async Task RunIntervalAsync(double intervalMs, CancellationToken token)
     {
-	    var timer = new PeriodicTimer(TimeSpan.FromMilliseconds(intervalMs));
+	    using var timer = new PeriodicTimer(TimeSpan.FromMilliseconds(intervalMs));
 	    
 	    try
 	    {
