@@ -57,11 +57,11 @@ public class RebootOnNoClickTask : SystemTaskBase
         if (!IsEnabled || !IsInInterval || preventRun)
             return;
 
-        _cts?.Cancel();
-        _cts = new CancellationTokenSource();
+        var cts = new CancellationTokenSource();
+        Interlocked.Exchange(ref _cts, cts)?.Cancel();
         
         // Not awaited, so RestartTimer returns as soon as the countdown is armed.
-        RunRebootTimerAsync(_cts.Token);
+        RunRebootTimerAsync(cts.Token);
     }
 
     private async Task RunRebootTimerAsync(CancellationToken token)
@@ -70,7 +70,7 @@ public class RebootOnNoClickTask : SystemTaskBase
         {
             // The periodic timer is used for a single tick. A newer touch cancels the token, which
             // throws OperationCanceledException instead of rebooting.
-            PeriodicTimer timer = new PeriodicTimer(Time);
+            using PeriodicTimer timer = new PeriodicTimer(Time);
             bool ticked = await timer.WaitForNextTickAsync(token);
             if (ticked)
             {
