@@ -61,9 +61,9 @@ public class ScreenTurnOffSystemTask: SystemTaskBase, IDisposable
         {
             // The periodic timer is used for a single tick, and cancellation by a newer touch ends
             // the wait.
-            PeriodicTimer timer = new PeriodicTimer(_timeout);
+            using PeriodicTimer timer = new PeriodicTimer(_timeout);
             bool ticked = await timer.WaitForNextTickAsync(token);
-            if(ticked)
+            if(ticked && IsEnabled && IsInInterval)
             {
                 Logger.LogInformation("Повторне вимкнення монітора");
                 // Calls EventStartedAsync directly, so unlike a scheduled start it does not wait
@@ -86,6 +86,7 @@ public class ScreenTurnOffSystemTask: SystemTaskBase, IDisposable
     protected override async  Task EventFinishedAsync()
     {
         Logger.LogInformation("Вмикання монітора");
+        _cts?.Cancel();
         // Run by the base interval timer at the window's end; the base then calls StartEventAsync
         // to schedule the next window.
         MonitorController.TurnOn();
