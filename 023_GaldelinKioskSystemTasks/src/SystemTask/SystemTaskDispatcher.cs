@@ -27,6 +27,10 @@ public class SystemTaskDispatcher : IAfterStartTask, INotificationHandler<Termin
     /// Holds the tasks from the last dispatch; the next dispatch aborts them and replaces them.
     /// </summary>
     private readonly List<SystemTaskBase> Events = new();
+
+    private readonly object EventsLock = new();
+
+    private int DispatchGeneration;
     
     public SystemTaskDispatcher(ILogger<SystemTaskDispatcher> logger, SettingsConfig.SettingsManager settingsManager, IServiceProvider serviceProvider)
     {
@@ -46,12 +50,19 @@ public class SystemTaskDispatcher : IAfterStartTask, INotificationHandler<Termin
             {
                 // Abort must come before Clear, otherwise the old tasks' timers would keep firing
                 // with no reference left to stop them.
-                AbortCurrentEvents();
-                PrepareTasks();
-
-                foreach (SystemTaskBase o in Events)
+                List<SystemTaskBase> events;
+                int generation;
+                lock (EventsLock)
                 {
-                    if (cancellationToken.IsCancellationRequested)
+                    AbortCurrentEvents();
+                    PrepareTasks();
+                    events = Events.ToList();
+                    generation = ++DispatchGeneration;
+                }
+
+                foreach (SystemTaskBase o in events)
+                {
+                    if (cancellationToken.IsCancellationRequested || generation != Volatile.Read(ref DispatchGeneration))
                         return;
                     
                     Logger.LogInformation("Запуск завдання: {0}", o);
