@@ -102,12 +102,13 @@ public class ConnectionBrokenWatcher : IDisposable,
         _osShutdownAndWakeUpOnTimeFired = false;
         _cts = new CancellationTokenSource();
         // Runs on the thread pool so the notification handler returns at once.
-        _monitorTask = Task.Run(() => MonitorLoopAsync(_cts.Token));
+        var token = _cts.Token;
+        _monitorTask = Task.Run(() => MonitorLoopAsync(token));
     }
 
     private async Task MonitorLoopAsync(CancellationToken token)
     {
-        var timer = new PeriodicTimer(TimeSpan.FromSeconds(1));
+        using var timer = new PeriodicTimer(TimeSpan.FromSeconds(1));
         // Settings are read once when the loop starts, so changes made during an outage apply only
         // from the next outage.
         var settings = NetworkSettings;
