@@ -92,6 +92,7 @@ internal class SettingsWatcher : ISettingsWatcher, IAsyncAfterStartTask
             // starting.
             _cts.Cancel();
             _cts.Dispose();
+            await _sendSemaphore.WaitAsync(token);
             _sendSemaphore.Dispose();
         }
         catch (Exception e)
@@ -201,14 +202,14 @@ internal class SettingsWatcher : ISettingsWatcher, IAsyncAfterStartTask
     private void SettingIsChangedExternally(object? sender, EventArgs e)
     {
         // Fire-and-forget, so the code raising the event is never blocked by the semaphore or the
-        // retry delays. Token only stops a task that has not yet started, because the send itself
-        // receives no token.
-        Task.Run(() => SendConfigFileToServerAsync(FileChangeSource.SettingIsChangedExternally), Token);
+        // retry delays. Token stops a task that has not yet started and also cancels the send and
+        // its retry delays.
+        Task.Run(() => SendConfigFileToServerAsync(FileChangeSource.SettingIsChangedExternally, Token), Token);
     }
 
     private void SettingChanged(object? sender, EventArgs e)
     {
-        Task.Run(() => SendConfigFileToServerAsync(FileChangeSource.SettingChanged), Token);
+        Task.Run(() => SendConfigFileToServerAsync(FileChangeSource.SettingChanged, Token), Token);
     }
 
     private void DeviceSettingsPropertyChanged(object? sender, PropertyChangedEventArgs e)
