@@ -90,7 +90,7 @@ namespace Galdelin.Kiosk.Integration.Api.Clients.Base
         protected async Task<TResponse> PostAsJsonAsync<TRequest, TResponse>(string urlPath, TRequest value, CancellationToken token = default)
         {
             var url = new UrlBuilder(urlPath);
-            HttpResponseMessage message = await HttpClient.PostAsJsonAsync((string)url, value, token);
+            using HttpResponseMessage message = await HttpClient.PostAsJsonAsync((string)url, value, token);
             message.EnsureSuccessStatusCode();
 
             // The body is read only after the status check, so an error body is never parsed as
