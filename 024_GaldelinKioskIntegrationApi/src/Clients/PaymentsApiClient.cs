@@ -285,7 +285,7 @@ internal class PaymentsApiClient(IServiceProvider serviceProvider, IHttpClientFa
         ICollection<Property>? properties, string key, string filter,
         CancellationToken token = default)
     {
-        var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Payment/Verification/ValidateFields");
+        var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Payment/Verification/LiveFields");
 
         // Key and filter are sent together with the verification id and properties, using the same
         // base helper and null argument as the other verification methods.
