@@ -203,7 +203,7 @@ internal class UpdatesApiClient(
 
     public async Task<ButtonInfo> GetButtonInfoZipAsync(int buttonId, CancellationToken cancellationToken = default)
     {
-        var requestUrl = "v1.0/Kiosk/Update//ButtonsInfo/GetButtonInfo/Zip"
+        var requestUrl = "v1.0/Kiosk/Update/ButtonsInfo/GetButtonInfo/Zip"
             .GetUrl()
             .Query("buttonId", buttonId);
 
