@@ -330,7 +330,7 @@ namespace Galdelin.Kiosk.Integration.Api.Consts
         /// <summary>
         /// Get info about one need one ButtonInfo
         /// </summary>
-        public const string ButtonInfoZip = "v1.0/Kiosk/Update//ButtonsInfo/GetButtonInfo/Zip";
+        public const string ButtonInfoZip = "v1.0/Kiosk/Update/ButtonsInfo/GetButtonInfo/Zip";
 
         /// <summary>
         /// Get hashes of buttons settings
