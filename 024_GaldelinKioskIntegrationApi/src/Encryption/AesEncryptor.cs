@@ -35,7 +35,7 @@ namespace Galdelin.Kiosk.Integration.Api.Encryption
             var dataAsBytes = Encoding.UTF8.GetBytes(data);
 
             var passwordBytes = new Rfc2898DeriveBytes(key, passwordSalt, DerivationIterations);
-            var passwordKey = passwordBytes.GetBytes(key.Length / 8);
+            var passwordKey = passwordBytes.GetBytes(Math.Min(key.Length / 8, 32));
 
             var symmetricKey = new RijndaelManaged();
             symmetricKey.BlockSize = BlockSize;
