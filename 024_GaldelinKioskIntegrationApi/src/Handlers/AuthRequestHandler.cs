@@ -61,7 +61,7 @@ namespace Galdelin.Kiosk.Integration.Api.Handlers
 
 		private async Task<string> SignAsync(HttpRequestMessage request, CancellationToken token)
 		{
-			var certificate = request.TryGetOverrideCertificate(out var overrideCertificate)
+			var certificate = request.TryGetOverrideCertificate(out var overrideCertificate) && overrideCertificate is not null
 				? overrideCertificate
 				: _certificateAccessor.Certificate;
 
