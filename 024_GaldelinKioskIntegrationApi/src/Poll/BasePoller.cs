@@ -85,6 +85,11 @@ namespace Galdelin.Kiosk.Integration.Api.Poll
 			if (_cts == null || Disposed)
 				return;
 
+			await StopLoopAsync();
+		}
+
+		private async Task StopLoopAsync()
+		{
 			_cts.Cancel();
 
 			try
@@ -111,7 +116,7 @@ namespace Galdelin.Kiosk.Integration.Api.Poll
 		/// <returns></returns>
 		private async Task PollLoopAsync(CancellationToken token)
 		{
-			var _timer = new PeriodicTimer(_interval);
+			using var _timer = new PeriodicTimer(_interval);
 			
 			// This returns only on a tick. A cancelled token makes it throw, which ends the loop
 			// outside the try block.
@@ -162,8 +167,8 @@ namespace Galdelin.Kiosk.Integration.Api.Poll
 		{
 			// Used as a barrier: getting the semaphore means no cycle is in progress. It is
 			// released at once so polling can continue.
-			await _pollSemaphore.WaitAsync(millisecondsTimeout);
-			_pollSemaphore.Release();
+			if (await _pollSemaphore.WaitAsync(millisecondsTimeout))
+				_pollSemaphore.Release();
 		}
 
 		public async ValueTask DisposeAsync()
@@ -174,7 +179,8 @@ namespace Galdelin.Kiosk.Integration.Api.Poll
 			// Set first, so a cycle already in flight sees it and skips sending or delivering.
 			Disposed = true;
 
-			await StopAsync();
+			if (_cts != null)
+				await StopLoopAsync();
 			_cts?.Dispose();
 			_pollSemaphore?.Dispose();
 
