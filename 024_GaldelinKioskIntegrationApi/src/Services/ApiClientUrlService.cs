@@ -92,7 +92,7 @@ namespace Galdelin.Kiosk.Integration.Api.Services
                 // 10:01:30 is stored and cached. Earlier values are ignored as well.
                 if ((value - LastOnline).TotalMinutes > 1)
                 {
-                    _kioskPropertiesRepository.UpdateKioskProperty(KioskPropertyKeys.LastOnlineDate, value.ToString("MM.dd.yyyy HH:mm:ss"));
+                    _kioskPropertiesRepository.UpdateKioskProperty(KioskPropertyKeys.LastOnlineDate, value.ToString("MM.dd.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                     _lastOnline = value;
                 }
             }
@@ -126,9 +126,10 @@ namespace Galdelin.Kiosk.Integration.Api.Services
 
                 // An address with a positive ConnectAfter is skipped until that many minutes have
                 // passed since LastOnline, and the search moves on recursively to the next
-                // address.
+                // address. When no address may be chosen yet, the next one is taken as it is.
                 if (currentAddrs.ConnectAfter is not null && currentAddrs.ConnectAfter > 0 &&
-                    DateTime.Now <= LastOnline.AddMinutes(currentAddrs.ConnectAfter.Value))
+                    DateTime.Now <= LastOnline.AddMinutes(currentAddrs.ConnectAfter.Value) &&
+                    Addresses.Any(a => a.ConnectAfter is null || a.ConnectAfter <= 0 || DateTime.Now > LastOnline.AddMinutes(a.ConnectAfter.Value)))
                 {
                     ChangeActiveAddress();
                     return;
