@@ -71,7 +71,7 @@ namespace Galdelin.Kiosk.Integration.Api
             var builder = new StringBuilder(_basePath);
 
             if (_path != null)
-                builder.Append(_path);
+                builder.Append('/').Append(_path);
 
             if (_query.Any())
             {
