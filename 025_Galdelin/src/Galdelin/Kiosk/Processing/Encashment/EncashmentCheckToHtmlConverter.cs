@@ -109,27 +109,36 @@ namespace Galdelin.Kiosk.Processing.Encashment
 
         public string GetNodeHtml(XNode node)
         {
-            // Null reaches this point for an element with no children, because its FirstNode is
-            // null, and the result is empty inner HTML.
+            // A null node gives an empty string.
             if (node == null)
             {
                 return string.Empty;
             }
 
-            if (node.NodeType == XmlNodeType.Text)
+            if (node is XText)
             {
                 // Spaces become &nbsp; after encoding, so HTML rendering does not collapse runs of
                 // spaces. For example, "Total:  5" gives "Total:&nbsp;&nbsp;5".
-                return HttpUtility.HtmlEncode(node.ToString()).Replace(" ", "&nbsp;");
+                return HttpUtility.HtmlEncode(((XText)node).Value).Replace(" ", "&nbsp;");
+            }
+
+            if (!(node is XElement))
+            {
+                return string.Empty;
             }
 
             var tag = GetTagBuilder(node);
 
             var el = (XElement)node;
 
-            // Only the element's first child node is rendered, recursively, and newlines in the
-            // rendered HTML become <br/> tags.
-            tag.InnerHtml = GetNodeHtml(el.FirstNode).Replace("\n", "<br/>");
+            // Each of the element's child nodes is rendered in order, recursively, and newlines in
+            // the rendered HTML become <br/> tags.
+            var inner = new StringBuilder();
+            foreach (var child in el.Nodes())
+            {
+                inner.Append(GetNodeHtml(child));
+            }
+            tag.InnerHtml = inner.ToString().Replace("\n", "<br/>");
 
             return tag.ToString();
         }
