@@ -374,7 +374,7 @@ internal class EncashmentManager: IEncashmentManager
                         _logger.LogInformation("Відправка видачі #{0} на сервер...", payout.Id);
                         var payoutBp = _mapper.Map<Garvifen.BusinessObjects.Payouts.Payout>(payout);
                         await _payoutsApiClient.SendPayoutZipAsync(payoutBp, token);
-                        await _mediator.Send(new MarkPaymentAsSent(payout.Id), token);
+                        await _mediator.Send(new MarkPayoutAsSent(payout.Id), token);
                         _logger.LogInformation("Видача #{0} успішно відправлена на сервер", payout.Id);
                     }
                 } while (payout != null);
