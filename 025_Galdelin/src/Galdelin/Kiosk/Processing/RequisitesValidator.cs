@@ -153,6 +153,19 @@ namespace Galdelin.Kiosk.Processing
         /// </summary>
         public bool ValidationInProgress => Volatile.Read(ref _activeValidationsCount) > 0;
 
+        private CancellationToken GetSharedToken()
+        {
+            try
+            {
+                return _cancellationTokenSource.Token;
+            }
+            catch (ObjectDisposedException)
+            {
+                // The source is disposed only after Cancel has cancelled it.
+                return new CancellationToken(true);
+            }
+        }
+
         /// <summary>
         /// Shows the window, then runs the checks and validation in the background without waiting;
         /// the caller gets no result.
@@ -714,7 +727,7 @@ namespace Galdelin.Kiosk.Processing
             Interlocked.Increment(ref _activeValidationsCount);
             // Either Cancel on this instance or the caller's token cancels the run; the using
             // statement disposes the link when the method ends.
-            using var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(_cancellationTokenSource.Token, token);
+            using var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(GetSharedToken(), token);
             CancellationToken combinedToken = linkedTokenSource.Token;
             bool isCanceled = false;
             OutValidateArgs validateArgs = null;
@@ -770,7 +783,7 @@ namespace Galdelin.Kiosk.Processing
                     Volatile.Write(ref _pageValidationInProgress, 0);
                 }
 
-                await OnValidationFinishedAsync(isCanceled ? _errorValidationResult : _successValidationResult, validationParam, linkedTokenSource.Token);
+                await OnValidationFinishedAsync(isCanceled || validateArgs?.ValidateResult != true ? _errorValidationResult : _successValidationResult, validationParam, linkedTokenSource.Token);
             }
 
             return validateArgs;
@@ -875,21 +888,21 @@ namespace Galdelin.Kiosk.Processing
         /// API. Failure statistics are kept only for ValidateAccount requests, with the statistic
         /// type picked from the exception class.
         /// </summary>
-        private Task<OutValidateArgs?> ValidateInternalAsync(InValidateArgs inValidateArgs, CancellationToken token = default)
+        private async Task<OutValidateArgs?> ValidateInternalAsync(InValidateArgs inValidateArgs, CancellationToken token = default)
         {
             ServiceStatisticType? serviceStatisticType = null;
             try
             {
                 if (ValidationDataKey.ConfirmationRequestTypes.Contains(inValidateArgs.RequestType))
                 {
-                    return _phoneNumberVerificationClient.PhoneNumberVerificationRequestZip(inValidateArgs, token: token);
+                    return await _phoneNumberVerificationClient.PhoneNumberVerificationRequestZip(inValidateArgs, token: token);
                 }
                 if (ValidationDataKey.ClientFullNameRequestTypes.Contains(inValidateArgs.RequestType))
                 {
-                    return _clientFullNameService.ConfirmClientFullNameRequestZip(inValidateArgs, token: token);
+                    return await _clientFullNameService.ConfirmClientFullNameRequestZip(inValidateArgs, token: token);
                 }
 
-                return _paymentsApiClient.ValidateAsync(inValidateArgs, token);
+                return await _paymentsApiClient.ValidateAsync(inValidateArgs, token);
             }
             catch (StatusCodeException)
             {
