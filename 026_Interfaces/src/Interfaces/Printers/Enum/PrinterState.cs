@@ -11,7 +11,6 @@ namespace Interfaces.Printers.Enum
     /// <summary>
     /// Values run from Unknown at 0 to None at 12, and None is a separate code from NoError at 2.
     /// </summary>
-    [Flags]
     public enum ErrorState
     {
         // 
@@ -216,12 +215,12 @@ namespace Interfaces.Printers.Enum
     public enum StatusCode
     {
         StatusOK,
-        StatusError = 0,
+        StatusError,
         StatusOpenError,
         StatusReadError,
         StatusWriteError,
         StatusNotFound,
-        StatusTimeout = 4,
+        StatusTimeout,
         StatusSyntaxError,
         StatusCrcError,
         StatusInvalidParam,
