@@ -304,6 +304,7 @@ namespace Interfaces.Printers
         public static Font GetFont(FontSettings fontSettings)
         {
             Font fontTmp = new Font("Arial", fontSettings.CharSize, GraphicsUnit.Point);
+            Font fontBase = fontTmp;
             if (fontSettings.Bold)
             {
                 // Font(Font, FontStyle) uses the first font as a prototype and replaces its style
@@ -322,6 +323,7 @@ namespace Interfaces.Printers
             {
                 fontTmp = new Font(fontTmp, FontStyle.Regular);
             }
+            fontBase.Dispose();
             return fontTmp;
         }
 
