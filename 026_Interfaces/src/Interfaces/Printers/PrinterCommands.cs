@@ -17,7 +17,7 @@ namespace Interfaces.Printers
         /// appended.
         /// </summary>
         public static byte[] LF = new byte[] { 0x0A };                          //Line Feed
-        public static byte[] FF = new byte[] { 0x12 };
+        public static byte[] FF = new byte[] { 0x0C };
         public static byte[] CR = new byte[] { 0x0d };                          //Carriage Return
         public static byte[] RS = new byte[] { 0x1E };
         public static byte[] ENQ = new byte[] { 0x05 };
