@@ -21,13 +21,13 @@ namespace Galdelin.Kiosk.Processing
         {
             get
             {
-                // Entry "a"/"b" renders as "a", line break, "=b", line break, ";".
+                // Entry "a"/"b" renders as "a=b;".
                 StringBuilder sb = new();
                 foreach (KeyValuePair<string, string> oKvp in ParsedArgs)
                 {
-                    sb.AppendLine(oKvp.Key);
+                    sb.Append(oKvp.Key);
                     sb.Append('=');
-                    sb.AppendLine(oKvp.Value);
+                    sb.Append(oKvp.Value);
                     sb.Append(';');
                 }
                 return sb.ToString();
