@@ -535,8 +535,9 @@ public class EventsSender : IEventsSender, IHostedService
             {
                 // Working set bytes are divided by 1,048,576 and shown with two decimals. For
                 // example, 157,286,400 bytes is logged as 150.00 MB.
+                using var currentProcess = Process.GetCurrentProcess();
                 _logger.LogInformation(
-                    $"Kiosk.App - виділений об'єм RAM для процесу - {Process.GetCurrentProcess().WorkingSet64 / (1024.0 * 1024.0):N2} MB"
+                    $"Kiosk.App - виділений об'єм RAM для процесу - {currentProcess.WorkingSet64 / (1024.0 * 1024.0):N2} MB"
                 );
                 // The interval is in hours and counted from the time of this log. With a value of
                 // 0, a log is written on every pass, which is every 10 seconds.
