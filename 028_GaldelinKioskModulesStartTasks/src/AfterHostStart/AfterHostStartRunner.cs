@@ -7,11 +7,12 @@ namespace Galdelin.Kiosk.Modules.StartTasks.AfterHostStart;
 
 public class AfterHostStartRunner(
     ILogger<AfterHostStartRunner> logger,
-    IServiceProvider serviceProvider) : IHostedService
+    IServiceProvider serviceProvider) : IHostedService, IDisposable
 {
     private readonly ILogger<AfterHostStartRunner> _logger = logger;
     private const int ILoaderTimeoutMin = 5;
-    protected IServiceProvider ServiceProvider { get; init; } = serviceProvider.CreateScope().ServiceProvider;
+    private readonly IServiceScope _scope = serviceProvider.CreateScope();
+    protected IServiceProvider ServiceProvider => _scope.ServiceProvider;
 
     public void RunAfterHostStartTasks()
     {
@@ -30,6 +31,11 @@ public class AfterHostStartRunner(
         return Task.WhenAll(
             StopIAfterHostStartTasks(cancellationToken),
             StopIAsyncAfterHostStartTasks(cancellationToken));
+    }
+
+    public void Dispose()
+    {
+        _scope.Dispose();
     }
 
     private void RunIAfterHostStartTasks(CancellationToken cancellationToken = default)
