@@ -14,9 +14,10 @@ using Microsoft.Extensions.Logging;
 
 namespace Galdelin.Kiosk.Modules.StartTasks.AfterStart;
 
-public class AfterStartRunner : IHostedService
+public class AfterStartRunner : IHostedService, IDisposable
 {
     private readonly ILogger<AfterStartRunner>          _logger;
+    private readonly IServiceScope                      _scope;
     protected        IServiceProvider                   ServiceProvider { get; init; }
     /// <summary>
     /// Minutes RunILoaders waits for all loaders before it moves on.
@@ -28,8 +29,11 @@ public class AfterStartRunner : IHostedService
         _logger         = logger;
         // The scope is created once and kept for the runner's lifetime, so scoped services are
         // shared by all startup jobs and by the stop calls.
-        ServiceProvider = serviceProvider.CreateScope().ServiceProvider;
+        _scope          = serviceProvider.CreateScope();
+        ServiceProvider = _scope.ServiceProvider;
     }
+
+    public void Dispose() => _scope.Dispose();
 
     public void RunAfterStartTasks()
     {
