@@ -10,8 +10,7 @@ namespace Galdelin.Kiosk.Modules.StartTasks.AsyncAfterStartTasks
     {
         public Task RunTaskAsync(CancellationToken token = default)
         {
-            BeforeStartTasks.SystemEnvironmentConfigurator.ConfigureAsync(token);
-            return Task.CompletedTask;
+            return BeforeStartTasks.SystemEnvironmentConfigurator.ConfigureAsync(token);
         }
 
         public Task StopTaskAsync(CancellationToken token = default)
