@@ -122,7 +122,11 @@ public static class DiskWritebackConfig
             if (keyIdx < 0) continue;
             // i is stepped back after RemoveAt so the line that slides into this index is still
             // checked.
-            if (!written.Add(key)) lines.RemoveAt(i--);
+            if (!written.Add(key))
+            {
+                lines.RemoveAt(i--);
+                lastLineOfSection = i;
+            }
             else lines[i] = keys[keyIdx].line;
         }
 
