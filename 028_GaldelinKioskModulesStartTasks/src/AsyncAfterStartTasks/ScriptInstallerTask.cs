@@ -42,18 +42,16 @@ internal class ScriptInstallerTask : IAsyncAfterStartTask
         _settingsManager = settingsManager;
     }
 
-    public Task RunTaskAsync(CancellationToken token = default)
+    public async Task RunTaskAsync(CancellationToken token = default)
     {
         try
         {
-            InstallScripts(token);
+            await InstallScripts(token);
         }
         catch (Exception e)
         {
             _logger.Error(e);
         }
-
-        return Task.CompletedTask;
     }
 
     public Task StopTaskAsync(CancellationToken token = default)
@@ -241,14 +239,6 @@ internal class ScriptInstallerTask : IAsyncAfterStartTask
                 _logger.LogError("[Installer] Failed to remove {Path}", targetPath);
                 return false;
             }
-
-            if (runningInsideUnit)
-                _logger.LogWarning("[Installer] Removed {Path}, kiosk runs inside it - reboot required",
-                    targetPath);
-            else
-                _logger.LogInformation(
-                    "[Installer] Removed {Path}",
-                    targetPath);
 
             if (runningInsideUnit)
                 _logger.LogWarning(
