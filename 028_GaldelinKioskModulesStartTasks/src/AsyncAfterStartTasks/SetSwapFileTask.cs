@@ -33,21 +33,21 @@ public class SetSwapFileTask : IAsyncAfterStartTask
         _storageManager  = storageManager;
     }
 
-    public Task RunTaskAsync(CancellationToken token = default)
+    public async Task RunTaskAsync(CancellationToken token = default)
     {
         // Потрібно для того, щоб наступний код запускався тільки на Linux
         if (OperatingSystem.IsOSPlatform("Linux") is false)
-            return Task.CompletedTask;
+            return;
         try
         {
-            SetLinuxSwapFile(token);
+            await SetLinuxSwapFile(token);
         }
         catch (Exception e)
         {
             _logger.LogError(e, e.Message);
         }
 
-        return Task.CompletedTask;
+        return;
     }
 
     public Task StopTaskAsync(CancellationToken token = default) => Task.CompletedTask;
