@@ -52,8 +52,8 @@ public class HardwareCheckService : IHostedService
 
     public async Task StartAsync(CancellationToken cancellationToken)
     {
-        // Host startup waits here until every hardware query and MediatR send has finished.
-        await DetectConfigurationAsync();
+        // Host startup waits here until every hardware query and MediatR send has finished or the start token is cancelled.
+        await DetectConfigurationAsync(cancellationToken);
     }
 
     public Task StopAsync(CancellationToken cancellationToken)
