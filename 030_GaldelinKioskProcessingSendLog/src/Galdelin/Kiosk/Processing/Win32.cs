@@ -30,7 +30,7 @@ public class Win32
 
     public static void SetSystemTimeZone(string timeZoneId)
     {
-        var process = Process.Start(new ProcessStartInfo
+        using var process = Process.Start(new ProcessStartInfo
         {
             FileName = "tzutil.exe",
             ArgumentList = { "/s", timeZoneId },
