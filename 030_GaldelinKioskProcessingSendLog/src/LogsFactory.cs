@@ -26,12 +26,12 @@ public static class LogsFactory
 
     public static Task<byte[]> CreateSystemEventLog(DateTime dateFrom, DateTime dateTo, CancellationToken token = default(CancellationToken))
     {
-        return CreateEventLogAsync("System", dateFrom, dateTo);
+        return CreateEventLogAsync("System", dateFrom, dateTo, token);
     }
 
     public static Task<byte[]> CreateAppEventLog(DateTime dateFrom, DateTime dateTo, CancellationToken token = default(CancellationToken))
     {
-        return CreateEventLogAsync("Application", dateFrom, dateTo);
+        return CreateEventLogAsync("Application", dateFrom, dateTo, token);
     }
 
     public static async Task<byte[]> CreateFullEventLogAsync(string logName, CancellationToken token = default(CancellationToken))
