@@ -20,7 +20,7 @@ public static class WindowsSystemLogProvider
 {
     public static byte[] CreateEventLog(string logName, DateTime dateFrom, DateTime dateTo)
     {
-        var log = new EventLog(logName);
+        using var log = new EventLog(logName);
         // Every entry of the log is enumerated and filtered in memory, and each becomes one
         // semicolon-separated line of time, source, type, instance id, category, user and message,
         // with no escaping of semicolons inside fields.
