@@ -36,6 +36,8 @@ public static class ZipUtil
 
 			foreach (string Fil in ar) // for each file, generate a zipentry
 			{
+				if (string.Equals(Path.GetFullPath(Fil), Path.GetFullPath(outPath), StringComparison.OrdinalIgnoreCase))
+					continue; // an earlier archive with the same name is not packed into the new one
 				oZipEntry = new ZipEntry(Fil.Remove(0, TrimLength));
 				oZipStream.PutNextEntry(oZipEntry);
 
@@ -88,7 +90,7 @@ public static class ZipUtil
 	#region To decompress
 	public static void UnZipFiles(string zipPathAndFile, string outputFolder, string password, bool deleteZipFile)
 	{
-		ZipInputStream s = new ZipInputStream(File.OpenRead(zipPathAndFile));
+		using ZipInputStream s = new ZipInputStream(File.OpenRead(zipPathAndFile));
 		if (password != null && password != string.Empty)
 			s.Password = password;
 
@@ -126,7 +128,7 @@ public static class ZipUtil
 					Directory.CreateDirectory(fullDirPath);
 				}
 
-				FileStream streamWriter = File.Create(fullPath);
+				using FileStream streamWriter = File.Create(fullPath);
 				int size = 2048;
 				byte[] data = new byte[2048];
 				while (true)
