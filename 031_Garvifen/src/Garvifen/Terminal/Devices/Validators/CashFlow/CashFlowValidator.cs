@@ -923,9 +923,9 @@ namespace Garvifen.Terminal.Devices.Validators.CashFlow
 
         /// <summary>
         /// Scans the table in enumeration order and returns the first key whose denomination
-        /// matches. A Grn request accepts that denomination in any currency, while other requests
-        /// also need the currency to match. Example, with entries enumerating as 1 = 20 Euro, then
-        /// 2 = 20 Grn: (20, Grn) returns 1, (20, Euro) returns 1, and (20, Rub) returns 24. It
+        /// matches. Every request also needs the currency to match. Example, with entries
+        /// enumerating as 1 = 20 Euro, then 2 = 20 Grn: (20, Grn) returns 2, (20, Euro) returns 1,
+        /// and (20, Rub) returns 24. It
         /// takes no lock itself; the callers here hold it.
         /// </summary>
         public override int GetBillIndex(ulong ulDenom, ValidatorCurrency validatorCurrency)
@@ -935,7 +935,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashFlow
             {
                 if (item.Value.UlDenomination == ulDenom)
                 {
-                    if ((validatorCurrency == ValidatorCurrency.Grn) || (item.Value.ValidatorCurrency == validatorCurrency))
+                    if (item.Value.ValidatorCurrency == validatorCurrency)
                     {
                         index = item.Key;
                         break;
