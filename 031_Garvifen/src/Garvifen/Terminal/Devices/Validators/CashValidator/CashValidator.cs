@@ -99,7 +99,15 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator
                         payoutValidator.Open();
                         // Only this device type is enabled straight after opening; the others are
                         // returned as Open left them.
-                        payoutValidator.Enable(false);
+                        try
+                        {
+                            payoutValidator.Enable(false);
+                        }
+                        catch
+                        {
+                            payoutValidator.Close();
+                            throw;
+                        }
 
                         Logger.Debug("Купюроприемник Smart Payout найден");
 
