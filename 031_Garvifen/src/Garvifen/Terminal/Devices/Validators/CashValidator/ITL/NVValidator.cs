@@ -859,11 +859,9 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 		/// </returns>
 		public override BillInfo GetBillInfo(ulong ulDenom, ValidatorCurrency validatorCurrency)
 		{
-			// Only values from 1 to NumberOfChannels are searched, and the first entry with that
-			// denomination is returned. Out of range gives an empty BillInfo instead of null. For
-			// example, with 7 channels, 10 is rejected even though channel 4 holds denomination
-			// 10.
-			if (ulDenom >= 1 && ulDenom <= (ulong)m_NumberOfChannels) {
+			// Only values from 1 that appear in the table are searched, and the first entry with
+			// that denomination is returned. Anything else gives an empty BillInfo instead of null.
+			if (ulDenom >= 1 && m_UnitDataList.Any(d => d.UlDenomination == ulDenom)) {
 				return m_UnitDataList.FirstOrDefault(d => d.UlDenomination == ulDenom);
 			}
 			return new BillInfo();
@@ -896,7 +894,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 		/// </returns>
 		public override int GetBillIndex(ulong ulDenom, ValidatorCurrency validatorCurrency)
 		{
-			if (ulDenom >= 1 && ulDenom <= (ulong)m_NumberOfChannels) {
+			if (ulDenom >= 1) {
 				// FindIndex also yields -1 when no entry matches.
 				return m_UnitDataList.FindIndex(o => o.UlDenomination == ulDenom);
 			}
@@ -988,8 +986,12 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 								validatorState = ValidatorState.ReturningBill;
 							} else {
 								// QueryRejection sends another command through the same cmd
-								// buffer.
+								// buffer, so the poll reply is kept and restored around it.
+								var pollResponse = (byte[])cmd.ResponseData.Clone();
+								var pollResponseLength = cmd.ResponseDataLength;
 								data = QueryRejection();
+								Array.Copy(pollResponse, cmd.ResponseData, pollResponse.Length);
+								cmd.ResponseDataLength = pollResponseLength;
 								validatorState = ValidatorState.RejectingBill;
 							}
 							continue;
@@ -1088,10 +1090,9 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 							}
 						}
 					}
-				} else {
+				} else if (Utilities.SerialPortManager.ReservePort(PortName)) {
 					try {
-						// On the configured-port path the reservation result is not checked.
-						Utilities.SerialPortManager.ReservePort(PortName);
+						// On the configured-port path the port is opened only once reserved.
 						OpenComPort(PortName, BoundRate);
 						cmd.ComPort = PortName;
 						Thread.Sleep(1000);
@@ -1138,9 +1139,9 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 		#region protected methods
 		protected override void DisposeInternal()
 		{
-			// Only when a port is open, signals the exit event, waits for the poll thread to
-			// finish its cycle, then resets the event so a later Open can poll again.
-			if (IsOpen) {
+			// Only when a poll thread was started, signals the exit event, waits for the poll
+			// thread to finish its cycle, then resets the event so a later Open can poll again.
+			if (m_PollThread != null) {
 				m_ExitEvent.Set();
 				m_PollThread.Join();
 				m_ExitEvent.Reset();
@@ -1202,7 +1203,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 
 		#region private methods
 		/// <summary>
-		/// Background loop. Each cycle waits up to 100 ms on the exit event while holding locker,
+		/// Background loop. Each cycle waits up to 100 ms on the exit event, then under locker
 		/// polls, and then raises at most one event, only when the state or data differs from the
 		/// last published pair.
 		/// </summary>
@@ -1217,11 +1218,12 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 			byte dataPrev = 0;
 
 			while (true) {
+				// The wait happens outside the lock, so commands from other threads run between
+				// cycles.
+				if (m_ExitEvent.WaitOne(100, false))
+					break;
+
 				lock (locker) {
-					// The wait happens inside the lock, so commands from other threads run between
-					// cycles.
-					if (m_ExitEvent.WaitOne(100, false))
-						break;
 
 					ValidatorState validatorState = ValidatorState.PowerUp;
 					byte data = 0;
@@ -1239,7 +1241,8 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 					// next failure.
 					if (errCount > 10) {
 						try {
-							OpenComPort(PortName, BoundRate);
+							if (!OpenComPort(PortName, BoundRate))
+								throw new ValidatorException(ValidatorStatusCode.COMMUNICATION_ERROR);
 							Reset();
 							errCount = 0;
 						} catch {

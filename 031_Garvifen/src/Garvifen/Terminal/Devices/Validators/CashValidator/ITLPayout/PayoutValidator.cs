@@ -1835,13 +1835,12 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                         }
                     }
                 }
-                else
+                else if (SerialPortManager.ReservePort(PortName))
                 {
                     try
                     {
-                        // For a configured port, the reservation result is ignored and Setup's
-                        // result is not checked.
-                        SerialPortManager.ReservePort(PortName);
+                        // A configured port is opened only once reserved, and Setup's result is
+                        // not checked.
                         OpenComPort(PortName, BoundRate);
                         cmd.ComPort = PortName;
                         Thread.Sleep(1000);
@@ -2579,17 +2578,17 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
             object data = null;
             while (true)
             {
-                // Each pass holds locker for the whole cycle, including the wait of up to 300 ms,
-                // so commands from other threads run only between passes.
+                // WaitOne doubles as the poll interval; it returns true, ending the loop, only
+                // once the exit event is set. The wait happens outside locker, so commands from
+                // other threads run between passes.
+                if (m_ExitEvent.WaitOne(300))
+                {
+                    break;
+                }
+
+                // Each pass holds locker for the rest of the cycle.
                 lock (locker)
                 {
-                    // WaitOne doubles as the poll interval; it returns true, ending the loop, only
-                    // once the exit event is set.
-                    if (m_ExitEvent.WaitOne(300))
-                    {
-                        break;
-                    }
-
                     // Starts at the enum default. Poll overwrites it with the cached or decoded
                     // state, and sets it back to the default when the poll command fails to send.
                     ValidatorState validatorNewState = 0;
