@@ -1194,7 +1194,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
         /// <returns>Is supports or not</returns>
         public override bool IsBillSupported(int index)
         {
-            return m_UnitDataList.Count <= index;
+            return index >= 0 && index < m_UnitDataList.Count;
         }
 
         /// <summary>
@@ -1221,10 +1221,10 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
         /// <returns></returns>
         public override BillInfo GetBillInfo(ulong ulDenom, ValidatorCurrency validatorCurrency)
         {
-            // A lookup happens only when ulDenom lies between 1 and the channel count, returning
-            // the first entry whose stored value equals ulDenom, or null if none does. Outside
-            // that range a new empty BillInfo is returned rather than null.
-            if (ulDenom >= 1 && ulDenom <= (ulong)m_NumberOfChannels)
+            // A lookup happens only when ulDenom is at least 1, returning the first entry whose
+            // stored value equals ulDenom, or null if none does. For 0 a new empty BillInfo is
+            // returned rather than null.
+            if (ulDenom >= 1)
             {
                 return m_UnitDataList.FirstOrDefault(d => d.UlDenomination == ulDenom);
             }
@@ -1259,9 +1259,8 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
         public override int GetBillIndex(ulong ulDenom, ValidatorCurrency validatorCurrency)
         {
             // Returns the 0-based table position of the first entry with that value when ulDenom
-            // lies between 1 and the channel count. It returns -1 when nothing matches or the
-            // value is outside that range.
-            if (ulDenom >= 1 && ulDenom <= (ulong)m_NumberOfChannels)
+            // is at least 1. It returns -1 when nothing matches or the value is 0.
+            if (ulDenom >= 1)
             {
                 return m_UnitDataList.FindIndex(o => o.UlDenomination == ulDenom);
             }
@@ -1327,6 +1326,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                 // Cases with payload move i past their own data, so the loop's ++i lands on the
                 // next event code. Codes that match no case, including payload bytes a case left
                 // in place, are stepped over.
+                var rejectedIndexes = new List<int>();
                 for (byte i = 1; i < cmd.ResponseDataLength; ++i)
                 {
                     byte rData = cmd.ResponseData[i];
@@ -1351,13 +1351,15 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                                 _stackRequested = false;
                                 int zero = 0;
                                 // Above protocol 8, the event carries a count byte followed by
-                                // 7-byte entries. The RUB entry's value divided by 100 is taken,
-                                // and i skips count*7+1 bytes: for one entry at i = 3, the count
-                                // is at 4 and the entry at 5 to 11, so i becomes 11 and the loop
-                                // moves on to 12. With no RUB entry the value stays 0.
+                                // 7-byte entries. The channel of the RUB entry's value divided by
+                                // 100 is taken, and i skips count*7+1 bytes: for one entry at
+                                // i = 3, the count is at 4 and the entry at 5 to 11, so i becomes
+                                // 11 and the loop moves on to 12. With no RUB entry the value
+                                // stays 0.
                                 if (protocol > 0x08)
                                 {
                                     GetDispensingDenom(cmd, i + 1).TryGetValue(ValidatorCurrency.RUB.ToString(), out zero);
+                                    zero = GetCurrencyChannelValue(zero);
                                     i += (byte)(cmd.ResponseData[i + 1] * 7 + 1);
                                 }
                                 else
@@ -1385,6 +1387,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                                 if (protocol > 0x08)
                                 {
                                     GetDispensingDenom(cmd, i + 1).TryGetValue(ValidatorCurrency.RUB.ToString(), out channel);
+                                    channel = GetCurrencyChannelValue(channel);
                                     i += (byte)(cmd.ResponseData[i + 1] * 7 + 1);
                                 }
                                 else
@@ -1409,12 +1412,13 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                             else
                             {
                                 // A zero byte after the code means the rejection has finished. The
-                                // reason is fetched from the unit with QueryRejection and stored
-                                // as the event data, again only when the previous entry is not
-                                // already RejectedBill.
+                                // reason is fetched from the unit with QueryRejection once the
+                                // whole reply is decoded and stored as the event data, again only
+                                // when the previous entry is not already RejectedBill.
                                 if (states?.LastOrDefault()?.ValidatorState != ValidatorState.RejectedBill)
                                 {
-                                    states.Add(new PollResponse(ValidatorState.RejectedBill, QueryRejection()));
+                                    rejectedIndexes.Add(states.Count);
+                                    states.Add(new PollResponse(ValidatorState.RejectedBill));
                                 }
                             }
                             break;
@@ -1620,24 +1624,32 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                             break;
                         case 0xCB:
                             // The reset-time store, stacker and dispense events carry a fixed
-                            // 7-byte value and currency. The value divided by 100 is turned into a
-                            // channel number with GetCurrencyChannelValue, 0 when unknown, and
-                            // that number becomes the event data.
-                            var dispensing = GetCurrencyChannelValue(CHelpers.ConvertBytesToInt32(cmd.ResponseData, i + 1) / 100);
+                            // 7-byte value and currency. The value divided by 100 becomes the
+                            // event data.
+                            var dispensing = CHelpers.ConvertBytesToInt32(cmd.ResponseData, i + 1) / 100;
                             states.Add(new PollResponse(ValidatorState.NoteIntoStoreAtReset, dispensing));
                             i += 7;
                             break;
                         case 0xCA:
-                            var dispensed = GetCurrencyChannelValue(CHelpers.ConvertBytesToInt32(cmd.ResponseData, i + 1) / 100);
+                            var dispensed = CHelpers.ConvertBytesToInt32(cmd.ResponseData, i + 1) / 100;
                             states.Add(new PollResponse(ValidatorState.NoteIntoStackerAtReset, dispensed));
                             i += 7;
                             break;
                         case 0xCD:
-                            var dispensedAtReset = GetCurrencyChannelValue(CHelpers.ConvertBytesToInt32(cmd.ResponseData, i + 1) / 100);
+                            var dispensedAtReset = CHelpers.ConvertBytesToInt32(cmd.ResponseData, i + 1) / 100;
                             states.Add(new PollResponse(ValidatorState.NoteDispensedAtReset, dispensedAtReset));
                             i += 7;
                             break;
                     }// End Switch
+                }
+
+                if (rejectedIndexes.Any())
+                {
+                    var rejection = QueryRejection();
+                    foreach (var index in rejectedIndexes)
+                    {
+                        states[index] = new PollResponse(ValidatorState.RejectedBill, rejection);
+                    }
                 }
 
                 // The single-state outputs take the first decoded event. With none, the cached
@@ -1911,9 +1923,9 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
         protected override void DisposeInternal()
         {
             // The poll thread is started only by a successful Open, so it is signalled and joined
-            // only while the port is open. Resetting m_ExitEvent afterwards lets a later Open
+            // whenever one exists. Resetting m_ExitEvent afterwards lets a later Open
             // start a new thread.
-            if (IsOpen)
+            if (m_PollThread != null)
             {
                 m_ExitEvent.Set();
                 m_PollThread.Join();
@@ -3223,9 +3235,8 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                                     }
                                     break;
                                 case ValidatorState.NoteIntoStoreAtReset:
-                                    // For the reset-time events, the data is the channel number
-                                    // Poll looked up for the reported value (0 when unknown), and
-                                    // it is placed in UlDenomination.
+                                    // For the reset-time events, the data is the reported value
+                                    // divided by 100, and it is placed in UlDenomination.
                                     var billInfo3 = new BillInfo
                                     {
                                         UlDenomination = Convert.ToUInt64(item.Data),
