@@ -574,9 +574,9 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.JCM
             {
                 bool bSupported = false;
 
-                // Both checks must pass: the index may not exceed MaxBillIndex and it must be a
+                // Both checks must pass: the index may not exceed the largest table key and it must be a
                 // key of m_MapBillTab; any other index gives false, not an exception.
-                if (index <= this.MaxBillIndex)
+                if (m_MapBillTab.Count > 0 && index <= m_MapBillTab.Keys.Max())
                 {
                     if (m_MapBillTab.ContainsKey(index))
                     {
@@ -1868,6 +1868,12 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.JCM
                             // The data byte is the bill table key; e.g. 0x67 gives the entry for
                             // 100 in Uah, which is kept in escrowBill for the later Stacked state
                             // or a restore.
+                            if (!m_MapBillTab.ContainsKey(data))
+                            {
+                                escrowBill = null;
+                                Logger.Warning("Unknown bill code in escrow: {0}", data);
+                                break;
+                            }
                             escrowBill = GetBillInfo(data);
                             EscrowBillEventArgs ee = new EscrowBillEventArgs(escrowBill.UlDenomination, escrowBill.ValidatorCurrency);
                             if (m_CallEventsAsync)
