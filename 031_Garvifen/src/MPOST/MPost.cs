@@ -529,8 +529,8 @@ namespace MPOST
     }
 
     /// <summary>
-    /// FIFO of outgoing Messages; every member reads or writes the underlying queue directly rather
-    /// than through the synchronized wrapper.
+    /// FIFO of outgoing Messages; every member reads or writes the queue through the synchronized
+    /// wrapper.
     /// </summary>
     public class MessageQueue
     {
@@ -544,7 +544,7 @@ namespace MPOST
 
         public void Clear()
         {
-            this.queue.Clear();
+            this.synchronizedQueue.Clear();
         }
 
         /// <summary>
@@ -552,23 +552,26 @@ namespace MPOST
         /// </summary>
         public Message GetMessage()
         {
-            if (this.queue.Count > 0)
+            lock (this.synchronizedQueue.SyncRoot)
             {
-                return this.queue.Dequeue() as Message;
+                if (this.synchronizedQueue.Count > 0)
+                {
+                    return this.synchronizedQueue.Dequeue() as Message;
+                }
             }
             return null;
         }
 
         public void PostMessage(byte[] payload, bool isSynchronous)
         {
-            this.queue.Enqueue(new Message(payload, isSynchronous));
+            this.synchronizedQueue.Enqueue(new Message(payload, isSynchronous));
         }
 
         public int Count
         {
             get
             {
-                return this.queue.Count;
+                return this.synchronizedQueue.Count;
             }
         }
 
