@@ -34,6 +34,8 @@ public class ToDoSender(
     /// </summary>
     private DateTime _nextConnectDate;
 
+    private readonly SemaphoreSlim _sendLock = new(1, 1);
+
     private readonly TimeSpan _sendInterval = TimeSpan.FromHours(1);
     private readonly TimeSpan _senderEventInterval = TimeSpan.FromSeconds(10);
 
@@ -132,7 +134,15 @@ public class ToDoSender(
         {
             try
             {
-                await SendAllAsync(token);
+                await _sendLock.WaitAsync(token);
+                try
+                {
+                    await SendAllAsync(token);
+                }
+                finally
+                {
+                    _sendLock.Release();
+                }
             }
             catch (Exception ex)
             {
@@ -150,7 +160,15 @@ public class ToDoSender(
         {
             try
             {
-                await SendAllAsync(_cts.Token);
+                await _sendLock.WaitAsync(_cts.Token);
+                try
+                {
+                    await SendAllAsync(_cts.Token);
+                }
+                finally
+                {
+                    _sendLock.Release();
+                }
             }
             catch (Exception ex)
             {
@@ -250,8 +268,16 @@ public class ToDoSender(
     {
         // Opening the gate lets both directions run now even during an hour-long wait;
         // ExecuteAsync catches server errors, and nothing runs while the network is disconnected.
-        _nextConnectDate = DateTime.Now;
-        Logger.LogInformation($"Force send to dos to server...");
-        await SendAllAsync(token);
+        await _sendLock.WaitAsync(token);
+        try
+        {
+            _nextConnectDate = DateTime.Now;
+            Logger.LogInformation($"Force send to dos to server...");
+            await SendAllAsync(token);
+        }
+        finally
+        {
+            _sendLock.Release();
+        }
     }
 }
