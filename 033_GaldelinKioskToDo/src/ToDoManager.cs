@@ -19,6 +19,9 @@ public class ToDoManager : IToDoManager, INotifyPropertyChanged, IDisposable
 
     public int ToDoCount => ToDoItems.Count;
 
+    private readonly SynchronizationContext? _uiContext = SynchronizationContext.Current;
+    private readonly SemaphoreSlim _updateLock = new(1, 1);
+
     public ToDoManager(
         IDBToDos toDoDBManager,
         IToDoSender toDoSender
@@ -36,10 +39,26 @@ public class ToDoManager : IToDoManager, INotifyPropertyChanged, IDisposable
     {
         // Clearing and re-adding raises ListChanged for every item; the property notifications
         // after the loop tell binders the list and count are complete.
-        ToDoItems.Clear();
-        foreach (ToDoItem item in await ToDoDBManager.GetKioskToDosAsync(token))
-            ToDoItems.Add(item);
-        NotifyProps();
+        await _updateLock.WaitAsync(token);
+        try
+        {
+            var items = await ToDoDBManager.GetKioskToDosAsync(token);
+            void Apply()
+            {
+                ToDoItems.Clear();
+                foreach (ToDoItem item in items)
+                    ToDoItems.Add(item);
+                NotifyProps();
+            }
+            if (_uiContext == null || SynchronizationContext.Current == _uiContext)
+                Apply();
+            else
+                _uiContext.Send(_ => Apply(), null);
+        }
+        finally
+        {
+            _updateLock.Release();
+        }
     }
     public async Task LoadToDosAsync(CancellationToken token = default)
     {
