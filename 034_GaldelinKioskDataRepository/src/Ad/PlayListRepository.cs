@@ -32,8 +32,8 @@ public class PlayListRepository : BaseRepository
     }
 
     /// <summary>
-    /// A null list leaves the table untouched, but an empty list clears it. The delete runs at
-    /// once, apart from SaveChanges, so if saving fails the table is left empty.
+    /// A null list leaves the table untouched, but an empty list clears it. The delete and the
+    /// insert share one transaction, so if saving fails the old rows are kept.
     /// </summary>
     public void UpdatePlayList(List<Playlist>? playList)
     {
@@ -43,9 +43,11 @@ public class PlayListRepository : BaseRepository
         }
 
         using var context = KioskDbContextFactory.CreateDbContext();
+        using var transaction = context.Database.BeginTransaction();
         context.Playlist.ExecuteDelete();
         context.Playlist.AddRange(playList);
         context.SaveChanges();
+        transaction.Commit();
     }
 
     /// <summary>
@@ -59,9 +61,11 @@ public class PlayListRepository : BaseRepository
         }
 
         await using var context = await KioskDbContextFactory.CreateDbContextAsync(token);
+        await using var transaction = await context.Database.BeginTransactionAsync(token);
         await context.Playlist.ExecuteDeleteAsync(token);
         await context.Playlist.AddRangeAsync(playList, token);
         await context.SaveChangesAsync(token);
+        await transaction.CommitAsync(token);
     }
 
     /// <summary>

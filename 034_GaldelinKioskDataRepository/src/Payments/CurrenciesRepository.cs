@@ -19,7 +19,8 @@ public class CurrenciesRepository(IKioskDbContextFactory kioskDbContextFactory) 
         List<int> ids = currencies.Select(x => x.Id).ToList();
 
         // ExecuteDeleteAsync runs as SQL at once, outside change tracking, so the old rows are
-        // gone before SaveChangesAsync inserts the new ones.
+        // gone before SaveChangesAsync inserts the new ones; both commit together.
+        await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
         await context.Currencies
             .Where(x => ids.Contains(x.Id))
             .ExecuteDeleteAsync(cancellationToken);
@@ -27,5 +28,6 @@ public class CurrenciesRepository(IKioskDbContextFactory kioskDbContextFactory) 
         context.Currencies.AddRange(currencies);
 
         await context.SaveChangesAsync(cancellationToken);
+        await transaction.CommitAsync(cancellationToken);
     }
 }

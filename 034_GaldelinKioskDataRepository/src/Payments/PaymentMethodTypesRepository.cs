@@ -57,11 +57,14 @@ public class PaymentMethodTypesRepository : BaseRepository, global::Interfaces.D
 
         // ExecuteDelete clears every row at once, before the new list is added, so types missing
         // from the list disappear; an empty list leaves the table empty.
+        using var transaction = context.Database.BeginTransaction();
         context.PaymentMethodTypes.ExecuteDelete();
         context.PaymentMethodTypes.AddRange(paymentMethodTypes);
         // Returns the number of entries SaveChanges wrote, which counts the inserts but not the
         // bulk-deleted rows.
-        return context.SaveChanges();
+        var count = context.SaveChanges();
+        transaction.Commit();
+        return count;
     }
 
     public async Task<int> UpdatePaymentMethodTypesAsync(IList<PaymentMethodType> paymentMethodTypes, CancellationToken token = default)
@@ -69,9 +72,12 @@ public class PaymentMethodTypesRepository : BaseRepository, global::Interfaces.D
         await using KioskDbContext context = await KioskDbContextFactory.CreateDbContextAsync(token);
 
         // Same order as the synchronous form: delete every row, then insert and save.
+        await using var transaction = await context.Database.BeginTransactionAsync(token);
         await context.PaymentMethodTypes.ExecuteDeleteAsync(token);
         context.PaymentMethodTypes.AddRange(paymentMethodTypes);
-        return await context.SaveChangesAsync(token);
+        var count = await context.SaveChangesAsync(token);
+        await transaction.CommitAsync(token);
+        return count;
     }
 
     public void UpdatePosPaymentMethodId(int posPaymentMethodId)

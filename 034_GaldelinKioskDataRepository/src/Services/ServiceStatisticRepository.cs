@@ -44,10 +44,12 @@ namespace Galdelin.Kiosk.Data.Repository.Services
             await using KioskDbContext context = await KioskDbContextFactory.CreateDbContextAsync(token);
 
             // ExecuteDeleteAsync runs at once as its own statement, separate from the
-            // SaveChangesAsync that inserts the new rows below.
+            // SaveChangesAsync that inserts the new rows below; both commit together.
+            await using var transaction = await context.Database.BeginTransactionAsync(token);
             await context.StatisticTypes.ExecuteDeleteAsync(token);
             await context.StatisticTypes.AddRangeAsync(info, token);
             await context.SaveChangesAsync(token);
+            await transaction.CommitAsync(token);
         }
 
         public async Task<StatisticTypes> GetStatisticTypeAsync(int typeId, CancellationToken token = default)
