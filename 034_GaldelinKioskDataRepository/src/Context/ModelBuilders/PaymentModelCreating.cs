@@ -89,7 +89,7 @@ public static class PaymentModelCreating
                                                             NEW.ServiceId,
                                                             0
                                                         );
-                    UPDATE SERVICE_RATES
+                    UPDATE ServiceRates
                        SET PaymentsCount = PaymentsCount + 1
                      WHERE Id = NEW.ServiceId;
                 END;
