@@ -14,7 +14,8 @@ namespace Galdelin.Kiosk.Data.Repository.DbServices
     {
         public static IServiceCollection TestDb(this IServiceCollection serviceCollection)
         {
-            using var scope = serviceCollection.BuildServiceProvider()
+            using var provider = serviceCollection.BuildServiceProvider();
+            using var scope = provider
                 .CreateScope();
 
             var dbService = scope.ServiceProvider
