@@ -51,17 +51,19 @@ class DbService : IDbService
 			{
 				if (_connection != null) return _connection;
 
+				SqliteConnection connection = null;
 				try
 				{
-					_connection = new SqliteConnection(ConnectionStr);
-					_connection.Open();
+					connection = new SqliteConnection(ConnectionStr);
+					connection.Open();
+					_connection = connection;
 				}
 				catch (Exception ex)
 				{
 					Logger.Error(ex.Message);
 				}
 
-				return _connection;
+				return connection;
 			}
 		}
 	}
