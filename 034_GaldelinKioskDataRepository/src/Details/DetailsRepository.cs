@@ -150,13 +150,15 @@ namespace Galdelin.Kiosk.Data.Repository.Details
             using var context = KioskDbContextFactory.CreateDbContext();
 
             // ExecuteDelete sends the DELETE at once, outside the change tracker and before
-            // SaveChanges, so if SaveChanges later fails the table is left empty instead of
-            // keeping its old rows.
+            // SaveChanges; the transaction rolls it back if SaveChanges later fails, so the table
+            // keeps its old rows.
+            using var transaction = context.Database.BeginTransaction();
             context.DetailsDictionary.ExecuteDelete();
             // A null argument becomes an empty sequence, so calling with null only empties the
             // table.
             context.DetailsDictionary.AddRange(displayDetails ?? Enumerable.Empty<DetailsDictionary>());
             context.SaveChanges();
+            transaction.Commit();
         }
 
         public async Task UpadateDetailsDictionaryAsync(IEnumerable<DetailsDictionary> displayDetails, CancellationToken token = default)
@@ -164,10 +166,12 @@ namespace Galdelin.Kiosk.Data.Repository.Details
             await using var context = await KioskDbContextFactory.CreateDbContextAsync(token);
 
             // Same order as the blocking version, so cancellation after the delete but before
-            // SaveChangesAsync also leaves the table empty.
+            // the commit rolls the delete back and keeps the old rows.
+            await using var transaction = await context.Database.BeginTransactionAsync(token);
             await context.DetailsDictionary.ExecuteDeleteAsync(token);
             await context.DetailsDictionary.AddRangeAsync(displayDetails ?? Enumerable.Empty<DetailsDictionary>(), token);
             await context.SaveChangesAsync(token);
+            await transaction.CommitAsync(token);
         }
 
         public void UpdateBlacklistDetailsKeys(IEnumerable<string> keys)
@@ -176,22 +180,26 @@ namespace Galdelin.Kiosk.Data.Repository.Details
 
             // Each string is wrapped in a new BlacklistDetailsDictionary with only Key set; a null
             // keys sequence clears the table and inserts nothing.
+            using var transaction = context.Database.BeginTransaction();
             context.BlacklistDetailsDictionary.ExecuteDelete();
             context.BlacklistDetailsDictionary.AddRange(
                 keys?.Select(x => new BlacklistDetailsDictionary { Key = x })
                 ?? Enumerable.Empty<BlacklistDetailsDictionary>());
             context.SaveChanges();
+            transaction.Commit();
         }
 
         public async Task UpdateBlacklistDetailsKeysAsync(IEnumerable<string> keys, CancellationToken token = default)
         {
             await using var context = await KioskDbContextFactory.CreateDbContextAsync(token);
 
+            await using var transaction = await context.Database.BeginTransactionAsync(token);
             await context.BlacklistDetailsDictionary.ExecuteDeleteAsync(token);
             context.BlacklistDetailsDictionary.AddRange(
                 keys?.Select(x => new BlacklistDetailsDictionary { Key = x })
                 ?? Enumerable.Empty<BlacklistDetailsDictionary>());
             await context.SaveChangesAsync(token);
+            await transaction.CommitAsync(token);
         }
         #endregion
     }
