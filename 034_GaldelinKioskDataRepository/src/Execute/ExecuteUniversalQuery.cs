@@ -83,7 +83,7 @@ namespace Galdelin.Kiosk.Data.Repository.Execute
                             // Every value goes through ToString and is quoted, so column types are
                             // not kept. A database NULL arrives as DBNull, whose ToString is
                             // empty, giving "". A row (1, kiosk) becomes "1","kiosk".
-                            resultQuery.Append("\"" + dataReader.GetValue(i)?.ToString() + "\"");
+                            resultQuery.Append("\"" + dataReader.GetValue(i)?.ToString()?.Replace("\"", "\"\"") + "\"");
                         }
 
                         // AppendLine ends each line with Environment.NewLine, so line endings
@@ -134,7 +134,7 @@ namespace Galdelin.Kiosk.Data.Repository.Execute
                                 resultQuery.Append(",");
                             }
 
-                            resultQuery.Append("\"" + dataReader.GetValue(i)?.ToString() + "\"");
+                            resultQuery.Append("\"" + dataReader.GetValue(i)?.ToString()?.Replace("\"", "\"\"") + "\"");
                         }
 
                         resultQuery.AppendLine();
