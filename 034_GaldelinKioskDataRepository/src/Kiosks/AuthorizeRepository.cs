@@ -86,9 +86,9 @@ public class AuthorizeRepository : BaseRepository, IDBAuthorizeManager
     {
         using (KioskDbContext kioskDb = KioskDbContextFactory.CreateDbContext())
         {
-            // The cutoff is 120 minutes before the current UTC time, and rows at exactly the
+            // The cutoff is 120 minutes before the current local time, and rows at exactly the
             // cutoff are excluded.
-            DateTime twoHoursAgo = DateTime.UtcNow.AddMinutes(-2 * 60);
+            DateTime twoHoursAgo = DateTime.Now.AddMinutes(-2 * 60);
 
             var values = kioskDb.EventLogs
                 .Where(x => x.TimeOccured > twoHoursAgo && x.Type == EventCode.TerminalLockerCreated)
@@ -125,7 +125,7 @@ public class AuthorizeRepository : BaseRepository, IDBAuthorizeManager
     {
         await using KioskDbContext kioskDb = await KioskDbContextFactory.CreateDbContextAsync(cancellationToken);
 
-        DateTime twoHoursAgo = DateTime.UtcNow.AddMinutes(-2 * 60);
+        DateTime twoHoursAgo = DateTime.Now.AddMinutes(-2 * 60);
 
         var values = await kioskDb.EventLogs
             .Where(x => x.TimeOccured > twoHoursAgo && x.Type == EventCode.TerminalLockerCreated)
