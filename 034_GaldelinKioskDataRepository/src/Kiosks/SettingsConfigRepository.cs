@@ -182,11 +182,11 @@ namespace Galdelin.Kiosk.Data.Repository.Kiosks
             await using KioskDbContext context = await KioskDbContextFactory.CreateDbContextAsync(token);
             // Same newest-row lookup as GetConfigValue, so both overloads return the same value
             // for a name.
-            string value = context.KioskConfigSettings.AsNoTracking()
+            string value = await context.KioskConfigSettings.AsNoTracking()
                 .Where(k => k.SettingName == parameterName)
                 .OrderByDescending(k => k.ChangeDate)
                 .Select(k => k.SettingValue)
-                .FirstOrDefault();
+                .FirstOrDefaultAsync(token);
 
             return value;
         }
