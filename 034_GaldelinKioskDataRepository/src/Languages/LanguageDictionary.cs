@@ -37,11 +37,11 @@ namespace Galdelin.Kiosk.Data.Repository.Languages
 			get
 			{
 				// Cuts the English name before the space that precedes '('. For "Ukrainian
-				// (Ukraine)", '(' is at index 10, so Substring(0, 9) gives "Ukrainian"; the name
-				// must contain a parenthesized part.
+				// (Ukraine)", '(' is at index 10, so Substring(0, 9) gives "Ukrainian"; a name
+				// without a parenthesized part is used whole.
 				CultureInfo cultureInfo = CultureInfo;
 				int num = cultureInfo.EnglishName.IndexOf('(');
-				return cultureInfo.EnglishName.Substring(0, num - 1);
+				return num > 0 ? cultureInfo.EnglishName.Substring(0, num - 1) : cultureInfo.EnglishName;
 			}
 		}
 
