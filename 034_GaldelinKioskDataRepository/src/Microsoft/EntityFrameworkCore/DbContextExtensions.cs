@@ -47,7 +47,8 @@ public static class DbContextExtensions
             {
                 //in collection
                 collectionItem.CurrentValues.SetValues(item);
-                collectionItem.State = EntityState.Modified;
+                if (collectionItem.State != EntityState.Added)
+                    collectionItem.State = EntityState.Modified;
                 continue;
             }
             
