@@ -53,9 +53,9 @@ namespace Galdelin.Kiosk.Data.Repository.PartialEncashments
             using var context = dbContext ?? KioskDbContextFactory.CreateDbContext();
 
             // This is one bulk update that does not load the bills. Every bill of the cassette
-            // gets this time and collection id, replacing any earlier link.
+            // not yet linked to a collection (PartialEncashmentId 0) gets this time and collection id.
             await context.Bills
-                .Where(x => x.CassetteId == cassetteId)
+                .Where(x => x.CassetteId == cassetteId && x.PartialEncashmentId == 0)
                 .ExecuteUpdateAsync(setters =>
                     setters
                         .SetProperty(e => e.EncashmentTime, encashmentTime)
