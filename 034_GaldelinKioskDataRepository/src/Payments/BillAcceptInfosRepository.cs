@@ -40,6 +40,7 @@ namespace Galdelin.Kiosk.Data.Repository.Payments
             await using var context = await KioskDbContextFactory.CreateDbContextAsync(cancellationToken);
 
             // clear table
+            await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
             await context.BillAcceptInfos.ExecuteDeleteAsync(cancellationToken);
 
             //set current date time to all items
@@ -53,17 +54,18 @@ namespace Galdelin.Kiosk.Data.Repository.Payments
                 }
             }
 
+            // The delete above already ran as its own statement, while the new rows are written
+            // only at SaveChangesAsync; both commit together, so a failed save keeps the old rows.
+            await context.BillAcceptInfos.AddRangeAsync(infos, cancellationToken);
+            await context.SaveChangesAsync(cancellationToken);
+            await transaction.CommitAsync(cancellationToken);
+
             // Clearing the cache under the same lock GetCache uses makes the next synchronous
             // check reload from the database.
             lock (_lock)
             {
                 _billAcceptCache = null;
             }
-
-            // The delete above already ran as its own statement, while the new rows are written
-            // only at SaveChangesAsync.
-            await context.BillAcceptInfos.AddRangeAsync(infos, cancellationToken);
-            await context.SaveChangesAsync(cancellationToken);
         }
 
         public async Task<bool> CanAcceptBillAsync(decimal denomination, CancellationToken cancellationToken)
@@ -82,6 +84,7 @@ namespace Galdelin.Kiosk.Data.Repository.Payments
             }
             catch (Exception ex)
             {
+                _logger.Error(ex);
                 return false;
             }
         }
