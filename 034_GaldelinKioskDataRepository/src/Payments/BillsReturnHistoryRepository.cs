@@ -64,7 +64,7 @@ public class BillsReturnHistoryRepository(IKioskDbContextFactory kioskDbContextF
     {
         await using var context = await KioskDbContextFactory.CreateDbContextAsync(cancellationToken);
         await context.BillsReturnHistory
-            .Where(x => x.ReturnedAt < dateTime && x.TimeSent != null)
+            .Where(x => x.TimeSent != null && x.TimeSent < dateTime)
             .ExecuteDeleteAsync(cancellationToken);
     }
 }
