@@ -307,11 +307,12 @@ namespace Galdelin.Kiosk.Data.Repository.Payments
                     .SetProperty(n => n.CloseSendDate, System.DateTime.UtcNow),
                 cancellationToken);
 
-            // Then stamps every partial encashment of the cassette whose TimeRemovedSent is null,
-            // without checking TimeRemoved. The two updates run as separate statements, not inside
+            // Then stamps every removed partial encashment of the cassette whose TimeRemovedSent is
+            // null. The two updates run as separate statements, not inside
             // one transaction.
             _ = await context.PartialEncashments
                 .Where(x => x.CassId == cassetteId)
+                .Where(x => x.TimeRemoved != null)
                 .Where(x => x.TimeRemovedSent == null)
                 .ExecuteUpdateAsync(setters => setters
                     .SetProperty(n => n.TimeRemovedSent, System.DateTime.UtcNow),
@@ -406,10 +407,10 @@ namespace Galdelin.Kiosk.Data.Repository.Payments
         }
 
         /// <summary>
-        /// With includeOpen true, counts cassettes whose opening is unreported. With false, counts
-        /// cassettes that are closed and unreported, or whose joined encashment is removed and
-        /// unreported. Here the join takes the first of all the cassette's encashments, unfiltered,
-        /// and the count is per cassette, not per encashment.
+        /// With includeOpen true, counts cassettes whose opening is unreported. With includeOpen
+        /// false or includeClose true, also counts cassettes that are closed and unreported, or
+        /// whose joined encashment is removed and unreported. Here the join takes the first removed
+        /// and unreported encashment, and the count is per cassette, not per encashment.
         /// </summary>
         public async Task<int> GetReadyToSendCountAsync(bool includeOpen, bool includeClose, CancellationToken cancellationToken)
         {
@@ -418,13 +419,13 @@ namespace Galdelin.Kiosk.Data.Repository.Payments
             var query = context.Cassettes
                 .AsNoTracking()
                 .GroupJoin(
-                    context.PartialEncashments,
+                    context.PartialEncashments.AsNoTracking().Where(pe => pe.TimeRemoved != null && pe.TimeRemovedSent == null),
                     cassette => cassette.Id,
                     encashment => encashment.CassId,
                     (cassette, encashments) => new { cassette, encashment = encashments.FirstOrDefault() }
                 )
                 .Where(x =>
-                    (!includeOpen &&
+                    ((!includeOpen || includeClose) &&
                         ((x.cassette.CloseSendDate == null && x.cassette.CloseDate != null) ||
                          (x.encashment != null && x.encashment.TimeRemovedSent == null && x.encashment.TimeRemoved != null))) ||
                     (includeOpen && x.cassette.OpenSendDate == null));
