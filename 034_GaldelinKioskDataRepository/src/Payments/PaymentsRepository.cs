@@ -318,8 +318,8 @@ namespace Galdelin.Kiosk.Data.Repository.Payments
             // When trackChanges is true, the base DbContext is used so the returned entities stay
             // attached to it; otherwise a fresh context is created.
             await using var context = trackChanges ? base.DbContext : await KioskDbContextFactory.CreateDbContextAsync(cancellationToken);
-            var now = DateTime.UtcNow;
-            // Selects payments whose open or close time is at or after the current UTC time and
+            var now = DateTime.Now;
+            // Selects payments whose open or close time is at or after the current local time and
             // that have a PaymentCheck param and no SendDate; Params are included so callers can
             // read the receipt without another query.
             var query = context.Payments.Include(p => p.Params).Where(p => (p.OpenDate >= now || p.CloseDate >= now) && p.Params.Any(pp => pp.Name == "PaymentCheck" && p.SendDate == null));

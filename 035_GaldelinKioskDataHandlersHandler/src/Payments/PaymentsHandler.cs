@@ -203,10 +203,10 @@ public class PaymentsHandler :
         {
             foreach (var pay in paymentsToFix)
             {
-                // Each payment gets the current UTC time and a second UTC time offset by
+                // Each payment gets the current local time and a second local time offset by
                 // RandomHelper.Get(1, 500) milliseconds. For example, a draw of 120 gives
                 // 12:00:00.000 and 12:00:00.120.
-                await _paymentsRepository.ChangePaymentTime(pay.Id, DateTime.UtcNow, DateTime.UtcNow.AddMilliseconds(Utilities.RandomHelper.Get(1, 500)), cancellationToken);
+                await _paymentsRepository.ChangePaymentTime(pay.Id, DateTime.Now, DateTime.Now.AddMilliseconds(Utilities.RandomHelper.Get(1, 500)), cancellationToken);
                 // Because of this 500 ms pause, each later payment's times start at least 500 ms
                 // after the previous one. With three payments, the first times span at least one
                 // second.
