@@ -145,10 +145,12 @@ public class ButtonsRepository : BaseRepository, IButtonsRepository
 
         // ExecuteDeleteAsync runs at once, outside the change tracker, while the inserts wait for
         // SaveChanges; stored buttons whose ids are not listed stay untouched.
+        await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken).ConfigureAwait(false);
         await context.Buttons.Where(b => buttons.Select(x => x.Id).Contains(b.Id)).ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
         context.Buttons.AddRange(buttons);
 
         await context.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+        await transaction.CommitAsync(cancellationToken).ConfigureAwait(false);
 
         await _translationsRepository.UpsertNameTranslationsAsync(buttons.Where(x => x.NameTranslations != null).SelectMany<Button, Translation>(x => x.NameTranslations), cancellationToken).ConfigureAwait(false);
 
