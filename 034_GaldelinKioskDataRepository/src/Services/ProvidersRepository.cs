@@ -19,10 +19,12 @@ namespace Galdelin.Kiosk.Data.Repository.Services
             // The ids are collected into a list first so the delete can filter on them in one
             // statement. Providers not in the list are kept, and an empty list changes nothing.
             var ids = providers.Select(x => x.Id).ToList();
+            await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken).ConfigureAwait(false);
             await context.Providers.Where(x => ids.Contains(x.Id)).ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
             context.Providers.AddRange(providers);
             
             await context.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+            await transaction.CommitAsync(cancellationToken).ConfigureAwait(false);
         }
     }
 }
