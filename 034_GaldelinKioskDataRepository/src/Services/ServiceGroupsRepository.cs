@@ -38,6 +38,8 @@ public class ServiceGroupsRepository(IKioskDbContextFactory kioskDbContextFactor
     {
         await using var context = await KioskDbContextFactory.CreateDbContextAsync(cancellationToken);
 
+        await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
+
         // capture ids
         var ids = groups.Select(x => x.Id).ToList();
 
@@ -48,6 +50,8 @@ public class ServiceGroupsRepository(IKioskDbContextFactory kioskDbContextFactor
         context.ServiceGroups.AddRange(groups);
 
         await context.SaveChangesAsync(cancellationToken);
+
+        await transaction.CommitAsync(cancellationToken);
     }
 
     public async Task ClearGroupsAsync(CancellationToken token = default)
