@@ -106,21 +106,23 @@ namespace Galdelin.Kiosk.Data.Repository.Services
             // Rows that point at a service by ServiceId are deleted before the services
             // themselves. After this, none of these ids has params, translations or commissions
             // until they are written again below.
+            await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
             await context.Commissions.Where(x => ids.Contains(x.ServiceId)).ExecuteDeleteAsync(cancellationToken);
             await context.ServiceParams.Where(x => ids.Contains(x.ServiceId)).ExecuteDeleteAsync(cancellationToken);
             await context.Translations.Where(x => x.ServiceId != null && ids.Contains(x.ServiceId.Value)).ExecuteDeleteAsync(cancellationToken);
             await context.Services.Where(x => ids.Contains(x.Id)).ExecuteDeleteAsync(cancellationToken);
+
+            // Services are inserted again with the ids they arrived with, together with any
+            // ServiceParams still attached.
+            context.Services.AddRange(services);
+            await context.SaveChangesAsync(cancellationToken);
+            await transaction.CommitAsync(cancellationToken);
 
             // An empty list skips the call entirely.
             if (commissions.Any())
             {
                 await _commissionsRepository.AddAsync(commissions, cancellationToken);
             }
-
-            // Services are inserted again with the ids they arrived with, together with any
-            // ServiceParams still attached.
-            context.Services.AddRange(services);
-            await context.SaveChangesAsync(cancellationToken);
             
             // Upsert translations for service names - batch everything
             await _translationsRepository.UpsertNameTranslationsAsync(
@@ -301,8 +303,8 @@ namespace Galdelin.Kiosk.Data.Repository.Services
         {
             await using var context = await KioskDbContextFactory.CreateDbContextAsync(token);
 
-            // At most five of the per-name queries wait on the database at any time.
-            using var throttle = new SemaphoreSlim(5);
+            // Only one of the per-name queries runs on the shared context at any time.
+            using var throttle = new SemaphoreSlim(1);
             
             var services = (await Task.WhenAll(paramNames.Select(async paramName =>
                 {
@@ -328,8 +330,8 @@ namespace Galdelin.Kiosk.Data.Repository.Services
                     }
                     finally
                     {
-                        // Releasing in finally keeps a failed or cancelled query from holding one
-                        // of the five slots.
+                        // Releasing in finally keeps a failed or cancelled query from holding the
+                        // slot.
                         throttle.Release();
                     }
                 })))
