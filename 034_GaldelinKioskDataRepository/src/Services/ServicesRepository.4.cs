@@ -34,6 +34,7 @@ namespace Galdelin.Kiosk.Data.Repository.Services
         {
             // Each call gets a fresh context, which is disposed when the method returns.
             using var context = await KioskDbContextFactory.CreateDbContextAsync(cancellationToken);
+            await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
 
             // Content goes only if a type 3 parameter of a deleted service holds its id in
             // NumberValue, no type 3 parameter of another service holds it, and none of the four
@@ -71,6 +72,7 @@ namespace Galdelin.Kiosk.Data.Repository.Services
             await context.Commissions.Where(x => ids.Contains(x.ServiceId)).ExecuteDeleteAsync(cancellationToken);
             // Services go after the translations, parameters and commissions keyed by their id.
             await context.Services.Where(x => ids.Contains(x.Id)).ExecuteDeleteAsync(cancellationToken);
+            await transaction.CommitAsync(cancellationToken);
             // Runs last so it also catches name translations left unused by the deletes above.
             await _translationsRepository.DeleteUnusedNameTranslationsAsync(cancellationToken);
         }

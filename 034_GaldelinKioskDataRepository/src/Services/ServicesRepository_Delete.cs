@@ -24,6 +24,7 @@ namespace Galdelin.Kiosk.Data.Repository.Services
         public async Task DeleteService(int serviceId, CancellationToken cancellationToken = default)
         {
             await using var context = await KioskDbContextFactory.CreateDbContextAsync(cancellationToken);
+            await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
             // This must run before the parameter delete below, because it finds candidate content
             // through this service's TypeId 3 parameters, whose number values hold content ids.
             // Deleting those parameters first would leave nothing to match. Content whose id
@@ -40,6 +41,7 @@ namespace Galdelin.Kiosk.Data.Repository.Services
             await context.ServiceParams.Where(x => x.ServiceId == serviceId).ExecuteDeleteAsync(cancellationToken);
             await context.Commissions.Where(x => x.ServiceId == serviceId).ExecuteDeleteAsync(cancellationToken);
             await context.Services.Where(x => x.Id == serviceId).ExecuteDeleteAsync(cancellationToken);
+            await transaction.CommitAsync(cancellationToken);
             // This runs last so that name translations referenced only by the removed service are
             // seen as unused.
             await _translationsRepository.DeleteUnusedNameTranslationsAsync(cancellationToken);
