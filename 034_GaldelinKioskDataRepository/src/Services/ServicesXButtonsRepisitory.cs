@@ -38,6 +38,8 @@ namespace Galdelin.Kiosk.Data.Repository.Services
 
             // Runs at once as its own statement. For example, input for buttons 3 and 5 removes
             // all their rows, even ones not resupplied. Empty input deletes nothing.
+            await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
+
             await context.ServicesXButtons
                 .Where(x => ids.Contains(x.ButtonId))
                 .ExecuteDeleteAsync(cancellationToken);
@@ -46,6 +48,8 @@ namespace Galdelin.Kiosk.Data.Repository.Services
                 .AddRangeAsync(servicesXButtons, cancellationToken);
 
             await context.SaveChangesAsync(cancellationToken);
+
+            await transaction.CommitAsync(cancellationToken);
         }
     }
 }
