@@ -30,6 +30,7 @@ namespace Galdelin.Kiosk.Data.Repository.Services
         public async Task UpdateAsync(List<ServicesXServiceGroups> servicesXServiceGroups, CancellationToken cancellationToken)
         {
             await using KioskDbContext context = await KioskDbContextFactory.CreateDbContextAsync(cancellationToken);
+            await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
 
             // Repeated service ids are harmless, since Contains below simply matches them.
             var ids = servicesXServiceGroups
@@ -46,6 +47,7 @@ namespace Galdelin.Kiosk.Data.Repository.Services
             // The new rows are written only here. The delete above has already been executed as a
             // separate statement.
             await context.SaveChangesAsync(cancellationToken);
+            await transaction.CommitAsync(cancellationToken);
         }
     }
 }
