@@ -295,8 +295,9 @@ internal class XmlServiceDictionary : XmlDictionary, IServiceDictionary, IServic
 
         // Clears the dictionaries in place, so callers holding these references also see them
         // empty.
-        ServicesWithoutCommissions.Clear();
-        ServicesCommissions.Clear();
+        ServicesWithoutCommissions?.Clear();
+        ServiceButtonWithoutCommissions?.Clear();
+        ServicesCommissions?.Clear();
     }
 
     public bool CheckIfTheServiceIsFree(int srviceId)
@@ -402,9 +403,9 @@ internal class XmlServiceDictionary : XmlDictionary, IServiceDictionary, IServic
             return false;
         }
 
-        // Empty entries are skipped before trimming, and the card matches when it starts with any
-        // remaining entry.
-        return values.Where(x => !string.IsNullOrEmpty(x))?.Select(x => x.Trim())?.Any(x => pan.StartsWith(x)) == true;
+        // Entries are trimmed before empty ones are skipped, and the card matches when it starts
+        // with any remaining entry.
+        return values.Select(x => x?.Trim())?.Where(x => !string.IsNullOrEmpty(x))?.Any(x => pan.StartsWith(x)) == true;
     }
 
     #endregion Support Functions
