@@ -179,6 +179,7 @@ public class CassettesHandler(
                 // One timestamp is taken so that the reported removal time and the local close
                 // date are identical.
                 var now = DateTime.UtcNow;
+                var sent = false;
 
                 try
                 {
@@ -208,19 +209,23 @@ public class CassettesHandler(
 
                         logger.LogDebug("Відправка пустої касети №{0} успішна.", activeCassette.Id);
                     });
+                    sent = true;
                 }
                 catch (Exception e)
                 {
-                    // A failed send is logged and swallowed, so the local close and mark-as-sent
-                    // below still run.
+                    // A failed send is logged and swallowed, so the local close below still runs,
+                    // but the cassette is left unmarked so it stays in the queue to send.
                     logger.LogError(e, "Error while sending empty cassette");
                 }
 
                 // Closes through this class's CloseCassette handler, using the same user id and
                 // timestamp that were reported and no external id.
                 await Handle(new CloseCassette(activeCassette.Id, userId, now, false, null), cancellationToken);
-                // This runs only after the close has completed.
-                await Handle(new MarkClosedCassetteAsSend(activeCassette.Id), cancellationToken);
+                // This runs only after the close has completed, and only when the send succeeded.
+                if (sent)
+                {
+                    await Handle(new MarkClosedCassetteAsSend(activeCassette.Id), cancellationToken);
+                }
 
                 return true;
             }
