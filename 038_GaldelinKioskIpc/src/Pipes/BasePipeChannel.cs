@@ -7,6 +7,8 @@ namespace Galdelin.Kiosk.Ipc.Pipes;
 public abstract class BasePipeChannel(string pipeName, int timeoutSeconds) : IDisposable
 {
     protected PipeStream? Stream;
+    private StreamReader? _reader;
+    private PipeStream? _readerStream;
     protected readonly string PipeName = pipeName;
     protected readonly TimeSpan DefaultTimeout =
         TimeSpan.FromSeconds(timeoutSeconds);
@@ -36,7 +38,13 @@ public abstract class BasePipeChannel(string pipeName, int timeoutSeconds) : IDi
     {
         await EnsureConnectedAsync(token, timeout);
 
-        using var reader = new StreamReader(Stream!, Encoding.UTF8, leaveOpen: true);
+        if (_reader == null || !ReferenceEquals(_readerStream, Stream))
+        {
+            _reader?.Dispose();
+            _reader = new StreamReader(Stream!, Encoding.UTF8, leaveOpen: true);
+            _readerStream = Stream;
+        }
+        var reader = _reader;
 
         using var cts = CancellationTokenSource.CreateLinkedTokenSource(token);
         cts.CancelAfter(timeout ?? DefaultTimeout);
