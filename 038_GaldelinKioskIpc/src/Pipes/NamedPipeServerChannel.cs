@@ -32,7 +32,15 @@ public class NamedPipeServerChannel : BasePipeChannel
         using var cts = CancellationTokenSource.CreateLinkedTokenSource(token);
         cts.CancelAfter(timeout ?? DefaultTimeout);
 
-        await serverStream.WaitForConnectionAsync(cts.Token);
+        try
+        {
+            await serverStream.WaitForConnectionAsync(cts.Token);
+        }
+        catch
+        {
+            serverStream.Dispose();
+            throw;
+        }
         Stream = serverStream;
     }
 }
