@@ -159,7 +159,8 @@ public class BaseComponent : BaseRenderAwareComponent, IDisposable, IAsyncDispos
             var value = e?.Value switch
             {
                 T v => v,
-                _ => (T?)Convert.ChangeType(e?.Value, typeof(T))
+                null or "" when Nullable.GetUnderlyingType(typeof(T)) != null => default,
+                _ => (T?)Convert.ChangeType(e?.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T))
             };
             // The callback fires only on a real change, so sending the current value again raises
             // nothing.
@@ -168,8 +169,9 @@ public class BaseComponent : BaseRenderAwareComponent, IDisposable, IAsyncDispos
                 await callback.InvokeAsync(value);
             }
         }
-        catch
+        catch (Exception ex)
         {
+            Logger.Error(ex);
         }
     }
 
