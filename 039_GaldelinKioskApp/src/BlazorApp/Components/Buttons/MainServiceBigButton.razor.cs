@@ -32,7 +32,7 @@ public class MainServiceBigButton : ServiceButton
         if (ServiceDisabled)
         {
             builder.OpenComponent<DefaultServiceButtonLogo>(6);
-            builder.AddComponentParameter(7, "ImageUrl", Service?.IconForServiceInGroupUrl ?? Service?.ImageUrl);
+            builder.AddComponentParameter(7, "ImageUrl", Service?.IconForServiceInGroupDisabledUrl ?? Service?.ImageUrl);
             builder.AddComponentParameter(8, "ImageClass", "serv-image");
             builder.AddComponentParameter(9, "DefaultImageClass", "serv-image");
             builder.AddComponentParameter(10, "ServiceData", Service);
@@ -41,7 +41,7 @@ public class MainServiceBigButton : ServiceButton
         else
         {
             builder.OpenComponent<DefaultServiceButtonLogo>(11);
-            builder.AddComponentParameter(12, "ImageUrl", Service?.IconForServiceInGroupDisabledUrl ?? Service?.ImageUrl);
+            builder.AddComponentParameter(12, "ImageUrl", Service?.IconForServiceInGroupUrl ?? Service?.ImageUrl);
             builder.AddComponentParameter(13, "ImageClass", "serv-image");
             builder.AddComponentParameter(14, "DefaultImageClass", "serv-image");
             builder.AddComponentParameter(15, "ServiceData", Service);
