@@ -28,6 +28,8 @@ public class BodyWrapper : BaseComponent
     [Inject]
     public NavigationManager Nav { get; set; }
 
+    private DotNetObjectReference<BodyWrapper> _unloadHandlerRef;
+
     protected override void OnInitialized()
     {
         // Paired with the unsubscribe in Dispose; without it the service's event would keep a
@@ -43,7 +45,8 @@ public class BodyWrapper : BaseComponent
         {
             // Running this only on the first render registers one .NET reference with
             // unloadHandler instead of creating a new one on every rerender.
-            await InvokeJSVoidSafeAsync("unloadHandler.initialize", DotNetObjectReference.Create(this));
+            _unloadHandlerRef = DotNetObjectReference.Create(this);
+            await InvokeJSVoidSafeAsync("unloadHandler.initialize", _unloadHandlerRef);
         }
 
         await base.OnAfterRenderAsync(firstRender);
@@ -52,6 +55,8 @@ public class BodyWrapper : BaseComponent
     public override async ValueTask DisposeAsync()
     {
         await InvokeJSVoidSafeAsync("unloadHandler.stop");
+        _unloadHandlerRef?.Dispose();
+        _unloadHandlerRef = null;
 
         await base.DisposeAsync();
     }
