@@ -55,7 +55,7 @@ public abstract class PopopComponent : BaseComponent, ICloseNotifiable
         // Subclass overrides run after the base value is set, so they can change it before
         // PushChanges publishes the result.
         OverrideComponentParams();
-        ComponentParams.PushChanges();
+        ComponentParams?.PushChanges();
     }
 
     public override void Dispose()
