@@ -103,7 +103,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.PopupKeyboard
                     var property = AttachedInput.BindToProperty;
                     if (!string.IsNullOrEmpty(property) && Payment is not null)
                     {
-                        Payment.Variables.Update(property, Input.Text, VariableType.Source);
+                        Payment.Variables.Update(property, Input.Text, VariableType.Input);
                     }
                 }
                 else
