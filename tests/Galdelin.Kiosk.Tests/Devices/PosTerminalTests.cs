@@ -53,6 +53,30 @@ public class PosTerminalTests
     }
 
     [Fact]
+    public async Task A_terminal_found_at_a_new_address_is_opened_there_afterwards()
+    {
+        var (app, server) = await StartKiosk(true, "TCP_IP", "127.0.0.1", "2100");
+        try
+        {
+            using var search = app.Services.GetRequiredService<IDeviceSearchManager<IPosTerminal>>();
+            Assert.True(search.Search());
+            // The terminal moves: the search saves the new address, and the next open goes there.
+            app.Services.GetRequiredService<SettingsManager>().Settings.DeviceSettings.PosIpPort = "2101";
+            Assert.True(search.Search());
+            var serial = search.Device.GetSerial();
+            search.Close();
+
+            Assert.True(search.Open());
+            Assert.Equal(serial, search.Device.GetSerial());
+        }
+        finally
+        {
+            app.Services.GetRequiredService<SettingsManager>().Settings.DeviceSettings.UsePosTerminal = false;
+            await DeviceStandIns.StopKioskAsync(app, server);
+        }
+    }
+
+    [Fact]
     public async Task A_terminal_switched_off_in_the_settings_is_not_opened_and_settles_nothing()
     {
         var (app, server) = await StartKiosk(false, "TCP_IP", "127.0.0.1", "2100");
