@@ -1,9 +1,12 @@
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Events;
+using Galdelin.Kiosk.Interfaces.DBus.Notifiers;
+using Galdelin.Kiosk.SystemTasks.SystemTask.Base;
 using Galdelin.Kiosk.SystemTasks.Watchers;
 using Galdelin.Kiosk.Tests.Utilities;
 using Galdelin.Kiosk.Interfaces.Skins;
 using Galdelin.Kiosk.Interfaces.Skins.Event;
 using Interfaces.Skins;
+using Garvifen.BusinessObjects.SystemEvent;
 using Microsoft.Extensions.Logging.Abstractions;
 using System.Collections.Concurrent;
 using System.ComponentModel;
@@ -29,6 +32,38 @@ public class SystemTasksTests
         public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
         public Task<bool> ChangeAndSaveSkinAsync(string skinName) => Task.FromResult(false);
         public ValueTask DisposeAsync() => ValueTask.CompletedTask;
+    }
+
+    /// <summary>The clock is never changed.</summary>
+    private class NoTimeChange : ITimeChangeNotifier
+    {
+        public event EventHandler TimeChanged { add { } remove { } }
+    }
+
+    /// <summary>A system task that only tells when its window starts and ends.</summary>
+    private class WindowTask() : SystemTaskBase(new NoTimeChange(), NullLogger<SystemTaskBase>.Instance, null)
+    {
+        public readonly TaskCompletionSource Started = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        public readonly TaskCompletionSource Finished = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        protected override bool NeedWaitDefaultPage => false;
+        protected override Task EventStartedAsync() { Started.TrySetResult(); return Task.CompletedTask; }
+        protected override Task EventFinishedAsync() { Finished.TrySetResult(); return Task.CompletedTask; }
+    }
+
+    [Fact]
+    public async Task A_window_past_midnight_entered_before_its_end_finishes_at_its_end()
+    {
+        // A window from an hour after its end to its end the next day (as 22:00-06:00 entered at
+        // 05:00): the task starts at once and its window ends two seconds later, not a day later.
+        TimeSpan now = DateTime.Now.TimeOfDay;
+        using var task = new WindowTask
+        {
+            EventStartType = SystemEventStartType.Interval, IsEnabled = true,
+            EndTime = now + TimeSpan.FromSeconds(2), BeginTime = now + TimeSpan.FromHours(1),
+        };
+        await task.StartEventAsync();
+        await task.Started.Task.WaitAsync(TimeSpan.FromSeconds(1));
+        await task.Finished.Task.WaitAsync(TimeSpan.FromSeconds(10));
     }
 
     [Fact]
