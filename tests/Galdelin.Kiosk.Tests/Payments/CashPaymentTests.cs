@@ -9,6 +9,8 @@ using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Tests.Services;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.PR;
+using Interfaces.DB;
+using Interfaces.DB.Enums;
 using Commission = Galdelin.Kiosk.Data.Model.Services.Commission;
 using Currency = Galdelin.Kiosk.Data.Model.Payments.Currency;
 using Provider = Galdelin.Kiosk.Data.Model.Services.Provider;
@@ -99,6 +101,23 @@ public class CashPaymentTests
         await kiosk.Receiver.PrintChecksAsync([payment.Receipt.Receipt], CancellationToken.None);
         await PaymentsStartTests.Until(() => Task.FromResult(Encoding.ASCII.GetString(kiosk.Printer.Printed()).Contains($"Payment {payment.PaymentId}")), "the receipt is printed on the serial printer");
         Assert.Contains("Cash: 150", Encoding.ASCII.GetString(kiosk.Printer.Printed()));
+    });
+
+    [Fact]
+    public Task Validator_search_with_no_stored_validator_type_finds_the_validator_and_stores_its_type() => Task.Run(async () =>
+    {
+        await using var kiosk = await StartAsync("/dev/ttyS88", null, serverKnowsKiosk: true);
+        var config = kiosk.App.Services.GetRequiredService<IDBSettingsConfig>();
+
+        // A kiosk with no validator type stored, searched again as the service menu and the
+        // server's validator command do: the receiver looks for every kind on the stored port.
+        await config.AddToKioskConfigSettingsAsync(KioskConfigParameters.DeviceName, string.Empty);
+        kiosk.Receiver.Validator.Close();
+        await Task.Delay(1000);
+        await kiosk.Receiver.InitializeValidator();
+
+        Assert.Equal(global::Interfaces.CashValidator.Enums.Validators.CashCode, kiosk.Receiver.Validator?.ValidatorType);
+        Assert.Equal("CashCode", await config.GetConfigValueAsync(KioskConfigParameters.DeviceName));
     });
 
     [Fact]
