@@ -96,6 +96,32 @@ public class EncashmentRunTests
     });
 
     [Fact]
+    public Task Encashment_delivers_a_payout_the_kiosk_kept_once_and_marks_it_sent() => Task.Run(async () =>
+    {
+        await using var kiosk = await CashPaymentTests.StartAsync("/dev/ttyS79", null, serverKnowsKiosk: true);
+        long cassetteId = await PayAsync(kiosk);
+        // A payout of 50 closed but not yet delivered to the server.
+        var payout = new Galdelin.Kiosk.Data.Model.Payouts.Payout
+        {
+            ServiceId = 1, PayoutAmount = 50m, DispensedAmount = 50m, TimeOpened = DateTime.Now, TimeClosed = DateTime.Now
+        };
+        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+        {
+            context.Payouts.Add(payout);
+            await context.SaveChangesAsync();
+        }
+
+        var done = await kiosk.App.Services.GetRequiredService<IEncashmentManager>()
+            .PerformEncashmentAsync(CollectorId, "Петро", "petro", true, false).WaitAsync(TimeSpan.FromMinutes(2));
+
+        Assert.True(done.Result, done.Comment);
+        Assert.Single(await kiosk.Server.ReceivedAsync("Payout/PayoutDelivery/Zip"));
+        await using (var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext())
+            Assert.NotNull((await context.Payouts.AsNoTracking().SingleAsync(p => p.Id == payout.Id)).TimeSent);
+        await AssertClosedAsync(kiosk, cassetteId);
+    });
+
+    [Fact]
     public Task Remote_encashment_command_closes_the_cassette_and_a_second_one_finds_no_open_cassette() => Task.Run(async () =>
     {
         await using var kiosk = await CashPaymentTests.StartAsync("/dev/ttyS74", null, serverKnowsKiosk: true);
