@@ -87,4 +87,14 @@ public class StartTasksTests
         Assert.Equal("A=1\n[Journal]\nStorage=persistent\nSyncIntervalSec=5s\n", DiskWritebackConfig.MergeKeys("A=1\n", desired));
         Assert.Equal("vm.x = 5\n[S]\nvm.x=1\n", DiskWritebackConfig.MergeKeys("vm.x=9\n[S]\nvm.x=1\n", "vm.x = 5\n"));
     }
+
+    [Fact]
+    public void A_missing_writeback_key_stays_in_its_section_when_the_section_ends_with_a_repeated_key()
+    {
+        string existing = "[Journal]\nStorage=volatile\nStorage=auto\n[Other]\nA=1\n";
+        string desired = "[Journal]\nStorage=persistent\nSyncIntervalSec=5s\n";
+
+        Assert.Equal("[Journal]\nStorage=persistent\nSyncIntervalSec=5s\n[Other]\nA=1\n",
+            DiskWritebackConfig.MergeKeys(existing, desired));
+    }
 }
