@@ -3,7 +3,10 @@ using System.Text;
 using System.Text.Json.Nodes;
 using Galdelin.Kiosk.Common;
 using Galdelin.Kiosk.Data.Handlers.Requests.Payments;
+using Galdelin.Kiosk.Data.Model.Payments;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
+using Galdelin.Kiosk.Data.Repository.PartialEncashments;
+using Galdelin.Kiosk.Data.Repository.Payments;
 using Galdelin.Kiosk.Processing;
 using Galdelin.Kiosk.Tests.Services;
 using Garvifen.BusinessObjects.PR;
@@ -143,4 +146,44 @@ public class EncashmentRunTests
         Assert.Equal("Інкасація не проведена (В БД не знайдено відкриту касету. Інкасація не може бути проведена).", (string)statuses[1]["ErrorMessage"]);
         await AssertClosedAsync(kiosk, cassetteId);
     });
+
+    /// <summary>A kiosk.db with an open cassette holding a 50 and a 100, and the two repositories a partial collection uses.</summary>
+    private static async Task<(ServiceProvider Provider, long CassetteId)> CassetteWithNotesAsync()
+    {
+        var provider = await ServicesDatabase.BuildAsync(s => s.AddScoped<CassettesRepository>().AddScoped<PartialEncashmentsRepository>());
+        await using var context = provider.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
+        var cassette = new Cassette { OpenDate = DateTime.Now, Capacity = 1000 };
+        context.Cassettes.Add(cassette);
+        await context.SaveChangesAsync();
+        await AddNoteAsync(provider, cassette.Id, 50);
+        await AddNoteAsync(provider, cassette.Id, 100);
+        return (provider, cassette.Id);
+    }
+
+    private static async Task AddNoteAsync(ServiceProvider provider, long cassetteId, decimal denomination)
+    {
+        await using var context = provider.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
+        context.Bills.Add(new Bill { CassetteId = cassetteId, PaymentId = 1, CurrencyId = 980, Denomination = denomination, TimeStacked = DateTime.Now });
+        await context.SaveChangesAsync();
+    }
+
+    [Fact]
+    public async Task A_second_partial_collection_of_the_open_cassette_takes_only_the_notes_put_in_since_the_first()
+    {
+        var (provider, cassetteId) = await CassetteWithNotesAsync();
+        await using var _ = provider;
+        var partial = provider.GetRequiredService<PartialEncashmentsRepository>();
+
+        await partial.ToCarryOutPartialEncashment(CollectorId, DateTime.Now);
+        await AddNoteAsync(provider, cassetteId, 200);
+        await partial.ToCarryOutPartialEncashment(CollectorId, DateTime.Now);
+
+        // The second collection's report holds the 200 alone; the first keeps its 50 and 100.
+        var report = Assert.Single(await provider.GetRequiredService<CassettesRepository>().GetLastCassetteBillsInfoAsync(cassetteId));
+        Assert.Equal((200m, 1), (report.Denomination, report.BillsCount));
+        await using var context = provider.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
+        long first = await context.PartialEncashments.Where(p => p.CassId == cassetteId).MinAsync(p => p.Id);
+        Assert.Equal(new[] { 50m, 100m }, await context.Bills.Where(b => b.PartialEncashmentId == first).Select(b => b.Denomination).OrderBy(d => d).ToListAsync());
+    }
+
 }
