@@ -186,4 +186,22 @@ public class EncashmentRunTests
         Assert.Equal(new[] { 50m, 100m }, await context.Bills.Where(b => b.PartialEncashmentId == first).Select(b => b.Denomination).OrderBy(d => d).ToListAsync());
     }
 
+    [Fact]
+    public async Task A_partial_collection_after_one_already_sent_is_counted_for_sending()
+    {
+        var (provider, cassetteId) = await CassetteWithNotesAsync();
+        await using var _ = provider;
+        var partial = provider.GetRequiredService<PartialEncashmentsRepository>();
+        var cassettes = provider.GetRequiredService<CassettesRepository>();
+
+        await partial.ToCarryOutPartialEncashment(CollectorId, DateTime.Now);
+        Assert.Equal(1, await cassettes.GetReadyToSendCountAsync(false, true, CancellationToken.None));
+        await cassettes.MarkClosedAsSendAsync(cassetteId, CancellationToken.None);
+        Assert.Equal(0, await cassettes.GetReadyToSendCountAsync(false, true, CancellationToken.None));
+
+        // The encashment sender goes by this count: the second collection must be sent too.
+        await partial.ToCarryOutPartialEncashment(CollectorId, DateTime.Now);
+        Assert.Equal(1, await cassettes.GetReadyToSendCountAsync(false, true, CancellationToken.None));
+        Assert.Equal(cassetteId, (await cassettes.GetClosedReadyToSendAsync(CancellationToken.None)).Id);
+    }
 }
