@@ -1,4 +1,7 @@
 using System.Diagnostics;
+using System.IO.Pipes;
+using System.Text;
+using System.Text.Json;
 using Galdelin.Kiosk.App;
 using Galdelin.Kiosk.Ipc.Consts;
 using Galdelin.Kiosk.Ipc.Data;
@@ -73,6 +76,25 @@ public class IpcTests
         {
             await app.StopAsync();
         }
+    }
+
+    [Fact]
+    public async Task Two_messages_that_arrive_together_are_both_read()
+    {
+        // Two requests written at once, as a client that sends its next request before the answer
+        // does; the server's channel reads them one call at a time.
+        string name = $"kiosk-tests-{Guid.NewGuid():N}";
+        using var server = new NamedPipeServerChannel(name);
+        var first = server.ListenAsync<IpcMessage>(default, TimeSpan.FromSeconds(10));
+        using var client = new NamedPipeClientStream(".", name, PipeDirection.InOut, PipeOptions.Asynchronous);
+        await client.ConnectAsync(10000);
+        await client.WriteAsync(Encoding.UTF8.GetBytes(
+            JsonSerializer.Serialize(new IpcMessage("Request", IpcCommands.GetVersion, null)) + "\n" +
+            JsonSerializer.Serialize(new IpcMessage("Request", IpcCommands.Restart, "Update")) + "\n"));
+        await client.FlushAsync();
+
+        Assert.Equal(IpcCommands.GetVersion, (await first).Command);
+        Assert.Equal(new IpcMessage("Request", IpcCommands.Restart, "Update"), await server.ListenAsync<IpcMessage>(default, TimeSpan.FromSeconds(5)));
     }
 
     private static string WatchdogDll()
