@@ -1,16 +1,24 @@
 using System.Reflection;
+using AutoMapper;
 using Galdelin.Kiosk.Data.Enums;
+using Galdelin.Kiosk.Data.Handlers.Handlers.Payments;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Events;
+using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Payments;
 using Galdelin.Kiosk.Data.Handlers.Objects.Requests.Services;
 using Galdelin.Kiosk.Data.Handlers.Requests.Kiosks;
 using Galdelin.Kiosk.Data.Handlers.Requests.Payments;
 using Galdelin.Kiosk.Data.Handlers.Requests.Services;
 using Galdelin.Kiosk.Data.Model.Payments;
 using Galdelin.Kiosk.Data.Model.Services;
+using Galdelin.Kiosk.Data.Repository.Kiosks;
+using Galdelin.Kiosk.Data.Repository.Payments;
+using Galdelin.Kiosk.Integration.Api;
+using Galdelin.Kiosk.Interfaces.Providers;
 using Galdelin.Kiosk.Modules.Connection.Modules.Devices;
 using Interfaces.DB;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging.Abstractions;
 using System.Net.NetworkInformation;
 
 namespace Galdelin.Kiosk.Tests.Database;
@@ -103,6 +111,35 @@ public class DataRequestsTests(DatabaseHost host) : IClassFixture<DatabaseHost>
         await host.Mediator.Publish(new AfterNewKioskRegistrationEvent(1, 2));
         await using (var context = host.Context())
             Assert.Empty(await context.KioskDevices.ToListAsync());
+    }
+
+    /// <summary>
+    /// The processing server, unreachable: every call fails; and the kiosk's properties, every
+    /// switch on (here sending empty cassettes).
+    /// </summary>
+    public class UnreachableServer : DispatchProxy
+    {
+        protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+            targetMethod.ReturnType == typeof(bool) ? true : Task.FromException(new HttpRequestException("server unreachable"));
+    }
+
+    [Fact]
+    public async Task An_empty_cassette_closed_for_a_re_registration_the_server_did_not_get_stays_to_send()
+    {
+        await host.Mediator.Send(new OpenCassette(7801));
+        using var scope = host.App.Services.CreateScope();
+        var handler = new CassettesHandler(NullLogger<CassettesHandler>.Instance,
+            scope.ServiceProvider.GetRequiredService<CassettesRepository>(), scope.ServiceProvider.GetRequiredService<KioskPropertiesRepository>(),
+            DispatchProxy.Create<IPaymentsApiClient, UnreachableServer>(), scope.ServiceProvider.GetRequiredService<IMapper>(),
+            DispatchProxy.Create<IKioskPropertyProvider, UnreachableServer>());
+
+        Assert.True(await handler.Handle(new EnsureCassetteReadyForReRegistrationRequest(5), default));
+
+        // Closed, and still to be sent: the encashment sender sends it once the server answers.
+        await using var context = host.Context();
+        var cassette = await context.Cassettes.SingleAsync(c => c.Id == 7801);
+        Assert.NotNull(cassette.CloseDate);
+        Assert.Null(cassette.CloseSendDate);
     }
 
     [Fact]
