@@ -99,4 +99,33 @@ public class ReceiptPrinterTests
             printer.Close();
         }
     });
+
+    /// <summary>
+    /// A loop inside a loop: each prints its own count, so the outer body prints twice.
+    /// </summary>
+    [Fact]
+    public Task A_loop_inside_a_loop_prints_the_outer_body_each_time() => Task.Run(() =>
+    {
+        string root = TestPaths.NewRoot();
+        using var standIn = new SerialPrinterStandIn(root);
+        WebApplication app = Program.BuildApp(TestPaths.Args(root, TestPaths.FreeUrl()));
+        var printers = app.Services.GetRequiredService<SettingsManager>().Settings.PrintersSettings.Printers;
+        printers.Clear();
+        printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.Seika), Port = standIn.Port });
+
+        List<IPrinter> found = app.Services.GetRequiredService<IPrinterFactory>().SearchPrinters().ToList();
+        IPrinter printer = Assert.Single(found);
+        try
+        {
+            printer.Init();
+            const string rows = "<check><for start_value=\"0\" end_value=\"%rows%\">Row<for start_value=\"0\" end_value=\"1\">Cell</for></for></check>";
+            app.Services.GetRequiredService<ICheckPrint>().PrintCheck(found, rows, new StringDictionary { ["rows"] = "2" }, fullCutt: false);
+            Assert.Contains("RowCellRowCell", Encoding.Latin1.GetString(standIn.Printed()));
+        }
+        finally
+        {
+            printer.Close();
+        }
+    });
+
 }
