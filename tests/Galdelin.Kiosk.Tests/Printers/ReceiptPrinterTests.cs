@@ -128,4 +128,13 @@ public class ReceiptPrinterTests
         }
     });
 
+    /// <summary>
+    /// A raster image 10 pixels wide is padded to 16 by 16: 16 rows of two bytes each.
+    /// </summary>
+    [Fact]
+    public void A_raster_image_gives_one_padded_row_of_bytes_per_row()
+    {
+        using var image = new SkiaSharp.SKBitmap(10, 10);
+        Assert.Equal(32, PrintersManager.Helpers.PrinterHelpers.ImageToArray(image).Length);
+    }
 }
