@@ -75,12 +75,7 @@ public class ReceiptPrinterTests
     {
         string root = TestPaths.NewRoot();
         using var standIn = new SerialPrinterStandIn(root);
-        WebApplication app = Program.BuildApp(TestPaths.Args(root, TestPaths.FreeUrl()));
-        var printers = app.Services.GetRequiredService<SettingsManager>().Settings.PrintersSettings.Printers;
-        printers.Clear();
-        printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.Seika), Port = standIn.Port });
-
-        List<IPrinter> found = app.Services.GetRequiredService<IPrinterFactory>().SearchPrinters().ToList();
+        (WebApplication app, List<IPrinter> found) = SeikaOn(root, standIn);
         IPrinter printer = Assert.Single(found);
         try
         {
@@ -108,12 +103,7 @@ public class ReceiptPrinterTests
     {
         string root = TestPaths.NewRoot();
         using var standIn = new SerialPrinterStandIn(root);
-        WebApplication app = Program.BuildApp(TestPaths.Args(root, TestPaths.FreeUrl()));
-        var printers = app.Services.GetRequiredService<SettingsManager>().Settings.PrintersSettings.Printers;
-        printers.Clear();
-        printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.Seika), Port = standIn.Port });
-
-        List<IPrinter> found = app.Services.GetRequiredService<IPrinterFactory>().SearchPrinters().ToList();
+        (WebApplication app, List<IPrinter> found) = SeikaOn(root, standIn);
         IPrinter printer = Assert.Single(found);
         try
         {
@@ -136,5 +126,17 @@ public class ReceiptPrinterTests
     {
         using var image = new SkiaSharp.SKBitmap(10, 10);
         Assert.Equal(32, PrintersManager.Helpers.PrinterHelpers.ImageToArray(image).Length);
+    }
+
+    /// <summary>
+    /// A kiosk whose only printer is a Seika on the serial printer stand-in, and what its search finds.
+    /// </summary>
+    private static (WebApplication, List<IPrinter>) SeikaOn(string root, SerialPrinterStandIn standIn)
+    {
+        WebApplication app = Program.BuildApp(TestPaths.Args(root, TestPaths.FreeUrl()));
+        var printers = app.Services.GetRequiredService<SettingsManager>().Settings.PrintersSettings.Printers;
+        printers.Clear();
+        printers.Add(new PrinterTypeSettings { Type = nameof(PrinterType.Seika), Port = standIn.Port });
+        return (app, app.Services.GetRequiredService<IPrinterFactory>().SearchPrinters().ToList());
     }
 }
