@@ -162,7 +162,7 @@ public class Translate : ComponentBase, IDisposable
         }
         else
         {
-            result = LanguageContext.TranslateWithDefault(GetUidValue(overrideUid), PropertyName, GetDefault(overrideUid));
+            result = LanguageContext.TranslateWithDefault(GetUidValue(overrideUid), PropertyName ?? DefaultPropertyName, GetDefault(overrideUid));
         }
 
         if (FormatParam != null)
