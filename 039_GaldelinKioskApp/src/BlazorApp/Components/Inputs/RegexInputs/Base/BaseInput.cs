@@ -121,7 +121,10 @@ public class BaseInput : BaseComponent, IInput, IKeyboardParams
             }
 
             _attachedInput = value;
-            SetParrentParms(AttachedInput!);
+            if (value is not null)
+            {
+                SetParrentParms(value);
+            }
         }
     }
     /// <summary>
@@ -402,7 +405,7 @@ public class BaseInput : BaseComponent, IInput, IKeyboardParams
 
             if (!string.IsNullOrEmpty(BindToProperty))
             {
-                var variableValue = Payment.Variables.TryGetStringValueFor(BindToProperty);
+                var variableValue = Payment?.Variables.TryGetStringValueFor(BindToProperty);
                 if (!string.IsNullOrEmpty(variableValue) && Content != variableValue)
                 {
                     await OnSetBindValue(variableValue);
