@@ -86,6 +86,9 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.GroupedInpu
             if (firstRender) 
             {
                 await ResetActiveIndex();
+                // A Content or Text given before the segments existed is applied now. It comes
+                // after ResetActiveIndex, which finds no incomplete segment once all four are full.
+                await OnParametersSetAsync();
             }
             await base.OnAfterRenderAsync(firstRender);
         }
@@ -173,6 +176,10 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.GroupedInpu
             // Spaces are stripped and the digits chunked by width. "1234 5678 9012 3456" fills all
             // four segments. "123456" becomes "1234" and "56", fills two segments and leaves focus
             // on the second. Chunks beyond the fourth are dropped.
+            if (_refs.Any(x => x == null))
+            {
+                return;
+            }
             string str = data.Replace(" ", "");
             List<string> list = SplitValue(str, _digitCount);
             int num = 0;
@@ -188,6 +195,10 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.GroupedInpu
                     await SetActiveIndex(num);
                 }
                 num++;
+            }
+            for (int i = num; i < _refs.Length; i++)
+            {
+                await _refs[i].ClearAll();
             }
             await UpdateContent();
         }
