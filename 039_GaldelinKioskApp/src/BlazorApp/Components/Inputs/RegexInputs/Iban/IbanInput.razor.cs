@@ -87,11 +87,11 @@ public class IbanInput : RegexInput
 
     public override async Task SetContent(string value)
     {
-        // The value goes through ApplyMaskToRaw with the current pattern before CanProceed checks
-        // it. A value that fails is dropped silently, with no error flag as Add would set.
+        // CanProceed checks the raw value itself, as Add does. A value that fails is dropped
+        // silently, with no error flag as Add would set.
         var rawValue = ApplyMaskToRaw(value, DisplayPattern, PatternTokenValue, MaskChar);
 
-        if (CanProceed(rawValue))
+        if (CanProceed(value))
         {
             await SetContentValue(value);
 
