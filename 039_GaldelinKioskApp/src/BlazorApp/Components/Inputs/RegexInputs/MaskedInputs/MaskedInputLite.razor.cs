@@ -82,8 +82,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.MaskedInput
         /// </summary>
         private string _maskedPart = string.Empty;
         /// <summary>
-        /// Last IsPassword value applied, so the typed part is rebuilt for password display only
-        /// when the flag changes.
+        /// Last IsPassword value applied, so a change of the flag alone also rebuilds the typed part
+        /// for password display.
         /// </summary>
         private bool _isPasswordValue = false;
 
@@ -252,7 +252,14 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.MaskedInput
 
                 // The change notifications are passed to TaskHelper.RunSync from this synchronous
                 // method.
-                TaskHelper.RunSync(UpdateState());
+                if (IsPassword)
+                {
+                    UpdateTypedPart();
+                }
+                else
+                {
+                    TaskHelper.RunSync(UpdateState());
+                }
             }
             else
             {
