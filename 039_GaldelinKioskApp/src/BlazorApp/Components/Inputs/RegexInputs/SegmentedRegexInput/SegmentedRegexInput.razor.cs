@@ -208,8 +208,15 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.SegmentedRe
         /// </summary>
         protected override async Task OnParametersSetAsync()
         {
-            if (_lastContent != Content && string.IsNullOrEmpty(Content) == false)
+            if (_lastContent != Content && string.IsNullOrEmpty(Content) == false && _refs.All(x => x != null))
                 await SetContentInternal(Content);
+        }
+
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            if (firstRender && _lastContent != Content && string.IsNullOrEmpty(Content) == false)
+                await SetContentInternal(Content);
+            await base.OnAfterRenderAsync(firstRender);
         }
 
         /// <summary>
