@@ -145,7 +145,16 @@ public class TreepleGroupedInput : BaseInput {
 	protected override async Task OnParametersSetAsync() {
 		// Null or empty Content from the parent is not applied here, so the segments keep their
 		// text in that case.
-		if (_lastContent != Content && !string.IsNullOrEmpty(Content)) {
+		// Before the first render the segment references are not captured yet; OnAfterRenderAsync
+		// applies the content then.
+		if (_lastContent != Content && !string.IsNullOrEmpty(Content) && _refs.All(x => x != null)) {
+			await SetContentInternal(Content);
+		}
+	}
+
+	protected override async Task OnAfterRenderAsync(bool firstRender) {
+		await base.OnAfterRenderAsync(firstRender);
+		if (firstRender && _lastContent != Content && !string.IsNullOrEmpty(Content)) {
 			await SetContentInternal(Content);
 		}
 	}
