@@ -62,14 +62,14 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Keyboards.Primitives
                     return IsShiftedValue ? (ShiftedValue ?? KeyData?.ShiftedValue ?? Value ?? KeyData?.Value ?? string.Empty) : Value ?? KeyData?.Value ?? string.Empty;
                 }
                 // In shifted mode, a non-empty ShiftedValue parameter is used first and
-                // KeyData.ShiftedValue is the last resort.
+                // KeyData.ShiftedValue comes next, and the plain value is the last resort.
                 if (IsShiftedValue)
                 {
                     if (!string.IsNullOrEmpty(ShiftedValue))
                         return ShiftedValue;
-                    if (!string.IsNullOrEmpty(Value))
-                        return Value;
-                    return KeyData?.ShiftedValue ?? string.Empty;
+                    if (!string.IsNullOrEmpty(KeyData?.ShiftedValue))
+                        return KeyData.ShiftedValue;
+                    return Value ?? KeyData?.Value ?? string.Empty;
                 }
                 return Value ?? KeyData?.Value ?? string.Empty;
             }
