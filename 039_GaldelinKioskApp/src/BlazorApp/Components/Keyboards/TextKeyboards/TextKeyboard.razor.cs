@@ -245,13 +245,13 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Keyboards.TextKeyboards
         public override async Task<bool> EnterValue(string value)
         {
             var result = await base.EnterValue(value);
-            // Shift only changes when the base accepted the value. Caps lock keeps shift on. With
-            // AutoShift on, a space turns shift on for the next word. Otherwise a one-shot shift
-            // drops after one character: with AutoShift on, "a" typed shifted turns shift off, and
-            // " " turns it on again.
+            // Shift only changes when the base accepted the value. Caps lock, or caps set with the
+            // shift key (IsCapsed), keeps shift on. With AutoShift on, a space turns shift on for
+            // the next word. Otherwise a one-shot shift drops after one character: with AutoShift
+            // on, "a" typed shifted turns shift off, and " " turns it on again.
             if (result)
             {
-                if (IsCapslocked)
+                if (IsCapslocked || IsCapsed)
                 {
                     KeyboardKeysParams.IsShifted = true;
                 }
@@ -356,13 +356,13 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Keyboards.TextKeyboards
         }
 
         /// <summary>
-        /// Caps lock forces shift. Without an input or AutoShift, the flag is left alone and false
-        /// is returned. Otherwise shift is on when the content is empty or ends with a space: "Kyiv
-        /// " gives true, "Kyi" gives false.
+        /// Caps lock or IsCapsed forces shift. Without an input or AutoShift, the flag is left alone
+        /// and false is returned. Otherwise shift is on when the content is empty or ends with a
+        /// space: "Kyiv " gives true, "Kyi" gives false.
         /// </summary>
         private Task<bool> UpdateShifted()
         {
-            if (IsCapslocked)
+            if (IsCapslocked || IsCapsed)
             {
                 KeyboardKeysParams.IsShifted = true;
                 return Task.FromResult(true);
