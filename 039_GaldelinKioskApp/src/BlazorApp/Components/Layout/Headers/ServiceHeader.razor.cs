@@ -53,9 +53,9 @@ public partial class ServiceHeader : BaseComponent
         builder.AddAttribute(2, "ChildContent", (RenderFragment)(logo =>
         {
             logo.OpenComponent<ServiceButton>(3);
-            // The default logo is a ServiceButton for the ClienveldeNix parameter, with
+            // The default logo is a ServiceButton for the resolved Payment, with
             // IgnoreIsActive set to true.
-            logo.AddComponentParameter(4, "ClienveldeNix", ClienveldeNix);
+            logo.AddComponentParameter(4, "ClienveldeNix", Payment);
             logo.AddComponentParameter(5, "IgnoreIsActive", true);
             logo.CloseComponent();
         }));
