@@ -1,6 +1,6 @@
 /*
  * Tells the client that the receipt could not be loaded and offers to send receipts by email
- * instead. The close button first starts the model's OnClose callback and then closes the dialog.
+ * instead. The close button first awaits the model's OnClose callback and then closes the dialog.
  * The email button opens the send-email popup for the payments context's main payment id. The
  * model adds nothing to BasePopupModel, and timeout handling goes straight to the base class.
  */
@@ -34,8 +34,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.PrintNotImpossibl
             __builder.AddMarkupContent(6, "\n    <div class=\"print-not-impossible-image\" b-6o0sa9ymyb></div>\n    ");
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Buttons.ClosePopupButton>(7);
             __builder.AddComponentParameter(8, "CssClass", (object)"message-box-close-btn");
-            // Bound to Close, which runs the model callback before closing the dialog.
-            __builder.AddComponentParameter(9, "OnClickAction", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create((object)this, new System.Action(this.Close))));
+            // Bound to CloseAsync, which awaits the model callback before closing the dialog.
+            __builder.AddComponentParameter(9, "OnClickAction", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.CloseAsync))));
             __builder.CloseComponent();
             __builder.AddMarkupContent(10, "\n    ");
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(11);
@@ -65,12 +65,11 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.PrintNotImpossibl
         [Inject] private IClienveldeNixsContext PaymentsContext { get; set; }
         
         /// <summary>
-        /// The order matters: the model's OnClose callback is started before the dialog window is
-        /// closed with true.
+        /// Awaits the model's OnClose callback, then closes the dialog window with true.
         /// </summary>
-        private void Close()
+        private async Task CloseAsync()
         {
-            Model.OnClose.InvokeAsync();
+            await Model.OnClose.InvokeAsync();
             UIManager.CloseDialogWindow(true);
         }
         
