@@ -85,7 +85,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.RequisitesBox
             __builder.AddAttribute(15, "b-adugujyg1m");
             // Rows appear in the order the provider returned them. An empty list renders no rows,
             // but the header and footer are still shown.
-            foreach (var detail in Details)
+            foreach (var detail in Details ?? Array.Empty<DetailsData>())
             {
                 __builder.OpenElement(16, "div");
                 __builder.AddAttribute(17, "class", "detail-row");
