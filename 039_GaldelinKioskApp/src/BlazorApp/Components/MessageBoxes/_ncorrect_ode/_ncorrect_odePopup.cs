@@ -14,6 +14,7 @@ using Galdelin.Kiosk.CommonExtentions;
 using Interfaces;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using System.Threading.Tasks;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.ІncorrectСode
 {
@@ -31,9 +32,9 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.ІncorrectСode
         /// The model's OnOk callback is triggered first, and the dialog is closed right after with
         /// ok set to true, so the close is reported as confirmed.
         /// </summary>
-        private void Ok()
+        private async Task Ok()
         {
-            this.Model.OnOk.InvokeAsync();
+            await this.Model.OnOk.InvokeAsync();
             this.UIManager.CloseDialogWindow();
         }
 
