@@ -48,6 +48,7 @@ public class AdvertisementScreen : ComponentBase, IAsyncDisposable
 
     private ElementReference _videoRef;
     private CancellationTokenSource _ctsPage = new();
+    private DotNetObjectReference<AdvertisementScreen>? _selfRef;
 
     protected Playlist currentMedia;
     private CancellationTokenSource _cts;
@@ -179,6 +180,18 @@ public class AdvertisementScreen : ComponentBase, IAsyncDisposable
         catch (Exception ex)
         {
             Console.WriteLine($"Помилка при завантаженні медіа: {ex.Message}");
+
+            var token = _cts.Token;
+            _ = Task.Run(async () =>
+            {
+                try
+                {
+                    await Task.Delay(30 * 1000, token);
+
+                    await InvokeAsync(LoadNext);
+                }
+                catch (OperationCanceledException) { }
+            });
         }
     }
 
@@ -256,6 +269,8 @@ public class AdvertisementScreen : ComponentBase, IAsyncDisposable
             await _ctsPage.CancelAsync();
             _ctsPage.Dispose();
         }
+
+        _selfRef?.Dispose();
     }
 
     private async Task PlayVideoAsync()
@@ -320,7 +335,8 @@ public class AdvertisementScreen : ComponentBase, IAsyncDisposable
     {
         try
         {
-            await InvokeJsVoidSafe("unloadHandler.initialize", DotNetObjectReference.Create(this));
+            _selfRef = DotNetObjectReference.Create(this);
+            await InvokeJsVoidSafe("unloadHandler.initialize", _selfRef);
             Token.Register(() =>
             {
                 _ = InvokeJsVoidSafe("unloadHandler.stop");
