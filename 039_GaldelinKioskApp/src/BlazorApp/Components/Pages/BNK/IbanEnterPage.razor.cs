@@ -237,8 +237,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.BNK
         }
 
         /// <summary>
-        /// Opens the keyboard on the given input; used by every input's OnClick and by the walk
-        /// itself. Incomplete fields are listed in _inputs order, leaving out the payer tax number
+        /// Opens the keyboard on the given input; used by every input's OnClick and by
+        /// ValidationComplete. Incomplete fields are listed in _inputs order, leaving out the payer tax number
         /// unless it is required.
         /// </summary>
         private async Task StartKeyboardAsync(BaseInput input)
@@ -265,6 +265,18 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.BNK
 
             // Back and Next on the keyboard call back into this page, so _indexesOfEmptyFields and
             // _currentIndex must stay consistent between calls.
+            await UIManager.ShowKeyboard(input,
+                logoImageUrl: "var(--iban-service-image)",
+                onBack: EventCallback.Factory.Create(this, DisplayThePreviousKeyboard),
+                onNext: EventCallback.Factory.Create(this, DisplayTheKeyboardForAnEmptyInputField));
+        }
+
+        /// <summary>
+        /// Opens the keyboard on a field during the walk, keeping _indexesOfEmptyFields and
+        /// _currentIndex as they are.
+        /// </summary>
+        private async Task ShowWalkKeyboardAsync(BaseInput input)
+        {
             await UIManager.ShowKeyboard(input,
                 logoImageUrl: "var(--iban-service-image)",
                 onBack: EventCallback.Factory.Create(this, DisplayThePreviousKeyboard),
@@ -407,7 +419,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.BNK
             // range.
             if (_indexesOfEmptyFields != null && _currentIndex >= 0 && _currentIndex <= _indexesOfEmptyFields.Count - 1)
             {
-                await StartKeyboardAsync(_inputs[_indexesOfEmptyFields[_currentIndex]]);
+                await ShowWalkKeyboardAsync(_inputs[_indexesOfEmptyFields[_currentIndex]]);
             }
             else
             {
@@ -429,7 +441,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.BNK
 
             if (_indexesOfEmptyFields != null && _currentIndex >= 0 && _currentIndex <= _indexesOfEmptyFields.Count - 1)
             {
-                await StartKeyboardAsync(_inputs[_indexesOfEmptyFields[_currentIndex]]);
+                await ShowWalkKeyboardAsync(_inputs[_indexesOfEmptyFields[_currentIndex]]);
             }
         }
 
