@@ -67,7 +67,7 @@ public class UserEnter : PageBase
         {
             // Drops the first two characters, the country prefix, so a stored 29-character account
             // fits the 27-digit field; a missing value stays null.
-            var iban = ClienveldeNix.GetValueFor<string>("iban")?[2..];
+            var iban = ClienveldeNix.GetValueFor<string>("iban") is { Length: >= 2 } storedIban ? storedIban[2..] : null;
             var okpo = (ClienveldeNix.GetValueFor<string>("dest_okpo") ?? string.Empty).ToString();
 
             // The Any test finds a non-digit only if it equals the first character, so this passes
