@@ -62,6 +62,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Change.CashToCard
         /// </summary>
         private IClientService? _defaulveldeNix;
 
+        private int _lookupVersion;
+
         private readonly Service _defaultService = new Service()
         {
             Image = new Content()
@@ -113,24 +115,40 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Change.CashToCard
         {
             // The lookup runs on the thread pool and is not awaited, so OnBinChangedAsync returns
             // at once. The refresh at the end therefore has to go through InvokeOnUiAsync.
+            var version = Interlocked.Increment(ref _lookupVersion);
+            var bin = Bin;
             _ = Task.Run(async () =>
             {
-                var maxDenomination = PaymentsReceiver.CurrentDenomination ?? 0;
-                // Example: a current denomination of 500 with MaxPossibleCash 120 gives a limit of
-                // 380. With no current denomination the limit becomes 0 minus MaxPossibleCash.
-                var maxCreditLimit = maxDenomination - ClienveldeNixsContext.MaxPossibleCash;
-
-                var service = await ServiceDictionary.FindCreditCardAdditionalServiceByCardNumberAsync(Bin, maxCreditLimit);
-                // A null result clears SelectedService, which disables Next and hides the
-                // commission, while NewPayment keeps whatever value it had before.
-                SelectedService = service;
-
-                if (SelectedService is not null)
+                try
                 {
-                    // The replacement payment is built for the found service, and the current
-                    // NewPayment is handed to the factory along with it.
-                    var newPayment = await CreateNewPayment(SelectedService, NewPayment);
-                    NewPayment = newPayment;
+                    var maxDenomination = PaymentsReceiver.CurrentDenomination ?? 0;
+                    // Example: a current denomination of 500 with MaxPossibleCash 120 gives a limit of
+                    // 380. With no current denomination the limit becomes 0 minus MaxPossibleCash.
+                    var maxCreditLimit = maxDenomination - ClienveldeNixsContext.MaxPossibleCash;
+
+                    var service = await ServiceDictionary.FindCreditCardAdditionalServiceByCardNumberAsync(bin, maxCreditLimit);
+                    if (version != Volatile.Read(ref _lookupVersion))
+                        return;
+                    // A null result clears SelectedService, which disables Next and hides the
+                    // commission, while NewPayment keeps whatever value it had before.
+                    SelectedService = service;
+
+                    if (service is not null)
+                    {
+                        // The replacement payment is built for the found service, and the current
+                        // NewPayment is handed to the factory along with it.
+                        var newPayment = await CreateNewPayment(service, NewPayment);
+                        if (version != Volatile.Read(ref _lookupVersion))
+                            return;
+                        NewPayment = newPayment;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Logger.Error(e);
+                    if (version != Volatile.Read(ref _lookupVersion))
+                        return;
+                    SelectedService = null;
                 }
 
                 await InvokeOnUiAsync(StateHasChanged);
