@@ -88,6 +88,8 @@ public partial class CreditCardVM
             AccNumber = acca.CurrentAccount.Number;
     }
 
+    private Task _handlerChangeTask = Task.CompletedTask;
+
     private void ApplyMode(bool isIban)
     {
         IsIbanMode = isIban;
@@ -102,7 +104,7 @@ public partial class CreditCardVM
             IsIbanComplete = false;
             IsPhoneComplete = false;
             ResetInput(CreditCardInput);
-            Mediator.Send(new TransferHandlerChangingEvent(isRestoring: false));
+            _handlerChangeTask = Mediator.Send(new TransferHandlerChangingEvent(isRestoring: false));
         }
         else
         {
@@ -110,7 +112,7 @@ public partial class CreditCardVM
             AccNumber = null;
             IbanInput = null;
             PhoneInput = null;
-            Mediator.Send(new TransferHandlerChangingEvent(isRestoring: false));
+            _handlerChangeTask = Mediator.Send(new TransferHandlerChangingEvent(isRestoring: false));
         }
     }
 
@@ -121,8 +123,8 @@ public partial class CreditCardVM
             return;
 
         ApplyMode(isIban);
+        await _handlerChangeTask;
         StateHasChanged();
-        await Task.CompletedTask;
     }
 
     protected override void OnAfterRender(bool firstRender)
