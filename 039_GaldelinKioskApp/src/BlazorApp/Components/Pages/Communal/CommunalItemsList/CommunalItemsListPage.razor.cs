@@ -290,8 +290,9 @@ public class CommunalItemsListPage : BaseCommunal
 			_communalInfo = ClienveldeNixsContext.CurrentItem.CommunalInfoContext;
 
 			// A returning visit clears the fixed price that OnNext set, so the totals are worked
-			// out again from the current selection.
+			// out again from the current selection, and marks the payment valid again after Back.
 			ClienveldeNix.ClearFixedPrice();
+			ClienveldeNix.IsValid = true;
 		}
 		
 		// All earlier service rows are dropped and the rest flag is cleared on the others, so
