@@ -354,14 +354,14 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.CounterEdit
             // Sum shows the utility's Debt, CommissionSum shows the commission on the readings'
             // sum, and TotalSum shows that sum plus its commission.
             builder.AddComponentParameter(4, "Sum", Debt);
-            builder.AddComponentParameter(5, "SumUid", (int?)2667);
-            builder.AddComponentParameter(6, "SumUidDefault", "До сплати:");
+            builder.AddComponentParameter(5, "SumUid", (int?)2665);
+            builder.AddComponentParameter(6, "SumUidDefault", "Борг:");
             builder.AddComponentParameter(7, "CommissionSum", CommissionByPaySum);
             builder.AddComponentParameter(8, "CommissionSumUid", (int?)2666);
             builder.AddComponentParameter(9, "CommissionSumUidDefault", "Комісія:");
             builder.AddComponentParameter(10, "TotalSum", PaySumWithCommission);
-            builder.AddComponentParameter(11, "TotalSumUid", (int?)2665);
-            builder.AddComponentParameter(12, "TotalSumUidDefault", "Борг:");
+            builder.AddComponentParameter(11, "TotalSumUid", (int?)2667);
+            builder.AddComponentParameter(12, "TotalSumUidDefault", "До сплати:");
             // Without a payment service the hide-commission class is added; with one, only
             // communal-counter remains.
             builder.AddComponentParameter(13, "CssClass", CssHelper.Combine("communal-counter", CssHelper.IfFalse(ShowCommissions, "hide-commission", null)));
