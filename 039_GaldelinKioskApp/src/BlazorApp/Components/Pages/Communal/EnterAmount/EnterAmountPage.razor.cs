@@ -65,12 +65,14 @@ public partial class EnterAmountPage : BaseCommunalPage
         get
         {
             var entered = PayAmount;
-            // Limits are summed over every client payment, and a missing limit counts as zero.
-            // Example: minimums of 10 and 5 with maximums of 1000 and none give a range of 15 to
-            // 1000, so 15 passes and 14.99 fails. If no payment has a maximum, the range tops out
-            // at 0.
+            // Limits are summed over every client payment; a missing minimum counts as zero and a
+            // missing maximum leaves the range without an upper limit.
+            // Example: minimums of 10 and 5 with maximums of 1000 and none give a range from 15
+            // upward, so 15 passes and 14.99 fails.
             var min = ClienveldeNixsContext.ClienveldeNixs.Sum(cs => cs.ServiceData.PayMin ?? 0);
-            var max = ClienveldeNixsContext.ClienveldeNixs.Sum(cs => cs.ServiceData.PayMax ?? 0);
+            var max = ClienveldeNixsContext.ClienveldeNixs.Any(cs => cs.ServiceData.PayMax is null)
+                ? decimal.MaxValue
+                : ClienveldeNixsContext.ClienveldeNixs.Sum(cs => cs.ServiceData.PayMax ?? 0);
             return min <= entered && max >= entered;
         }
     }
