@@ -41,7 +41,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.PeriodEnter
             // The model's info takes precedence over the current payment item's.
             var res = Model.CommunalInfo ?? ClienveldeNixsContext.CurrentItem.CommunalInfoContext;
 
-            if (res.DateFrom != null)
+            if (res?.DateFrom != null)
             {
                 // Each date is formatted as dd.MM.yy and the two are joined by the separator, so 1
                 // Mar 2024 to 31 Mar 2024 becomes "01.03.24-31.03.24".
