@@ -17,6 +17,13 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Generic.Com
 
 public class BirthDateInputComponent : BaseInputComponent<BirthDateInput>
 {
+    private string _dayText;
+    private string _monthText;
+
+    private string DayText() => _dayText != null && IntConverters.ToNullable(_dayText) == Input.Day ? _dayText : IntConverters.ToString(Input.Day, "D");
+
+    private string MonthText() => _monthText != null && IntConverters.ToNullable(_monthText) == Input.Month ? _monthText : IntConverters.ToString(Input.Month, "D");
+
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
         // With no Input set, nothing is rendered, so the three boxes below never see a null model.
@@ -64,11 +71,12 @@ public class BirthDateInputComponent : BaseInputComponent<BirthDateInput>
         // the other two on the next render.
         __builder.AddComponentParameter(23, "ShowInput", Input.ShowInput);
         __builder.AddComponentParameter(24, "ShowInputChanged", EventCallback.Factory.Create<bool>(this, RuntimeHelpers.CreateInferredEventCallback<bool>(this, __value => Input.ShowInput = __value, Input.ShowInput)));
-        // The box shows Input.Day through IntConverters.ToString with format "D". Typed text comes
+        // The box shows the typed text while it still converts to Input.Day, otherwise Input.Day
+        // through IntConverters.ToString with format "D". Typed text comes
         // back through IntConverters.ToNullable, so the model keeps a number rather than the
         // string.
-        __builder.AddComponentParameter(25, "Text", IntConverters.ToString(Input.Day, "D"));
-        __builder.AddComponentParameter(26, "TextChanged", EventCallback.Factory.Create<string>(this, RuntimeHelpers.CreateInferredEventCallback<string>(this, val => Input.Day = IntConverters.ToNullable(val), IntConverters.ToString(Input.Day, "D"))));
+        __builder.AddComponentParameter(25, "Text", DayText());
+        __builder.AddComponentParameter(26, "TextChanged", EventCallback.Factory.Create<string>(this, RuntimeHelpers.CreateInferredEventCallback<string>(this, val => { _dayText = val; Input.Day = IntConverters.ToNullable(val); }, DayText())));
         __builder.CloseComponent();
 
         // Sequence numbers continue across the three boxes without reuse. Blazor's diffing relies
@@ -94,8 +102,8 @@ public class BirthDateInputComponent : BaseInputComponent<BirthDateInput>
         __builder.AddComponentParameter(40, "ShowInput", Input.ShowInput);
         __builder.AddComponentParameter(41, "ShowInputChanged", EventCallback.Factory.Create<bool>(this, RuntimeHelpers.CreateInferredEventCallback<bool>(this, __value => Input.ShowInput = __value, Input.ShowInput)));
         // Month is converted the same way as day, into Input.Month.
-        __builder.AddComponentParameter(42, "Text", IntConverters.ToString(Input.Month, "D"));
-        __builder.AddComponentParameter(43, "TextChanged", EventCallback.Factory.Create<string>(this, RuntimeHelpers.CreateInferredEventCallback<string>(this, val => Input.Month = IntConverters.ToNullable(val), IntConverters.ToString(Input.Month, "D"))));
+        __builder.AddComponentParameter(42, "Text", MonthText());
+        __builder.AddComponentParameter(43, "TextChanged", EventCallback.Factory.Create<string>(this, RuntimeHelpers.CreateInferredEventCallback<string>(this, val => { _monthText = val; Input.Month = IntConverters.ToNullable(val); }, MonthText())));
         __builder.CloseComponent();
 
         __builder.AddMarkupContent(44, "\n\n            ");
