@@ -38,9 +38,9 @@ public class NumberInputComponent: BaseInputComponent<NumberInput>
             return;
         }
 
-        // Formats the Value with the standard two-decimal currency format string before it reaches
+        // Formats the Value with the standard two-decimal number format string before it reaches
         // the box.
-        var text = DecimalConverters.ToString(Input.Value, "C2");
+        var text = DecimalConverters.ToString(Input.Value, "N2");
 
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "input-item-block");
