@@ -23,11 +23,16 @@ public class OrdersInput : BaseInput
         get => _value;
         set
         {
+            if (_value != null)
+                _value.ListChanged -= SourceListOnListChanged;
             _value = value;
             // Removing the handler before adding it keeps a single subscription when the same list
             // is assigned again.
-            Value.ListChanged -= SourceListOnListChanged;
-            Value.ListChanged += SourceListOnListChanged;
+            if (Value != null)
+            {
+                Value.ListChanged -= SourceListOnListChanged;
+                Value.ListChanged += SourceListOnListChanged;
+            }
             OnPropertyChanged();
         }
     }
