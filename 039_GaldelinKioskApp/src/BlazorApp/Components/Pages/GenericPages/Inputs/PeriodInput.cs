@@ -29,11 +29,13 @@ public class PeriodInput : BaseInput
         {
             _end = value;
             OnPropertyChanged();
+            // Completion depends on End, so its change is announced as well.
+            OnPropertyChanged(nameof(IsInputComplete));
         }
     }
 
     public override bool IsInputComplete =>
         Begin?.IsInputComplete == true && End?.IsInputComplete == true;
 
-    public override bool HasValue => Begin.HasValue || End.HasValue;
+    public override bool HasValue => Begin?.HasValue == true || End?.HasValue == true;
 }
