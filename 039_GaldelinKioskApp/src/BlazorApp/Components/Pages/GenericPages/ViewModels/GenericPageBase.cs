@@ -178,12 +178,11 @@ public abstract partial class GenericPageBase<TResponseData> : INotifyPropertyCh
     }
 
     /// <summary>
-    /// The getter returns the negation of the stored value, so setting true makes HideHeader read
-    /// false.
+    /// The getter returns the stored value, so setting true makes HideHeader read true.
     /// </summary>
     public bool HideHeader
     {
-        get => !_hideHeader;
+        get => _hideHeader;
         protected set
         {
             _hideHeader = value;
@@ -328,10 +327,10 @@ public abstract partial class GenericPageBase<TResponseData> : INotifyPropertyCh
         
         Task.Run(async() =>
         {
-            var result = await longTermFunc.InvokeNullable();
-
             try
             {
+                var result = await longTermFunc.InvokeNullable();
+
                 if (result.Error)
                 {
                     UIManager.ShowInfoMessageBox(KioskApiErrorHandler.GetApiErrorMessageUid(result.ErrorInfo));
@@ -402,6 +401,7 @@ public abstract partial class GenericPageBase<TResponseData> : INotifyPropertyCh
             catch (Exception ex)
             {
                 Logger.Error(ex);
+                UIManager.ShowInfoMessageBox(1912);
             }
 
             return;
@@ -631,7 +631,7 @@ public abstract partial class GenericPageBase<TResponseData> : INotifyPropertyCh
         // if got from autolookup
         var serviceProperty = ClienveldeNixsContext.ClienveldeNixs.FirstOrDefault(cs => cs.HasNotNullVariable("tel_number"));
 
-        var autoSetValue = serviceProperty.GetValueFor<string>("tel_number") ?? serviceProperty.GetValueFor<string>("fin_tel_number");
+        var autoSetValue = serviceProperty?.GetValueFor<string>("tel_number") ?? serviceProperty?.GetValueFor<string>("fin_tel_number");
 
         if (string.IsNullOrEmpty(autoSetValue))
         {
