@@ -100,7 +100,10 @@ public class ServiceGenericPageViewModel : GenericPageBase<ValidationResponseDat
     public async Task InvokedValidationFinished(string requestType, bool validationFailed = false)
     {
         _validationFailed = validationFailed;
-        _validationFinishedEvent.Release();
+        if (_validationFinishedEvent.CurrentCount == 0)
+        {
+            _validationFinishedEvent.Release();
+        }
 
         // When failure comes with "verification_required", the current response is saved for
         // Initialize to resume from. A one-shot action that logs and then removes itself is left
@@ -196,6 +199,7 @@ public class ServiceGenericPageViewModel : GenericPageBase<ValidationResponseDat
         // Shows the validation screen and waits up to 40 seconds. A timeout returns null, and so
         // does a forced handoff to the default validation page, so no fields are built in either
         // case.
+        _validationFinishedEvent.Wait(0);
         RequisitesValidator.BeginValidate(new ValidationParam("generic_retrieve_properties") { ShowValidationScreen = true });
         var isValidationFinishedSucessfully = await _validationFinishedEvent.WaitAsync(TimeSpan.FromSeconds(40));
         if (isValidationFinishedSucessfully)
@@ -222,6 +226,7 @@ public class ServiceGenericPageViewModel : GenericPageBase<ValidationResponseDat
 
         ClienveldeNix.Update("generic_list_key", key, VariableType.ApiValue);
         ClienveldeNix.Update("generic_list_filter", filter, VariableType.ApiValue);
+        _validationFinishedEvent.Wait(0);
         RequisitesValidator.BeginValidate(new ValidationParam("generic_retrieve_live_values") { ShowValidationScreen = true });
         var isValidationFinishedSucessfully = await _validationFinishedEvent.WaitAsync(TimeSpan.FromSeconds(40));
         if (isValidationFinishedSucessfully is false)
@@ -275,6 +280,7 @@ public class ServiceGenericPageViewModel : GenericPageBase<ValidationResponseDat
 
         SetProps(properties);
 
+        _validationFinishedEvent.Wait(0);
         RequisitesValidator.BeginValidate(new ValidationParam("generic_properties_validation") { ShowValidationScreen = true });
         var isValidationFinishedSucessfully = await _validationFinishedEvent.WaitAsync(TimeSpan.FromSeconds(40));
         if (isValidationFinishedSucessfully)
