@@ -259,7 +259,7 @@ public class VerificationGenericPageService(
             await PaymentsApiClient.VerificationLiveFieldsAsync(_verificationId, properties, key, filter);
         if (result.Error)
         {
-            HandleError<RetrieveLiveValuesResponse>(result);
+            return HandleError<RetrieveLiveValuesResponse>(result);
         }
 
         return Mapper.Map<KioskApiResult<VerificationLiveFieldsResponse>, RetrieveLiveValuesResponse>(result);
