@@ -67,7 +67,7 @@ public partial class PaymentInfo : InputPage
                 return;
             }
 
-            // Reached only when LoadPaymentAsync returned false, meaning no payments came back or
+            // Reached only when LoadPaymentAsync returned false, meaning no payment was handled or
             // the call threw.
             bool isEncashmentLoaded = await LoadEncashmentCheckAsync();
             if (isEncashmentLoaded)
@@ -87,7 +87,7 @@ public partial class PaymentInfo : InputPage
     /// Uses only the first payment returned and checks its branches in order. Status code 27 goes
     /// to the result page with res.Verification. A status in CancelStatusCodes with a non-empty
     /// receipt opens the refund summary. Any other payment with a non-empty receipt reopens the
-    /// final payment page. Returns true whenever at least one payment came back.
+    /// final payment page. Returns true only when one of these branches handled the payment.
     /// </summary>
     private async Task<bool> LoadPaymentAsync()
     {
@@ -142,10 +142,11 @@ public partial class PaymentInfo : InputPage
                     {
                         var final = await ClienveldeNixFactory.CreateAsync(payment);
                         UIManager.LoadFinalPaymentPage([final.Ok]);
+                        return true;
                     }
                 }
               
-                return true;
+                return false;
             }
 
         }
