@@ -115,9 +115,13 @@ public partial class EnterFullNamePage : ConfirmEnterPageBase
     {
         Logger.LogInformation("Клієнт натиснув назад.");
 
-        // With no page parameters the await finishes at once, and only the NavigateBack below
-        // runs.
-        await (PageParamsBase?.OnBackAction.InvokeNullable(UIManager.NavigateBack) ?? Task.CompletedTask);
+        // With page parameters, their back action (or NavigateBack when it is absent) runs alone;
+        // otherwise only the NavigateBack below runs.
+        if (PageParamsBase is not null)
+        {
+            await PageParamsBase.OnBackAction.InvokeNullable(UIManager.NavigateBack);
+            return;
+        }
 
         UIManager.NavigateBack();
     }
