@@ -17,11 +17,12 @@ public class OrderProductsViewModel : IClientServiceConvertible, INotifyProperty
 {
     private decimal? _cost;
     private bool _isSelected;
+    private BindingList<Product> _products;
 
     public OrderProductsViewModel()
     {
         Products = new BindingList<Product>();
-        // The handler is wired only here, to the list created in this constructor; removing it
+        // The handler is wired to the current list, here and in the Products setter; removing it
         // first keeps it attached exactly once.
         Products.ListChanged -= PropertiesChanged;
         Products.ListChanged += PropertiesChanged;
@@ -90,7 +91,20 @@ public class OrderProductsViewModel : IClientServiceConvertible, INotifyProperty
 
     public IList<Variable> Variables { get; set; }
 
-    public BindingList<Product> Products { get; set; }
+    public BindingList<Product> Products
+    {
+        get => _products;
+        set
+        {
+            if (_products != null)
+                _products.ListChanged -= PropertiesChanged;
+            _products = value;
+            if (_products != null)
+                _products.ListChanged += PropertiesChanged;
+            OnPropertyChanged("Cost");
+            OnPropertyChanged("Products");
+        }
+    }
 
     /// <summary>
     /// Null if either Cost or PaidAmount is null. For example, a Cost of 100 and a PaidAmount of 40
