@@ -59,8 +59,8 @@ public class MoneyReceivePage : PageBase, ICloseNotifiable
     protected Garvifen.BusinessObjects.Payments.NeedCompletePaymentArgs LastNeedCompletePaymentArgs { get; set; }
 
     /// <summary>
-    /// Only ever set to true in this class. Once it is set, every later PaymentAllowed event with
-    /// recorded arguments starts another finalization.
+    /// Set to true by NeedCompletePayment and cleared when the next PaymentAllowed event with
+    /// recorded arguments starts a finalization.
     /// </summary>
     protected bool NeedClosePayments { get; set; }
 
@@ -167,7 +167,7 @@ public class MoneyReceivePage : PageBase, ICloseNotifiable
             // reaches it.
             await base.OnLoadedAsync();
 
-            DisableBackButton = ClienveldeNixsContext.ClienveldeNixs.Any(x => x.HasVariable(" block_back_button_on_pay"));
+            DisableBackButton = ClienveldeNixsContext.ClienveldeNixs.Any(x => x.HasVariable("block_back_button_on_pay"));
 
 
             // List changes from the payments context trigger a redraw through
@@ -356,9 +356,10 @@ public class MoneyReceivePage : PageBase, ICloseNotifiable
     {
         if (NeedClosePayments && LastNeedCompletePaymentArgs != null)
         {
+            NeedClosePayments = false;
             UIManager.ShowValidationWindow();
             Logger.LogWarning($"Закриття платежів по умові NeedCompletePaymentArgs. Reason:'{LastNeedCompletePaymentArgs.Reason}', Force:{LastNeedCompletePaymentArgs.Force}.");
-            PaymentFinalizer.CompleteReceiveAndLoadFinalPageAsync(LastNeedCompletePaymentArgs.Force);
+            CompleteReceiveAndLoadFinalPage(LastNeedCompletePaymentArgs.Force);
         }
         OnPaymentAllowed();
     }
