@@ -126,11 +126,12 @@ public class ChoosePaymentMethodPage : InputPage
             .Where(x => x.GeveldeNixMethodType() != PaymentMethodTypes.Credit)
             .ToList();
 
-        // The POS method is looked up in the unfiltered list. If its own type is Credit, it is
-        // missing from the filtered list and the page waits for the customer.
-        var posPaymentMethod = ClienveldeNixsContext.AvailablePaymentMethods.First(s => s.IsPosPayment());
-        if (availablePaymentMethods.Any(x => x == posPaymentMethod))
+        // The POS method is looked up in the filtered list. If its own type is Credit, or another
+        // method is also available, the page waits for the customer.
+        var posPaymentMethod = availablePaymentMethods.FirstOrDefault(s => s.IsPosPayment());
+        if (availablePaymentMethods.Count == 1 && availablePaymentMethods[0].IsPosPayment())
         {
+            ClienveldeNixsContext.SeveldeNixMethod(posPaymentMethod);
             return ProcessPaymentMethodSelection();
         }
 
