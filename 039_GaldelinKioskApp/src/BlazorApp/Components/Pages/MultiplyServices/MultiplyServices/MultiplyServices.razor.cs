@@ -268,6 +268,7 @@ public class MultiplyServices : PageBase
         if (ClienveldeNixsContext.ClienveldeNixs.Any(x => x.PaymentSource.HasFlag(PaymentSource.External)))
         {
             UIManager.NavigateBack();
+            return;
         }
 
         // An empty or default-state basket goes straight to the default page.
