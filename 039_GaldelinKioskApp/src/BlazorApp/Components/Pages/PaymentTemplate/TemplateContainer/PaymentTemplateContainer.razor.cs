@@ -221,6 +221,11 @@ public class PaymentTemplateContainer : BaseComponent
         }
 
         // Both keyboard buttons reuse the queue and _currentIndex set up above.
+        await ShowQueuedKeyboardAsync(input);
+    }
+
+    private async Task ShowQueuedKeyboardAsync(BaseInput input)
+    {
         await UIManager.ShowKeyboard(input, null, "var(--iban-service-image)", default(EventCallback), EventCallback.Factory.Create(this, DisplayThePreviousKeyboard), EventCallback.Factory.Create(this, DisplayTheKeyboardForAnEmptyInputField));
     }
 
@@ -271,7 +276,7 @@ public class PaymentTemplateContainer : BaseComponent
 
         if (_indexesOfEmptyFields != null && _currentIndex >= 0 && _currentIndex <= _indexesOfEmptyFields.Count - 1)
         {
-            await StartKeyboardAsync(Inputs[_indexesOfEmptyFields[_currentIndex]]);
+            await ShowQueuedKeyboardAsync(Inputs[_indexesOfEmptyFields[_currentIndex]]);
         }
         else
         {
@@ -291,7 +296,7 @@ public class PaymentTemplateContainer : BaseComponent
 
         if (_indexesOfEmptyFields != null && _currentIndex >= 0 && _currentIndex <= _indexesOfEmptyFields.Count - 1)
         {
-            await StartKeyboardAsync(Inputs[_indexesOfEmptyFields[_currentIndex]]);
+            await ShowQueuedKeyboardAsync(Inputs[_indexesOfEmptyFields[_currentIndex]]);
         }
     }
 
