@@ -80,7 +80,10 @@ public class ClientIdentificationCodeEnterPage : ClientIdentificationEnterPage
             // InvokeAsync runs the clearing on the component's renderer synchronization context.
             await InvokeAsync(async () =>
             {
-                await Code?.ClearAll();
+                if (Code != null)
+                {
+                    await Code.ClearAll();
+                }
             });
         }
 
