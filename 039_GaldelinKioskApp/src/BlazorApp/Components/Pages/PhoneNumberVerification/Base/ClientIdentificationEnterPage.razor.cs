@@ -20,11 +20,12 @@ public class ClientIdentificationEnterPage : ClientIdentificationPage
     /// <inheritdoc />
     public override async Task<bool> ValidationFinished(ValidationEventArgs args)
     {
-        // The ValidateAccount request that ValidateService starts returns false here, without
-        // closing the dialog or reaching the base handler.
+        // The ValidateAccount request that ValidateService starts closes the dialog here and goes
+        // to the base handler, without starting another validation.
         if(args.ValidationParameters.RequestType == "ValidateAccount")
         {
-            return false;
+            CloseDialogWindow(args);
+            return await base.ValidationFinished(args);
         }
         if (args.ValidateResult && ClienveldeNix.GetValueFor<string>("client_confirmed") == "1")
         {
