@@ -280,12 +280,12 @@ public class CircleTimer : BaseComponent
                 // tick.
                 if (RemainingSeconds > 0)
                 {
-                    RemainingSeconds--;
-                    await UpdateTimeIsEnding();
                     // State changes and StateHasChanged go through InvokeAsync because the timer's
                     // continuation need not run on the renderer's dispatcher.
-                    await InvokeAsync(() =>
+                    await InvokeAsync(async () =>
                     {
+                        RemainingSeconds--;
+                        await UpdateTimeIsEnding();
                         UpdateStroke();
                         StateHasChanged();
                     });
