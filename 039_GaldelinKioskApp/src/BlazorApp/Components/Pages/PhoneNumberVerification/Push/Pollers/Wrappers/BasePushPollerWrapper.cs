@@ -21,10 +21,9 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
             return Poller.StopAsync();
         }
 
-        public virtual ValueTask DisposeAsync()
+        public virtual async ValueTask DisposeAsync()
         {
-            Poller.DisposeAsync();
-            return ValueTask.CompletedTask;
+            await Poller.DisposeAsync();
         }
     }
 }
