@@ -177,6 +177,7 @@ public partial class CardRegistrationPage : Base.ServiceMenuBase
             return;
         }
 
+        _step = Step.Done;
         await RegisterAsync(pin);
     }
 
