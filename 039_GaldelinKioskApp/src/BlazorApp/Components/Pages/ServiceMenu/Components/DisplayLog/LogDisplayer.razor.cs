@@ -58,6 +58,7 @@ public class LogDisplayer : BaseComponent
     private readonly StringBuilder _exceptionBuilder = new();
 
     private LogEntry? _pendingEntry;
+    private bool _pendingEnqueued;
     private long _lastPosition;
     private FilePollingWatcher? _fileWatcher;
 
@@ -96,9 +97,10 @@ public class LogDisplayer : BaseComponent
                 // Once ReadLine returns null the stream sits at the end of what was consumed, so
                 // the next pass resumes there instead of adding old entries again.
                 _lastPosition = fs.Position;
-                // Flushing at the end of each pass shows the last entry right away instead of
-                // waiting for the next header line.
-                FlushPendingEntry();
+                // Showing the pending entry at the end of each pass displays the last entry right
+                // away instead of waiting for the next header line; it stays pending, so lines
+                // read in the next pass still attach to it.
+                ShowPendingEntry();
             }
             catch (IOException)
             {
@@ -111,7 +113,7 @@ public class LogDisplayer : BaseComponent
         if (_pendingEntry == null) return;
 
         _pendingEntry.Exception = _exceptionBuilder.ToString().Trim();
-        _logEntries.Enqueue(_pendingEntry);
+        if (!_pendingEnqueued) _logEntries.Enqueue(_pendingEntry);
 
         // Trims from the oldest end: adding the 7001st entry causes one dequeue, which brings
         // Count back to 7000.
@@ -119,7 +121,22 @@ public class LogDisplayer : BaseComponent
             _logEntries.TryDequeue(out _);
 
         _pendingEntry = null;
+        _pendingEnqueued = false;
         _exceptionBuilder.Clear();
+    }
+
+    private void ShowPendingEntry()
+    {
+        if (_pendingEntry == null) return;
+
+        _pendingEntry.Exception = _exceptionBuilder.ToString().Trim();
+        if (_pendingEnqueued) return;
+
+        _logEntries.Enqueue(_pendingEntry);
+        while (_logEntries.Count > MaxLogCount)
+            _logEntries.TryDequeue(out _);
+
+        _pendingEnqueued = true;
     }
 
     private void WatchLogFile()
