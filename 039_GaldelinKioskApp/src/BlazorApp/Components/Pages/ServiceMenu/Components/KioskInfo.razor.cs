@@ -71,7 +71,6 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components
         /// </summary>
         protected HashSet<ValidatorState> ErrorStatuses = new HashSet<ValidatorState>
         {
-            ValidatorState.OK,
             ValidatorState.CashBoxError,
             ValidatorState.NOTE_REJECTING,
             ValidatorState.NOTE_PAUSE,
