@@ -134,7 +134,7 @@ public partial class NfcDevice : BaseComponent
 
       SetSearchButtonDisabled(true);
 
-      Task.Run(() =>
+      await Task.Run(() =>
       {
          try
          {
@@ -154,6 +154,10 @@ public partial class NfcDevice : BaseComponent
                UpdateData();
                CardReaderRefresh();
             }
+         }
+         catch (Exception ex)
+         {
+            Logger.LogError(ex, "NFC reader search failed");
          }
          finally
          {
