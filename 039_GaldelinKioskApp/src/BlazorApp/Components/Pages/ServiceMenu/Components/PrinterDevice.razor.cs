@@ -112,10 +112,11 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components
                                    $"({Printer.PortName ?? "Невідомо"})";
                 this.PrinterStatus = Printer.PrinterStateDesc;
 
-                // Both test buttons follow the receiver's CanTestPrint. ReinitDisabled is not
-                // touched here and changes only through SetButtonsState.
-                this.QrTestDisabled = !this.PaymentsReceiver.CanTestPrint;
-                this.TestDisabled = !this.PaymentsReceiver.CanTestPrint;
+                // Both test buttons follow the receiver's CanTestPrint and stay disabled while an
+                // operation on this card runs. ReinitDisabled is not touched here and changes only
+                // through SetButtonsState.
+                this.QrTestDisabled = this.ReinitDisabled || !this.PaymentsReceiver.CanTestPrint;
+                this.TestDisabled = this.ReinitDisabled || !this.PaymentsReceiver.CanTestPrint;
                 // The re-render goes through StateHasChangedOnUi, the same route SetButtonsState
                 // uses from the background tasks.
                 this.StateHasChangedOnUi();
