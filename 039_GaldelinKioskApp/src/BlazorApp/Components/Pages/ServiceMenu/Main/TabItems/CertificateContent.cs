@@ -10,6 +10,7 @@ using Galdelin.Kiosk.App.BlazorApp.Helpers;
 using Interfaces.Certificates;
 using Microsoft.AspNetCore.Components;
 using System.Globalization;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItems;
@@ -46,7 +47,7 @@ public partial class CertificateContent : BaseMenuTab
         if (certificate != null)
         {
             // NoCheck skips revocation lookups, so a revoked certificate is not flagged.
-            X509Chain chain = new X509Chain()
+            using X509Chain chain = new X509Chain()
             {
                 ChainPolicy =
                 {
@@ -81,10 +82,18 @@ public partial class CertificateContent : BaseMenuTab
             NotAfter = certificate.NotAfter.ToString(CultureInfo.InvariantCulture);
             Subject = certificate.Subject;
             // For an RSA 2048 key this gives RSA (2048 біт).
-            PublicKey = $"{certificate.PublicKey.Oid.FriendlyName} ({certificate.PublicKey.Key.KeySize} біт)";
+            PublicKey = $"{certificate.PublicKey.Oid.FriendlyName} ({GetKeySize(certificate)?.ToString(CultureInfo.InvariantCulture) ?? DefaultState} біт)";
             Thumbprint = certificate.Thumbprint;
             HasPrivateKey = certificate.HasPrivateKey ? "Присутній" : "Відсутній";
         }
+    }
+
+    private static int? GetKeySize(X509Certificate2 certificate)
+    {
+        using AsymmetricAlgorithm? key = (AsymmetricAlgorithm?)certificate.GetRSAPublicKey()
+            ?? (AsymmetricAlgorithm?)certificate.GetECDsaPublicKey()
+            ?? certificate.GetDSAPublicKey();
+        return key?.KeySize;
     }
 
     private async Task OnNewCertClickAsync()
