@@ -90,15 +90,19 @@ public partial class EncashmentContent : BaseMenuTab
         try
         {
             // Both buttons are disabled before the work starts, so a second tap cannot start
-            // another run. RefreshState sets them again after a completed run.
+            // another run. RefreshState sets them again after the run, also after a failed one.
             SetIsEncashBtnEnabled(false);
             SetIsPartialEncashBtnEnabled(false);
             await DoEncashment(UserId, UserLogin, UserName, PageDisposedToken);
         }
         catch (Exception ex)
         {
-            // Exceptions are only logged, so the status line keeps whatever text was set last.
+            // Exceptions are logged, the progress popup is closed, the error is shown in the status
+            // line, and the state is refreshed.
             Logger.LogError(ex, ex.Message);
+            UIManager.CloseDialogWindow();
+            ShowEncashmentStatus(ex.Message, true);
+            await RefreshState(UserId, PageDisposedToken);
         }
     }
 
@@ -117,6 +121,9 @@ public partial class EncashmentContent : BaseMenuTab
         catch (Exception ex)
         {
             Logger.LogError(ex, ex.Message);
+            UIManager.CloseDialogWindow();
+            ShowEncashmentStatus(ex.Message, true);
+            await RefreshState(UserId, PageDisposedToken);
         }
     }
 
@@ -377,7 +384,7 @@ public partial class EncashmentContent : BaseMenuTab
             // previous values.
             if (userId <= 0)
             {
-                ShowInfoMessage("Помилка отримання ідентифікатора інкассатора", IsEncashmentDetailsError);
+                ShowInfoMessage("Помилка отримання ідентифікатора інкассатора", true);
                 return;
             }
 
