@@ -398,7 +398,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
         /// </summary>
         private void ValidatorOnBusy(object? sender, BusyEventArgs e)
         {
-            ValidatrorState = $"Пристрій заблоковано на {e.MilliSec} секунд";
+            ValidatrorState = $"Пристрій заблоковано на {e.MilliSec} мілісекунд";
             ValidatorTestDisabled = true;
             ValidatorReinitDisabled = false;
 
@@ -588,11 +588,14 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
                 {
                     Logger.LogInformation("Купюроприймач вже використовується, гасимо його...");
 
+                    // Runs the same teardown that token cancellation triggers, against the
+                    // instance that is about to be replaced.
+                    UninitValidator();
+
                     try
                     {
-                        // The one-second pause after Close runs before the teardown and the new
-                        // search start. A failure to close is logged and the search still goes
-                        // ahead.
+                        // The one-second pause after Close runs before the new search starts.
+                        // A failure to close is logged and the search still goes ahead.
                         this.Validator.Close();
                         await Task.Delay(1000);
                     }
@@ -600,10 +603,6 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
                     {
                         Logger.LogError(ex, "Щось пішло не так...");
                     }
-
-                    // Runs the same teardown that token cancellation triggers, against the
-                    // instance that is about to be replaced.
-                    UninitValidator();
 
                     SearchValidatorState();
 
@@ -719,7 +718,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
                         retval = "Стекер заповнений";
                         break;
                     case ValidatorState.Stacking:
-                        retval = "Стекер заповнений";
+                        retval = "Купюра вкладається в стекер";
                         break;
                     case ValidatorState.CassetteJammed:
                         retval = "Купюра зажована";
@@ -796,9 +795,14 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
 
                 // Task.Run moves the synchronous search off the UI context, so the tab keeps
                 // rendering while printers are probed.
-                await Task.Run(() => { PaymentsReceiver.SearchPrintersSync(); });
-
-                PaymentsReceiver.CanSearchPrinter = true;
+                try
+                {
+                    await Task.Run(() => { PaymentsReceiver.SearchPrintersSync(); });
+                }
+                finally
+                {
+                    PaymentsReceiver.CanSearchPrinter = true;
+                }
             }
             catch (Exception ex)
             {
