@@ -264,7 +264,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
             // not.
             shutDownSetting.EventStartType = shutDownSetting.IsEnabled ? Garvifen.BusinessObjects.SystemEvent.SystemEventStartType.Scheduled : Garvifen.BusinessObjects.SystemEvent.SystemEventStartType.Disabled;
             shutDownSetting.EventType = Garvifen.BusinessObjects.SystemEvent.SystemEventType.ShutDown;
-            shutDownSetting.ExecutedInSpecifiedTimeInterval = shutDownSetting.IsEnabled;
+            shutDownSetting.ExecutedInSpecifiedTimeInterval = ShutDownSetting.ExecutedInSpecifiedTimeInterval;
 
             var sleepEventSetting = SleepEventSetting.GetSystemTaskSetting();
             sleepEventSetting.EventType = Garvifen.BusinessObjects.SystemEvent.SystemEventType.Sleep;
