@@ -142,7 +142,7 @@ public partial class PaymentSummaryPage : PageBase
             try
             {
                 var checks = PaymentsList
-                    .Where(x => x.Receipt.AllowPrint && !string.IsNullOrEmpty(x.Receipt?.Receipt))
+                    .Where(x => x.Receipt?.AllowPrint == true && !string.IsNullOrEmpty(x.Receipt?.Receipt))
                     .Select(x => x.Receipt?.Receipt)
                     .ToList();
 
@@ -228,7 +228,7 @@ public partial class PaymentSummaryPage : PageBase
             PaymentStatus.Done,
         };
 
-        if (!errorStatuses.Contains(PaymentStatus))
+        if (errorStatuses.Contains(PaymentStatus))
         {
             return "ok-header-color";
         }
