@@ -58,11 +58,20 @@ public partial class PaymentSummaryErrorPage : PageBase
         return Task.CompletedTask;
     }
 
-    protected Task OnPrintReceiptClick()
+    protected async Task OnPrintReceiptClick()
     {
-        // Shown first, because LoadReceipts returns before any of its work is done.
+        // Shown first, so it covers the page while LoadReceipts works.
         UIManager.ShowValidationWindow();
-        return LoadReceipts();
+        try
+        {
+            await LoadReceipts();
+        }
+        catch (Exception e)
+        {
+            // The popup replaces the validation window, so the user learns that printing failed.
+            Logger.Error(e);
+            UIManager.ShowPrintNotImpossiblePopup(30);
+        }
     }
 
     public override Task<bool> PaymentsReceiverStateError()
@@ -71,12 +80,12 @@ public partial class PaymentSummaryErrorPage : PageBase
     }
 
     /// <summary>
-    /// Starts the work with Task.Run without awaiting it and returns a completed task at once, so
-    /// callers see neither its completion nor its exceptions.
+    /// Starts the work with Task.Run and returns that task, so callers can observe its completion
+    /// and its exceptions.
     /// </summary>
     private Task LoadReceipts(CancellationToken cancellationToken = default)
     {
-        Task.Run(async () =>
+        return Task.Run(async () =>
         {
             if (PaymentsReceiver.CouldBeClosed())
             {
@@ -115,6 +124,5 @@ public partial class PaymentSummaryErrorPage : PageBase
 
             return;
         });
-        return Task.CompletedTask;
     }
 }
