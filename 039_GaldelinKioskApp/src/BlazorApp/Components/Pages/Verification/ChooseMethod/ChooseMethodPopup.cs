@@ -74,6 +74,7 @@ public class ChooseMethodPopup : PopupBase<ChooseMethodModel>, Galdelin.Kiosk.In
             return;
         }
 
+        methods ??= new List<VerificationMethod>();
         await CheckMultimedia(methods);
 
         // Select is lazy, so Task.WhenAll enumerates it and starts one factory call per method
