@@ -81,12 +81,14 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Primitives.CommissionGrid
             if (comission == null)
             {
                 // With no tier in force, one row spanning the payment limits is returned, marked
-                // both selected and last. It sets only TextView, so TextViewShort and TextRate,
-                // which the grid renders, stay null.
+                // both selected and last. The range text fills TextView and the TextViewShort
+                // column the grid renders; TextRate is empty, as no fee applies.
                 var uahValue = LanguageContext.Translate(445); // "грн."
                 return new VisualComission
                 {
                     TextView = $"{formatRange(min, max)}{uahValue}",
+                    TextViewShort = $"{formatRange(min, max)}{uahValue}",
+                    TextRate = string.Empty,
                     IsSelected = true,
                     IsLast = true
                 };
