@@ -43,7 +43,7 @@ public class DefaultServiceButtonLogo : BaseComponent
 
     private string LogoUrl => ImageUrl ?? ServiceData?.ImageUrl;
 
-    private string ButtonText => ServiceData.Name;
+    private string ButtonText => ServiceData?.Name;
 
     protected override void OnInitialized()
     {
