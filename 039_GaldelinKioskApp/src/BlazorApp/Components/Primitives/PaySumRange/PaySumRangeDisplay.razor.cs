@@ -3,7 +3,7 @@
  * formatted as currency. Explicit PayMin and PayMax parameters take precedence; otherwise the
  * values come from the current payment of the injected payments context. At initialization the
  * component subscribes to that payment's property changes. It re-renders through the base UI
- * helper only when PayMin or PayMax is reported as changed.
+ * helper only when PayMin, PayMax or the property the maximum is read from is reported as changed.
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Base;
 using Galdelin.Kiosk.App.BlazorApp.Helpers;
@@ -42,13 +42,14 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Primitives.PaySumRange
 
         /// <summary>
         /// Holds the names of the payment properties whose change notifications trigger a
-        /// re-render. nameof yields the bare names "PayMin" and "PayMax", which are compared with
+        /// re-render. nameof yields the bare property names, which are compared with
         /// PropertyChangedEventArgs.PropertyName.
         /// </summary>
         protected readonly HashSet<string> PropsToUpdateUi = new HashSet<string>
         {
             nameof(ClienveldeNix.PayMin),
-            nameof(ClienveldeNix.PayMax)
+            nameof(ClienveldeNix.PayMax),
+            nameof(ClienveldeNix.VerificationMaxPossibleCashWithoutComissionToShow)
         };
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {
