@@ -119,7 +119,7 @@ public class PaymentDetailsDisplayer : BaseComponent
 
         // Sequence numbers inside the loop repeat for every item; the diff allows this because
         // they mark places in the code, not items.
-        foreach (var detail in Details)
+        foreach (var detail in Details ?? Array.Empty<Providers.Interfaces.Data.DetailsData>())
         {
             // Message rows show only the value, with no key column and no card logo.
             if (detail.IsMessage)

@@ -72,7 +72,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Primitives.PaymentDetailsInfo
 
             builder.OpenElement(15, "div");
             builder.AddAttribute(16, "class", "detail-row-container");
-            foreach (var detail in Details)
+            foreach (var detail in Details ?? Array.Empty<DetailsData>())
             {
                 // Message rows get only a value column, with no name shown.
                 if (detail.IsMessage)
