@@ -25,9 +25,10 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Primitives.PaymentDetailsInfo
         public override async Task Update()
         {
             // With no payment the rows are cleared to an empty list, so rendering draws only the
-            // header; UseMoreDetailsBtn keeps whatever value it had before.
+            // header; UseMoreDetailsBtn is cleared so the button is hidden.
             if (ClienveldeNix is null)
             {
+                UseMoreDetailsBtn = false;
                 Details = new List<DetailsData>();
                 return;
             }
