@@ -38,10 +38,16 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Primitives.PaymentDetailsList
 
         private string _amountAlert;
         /// <summary>
-        /// Read once and kept for the life of this component instance; null becomes an empty string
-        /// so the alert row below is skipped, and a later ClienveldeNix value does not refresh it.
+        /// Read once per parameter set and cleared whenever parameters are set; null becomes an empty
+        /// string so the alert row below is skipped.
         /// </summary>
         public string AmountAlert => _amountAlert ??= ClienveldeNix.AmountAlert ?? string.Empty;
+
+        protected override void OnParametersSet()
+        {
+            _amountAlert = null;
+            base.OnParametersSet();
+        }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
