@@ -53,6 +53,9 @@ public partial class QrCode : BaseComponent
         if (string.IsNullOrWhiteSpace(Value) && Uid == 0)
         {
             SvgContent = string.Empty;
+            HasQRCode = false;
+            _prevValue = null;
+            _prevUid = 0;
             return;
         }
 
