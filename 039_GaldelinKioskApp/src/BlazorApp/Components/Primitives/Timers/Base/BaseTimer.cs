@@ -151,7 +151,11 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Primitives.Timers.Base
                 {
                     // Resuming starts a new timer from the remaining seconds rather than from the
                     // original Timeout.
+                    var timeout = Timeout;
+                    var halfTimeTriggered = _halfTimeTriggered;
                     Start(Value);
+                    Timeout = timeout;
+                    _halfTimeTriggered = halfTimeTriggered;
                 }
             }
         }
