@@ -178,9 +178,9 @@ public class SkinManager : ISkinManager, INotifyPropertyChanged, IAsyncDisposabl
         {
             bool enableNewYearSkin = EnableNewYearSkin;
             var checkHappyNewYear = DisableNewYearSkin && (await IsHappyNewYear() | enableNewYearSkin);
-            var skinByNewYear = name;
-            name = AvailableSkins.ContainsKey(name) ? name :
-                AvailableSkins.ContainsKey(skinByNewYear) ? skinByNewYear :
+            var skinByNewYear = checkHappyNewYear ? $"NewYear{name}" : name;
+            name = AvailableSkins.ContainsKey(skinByNewYear) ? skinByNewYear :
+                AvailableSkins.ContainsKey(name) ? name :
                 AvailableSkins.ContainsKey(DefaultSkinName) ? DefaultSkinName : AvailableSkins.First().Key;
 
             if (skinByTime != name)
@@ -240,6 +240,7 @@ public class SkinManager : ISkinManager, INotifyPropertyChanged, IAsyncDisposabl
             await SetActiveSkinAsync(AvailableSkins[skinName]);
             UISettings.Skin = ActiveSkin.Name;
             _settingsManager.Save();
+            await SetLightThemeTimerAsync();
         }
 
         return result;
@@ -428,8 +429,14 @@ public class SkinManager : ISkinManager, INotifyPropertyChanged, IAsyncDisposabl
             // Linked to Token, so DisposeAsync also stops the timer; it is published under the
             // lock before the loop starts, so StopLightThemeTimer can cancel it.
             CancellationTokenSource cts = CancellationTokenSource.CreateLinkedTokenSource(Token);
+            CancellationTokenSource? previousCts;
             lock (_lightThemeTimerLock)
+            {
+                previousCts = _lightThemeTimerCts;
                 _lightThemeTimerCts = cts;
+            }
+            previousCts?.Cancel();
+            previousCts?.Dispose();
 
             _logger.LogInformation(
                 "Таймер зміни скіна встановлено, час спрацювання: {SwitchAt:HH:mm:ss}. Залишилось часу до спрацювання: {Left:hh\\:mm\\:ss}.",
