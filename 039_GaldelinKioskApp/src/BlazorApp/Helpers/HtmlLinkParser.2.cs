@@ -134,12 +134,13 @@ public static class HtmlLinkParser
             string pendingOperator = "";
             if (match.Index > lastIndex)
             {
-                // A special sequence lying after the previous match but before this one is treated
-                // as this link's prefix. One at or before lastIndex is not a prefix and is simply
+                // A special sequence lying after the previous match and ending right where this one
+                // starts is treated as this link's prefix. One at or before lastIndex is not a prefix and is simply
                 // cleaned as part of the plain text.
                 int prefixStart = FindPrefixIndex(text, match.Index);
 
-                if (prefixStart >= 0 && prefixStart > lastIndex)
+                if (prefixStart >= 0 && prefixStart > lastIndex
+                    && SpecialReplacements.ContainsKey(text[prefixStart..match.Index]))
                 {
                     // Plain text before the prefix
                     string plain = CleanSpecialSymbols(text[lastIndex..prefixStart]);
