@@ -145,10 +145,10 @@ public class PagingItems<ItemType> : INotifyPropertyChanged, IDisposable where I
 
         // A current page whose first index equals the item count is now empty. For example, with 9
         // items at 4 per page, page 2 shows item 8; removing it leaves 8 == 2×4, so the page moves
-        // back to 1. Only one step back is taken.
-        if (AllItems.Count == _currentPage * ItemsOnPage)
+        // back to 1. A page further past the end moves back to the last page.
+        if (AllItems.Count <= _currentPage * ItemsOnPage)
         {
-            cPage = --cPage < 0 ? 0 : cPage;
+            cPage = Math.Max(_countPage - 1, 0);
         }
 
         // A found item overrides that choice: index 9 at 4 per page selects page 2. An item not in
