@@ -97,7 +97,7 @@ public class PaymentDetailsProvider(IClienveldeNixsContext clienveldeNixsContext
                     continue;
                 }
 
-                if (!string.IsNullOrEmpty(paymentDetails.LocalizedUid))
+                if (paymentDetails is not null && !string.IsNullOrEmpty(paymentDetails.LocalizedUid))
                 {
                     var isMessage = MessegeDetailsKeys.Contains(x.Key);
                     listDetails.Add(new DetailsData
@@ -139,7 +139,7 @@ public class PaymentDetailsProvider(IClienveldeNixsContext clienveldeNixsContext
                 var paymentDetails =
                     await ParameterLocalizer.GetLocalizedParameterAsync(x.Key, x.Value.DisplayKey, x.Value.Uid, token);
 
-                if (!string.IsNullOrEmpty(paymentDetails.LocalizedUid))
+                if (paymentDetails is not null && !string.IsNullOrEmpty(paymentDetails.LocalizedUid))
                 {
                     listDetails.Add(new DetailsData
                     {
@@ -206,7 +206,7 @@ public class PaymentDetailsProvider(IClienveldeNixsContext clienveldeNixsContext
                     continue;
                 }
 
-                if (!string.IsNullOrEmpty(paymentDetails.LocalizedUid))
+                if (paymentDetails is not null && !string.IsNullOrEmpty(paymentDetails.LocalizedUid))
                 {
                     var isMessage = MessegeDetailsKeys.Contains(x.Key);
                     listDetails.Add(new DetailsData
