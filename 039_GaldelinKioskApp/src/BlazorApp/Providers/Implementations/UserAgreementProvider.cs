@@ -67,12 +67,16 @@ public class UserAgreementProvider : IUserAgreementProvider, ILoader
     /// <summary>
     /// Clearing the loading task as well makes the next getter load everything again.
     /// </summary>
-    public Task UnloadAsync( CancellationToken token = default ) {
-        _html        = null;
-        _fragments   = null;
-        _paySystems  = null;
-        _loadingTask = null;
-        return Task.CompletedTask;
+    public async Task UnloadAsync( CancellationToken token = default ) {
+        await _lock.WaitAsync(token).ConfigureAwait(false);
+        try {
+            _html        = null;
+            _fragments   = null;
+            _paySystems  = null;
+            _loadingTask = null;
+        } finally {
+            _lock.Release();
+        }
     }
 
     private async Task EnsureCachedAsync( CancellationToken token = default ) {
@@ -83,14 +87,14 @@ public class UserAgreementProvider : IUserAgreementProvider, ILoader
             return;
         }
 
-        if ( _loadingTask is not null ) {
-            await _loadingTask;
+        if ( _loadingTask is { IsFaulted: false, IsCanceled: false } loadingTask ) {
+            await loadingTask.ConfigureAwait(false);
             return;
         }
         
         // The lock plus the second check lets only one caller start the load when several arrive
         // with no task stored.
-        await _lock.WaitAsync(token);
+        await _lock.WaitAsync(token).ConfigureAwait(false);
         try {
             if ( _html != null  &&  _paySystems != null ) {
                 return;
@@ -110,7 +114,7 @@ public class UserAgreementProvider : IUserAgreementProvider, ILoader
                                          }
                                          _paySystems = _kioskPropertyProvider.GetString( KioskPropertyKeys.PaySystemNameFilterList, "" );
                                      }, token );
-            await _loadingTask;
+            await _loadingTask.ConfigureAwait(false);
         } finally {
             _lock.Release();
         }
