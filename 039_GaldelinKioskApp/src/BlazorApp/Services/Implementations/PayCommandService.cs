@@ -56,7 +56,7 @@ public class PayCommandService : IPayCommandService
 
             // Skipped when the context already holds every given payment, so a second call with
             // the same collection changes nothing.
-            if (!clienveldeNixs.All(x => _clienveldeNixsContext.ContainsVariable(x)))
+            if (!clienveldeNixs.Where(cs => cs.IsUserSelected).All(x => _clienveldeNixsContext.ContainsVariable(x)))
             {
                 // Only payments the user selected are added; unselected ones in the collection are
                 // left out.
