@@ -39,6 +39,7 @@ public class ShiftScreenService : IShiftScreenService, IDisposable
     /// restart the cycle continues where it left off.
     /// </summary>
     private int _currentIndex = 0;
+    private UISettings? _subscribedUISettings;
     
     public event Func<string, Task>? OnShiftChanged;
     
@@ -67,11 +68,15 @@ public class ShiftScreenService : IShiftScreenService, IDisposable
         // The manager's event reports replacement of the whole Settings object, and the UISettings
         // event reports changes to individual fields.
         _settingsManager.PropertyChanged += UISettingsChanged;
-        UISettings.PropertyChanged += UISettingsChanged;
+        _subscribedUISettings = UISettings;
+        _subscribedUISettings.PropertyChanged += UISettingsChanged;
         _ctsMain.Token.Register(() =>
                                 {
                                     _settingsManager.PropertyChanged -= UISettingsChanged;
-                                    UISettings.PropertyChanged -= UISettingsChanged;
+                                    if (_subscribedUISettings != null)
+                                    {
+                                        _subscribedUISettings.PropertyChanged -= UISettingsChanged;
+                                    }
                                 });
     }
 
@@ -79,6 +84,15 @@ public class ShiftScreenService : IShiftScreenService, IDisposable
 
     private void UISettingsChanged(object? sender, PropertyChangedEventArgs e)
     {
+        if (e.PropertyName is nameof(_settingsManager.Settings) && !ReferenceEquals(_subscribedUISettings, UISettings))
+        {
+            if (_subscribedUISettings != null)
+            {
+                _subscribedUISettings.PropertyChanged -= UISettingsChanged;
+            }
+            _subscribedUISettings = UISettings;
+            _subscribedUISettings.PropertyChanged += UISettingsChanged;
+        }
         if (e.PropertyName is nameof(_settingsManager.Settings) or 
             nameof(UISettings.EnableShiftScreenContent) or 
             nameof(UISettings.ShiftScreenContentSize) or 
@@ -112,18 +126,19 @@ public class ShiftScreenService : IShiftScreenService, IDisposable
             
             CurrentShift = _defaultShift;
             _ctsTimer = new();
+            var token = _ctsTimer.Token;
             _worker = Task.Run(async () =>
                                {
                                    // The interval is read once per run, in seconds. For example, a
                                    // value of 30 gives a tick every 30 s, and the first shift
                                    // comes one full interval after Start.
-                                   var timer = new PeriodicTimer(TimeSpan.FromSeconds(UISettings.ShiftScreenContentInterval));
+                                   using var timer = new PeriodicTimer(TimeSpan.FromSeconds(UISettings.ShiftScreenContentInterval));
                                    try
                                    {
                                        // Cancelling the run's token ends the wait with
                                        // OperationCanceledException, which is caught below so the
                                        // loop exits quietly.
-                                       while (await timer.WaitForNextTickAsync(_ctsTimer.Token))
+                                       while (await timer.WaitForNextTickAsync(token))
                                        {
                                            await Shift();
                                        }
@@ -131,7 +146,7 @@ public class ShiftScreenService : IShiftScreenService, IDisposable
                                    catch (OperationCanceledException)
                                    {
                                    }
-                               }, _ctsTimer.Token);
+                               }, token);
         }
         catch (Exception e)
         {
@@ -172,14 +187,14 @@ public class ShiftScreenService : IShiftScreenService, IDisposable
         
         var size = UISettings.ShiftScreenContentSize;
         
-        // For example, index 2 shifts content 20px to the right and the next step uses index 3.
-        // Index 4 puts the content back in place.
+        // For example, with a size of 20, index 2 shifts content 20px to the right and the next
+        // step uses index 3. Index 4 puts the content back in place.
         CurrentShift = _currentIndex switch
         {
-            0 => "transform: translateX(-20px);",
-            1 => "transform: translateY(-20px);",
-            2 => "transform: translateX(20px);",
-            3 => "transform: translateY(20px);",
+            0 => $"transform: translateX(-{size}px);",
+            1 => $"transform: translateY(-{size}px);",
+            2 => $"transform: translateX({size}px);",
+            3 => $"transform: translateY({size}px);",
             4 => "transform: none;",
             _ => "transform: none;"
         };
