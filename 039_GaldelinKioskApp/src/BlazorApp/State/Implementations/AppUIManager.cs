@@ -622,7 +622,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.State.Implementations
             bool isOverlay = false)
         {
             var translated = _languageContext.Translate(text, text);
-            this.ShowInfoMessageBox(translated, timeout, isErrorMessage, false, okAction, unloadAction, closeAction, isOverlay);
+            this.ShowInfoMessageBox(translated, timeout, isErrorMessage, returnToDefaultPage, okAction, unloadAction, closeAction, isOverlay);
         }
 
         /// <summary>
@@ -668,6 +668,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.State.Implementations
                 OnClose = closeAction == null ? EventCallback.Empty : EventCallback.Factory.Create(this, closeAction),
                 OnUnloadAction = unloadAction == null ? EventCallback.Empty : EventCallback.Factory.Create(this, unloadAction),
                 OnTimeout = timeoutAction == null ? EventCallback.Empty : EventCallback.Factory.Create(this, timeoutAction),
+                OnReject = rejectAction == null ? EventCallback.Empty : EventCallback.Factory.Create(this, rejectAction),
             };
 
 
@@ -710,6 +711,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.State.Implementations
                 OnUnloadAction = unloadAction == null ? EventCallback.Empty : EventCallback.Factory.Create(this, unloadAction),
                 OnTimeout = timeoutAction == null ? EventCallback.Empty : EventCallback.Factory.Create(this, timeoutAction),
                 OnApproveAdditional = approveAdditionalAction == null ? EventCallback.Empty : EventCallback.Factory.Create(this, approveAdditionalAction),
+                OnReject = rejectAction == null ? EventCallback.Empty : EventCallback.Factory.Create(this, rejectAction),
                 AdditionalBtnText = additionalBtnText
             };
 
@@ -975,7 +977,9 @@ namespace Galdelin.Kiosk.App.BlazorApp.State.Implementations
         {
             var model = new SaveReceiptModel()
             {
-                Timeout = TimeSpan.FromSeconds(timeout)
+                Timeout = TimeSpan.FromSeconds(timeout),
+                MainPayId = mainPayId,
+                BatchId = batchId
             };
 
             this.ShowMessageBox(typeof(SaveReceiptPopup), model);
@@ -2011,7 +2015,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.State.Implementations
                 CloseDialogWindow(true);
 
                 await this.KeyboardFactory.ShowPayerInnKeyboardAsync(CurrentPage, "payer_inn");
-                ClienveldeNix.Remove("payer_inn_enter_required");
+                variable.Remove("payer_inn_enter_required");
                 return true;
             }
             
