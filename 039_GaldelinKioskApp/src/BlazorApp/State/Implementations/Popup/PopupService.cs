@@ -23,8 +23,8 @@ public class PopupService
     public object LastClosedPopup { get; private set; }
 
     /// <summary>
-    /// Prefers the newest overlay's model; a template overlay yields null there, so the base Model
-    /// is returned instead.
+    /// Prefers the newest overlay's model; when there is no overlay model, the base Model is
+    /// returned instead.
     /// </summary>
     public IPopupModel TopModel => LastOverlayModel ?? Model;
     public object TopPopup => LastOverlayPopup?.ComponentInstance ?? Envelope?.ComponentInstance;
@@ -47,10 +47,10 @@ public class PopupService
                     continue;
                 }
 
-                // Matches only envelopes built with TModel exactly IPopupModel, because a generic
-                // class is not covariant; other template envelopes are skipped.
-                if (e is TemplateEnvelope<IPopupModel> te)
-                    list.Add(te.Model);
+                // Matches template envelopes of any TModel, because a generic class is not
+                // covariant and a type test on TemplateEnvelope<IPopupModel> would miss them.
+                if (TryGetTemplateModel(e, out var templateModel))
+                    list.Add(templateModel);
             }
 
             return list;
@@ -75,8 +75,8 @@ public class PopupService
                     continue;
                 }
 
-                if (e is TemplateEnvelope<IPopupModel> te)
-                    yield return (te.Model, e);
+                if (TryGetTemplateModel(e, out var templateModel))
+                    yield return (templateModel, e);
             }
         }
     }
@@ -118,8 +118,22 @@ public class PopupService
                 mObj is IPopupModel popupModel)
                 return popupModel;
 
+            if (TryGetTemplateModel(lastOverlay, out var templateModel))
+                return templateModel;
+
             return null;
         }
+    }
+
+    private static bool TryGetTemplateModel(RenderEnvelope envelope, out IPopupModel model)
+    {
+        model = null;
+        var type = envelope?.GetType();
+        if (type == null || !type.IsGenericType || type.GetGenericTypeDefinition() != typeof(TemplateEnvelope<>))
+            return false;
+
+        model = type.GetProperty("Model")?.GetValue(envelope) as IPopupModel;
+        return true;
     }
 
     public void ShowBase<TModel>(
@@ -133,13 +147,14 @@ public class PopupService
     }
 
     /// <summary>
-    /// Leaves Model holding whatever the previous base popup set.
+    /// Sets Model from the "Model" parameter, or to null when there is none.
     /// </summary>
     public void ShowBase(
         Type componentType,
         Dictionary<string, object> parameters)
     {
         Envelope = new ComponentEnvelope(componentType, parameters);
+        Model = parameters?.GetValueOrDefault("Model") as IPopupModel;
         OnChange?.Invoke();
     }
 
