@@ -52,7 +52,7 @@ public class ComponentEnvelope : RenderEnvelope
 		{
 			builder.OpenComponent(0, ComponentType);
 
-			foreach (var p in Parameters)
+			foreach (var p in Parameters ?? new Dictionary<string, object>())
 				builder.AddAttribute(1, p.Key, p.Value);
 			
 			// The capture runs only once the component is created, so ComponentInstance stays null
