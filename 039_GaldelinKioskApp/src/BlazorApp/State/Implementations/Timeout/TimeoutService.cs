@@ -98,7 +98,9 @@ public class TimeoutService : ITimeoutService, IDisposable, Galdelin.Kiosk.Contr
         _halfTriggered = false;
         _isPaused = false;
 
-        _cts = new CancellationTokenSource();
+        _cts.Cancel();
+        var cts = new CancellationTokenSource();
+        _cts = cts;
         _monitorTask = Task.Run(async () =>
         {
             try
@@ -106,9 +108,16 @@ public class TimeoutService : ITimeoutService, IDisposable, Galdelin.Kiosk.Contr
                 await TaskHelper.InvokeNullable(OnStart);
                 
                 var isElapsed = false;
-                while (!_cts.Token.IsCancellationRequested)
+                while (!cts.Token.IsCancellationRequested)
                 {
-                    await Task.Delay(_checkInterval, _cts.Token);
+                    try
+                    {
+                        await Task.Delay(_checkInterval, cts.Token);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        break;
+                    }
                     
                     if (_isPaused)
                     {
@@ -144,7 +153,7 @@ public class TimeoutService : ITimeoutService, IDisposable, Galdelin.Kiosk.Contr
                 }
                 
                 // Виклик тут тільки для зупинки вручну, зупинка по таймауту зробить вище
-                if (_cts.Token.IsCancellationRequested)
+                if (cts.Token.IsCancellationRequested && ReferenceEquals(cts, _cts))
                 {
                     await TaskHelper.InvokeNullable(OnStop);
                 }
@@ -152,7 +161,7 @@ public class TimeoutService : ITimeoutService, IDisposable, Galdelin.Kiosk.Contr
             catch (Exception)
             {
             }
-        }, _cts.Token);
+        }, cts.Token);
     }
 
     private void OnUserActivity(DateTime obj)
