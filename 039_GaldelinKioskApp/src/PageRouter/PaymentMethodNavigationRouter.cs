@@ -31,7 +31,7 @@ namespace Galdelin.Kiosk.App.PageRouter
         public async Task LoadPrevPageAsync(string currentPage, CancellationToken token = default)
         {
             var router = GetRouter(ClienveldeNixsContext.PaymentMethod);
-            await router.LoadNextPageAsync(currentPage);
+            await router.LoadPrevPageAsync(currentPage);
         }
 
         private IPaymentMethodNavigationRouter GetRouter(int paymentMethod)
