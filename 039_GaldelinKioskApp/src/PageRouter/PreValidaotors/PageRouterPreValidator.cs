@@ -219,7 +219,7 @@ namespace Galdelin.Kiosk.App.PageRouter.PreValidaotors
             {
                 // The callback is invoked before the page loads, and the FullNameConfirm area name
                 // passed afterwards matches the folder of both name pages.
-                needConfirmFullName?.InvokeNullable();
+                await needConfirmFullName.InvokeNullable();
                 LoadFullNameConfirmPage();
                 Router.RemovePageHistoryAreas("FullNameConfirm");
                 return true;
@@ -243,7 +243,7 @@ namespace Galdelin.Kiosk.App.PageRouter.PreValidaotors
                 && ClienveldeNixsContext.ClienveldeNixs.Any(x => x.Variables.GetValueFor<string>("need_confirm_recipient_full_name") == "1")
                 && ClienveldeNixsContext.ClienveldeNixs.All(x => x.Variables.GetValueFor<string>("recipient_full_name_comfirmed") != "1"))
             {
-                needConfirmRecipientFullName?.InvokeNullable();
+                await needConfirmRecipientFullName.InvokeNullable();
                 LoadRecipientFullNameConfirmPage();
                 Router.RemovePageHistoryAreas("FullNameConfirm");
                 return true;
