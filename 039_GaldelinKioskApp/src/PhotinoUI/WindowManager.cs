@@ -679,6 +679,15 @@ namespace Galdelin.Kiosk.App.PhotinoUI
 
                     try
                     {
+                        lock (_playerLock)
+                        {
+                            if (_player != null)
+                            {
+                                Logger.Warning("ShowAdPlayerWindow: _player вже існує — пропускаємо повторне створення, щоб не дублювати вікно плеєра.");
+                                return;
+                            }
+                        }
+
                         IReadOnlyList<Monitor> monitors = _window.Monitors;
 
                         // With zero or one monitor, the player opens only when WideFormatMonitor
@@ -1125,12 +1134,13 @@ namespace Galdelin.Kiosk.App.PhotinoUI
                     // asks for 1, and 1 otherwise. With one monitor it returns the same index.
                     int newDispatcherIndex = ChooseDifferentMonitorIndex(desiredAdIndex);
 
-                    // The dispatcher moves only when another monitor exists and it differs from
-                    // the current one. For example, with three screens, dispatcher 1 and player
-                    // set to 1, the new index is 2, so DispatcherMonitor becomes the label of
-                    // screen 2. With the player set to 3 and dispatcher on 1, the index is 1,
-                    // equal to the current one, so only repositioning runs.
-                    if (newDispatcherIndex != desiredAdIndex && newDispatcherIndex != DispatcherMonitorIndex)
+                    // The dispatcher moves only when it is on the player's monitor, another monitor
+                    // exists and it differs from the current one. For example, with three screens,
+                    // dispatcher 1 and player set to 1, the new index is 2, so DispatcherMonitor
+                    // becomes the label of screen 2. With the player set to 3 and dispatcher on 1
+                    // or 2, the dispatcher is not on the player's monitor, so only repositioning
+                    // runs.
+                    if (DispatcherMonitorIndex == desiredAdIndex && newDispatcherIndex != desiredAdIndex && newDispatcherIndex != DispatcherMonitorIndex)
                     {
                         // Диспетчер автоматично "з'їхав" на інший монітор. Зберігаємо це у налаштування.
                         string monitorString = GetMonitorStringByIndex(newDispatcherIndex);
