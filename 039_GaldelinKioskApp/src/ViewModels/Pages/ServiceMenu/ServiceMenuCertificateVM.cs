@@ -16,6 +16,8 @@ using DotNetify;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Globalization;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Galdelin.Kiosk.Integration.Api;
 
@@ -156,7 +158,7 @@ public class ServiceMenuCertificateVM : ReactiveVM
             Subject.Value = certificate.Subject;
             // The public key is shown as its algorithm's friendly name followed by the key size in
             // parentheses. For example, a 2048-bit RSA key gives "RSA (2048 біт)".
-            PublicKey.Value = $"{certificate.PublicKey.Oid.FriendlyName} ({certificate.PublicKey.Key.KeySize} біт)";
+            PublicKey.Value = $"{certificate.PublicKey.Oid.FriendlyName} ({GetPublicKeySize(certificate)} біт)";
             Thumbprint.Value = certificate.Thumbprint;
             // HasPrivateKey is exposed as one of two fixed labels rather than as a bool.
             HasPrivateKey.Value = certificate.HasPrivateKey ? "Присутній" : "Відсутній";
@@ -165,6 +167,14 @@ public class ServiceMenuCertificateVM : ReactiveVM
         // Base creation runs only after the properties are filled, so the first state the view
         // gets already holds the details.
         await base.OnCreatedAsync();
+    }
+
+    private static int GetPublicKeySize(X509Certificate2 certificate)
+    {
+        using AsymmetricAlgorithm key = (AsymmetricAlgorithm)certificate.GetRSAPublicKey()
+            ?? (AsymmetricAlgorithm)certificate.GetDSAPublicKey()
+            ?? certificate.GetECDsaPublicKey();
+        return key?.KeySize ?? 0;
     }
 
     /// <summary>
