@@ -878,13 +878,19 @@ public class ServiceMenuDevicesVM : CardReaderVM
         // buttons are turned back on only after the call completes.
         await Task.Run(() =>
         {
-            DisableAllPosButtons.OnNext(true);
-            using (var posSettlementManager = DependencyManager.Resolve<IPosSettlementManager>())
+            try
             {
-                var result = posSettlementManager.Settlement();
-                PosState = result.Result == true ? "Звірка пройшла успішно" : $"Помилка: {result.ErrorMessage}";
+                DisableAllPosButtons.OnNext(true);
+                using (var posSettlementManager = DependencyManager.Resolve<IPosSettlementManager>())
+                {
+                    var result = posSettlementManager.Settlement();
+                    PosState = result.Result == true ? "Звірка пройшла успішно" : $"Помилка: {result.ErrorMessage}";
+                }
             }
-            DisableAllPosButtons.OnNext(false);
+            finally
+            {
+                DisableAllPosButtons.OnNext(false);
+            }
         });
 
         return Unit.Value;
@@ -895,14 +901,20 @@ public class ServiceMenuDevicesVM : CardReaderVM
         DisableAllPosButtons.OnNext(true);
         await Task.Run(() =>
         {
-            // Only a connection check is made here; the button flags set by UpdatePosInfo stay as
-            // they were.
-            using (var posPaymentManager = DependencyManager.Resolve<IPosPaymentManager>())
+            try
             {
-                var result = posPaymentManager.CheckConnection();
-                PosState = result == true ? "POS Тест ОК" : "POS Тест не пройдено";
+                // Only a connection check is made here; the button flags set by UpdatePosInfo stay as
+                // they were.
+                using (var posPaymentManager = DependencyManager.Resolve<IPosPaymentManager>())
+                {
+                    var result = posPaymentManager.CheckConnection();
+                    PosState = result == true ? "POS Тест ОК" : "POS Тест не пройдено";
+                }
             }
-            DisableAllPosButtons.OnNext(false);
+            finally
+            {
+                DisableAllPosButtons.OnNext(false);
+            }
         });
 
         return Unit.Value;
@@ -942,16 +954,22 @@ public class ServiceMenuDevicesVM : CardReaderVM
         DisableAllPosButtons.OnNext(true);
         await Task.Run(() =>
         {
-            using (var posPaymentManager = DependencyManager.Resolve<IPosPaymentManager>())
+            try
             {
-                var result = posPaymentManager.Activate();
-                // UpdatePosInfo starts its probe in the background and does not wait for it. Its
-                // own PosState text can therefore replace the activation message when the probe
-                // finishes.
-                UpdatePosInfo(false, false);
-                PosState = result == true ? "Активація POS виконана" : "Виникла помилка. Детальніше див. логи";
+                using (var posPaymentManager = DependencyManager.Resolve<IPosPaymentManager>())
+                {
+                    var result = posPaymentManager.Activate();
+                    // UpdatePosInfo starts its probe in the background and does not wait for it. Its
+                    // own PosState text can therefore replace the activation message when the probe
+                    // finishes.
+                    UpdatePosInfo(false, false);
+                    PosState = result == true ? "Активація POS виконана" : "Виникла помилка. Детальніше див. логи";
+                }
             }
-            DisableAllPosButtons.OnNext(false);
+            finally
+            {
+                DisableAllPosButtons.OnNext(false);
+            }
         });
 
         return Unit.Value;
@@ -962,15 +980,21 @@ public class ServiceMenuDevicesVM : CardReaderVM
         DisableAllPosButtons.OnNext(true);
         await Task.Run(() =>
         {
-            using (var posPaymentManager = DependencyManager.Resolve<IPosPaymentManager>())
+            try
             {
-                var result = posPaymentManager.Deactivate();
-                // Same order as activation: the probe is started, then the result message is set,
-                // and the probe's text may later overwrite it.
-                UpdatePosInfo(false, false);
-                PosState = result == true ? "Деактивація POS виконана" : "Виникла помилка. Детальніше див. логи";
+                using (var posPaymentManager = DependencyManager.Resolve<IPosPaymentManager>())
+                {
+                    var result = posPaymentManager.Deactivate();
+                    // Same order as activation: the probe is started, then the result message is set,
+                    // and the probe's text may later overwrite it.
+                    UpdatePosInfo(false, false);
+                    PosState = result == true ? "Деактивація POS виконана" : "Виникла помилка. Детальніше див. логи";
+                }
             }
-            DisableAllPosButtons.OnNext(false);
+            finally
+            {
+                DisableAllPosButtons.OnNext(false);
+            }
         });
 
         return Unit.Value;
@@ -980,15 +1004,21 @@ public class ServiceMenuDevicesVM : CardReaderVM
         DisableAllPosButtons.OnNext(true);
         await Task.Run(() =>
         {
-            using (var posPaymentManager = DependencyManager.Resolve<IPosPaymentManager>())
+            try
             {
-                // Firmware update goes through the same payment manager. UpdatePosInfo is started
-                // after the state text is set.
-                var result = posPaymentManager.UpdateFirmware();
-                PosState = result == true ? "POS Ok" : "POS команда не надіслана";
-                UpdatePosInfo(false, false);
+                using (var posPaymentManager = DependencyManager.Resolve<IPosPaymentManager>())
+                {
+                    // Firmware update goes through the same payment manager. UpdatePosInfo is started
+                    // after the state text is set.
+                    var result = posPaymentManager.UpdateFirmware();
+                    PosState = result == true ? "POS Ok" : "POS команда не надіслана";
+                    UpdatePosInfo(false, false);
+                }
             }
-            DisableAllPosButtons.OnNext(false);
+            finally
+            {
+                DisableAllPosButtons.OnNext(false);
+            }
         });
 
         return Unit.Value;
@@ -1005,23 +1035,32 @@ public class ServiceMenuDevicesVM : CardReaderVM
     {
         _ = Task.Run(async () =>
         {
-            bool isFoundPos;
-
-            using (var posPaymentManager = DependencyManager.Resolve<IPosPaymentManager>())
+            try
             {
-                isFoundPos = await posPaymentManager.OpenAsync(showErorMessage: false, needPing);
-                PosState = isFoundPos == true ? "ОК" : "Не знайдено.";
-                PosModel = isFoundPos ? $"{posPaymentManager.GetModel()} {posPaymentManager.GetSerial()}" : "Невідомо";
-            }
-            DisablePosTestButton.OnNext(!isFoundPos);
-            DisableSearchPosButton.OnNext(isFoundPos);
-            DisableActivatePosButton.OnNext(isFoundPos);
-            DisableDeactivatePosButton.OnNext(isFoundPos);
-            DisableZReportButton.OnNext(!isFoundPos);
-            DisableUpdateSoftwarePosButton.OnNext(!((string)PosType == PaymentMethod.PayOnTerminalSdk.ToString() && isFoundPos == true));
+                bool isFoundPos;
 
-            if (enableAllBtn)
-                DisableAllPosButtons.OnNext(false);
+                using (var posPaymentManager = DependencyManager.Resolve<IPosPaymentManager>())
+                {
+                    isFoundPos = await posPaymentManager.OpenAsync(showErorMessage: false, needPing);
+                    PosState = isFoundPos == true ? "ОК" : "Не знайдено.";
+                    PosModel = isFoundPos ? $"{posPaymentManager.GetModel()} {posPaymentManager.GetSerial()}" : "Невідомо";
+                }
+                DisablePosTestButton.OnNext(!isFoundPos);
+                DisableSearchPosButton.OnNext(isFoundPos);
+                DisableActivatePosButton.OnNext(isFoundPos);
+                DisableDeactivatePosButton.OnNext(isFoundPos);
+                DisableZReportButton.OnNext(!isFoundPos);
+                DisableUpdateSoftwarePosButton.OnNext(!((string)PosType == PaymentMethod.PayOnTerminalSdk.ToString() && isFoundPos == true));
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, ex.Message);
+            }
+            finally
+            {
+                if (enableAllBtn)
+                    DisableAllPosButtons.OnNext(false);
+            }
 
         });
     }

@@ -138,15 +138,20 @@ public class PosDevice : BaseComponent
             
         await Task.Run(() =>
         {
-            using (var posManager = DependencyManager.Resolve<IPosPaymentManager>())
+            try
             {
-                // The boolean from UpdateFirmware picks between two status messages; UpdateState
-                // then re-probes to refresh the model and flags.
-                PosState = posManager.UpdateFirmware() ? "POS Ok" : "POS команда не надіслана";
-                UpdateState();
+                using (var posManager = DependencyManager.Resolve<IPosPaymentManager>())
+                {
+                    // The boolean from UpdateFirmware picks between two status messages; UpdateState
+                    // then re-probes to refresh the model and flags.
+                    PosState = posManager.UpdateFirmware() ? "POS Ok" : "POS команда не надіслана";
+                    UpdateState();
+                }
             }
-
-            SetAllDisabled(false);
+            finally
+            {
+                SetAllDisabled(false);
+            }
         });
     }
 
@@ -158,16 +163,21 @@ public class PosDevice : BaseComponent
 
         Task.Run(() =>
         {
-            using (var posManager = DependencyManager.Resolve<IPosPaymentManager>())
+            try
             {
-                // UpdateState is called after the device call so the button flags reflect the
-                // terminal's state after deactivation.
-                var result = posManager.Deactivate();
-                UpdateState();
-                PosState = result ? "Деактивація POS виконана" : "Виникла помилка. Детальніше див. логи";
+                using (var posManager = DependencyManager.Resolve<IPosPaymentManager>())
+                {
+                    // UpdateState is called after the device call so the button flags reflect the
+                    // terminal's state after deactivation.
+                    var result = posManager.Deactivate();
+                    UpdateState();
+                    PosState = result ? "Деактивація POS виконана" : "Виникла помилка. Детальніше див. логи";
+                }
             }
-
-            SetAllDisabled(false);
+            finally
+            {
+                SetAllDisabled(false);
+            }
         });
     }
         
@@ -177,16 +187,21 @@ public class PosDevice : BaseComponent
             
         Task.Run(() =>
         {
-            using (var posManager = DependencyManager.Resolve<IPosPaymentManager>())
+            try
             {
-                // Mirrors deactivation: the result of Activate picks the message, and UpdateState
-                // re-probes to refresh the flags.
-                var result = posManager.Activate();
-                UpdateState();
-                PosState = result ? "Активація POS виконана" : "Виникла помилка. Детальніше див. логи";
+                using (var posManager = DependencyManager.Resolve<IPosPaymentManager>())
+                {
+                    // Mirrors deactivation: the result of Activate picks the message, and UpdateState
+                    // re-probes to refresh the flags.
+                    var result = posManager.Activate();
+                    UpdateState();
+                    PosState = result ? "Активація POS виконана" : "Виникла помилка. Детальніше див. логи";
+                }
             }
-
-            SetAllDisabled(false);
+            finally
+            {
+                SetAllDisabled(false);
+            }
         });
     }
 
@@ -226,14 +241,19 @@ public class PosDevice : BaseComponent
             
         Task.Run(() =>
         {
-            using (var posManager = DependencyManager.Resolve<IPosPaymentManager>())
+            try
             {
-                // CheckConnection gives only pass or fail, shown as one of two status texts; the
-                // flags are not recomputed.
-                PosState = posManager.CheckConnection() ? "POS Тест ОК" : "POS Тест не пройдено";
+                using (var posManager = DependencyManager.Resolve<IPosPaymentManager>())
+                {
+                    // CheckConnection gives only pass or fail, shown as one of two status texts; the
+                    // flags are not recomputed.
+                    PosState = posManager.CheckConnection() ? "POS Тест ОК" : "POS Тест не пройдено";
+                }
             }
-
-            SetAllDisabled(false);
+            finally
+            {
+                SetAllDisabled(false);
+            }
         });
     }
 
@@ -242,16 +262,21 @@ public class PosDevice : BaseComponent
         SetAllDisabled(true);
         Task.Run(() => 
         {
-            // Settlement goes through its own manager, whose result carries both a success flag
-            // and an error message.
-            using (var posManager = DependencyManager.Resolve<IPosSettlementManager>())
+            try
             {
-                var settlementResult = posManager.Settlement(null);
-                // On failure, the manager's ErrorMessage is shown inline after a fixed prefix.
-                PosState = settlementResult.Result ? "Звірка пройшла успішно" : $"Помилка: {settlementResult.ErrorMessage}";   
+                // Settlement goes through its own manager, whose result carries both a success flag
+                // and an error message.
+                using (var posManager = DependencyManager.Resolve<IPosSettlementManager>())
+                {
+                    var settlementResult = posManager.Settlement(null);
+                    // On failure, the manager's ErrorMessage is shown inline after a fixed prefix.
+                    PosState = settlementResult.Result ? "Звірка пройшла успішно" : $"Помилка: {settlementResult.ErrorMessage}";   
+                }
             }
-            
-            SetAllDisabled(false);
+            finally
+            {
+                SetAllDisabled(false);
+            }
         });
     }
 
