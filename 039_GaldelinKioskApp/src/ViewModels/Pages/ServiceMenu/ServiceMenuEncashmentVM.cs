@@ -3,9 +3,10 @@
  * collected or only its receipt reprinted, runs the collection, shows the receipt as HTML and
  * e-mails it. Button handlers push into subjects, and the pipelines built in the constructor turn
  * each push into one async call. Those calls always take the latest user data from the
- * service-menu context. RefreshState runs once on creation and again after a collection, and it
- * sets the mode text and enables the buttons. PrintCheck records the cassette id that the e-mail
- * path later reuses, and it publishes the receipt to HtmlCheck.
+ * service-menu context. RefreshState runs once on creation and again at the end of each click
+ * with a known collector (collection, reprint or no cassette found), and it sets the mode text
+ * and enables the buttons. PrintCheck records the cassette id that the e-mail path later reuses,
+ * and it publishes the receipt to HtmlCheck.
  */
 using System;
 using System.Collections.Generic;
@@ -323,6 +324,7 @@ public class ServiceMenuEncashmentVM : ReactiveVM
         if (currentCassette == null)
         {
             ShowEncashmentStatus("Касета для інкасації не знайдена", true);
+            await RefreshState(userId, token);
             return Unit.Value;
         }
 
@@ -375,6 +377,8 @@ public class ServiceMenuEncashmentVM : ReactiveVM
         {
             ShowEncashmentStatus("Чек не роздрукований (див. логи для детальної інформації)", true);
         }
+
+        await RefreshState(userId, token);
 
         return Unit.Value;
     }
