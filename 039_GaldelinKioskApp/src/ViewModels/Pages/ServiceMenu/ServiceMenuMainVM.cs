@@ -762,7 +762,7 @@ public partial class ServiceMenuMainVM : ReactiveVM
     private void ValidatorOnBusy(object? sender, BusyEventArgs e)
     {
         // Shows the value carried by the event; ReInit stays available.
-        ReactiveValidator.SetState($"Пристрій заблоковано на {e.MilliSec} секунд");
+        ReactiveValidator.SetState($"Пристрій заблоковано на {e.MilliSec / 1000.0} секунд");
 
         VButtons.Test.SetIsDisabled(true);
 
@@ -835,6 +835,10 @@ public partial class ServiceMenuMainVM : ReactiveVM
             {
                 _logger.LogInformation("Купюроприймач вже використовується, гасимо його...");
 
+                // Runs against the instance the payments receiver still holds, before it is closed
+                // and before InitializeValidator can replace it.
+                UninitValidator();
+
                 try
                 {
                     // A close failure is logged, and reinitialization still goes ahead.
@@ -845,10 +849,6 @@ public partial class ServiceMenuMainVM : ReactiveVM
                 {
                     _logger.LogError("Щось пішло не так...", e);
                 }
-
-                // Runs against the instance the payments receiver still holds, before
-                // InitializeValidator can replace it.
-                UninitValidator();
 
                 // initializing the validator status
                 validator.SearchSate();
@@ -1020,8 +1020,9 @@ public partial class ServiceMenuMainVM : ReactiveVM
         PrinterDevices
             // Listen for changes of the buttons of each printer device.
             .Observe()
-            .SelectMany(devices => devices.Value as IEnumerable<PrinterDeviceDto>)
-            .Select(device => Observable.CombineLatest(device.TestButton.Observe(), device.ReInitBillButton.Observe()))
+            .Select(devices => (devices.Value as IEnumerable<PrinterDeviceDto>)
+                .Select(device => Observable.CombineLatest(device.TestButton.Observe(), device.ReInitBillButton.Observe()))
+                .Merge())
             .Switch()
             .DistinctUntilChanged()
             .TakeUntil(Destroyed)
