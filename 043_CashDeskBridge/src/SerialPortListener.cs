@@ -114,7 +114,7 @@ public sealed class SerialPortListener : IAsyncDisposable
         // TCP loop never falls back to serial.
         _loop = Task.Run(() => server is not null
             ? RunTcpAsync(server, ct)
-            : RunSerialAsync(ct), ct);
+            : RunSerialAsync(ct));
     }
 
     /// <summary>Stops serving and waits until the loop has ended.</summary>
