@@ -53,8 +53,8 @@ public static class CashDeskLinkOptions
                     return false;
                 }
 
-                // Accepts 0 through 65535 inclusive; a port of 70000 is rejected.
-                if (settings.TcpPort is < 0 or > 65535)
+                // Accepts 1 through 65535 inclusive; a port of 0 or 70000 is rejected.
+                if (settings.TcpPort is <= 0 or > 65535)
                 {
                     error = $"TCP-порт каси хибний: {settings.TcpPort}";
                     return false;
