@@ -61,6 +61,7 @@ namespace Galdelin.Kiosk.Processing.Certificates
         /// SendPaymentSignKey.
         /// </summary>
         private static readonly ManualResetEvent _certSendEvent = new ManualResetEvent(true);
+        private static readonly object _certSendLock = new object();
 
         private IKioskPropertyProvider _kioskPropertyProvider;
         #endregion
@@ -397,8 +398,11 @@ namespace Galdelin.Kiosk.Processing.Certificates
             {
                 // Waits up to 240 seconds for another upload to finish, then takes the upload gate
                 // whatever the wait returned.
-                _certSendEvent.WaitOne(TimeSpan.FromSeconds(240));
-                _certSendEvent.Reset();
+                lock (_certSendLock)
+                {
+                    _certSendEvent.WaitOne(TimeSpan.FromSeconds(240));
+                    _certSendEvent.Reset();
+                }
                 // Retries whenever the upload returns false: three tries in all, with 5 seconds
                 // before the second and 10 seconds before the third. If all three fail, false
                 // comes back about 15 seconds plus the call times after the start.
