@@ -22,7 +22,7 @@ public class AdPlayer : IAsyncAfterHostStartTask, IAdvertisementPlayer, IDisposa
     /// Its token carries the unsubscribe callback, so cancelling it in Dispose is what detaches the
     /// player from both events.
     /// </summary>
-    private readonly CancellationTokenSource _cts = new();
+    private CancellationTokenSource _cts = new();
     private bool _disposed = false;
 
     protected ILogger<AdPlayer> Logger;
@@ -147,12 +147,14 @@ public class AdPlayer : IAsyncAfterHostStartTask, IAdvertisementPlayer, IDisposa
     public Task RunTaskAsync(CancellationToken token = default) => InitializeAsync(token);
 
     /// <summary>
-    /// Cancels and disposes the token source, which removes the handlers, and then clears the
-    /// initialized flag.
+    /// Cancels and disposes the token source, which removes the handlers, replaces it with a fresh
+    /// one, and then clears the initialized flag.
     /// </summary>
     public async Task StopTaskAsync(CancellationToken token = default)
     {
         Dispose();
+        _cts = new();
+        _disposed = false;
         IsInitialized = false;
     }
 
