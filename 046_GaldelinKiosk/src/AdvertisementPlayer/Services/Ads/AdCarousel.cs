@@ -79,11 +79,11 @@ public class AdCarousel
                         && x.TAd.DateFrom <= now)
             .ToList();
 
-        // When tags are requested, ads carrying at least one tag are tried first and chosen by
+        // When tags are requested, ads sharing at least one requested tag are tried first and chosen by
         // service only; untagged ads are the fallback.
         if (tags is { Count: > 0 })
         {
-            var tagged = candidates.Where(x => x.TAd.TagsList.Count > 0).ToList();
+            var tagged = candidates.Where(x => x.TAd.TagsList.Any(t => tags.Contains(t))).ToList();
             var match = SearchByService(tagged, serviceId);
             if (match is not null)
                 return match;
