@@ -68,9 +68,9 @@ public class PlayListService : INotificationHandler<PlayListUpdated>
         {
             if (playList is not { Count: > 0 })
                 return null;
-            // Returns null when index is past the end, which can happen after
+            // Returns null when index is outside the list, which can happen after
             // ExcludeFileFromPlayList shortens the list.
-            if (index >= playList.Count) return null;
+            if (index < 0 || index >= playList.Count) return null;
             return playList[index];
         }
     }
@@ -91,7 +91,8 @@ public class PlayListService : INotificationHandler<PlayListUpdated>
             // The logging decision is taken before the flag is reset, so only the first load and
             // update-driven reloads are logged; ordinary wrap-around reloads are not.
             var needLog = needUpdatePlayList;
-            if (needUpdatePlayList)
+            needUpdatePlayList = false;
+            if (needLog)
                 excludedFiles.Clear();
             playList = await _playListRepository.GetPlayListFilesAsync(token);
             if (needLog)
@@ -107,7 +108,6 @@ public class PlayListService : INotificationHandler<PlayListUpdated>
                     _logger.LogInformation($"Playlist loaded with {playList.Count} files.\n{string.Join(", ", playList.Select(f => f.FileName))}");
                 }
             }
-            needUpdatePlayList = false;
             // The existence check runs before the first item is picked, so the returned file was
             // found on disk and is not excluded.
             await CheckFilesForExist();
@@ -129,7 +129,13 @@ public class PlayListService : INotificationHandler<PlayListUpdated>
         if (!excludedFiles.Contains(file))
         {
             excludedFiles.Add(file);
-            playList.Remove(file);
+            var pos = playList.IndexOf(file);
+            if (pos >= 0)
+            {
+                playList.RemoveAt(pos);
+                if (pos <= index)
+                    index--;
+            }
         }
     }
 
