@@ -40,10 +40,9 @@ namespace Garvifen.BusinessObjects.Archiver
                         // zip.
                         s.Finish();
 
-                        // The stream wraps the whole internal buffer of zipStream, so the returned
-                        // array has that buffer's full length, which can be larger than
-                        // zipStream.Length.
-                        using (var ms = new MemoryStream(zipStream.GetBuffer()))
+                        // The stream wraps only the first zipStream.Length bytes of the internal
+                        // buffer of zipStream, so the returned array holds just the archive data.
+                        using (var ms = new MemoryStream(zipStream.GetBuffer(), 0, (int)zipStream.Length))
                         {
                             ms.Position = 0;
                             return ms.ToArray();
