@@ -4,6 +4,7 @@
  */
 namespace Garvifen.BusinessObjects.Archiver
 {
+    using System;
     using System.Text;
     using ICSharpCode.SharpZipLib.Zip;
 
@@ -18,8 +19,8 @@ namespace Garvifen.BusinessObjects.Archiver
         public static TV ExtractObject<TV>(string zippedData)
         {
             var objectSerializer = new ArchiverSerializer<TV>();
-            // The string's UTF-8 bytes are passed on and read as the zip archive itself.
-            return objectSerializer.ExtractObject(Encoding.UTF8.GetBytes(zippedData));
+            // The string is the Base64 text form of the zip archive bytes.
+            return objectSerializer.ExtractObject(Convert.FromBase64String(zippedData));
         }
 
         public static byte[] ArchiveObject<T>(T zippedData)
