@@ -51,7 +51,7 @@ namespace Garvifen.BusinessObjects
             throw new ArgumentException("Object is not a Currency");
         }
 
-        public override int GetHashCode() => base.GetHashCode() ^ Convert.ToInt32(currencyId);
+        public override int GetHashCode() => currencyId.GetHashCode();
 
         /// <summary>
         /// Two currencies with the same id are equal even when their names differ.
