@@ -35,10 +35,9 @@ namespace Garvifen.BusinessObjects
         }
 
         /// <summary>
-        /// Convert.ToInt32 rounds a fractional TreeId and throws OverflowException when TreeId lies
-        /// outside the int range.
+        /// Hashes TreeId alone, consistent with Equals.
         /// </summary>
-        public override int GetHashCode() => base.GetHashCode() ^ System.Convert.ToInt32(TreeId);
+        public override int GetHashCode() => TreeId.GetHashCode();
 
         public override bool Equals(object obj)
         {
