@@ -20,7 +20,7 @@ namespace Garvifen.BusinessObjects
         /// </summary>
         public static string DecryptData(string data, AsymmetricAlgorithm privateKey)
         {
-            var rsaProvider = new RSACryptoServiceProvider();
+            RSACryptoServiceProvider rsaProvider;
             rsaProvider = (RSACryptoServiceProvider)privateKey;
 
             var dataBytes = Convert.FromBase64String(data);
