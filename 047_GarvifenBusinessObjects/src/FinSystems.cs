@@ -56,6 +56,6 @@ namespace Garvifen.BusinessObjects
             set => _finSystemName = value;
         }
 
-        public override int GetHashCode() => HashCode.Combine(_finSystemId, _finSystemName);
+        public override int GetHashCode() => HashCode.Combine(_finSystemId);
     }
 }
