@@ -181,7 +181,7 @@ public class Kiosk: IComparable
 
 	public override int GetHashCode()
 	{
-		return base.GetHashCode() ^ Convert.ToInt32(this.kioskId);
+		return this.kioskId.GetHashCode();
 	}
 
 	/// <summary>
@@ -444,7 +444,7 @@ public class KioskButtonType: IComparable
 	}
 
 	/// <summary>
-	/// Uses string.CompareTo, which is culture-sensitive, so the sort order of names can depend on
+	/// Uses string.Compare, which is culture-sensitive, so the sort order of names can depend on
 	/// the current culture.
 	/// </summary>
 	public int CompareTo(object obj)
@@ -452,14 +452,14 @@ public class KioskButtonType: IComparable
 		if (obj is KioskButtonType)
 		{
 			KioskButtonType pv = obj as KioskButtonType;
-			return this.type_name.CompareTo(pv.type_name);
+			return string.Compare(this.type_name, pv.type_name);
 		}
 		throw new ArgumentException("Object is not a Service");
 	}
 
 	public override int GetHashCode()
 	{
-		return base.GetHashCode() ^ Convert.ToInt32(this.type_id);
+		return this.type_id.GetHashCode();
 	}
 
 	public override bool Equals(object obj)
@@ -991,9 +991,8 @@ public class KioskGroup : IComparable, IEquatable<KioskGroup>
     }
 
     /// <summary>
-    /// A null argument returns false through base.Equals. Any other non-KioskGroup argument throws
-    /// InvalidCastException instead of returning false, so this class cannot be compared with other
-    /// types.
+    /// A null argument returns false through base.Equals. Any other non-KioskGroup argument also
+    /// returns false.
     /// </summary>
     public override bool Equals(object obj)
     {
@@ -1001,7 +1000,7 @@ public class KioskGroup : IComparable, IEquatable<KioskGroup>
             return base.Equals(obj);
 
         if (!(obj is KioskGroup))
-            throw new InvalidCastException("The 'obj' argument is not a LimitProfile object.");
+            return false;
         else
             return Equals(obj as KioskGroup);
     }
@@ -1145,7 +1144,7 @@ public class KioskImportance : IComparable
         return this.ImportanceID == pobj.ImportanceID;
     }
 
-    public override int GetHashCode() => HashCode.Combine(ImportanceID, Name, Color, Default);
+    public override int GetHashCode() => ImportanceID.GetHashCode();
 }
 
 /// <summary>
