@@ -43,7 +43,7 @@ namespace Garvifen.BusinessObjects
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.StatisticCallingMethodName?.GetHashCode() ?? 0;
         }
 
         /// <summary>
