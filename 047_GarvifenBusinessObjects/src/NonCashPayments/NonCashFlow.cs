@@ -149,7 +149,7 @@ namespace Garvifen.BusinessObjects.NonCashPayments
             if (middleLength > 1)
             {
                 part1 = text.Substring(0, middleLength / 2);
-                part2 = text.Substring(text.Length - middleLength / 2);
+                part2 = text.Substring(text.Length - (middleLength - middleLength / 2));
                 return part1 + stars + part2;
             }
             // Texts of one to three characters keep only their last character: "abc" becomes
