@@ -88,6 +88,6 @@ namespace Garvifen.BusinessObjects
             return ConstantId == c.ConstantId;
         }
 
-        public override int GetHashCode() => HashCode.Combine(constantId, constantName, constantDesc);
+        public override int GetHashCode() => HashCode.Combine(constantId);
     }
 }
