@@ -207,7 +207,7 @@ namespace Garvifen.BusinessObjects.Payments
         }
 
         /// <summary>
-        /// Copies the given values, starts both lists empty and clears parentPayId and payDesc.
+        /// Copies the given values, starts both lists empty, takes parentPayId from PaymentParrentId and clears payDesc.
         /// statusCodeId, ncpId, kioskId and the other optional members keep their defaults;
         /// extNcpId and serviceName are stored as given, and dealerCommAmount becomes a non-null
         /// DealerCommAmount.
@@ -227,7 +227,7 @@ namespace Garvifen.BusinessObjects.Payments
             this.timeClosed = timeClosed;
             this.bills = new List<BillsInfo>();
             this.paymentsParams = new List<PaymentParam>();
-            this.parentPayId = null;
+            this.parentPayId = PaymentParrentId;
             this.payDesc = null;
             this.extNcpId = extNcpId;
             this.DealerCommAmount = dealerCommAmount;
