@@ -68,7 +68,7 @@ namespace Garvifen.BusinessObjects.Payments
 
         public override int GetHashCode()
         {
-            return (int)PaymentBatchId;
+            return PaymentBatchDataId.GetHashCode();
         }
 
         #endregion
