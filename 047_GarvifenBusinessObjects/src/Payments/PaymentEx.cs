@@ -24,11 +24,11 @@ namespace Garvifen.BusinessObjects.Payments
                     var pairs = Properties.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var item in pairs)
                     {
-                        // RemoveEmptyEntries also drops an empty side. "k=" yields just "k" and is
-                        // stored with an empty value, and "=v" stores key "v" with an empty value.
-                        // "a=b=c" has three parts, so key "a" gets an empty value. No percent
+                        // Only the first '=' splits, so "k=" is stored with an empty value, "=v"
+                        // stores value "v" under an empty key, and "a=b=c" gives key "a" the value
+                        // "b=c". An item with no '=' is stored with an empty value. No percent
                         // sequences are decoded.
-                        var values = item.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                        var values = item.Split(new char[] { '=' }, 2);
                         // A repeated key, as in "a=1;a=2", makes Add throw ArgumentException.
                         if (values.Length == 2)
                             dictionary.Add(values[0], values[1]);
