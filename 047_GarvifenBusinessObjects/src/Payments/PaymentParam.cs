@@ -59,10 +59,10 @@ namespace Garvifen.BusinessObjects.Payments
             {
                 PaymentParam payParam = obj as PaymentParam;
                 // Names within the same payment compare ordinally, so "Amount" sorts before
-                // "amount". When the PayIds differ, the result is -1.
+                // "amount". When the PayIds differ, the order is that of the PayIds.
                 if(this.PayId.CompareTo(payParam.PayId) == 0)
                     return String.CompareOrdinal(this.Name, payParam.Name);
-                return -1;
+                return this.PayId.CompareTo(payParam.PayId);
             }
             throw new System.ArgumentException("Object is not a PaymentParam");
         }
