@@ -53,10 +53,9 @@ namespace Garvifen.BusinessObjects.Payments
             reader.Skip();
             reader.ReadEndElement();
 
-            reader.ReadStartElement("Properties");
-            Current.Properties = reader.Value;
-            reader.Skip();
-            reader.ReadEndElement();
+            // An empty Properties, written as <Properties></Properties> or self-closing, reads as
+            // an empty string.
+            Current.Properties = reader.ReadElementString("Properties");
 
             reader.ReadStartElement("CashAmount");
             // Amounts go through ToDecimal, so an unreadable amount becomes 0 instead of throwing.
@@ -78,6 +77,8 @@ namespace Garvifen.BusinessObjects.Payments
             reader.ReadStartElement("TimeOpened");
             Current.TimeOpened = Convert.ToDateTime(reader.Value);
             reader.Skip();
+            reader.ReadEndElement();
+
             reader.ReadEndElement();
         }
 
