@@ -49,7 +49,7 @@ namespace Garvifen.BusinessObjects
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode() ^ Convert.ToInt32(PlaceID);
+            return Convert.ToInt32(PlaceID);
         }
 
         public override bool Equals(object obj)
