@@ -196,6 +196,8 @@ namespace Garvifen.BusinessObjects.Printers
                 {
                     this._printAsImage = value;
                     this.NotifyPropertyChanged("PrintAsImage");
+                    this.NotifyPropertyChanged("PrinterMarginLeft");
+                    this.NotifyPropertyChanged("PrinterMarginRight");
                 }
             }
         }
