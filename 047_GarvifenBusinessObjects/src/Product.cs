@@ -80,7 +80,7 @@ namespace Garvifen.BusinessObjects
 		public IList<Variable> Variables { get; set; }
 
 		[JsonIgnore]
-		public decimal? PayAmount => Price ?? Cost;
+		public decimal? PayAmount => _price ?? Cost;
 
 		[JsonIgnore]
 		public string PropsStr => Properties;
