@@ -1,6 +1,6 @@
 /*
  * Describes a payment provider by id, name, description and activation flag. Sorting and equality
- * both go by provider name, while the hash code combines the base object hash with the id.
+ * both go by provider name, and so does the hash code.
  */
 using System;
 
@@ -55,9 +55,8 @@ namespace Garvifen.BusinessObjects
 
 		public override int GetHashCode()
 		{
-			// Convert.ToInt32 rounds the decimal id with ties to even, so 2.5 becomes 2, and it
-			// throws OverflowException outside the int range.
-			return base.GetHashCode() ^ Convert.ToInt32(providerId);
+			// Hashes by provider name to match Equals; a null name hashes to 0.
+			return provName == null ? 0 : provName.GetHashCode();
 		}
 
 		public override bool Equals(object obj)
