@@ -57,7 +57,7 @@ namespace Garvifen.BusinessObjects.Service
 		
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return settingId.GetHashCode();
 		}
 		
 		/// <summary>
