@@ -58,7 +58,7 @@ namespace Garvifen.BusinessObjects.Service
 		
 		public override int GetHashCode()
 		{
-			return base.GetHashCode() ^ Convert.ToInt32(pageId);
+			return pageId.GetHashCode();
 		}
 		
 		public override bool Equals(object obj)
