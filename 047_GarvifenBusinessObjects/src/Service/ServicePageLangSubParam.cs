@@ -92,7 +92,7 @@ namespace Garvifen.BusinessObjects.Service
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return langDictId.GetHashCode();
 		}
 
 		/// <summary>
