@@ -98,7 +98,7 @@ namespace Garvifen.BusinessObjects.Service
 		
 		public override int GetHashCode()
 		{
-			return base.GetHashCode() ^ Convert.ToInt32(pageParamId);
+			return pageParamId.GetHashCode();
 		}
 		
 		public override bool Equals(object obj)
@@ -135,7 +135,7 @@ namespace Garvifen.BusinessObjects.Service
 			// sub-name. For example, parameters 5 and 7 that both have sub-name "A" and no parent
 			// produce a single header with ItemId "SUB.A" and name "A".
 			foreach (ServicePageParam items in obj
-				.Where(o => o.PageParamSubName != null && !o.ParentPageParamId.HasValue)
+				.Where(o => !string.IsNullOrEmpty(o.PageParamSubName) && !o.ParentPageParamId.HasValue)
 				.Distinct()
 				.ToList())
 			{
