@@ -67,7 +67,7 @@ namespace Garvifen.BusinessObjects.Service
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode() ^ groupId;
+			return groupId.GetHashCode();
 		}
 		
 		public override bool Equals(object obj)
