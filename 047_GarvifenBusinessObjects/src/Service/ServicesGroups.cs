@@ -70,13 +70,13 @@ namespace Garvifen.BusinessObjects.Service
 		
 		public override bool Equals(object obj)
 		{
-			// A null argument yields false through base.Equals. An object of another type throws
-			// InvalidCastException instead of returning false.
+			// A null argument yields false through base.Equals. An object of another type also
+			// yields false.
 			if (obj == null)
 				return base.Equals(obj);
 
 			if (!(obj is ServicesGroups))
-				throw new InvalidCastException("The 'obj' argument is not a ServicesGroups object.");
+				return false;
 			else
 				return Equals(obj as ServicesGroups);
 		}
