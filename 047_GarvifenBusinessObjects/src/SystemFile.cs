@@ -46,7 +46,7 @@ namespace Garvifen.BusinessObjects
         }
 
         /// <summary>
-        /// If either id is null the result is -1, whichever side it is on; otherwise ids compare
+        /// A file without an id sorts before one with an id, and two without ids compare equal; otherwise ids compare
         /// numerically, so 3 sorts before 10. Any argument that is not a SystemFile, null included,
         /// throws ArgumentException.
         /// </summary>
@@ -56,7 +56,7 @@ namespace Garvifen.BusinessObjects
             {
                 SystemFile c = obj as SystemFile;
                 if (!this.sysFileId.HasValue || !c.SysFileId.HasValue)
-                    return -1;
+                    return this.sysFileId.HasValue.CompareTo(c.SysFileId.HasValue);
 
                 return sysFileId.Value.CompareTo(c.SysFileId);
             }
@@ -66,7 +66,7 @@ namespace Garvifen.BusinessObjects
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.sysFileId.HasValue ? this.sysFileId.Value.GetHashCode() : 0;
         }
 
         public override bool Equals(object obj)
