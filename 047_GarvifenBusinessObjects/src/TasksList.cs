@@ -88,7 +88,7 @@ namespace Garvifen.BusinessObjects
         }
 
         /// <summary>
-        /// Sorts by task id numerically, so 4 comes before 12. A null id on either side yields -1,
+        /// Sorts by task id numerically, so 4 comes before 12. A null id sorts before any other id,
         /// and any argument that is not a TasksList, null included, throws ArgumentException.
         /// </summary>
         public int CompareTo(object obj)
@@ -97,7 +97,7 @@ namespace Garvifen.BusinessObjects
             {
                 TasksList c = obj as TasksList;
                 if (!this._taskId.HasValue || !c._taskId.HasValue)
-                    return -1;
+                    return this._taskId.HasValue.CompareTo(c._taskId.HasValue);
 
                 // The nullable c._taskId is boxed to a decimal for decimal.CompareTo(object); it
                 // is never null here because the check above has already returned.
@@ -109,7 +109,7 @@ namespace Garvifen.BusinessObjects
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _taskId.GetHashCode();
         }
 
         public override bool Equals(object obj)
