@@ -60,19 +60,24 @@ public class Entertainment : IComparable, IEquatable<Entertainment>
         return this.Name == other.Name;
     }
 
+    public override int GetHashCode()
+    {
+        return Name?.GetHashCode() ?? 0;
+    }
+
     public override string ToString()
     {
         return $"{Name} ({Desc})";
     }
 
     /// <summary>
-    /// Returns 1 when obj is an Entertainment with the same Name and 0 otherwise; any other type
-    /// becomes null through as and gives 0.
+    /// Orders by Name (ordinal), giving 0 when obj is an Entertainment with the same Name; any
+    /// other type becomes null through as and sorts before this instance.
     /// </summary>
     public int CompareTo(object obj)
     {
         var c = obj as Entertainment;
 
-        return this.Equals(c) ? 1 : 0;
+        return c == null ? 1 : string.CompareOrdinal(this.Name, c.Name);
     }
 }
