@@ -636,7 +636,8 @@ namespace Garvifen.BusinessObjects
 				Passport,
 				TaxNumber,
 				Address,
-				Birthdate
+				Birthdate,
+				Birthplace
 			};
 		}
 
