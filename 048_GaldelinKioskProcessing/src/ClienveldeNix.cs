@@ -127,9 +127,9 @@ public class ClienveldeNix : IClienveldeNix, INotifyPropertyChanged
     {
         get
         {
-            // Evaluates to true for any stored value other than "1"; true is passed as the
+            // Evaluates to true for any stored value other than "0"; true is passed as the
             // default.
-            return KioskPropertyProvider.Get(KioskPropertyKeys.EnableCommissionForFixedPriceFromTotalCashSum, true, value => value != "1");
+            return KioskPropertyProvider.Get(KioskPropertyKeys.EnableCommissionForFixedPriceFromTotalCashSum, true, value => value != "0");
         }
     }
 
