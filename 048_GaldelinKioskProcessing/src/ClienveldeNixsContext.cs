@@ -424,8 +424,10 @@ public class ClienveldeNixsContext : IClienveldeNixsContext, INotifyPropertyChan
 
         // A null current item or the placeholder (service id 0) is discarded so it never sits next
         // to real payments.
-        if (CurrentItem == null || CurrentItem.ServiceId == 0)
+        if (CurrentItem == null)
             ClienveldeNixs.Clear();
+        else if (CurrentItem.ServiceId == 0)
+            ClienveldeNixs.Remove(CurrentItem);
 
         ClienveldeNixs.Add(clienveldeNix);
         // The new payment always becomes current, and both notifications fire so bound UI follows
@@ -527,7 +529,17 @@ public class ClienveldeNixsContext : IClienveldeNixsContext, INotifyPropertyChan
             // Reached after all checks pass, or straight away when online validation is not
             // required.
             await AddChangeServiceInternal(clienveldeNix, loadMultiplyServicesPage);
-        });
+        }).ContinueWith(t =>
+        {
+            _logger.LogError(t.Exception, "Помилка при додаванні сервісу решти");
+            IsValidationForChangeService = false;
+
+            if (clienveldeNix == null || !ClienveldeNixs.Contains(clienveldeNix))
+            {
+                PaymentsReceiver.Validator.ReturnBill();
+                UIManager.ShowInfoMessageBox(2508);
+            }
+        }, TaskContinuationOptions.OnlyOnFaulted);
 
     }
 
