@@ -28,5 +28,6 @@ internal class NCPContext : INCPContext
         // Resetting to Undefined makes IsContextActive false.
         PayMethod = Kiosk.Data.Enums.PaymentMethod.Undefined.GetId();
         ClientMessage = default;
+        DataResult = default;
     }
 }
