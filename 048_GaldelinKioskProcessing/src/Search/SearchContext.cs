@@ -65,6 +65,7 @@ namespace Galdelin.Kiosk.Processing.Search
                     Observable.FromAsync(async (token) =>
                         await mediator.Send(new GetSearchableServices(IsCart), token)
                     ).CombineLatest(searchText, Map)
+                    .Catch(Observable.Empty<IEnumerable<(IClientService Service, SearchPosition Position)>>())
                 ).Replay(1).AutoConnect();
 
             // CurrentServices holds Map's deferred sequence, so each enumeration runs the filter
@@ -134,7 +135,7 @@ namespace Galdelin.Kiosk.Processing.Search
                 if (service.Id != intValue)
                 {
                     searchPosition = service.SearchKeys.IndexOf(searchText, StringComparison.InvariantCultureIgnoreCase);
-                    length = _searchText.Length;
+                    length = searchText.Length;
                 }
 
                 return (service, searchPosition, length);
