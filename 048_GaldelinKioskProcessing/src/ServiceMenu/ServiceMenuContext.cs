@@ -98,6 +98,12 @@ public class ServiceMenuContext : IServiceMenuContext
         _userId.OnNext(0);
         _userLogin.OnNext(string.Empty);
         _userName.OnNext(string.Empty);
+        _userEmail.OnNext(string.Empty);
+        _needToSendEncashmentCheckToEmail.OnNext(false);
+        _userRoleId.OnNext(null);
+        _isSystemUser.OnNext(false);
+        _userGroupProfileId.OnNext(null);
+        _isOnlySurvey.OnNext(null);
         _selectTabItem.OnNext(string.Empty);
     }
 
@@ -158,9 +164,9 @@ public class ServiceMenuContext : IServiceMenuContext
             }
             else
             { 
-                if (!await AuthenticateServiceDefault(password))
-                    if (!await AuthenticateDefault(password))
-                        throw new Exception("Невірний логін або пароль!");
+                Func<Task<bool>> check = async () => await AuthenticateServiceDefault(password) || await AuthenticateDefault(password);
+                if (!(_authorizer is null ? await check() : await _authorizer.LoginAsync(check, login, token)))
+                    throw new Exception("Невірний логін або пароль!");
             }
 
             ApplyUser(user);
@@ -246,6 +252,12 @@ public class ServiceMenuContext : IServiceMenuContext
 
     private async Task<bool> AuthenticateDefault(string password)
     {
+        if (!string.IsNullOrEmpty(await _kioskPropertyProvider.GetStringAsync(KioskPropertyKeys.UserPasswordService)))
+        {
+            _logger.LogInformation("Пароль неверен. Авторизация не пройдена");
+            return false;
+        }
+
         switch (password)
         {
             case var s when s == new string('0', 8):
