@@ -810,9 +810,9 @@ namespace SettingsConfig.Sections
         public override bool Equals(object obj)
         {
             var resolution = obj as DisplayResolution;
-            // Two objects are treated as equal when their GetHashCode values match, and anything
-            // that is not a DisplayResolution, including null, is not equal.
-            return resolution != null && GetHashCode() == resolution.GetHashCode();
+            // Two objects are treated as equal when their width, height and bit depth match, and
+            // anything that is not a DisplayResolution, including null, is not equal.
+            return resolution != null && Width == resolution.Width && Height == resolution.Height && BitsPerPel == resolution.BitsPerPel;
         }
 
         public override int GetHashCode()
