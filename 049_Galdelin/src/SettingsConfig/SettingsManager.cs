@@ -101,7 +101,7 @@ namespace SettingsConfig
         /// </summary>
         ~SettingsManager()
         {
-            // Finalization only detaches the watcher handler and stops its events through Dispose.
+            // Finalization detaches the watcher handler, stops its events and disposes it through Dispose.
             Dispose();
         }
 
@@ -1342,7 +1342,7 @@ namespace SettingsConfig
                 // Failures are logged and not rethrown to the caller.
                 Logger.Error($"Не вдалося зберегти налаштування. {ex.Message}", ex);
                 // Загружаем то, что уже есть, чтобы инициализировать объект новыми данными
-                Load();
+                Settings = Load();
             }
         }
 
@@ -1425,12 +1425,14 @@ namespace SettingsConfig
         public void Dispose()
         {
             // Detaching the handler stops further Changed events from reaching
-            // SettingsFileChanged. A second call only repeats the unsubscribe and the disable, and
-            // neither fails.
+            // SettingsFileChanged. The watcher is then disposed and cleared, so a second call
+            // finds no watcher and does nothing.
             if (fsWatcher != null)
             {
                 fsWatcher.Changed -= SettingsFileChanged;
                 ToggleRaisingEvents(false);
+                fsWatcher.Dispose();
+                fsWatcher = null;
             }
         }
 
