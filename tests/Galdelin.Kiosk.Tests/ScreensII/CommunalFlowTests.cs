@@ -118,6 +118,41 @@ public class CommunalFlowTests
     });
 
     [Fact]
+    public Task Communal_bill_list_left_with_back_and_opened_again_goes_on_to_the_cart() => Task.Run(async () =>
+    {
+        await using var kiosk = await StartAsync();
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/communal-bills", new
+        {
+            ServiceID = ServiceId, Account = "1002003",
+            Bill = new
+            {
+                PayerInfos = new[] { new { Icon = "Person", Value = "Коваленко А.Б." } },
+                CommunalUtilities = new object[] { new { ServiceName = "Вивіз сміття", PersonalAccountNumber = "1002003-02", Debt = 50, PayAmount = 50 } },
+            },
+        })).EnsureSuccessStatusCode();
+
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.TapAsync("Communal");
+        await browser.TapAsync("Communal bills");
+        await browser.WaitForPageAsync("/Communal/CommunalAccountEnter");
+        await browser.PressKeysAsync("1002003");
+        await browser.TapButtonAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/Communal/CommunalItemsList");
+        await browser.WaitForTextAsync("Вивіз сміття");
+
+        // Back to the account, and the same bill list again.
+        await browser.TapButtonAsync("НАЗАД");
+        await browser.WaitForPageAsync("/Communal/CommunalAccountEnter");
+        await browser.TapButtonAsync("ДАЛІ");
+        await browser.WaitForPageAsync("/Communal/CommunalItemsList");
+        await browser.WaitForTextAsync("Вивіз сміття");
+
+        await browser.TapSelectorAsync("button.btn-next-big-margin-default");
+        await browser.WaitForPageAsync("/MultiplyServices/MultiplyServices");
+        await browser.WaitForTextAsync("СПЛАТИТИ 50.00 ₴");
+    });
+
+    [Fact]
     public Task Communal_select_value_page_lists_the_servers_values_and_a_value_searched_and_chosen_reaches_the_server() => Task.Run(async () =>
     {
         await using var kiosk = await StartAsync();
