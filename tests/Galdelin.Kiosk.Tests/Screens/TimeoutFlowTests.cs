@@ -1,6 +1,10 @@
 using System.Diagnostics;
+using Galdelin.Kiosk.App.BlazorApp.State.Implementations.Timeout;
+using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.UserActivity;
+using Galdelin.Kiosk.Interfaces.DBus.Notifiers;
 using Galdelin.Kiosk.Tests.Screens3;
 using Galdelin.Kiosk.Tests.Services;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Galdelin.Kiosk.Tests.Screens;
 
@@ -42,4 +46,44 @@ public class TimeoutFlowTests
         // The top tiles the back office left empty stay empty: not the dropped payment's service.
         await browser.WaitForAsync("[...document.querySelectorAll('.btn-top-service')].every(b => b.disabled && !b.innerText.trim())", "the empty top tiles", 10);
     });
+
+    /// <summary>Reports a touch only when the test makes one.</summary>
+    private class Touches : IUserActivityTracker
+    {
+        public DateTime LastActivity { get; private set; }
+        public event Action<DateTime> OnActivity;
+        public event Action OnTimeout { add { } remove { } }
+        public void Touch() => OnActivity?.Invoke(LastActivity = DateTime.Now);
+        public void Refresh() { }
+        public void Dispose() { }
+    }
+
+    /// <summary>The clock is never changed.</summary>
+    private class NoTimeChange : ITimeChangeNotifier
+    {
+        public event EventHandler TimeChanged { add { } remove { } }
+    }
+
+    [Fact]
+    public async Task Page_timer_restarted_by_touches_and_then_stopped_reports_one_stop_and_no_timeout()
+    {
+        // Each touch before half time starts the page's count again; the page then stops it by hand.
+        var touches = new Touches();
+        using var timer = new PageTimeoutService(NullLogger<PopupTimeoutService>.Instance, touches, new NoTimeChange());
+        int stops = 0, timeouts = 0;
+        timer.OnStop += () => { Interlocked.Increment(ref stops); return Task.CompletedTask; };
+        timer.OnTimeout += () => { Interlocked.Increment(ref timeouts); return Task.CompletedTask; };
+
+        timer.Start(TimeSpan.FromSeconds(3));
+        for (int i = 0; i < 3; i++)
+        {
+            await Task.Delay(300);
+            touches.Touch();
+        }
+        await Task.Delay(300);
+        timer.Stop();
+        await Task.Delay(4000);
+
+        Assert.Equal((1, 0), (stops, timeouts));
+    }
 }
