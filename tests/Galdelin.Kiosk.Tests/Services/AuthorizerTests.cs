@@ -1,8 +1,14 @@
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Repository.Kiosks;
+using Galdelin.Kiosk.Data.Repository.Others;
+using Galdelin.Kiosk.Interfaces.Providers;
+using Galdelin.Kiosk.Processing.ServiceMenu;
 using Galdelin.Kiosk.Tests.Database;
 using Interfaces.Authorizer;
+using Interfaces.Certificates;
 using Interfaces.DB;
+using MediatR;
+using Microsoft.Extensions.Logging;
 
 namespace Galdelin.Kiosk.Tests.Services;
 
@@ -38,6 +44,23 @@ public class AuthorizerTests
         bool asked = false;
         Assert.False(await authorizer.LoginAsync(() => Task.FromResult(asked = true), "engineer"));
         Assert.False(asked);
+    }
+
+    [Fact]
+    public async Task Third_wrong_password_on_a_kiosk_without_engineers_locks_the_service_menu()
+    {
+        await using var provider = await ServicesDatabase.BuildAsync(services => services.AddScoped<UsersRepository>());
+        var authorizer = provider.GetRequiredService<IAuthorizer>();
+        var context = new ServiceMenuContext(provider.GetRequiredService<IMediator>(), null,
+            provider.GetRequiredService<ICertificateAccessor>(), provider.GetRequiredService<IKioskPropertyProvider>(),
+            provider.GetRequiredService<ILogger<ServiceMenuContext>>(), authorizer);
+
+        for (int i = 0; i < 3; i++)
+        {
+            await Assert.ThrowsAsync<Exception>(() => context.Login("", "1234", default));
+        }
+
+        Assert.True(authorizer.IsLoginLocked());
     }
 
     [Fact]
