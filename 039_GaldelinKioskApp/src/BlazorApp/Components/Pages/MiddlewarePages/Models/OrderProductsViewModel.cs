@@ -21,11 +21,8 @@ public class OrderProductsViewModel : IClientServiceConvertible, INotifyProperty
 
     public OrderProductsViewModel()
     {
+        // The Products setter wires the handler to the list it is given, once.
         Products = new BindingList<Product>();
-        // The handler is wired to the current list, here and in the Products setter; removing it
-        // first keeps it attached exactly once.
-        Products.ListChanged -= PropertiesChanged;
-        Products.ListChanged += PropertiesChanged;
     }
 
     public int ServiceId { get; set; }
