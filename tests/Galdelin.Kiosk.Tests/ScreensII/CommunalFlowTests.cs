@@ -46,6 +46,20 @@ public class CommunalFlowTests
         }
     }
 
+    /// <summary>The back office's bill for account 1002003; the payer opens the communal service and enters that account.</summary>
+    private static async Task<Browser> EnterAccountAsync(FlowKiosk kiosk, object bill)
+    {
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/communal-bills", new { ServiceID = ServiceId, Account = "1002003", Bill = bill }))
+            .EnsureSuccessStatusCode();
+        Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.TapAsync("Communal");
+        await browser.TapAsync("Communal bills");
+        await browser.WaitForPageAsync("/Communal/CommunalAccountEnter");
+        await browser.PressKeysAsync("1002003");
+        await browser.TapButtonAsync("ДАЛІ");
+        return browser;
+    }
+
     [Fact]
     public Task Communal_bill_refuses_an_unknown_account_and_is_paid_with_a_meter_reading_and_an_amount() => Task.Run(async () =>
     {
@@ -121,22 +135,11 @@ public class CommunalFlowTests
     public Task Communal_bill_list_left_with_back_and_opened_again_goes_on_to_the_cart() => Task.Run(async () =>
     {
         await using var kiosk = await StartAsync();
-        (await kiosk.Server.Http.PostAsJsonAsync("/stub/communal-bills", new
+        await using Browser browser = await EnterAccountAsync(kiosk, new
         {
-            ServiceID = ServiceId, Account = "1002003",
-            Bill = new
-            {
-                PayerInfos = new[] { new { Icon = "Person", Value = "Коваленко А.Б." } },
-                CommunalUtilities = new object[] { new { ServiceName = "Вивіз сміття", PersonalAccountNumber = "1002003-02", Debt = 50, PayAmount = 50 } },
-            },
-        })).EnsureSuccessStatusCode();
-
-        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
-        await browser.TapAsync("Communal");
-        await browser.TapAsync("Communal bills");
-        await browser.WaitForPageAsync("/Communal/CommunalAccountEnter");
-        await browser.PressKeysAsync("1002003");
-        await browser.TapButtonAsync("ДАЛІ");
+            PayerInfos = new[] { new { Icon = "Person", Value = "Коваленко А.Б." } },
+            CommunalUtilities = new object[] { new { ServiceName = "Вивіз сміття", PersonalAccountNumber = "1002003-02", Debt = 50, PayAmount = 50 } },
+        });
         await browser.WaitForPageAsync("/Communal/CommunalItemsList");
         await browser.WaitForTextAsync("Вивіз сміття");
 
@@ -157,18 +160,8 @@ public class CommunalFlowTests
     {
         await using var kiosk = await StartAsync();
         string[] addresses = ["вул. Садова 14, кв. 3", "вул. Садова 14, кв. 21", "вул. Лісова 2, кв. 5"];
-        (await kiosk.Server.Http.PostAsJsonAsync("/stub/communal-bills", new
-        {
-            ServiceID = ServiceId, Account = "1002003",
-            Bill = new { SelectValuePage = new { InputIcon = "Tag", SelectValues = addresses.Select(a => new { Value = a }) } },
-        })).EnsureSuccessStatusCode();
-
-        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
-        await browser.TapAsync("Communal");
-        await browser.TapAsync("Communal bills");
-        await browser.WaitForPageAsync("/Communal/CommunalAccountEnter");
-        await browser.PressKeysAsync("1002003");
-        await browser.TapButtonAsync("ДАЛІ");
+        await using Browser browser = await EnterAccountAsync(kiosk,
+            new { SelectValuePage = new { InputIcon = "Tag", SelectValues = addresses.Select(a => new { Value = a }) } });
         await browser.WaitForPageAsync("/Communal/SelectValuePage");
         foreach (string address in addresses)
             await browser.WaitForTextAsync(address);
