@@ -119,7 +119,7 @@ public class WindowStartTests
         File.WriteAllText(browser, $"#!/bin/sh\nfor a; do case \"$a\" in --app=*) app=${{a#--app=}};; --window-position=*) at=$a;; esac; done\necho \"$app $at\" >> {browserLog}\nexec chromium \"$@\"\n");
         File.SetUnixFileMode(browser, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 
-        var info = new ProcessStartInfo("dotnet") { WorkingDirectory = Path.Combine(Repo, "039_GaldelinKioskApp", "src"), RedirectStandardOutput = true, RedirectStandardError = true };
+        var info = new ProcessStartInfo("dotnet") { WorkingDirectory = Path.Combine(Repo, "src", "Galdelin.Kiosk.App"), RedirectStandardOutput = true, RedirectStandardError = true };
         info.ArgumentList.Add(StandInApp.Value);
         foreach (string arg in TestPaths.Args(root, url))
             info.ArgumentList.Add(arg);
@@ -166,7 +166,7 @@ public class WindowStartTests
         if (Directory.Exists(checkout))
             Directory.Delete(checkout, recursive: true);
         CopySources(Repo, checkout);
-        var info = new ProcessStartInfo("dotnet", ["build", Path.Combine(checkout, "039_GaldelinKioskApp", "src", "Galdelin.Kiosk.App.csproj"),
+        var info = new ProcessStartInfo("dotnet", ["build", Path.Combine(checkout, "src", "Galdelin.Kiosk.App", "Galdelin.Kiosk.App.csproj"),
             "-c", "Debug", "-v", "q", "-nologo", "-nodeReuse:false", "-p:PhotinoStandIn=true"]) { RedirectStandardOutput = true };
         info.Environment.Remove("LD_PRELOAD");
         foreach (string name in info.Environment.Keys.Where(k => k.StartsWith("MSBuild", StringComparison.OrdinalIgnoreCase)).ToList())
@@ -175,7 +175,7 @@ public class WindowStartTests
         string log = build.StandardOutput.ReadToEnd();
         build.WaitForExit();
         Assert.True(build.ExitCode == 0, log);
-        return Path.Combine(checkout, "039_GaldelinKioskApp", "src", "bin", "Debug", "net10.0", "Galdelin.Kiosk.App.dll");
+        return Path.Combine(checkout, "src", "Galdelin.Kiosk.App", "bin", "Debug", "net10.0", "Galdelin.Kiosk.App.dll");
     }
 
     private static void CopySources(string from, string to)
