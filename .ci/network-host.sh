@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# The network host of runs and tests here (issue 10): Debian's own NetworkManager and ModemManager
+# The network host of runs and tests here: Debian's own NetworkManager and ModemManager
 # on a system D-Bus, the services the kiosk's network device manager (part 020) talks to.
 # NetworkManager runs in a network namespace of its own ("kiosknet") so that it never touches this
 # machine's interfaces; there it manages two ifb links (NetworkManager's "generic" devices), each
