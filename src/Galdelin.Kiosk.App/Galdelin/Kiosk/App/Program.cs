@@ -98,28 +98,28 @@ public static class Program
         // Each part's registrations, in the order the code implies. Singletons that also handle
         // MediatR messages come before the MediatR scan.
 
-        // utilities (issue 5)
+        // utilities
         services.AddTransient(typeof(Lazy<>), typeof(LazyResolver<>));
         services.AddLocalStorage();
         Galdelin.Kiosk.Utilities.DI.Bootstrap.AddUtilities(services);
         services.AddKioskStatistic();
 
-        // settings, integration API, encashment (issue 7)
+        // settings, integration API, encashment
         services.AddSettings();
         services.AddIntegrationApi(configuration);
         services.AddEncashmentManager();
         services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.RequisitesValidation.IRequisitesValidator, Galdelin.Kiosk.Processing.RequisitesValidator>();
 
-        // contracts, factories (issue 3)
+        // contracts, factories
         Galdelin.Kiosk.AppConfigurator.Bootstrap.AddFactories(services, configuration);
         services.AddSingleton<Galdelin.Kiosk.Interfaces.DBus.Notifiers.ITimeChangeNotifier, Galdelin.Kiosk.Interfaces.DBus.Notifiers.TimeChangeNotifier>();
         services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.DI.IServiceResolver, Galdelin.Kiosk.Common.DI.ServiceResolver>();
         services.AddSingleton<global::Interfaces.Statistic.ICryptoSystem, global::Interfaces.Statistic.CryptoSystem>();
 
-        // mapping (issue 4)
+        // mapping
         Galdelin.Kiosk.Modules.StartTasks.Bootstrap.AddMappers(services);
 
-        // certificates, service cards, to-do, kiosk services and providers (issue 14)
+        // certificates, service cards, to-do, kiosk services and providers
         services.AddCertificatesCommon();
         services.AddCertificates();
         services.AddAuthorizeLocker();
@@ -127,7 +127,7 @@ public static class Program
         services.AddKioskServices();
         Galdelin.Kiosk.ToDo.Bootstrap.AddKioskToDoServices(services);
 
-        // database (issue 6): AddDatabase's check of kiosk.db already opens it with its key (045's
+        // database: AddDatabase's check of kiosk.db already opens it with its key (045's
         // DbCryptoProvider over the certificate, registered by AddCertificates above); then the
         // schema is brought up to date.
         services.AddDatabase(configuration);
@@ -136,7 +136,7 @@ public static class Program
             .GetRequiredService<Galdelin.Kiosk.Data.Repository.Context.Factory.IKioskDbContextFactory>().CreateDbContext())
             context.Migrate();
 
-        // network and downloads (issue 10)
+        // network and downloads
         services.AddNetworkDeviceManager();
         services.Configure<Galdelin.Kiosk.Common.AppOptions>(configuration.GetSection(Galdelin.Kiosk.Common.AppOptions.SectionName));
         services.Configure<Galdelin.Kiosk.Common.Options.KioskAppOptions>(configuration.GetSection(Galdelin.Kiosk.Common.AppOptions.SectionName));
@@ -144,20 +144,20 @@ public static class Program
         services.Configure<Galdelin.Kiosk.Common.Options.AppUpdateOptions>(configuration.GetSection(Galdelin.Kiosk.Common.Options.AppUpdateOptions.SectionName));
         services.AddDownloaders();
 
-        // printers (issue 12)
+        // printers
         services.AddPrinters();
 
-        // cash validators, domain features (issue 11)
+        // cash validators, domain features
         services.AddDomainFeatures();
 
-        // POS, NFC, cash desk (issue 13)
+        // POS, NFC, cash desk
         Galdelin.Kiosk.DeviceManager.Bootstrap.AddDevices(services);
         services.AddSingleton<Galdelin.Kiosk.Processing.CashDeskGateway.KioskCashDeskService>();
         services.AddSingleton<CashDesk.Bridge.ICashDeskService>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.CashDeskGateway.KioskCashDeskService>());
         services.AddSingleton<Galdelin.Kiosk.Processing.CashDeskGateway.ICashDeskSettingsSource, Galdelin.Kiosk.Processing.CashDeskGateway.SettingsManagerCashDeskSettingsSource>();
         services.AddHostedService<Galdelin.Kiosk.Processing.CashDeskGateway.CashDeskHostedService>();
 
-        // payments and remote control (issue 8)
+        // payments and remote control
         services.AddSingleton<Archivers.Interfaces.ISevenZipArchiver, Archivers.SevenZipArchiver>();
         services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.IUniqueIdGenerator, Galdelin.Kiosk.Processing.UniqueIdGenerator>();
         services.AddSingleton<Galdelin.Kiosk.Common.Interfaces.ClienveldeNix.IRefundContext, Galdelin.Kiosk.Processing.Refund.RefundContext>();
@@ -182,7 +182,7 @@ public static class Program
         services.AddSingleton<global::Interfaces.IRemoteController>(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.RemoteController>());
         services.AddHostedService(sp => sp.GetRequiredService<Galdelin.Kiosk.Processing.RemoteController>());
 
-        // app shell (issue 15)
+        // app shell
         services.BeforeStart();
         // The display language and its texts (034's LanguageContext, which nothing registered):
         // the UI manager and every page translate through it; its start loads the dictionaries.
@@ -218,7 +218,7 @@ public static class Program
         services.AddSingleton<Galdelin.Kiosk.Controls.Converters.IXamlToHtmlConverter, Galdelin.Kiosk.Controls.Converters.XamlToHtmlConverter>();
         services.AddSingleton<Galdelin.Kiosk.Ipc.Interfaces.IKioskCommands, Galdelin.Kiosk.App.Ipc.KioskCommands>();
 
-        // start tasks, system tasks, IPC, ad player (issue 9): after every other area, since the
+        // start tasks, system tasks, IPC, ad player: after every other area, since the
         // handler scan of AddSystemTasks (AddLocalMediatR) takes each class of this assembly once,
         // as the registration it has by then. The runners run the display check and the ad player,
         // which take the window: without one (tests) the start tasks are not registered.
@@ -228,13 +228,13 @@ public static class Program
         services.AddKioskPipes(configuration);
         Galdelin.Kiosk.SystemTasks.Bootstrap.AddSystemTasks(services);
 
-        // MediatR scan, once (issue 6)
+        // MediatR scan, once
         Galdelin.Kiosk.Modules.MediatR.MediatorExtensions.AddMediatR(services);
 
         WebApplication app = builder.Build();
         DependencyManager.ServiceProvider = app.Services;
 
-        // request pipeline (issue 15)
+        // request pipeline
         app.UseMiddleware<Galdelin.Kiosk.App.Middlewares.RootRedirectMiddleware>();
         // The pages name some images by the absolute /static/media/... (push, card and cash desk pages).
         app.UseStaticFiles(Galdelin.Kiosk.App.Middlewares.Configuration.StaticFileConfigs.WwwRootFiles());
