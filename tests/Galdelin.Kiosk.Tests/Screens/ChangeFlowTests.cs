@@ -1,7 +1,7 @@
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Data.Model.Services;
-using Galdelin.Kiosk.Tests.Screens3;
-using Galdelin.Kiosk.Tests.ScreensII;
+using Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
+using Galdelin.Kiosk.Tests.PaymentScreens;
 using Galdelin.Kiosk.Tests.Payments;
 using Galdelin.Kiosk.Tests.Services;
 using Microsoft.EntityFrameworkCore;

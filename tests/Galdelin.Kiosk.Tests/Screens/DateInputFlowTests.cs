@@ -1,6 +1,6 @@
 using System.Globalization;
 using System.Net.Http.Json;
-using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 using Galdelin.Kiosk.Tests.Services;
 
 namespace Galdelin.Kiosk.Tests.Screens;

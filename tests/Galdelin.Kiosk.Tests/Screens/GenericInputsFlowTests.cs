@@ -1,7 +1,7 @@
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
-using Galdelin.Kiosk.Tests.Screens3;
-using Galdelin.Kiosk.Tests.ScreensII;
+using Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
+using Galdelin.Kiosk.Tests.PaymentScreens;
 using Galdelin.Kiosk.Tests.Services;
 
 namespace Galdelin.Kiosk.Tests.Screens;

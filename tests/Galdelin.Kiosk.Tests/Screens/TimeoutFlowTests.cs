@@ -2,7 +2,7 @@ using System.Diagnostics;
 using Galdelin.Kiosk.App.BlazorApp.State.Implementations.Timeout;
 using Galdelin.Kiosk.App.BlazorApp.State.Interfaces.UserActivity;
 using Galdelin.Kiosk.Interfaces.DBus.Notifiers;
-using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 using Galdelin.Kiosk.Tests.Services;
 using Microsoft.Extensions.Logging.Abstractions;
 

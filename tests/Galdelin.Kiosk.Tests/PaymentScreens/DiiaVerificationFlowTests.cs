@@ -1,9 +1,9 @@
 using System.Net.Http.Json;
 using Galdelin.Kiosk.Tests.Screens;
-using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 using Galdelin.Kiosk.Tests.Services;
 
-namespace Galdelin.Kiosk.Tests.ScreensII;
+namespace Galdelin.Kiosk.Tests.PaymentScreens;
 
 /// <summary>
 /// The client's verification through the Diia app, driven in the browser from the program's start:

@@ -3,9 +3,9 @@ using Galdelin.Kiosk.Data.Model.Ad;
 using Galdelin.Kiosk.Data.Repository.Ad;
 using Galdelin.KioskConsts.PathData;
 
-namespace Galdelin.Kiosk.Tests.Screens3;
+namespace Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 
-[Collection("Screens3")]
+[Collection("ServiceMenuAndCashDeskScreens")]
 public class AdPlayerTests
 {
     // A 1x1 PNG: the player shows images by their extension, each for its display duration.

@@ -7,7 +7,7 @@ using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Tests.Devices;
 using Galdelin.Kiosk.Tests.Payments;
-using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 using Galdelin.Kiosk.Tests.Services;
 using Interfaces.DB;
 using Commission = Galdelin.Kiosk.Data.Model.Services.Commission;
@@ -15,7 +15,7 @@ using Currency = Galdelin.Kiosk.Data.Model.Payments.Currency;
 using PaymentMethod = Galdelin.Kiosk.Data.Enums.PaymentMethod;
 using Provider = Galdelin.Kiosk.Data.Model.Services.Provider;
 
-namespace Galdelin.Kiosk.Tests.ScreensII;
+namespace Galdelin.Kiosk.Tests.PaymentScreens;
 
 /// <summary>
 /// The card screens driven in the browser from the program's start, as a customer taps them. The

@@ -17,7 +17,7 @@ using SettingsConfig;
 using PaymentMethodType = Galdelin.Kiosk.Data.Model.Payments.PaymentMethodType;
 using PaymentMethod = Galdelin.Kiosk.Data.Enums.PaymentMethod;
 
-namespace Galdelin.Kiosk.Tests.Screens3;
+namespace Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 
 /// <summary>
 /// A self-service cash desk's payment as its kiosk shows it: the kiosk set to the cash desk skin,

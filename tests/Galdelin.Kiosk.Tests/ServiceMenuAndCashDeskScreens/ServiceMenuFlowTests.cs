@@ -14,9 +14,9 @@ using MediatR;
 using Microsoft.EntityFrameworkCore;
 using SettingsConfig;
 
-namespace Galdelin.Kiosk.Tests.Screens3;
+namespace Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 
-[Collection("Screens3")]
+[Collection("ServiceMenuAndCashDeskScreens")]
 public class ServiceMenuFlowTests
 {
     [Fact]

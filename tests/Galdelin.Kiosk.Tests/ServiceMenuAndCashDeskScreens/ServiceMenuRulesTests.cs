@@ -1,6 +1,6 @@
 using Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Data;
 
-namespace Galdelin.Kiosk.Tests.Screens3;
+namespace Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 
 public class ServiceMenuRulesTests
 {

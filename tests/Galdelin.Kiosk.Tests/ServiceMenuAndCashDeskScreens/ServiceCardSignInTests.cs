@@ -10,7 +10,7 @@ using Interfaces.Device;
 using Interfaces.Device.Readers.Nfc;
 using SettingsConfig;
 
-namespace Galdelin.Kiosk.Tests.Screens3;
+namespace Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 
 /// <summary>
 /// The service menu's sign-in with a service card held to the contactless reader (pcscd's virtual

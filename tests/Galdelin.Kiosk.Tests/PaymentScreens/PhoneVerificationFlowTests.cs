@@ -1,10 +1,10 @@
 using System.Net.Http.Json;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Model.Kiosks;
-using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 using Galdelin.Kiosk.Tests.Services;
 
-namespace Galdelin.Kiosk.Tests.ScreensII;
+namespace Galdelin.Kiosk.Tests.PaymentScreens;
 
 /// <summary>
 /// The client's phone confirmation, driven in the browser from the program's start: the server's

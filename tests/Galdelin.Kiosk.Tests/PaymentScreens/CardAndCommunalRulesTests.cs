@@ -7,13 +7,13 @@ using Galdelin.Kiosk.Common.Communal;
 using Galdelin.Kiosk.Common.Interfaces.ClientService;
 using Garvifen.BusinessObjects.CommunalProperties;
 
-namespace Galdelin.Kiosk.Tests.ScreensII;
+namespace Galdelin.Kiosk.Tests.PaymentScreens;
 
 /// <summary>
 /// The rules the card/IBAN and communal screens rest on: when the combined card/IBAN page goes on,
 /// the communal bills' sums and commissions, and the counter card that reports a changed reading.
 /// </summary>
-public class ScreensIIRulesTests
+public class CardAndCommunalRulesTests
 {
     [Fact]
     public void Combined_card_or_iban_page_goes_on_only_with_consent_and_a_complete_receiver()

@@ -4,7 +4,7 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
-namespace Galdelin.Kiosk.Tests.Screens3;
+namespace Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 
 /// <summary>
 /// Debian's Chromium, headless, on a page of the kiosk, driven over its DevTools protocol: the

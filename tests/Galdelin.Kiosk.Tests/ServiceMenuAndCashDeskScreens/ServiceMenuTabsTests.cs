@@ -16,7 +16,7 @@ using Interfaces.Certificates;
 using MediatR;
 using SettingsConfig;
 
-namespace Galdelin.Kiosk.Tests.Screens3;
+namespace Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 
 /// <summary>
 /// The service menu's tabs, as an engineer the back office holds signs in with his password: the

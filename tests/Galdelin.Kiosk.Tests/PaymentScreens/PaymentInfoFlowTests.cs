@@ -1,7 +1,7 @@
-using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 using Galdelin.Kiosk.Tests.Services;
 
-namespace Galdelin.Kiosk.Tests.ScreensII;
+namespace Galdelin.Kiosk.Tests.PaymentScreens;
 
 /// <summary>
 /// The payment information page ("ПОШУК ПЛАТЕЖУ" on the start screen), driven in the browser: the

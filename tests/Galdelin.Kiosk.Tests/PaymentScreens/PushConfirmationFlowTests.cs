@@ -1,8 +1,8 @@
 using System.Net.Http.Json;
-using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 using Galdelin.Kiosk.Tests.Services;
 
-namespace Galdelin.Kiosk.Tests.ScreensII;
+namespace Galdelin.Kiosk.Tests.PaymentScreens;
 
 /// <summary>
 /// The client's confirmation by a push to the bank app of the card, driven in the browser from the

@@ -7,9 +7,9 @@ using Galdelin.Kiosk.Tests.Payments;
 using Galdelin.Kiosk.Tests.Services;
 using Interfaces.Certificates;
 
-namespace Galdelin.Kiosk.Tests.Screens3;
+namespace Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 
-[Collection("Screens3")]
+[Collection("ServiceMenuAndCashDeskScreens")]
 public class ServiceMenuTests
 {
     [Fact]

@@ -2,10 +2,10 @@ using System.Net.Http.Json;
 using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
 using Galdelin.Kiosk.Tests.Screens;
-using Galdelin.Kiosk.Tests.Screens3;
+using Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 using Galdelin.Kiosk.Tests.Services;
 
-namespace Galdelin.Kiosk.Tests.ScreensII;
+namespace Galdelin.Kiosk.Tests.PaymentScreens;
 
 /// <summary>
 /// The credentials pages and the middleware pages the page router opens between them and the
