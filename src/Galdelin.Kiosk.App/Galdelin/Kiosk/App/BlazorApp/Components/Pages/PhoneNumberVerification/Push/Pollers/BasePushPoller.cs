@@ -40,7 +40,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
         /// the cache with any nonzero id from the server.
         /// </summary>
         protected long CnsId => _cnsId ?? (_cnsId = PaymentsContext.ClientCnsId) ?? 0;
-        protected IUIManager btu;
+        protected IUIManager _uiManager;
 
         public BasePushPoller(IServiceProvider serviceProvider, 
             ILogger<BasePushPoller<Request, Response>> logger,
@@ -54,7 +54,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
             PaymentsContext = paymentsContext;
             // The UI manager is resolved from the service provider instead of being a constructor
             // parameter.
-            btu = serviceProvider.GetRequiredService<IUIManager>();
+            _uiManager = serviceProvider.GetRequiredService<IUIManager>();
 
             GetRequest = GetPollRequest;
             ReceiveMessage = ReceivePollResponse;
@@ -64,7 +64,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
         {
             if (response.NeedSelectOtherMethod == true)
             {
-                btu.ShowPushIdentificationErrorPopup(20);
+                _uiManager.ShowPushIdentificationErrorPopup(20);
             }
             else
             {
