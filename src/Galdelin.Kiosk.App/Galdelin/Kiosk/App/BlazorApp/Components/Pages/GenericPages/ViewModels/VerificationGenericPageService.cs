@@ -157,18 +157,18 @@ public class VerificationGenericPageService(
                 {
                     UIManager.ShowWaitWindow();
 
-                    var _verificationProcess = DependencyManager.Resolve<IVerificationProcess>();
+                    var verificationProcess = DependencyManager.Resolve<IVerificationProcess>();
 
-                    var response = await _verificationProcess.GetLimitsAsync(ClienveldeNixsContext.ClienveldeNixs);
+                    var response = await verificationProcess.GetLimitsAsync(ClienveldeNixsContext.ClienveldeNixs);
 
                     // HandleSetVerificationLimits reduces the limits response to pass or fail; on
                     // pass the verification is marked passed before any page is chosen.
-                    var response1 = _verificationProcess.HandleSetVerificationLimits(response);
+                    var limitsPassed = verificationProcess.HandleSetVerificationLimits(response);
 
                     var valInitialPage = ClienveldeNix.GetValueFor<string>("Verification.InitialPage");
-                    if (response1)
+                    if (limitsPassed)
                     {
-                        _verificationProcess.Passed();
+                        verificationProcess.Passed();
 
                         var verSuccessPageOverride =
                             ClienveldeNix.GetValueFor<string>("Verification.SuccessPageOverride");
@@ -434,16 +434,16 @@ public class VerificationGenericPageService(
     /// </summary>
     private bool SetPaySum(out decimal? paySum)
     {
-        var v = ClienveldeNixsContext.GlobalVariables;
+        var globalVariables = ClienveldeNixsContext.GlobalVariables;
         var service = ClienveldeNix;
-        if (v.TryGetValue<decimal>("PaySumToSetAfterVerification", out paySum))
+        if (globalVariables.TryGetValue<decimal>("PaySumToSetAfterVerification", out paySum))
         {
             if (service.CanSetUserMoneyInput(paySum, out _))
             {
                 Logger.LogInformation("Встановлюємо суму оплати з коду paySum:{alen:C2}₴.", paySum);
                 service.SetPaySum(paySum);
-                v.RemoveVariable("PaySumToSetAfterVerification");
-                v.RemoveVariable("verification_required");
+                globalVariables.RemoveVariable("PaySumToSetAfterVerification");
+                globalVariables.RemoveVariable("verification_required");
             }
             else
             {
@@ -466,19 +466,19 @@ public class VerificationGenericPageService(
     /// </summary>
     private async Task RevalidateServicesWithGatewayPayMax(IVerificationProcess verificationProcess)
     {
-        var ss = ClienveldeNixsContext.ClienveldeNixs
+        var servicesToRevalidate = ClienveldeNixsContext.ClienveldeNixs
             .Where(s => !verificationProcess.DontValidateAfterComplete ||
                         s.HasNotNullVariable("gateway_pay_max_override") &&
                         !s.HasVerifiedValidation && !s.Variables.HasVariable("dont_revalidate_on_verification"))
             .ToList();
-        if (!ss.Any())
+        if (!servicesToRevalidate.Any())
         {
             return;
         }
 
         UIManager.ShowValidationWindow();
 
-        foreach (var service in ss)
+        foreach (var service in servicesToRevalidate)
         {
             // Overrides are read after ValidateAsync, so any values it writes are the ones applied
             // below.
