@@ -441,8 +441,7 @@ public abstract partial class GenericPageBase<TResponseData> : INotifyPropertyCh
     private async Task ValidateFieldsInner(ICollection<Garvifen.BusinessObjects.GenericPageProperties.Properties.Property> properties)
     {
         TResponseData responseData = default;
-        var responseData1 = await ValidateFieldsAsync(properties);
-        responseData = responseData1;
+        responseData = await ValidateFieldsAsync(properties);
         if (responseData == null || _validationFailed)
         {
             return;
