@@ -852,8 +852,7 @@ public class MoneyReceivePage : PageBase, ICloseNotifiable
 
         try
         {
-            var x = await action();
-            return x;
+            return await action();
         }
         finally
         {
