@@ -865,7 +865,7 @@ public class CommunalItemsListPage : BaseCommunal
     /// </summary>
     CommunalInfo GetTestValue()
     {
-        var testData = new CommunalInfo()
+        return new CommunalInfo()
         {
             CommunalUtilities = new()
             {
@@ -883,8 +883,6 @@ public class CommunalItemsListPage : BaseCommunal
             NeedEnterPeriod = true,
             ConvertToClientServices = true
         };
-
-        return testData;
     }
 
 
