@@ -100,10 +100,10 @@ public class CounterCard : BaseButton
         // Intercity ids keep 7 leading characters, all others keep 3; an Intercity id of
         // 12345678901 gives "№1234567" and "8901".
         var takeCount = Counter.CounterType == CounterType.Intercity ? 7 : 3;
-        var isMoreThan9 = (stringId?.Length > takeCount);
+        var isLongerThanTakeCount = (stringId?.Length > takeCount);
 
-        CounterId = "№" + (isMoreThan9 ? stringId[..takeCount] : stringId);
-        CounterName = isMoreThan9 ? stringId[takeCount..] : Counter.Name;
+        CounterId = "№" + (isLongerThanTakeCount ? stringId[..takeCount] : stringId);
+        CounterName = isLongerThanTakeCount ? stringId[takeCount..] : Counter.Name;
     }
 
     #endregion
