@@ -123,7 +123,7 @@ public class PropertiesMapperProfile : Profile
             .ForMember(d => d.DateValue,
                 opt => opt.MapFrom(s =>
                     s.Year.HasValue && s.Month.HasValue && s.Day.HasValue
-                        ? new DateTime((int)s.Year.Value, (int)s.Month!.Value, (int)s.Day!.Value)
+                        ? new DateTime(s.Year.Value, s.Month!.Value, s.Day!.Value)
                         : (DateTime?)null));
 
         // Unlike DateInput, the birth date already keeps separate parts, so they are copied one to
