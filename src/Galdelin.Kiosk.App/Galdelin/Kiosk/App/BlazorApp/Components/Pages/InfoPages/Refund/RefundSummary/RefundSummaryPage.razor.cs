@@ -65,7 +65,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.Refund.RefundS
                 // Translate receives a numeric Uid plus a DefaultValue text, here the Ukrainian
                 // for "payment operation cancelled".
                 __builder2.OpenComponent<global::Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(13);
-                __builder2.AddComponentParameter(14, "Uid", (System.Int32)(2956));
+                __builder2.AddComponentParameter(14, "Uid", 2956);
                 __builder2.AddComponentParameter(15, "DefaultValue", "ПЛАТІЖНУ ОПЕРАЦІЮ АНУЛЬОВАНО");
                 __builder2.CloseComponent();
             }));
@@ -98,7 +98,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.Refund.RefundS
             // Only this Translate passes a CssClass, which styles the banner heading differently
             // from the rows below.
             __builder.OpenComponent<global::Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(31);
-            __builder.AddComponentParameter(32, "Uid", (System.Int32)(2385));
+            __builder.AddComponentParameter(32, "Uid", 2385);
             __builder.AddComponentParameter(33, "DefaultValue", "ЗБЕРЕЖІТЬ ЛІС!");
             __builder.AddComponentParameter(34, "CssClass", "save-forest-banner-header");
             __builder.CloseComponent();
@@ -115,7 +115,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.Refund.RefundS
             __builder.AddAttribute(41, "b-39dcnv5cfr");
             __builder.AddMarkupContent(42, "<div class=\"arrow-right-receipt\" b-39dcnv5cfr></div>\n                    ");
             __builder.OpenComponent<global::Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(43);
-            __builder.AddComponentParameter(44, "Uid", (System.Int32)(2386));
+            __builder.AddComponentParameter(44, "Uid", 2386);
             __builder.AddComponentParameter(45, "DefaultValue", "Не друкуйте чек");
             __builder.CloseComponent();
             __builder.CloseElement();
@@ -126,7 +126,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.Refund.RefundS
             __builder.AddAttribute(49, "b-39dcnv5cfr");
             __builder.AddMarkupContent(50, "<div class=\"letter-icon\" b-39dcnv5cfr></div>\n                    ");
             __builder.OpenComponent<global::Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(51);
-            __builder.AddComponentParameter(52, "Uid", (System.Int32)(2388));
+            __builder.AddComponentParameter(52, "Uid", 2388);
             __builder.AddComponentParameter(53, "DefaultValue", "Відправте чек на email");
             __builder.CloseComponent();
             __builder.CloseElement();
@@ -137,7 +137,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.InfoPages.Refund.RefundS
             __builder.AddAttribute(57, "b-39dcnv5cfr");
             __builder.AddMarkupContent(58, "<div class=\"log-in_normal\" b-39dcnv5cfr></div>\n                    ");
             __builder.OpenComponent<global::Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(59);
-            __builder.AddComponentParameter(60, "Uid", (System.Int32)(2387));
+            __builder.AddComponentParameter(60, "Uid", 2387);
             __builder.AddComponentParameter(61, "DefaultValue", "Усі чеки збережено в особистому кабінеті");
             __builder.CloseComponent();
             __builder.CloseElement();
