@@ -4,7 +4,7 @@
  * hint. It also shows the formatted debt, the pay-amount input and a details button. The row reads
  * and writes the CommunalUtility object passed in by the parent: the checkbox sets UtilityToPay on
  * it and then reports the change through OnSelected. Every navigation click goes through the
- * injected UI manager, cast to IUIManager, and passes that same CommunalUtility instance.
+ * injected UI manager and passes that same CommunalUtility instance.
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Base;
 using Galdelin.Kiosk.App.BlazorApp.Components.Buttons;
@@ -229,7 +229,7 @@ public class CommunalUtilityDispalyer
         builder.OpenComponent<MainButton>(76);
         builder.AddComponentParameter(77, "CssClass", "btn-base btn-communal-details btn-communal-details-image");
         // The lambda reads CommunalUtility when clicked, not when rendered.
-        builder.AddComponentParameter(78, "OnClickAction", EventCallback.Factory.Create(this, () => ((IUIManager)UIManager).LoadCommunalDetailsPage(CommunalUtility)));
+        builder.AddComponentParameter(78, "OnClickAction", EventCallback.Factory.Create(this, () => UIManager.LoadCommunalDetailsPage(CommunalUtility)));
         builder.CloseComponent();
         builder.CloseElement();
 
@@ -262,12 +262,12 @@ public class CommunalUtilityDispalyer
     /// </summary>
     async Task EnterPayAmounntClick()
     {
-        await ((IUIManager)UIManager).LoadCommunalEnterAmountPage(CommunalUtility);
+        await UIManager.LoadCommunalEnterAmountPage(CommunalUtility);
     }
 
     private async Task CounterEditClick()
     {
-        await ((IUIManager)UIManager).LoadCounterEditPage(CommunalUtility);
+        await UIManager.LoadCounterEditPage(CommunalUtility);
     }
     #endregion
 }
