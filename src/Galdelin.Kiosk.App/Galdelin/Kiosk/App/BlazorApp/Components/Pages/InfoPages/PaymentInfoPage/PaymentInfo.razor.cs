@@ -100,7 +100,7 @@ public partial class PaymentInfo : InputPage
             if (res?.Payments != null && res.Payments.Count > 0)
             {
                 var payment = res.Payments.FirstOrDefault();
-                if (payment.StatusCodeId == 27)
+                if (payment.StatusCodeId == (int)PaymentStatus.FinMonitoring)
                 {
                     var ipspayment = await ClienveldeNixFactory.CreateAsync(payment);
                     UIManager.LoadPaymentInfoResultPage(ipspayment.Ok, res.Verification);
