@@ -91,7 +91,7 @@ public class ChooseMethodPopup : PopupBase<ChooseMethodModel>, Galdelin.Kiosk.In
     {
         // A type id of 0 stops selection: info message 2141 is shown with argument 10, and no page
         // loads.
-        if (model.VerificationTypeId == 0)
+        if (model.VerificationTypeId == (int)VerificationType.None)
         {
             UIManager.ShowInfoMessageBox(2141, 10);
             return;
