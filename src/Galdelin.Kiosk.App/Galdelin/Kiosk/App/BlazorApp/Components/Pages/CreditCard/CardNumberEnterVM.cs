@@ -86,8 +86,8 @@ public class CardNumberEnterVM : CardReaderPage
         var checkCounts = SkipCardBinsCheck || IsUnknownBinOnDefaultService;
         var mode = CardNumberRestrictions.GetCheckMode(checkCounts, SkipAllRestrictionsWhenBinUnknown);
 
-        // This logs whenever the mode is anything but its zero value.
-        if (mode != 0)
+        // This logs whenever the mode is anything but Full.
+        if (mode != CardRestrictionsCheckMode.Full)
             Logger.LogInformation(
                 "BIN карти не заведений, налаштовані BIN-и не перевіряємо.");
 
