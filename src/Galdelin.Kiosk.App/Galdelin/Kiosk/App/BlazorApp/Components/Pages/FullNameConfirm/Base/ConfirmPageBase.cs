@@ -65,8 +65,7 @@ public class ConfirmPageBase : PageBase
 
     public override async Task<bool> ValidationComplete(ValidationEventArgs args)
     {
-        var result = await ValidationCompleteInternal(args);
-        return result;
+        return await ValidationCompleteInternal(args);
     }
 
     protected virtual async Task<bool> ValidationCompleteInternal(ValidationEventArgs args)
