@@ -150,8 +150,7 @@ public class SkinManager : ISkinManager, INotifyPropertyChanged, IAsyncDisposabl
             bool defaultResult = await ChangeToDefault();
             if (!defaultResult)
             {
-                bool anyResult = await SetAny();
-                return anyResult;
+                return await SetAny();
             }
         }
 
@@ -205,8 +204,7 @@ public class SkinManager : ISkinManager, INotifyPropertyChanged, IAsyncDisposabl
     {
         UISettings.Skin = DefaultSkin.Name;
         _settingsManager.Save();
-        bool result = await ChangeSkin(DefaultSkin.Name);
-        return result;
+        return await ChangeSkin(DefaultSkin.Name);
     }
 
     private async Task<bool> SetAny()
@@ -224,8 +222,7 @@ public class SkinManager : ISkinManager, INotifyPropertyChanged, IAsyncDisposabl
         int randomIndex = random.Next(0, count);
         UISettings.Skin = AvailableSkins.Keys.ElementAt(randomIndex);
         _settingsManager.Save();
-        bool result = await ChangeSkin(AvailableSkins.Keys.ElementAt(randomIndex));
-        return result;
+        return await ChangeSkin(AvailableSkins.Keys.ElementAt(randomIndex));
     }
 
     public async Task<bool> ChangeAndSaveSkinAsync(string skinName)
