@@ -68,8 +68,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Buttons.LanguageSelector
         {
             get
             {
-                var current = _languages.IndexOf(CurrentItem);
-                return current;
+                return _languages.IndexOf(CurrentItem);
             }
         }
 
