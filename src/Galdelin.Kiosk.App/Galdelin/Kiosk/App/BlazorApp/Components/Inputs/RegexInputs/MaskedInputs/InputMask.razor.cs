@@ -120,8 +120,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.MaskedInput
         /// </summary>
         public async Task<string> GetRawValueAsync()
         {
-            var raw = await JS.InvokeAsync<string>("blazorInputMask.getRawValue", _inputRef);
-            return raw;
+            return await JS.InvokeAsync<string>("blazorInputMask.getRawValue", _inputRef);
         }
     }
 }
