@@ -193,8 +193,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
             {
             get
                 {
-                List<string> connectionTypes = Enum.GetNames(typeof(Garvifen.BusinessObjects.Devices.ConnectionType)).ToList();
-                return connectionTypes;
+                return Enum.GetNames(typeof(Garvifen.BusinessObjects.Devices.ConnectionType)).ToList();
                 }
             }
         private static string? GetLocalIpAddress()
