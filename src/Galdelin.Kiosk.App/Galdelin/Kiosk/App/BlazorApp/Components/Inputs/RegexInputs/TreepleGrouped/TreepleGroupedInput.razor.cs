@@ -236,15 +236,15 @@ public class TreepleGroupedInput : BaseInput {
 			// Per-segment values win; otherwise the component-wide DigitCount is used, and for the
 			// minimum MinSymbols, with -1 meaning no lower bound.
 			var digitCount = DigitCounts.ElementAtOrDefault(i) ?? DigitCount;
-			var _minSymbols = MinimumSymbols.ElementAtOrDefault(i) ?? MinSymbols ?? -1;
+			var minSymbols = MinimumSymbols.ElementAtOrDefault(i) ?? MinSymbols ?? -1;
 
-			var t = IsDigitInput ? @"^\d" : ".";
-			string all = _minSymbols == -1 ? string.Empty : $"{_minSymbols},";
+			var range = IsDigitInput ? @"^\d" : ".";
+			string minSymbolsPart = minSymbols == -1 ? string.Empty : $"{minSymbols},";
 			// Example with IsDigitInput false and digit count 4: no minimum gives completed
 			// "^.{4}$", a minimum of 2 gives "^.{2,4}$", and processed is "^.{0,4}$", which
 			// accepts any partial entry up to that length.
-			var completed = $"^{t}{{" + all + digitCount + "}$";
-			var processed = $"^{t}{{0," + digitCount + "}$";
+			var completed = $"^{range}{{" + minSymbolsPart + digitCount + "}$";
+			var processed = $"^{range}{{0," + digitCount + "}$";
 
 			// Caller-supplied masks are kept and only missing or empty slots are filled; the lists
 			// passed in as parameters are modified in place.
