@@ -142,8 +142,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
             {
             get
                 {
-                var l = SerialPort.GetPortNames()?.ToList() ?? new List<string>();
-                return l.ToSelectItems().ToList();
+                var portNames = SerialPort.GetPortNames()?.ToList() ?? new List<string>();
+                return portNames.ToSelectItems().ToList();
                 }
             }
             
