@@ -68,7 +68,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Components
 
             // The explicit cast throws InvalidCastException during initialization if the injected
             // manager does not implement INotifyPropertyChanged.
-            SubscribeState((INotifyPropertyChanged)ToDoManager);
+            SubscribeState(ToDoManager);
 
             // The stored role id is used only at render time, when AddTabButton passes it to the
             // role-limited buttons.

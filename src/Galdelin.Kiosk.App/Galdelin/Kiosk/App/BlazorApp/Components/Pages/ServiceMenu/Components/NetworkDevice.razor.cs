@@ -38,7 +38,7 @@ public partial class NetworkDevice : BaseComponent
          _deviceCurrent = Device;
          // The cast requires the device to implement INotifyPropertyChanged; any other device
          // throws InvalidCastException here.
-         SubscribeState((INotifyPropertyChanged)Device);
+         SubscribeState(Device);
       }
    }
 
