@@ -49,7 +49,7 @@ public partial class OtpRecallLimitPopup : PopupBase<OtpRecallLimitModel>
         // callback to finish.
         Model.OnOk.InvokeAsync();
 
-        ((IUIManager)UIManager).LoadDefaultPage();
+        UIManager.LoadDefaultPage();
     }
 
     /// <summary>
