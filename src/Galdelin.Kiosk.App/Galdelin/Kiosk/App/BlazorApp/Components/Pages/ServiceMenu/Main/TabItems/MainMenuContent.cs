@@ -486,7 +486,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
                         {
                             try
                             {
-                                ((IBaseCashValidator)Validator).ReturnBill();
+                                Validator.ReturnBill();
                             }
                             catch (Exception ex)
                             {
@@ -533,7 +533,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
 
                                                      try
                                                      {
-                                                         ((IBaseCashValidator)this.Validator).StackBill();
+                                                         this.Validator.StackBill();
                                                      }
                                                      catch (Exception ex)
                                                      {
@@ -549,14 +549,14 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
                                                  async () =>
                                                  {
                                                      this.Logger.LogInformation("Користувач Відмінив вкладання банкноти в стекер, банкнота буде повернтуа.");
-                                                     ((IBaseCashValidator)this.Validator).ReturnBill();
+                                                     this.Validator.ReturnBill();
                                                  },
                                                  null,
                                                  null,
                                                  async () =>
                                                  {
                                                      this.Logger.LogInformation("Користувач не підтвердив вкладання банкноти в стекер, банкнота буде повернтуа.");
-                                                     ((IBaseCashValidator)this.Validator).ReturnBill();
+                                                     this.Validator.ReturnBill();
                                                  },
                                                  true,
                                                  false);
