@@ -219,11 +219,11 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Date
     private List<string> Split(string pattern, int digitCount)
     {
       if (string.IsNullOrEmpty(pattern))
-        return Enumerable.Repeat(string.Empty, 3).ToList();
+        return Enumerable.Repeat(string.Empty, SegmentCount).ToList();
 
       var parts = new List<string>();
 
-      for (var i = 0; i < 3; i++)
+      for (var i = 0; i < SegmentCount; i++)
       {
         var startIndex = i * digitCount;
 
