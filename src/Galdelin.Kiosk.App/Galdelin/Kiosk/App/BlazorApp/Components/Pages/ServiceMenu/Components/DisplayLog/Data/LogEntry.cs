@@ -32,7 +32,7 @@ public static class LogEntryHelper
     {
         var match = LogRegex.Match(line);
         if (!match.Success) return null;
-        var log = new LogEntry
+        return new LogEntry
         {
             Timestamp = DateTime.ParseExact(match.Groups["timestamp"].Value,
                     "yyyy-MM-dd HH:mm:ss.fff",
@@ -45,6 +45,5 @@ public static class LogEntryHelper
                 ? match.Groups["exception"].Value.Trim()
                 : null
         };
-        return log;
     }
 }
