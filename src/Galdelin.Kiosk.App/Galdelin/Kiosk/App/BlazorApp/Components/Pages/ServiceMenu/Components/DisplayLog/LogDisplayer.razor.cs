@@ -209,7 +209,7 @@ public class LogDisplayer : BaseComponent
         {
             __builder.OpenComponent<CheckBoxButton>(6);
             __builder.AddComponentParameter(7, "Text", (object?)level.ToString());
-            __builder.AddComponentParameter(8, "IsChecked", (object?)(bool)(SelectedLevels.Contains(level) ? true : false));
+            __builder.AddComponentParameter(8, "IsChecked", (object?)(SelectedLevels.Contains(level) ? true : false));
             __builder.AddComponentParameter(9, "IsCheckedChanged", (object?)EventCallback.Factory.Create<bool>(this, (bool v) =>
             {
                 ToggleLevel(level, v);
@@ -243,8 +243,8 @@ public class LogDisplayer : BaseComponent
         __builder.AddAttribute(23, "b-hf3mycoci1");
         __builder.OpenComponent<CheckBox>(24);
         __builder.AddComponentParameter(25, "Text", (object?)"Переходити до останнього запису при оновленні");
-        __builder.AddComponentParameter(26, "IsChecked", (object?)(bool)ScrollToLast);
-        __builder.AddComponentParameter(27, "IsCheckedChanged", (object?)EventCallback.Factory.Create<bool>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => ScrollToLast = __value, (bool)ScrollToLast)));
+        __builder.AddComponentParameter(26, "IsChecked", (object?)ScrollToLast);
+        __builder.AddComponentParameter(27, "IsCheckedChanged", (object?)EventCallback.Factory.Create<bool>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => ScrollToLast = __value, ScrollToLast)));
         __builder.CloseComponent();
         __builder.CloseElement();
         __builder.CloseElement();
