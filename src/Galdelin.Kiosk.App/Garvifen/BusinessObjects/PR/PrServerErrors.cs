@@ -1,6 +1,6 @@
 /*
  * Combines the connection, communication and payments error flags into Mask; Without returns an
- * error value with a fixed set of bits cleared.
+ * error value with the Mask bits cleared.
  */
 namespace Garvifen.BusinessObjects.PR
 {
@@ -13,7 +13,7 @@ namespace Garvifen.BusinessObjects.PR
 
         public static PR_ERROR_TYPE Without(PR_ERROR_TYPE error)
         {
-            return (error & ~(PR_ERROR_TYPE)0x38);
+            return (error & ~Mask);
         }
     }
 }
