@@ -27,10 +27,10 @@ namespace Garvifen.BusinessObjects.Payments
         /// <summary>
         /// Создает объект класса
         /// </summary>
-        /// <param name="msv"></param>
-        public SerializibleServicePayment(Payment msv)
+        /// <param name="payment"></param>
+        public SerializibleServicePayment(Payment payment)
         {
-            Current = msv;
+            Current = payment;
         }
 
         public void ReadXml(XmlReader reader)
