@@ -452,20 +452,20 @@ namespace SettingsConfig
         /// </summary>
         private List<SettingsMigrateDataItem> GetElements(XElement element)
         {
-            List<SettingsMigrateDataItem> etms = new List<SettingsMigrateDataItem>();
+            List<SettingsMigrateDataItem> items = new List<SettingsMigrateDataItem>();
 
             if (element.HasElements)
             {
                 var elements = element.Elements();
-                etms.AddRange(elements.Select(o => new SettingsMigrateDataItem(o, element.Name.LocalName)).ToList());
+                items.AddRange(elements.Select(o => new SettingsMigrateDataItem(o, element.Name.LocalName)).ToList());
 
                 foreach (XElement el in element.Elements())
                 {
-                    etms.AddRange(GetElements(el));
+                    items.AddRange(GetElements(el));
                 }
             }
 
-            return etms;
+            return items;
         }
 
         /// <summary>
