@@ -173,8 +173,8 @@ public class Kiosk: IComparable
 	{
 		if (obj is Kiosk)
 		{
-			Kiosk pv = obj as Kiosk;
-			return this.kioskId.CompareTo(pv.kioskId);
+			Kiosk other = obj as Kiosk;
+			return this.kioskId.CompareTo(other.kioskId);
 		}
 		throw new ArgumentException("Object is not a Kiosk");
 	}
@@ -451,8 +451,8 @@ public class KioskButtonType: IComparable
 	{
 		if (obj is KioskButtonType)
 		{
-			KioskButtonType pv = obj as KioskButtonType;
-			return string.Compare(this.type_name, pv.type_name);
+			KioskButtonType other = obj as KioskButtonType;
+			return string.Compare(this.type_name, other.type_name);
 		}
 		throw new ArgumentException("Object is not a Service");
 	}
@@ -969,10 +969,10 @@ public class KioskGroup : IComparable, IEquatable<KioskGroup>
     /// </summary>
     public int CompareTo(object obj)
     {
-        if (obj is KioskGroup ml)
+        if (obj is KioskGroup other)
         {
-            var result = KioskGroupId.CompareTo(ml.KioskGroupId);
-            if (result == 0) result = (ParentKioskGroupId ?? -1).CompareTo(ml.ParentKioskGroupId ?? -1);
+            var result = KioskGroupId.CompareTo(other.KioskGroupId);
+            if (result == 0) result = (ParentKioskGroupId ?? -1).CompareTo(other.ParentKioskGroupId ?? -1);
             return result;
         }
         else
@@ -1040,11 +1040,11 @@ public class KioskGroupKiosk : IComparable
     /// </summary>
     public int CompareTo(object obj)
     {
-        if (obj is KioskGroupKiosk ml)
+        if (obj is KioskGroupKiosk other)
         {
             // Compare the object id's
-            var result = KioskGroupId.CompareTo(ml.KioskGroupId);
-            if (result == 0) result = KioskId.CompareTo(ml.KioskId);
+            var result = KioskGroupId.CompareTo(other.KioskGroupId);
+            if (result == 0) result = KioskId.CompareTo(other.KioskId);
             return result;
         }
         else
@@ -1073,11 +1073,11 @@ public class KioskGroupUser : IComparable
 
     public int CompareTo(object obj)
     {
-        if (obj is KioskGroupUser pv)
+        if (obj is KioskGroupUser other)
         {
             // Compare the object id's
-            var result = KioskGroupId.CompareTo(pv.KioskGroupId);
-            if (result == 0) result = UserId.CompareTo(pv.UserId);
+            var result = KioskGroupId.CompareTo(other.KioskGroupId);
+            if (result == 0) result = UserId.CompareTo(other.UserId);
             return result;
         }
         else
