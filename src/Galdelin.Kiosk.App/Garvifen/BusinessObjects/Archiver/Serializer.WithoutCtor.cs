@@ -39,7 +39,7 @@ namespace Garvifen.BusinessObjects.Archiver
         public static T ExtractObject<T>(byte[] data)
         {
             var ds = new DataContractSerializer(typeof(T));
-            using (var ms = new MemoryStream((byte[])data))
+            using (var ms = new MemoryStream(data))
             {
                 var obj = (T)ds.ReadObject(ms);
                 return obj;

@@ -23,7 +23,7 @@ namespace Galdelin.Kiosk.Utilities.Validators
             // 295. 295 % 11 = 9, which does not match the last digit 0, so the code is invalid.
             for (var i = 0; i < 9; i++)
             {
-                multiplied += (int)(inn[i] - '0') * weights[i];
+                multiplied += (inn[i] - '0') * weights[i];
             }
 
             var mod = multiplied % 11;
