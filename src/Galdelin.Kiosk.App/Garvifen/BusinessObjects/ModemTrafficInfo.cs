@@ -32,8 +32,7 @@ namespace Garvifen.BusinessObjects
         {
             if (obj is ModemTrafficInfo objModemTrafficInfo)
             {
-                int res = this.StatisticCallingMethodName.CompareTo(objModemTrafficInfo.StatisticCallingMethodName);
-                return res;
+                return this.StatisticCallingMethodName.CompareTo(objModemTrafficInfo.StatisticCallingMethodName);
             }
 
             throw new ArgumentException("Object is not a ModemTrafficInfo");

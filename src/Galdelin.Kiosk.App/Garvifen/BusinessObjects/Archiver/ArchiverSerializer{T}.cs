@@ -84,8 +84,7 @@ namespace Garvifen.BusinessObjects.Archiver
 
                         // Rewinds the collected bytes so ReadObject starts at the first byte.
                         ms.Position = 0;
-                        var result = (T)ds.ReadObject(ms);
-                        return result;
+                        return (T)ds.ReadObject(ms);
                     }
                 }
             }

@@ -41,8 +41,7 @@ namespace Garvifen.BusinessObjects.Archiver
             var ds = new DataContractSerializer(typeof(T));
             using (var ms = new MemoryStream(data))
             {
-                var obj = (T)ds.ReadObject(ms);
-                return obj;
+                return (T)ds.ReadObject(ms);
             }
         }
 
@@ -54,8 +53,7 @@ namespace Garvifen.BusinessObjects.Archiver
             var sourceObj = new XmlSerializer(typeof(T));
             using (TextReader reader = new StringReader(plaintext))
             {
-                var obj = (T)sourceObj.Deserialize(reader);
-                return obj;
+                return (T)sourceObj.Deserialize(reader);
             }
         }
 
