@@ -121,8 +121,7 @@ namespace Galdelin.Kiosk.CommonExtentions
         public static bool TryPopVariable<T>(this IClienveldeNix clienveldeNix, string name, out T value, VariableType? variableType = null) where T : class
         {
             value = null;
-            var res = clienveldeNix?.Variables != null ? clienveldeNix.Variables.TryPopVariable<T>(name, out value, variableType) : false;
-            return res;
+            return clienveldeNix?.Variables != null ? clienveldeNix.Variables.TryPopVariable<T>(name, out value, variableType) : false;
         }
 
         public static void MoveToReserv(this IClienveldeNix clienveldeNix, string name, VariableType? variableType = null)

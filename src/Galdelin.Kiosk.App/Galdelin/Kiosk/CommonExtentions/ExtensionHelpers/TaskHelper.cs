@@ -173,8 +173,7 @@ public static class TaskHelper
     {
         return Task.Run(async () =>
         {
-            var result = await task.ConfigureAwait(false);
-                    return result;
+            return await task.ConfigureAwait(false);
         }, token).ConfigureAwait(false).GetAwaiter().GetResult();
     }
 
