@@ -85,8 +85,7 @@ namespace Galdelin.Kiosk.Utilities.Hardware
             {
                 // Виконуємо "важку" роботу в окремому потоці (Task.Run), 
                 // щоб не блокувати потік, з якого викликали (наприклад GUI).
-                var result = await Task.Run(() => ComputeHardwareData(cts.Token), cts.Token).ConfigureAwait(false);
-                return result;
+                return await Task.Run(() => ComputeHardwareData(cts.Token), cts.Token).ConfigureAwait(false);
             }
             catch (OperationCanceledException)
             {

@@ -22,8 +22,7 @@ public class LinuxHardwareInformation : IHardwareInformation {
         // lscpu prints lines like "Model name:   <cpu>"; the first line containing the label is
         // taken, and the result is the trimmed text after its colon.
         var lscpuOutput = await BashHelper.BashGetOutputAsync("lscpu", token);
-        var match = ExtractFirstMatch(lscpuOutput, "Model name");
-        return match;
+        return ExtractFirstMatch(lscpuOutput, "Model name");
     }
 
     /// <summary>
@@ -35,8 +34,7 @@ public class LinuxHardwareInformation : IHardwareInformation {
         var cpuInfoOutput = await BashHelper.BashGetOutputAsync("cat /proc/cpuinfo", token);
         // Where /proc/cpuinfo has no line containing "Serial", ExtractFirstMatch returns an empty
         // string, not null.
-        var match = ExtractFirstMatch(cpuInfoOutput, "Serial");
-        return match;
+        return ExtractFirstMatch(cpuInfoOutput, "Serial");
     }
 
     /// <summary>
@@ -48,8 +46,7 @@ public class LinuxHardwareInformation : IHardwareInformation {
         var lshwOutput = await BashHelper.BashGetOutputAsync("lshw -C display", token);
         // lshw lists each display adapter with a "product:" line; only the first adapter's product
         // is returned.
-        string? videoName = ExtractFirstMatch(lshwOutput, "product");
-        return videoName;
+        return ExtractFirstMatch(lshwOutput, "product");
     }
 
     /// <summary>
@@ -119,8 +116,7 @@ public class LinuxHardwareInformation : IHardwareInformation {
         // Only /dev/sda is queried; the first line containing "ID_SERIAL" is picked, and the text
         // after its first colon is kept.
         var serialOutput = await BashHelper.BashGetOutputAsync("udevadm info --query=all --name=/dev/sda", token);
-        var serialNumber = ExtractFirstMatch(serialOutput, "ID_SERIAL");
-        return serialNumber;
+        return ExtractFirstMatch(serialOutput, "ID_SERIAL");
     }
 
     /// <summary>
@@ -157,8 +153,7 @@ public class LinuxHardwareInformation : IHardwareInformation {
         // Uses the same dmidecode query as RAMName and returns the first Serial Number value, or
         // an empty string when no such line exists.
         var ramSerial = ramLines.FirstOrDefault(l => l.Contains("Serial Number"));
-        var ramSerialValue = ramSerial != null ? ExtractValue(ramSerial) : string.Empty;
-        return ramSerialValue;
+        return ramSerial != null ? ExtractValue(ramSerial) : string.Empty;
     }
 
     /// <summary>
@@ -186,8 +181,7 @@ public class LinuxHardwareInformation : IHardwareInformation {
     public async Task<string?> MotherBoardName(CancellationToken token = default) {
         var dmiOutput = await BashHelper.BashGetOutputAsync("dmidecode -s baseboard-product-name", token);
         // dmidecode -s prints only the value, so the whole trimmed output is the board name.
-        var moboString = dmiOutput.Trim();
-        return moboString;
+        return dmiOutput.Trim();
     }
 
     /// <summary>
