@@ -1159,8 +1159,7 @@ namespace SettingsConfig
                 string content = LoadXml(FullSettingsPath);
 
                 using var reader = new StringReader(content);
-                var settings = serializer.Deserialize(reader) as Settings;
-                return settings;
+                return serializer.Deserialize(reader) as Settings;
             }
             catch (Exception ex)
             {
@@ -1208,8 +1207,7 @@ namespace SettingsConfig
                         var content = LoadXml(path);
 
                         using var reader = new StringReader(content);
-                        var settings = serializer.Deserialize(reader) as Settings;
-                        return settings;
+                        return serializer.Deserialize(reader) as Settings;
                     }
                 }
                 catch (Exception exFileError)
@@ -1233,8 +1231,7 @@ namespace SettingsConfig
                 // A failure in decoding or deserializing this copy is not caught here and reaches
                 // the caller.
                 using var readerCache = new StringReader(Base64Helper.Base64URLDecode(settingsCache));
-                var settingsBackup = serializer.Deserialize(readerCache) as Settings;
-                return settingsBackup;
+                return serializer.Deserialize(readerCache) as Settings;
             }
         }
 
@@ -1292,8 +1289,7 @@ namespace SettingsConfig
                 var content = reader.ReadToEnd().Trim();
                 using (var sreader = new StringReader(content))
                 {
-                    var settings = serializer.Deserialize(sreader) as SettingsConfig.PPPSettings.GprsSettings;
-                    return settings;
+                    return serializer.Deserialize(sreader) as SettingsConfig.PPPSettings.GprsSettings;
                 }
             }
         }
@@ -1308,8 +1304,7 @@ namespace SettingsConfig
             // data must not be null, since Trim is called on it first.
             using (var reader = new StringReader(data.Trim()))
             {
-                var settings = serializer.Deserialize(reader) as SettingsConfig.PPPSettings.GprsSettings;
-                return settings;
+                return serializer.Deserialize(reader) as SettingsConfig.PPPSettings.GprsSettings;
             }
         }
 
@@ -1480,8 +1475,7 @@ namespace SettingsConfig
 
                     using (StreamReader sr = new StreamReader(ms, Encoding.UTF8))
                     {
-                        string text = sr.ReadToEnd();
-                        return text;
+                        return sr.ReadToEnd();
                     }
                 }
             }
