@@ -10,7 +10,7 @@ namespace Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Default
     {
         public NotFoundApiErrorResponse()
         {
-            this.ResponseCode = 404;
+            this.ResponseCode = (int)ApiStatusCode.NotFound;
             this.Message = ApiStatusCode.NotFound.ToString();
         }
     }

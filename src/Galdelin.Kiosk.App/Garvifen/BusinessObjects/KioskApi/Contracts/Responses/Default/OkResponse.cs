@@ -7,6 +7,6 @@ public class OkResponse : BaseApiResponse
 {
     public OkResponse() : base()
     {
-        this.ResponseCode = 100;
+        this.ResponseCode = (int)ApiStatusCode.Ok;
     }
 }
