@@ -1758,13 +1758,13 @@ public partial class PaymentsReceiver : IPaymentsReceiver, IHostedService, INoti
     {
         printer.Init();
 
-        EventQueueManager.Subscribe(printer, h => ((IPrinterEvents)printer).CoverStateChanged += h, h => ((IPrinterEvents)printer).CoverStateChanged -= h, PrinterOnCoverStateChanged, token);
-        EventQueueManager.Subscribe(printer, h => ((IPrinterEvents)printer).Error += h, h => ((IPrinterEvents)printer).Error -= h, PrinterOnErrorAsync, token);
-        EventQueueManager.Subscribe(printer, h => ((IPrinterEvents)printer).PaperFeed += h, h => ((IPrinterEvents)printer).PaperFeed -= h, PrinterOnPaperFeed, token);
-        EventQueueManager.Subscribe(printer, h => ((IPrinterEvents)printer).PaperSensorStateChanged += h, h => ((IPrinterEvents)printer).PaperSensorStateChanged -= h, PrinterOnPaperSensorStateChanged, token);
-        EventQueueManager.Subscribe(printer, h => ((IPrinterEvents)printer).PrinterStateChanged += h, h => ((IPrinterEvents)printer).PrinterStateChanged -= h, PrinterOnStateChangedAsync, token);
+        EventQueueManager.Subscribe(printer, h => printer.CoverStateChanged += h, h => printer.CoverStateChanged -= h, PrinterOnCoverStateChanged, token);
+        EventQueueManager.Subscribe(printer, h => printer.Error += h, h => printer.Error -= h, PrinterOnErrorAsync, token);
+        EventQueueManager.Subscribe(printer, h => printer.PaperFeed += h, h => printer.PaperFeed -= h, PrinterOnPaperFeed, token);
+        EventQueueManager.Subscribe(printer, h => printer.PaperSensorStateChanged += h, h => printer.PaperSensorStateChanged -= h, PrinterOnPaperSensorStateChanged, token);
+        EventQueueManager.Subscribe(printer, h => printer.PrinterStateChanged += h, h => printer.PrinterStateChanged -= h, PrinterOnStateChangedAsync, token);
 
-        await _dBKioskDeviceManager.AddToKioskDevicesAsync(DeviceType.Printer, ((IPrinterInfo)printer).ModelName, ((IPrinterInfo)printer).SerialNumber, string.Empty, false, token: token);
+        await _dBKioskDeviceManager.AddToKioskDevicesAsync(DeviceType.Printer, printer.ModelName, printer.SerialNumber, string.Empty, false, token: token);
     }
 
     /// <summary>
@@ -2261,7 +2261,7 @@ public partial class PaymentsReceiver : IPaymentsReceiver, IHostedService, INoti
         AddEventValidatorEvent(EventCode.EventValidatorBillStacked, $"denom={e.Denomination};curr={e.ValidatorCurrency};");
 
         _holdBillEvent.Set();
-        var denomination = (decimal)e.Denomination;
+        var denomination = e.Denomination;
         var moneyToDistribute = denomination;
         if (e.Fake)
         {
@@ -3803,7 +3803,7 @@ public partial class PaymentsReceiver : IPaymentsReceiver, IHostedService, INoti
                 }
 
                 // Нужно предвидеть долю купюры в комиссии фиксированного и делейного платежа
-                var postTotalCash = clientService.TotalCashSum + (decimal)e.Denomination;
+                var postTotalCash = clientService.TotalCashSum + e.Denomination;
                 var postTotalPaySum = postTotalCash >= clientService.MaxPossibleCash
                     ? clientService.PayMax
                     : postTotalCash;
