@@ -127,7 +127,7 @@ internal class PaymentsApiClient(IServiceProvider serviceProvider, IHttpClientFa
 
         // Only a ResponseCode of exactly 100 yields the receipts; any other code makes the method
         // return null, so callers must handle null.
-        if (paymentReceiptResult.ResponseCode == 100)
+        if (paymentReceiptResult.ResponseCode == (int)ApiStatusCode.Ok)
         {
             return paymentReceiptResult.PaymentReceipts;
         }
