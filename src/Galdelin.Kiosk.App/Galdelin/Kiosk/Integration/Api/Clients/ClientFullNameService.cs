@@ -32,8 +32,7 @@ namespace Galdelin.Kiosk.Integration.Api.Clients
 
             var response = await HttpClient.PostAsJsonAsync(url, inRequestArgs, token);
             response.EnsureSuccessStatusCode();
-            var res = await response.ReadJsonAsync<OutValidateArgs>(token: token);
-            return res;
+            return await response.ReadJsonAsync<OutValidateArgs>(token: token);
         }
 
         public async Task<OutValidateArgs> ConfirmClientFullNameRequestZip(InValidateArgs inRequestArgs, CancellationToken token = default)
@@ -42,8 +41,7 @@ namespace Galdelin.Kiosk.Integration.Api.Clients
             var archiveData = ArchiverSerializer.ArchiveObject(inRequestArgs);
             var response = await HttpClient.PostAsJsonAsync(url, archiveData, token);
             response.EnsureSuccessStatusCode();
-            var res = await response.ReadJsonAsync<OutValidateArgs>(token: token);
-            return res;
+            return await response.ReadJsonAsync<OutValidateArgs>(token: token);
         }
     }
 }

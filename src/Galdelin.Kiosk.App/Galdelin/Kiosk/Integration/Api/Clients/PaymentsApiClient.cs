@@ -314,8 +314,7 @@ internal class PaymentsApiClient(IServiceProvider serviceProvider, IHttpClientFa
         var url = UriBuilderExtensions.GetUrl("v1.1/kiosk/client/payment/status");
         PaymentIdRequest request = new PaymentIdRequest() { PaymentId = paymentId };
         var response = await HttpClient.PostAsJsonAsync(url, request, token);
-        var result = await response.ReadJsonAsync<PaymentStatusResponse>(token);
-        return result;
+        return await response.ReadJsonAsync<PaymentStatusResponse>(token);
     }
 
     public async Task<CardData> GetCardNumberFromTokenAsync(long payId, string token, CancellationToken cancellationToken)

@@ -50,8 +50,7 @@ namespace Galdelin.Kiosk.Integration.Api.Extensions
             var request = CreateRequest(baseUrl, HttpMethod.Get, queryParams, headers);
             var response = await httpClient.SendRequestAsync(request, cancellationToken);
             var data = await response.ReadJsonAsync<TResponse>(cancellationToken);
-            var result = await response.GetKioskApiResultAsync(data, cancellationToken);
-            return result;
+            return await response.GetKioskApiResultAsync(data, cancellationToken);
         }
 
         /// <summary>

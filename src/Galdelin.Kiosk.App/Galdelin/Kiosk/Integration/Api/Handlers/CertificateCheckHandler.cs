@@ -40,8 +40,7 @@ namespace Galdelin.Kiosk.Integration.Api.Handlers
 				throw new CertificateNotLoadedException("Неможливо здійснити запит. Відсутній сертифікат!");
 			}
 
-			var responseMessage = await base.SendAsync(request, cancellationToken);
-			return responseMessage;
+			return await base.SendAsync(request, cancellationToken);
 		}
 	}
 }

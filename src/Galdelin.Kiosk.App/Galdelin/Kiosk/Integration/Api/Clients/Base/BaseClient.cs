@@ -72,8 +72,7 @@ namespace Galdelin.Kiosk.Integration.Api.Clients.Base
 
         protected virtual HttpClient RecreateClient()
         {
-            HttpClient httpClient = HttpClientFactory.CreateClient(ClientInterfaceType.Name);
-            return httpClient;
+            return HttpClientFactory.CreateClient(ClientInterfaceType.Name);
         }
 
         protected async Task<HttpResponseMessage> PostAsJsonAsync<T>(string urlPath, T value, CancellationToken token = default)
@@ -95,8 +94,7 @@ namespace Galdelin.Kiosk.Integration.Api.Clients.Base
 
             // The body is read only after the status check, so an error body is never parsed as
             // TResponse.
-            TResponse result = await message.ReadJsonAsync<TResponse>(token);
-            return result;
+            return await message.ReadJsonAsync<TResponse>(token);
         }
 
         /// <summary>
