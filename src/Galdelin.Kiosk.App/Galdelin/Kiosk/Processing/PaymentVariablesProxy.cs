@@ -220,8 +220,7 @@ public class PaymentVariablesProxy : IPaymentVariablesProxy, INotifyPropertyChan
 
         try
         {
-            T? result = JsonConvert.DeserializeObject<T>(jsonStr);
-            return result;
+            return JsonConvert.DeserializeObject<T>(jsonStr);
         }
         catch (Exception e)
         {

@@ -225,8 +225,7 @@ public class RemoteController(IMediator mediator,
     {
         try
         {
-            var result = await kioskPropertyProvider.GetIntAsync(KioskPropertyKeys.PingFrequency, 600, default);
-            return result;
+            return await kioskPropertyProvider.GetIntAsync(KioskPropertyKeys.PingFrequency, 600, default);
         }
         catch (Exception e)
         {

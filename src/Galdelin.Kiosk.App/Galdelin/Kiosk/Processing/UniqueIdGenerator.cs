@@ -61,8 +61,7 @@ public class UniqueIdGenerator : IUniqueIdGenerator
 
             // Multiplying by 2^32 shifts the terminal number left, so terminal 7 with 100 seconds
             // gives 30064771172.
-            var full_id = _terminalId * 4_294_967_296L | uniqueId;
-            return full_id;
+            return _terminalId * 4_294_967_296L | uniqueId;
         }
     }
 }

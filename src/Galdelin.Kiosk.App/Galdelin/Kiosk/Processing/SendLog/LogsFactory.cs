@@ -117,8 +117,7 @@ public static class LogsFactory
 
     public static KeyValuePair<string, byte[]> CreateLogFromString(string fileName, string log)
     {
-        var result = new KeyValuePair<string, byte[]>(fileName, Encoding.GetEncoding(1251).GetBytes(log));
-        return result;
+        return new KeyValuePair<string, byte[]>(fileName, Encoding.GetEncoding(1251).GetBytes(log));
     }
 
     private static async Task<byte[]> CreateEventLogAsync(string logName, DateTime dateFrom, DateTime dateTo, CancellationToken token = default(CancellationToken))
@@ -130,8 +129,7 @@ public static class LogsFactory
 
         if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
         {
-            var logs = await LinuxSystemLogProvider.GetLogsAsync(dateFrom, dateTo, token);
-            return logs;
+            return await LinuxSystemLogProvider.GetLogsAsync(dateFrom, dateTo, token);
         }
 
         // Same fallback as CreateFullEventLogAsync for platforms other than Windows and Linux.

@@ -53,8 +53,7 @@ namespace Galdelin.Kiosk.Processing.Senders
 
             try
             {
-                var res = await SendItemInnerAsync(item, client, cancellationToken);
-                return res;
+                return await SendItemInnerAsync(item, client, cancellationToken);
             }
             finally
             {

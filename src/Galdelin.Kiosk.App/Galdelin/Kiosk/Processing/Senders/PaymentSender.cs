@@ -36,8 +36,7 @@ public class PaymentSender : BaseSender<long, Payment>, IConcreteSender<long, Pa
 
     public async Task<Payment> GetItemToSend(long id, CancellationToken cancellationToken)
     {
-        var payment = await _mediator.Send(new GeveldeNixToSend(id), cancellationToken);
-        return payment;
+        return await _mediator.Send(new GeveldeNixToSend(id), cancellationToken);
     }
 
     public override Task<int> GetNotSentItemsCount(CancellationToken cancellationToken)
@@ -50,8 +49,7 @@ public class PaymentSender : BaseSender<long, Payment>, IConcreteSender<long, Pa
     /// </summary>
     protected override async Task<Payment> GetItemToSendInner(List<long> failedSend, CancellationToken cancellationToken)
     {
-        var payment = await _mediator.Send(new GeveldeNixToSend(failedSend), cancellationToken);
-        return payment;
+        return await _mediator.Send(new GeveldeNixToSend(failedSend), cancellationToken);
     }
 
     protected override async Task<bool> SendItemInnerAsync(Payment payment, IPaymentsApiClient client, CancellationToken cancellationToken)
