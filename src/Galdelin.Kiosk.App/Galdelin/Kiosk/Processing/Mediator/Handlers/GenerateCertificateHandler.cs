@@ -142,7 +142,7 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
                     // -1 is used when no terminal id is known. A requested id such as 42 therefore
                     // differs from it, and the new-kiosk event is published.
                     int currentKioskid = _terminalIdAccessor.TerminalId ?? -1;
-                    CertificateGenerationArgs command1 = new CertificateGenerationArgs
+                    CertificateGenerationArgs certificateGenerationArgs = new CertificateGenerationArgs
                     {
                         KioskID = oldTerminalId,
                         UserID = userId,
@@ -153,7 +153,7 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
                         CsrPem = csr.CsrPem
                     };
                     // Получаем новый сертификат
-                    byte[] newCertificate = await _certificatesApiClient.GenerateRemoteAsync(command1, default);
+                    byte[] newCertificate = await _certificatesApiClient.GenerateRemoteAsync(certificateGenerationArgs, default);
 
                     // Only a non-null certificate from the API leads to import, the database and
                     // key steps, the result report and the restart; a null one is reported as a
