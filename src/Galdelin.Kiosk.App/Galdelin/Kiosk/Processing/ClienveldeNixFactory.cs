@@ -90,8 +90,8 @@ public class ClienveldeNixFactory : IClienveldeNixFactory
 		// stored sums and receipt can still be restored.
 		Service? service = await _mediator.Send(new GetServiceById(payment.ServiceID), token);
 
-		Service service1 = service ?? new Service();
-		ClienveldeNix clienveldeNix = this.CraateClienveldeNix(payment.PayID, service1);
+		Service serviceOrBlank = service ?? new Service();
+		ClienveldeNix clienveldeNix = this.CraateClienveldeNix(payment.PayID, serviceOrBlank);
 
 		// The receipt is attached only when stored text exists, and print permission is taken from
 		// the stored payment.
