@@ -124,10 +124,10 @@ public class ClientServiceButton : IClientService
 		
 		// Example: children Save and Save|Print give OR Save|Print and AND Save, so the result is
 		// Save plus any non-hidden flags from the OR.
-		Position s1 = ChildItems.Select(x => x.Position).Aggregate((a, b) => a | b);
-		Position s2 = ChildItems.Select(x => x.Position).Aggregate((a, b) => a & b);
+		Position anyChildFlags = ChildItems.Select(x => x.Position).Aggregate((a, b) => a | b);
+		Position everyChildFlags = ChildItems.Select(x => x.Position).Aggregate((a, b) => a & b);
 		
-		return (s1 & ~HiddenFlags) | (s2 & HiddenFlags);
+		return (anyChildFlags & ~HiddenFlags) | (everyChildFlags & HiddenFlags);
 	}
 
 	public int? Importance
