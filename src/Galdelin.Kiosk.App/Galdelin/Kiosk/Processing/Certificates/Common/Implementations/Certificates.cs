@@ -63,7 +63,7 @@ namespace Galdelin.Kiosk.Processing.Certificates.Common.Implementations
             return importedCertificate;
         }
 
-        private static void GetProperties()
+        private static void CacheTerminalId()
         {
             _terminalId = GetTerminalID((X509Certificate2)null);
         }
@@ -88,7 +88,7 @@ namespace Galdelin.Kiosk.Processing.Certificates.Common.Implementations
 
             // Fills the cached terminal id from the certificate just loaded, so it has to run
             // after the assignment above.
-            GetProperties();
+            CacheTerminalId();
 
             store.Close();
 
