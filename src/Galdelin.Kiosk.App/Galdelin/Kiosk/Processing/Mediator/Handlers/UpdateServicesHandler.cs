@@ -345,8 +345,8 @@ namespace Galdelin.Kiosk.Processing.Mediator.Handlers
             // Сохранение полученых изменённых сервисов.
             if (changedServices.HasItems())
             {
-                string changedServicesT = string.Join(", ", changedServices?.Select(x => x?.Id.ToString()) ?? Enumerable.Empty<string>());
-                Logger.LogInformation("Сохранение измененных сервисов в БД (" + changedServicesT + ").");
+                string changedServiceIds = string.Join(", ", changedServices?.Select(x => x?.Id.ToString()) ?? Enumerable.Empty<string>());
+                Logger.LogInformation("Сохранение измененных сервисов в БД (" + changedServiceIds + ").");
                 await Mediator.Send(new UpdateServices(changedServices), cancellationToken);
                 LogEndCommand("Загрузка сервисов завершена.");
             }
