@@ -35,7 +35,7 @@ public class NorviliaFlatBarCodeDesigner: Galdelin.Kiosk.BarCodeDesigner.IBarCod
     // example, groups 100 with count 3 and 50 with count 2 give 400, then 40000.
     var totalSum = moneyBag.Bills.GroupBy(x => x.Denomination).Sum(x => x.Key * (x.FirstOrDefault()?.BillsCount ?? 0))*100;   
     
-    var serviceCode =_kioskPropertyProvider.GetString(KioskPropertyKeys.BankIdentifier, "");
+    var bankCode =_kioskPropertyProvider.GetString(KioskPropertyKeys.BankIdentifier, "");
     var atmCode =_kioskPropertyProvider.GetString(KioskPropertyKeys.AtmIdentifier, "");
     var openDate =_kioskPropertyProvider.GetString(KioskPropertyKeys.DailyOpenDate, "");
     var appVersion =_kioskPropertyProvider.GetString(KioskPropertyKeys.AppVersion, ""); 
@@ -51,6 +51,6 @@ public class NorviliaFlatBarCodeDesigner: Galdelin.Kiosk.BarCodeDesigner.IBarCod
     // A null CloseDate gives an empty field between semicolons, because String.Join treats null as
     // empty.
     return BarCodeType 
-           + String.Join(";", serviceCode, atmCode, moneyBag.Id.ToString(CultureInfo.InvariantCulture), moneyBag.CloseDate?.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ss"), cassettes);
+           + String.Join(";", bankCode, atmCode, moneyBag.Id.ToString(CultureInfo.InvariantCulture), moneyBag.CloseDate?.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ss"), cassettes);
   }
 }
