@@ -23,9 +23,9 @@ public class KioskArguments
     /// Handlers attached after construction miss this first parse and run only on later RawArgs
     /// assignments.
     /// </summary>
-    public KioskArguments(string _rawArgs)
+    public KioskArguments(string rawArgs)
     {
-        RawArgs = _rawArgs;
+        RawArgs = rawArgs;
     }
 
     public string RawArgs
