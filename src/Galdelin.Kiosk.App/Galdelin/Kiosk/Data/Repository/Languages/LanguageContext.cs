@@ -338,15 +338,15 @@ namespace Galdelin.Kiosk.Data.Repository.Languages
 
 		public bool ChangeAndSaveLanguage(string name)
 		{
-			bool flag = ChangeLanguage(name);
-			if (flag)
+			bool applied = ChangeLanguage(name);
+			if (applied)
 			{
 				// Saves Culture.Name rather than name, so if loading failed and the default was
 				// chosen, the default is what gets stored.
 				UISettings.Language = Culture.Name;
 				_settingsManager.Save();
 			}
-			return flag;
+			return applied;
 		}
 
 		public void LoadLanguage()

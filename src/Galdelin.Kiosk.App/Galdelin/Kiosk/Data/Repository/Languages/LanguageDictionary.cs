@@ -40,8 +40,8 @@ namespace Galdelin.Kiosk.Data.Repository.Languages
 				// (Ukraine)", '(' is at index 10, so Substring(0, 9) gives "Ukrainian"; a name
 				// without a parenthesized part is used whole.
 				CultureInfo cultureInfo = CultureInfo;
-				int num = cultureInfo.EnglishName.IndexOf('(');
-				return num > 0 ? cultureInfo.EnglishName.Substring(0, num - 1) : cultureInfo.EnglishName;
+				int parenIndex = cultureInfo.EnglishName.IndexOf('(');
+				return parenIndex > 0 ? cultureInfo.EnglishName.Substring(0, parenIndex - 1) : cultureInfo.EnglishName;
 			}
 		}
 
@@ -76,9 +76,9 @@ namespace Galdelin.Kiosk.Data.Repository.Languages
 			}
 			int languageId = LanguageDataProvider.GetLanguageId(EnglishCultureName);
 			Data = LanguageDataProvider.FillLanguageDictionary(languageId);
-			int num = Data.SafeCount();
-			IsLoaded = num > 0;
-			return num;
+			int uidCount = Data.SafeCount();
+			IsLoaded = uidCount > 0;
+			return uidCount;
 		}
 
 		public string Translate(int uid, string propertyName, int serviceId, string defaultValue)
@@ -105,17 +105,17 @@ namespace Galdelin.Kiosk.Data.Repository.Languages
 				}
 				return defaultValue;
 			}
-			Dictionary<int, string> dictionary2 = dictionary[propertyName];
+			Dictionary<int, string> textsByServiceId = dictionary[propertyName];
 			string result;
 			// Prefers the text for the current service, then the one stored under service id 0,
 			// then the default.
-			if (dictionary2.ContainsKey(serviceId))
+			if (textsByServiceId.ContainsKey(serviceId))
 			{
-				result = dictionary2[serviceId];
+				result = textsByServiceId[serviceId];
 			}
-			else if (dictionary2.ContainsKey(0))
+			else if (textsByServiceId.ContainsKey(0))
 			{
-				result = dictionary2[0];
+				result = textsByServiceId[0];
 			}
 			else
 			{
