@@ -167,14 +167,14 @@ public class HardwareCheckService : IHostedService
             if (monitorInfoDetails.Count > 0)
             {
                 string resolution = string.Empty;
-                var ixx = 1;
+                var displayNumber = 1;
                 // This builds one resolution text that every display record shares. The counter
                 // also advances for the primary screen, so a primary screen followed by one more
                 // gives Main:<info>; Display2:<info>; .
                 foreach (var screen in Screen.Screens)
                 {
-                    resolution += screen.Primary ? "Main:"+ screen.DisplayInfo +"; " : $"Display{ixx}:{screen.DisplayInfo}; ";
-                    ixx++;
+                    resolution += screen.Primary ? "Main:"+ screen.DisplayInfo +"; " : $"Display{displayNumber}:{screen.DisplayInfo}; ";
+                    displayNumber++;
                 }
                 var ix = 1;
                 // These are the pending display slots. Each slot the handler reports as stored is
