@@ -179,7 +179,7 @@ public class HardwareCheckService : IHostedService
                 var ix = 1;
                 // These are the pending display slots. Each slot the handler reports as stored is
                 // removed, and any slot left afterwards is marked for removal.
-                List<int> displays = [21,22];
+                List<int> displays = [(int)DeviceType.Display_1, (int)DeviceType.Display_2];
                 foreach (var d in monitorInfoDetails)
                 {
                     // At most two monitors are recorded: the first as Display_1 and the second as
