@@ -85,7 +85,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
             using (var context = KioskDbContextFactory.CreateDbContext())
             {
                 return context.KioskToDos
-                    .Where(x => x.StatusId == 0)
+                    .Where(x => x.StatusId == (int)ToDoStatuses.New)
                     .Select(x => new ToDoItem()
                     {
                         ToDoId = x.Id,
@@ -107,7 +107,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
             await using var context = await KioskDbContextFactory.CreateDbContextAsync(token);
             // Same filter and projection as GetKioskToDos; the two must be kept in step.
             return await context.KioskToDos
-                .Where(x => x.StatusId == 0)
+                .Where(x => x.StatusId == (int)ToDoStatuses.New)
                 .Select(x => new ToDoItem()
                 {
                     ToDoId = x.Id,
@@ -133,7 +133,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
                 // UpdatedAt set and TimeSent null is returned; the same row after
                 // MarkKioskToDoAsSent is not.
                 return context.KioskToDos
-                     .Where(x => x.StatusId != 0 && x.UpdatedAt != null && x.TimeSent == null)
+                     .Where(x => x.StatusId != (int)ToDoStatuses.New && x.UpdatedAt != null && x.TimeSent == null)
                      .Select(x => new ShortKioskToDoItem()
                      {
                          ToDoId = x.Id,
@@ -153,7 +153,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
             await using var context = await KioskDbContextFactory.CreateDbContextAsync(token);
             // Same filter and projection as GetToDosToSend.
             return await context.KioskToDos
-                .Where(x => x.StatusId != 0 && x.UpdatedAt != null && x.TimeSent == null)
+                .Where(x => x.StatusId != (int)ToDoStatuses.New && x.UpdatedAt != null && x.TimeSent == null)
                 .Select(x => new ShortKioskToDoItem()
                 {
                     ToDoId = x.Id,
