@@ -1601,8 +1601,8 @@ public class WindowsNetworkDeviceManager : INetworkDeviceManager, IHostedService
     {
         get
         {
-            ConnectionExistsInternal(out var ia, 1000);
-            return ia;
+            ConnectionExistsInternal(out var address, 1000);
+            return address;
         }
     }
 
