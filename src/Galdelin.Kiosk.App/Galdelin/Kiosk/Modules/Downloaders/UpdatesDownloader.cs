@@ -166,9 +166,9 @@ namespace Galdelin.Kiosk.Modules.Downloaders
                     if (fileSize != fileOutputSize)
                         throw new Exception($"Размер загруженного файла не совпадает ({fileSize} != {fileOutputSize})");
 
-                    string hashHash = await ComputeHash(destFilePath, cancellationToken);
-                    if (fileHash != hashHash)
-                        throw new Exception($"Хеш загруженного файла не совпадает ({fileHash} != {hashHash})");
+                    string downloadedFileHash = await ComputeHash(destFilePath, cancellationToken);
+                    if (fileHash != downloadedFileHash)
+                        throw new Exception($"Хеш загруженного файла не совпадает ({fileHash} != {downloadedFileHash})");
                 }
                 catch (Exception ex)
                 {
