@@ -147,11 +147,11 @@ public class ServicesHandler(
     /// </summary>
     public async Task<Service?> Handle(GetMainBigService request, CancellationToken cancellationToken)
     {
-        var obj = await servicesRepository.GetServicesByPageParamName(["MainBigService"],
+        var services = await servicesRepository.GetServicesByPageParamName(["MainBigService"],
             request.SelectButtonIdIfServiceEntryPageIsNot, request.PayMethodId,
             request.IncludePayoutService, cancellationToken);
 
-        return obj.FirstOrDefault();
+        return services.FirstOrDefault();
     }
 
     public async Task<List<ServiceGroup>?> Handle(GetServiceGroups request, CancellationToken cancellationToken)
