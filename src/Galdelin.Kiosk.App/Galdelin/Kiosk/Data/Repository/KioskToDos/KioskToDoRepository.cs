@@ -243,7 +243,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
                             DateFrom = toDo.DateFrom,
                             DateTo = toDo.DateTo,
                             StatusId = toDo.StatusId,
-                            UserId = (long)toDo.UserId,
+                            UserId = toDo.UserId,
                         };
                     // Add only marks the entity for insertion. UpdatedAt and TimeSent stay unset,
                     // so a new task with StatusId 0 shows as open and is not ready to report.
@@ -258,7 +258,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
                     entity.DateFrom = toDo.DateFrom;
                     entity.DateTo = toDo.DateTo;
                     entity.StatusId = toDo.StatusId;
-                    entity.UserId = (long)toDo.UserId;
+                    entity.UserId = toDo.UserId;
                 }
 
                 // Nothing reaches the database before this call; the insert or update is written
@@ -283,7 +283,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
                     DateFrom = toDo.DateFrom,
                     DateTo = toDo.DateTo,
                     StatusId = toDo.StatusId,
-                    UserId = (long)toDo.UserId,
+                    UserId = toDo.UserId,
                 };
                 // AddAsync, like Add, only marks the entity for insertion; the row is written by
                 // SaveChangesAsync below.
@@ -295,7 +295,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
                 entity.DateFrom = toDo.DateFrom;
                 entity.DateTo = toDo.DateTo;
                 entity.StatusId = toDo.StatusId;
-                entity.UserId = (long)toDo.UserId;
+                entity.UserId = toDo.UserId;
                 // An update here also stamps UpdatedAt, so an existing task with a non-zero server
                 // status and a null TimeSent becomes ready to report.
                 entity.UpdatedAt = DateTime.Now;
