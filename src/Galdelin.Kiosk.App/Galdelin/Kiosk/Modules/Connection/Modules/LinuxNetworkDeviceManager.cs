@@ -196,7 +196,7 @@ public class LinuxNetworkDeviceManager : INetworkDeviceManager, IHostedService, 
     /// Sums the counters of every device, not only the active one, and counts a null device as 0;
     /// devices at 1000 and 250 bytes give 1250.
     /// </summary>
-    public ulong CurrentInterfaceTrafficUsage => _devices?.Values.Aggregate((ulong)0, (acc, x) => acc + (ulong)(x?.CurrentTrafficUsage ?? 0)) ?? 0;
+    public ulong CurrentInterfaceTrafficUsage => _devices?.Values.Aggregate((ulong)0, (acc, x) => acc + (x?.CurrentTrafficUsage ?? 0)) ?? 0;
 
     public IEnumerable<INetworkInterfaceWrapper> Interfaces => _interfaces;
 

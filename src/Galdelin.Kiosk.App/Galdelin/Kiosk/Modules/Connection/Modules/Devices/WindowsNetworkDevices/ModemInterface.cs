@@ -1922,7 +1922,7 @@ internal sealed class ModemInterface : IModemNetworkDevice, IDisposable, IEquata
 
         Logger.Debug("Найден модем {0} на порту {1}", Name, modemAttachedSerialName);
 
-        SerialPortManager.ReservePort((string)modemAttachedSerialName);
+        SerialPortManager.ReservePort(modemAttachedSerialName);
         var deviceId = key.GetValue("MatchingDeviceId");
         string resutl = null;
         if (deviceId != null)
