@@ -1667,10 +1667,10 @@ public class WindowsNetworkDeviceManager : INetworkDeviceManager, IHostedService
             var regKeyRoot = Registry.LocalMachine;
             using var regKey = regKeyRoot.OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP");
 
-            var tmp = regKey.GetSubKeyNames();
+            var subKeyNames = regKey.GetSubKeyNames();
             var list = new List<double>();
 
-            foreach (var t in tmp)
+            foreach (var t in subKeyNames)
             {
                 if (double.TryParse(t.Remove(0, 1), NumberStyles.Any, CultureInfo.InvariantCulture, out _))
                 {
