@@ -263,8 +263,7 @@ namespace Galdelin.Kiosk.Data.Repository
         /// </summary>
         public async Task<KioskDbContext> CreateNewContextAsync(CancellationToken token = default)
         {
-            var ret = await _kioskDbContextFactory.CreateDbContextAsync(token);
-            return ret;
+            return await _kioskDbContextFactory.CreateDbContextAsync(token);
         }
     }
 }
