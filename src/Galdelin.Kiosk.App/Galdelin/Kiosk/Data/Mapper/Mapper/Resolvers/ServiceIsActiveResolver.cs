@@ -69,7 +69,7 @@ namespace Galdelin.Kiosk.Data.Mapper.Mapper.Resolvers
             if (commissionsList is null || commissionsList.Count == 0)
                 return false;
 
-            bool flagCash = commissionsList.Any(x =>
+            bool hasImplementedMethod = commissionsList.Any(x =>
             {
                 // A commission passes if its method id is implemented, or else if its method maps
                 // to a type that is implemented. One passing commission is enough.
@@ -81,7 +81,7 @@ namespace Galdelin.Kiosk.Data.Mapper.Mapper.Resolvers
                 return true;
             });
 
-            if (!flagCash)
+            if (!hasImplementedMethod)
                 return false;
 
             return true;
