@@ -85,7 +85,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
             using (var context = KioskDbContextFactory.CreateDbContext())
             {
                 return context.KioskToDos
-                    .Where(x => x.StatusId == 0)
+                    .Where(x => x.StatusId == (int)ToDoStatuses.New)
                     .Select(x => new ToDoItem()
                     {
                         ToDoId = x.Id,
@@ -107,7 +107,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
             await using var context = await KioskDbContextFactory.CreateDbContextAsync(token);
             // Same filter and projection as GetKioskToDos; the two must be kept in step.
             return await context.KioskToDos
-                .Where(x => x.StatusId == 0)
+                .Where(x => x.StatusId == (int)ToDoStatuses.New)
                 .Select(x => new ToDoItem()
                 {
                     ToDoId = x.Id,
@@ -133,7 +133,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
                 // UpdatedAt set and TimeSent null is returned; the same row after
                 // MarkKioskToDoAsSent is not.
                 return context.KioskToDos
-                     .Where(x => x.StatusId != 0 && x.UpdatedAt != null && x.TimeSent == null)
+                     .Where(x => x.StatusId != (int)ToDoStatuses.New && x.UpdatedAt != null && x.TimeSent == null)
                      .Select(x => new ShortKioskToDoItem()
                      {
                          ToDoId = x.Id,
@@ -153,7 +153,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
             await using var context = await KioskDbContextFactory.CreateDbContextAsync(token);
             // Same filter and projection as GetToDosToSend.
             return await context.KioskToDos
-                .Where(x => x.StatusId != 0 && x.UpdatedAt != null && x.TimeSent == null)
+                .Where(x => x.StatusId != (int)ToDoStatuses.New && x.UpdatedAt != null && x.TimeSent == null)
                 .Select(x => new ShortKioskToDoItem()
                 {
                     ToDoId = x.Id,
@@ -243,7 +243,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
                             DateFrom = toDo.DateFrom,
                             DateTo = toDo.DateTo,
                             StatusId = toDo.StatusId,
-                            UserId = (long)toDo.UserId,
+                            UserId = toDo.UserId,
                         };
                     // Add only marks the entity for insertion. UpdatedAt and TimeSent stay unset,
                     // so a new task with StatusId 0 shows as open and is not ready to report.
@@ -258,7 +258,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
                     entity.DateFrom = toDo.DateFrom;
                     entity.DateTo = toDo.DateTo;
                     entity.StatusId = toDo.StatusId;
-                    entity.UserId = (long)toDo.UserId;
+                    entity.UserId = toDo.UserId;
                 }
 
                 // Nothing reaches the database before this call; the insert or update is written
@@ -283,7 +283,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
                     DateFrom = toDo.DateFrom,
                     DateTo = toDo.DateTo,
                     StatusId = toDo.StatusId,
-                    UserId = (long)toDo.UserId,
+                    UserId = toDo.UserId,
                 };
                 // AddAsync, like Add, only marks the entity for insertion; the row is written by
                 // SaveChangesAsync below.
@@ -295,7 +295,7 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
                 entity.DateFrom = toDo.DateFrom;
                 entity.DateTo = toDo.DateTo;
                 entity.StatusId = toDo.StatusId;
-                entity.UserId = (long)toDo.UserId;
+                entity.UserId = toDo.UserId;
                 // An update here also stamps UpdatedAt, so an existing task with a non-zero server
                 // status and a null TimeSent becomes ready to report.
                 entity.UpdatedAt = DateTime.Now;
