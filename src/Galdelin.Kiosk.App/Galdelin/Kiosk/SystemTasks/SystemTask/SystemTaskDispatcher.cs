@@ -98,39 +98,39 @@ public class SystemTaskDispatcher : IAfterStartTask, INotificationHandler<Termin
         // Disabled settings get no task object at all.
         foreach (var task in settings.Where(o => o.IsEnabled))
 		{
-			SystemTaskBase task1 = null;
-			// Event types not listed here leave task1 null and are skipped.
+			SystemTaskBase systemTask = null;
+			// Event types not listed here leave systemTask null and are skipped.
 			switch (task.EventType)
 			{
 				case SystemEventType.Suspend:
-					task1 = ServiceProvider.GetRequiredService<SuspendSystemTask>();
+					systemTask = ServiceProvider.GetRequiredService<SuspendSystemTask>();
 					break;
 				case SystemEventType.Hibernate:
-					task1 = ServiceProvider.GetRequiredService<HibernateSystemTask>();
+					systemTask = ServiceProvider.GetRequiredService<HibernateSystemTask>();
 					break;
 				case SystemEventType.Shutdown:
-					task1 = ServiceProvider.GetRequiredService<ShutdownSystemTask>();
+					systemTask = ServiceProvider.GetRequiredService<ShutdownSystemTask>();
 					break;
 				case SystemEventType.ScreenOff:
-					task1 = ServiceProvider.GetRequiredService<ScreenTurnOffSystemTask>();
+					systemTask = ServiceProvider.GetRequiredService<ScreenTurnOffSystemTask>();
 					break;
 				case SystemEventType.LowMemory:
-					task1 = ServiceProvider.GetRequiredService<LowMemorySystemTask>();
+					systemTask = ServiceProvider.GetRequiredService<LowMemorySystemTask>();
 					break;
 				case SystemEventType.RebootWithoutClick:
-					task1 = ServiceProvider.GetRequiredService<RebootOnNoClickTask>();
+					systemTask = ServiceProvider.GetRequiredService<RebootOnNoClickTask>();
 					break;
 				case SystemEventType.Reboot:
-					task1 = ServiceProvider.GetRequiredService<RebootSystemTask>();
+					systemTask = ServiceProvider.GetRequiredService<RebootSystemTask>();
 					break;
 			}
 
-			if (task1 != null)
+			if (systemTask != null)
 			{
 				// Setup must run before the task is started, because StartEventAsync depends on
 				// the start type, times and enabled flag that Setup fills in.
-				task1.Setup(task);
-				Events.Add(task1);
+				systemTask.Setup(task);
+				Events.Add(systemTask);
 			}
 		}
     }
