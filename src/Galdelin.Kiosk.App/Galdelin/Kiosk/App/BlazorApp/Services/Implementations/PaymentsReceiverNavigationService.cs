@@ -56,11 +56,11 @@ public class PaymentsReceiverNavigationService : IPaymentsReceiverNavigationServ
     private void OnStateError(object? sender, EventArgs e)
     {
         // Blocks on the UI manager's error handling before deciding whether to navigate.
-        var b = AppUIManager.PaymentsReceiverStateError().Result;
+        var handled = AppUIManager.PaymentsReceiverStateError().Result;
         // While listening, navigation is left to OnStateChanged, because PaymentsReceiverState
         // raises StateChanged right after StateError. Navigating here as well would load the page
         // twice.
-        if (!b && !_navigateIfStateChanged)
+        if (!handled && !_navigateIfStateChanged)
         {
             LoadPageByState();
         }
