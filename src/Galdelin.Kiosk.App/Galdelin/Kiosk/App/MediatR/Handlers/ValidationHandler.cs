@@ -37,9 +37,9 @@ public class ValidationHandler(
         await uIManager.ValidationChanged(ValidationStatus.Success, notification.Args);
         // ValidationChanged is awaited first, so the status is reported before the completion
         // result decides whether this handler navigates.
-        var noHandled = await uIManager.ValidationComplete(notification.Args);
+        var handled = await uIManager.ValidationComplete(notification.Args);
 
-        if (noHandled == false)
+        if (handled == false)
         {
             // A change-of-service validation skips the page lookup and hands straight to the
             // payment-method router.
@@ -79,10 +79,10 @@ public class ValidationHandler(
     {
         // Notification
         await uIManager.ValidationChanged(ValidationStatus.Error, notification.Args);
-        var noHandled = await uIManager.ValidationFailed(notification.Args);
+        var handled = await uIManager.ValidationFailed(notification.Args);
 
         // RazorPage
-        if (noHandled == false && !router.IsBlazorPage)
+        if (handled == false && !router.IsBlazorPage)
         {
             router.Navigate("validation/failed");
         }
