@@ -38,12 +38,12 @@ namespace Galdelin.Kiosk.App.Middlewares
             var ext = Path.GetExtension(path);
             // A path with no extension, such as /blazor/Settings, counts as a page; /img/logo.png
             // does not, so its 404 stands.
-            var isFileNotFile = string.IsNullOrEmpty(ext);
+            var isPage = string.IsNullOrEmpty(ext);
 
             await _next(context);
 
             // Checked only after the rest of the pipeline has produced its status code.
-            if (context.Response.StatusCode is 404 && isFileNotFile)
+            if (context.Response.StatusCode is 404 && isPage)
             {
                 _logger.LogInformation($"404 Not found. Redirect: {path} => {redirectPage}");
                 context.Response.Redirect(redirectPage);
