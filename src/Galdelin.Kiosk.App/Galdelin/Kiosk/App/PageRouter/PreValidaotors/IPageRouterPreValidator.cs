@@ -20,7 +20,7 @@ public interface IPageRouterPreValidator
 
     Task CheckIfNeedEnterPayAmount(Func<Task> noNeedEnterPayAmont);
 
-    Task CheckIfNeedEnterPhoneNumber(Func<Task> noNeedAccountEnter);
+    Task CheckIfNeedEnterPhoneNumber(Func<Task> noNeedEnterPhoneNumber);
 
     Task LoadFinTelVerificationPage();
 

@@ -290,7 +290,7 @@ namespace Galdelin.Kiosk.App.PageRouter.PreValidaotors
             await noNeedAccountEnter.InvokeNullable();
         }
 
-        public async Task CheckIfNeedEnterPhoneNumber(Func<Task> noNeedAccountEnter)
+        public async Task CheckIfNeedEnterPhoneNumber(Func<Task> noNeedEnterPhoneNumber)
         {
             bool needEnterPhoneNumber = ServiceDictionary.GetValue<bool>("NeedEnterPhoneNumber", false);
             bool requiredEnterPhoneNumber = ServiceDictionary.GetValue<bool>("RequiredEnterPhoneNumber", false);
@@ -307,7 +307,7 @@ namespace Galdelin.Kiosk.App.PageRouter.PreValidaotors
             }
 
             // When no phone page is needed, the amount check runs next with the same continuation.
-            await CheckIfNeedEnterPayAmount(noNeedAccountEnter);
+            await CheckIfNeedEnterPayAmount(noNeedEnterPhoneNumber);
         }
 
         /// <summary>
