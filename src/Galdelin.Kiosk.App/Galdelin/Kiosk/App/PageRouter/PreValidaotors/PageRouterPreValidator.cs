@@ -227,8 +227,7 @@ namespace Galdelin.Kiosk.App.PageRouter.PreValidaotors
 
             // Reached only when the full-name page is not loaded, so a payment that needs both
             // pages sees them in two separate calls.
-            bool wasRedirect = await CheckIfNeedConfirmRecipientFullName(needConfirmFullName);
-            return wasRedirect;
+            return await CheckIfNeedConfirmRecipientFullName(needConfirmFullName);
         }
 
         /// <summary>
