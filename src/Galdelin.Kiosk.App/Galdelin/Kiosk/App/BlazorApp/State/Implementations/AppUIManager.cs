@@ -2654,20 +2654,20 @@ namespace Galdelin.Kiosk.App.BlazorApp.State.Implementations
                 // recognised and the method returns false.
                 switch (ClienveldeNix.PopValueFor<long>("error_code"))
                 {
-                    case 1000005:
+                    case (long)ValidationErrorCode.WrongOtp:
                         this.ShowІncorrectСodePopup(2644, 2645);
                         break;
-                    case 1000011:
+                    case (long)ValidationErrorCode.WrongOtpCall:
                         this.ShowІncorrectСodePopup(2646, 2647);
                         break;
-                    case 1000010:
-                    case 1000013:
+                    case (long)ValidationErrorCode.OtpResendLimit:
+                    case (long)ValidationErrorCode.OtpAttemptsLimit:
                         this.ShowOtpResendLimitPopup();
                         break;
                     // This code shows the recall limit popup only when force_enter_otp_code_ft is
                     // set, and clears that flag. Without the flag it falls back to the resend
                     // limit popup.
-                    case 1000014:
+                    case (long)ValidationErrorCode.OtpCallLimit:
                     {
                         if(ClienveldeNix.HasNotNullVariable("force_enter_otp_code_ft"))
                         {
