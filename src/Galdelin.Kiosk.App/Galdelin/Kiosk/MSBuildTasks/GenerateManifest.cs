@@ -37,8 +37,8 @@ namespace Galdelin.Kiosk.MSBuildTasks
             try
             {
                 Log.LogMessage(MessageImportance.High, $"[GenerateManifest] Starting manifest generation. OutputPath: {OutputPath}...");
-                var targetDir = Path.Combine(OutputPath, ExecutableFileName);
-                var versionInfo = FileVersionInfo.GetVersionInfo(targetDir);
+                var executablePath = Path.Combine(OutputPath, ExecutableFileName);
+                var versionInfo = FileVersionInfo.GetVersionInfo(executablePath);
                 var targetVersion = versionInfo.FileVersion;
                 var manifestFileName = string.IsNullOrEmpty(ManifestFileName) ? $"{targetVersion}.json" : ManifestFileName;
                 var manifestPath = Path.Combine(OutputPath, manifestFileName);
@@ -57,7 +57,7 @@ namespace Galdelin.Kiosk.MSBuildTasks
                     }).ToList();
                 var json = JsonConvert.SerializeObject(items, Formatting.Indented);
                 File.WriteAllText(manifestPath, json);
-                Log.LogMessage(MessageImportance.High, $"[GenerateManifest] Manifest for {Path.GetFileName(targetDir)} successfully generated and saved to {manifestPath} file.");
+                Log.LogMessage(MessageImportance.High, $"[GenerateManifest] Manifest for {Path.GetFileName(executablePath)} successfully generated and saved to {manifestPath} file.");
             }
             catch (Exception ex)
             {
@@ -74,12 +74,12 @@ namespace Galdelin.Kiosk.MSBuildTasks
             try
             {
                 var filename = VersionFileName;
-                var targetDir = Path.Combine(OutputPath, ExecutableFileName);
-                var versionInfo = FileVersionInfo.GetVersionInfo(targetDir);
+                var executablePath = Path.Combine(OutputPath, ExecutableFileName);
+                var versionInfo = FileVersionInfo.GetVersionInfo(executablePath);
                 var targetVersion = new { version = versionInfo.FileVersion, productVersion = versionInfo.ProductVersion, fileVersion = versionInfo.FileVersion };
                 var json = JsonConvert.SerializeObject(targetVersion, Newtonsoft.Json.Formatting.Indented);
                 File.WriteAllText(Path.Combine(OutputPath, filename), json);
-                Log.LogMessage(MessageImportance.High, $"[GenerateManifest] VersionFile for {Path.GetFileName(targetDir)} successfully generated and saved to {filename} file.");
+                Log.LogMessage(MessageImportance.High, $"[GenerateManifest] VersionFile for {Path.GetFileName(executablePath)} successfully generated and saved to {filename} file.");
             }
             catch (Exception ex)
             {
