@@ -254,7 +254,7 @@ public class ServiceMenuDevicesVM : CardReaderVM
         {
             // The previously selected row, if any, is read once so that focus can be put back
             // after a rebuild.
-            var hed = PrinterItem.Value as PrinterItem;
+            var selectedRow = PrinterItem.Value as PrinterItem;
             int i = 0;
             foreach (var item in settings!)
             {
@@ -272,7 +272,7 @@ public class ServiceMenuDevicesVM : CardReaderVM
                     PrintMarginLefts = PrinterMarginRight,
                     PrintMarginRights = PrinterMarginRight,
                     FontSizes = PrinterCharSize,
-                    IsFocused = hed?.Index == i
+                    IsFocused = selectedRow?.Index == i
                 };
 
                 items.Add(newItem);
