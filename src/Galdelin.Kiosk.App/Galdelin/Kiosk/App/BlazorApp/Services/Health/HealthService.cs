@@ -373,7 +373,7 @@ public class HealthService : IHostedService, IHealthService
     /// Handler for the watchdog's occurred event; instead of restarting, it tries to reload only
     /// the affected window.
     /// </summary>
-    private async Task OnFrontendFreezeOccurred(string arg)
+    private async Task OnFrontendFreezeOccurred(string windowKey)
     {
         try
         {
@@ -383,25 +383,25 @@ public class HealthService : IHostedService, IHealthService
 
             // If the last reload of this window was 5 minutes ago, it is skipped; once 15 minutes
             // have passed, the reload proceeds.
-            if (_lastRestartTimes.TryGetValue(arg, out DateTime lastRestart))
+            if (_lastRestartTimes.TryGetValue(windowKey, out DateTime lastRestart))
             {
                 TimeSpan elapsed = now - lastRestart;
                 if (elapsed < MinRestartInterval)
                 {
-                    _logger.LogWarning("Часті спроби перезавантаження для вікна '{windowKey}'. Останній перезапуск був {elapsedMinutes:F1} хв. тому (мін. інтервал: {minIntervalMinutes} хв). Пропускаємо.", arg, elapsed.TotalMinutes, MinRestartInterval.TotalMinutes);
+                    _logger.LogWarning("Часті спроби перезавантаження для вікна '{windowKey}'. Останній перезапуск був {elapsedMinutes:F1} хв. тому (мін. інтервал: {minIntervalMinutes} хв). Пропускаємо.", windowKey, elapsed.TotalMinutes, MinRestartInterval.TotalMinutes);
                     return;
                 }
             }
 
             // The time is recorded before the reload, so a reload that throws still counts toward
             // the throttle.
-            _lastRestartTimes[arg] = now;
+            _lastRestartTimes[windowKey] = now;
 
-            _logger.LogWarning("Frontend freeze occurred. Attempting to reload page. Window key: {windowKey}", arg);
+            _logger.LogWarning("Frontend freeze occurred. Attempting to reload page. Window key: {windowKey}", windowKey);
 
             // Only these two keys trigger a reload; any other key is still recorded in the
             // dictionary, but nothing is reloaded.
-            switch (arg)
+            switch (windowKey)
             {
                 case "MainWindow":
                     _windowManager.RestartMainWindow();
