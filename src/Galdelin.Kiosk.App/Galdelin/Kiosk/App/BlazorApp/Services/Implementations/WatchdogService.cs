@@ -36,9 +36,9 @@ namespace Galdelin.Kiosk.App.BlazorApp.Services.Implementations
         {
             try
             {
-                string v = await _watchdogClient.GetVersionAsync(token);
-                if (v != null)
-                    return v + " (online)";
+                string onlineVersion = await _watchdogClient.GetVersionAsync(token);
+                if (onlineVersion != null)
+                    return onlineVersion + " (online)";
             }
             catch (OperationCanceledException)
             {
