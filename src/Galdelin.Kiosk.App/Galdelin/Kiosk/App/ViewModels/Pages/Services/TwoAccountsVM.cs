@@ -53,20 +53,20 @@ public class TwoAccountsVM : ServicePageVM
     {
         _router = router;
 
-        var input1 = inputFactory.Regex("AgreementID");
-        var input2 = inputFactory.Regex("AdditionalParameter1");
+        var accountInput = inputFactory.Regex("AgreementID");
+        var additionalParameterInput = inputFactory.Regex("AdditionalParameter1");
          
         // Each input is bound to a model property name, with the binding tied to
         // ModelDisposedToken.
-        inputBinder.Bind(input1, modelPropertyName: "acc_number", ModelDisposedToken);
-        inputBinder.Bind(input2, modelPropertyName: "additional_parameter1", ModelDisposedToken);
+        inputBinder.Bind(accountInput, modelPropertyName: "acc_number", ModelDisposedToken);
+        inputBinder.Bind(additionalParameterInput, modelPropertyName: "additional_parameter1", ModelDisposedToken);
 
         // The local copy is what the lambdas below capture.
         var inputs =
             (_inputs =
             [
-                input1,
-                input2
+                accountInput,
+                additionalParameterInput
             ]);
 
         // Switch drops the previous input's Observe stream whenever the index changes, so
