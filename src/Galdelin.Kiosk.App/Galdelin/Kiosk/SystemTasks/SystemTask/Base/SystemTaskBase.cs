@@ -68,11 +68,11 @@ public abstract class SystemTaskBase : IDisposable
             if (EventStartType == SystemEventStartType.Periodic)
                 return BeginTime.TotalMilliseconds;
 
-            TimeSpan daily = DateTime.Now.TimeOfDay;
+            TimeSpan now = DateTime.Now.TimeOfDay;
             
             // For example, BeginTime 03:00 and now 22:00 give 24h − 22h + 3h = 5 hours. When now
             // equals BeginTime exactly, the second branch gives a full day, not zero.
-            return BeginTime > daily ? (BeginTime - daily).TotalMilliseconds : (TimeSpan.FromDays(1) - daily + BeginTime).TotalMilliseconds;
+            return BeginTime > now ? (BeginTime - now).TotalMilliseconds : (TimeSpan.FromDays(1) - now + BeginTime).TotalMilliseconds;
         }
     }
 
