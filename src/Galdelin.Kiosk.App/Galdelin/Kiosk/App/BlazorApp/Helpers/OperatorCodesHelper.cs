@@ -1,8 +1,8 @@
 /*
- * Maps a phone-number prefix to a mobile operator name. The first read of AllOperatorСodes asks
+ * Maps a phone-number prefix to a mobile operator name. The first read of AllOperatorCodes asks
  * MediatR for each operator's stored codes property and expands every code into forms with and
  * without a leading zero. It then caches one prefix list per operator, and a missing, empty or
- * failing property falls back to the built-in list in _codes. BaseOperatorСodes is a cached subset
+ * failing property falls back to the built-in list in _codes. BaseOperatorCodes is a cached subset
  * for the three operators in _baseOperators, and GetOperatorByCode searches one of the two maps.
  */
 using Galdelin.Kiosk.Data.Enums;
@@ -41,8 +41,8 @@ public class OperatorCodesHelper
     /// Both caches are filled on first read and never rebuilt, so changed kiosk properties take
     /// effect only in a new instance.
     /// </summary>
-    private Dictionary<IEnumerable<string>, string> _allOperatorСodes;
-    private Dictionary<IEnumerable<string>, string> _baseOperatorСodes;
+    private Dictionary<IEnumerable<string>, string> _allOperatorCodes;
+    private Dictionary<IEnumerable<string>, string> _baseOperatorCodes;
 
     public OperatorCodesHelper(ILogger<OperatorCodesHelper> logger, IMediator mediator)
     {
@@ -54,14 +54,14 @@ public class OperatorCodesHelper
     /// Keys are the prefix lists themselves and compare by reference, so the map is searched by
     /// scanning entries rather than by key lookup.
     /// </summary>
-    public Dictionary<IEnumerable<string>, string> AllOperatorСodes
+    public Dictionary<IEnumerable<string>, string> AllOperatorCodes
     {
         get
         {
-            if (_allOperatorСodes != null)
-                return _allOperatorСodes;
+            if (_allOperatorCodes != null)
+                return _allOperatorCodes;
 
-            _allOperatorСodes = new Dictionary<IEnumerable<string>, string>
+            _allOperatorCodes = new Dictionary<IEnumerable<string>, string>
             {
                 {GetCodes(KioskPropertyKeys.LifcellCodes), nameof(KioskPropertyKeys.Lifcell)},
                 {GetCodes(KioskPropertyKeys.VodafoneCodes), nameof(KioskPropertyKeys.Vodafone)},
@@ -71,23 +71,23 @@ public class OperatorCodesHelper
                 {GetCodes(KioskPropertyKeys.ThreeMobCodes), nameof(KioskPropertyKeys.ThreeMob)},
             };
 
-            return _allOperatorСodes;
+            return _allOperatorCodes;
         }
     }
 
-    public Dictionary<IEnumerable<string>, string> BaseOperatorСodes
+    public Dictionary<IEnumerable<string>, string> BaseOperatorCodes
     {
         get
         {
-            if (_baseOperatorСodes != null)
-                return _baseOperatorСodes;
+            if (_baseOperatorCodes != null)
+                return _baseOperatorCodes;
 
-            // Derived from AllOperatorСodes, so reading this first also fills the full cache.
-            _baseOperatorСodes = AllOperatorСodes
+            // Derived from AllOperatorCodes, so reading this first also fills the full cache.
+            _baseOperatorCodes = AllOperatorCodes
                 .Where(x => _baseOperators.Contains(x.Value))
                 .ToDictionary(k => k.Key, v => v.Value);
 
-            return _baseOperatorСodes;
+            return _baseOperatorCodes;
         }
     }
 
@@ -97,8 +97,8 @@ public class OperatorCodesHelper
         // because MakeCode stored both forms, while "0631" matches nothing. With no match the
         // default entry yields null.
         var @operator = (useBaseOperators
-            ? BaseOperatorСodes
-            : AllOperatorСodes).FirstOrDefault(x => x.Key.Contains(code)).Value;
+            ? BaseOperatorCodes
+            : AllOperatorCodes).FirstOrDefault(x => x.Key.Contains(code)).Value;
 
         // This enum name gets a different display spelling; every other operator is returned as
         // its enum name.
@@ -177,7 +177,7 @@ public class OperatorCodesHelper
     }
 
     /// <summary>
-    /// Operators kept in BaseOperatorСodes; these are compared with the map values, which are the
+    /// Operators kept in BaseOperatorCodes; these are compared with the map values, which are the
     /// same nameof strings.
     /// </summary>
     static string[] _baseOperators = new string[] { nameof(KioskPropertyKeys.Lifcell), nameof(KioskPropertyKeys.Vodafone), nameof(KioskPropertyKeys.Kyivstar) };
