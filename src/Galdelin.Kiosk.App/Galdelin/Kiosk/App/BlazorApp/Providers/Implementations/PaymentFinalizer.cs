@@ -108,7 +108,7 @@ public class PaymentFinalizer : IPaymentFinalizer, IDisposable
     /// Static, so it serialises completion across every PaymentFinalizer instance, not just this
     /// one.
     /// </summary>
-    private static readonly SemaphoreSlim _сompleteAndLoadFinalPageSemaphore = new(1, 1);
+    private static readonly SemaphoreSlim _completeAndLoadFinalPageSemaphore = new(1, 1);
     /// <summary>
     /// When the final page is not skipped and a payment already has a receipt, the receipt page is
     /// shown at once without completing the receive; every other case blocks this handler until a
@@ -155,7 +155,7 @@ public class PaymentFinalizer : IPaymentFinalizer, IDisposable
         // Wait(0) does not block: if another completion holds the semaphore, this call returns
         // true at once, so a Safe caller does not treat it as failure and jump to the default
         // page.
-        if ( !_сompleteAndLoadFinalPageSemaphore.Wait( 0 ) ) {
+        if ( !_completeAndLoadFinalPageSemaphore.Wait( 0 ) ) {
             _logger.LogWarning("Failed to acquire semaphore for completing receive and loading final page.");
             return true;
         }
@@ -191,7 +191,7 @@ public class PaymentFinalizer : IPaymentFinalizer, IDisposable
             // returning to the default page.
             return false;
         } finally {
-            _сompleteAndLoadFinalPageSemaphore.Release();
+            _completeAndLoadFinalPageSemaphore.Release();
         }
     }
 }
