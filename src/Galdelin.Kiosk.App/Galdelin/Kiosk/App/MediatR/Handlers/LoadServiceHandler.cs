@@ -39,7 +39,7 @@ public class LoadServiceHandler :
     private readonly IClienveldeNixsContext _clienveldeNixsContext;
     private readonly IClientServicesContext _clientServicesContext;
     private readonly IMultiplyClientServicesContext _multiplyClientServicesContext;
-    private readonly IClienveldeNixFactory _сlienveldeNixFactory;
+    private readonly IClienveldeNixFactory _clienveldeNixFactory;
     private readonly IPaymentMethodSelector _paymentMethodSelector;
     private readonly IStatisticAccounter _statisticAccounter;
     
@@ -86,7 +86,7 @@ public class LoadServiceHandler :
         IMultiplyClientServicesContext multiplyClientServicesContext,
         ILogger<LoadServiceHandler> logger,
         IAppUIManager uIManager,
-        IClienveldeNixFactory сlienveldeNixFactory,
+        IClienveldeNixFactory clienveldeNixFactory,
         IPaymentMethodSelector paymentMethodSelector,
         IStatisticAccounter statisticAccounter)
     {
@@ -96,7 +96,7 @@ public class LoadServiceHandler :
         _multiplyClientServicesContext = multiplyClientServicesContext;
         _logger = logger;
         _uIManager = uIManager;
-        _сlienveldeNixFactory = сlienveldeNixFactory;
+        _clienveldeNixFactory = clienveldeNixFactory;
         _paymentMethodSelector = paymentMethodSelector;
         _statisticAccounter = statisticAccounter;
     }
@@ -289,7 +289,7 @@ public class LoadServiceHandler :
 
         if (payment == null)
         {
-            payment = (await _сlienveldeNixFactory.CreateAsync(request.Payment, cancellationToken)).Ok;
+            payment = (await _clienveldeNixFactory.CreateAsync(request.Payment, cancellationToken)).Ok;
             if (payment == null)
             {
                 return Unit.Value;
