@@ -227,8 +227,7 @@ namespace Galdelin.Kiosk.App.PageRouter.PreValidaotors
 
             // Reached only when the full-name page is not loaded, so a payment that needs both
             // pages sees them in two separate calls.
-            bool wasRedirect = await CheckIfNeedConfirmRecipientFullName(needConfirmFullName);
-            return wasRedirect;
+            return await CheckIfNeedConfirmRecipientFullName(needConfirmFullName);
         }
 
         /// <summary>
@@ -290,7 +289,7 @@ namespace Galdelin.Kiosk.App.PageRouter.PreValidaotors
             await noNeedAccountEnter.InvokeNullable();
         }
 
-        public async Task CheckIfNeedEnterPhoneNumber(Func<Task> noNeedAccountEnter)
+        public async Task CheckIfNeedEnterPhoneNumber(Func<Task> noNeedEnterPhoneNumber)
         {
             bool needEnterPhoneNumber = ServiceDictionary.GetValue<bool>("NeedEnterPhoneNumber", false);
             bool requiredEnterPhoneNumber = ServiceDictionary.GetValue<bool>("RequiredEnterPhoneNumber", false);
@@ -307,7 +306,7 @@ namespace Galdelin.Kiosk.App.PageRouter.PreValidaotors
             }
 
             // When no phone page is needed, the amount check runs next with the same continuation.
-            await CheckIfNeedEnterPayAmount(noNeedAccountEnter);
+            await CheckIfNeedEnterPayAmount(noNeedEnterPhoneNumber);
         }
 
         /// <summary>
