@@ -2970,14 +2970,14 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                                     // no table entry falls back to an empty BillInfo with default
                                     // denomination and currency.
                                     var bi = GetBillInfo(Convert.ToInt32(item.Data)) ?? new BillInfo();
-                                    var args2 = new EscrowBillEventArgs(bi.UlDenomination, (ValidatorCurrency)bi.ValidatorCurrency);
+                                    var escrowArgs = new EscrowBillEventArgs(bi.UlDenomination, (ValidatorCurrency)bi.ValidatorCurrency);
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnEscrowBillCallback, args2);
+                                        m_AsyncOperation.Post(m_OnEscrowBillCallback, escrowArgs);
                                     }
                                     else
                                     {
-                                        OnEscrowBill(args2);
+                                        OnEscrowBill(escrowArgs);
                                     }
                                     break;
                                 case ValidatorState.BillStacked:
@@ -3029,67 +3029,67 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                                     // and reset-time events all wrap their numeric data as a
                                     // single RUB BillInfo denomination inside
                                     // DispensingBillEventArgs.
-                                    var billInfo2 = new BillInfo
+                                    var dispensedBill = new BillInfo
                                     {
                                         UlDenomination = Convert.ToUInt64(item.Data),
                                         ValidatorCurrency = ValidatorCurrency.RUB
                                     };
-                                    var args2_1 = new DispensingBillEventArgs(new List<BillInfo>() { billInfo2 });
+                                    var dispensedArgs = new DispensingBillEventArgs(new List<BillInfo>() { dispensedBill });
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnBillDispensedCallback, args2_1);
+                                        m_AsyncOperation.Post(m_OnBillDispensedCallback, dispensedArgs);
                                     }
                                     else
                                     {
-                                        OnBillDispensed(args2_1);
+                                        OnBillDispensed(dispensedArgs);
                                     }
                                     break;
                                 case ValidatorState.BillDispensing:
-                                    var billInfo2_1 = new BillInfo
+                                    var dispensingBill = new BillInfo
                                     {
                                         UlDenomination = Convert.ToUInt64(item.Data),
                                         ValidatorCurrency = ValidatorCurrency.RUB
                                     };
-                                    var args2_2 = new DispensingBillEventArgs(new List<BillInfo>() { billInfo2_1 });
+                                    var dispensingArgs = new DispensingBillEventArgs(new List<BillInfo>() { dispensingBill });
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnBillDispensingCallback, args2_2);
+                                        m_AsyncOperation.Post(m_OnBillDispensingCallback, dispensingArgs);
                                     }
                                     else
                                     {
-                                        OnBillDispensing(args2_2);
+                                        OnBillDispensing(dispensingArgs);
                                     }
                                     break;
                                 case ValidatorState.BillFloated:
-                                    var billInfo2_2 = new BillInfo
+                                    var floatedBill = new BillInfo
                                     {
                                         UlDenomination = Convert.ToUInt64(item.Data),
                                         ValidatorCurrency = ValidatorCurrency.RUB
                                     };
-                                    var args2_3 = new DispensingBillEventArgs(new List<BillInfo>() { billInfo2_2 });
+                                    var floatedArgs = new DispensingBillEventArgs(new List<BillInfo>() { floatedBill });
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnFloatedCallback, args2_3);
+                                        m_AsyncOperation.Post(m_OnFloatedCallback, floatedArgs);
                                     }
                                     else
                                     {
-                                        OnFloated(args2_3);
+                                        OnFloated(floatedArgs);
                                     }
                                     break;
                                 case ValidatorState.BillFloating:
-                                    var billInfo2_3 = new BillInfo
+                                    var floatingBill = new BillInfo
                                     {
                                         UlDenomination = Convert.ToUInt64(item.Data),
                                         ValidatorCurrency = ValidatorCurrency.RUB
                                     };
-                                    var args2_4 = new DispensingBillEventArgs(new List<BillInfo>() { billInfo2_3 });
+                                    var floatingArgs = new DispensingBillEventArgs(new List<BillInfo>() { floatingBill });
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnFloatingCallback, args2_4);
+                                        m_AsyncOperation.Post(m_OnFloatingCallback, floatingArgs);
                                     }
                                     else
                                     {
-                                        OnFloating(args2_4);
+                                        OnFloating(floatingArgs);
                                     }
                                     break;
                                 case ValidatorState.CashboxEmptying:
@@ -3113,92 +3113,92 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                                     }
                                     break;
                                 case ValidatorState.HopperDispense:
-                                    var billInfo2_5 = new BillInfo
+                                    var hopperDispenseBill = new BillInfo
                                     {
                                         UlDenomination = Convert.ToUInt64(item.Data),
                                         ValidatorCurrency = ValidatorCurrency.RUB
                                     };
-                                    var args2_5 = new DispensingBillEventArgs(new List<BillInfo>() { billInfo2_5 });
+                                    var hopperDispenseArgs = new DispensingBillEventArgs(new List<BillInfo>() { hopperDispenseBill });
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnSmartEmptyingCallback, args2_5);
+                                        m_AsyncOperation.Post(m_OnSmartEmptyingCallback, hopperDispenseArgs);
                                     }
                                     else
                                     {
-                                        OnSmartEmptying(args2_5);
+                                        OnSmartEmptying(hopperDispenseArgs);
                                     }
                                     break;
                                 case ValidatorState.HopperStored:
-                                    var billInfo2_6 = new BillInfo
+                                    var hopperStoredBill = new BillInfo
                                     {
                                         UlDenomination = Convert.ToUInt64(item.Data),
                                         ValidatorCurrency = ValidatorCurrency.RUB
                                     };
-                                    var args2_6 = new DispensingBillEventArgs(new List<BillInfo>() { billInfo2_6 });
+                                    var hopperStoredArgs = new DispensingBillEventArgs(new List<BillInfo>() { hopperStoredBill });
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnSmartEmptiedCallback, args2_6);
+                                        m_AsyncOperation.Post(m_OnSmartEmptiedCallback, hopperStoredArgs);
                                     }
                                     else
                                     {
-                                        OnSmartEmptied(args2_6);
+                                        OnSmartEmptied(hopperStoredArgs);
                                     }
                                     break;
                                 case ValidatorState.HopperJammed:
-                                    var billInfo2_7 = new BillInfo
+                                    var hopperJammedBill = new BillInfo
                                     {
                                         UlDenomination = Convert.ToUInt64(item.Data),
                                         ValidatorCurrency = ValidatorCurrency.RUB
                                     };
-                                    var args2_7 = new DispensingBillEventArgs(new List<BillInfo>() { billInfo2_7 });
+                                    var hopperJammedArgs = new DispensingBillEventArgs(new List<BillInfo>() { hopperJammedBill });
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnHopperJammedCallback, args2_7);
+                                        m_AsyncOperation.Post(m_OnHopperJammedCallback, hopperJammedArgs);
                                     }
                                     else
                                     {
-                                        OnHopperJammed(args2_7);
+                                        OnHopperJammed(hopperJammedArgs);
                                     }
                                     break;
                                 case ValidatorState.IncompletePayout: //Data - List<IncompeltePayout>
                                     // A payload that is not a list becomes an empty list, so
                                     // handlers always receive a non-null Incompletes.
-                                    var data2 = item.Data as List<IncompletePayout> ?? new List<IncompletePayout>();
-                                    var args3 = new IncompleteEventArgs { Incompletes = data2 };
+                                    var incompletePayouts = item.Data as List<IncompletePayout> ?? new List<IncompletePayout>();
+                                    var incompletePayoutArgs = new IncompleteEventArgs { Incompletes = incompletePayouts };
 
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnIncompletePayoutCallback, args3);
+                                        m_AsyncOperation.Post(m_OnIncompletePayoutCallback, incompletePayoutArgs);
                                     }
                                     else
                                     {
-                                        OnIncompletePayout(args3);
+                                        OnIncompletePayout(incompletePayoutArgs);
                                     }
                                     break;
                                 case ValidatorState.IncompleteFloat: //Data - List<IncompeltePayout>
-                                    var data2_2 = item.Data as List<IncompletePayout> ?? new List<IncompletePayout>();
-                                    var args3_3 = new IncompleteEventArgs { Incompletes = data2_2 };
+                                    var incompleteFloats = item.Data as List<IncompletePayout> ?? new List<IncompletePayout>();
+                                    var incompleteFloatArgs = new IncompleteEventArgs { Incompletes = incompleteFloats };
 
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnIncompleteFloatCallback, args3_3);
+                                        m_AsyncOperation.Post(m_OnIncompleteFloatCallback, incompleteFloatArgs);
                                     }
                                     else
                                     {
-                                        OnIncompleteFloat(args3_3);
+                                        OnIncompleteFloat(incompleteFloatArgs);
                                     }
                                     break;
                                 case ValidatorState.NoteHeldInBezel:
                                     // The payload is passed on as-is; if it is not
                                     // NoteHeldInBezelEventArgs, the handler receives null.
-                                    var data2_3 = item.Data as NoteHeldInBezelEventArgs;
+                                    var noteHeldInBezelArgs = item.Data as NoteHeldInBezelEventArgs;
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnNoteHeldInBezelCallback, data2_3);
+                                        m_AsyncOperation.Post(m_OnNoteHeldInBezelCallback, noteHeldInBezelArgs);
                                     }
                                     else
                                     {
-                                        OnNoteHeldInBezel(data2_3);
+                                        OnNoteHeldInBezel(noteHeldInBezelArgs);
                                     }
                                     outBillInfo = null;
                                     break;
@@ -3224,64 +3224,64 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                                     break;
                                 case ValidatorState.ErrorDuringPayout:
                                     //data as ErrorDuringPayoutEventArgs
-                                    var data2_5 = item.Data as ErrorDuringPayoutEventArgs;
+                                    var errorDuringPayoutArgs = item.Data as ErrorDuringPayoutEventArgs;
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnErrorDuringPayoutCallback, data2_5);
+                                        m_AsyncOperation.Post(m_OnErrorDuringPayoutCallback, errorDuringPayoutArgs);
                                     }
                                     else
                                     {
-                                        OnErrorDuringPayout(data2_5);
+                                        OnErrorDuringPayout(errorDuringPayoutArgs);
                                     }
                                     break;
                                 case ValidatorState.NoteIntoStoreAtReset:
                                     // For the reset-time events, the data is the reported value
                                     // divided by 100, and it is placed in UlDenomination.
-                                    var billInfo3 = new BillInfo
+                                    var storedAtResetBill = new BillInfo
                                     {
                                         UlDenomination = Convert.ToUInt64(item.Data),
                                         ValidatorCurrency = ValidatorCurrency.RUB
                                     };
-                                    var args3_1 = new DispensingBillEventArgs(new List<BillInfo>() { billInfo3 });
+                                    var storedAtResetArgs = new DispensingBillEventArgs(new List<BillInfo>() { storedAtResetBill });
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnNoteIntoStoreAtResetCallback, args3_1);
+                                        m_AsyncOperation.Post(m_OnNoteIntoStoreAtResetCallback, storedAtResetArgs);
                                     }
                                     else
                                     {
-                                        OnNoteIntoStoreAtReset(args3_1);
+                                        OnNoteIntoStoreAtReset(storedAtResetArgs);
                                     }
                                     break;
                                 case ValidatorState.NoteIntoStackerAtReset:
-                                    var billInfo3_2 = new BillInfo
+                                    var stackedAtResetBill = new BillInfo
                                     {
                                         UlDenomination = Convert.ToUInt64(item.Data),
                                         ValidatorCurrency = ValidatorCurrency.RUB
                                     };
-                                    var args3_4 = new DispensingBillEventArgs(new List<BillInfo>() { billInfo3_2 });
+                                    var stackedAtResetArgs = new DispensingBillEventArgs(new List<BillInfo>() { stackedAtResetBill });
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnNoteIntoStackerAtResetCallback, args3_4);
+                                        m_AsyncOperation.Post(m_OnNoteIntoStackerAtResetCallback, stackedAtResetArgs);
                                     }
                                     else
                                     {
-                                        OnNoteIntoStackerAtReset(args3_4);
+                                        OnNoteIntoStackerAtReset(stackedAtResetArgs);
                                     }
                                     break;
                                 case ValidatorState.NoteDispensedAtReset:
-                                    var billInfo4 = new BillInfo
+                                    var dispensedAtResetBill = new BillInfo
                                     {
                                         UlDenomination = Convert.ToUInt64(item.Data),
                                         ValidatorCurrency = ValidatorCurrency.RUB
                                     };
-                                    var args4 = new DispensingBillEventArgs(new List<BillInfo>() { billInfo4 });
+                                    var dispensedAtResetArgs = new DispensingBillEventArgs(new List<BillInfo>() { dispensedAtResetBill });
                                     if (m_CallEventsAsync)
                                     {
-                                        m_AsyncOperation.Post(m_OnNoteDispensedAtResetCallback, args4);
+                                        m_AsyncOperation.Post(m_OnNoteDispensedAtResetCallback, dispensedAtResetArgs);
                                     }
                                     else
                                     {
-                                        OnNoteDispensedAtReset(args4);
+                                        OnNoteDispensedAtReset(dispensedAtResetArgs);
                                     }
                                     break;
                             }// End Switch
