@@ -1012,12 +1012,12 @@ namespace PrintersManager.Printers
 
             if (!UseOnlySelfBoudRates || result.Count == 0)
             {
-                var sbyte96 = Enum.GetValues(typeof(BaudRate)).Cast<int>().ToList();
+                var baudRates = Enum.GetValues(typeof(BaudRate)).Cast<int>().ToList();
                 if (!result.Exists(o => o == 9600))
                 {
                     result.Add(9600);
                 }
-                result.AddRange(sbyte96.Except(result).OrderByDescending(i => i).ToList());
+                result.AddRange(baudRates.Except(result).OrderByDescending(i => i).ToList());
             }
             return result;
         }
