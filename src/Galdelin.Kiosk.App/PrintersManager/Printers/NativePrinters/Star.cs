@@ -116,26 +116,26 @@ public class Star : Printers.BasePrinter
 
         System.Text.Encoding unicode = System.Text.Encoding.Unicode;
         int startIndex = 0;
-        int num;
+        int crlfIndex;
         var str = "";
         byte[] bytes = null;
-        byte[] numArray1 = null;
+        byte[] encodedBytes = null;
 
         // Each CRLF-terminated piece is converted and sent, followed by a line feed. An empty
         // piece sends only the line feed, so "A\r\n\r\nB" prints A, a blank line and then B.
-        while ((num = text.IndexOf("\r\n", startIndex, StringComparison.Ordinal)) != -1)
+        while ((crlfIndex = text.IndexOf("\r\n", startIndex, StringComparison.Ordinal)) != -1)
         {
-            str = text.Substring(startIndex, num - startIndex);
-            startIndex = num + 2;
+            str = text.Substring(startIndex, crlfIndex - startIndex);
+            startIndex = crlfIndex + 2;
             if (str != string.Empty)
             {
                 bytes = unicode.GetBytes(str);
-                numArray1 = System.Text.Encoding.Convert(unicode, Encoding, bytes);
+                encodedBytes = System.Text.Encoding.Convert(unicode, Encoding, bytes);
                 // Bold is set false before each complete line and true before the trailing piece.
                 // Through the BoldChanged handler registered in the constructor, this switches
                 // BoldCommand.
                 FontSettings.Bold = false;
-                Printer.SendCommand(numArray1);
+                Printer.SendCommand(encodedBytes);
             }
 
             Printer.SendCommand(PrinterCommands.LF);
@@ -145,9 +145,9 @@ public class Star : Printers.BasePrinter
         if (str != string.Empty)
         {
             bytes = unicode.GetBytes(str);
-            numArray1 = System.Text.Encoding.Convert(unicode, Encoding, bytes);
+            encodedBytes = System.Text.Encoding.Convert(unicode, Encoding, bytes);
             FontSettings.Bold = true;
-            Printer.SendCommand(numArray1);
+            Printer.SendCommand(encodedBytes);
         }
 
         // Text after the last CRLF ends with a line feed only when lineFeed is true.
