@@ -213,7 +213,7 @@ namespace PrintersManager.Printers.NativePrinters
                 // The reply is read only on a COMPrinter; on any other port resString is still
                 // empty, so ManufacturerName ends up empty.
                 Printer.SendCommand(PrinterCommands.GS_I_n, new byte[] { 0x42 });
-                if (Printer is COMPrinter comPrinter1) resString = comPrinter1.ReadLineFromPort();
+                if (Printer is COMPrinter comPrinter) resString = comPrinter.ReadLineFromPort();
                 ManufacturerName = resString.Trim(trimChars);
                 return true;
             }
