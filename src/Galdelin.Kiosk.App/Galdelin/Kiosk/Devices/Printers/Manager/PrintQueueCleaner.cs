@@ -357,11 +357,11 @@ public class PrintQueueCleaner : IPrintQueueCleaner
                     {
                         var idProp = jobInfoType.GetProperty("JobIdentifier");
                         var submitterProp = jobInfoType.GetProperty("Submitter");
-                        var nameProp2 = jobInfoType.GetProperty("Name");
+                        var jobNameProp = jobInfoType.GetProperty("Name");
                         var statusProp = jobInfoType.GetProperty("JobStatus");
                         var id = idProp.GetValue(j)?.ToString() ?? "?";
                         var submitter = submitterProp.GetValue(j)?.ToString() ?? "";
-                        var name = nameProp2.GetValue(j)?.ToString() ?? "";
+                        var name = jobNameProp.GetValue(j)?.ToString() ?? "";
                         var status = statusProp.GetValue(j)?.ToString() ?? "";
                         // Produces, for example, Office-17 kiosk "receipt" Printing; the token
                         // before the first space is what the cancel methods accept.
