@@ -254,8 +254,7 @@ public class PosPaymentManager : DeviceManagerBase<IPosTerminal>, IPosPaymentMan
             return SendCommand(() =>
             {
                 Logger.LogInformation("Performing Purchase..");
-                var result = DeviceManager.Device.Purchase(sum, commissionSum, merchantId);
-                return result;
+                return DeviceManager.Device.Purchase(sum, commissionSum, merchantId);
             }, out var sent, new PaymentOperationResult(isCanceled: false, (int)PurchaseResultCode.ErrorPurchase), closePort: false);
 
         }
@@ -283,8 +282,7 @@ public class PosPaymentManager : DeviceManagerBase<IPosTerminal>, IPosPaymentMan
             return SendCommand(() =>
             {
                 Logger.LogInformation("Performing Confirm..");
-                var result = DeviceManager.Device.Confirm(paymentInfo);
-                return result;
+                return DeviceManager.Device.Confirm(paymentInfo);
             }, out var sent, new PaymentOperationResult(isCanceled: false, (int)PurchaseResultCode.ErrorPurchase));
 
         }
