@@ -500,8 +500,7 @@ namespace Galdelin.Kiosk.Devices.CardReaders.NfcBankCardReader
             }
 
             var aflValue = tlv80.Value;
-            var afl = aflValue?.Skip(2).Take(aflValue.Length - 2).ToArray();
-            return afl;
+            return aflValue?.Skip(2).Take(aflValue.Length - 2).ToArray();
         }
 
         /// <summary>
