@@ -36,8 +36,7 @@ public static class Util
     {
         var lsb = b & 0x0F;
         var msb = (b >> 4) & 0x0F;
-        var result = msb * 10 + lsb;
-        return result;
+        return msb * 10 + lsb;
     }
 
     /// <summary>
