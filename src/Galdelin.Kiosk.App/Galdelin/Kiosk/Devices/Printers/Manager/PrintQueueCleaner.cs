@@ -952,8 +952,7 @@ public class PrintQueueCleaner : IPrintQueueCleaner
                 var defaultProp = ctxType.GetProperty("Default", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
                 var defaultCtx = defaultProp.GetValue(null);
                 var loadMethod = ctxType.GetMethod("LoadFromAssemblyName", new[] { typeof(System.Reflection.AssemblyName) });
-                var asm = loadMethod.Invoke(defaultCtx, new object[] { asmName }) as System.Reflection.Assembly;
-                return asm;
+                return loadMethod.Invoke(defaultCtx, new object[] { asmName }) as System.Reflection.Assembly;
             }
         }
         catch
