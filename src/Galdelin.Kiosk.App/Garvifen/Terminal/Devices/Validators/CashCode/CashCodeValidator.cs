@@ -463,8 +463,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
             lock (m_ComPort)
             {
                 Int32 index = GetBillIndex(ulDenom, validatorCurrency);
-                BillInfo retVal = GetBillInfo(index);
-                return retVal;
+                return GetBillInfo(index);
             }
         }
         /// <summary>
