@@ -22,8 +22,7 @@ public static class Base64Helper
         }
 
 
-        string decodedString = Base64Decode(codedString);
-        return decodedString;
+        return Base64Decode(codedString);
     }
 
     public static string Base64Encode(this string text)
