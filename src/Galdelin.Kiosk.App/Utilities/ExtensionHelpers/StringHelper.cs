@@ -266,8 +266,7 @@ namespace Utilities.ExtensionHelpers
             if (num.Length >= 10)
             {
                 num = num.Substring(num.Length - 10, 10);
-                var val = string.Format("{0:" + format + "}", long.Parse(num));
-                return val;
+                return string.Format("{0:" + format + "}", long.Parse(num));
             }
             return string.Empty;
         }
