@@ -238,25 +238,25 @@ public class COMPrinter : IPrinterPort, IDisposable
     /// </summary>
     private int ReadFromPort(byte[] buffer, int offset, int count)
     {
-        int num = 0;
+        int bytesRead = 0;
         try
         {
             lock (locker)
             {
                 if (count != -1)
                 {
-                    while (num != count)
+                    while (bytesRead != count)
                     {
-                        num += port.Read(buffer, offset + num, count - num);
+                        bytesRead += port.Read(buffer, offset + bytesRead, count - bytesRead);
                     }
 
-                    return num;
+                    return bytesRead;
                 }
 
-                int num2 = buffer.Length - offset;
-                while (num < num2)
+                int bufferSpace = buffer.Length - offset;
+                while (bytesRead < bufferSpace)
                 {
-                    num += port.Read(buffer, offset + num, num2 - num);
+                    bytesRead += port.Read(buffer, offset + bytesRead, bufferSpace - bytesRead);
                 }
             }
         }
@@ -268,7 +268,7 @@ public class COMPrinter : IPrinterPort, IDisposable
             throw new PrinterException(StatusCode.READ_RESPONSE, ex);
         }
 
-        return num;
+        return bytesRead;
     }
 
     /// <summary>
