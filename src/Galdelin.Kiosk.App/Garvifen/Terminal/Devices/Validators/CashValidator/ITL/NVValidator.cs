@@ -1258,9 +1258,9 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 						// When asynchronous, events are posted through m_AsyncOperation instead of
 						// running on the poll thread while it holds locker.
 						if (m_CallEventsAsync) {
-							m_AsyncOperation.Post(m_OnValidatorErrorCallback, argsErr as object);
+							m_AsyncOperation.Post(m_OnValidatorErrorCallback, argsErr);
 						} else {
-							OnValidatorError(argsErr as ValidatorErrorEventArgs);
+							OnValidatorError(argsErr);
 						}
 					}
 
@@ -1320,7 +1320,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 						case ValidatorState.PowerUp:
 							var e1 = new PowerUpEventArgs(false, false);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnPowerUpCallback, e1 as object);
+								m_AsyncOperation.Post(m_OnPowerUpCallback, e1);
 							} else {
 								OnPowerUp(e1);
 							}
@@ -1329,7 +1329,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 						case ValidatorState.PowerUpWithBillacceptor:
 							var e2 = new PowerUpEventArgs(true, false);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnPowerUpCallback, e2 as object);
+								m_AsyncOperation.Post(m_OnPowerUpCallback, e2);
 							} else {
 								OnPowerUp(e2);
 							}
@@ -1338,7 +1338,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 						case ValidatorState.PowerUpWithBillStacker:
 							var e3 = new PowerUpEventArgs(false, true);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnPowerUpCallback, e3 as object);
+								m_AsyncOperation.Post(m_OnPowerUpCallback, e3);
 							} else {
 								OnPowerUp(e3);
 							}
@@ -1376,7 +1376,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 							var info1 = GetBillInfo(data) ?? new BillInfo();
 							var e4 = new EscrowBillEventArgs(info1.UlDenomination, info1.ValidatorCurrency);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnEscrowBillCallback, e4 as object);
+								m_AsyncOperation.Post(m_OnEscrowBillCallback, e4);
 							} else {
 								OnEscrowBill(e4);
 							}
@@ -1397,7 +1397,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 							var info2 = GetBillInfo(data) ?? info ?? new BillInfo();
 							var e5 = new BillStackedEventArgs(info2.UlDenomination, info2.ValidatorCurrency);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnBillStackedCallback, e5 as object);
+								m_AsyncOperation.Post(m_OnBillStackedCallback, e5);
 							} else {
 								OnBillStacked(e5);
 							}
@@ -1440,7 +1440,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 							// The busy value is data times 100; for example, data 5 gives 500.
 							var e6 = new BusyEventArgs((ulong)(data * 100));
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnBusyCallback, e6 as object);
+								m_AsyncOperation.Post(m_OnBusyCallback, e6);
 							} else {
 								OnBusy(e6);
 							}
@@ -1453,7 +1453,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 
 							var e7 = new RejectingBillEventArgs(code);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnRejectingBillCallback, e7 as object);
+								m_AsyncOperation.Post(m_OnRejectingBillCallback, e7);
 							} else {
 								OnRejectingBill(e7);
 							}
@@ -1477,7 +1477,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 						case ValidatorState.BillJammed:
 							var e8 = new BillJammedEventArgs(true, false);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnBillJammedCallback, e8 as object);
+								m_AsyncOperation.Post(m_OnBillJammedCallback, e8);
 							} else {
 								OnBillJammed(e8);
 							}
@@ -1486,7 +1486,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 						case ValidatorState.StackerJammed:
 							var e9 = new BillJammedEventArgs(false, true);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnBillJammedCallback, e9 as object);
+								m_AsyncOperation.Post(m_OnBillJammedCallback, e9);
 							} else {
 								OnBillJammed(e9);
 							}
@@ -1511,7 +1511,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 						case ValidatorState.Failure:
 							var e10 = new FailureEventArgs((ValidatorFailureCode)data);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnFailureCallback, e10 as object);
+								m_AsyncOperation.Post(m_OnFailureCallback, e10);
 							} else {
 								OnFailure(e10);
 							}
