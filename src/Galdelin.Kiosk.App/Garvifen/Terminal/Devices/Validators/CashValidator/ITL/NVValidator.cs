@@ -1318,29 +1318,29 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 
 					switch (validatorState) {
 						case ValidatorState.PowerUp:
-							var e1 = new PowerUpEventArgs(false, false);
+							var powerUpArgs = new PowerUpEventArgs(false, false);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnPowerUpCallback, e1);
+								m_AsyncOperation.Post(m_OnPowerUpCallback, powerUpArgs);
 							} else {
-								OnPowerUp(e1);
+								OnPowerUp(powerUpArgs);
 							}
 							break;
 
 						case ValidatorState.PowerUpWithBillacceptor:
-							var e2 = new PowerUpEventArgs(true, false);
+							var powerUpWithBillInValidatorArgs = new PowerUpEventArgs(true, false);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnPowerUpCallback, e2);
+								m_AsyncOperation.Post(m_OnPowerUpCallback, powerUpWithBillInValidatorArgs);
 							} else {
-								OnPowerUp(e2);
+								OnPowerUp(powerUpWithBillInValidatorArgs);
 							}
 							break;
 
 						case ValidatorState.PowerUpWithBillStacker:
-							var e3 = new PowerUpEventArgs(false, true);
+							var powerUpWithBillInStackerArgs = new PowerUpEventArgs(false, true);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnPowerUpCallback, e3);
+								m_AsyncOperation.Post(m_OnPowerUpCallback, powerUpWithBillInStackerArgs);
 							} else {
-								OnPowerUp(e3);
+								OnPowerUp(powerUpWithBillInStackerArgs);
 							}
 							break;
 
@@ -1373,12 +1373,12 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 
 						case ValidatorState.EscrowBill:
 							// An unknown channel still raises escrow, with an empty BillInfo.
-							var info1 = GetBillInfo(data) ?? new BillInfo();
-							var e4 = new EscrowBillEventArgs(info1.UlDenomination, info1.ValidatorCurrency);
+							var escrowBillInfo = GetBillInfo(data) ?? new BillInfo();
+							var escrowArgs = new EscrowBillEventArgs(escrowBillInfo.UlDenomination, escrowBillInfo.ValidatorCurrency);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnEscrowBillCallback, e4);
+								m_AsyncOperation.Post(m_OnEscrowBillCallback, escrowArgs);
 							} else {
-								OnEscrowBill(e4);
+								OnEscrowBill(escrowArgs);
 							}
 							break;
 
@@ -1394,12 +1394,12 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 							// Uses the current channel first, then the info saved while stacking,
 							// then an empty BillInfo. info is cleared afterwards so it is not
 							// reused for the next note.
-							var info2 = GetBillInfo(data) ?? info ?? new BillInfo();
-							var e5 = new BillStackedEventArgs(info2.UlDenomination, info2.ValidatorCurrency);
+							var stackedBillInfo = GetBillInfo(data) ?? info ?? new BillInfo();
+							var stackedArgs = new BillStackedEventArgs(stackedBillInfo.UlDenomination, stackedBillInfo.ValidatorCurrency);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnBillStackedCallback, e5);
+								m_AsyncOperation.Post(m_OnBillStackedCallback, stackedArgs);
 							} else {
-								OnBillStacked(e5);
+								OnBillStacked(stackedArgs);
 							}
 							info = null;
 							break;
@@ -1438,11 +1438,11 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 
 						case ValidatorState.Busy:
 							// The busy value is data times 100; for example, data 5 gives 500.
-							var e6 = new BusyEventArgs((ulong)(data * 100));
+							var busyArgs = new BusyEventArgs((ulong)(data * 100));
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnBusyCallback, e6);
+								m_AsyncOperation.Post(m_OnBusyCallback, busyArgs);
 							} else {
-								OnBusy(e6);
+								OnBusy(busyArgs);
 							}
 							break;
 
@@ -1451,11 +1451,11 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 							// directly to the reject code.
 							var code = (ValidatorRejectCode)data;
 
-							var e7 = new RejectingBillEventArgs(code);
+							var rejectArgs = new RejectingBillEventArgs(code);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnRejectingBillCallback, e7);
+								m_AsyncOperation.Post(m_OnRejectingBillCallback, rejectArgs);
 							} else {
-								OnRejectingBill(e7);
+								OnRejectingBill(rejectArgs);
 							}
 							break;
 						case ValidatorState.CassetteFull:
@@ -1475,20 +1475,20 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 							break;
 
 						case ValidatorState.BillJammed:
-							var e8 = new BillJammedEventArgs(true, false);
+							var billJammedArgs = new BillJammedEventArgs(true, false);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnBillJammedCallback, e8);
+								m_AsyncOperation.Post(m_OnBillJammedCallback, billJammedArgs);
 							} else {
-								OnBillJammed(e8);
+								OnBillJammed(billJammedArgs);
 							}
 							break;
 
 						case ValidatorState.StackerJammed:
-							var e9 = new BillJammedEventArgs(false, true);
+							var stackerJammedArgs = new BillJammedEventArgs(false, true);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnBillJammedCallback, e9);
+								m_AsyncOperation.Post(m_OnBillJammedCallback, stackerJammedArgs);
 							} else {
-								OnBillJammed(e9);
+								OnBillJammed(stackerJammedArgs);
 							}
 							break;
 
@@ -1509,11 +1509,11 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITL
 							break;
 
 						case ValidatorState.Failure:
-							var e10 = new FailureEventArgs((ValidatorFailureCode)data);
+							var failureArgs = new FailureEventArgs((ValidatorFailureCode)data);
 							if (m_CallEventsAsync) {
-								m_AsyncOperation.Post(m_OnFailureCallback, e10);
+								m_AsyncOperation.Post(m_OnFailureCallback, failureArgs);
 							} else {
-								OnFailure(e10);
+								OnFailure(failureArgs);
 							}
 							break;
 					}
