@@ -38,8 +38,7 @@ namespace PrintersManager.Printers.NativePrinters {
         private int _countChanizeRetries = 0;
         private PrinterState? _recoveryState;
         /// <summary>
-        /// Product ids the printers report. Tpl82_5 is written in decimal: 370 is 0x0172, the
-        /// literal used elsewhere in this class.
+        /// Product ids the printers report. Tpl82_5 is written in decimal: 370 is 0x0172.
         /// </summary>
         private enum CustomTypes {
             Vkp80_II = 0x0000015D,
@@ -53,7 +52,7 @@ namespace PrintersManager.Printers.NativePrinters {
 
             PrintAsRasterImage = PrinterHelpers.PrintersSettings.PrintAsRasterImage;
             // 0x015D and 0x0205 are the Vkp80_II and Vkp80_III values, and 0x0172 is Tpl82_5.
-            ProductIds = new List<int> { 0x0000, 0x015D, 0x0205, (int)CustomTypes.Tg2480, 0x0172 };
+            ProductIds = new List<int> { 0x0000, (int)CustomTypes.Vkp80_II, (int)CustomTypes.Vkp80_III, (int)CustomTypes.Tg2480, (int)CustomTypes.Tpl82_5 };
             PrinterBoundRates = new List<int> { 19200, 38400, 57600, 115200 };
             Port = port;
             // On .NET, code page 866 is available only after the code-pages encoding provider has
@@ -62,7 +61,7 @@ namespace PrintersManager.Printers.NativePrinters {
             Encoding = Encoding.GetEncoding(866);
             // Only product 0x0172 (Tpl82_5) gets a bottom padding of 6, based on the ProductId
             // held when the constructor runs.
-            if (ProductId == 0x0172)
+            if (ProductId == (int)CustomTypes.Tpl82_5)
                 BottomPadding = 6;
             // FontSettings takes the command used for each font attribute; attributes not assigned
             // here keep whatever FontSettings already holds.
@@ -104,7 +103,7 @@ namespace PrintersManager.Printers.NativePrinters {
                 } else {
                     PrintBitImage(image);
                 }
-            } else if (ProductId == 0x000001A8) {
+            } else if (ProductId == (int)CustomTypes.Tg2480) {
                 PrintBitImage(image);
             }
         }
@@ -307,11 +306,11 @@ namespace PrintersManager.Printers.NativePrinters {
                 // 0x72 maps to 0x0172 (Tpl82_5); 0x5D, 0x5E and 0x10 all reach the last branch and
                 // map to 0x015D (Vkp80_II).
                 if (buffer[0] == 0x72)
-                    ProductId = 0x0172;
+                    ProductId = (int)CustomTypes.Tpl82_5;
                 else if (buffer[0] == 0xFF)
-                    ProductId = 0x0205;
+                    ProductId = (int)CustomTypes.Vkp80_III;
                 else
-                    ProductId = 0x015D;
+                    ProductId = (int)CustomTypes.Vkp80_II;
 
                 buffer = new byte[4];
                 Printer.SendCommand(PrinterCommands.GS_I_n, new byte[] { 0x03 });
@@ -331,13 +330,13 @@ namespace PrintersManager.Printers.NativePrinters {
             {
                 // An id not listed here leaves ModelName as it was, yet the method still returns
                 // true.
-                if (ProductId == 0x015D)
+                if (ProductId == (int)CustomTypes.Vkp80_II)
                     ModelName = "VKP80II-U";
-                else if (ProductId == 0x0205)
+                else if (ProductId == (int)CustomTypes.Vkp80_III)
                     ModelName = "VKP80III-U";
-                else if (ProductId == 0x1A8)
+                else if (ProductId == (int)CustomTypes.Tg2480)
                     ModelName = "TG2480";
-                else if (ProductId == 0x172)
+                else if (ProductId == (int)CustomTypes.Tpl82_5)
                     ModelName = "TPL82.5-U";
                 FirmwareVersion = "unknown";
                 SerialNumber = "unknown";
