@@ -27,7 +27,7 @@ namespace PrintersManager.Printers.NativePrinters
             Encoding = Encoding.GetEncoding(866);
             DefaultEncoding = Encoding.GetEncoding(866);
 
-            VendorId = 0xAAA;
+            VendorId = (int)VendorTypes.Citizen;
 
             FontSettings.AlignTypeCommand = PrinterCommands.ESC_a_n;
             FontSettings.BoldCommand = PrinterCommands.ESC_E_n;

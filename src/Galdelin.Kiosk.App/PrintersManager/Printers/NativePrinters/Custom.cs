@@ -48,7 +48,7 @@ namespace PrintersManager.Printers.NativePrinters {
 
         }
         public Custom(string port) {
-            VendorId = 0x00000DD4;
+            VendorId = (int)VendorTypes.Custom;
 
             PrintAsRasterImage = PrinterHelpers.PrintersSettings.PrintAsRasterImage;
             // 0x015D and 0x0205 are the Vkp80_II and Vkp80_III values, and 0x0172 is Tpl82_5.

@@ -17,7 +17,7 @@ using SkiaSharp;
 namespace PrintersManager.Printers.NativePrinters {
     public class Eclipse : BasePrinter {
         public Eclipse(string port) {
-            VendorId = 0x16F5;
+            VendorId = (int)VendorTypes.Eclipse;
             ProductId = 0x0206;
             // PrintText acts only while this is true, so text printed with it switched off is
             // dropped.

@@ -25,7 +25,7 @@ public class Fujitsu : BasePrinter
     {
         // The IDs, the single 115200 baud rate and the serial transport are fixed here, so an
         // object built by this constructor takes the serial branch of Identify.
-        VendorId = 0x13EA;
+        VendorId = (int)VendorTypes.Fujitsu;
         ProductId = 0x0101;
         PrinterBoundRates = new List<int> { 115200 };
 

@@ -20,7 +20,7 @@ public class Seika : Printers.BasePrinter
 
     public Seika(string port)
     {
-        VendorId = 0x1232;
+        VendorId = (int)VendorTypes.Seika;
         ProductId = 0x4321;
 
         Port = port;

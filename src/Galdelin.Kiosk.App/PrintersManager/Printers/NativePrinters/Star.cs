@@ -35,7 +35,7 @@ public class Star : Printers.BasePrinter
     #region Constructors
     public Star(string port)
     {
-        VendorId = 0x0519;
+        VendorId = (int)VendorTypes.Star;
         ProductId = 0x0001;
         PrinterBoundRates = new List<int> { 9600 };
 
