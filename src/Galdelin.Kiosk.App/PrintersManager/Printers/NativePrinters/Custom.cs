@@ -4,7 +4,7 @@
  * querying the printer over COM or from the USB id already held. ProductId selects the image
  * method, the status request and the character code. StatusThreadProc loops reading six-byte
  * status frames into ParseAsbResponce, which updates the shared state under Locker and sets the
- * Call...Event flags. After a long run of failed reads, MadeInChina closes and reopens the
+ * Call...Event flags. After a long run of failed reads, RecoverPrinter closes and reopens the
  * printer.
  */
 using PrintersManager.PrinterTypes;
@@ -24,13 +24,13 @@ namespace PrintersManager.Printers.NativePrinters {
         /// </summary>
         private int _countChanizeExceptions = 0;
         /// <summary>
-        /// Once the count is above 300, every further failure in the status loop calls MadeInChina,
+        /// Once the count is above 300, every further failure in the status loop calls RecoverPrinter,
         /// because nothing but a good read resets the count.
         /// </summary>
         private const int MaxCountChanizeExceptions = 300;
 
         /// <summary>
-        /// Limits MadeInChina's recursive retries: a retry happens only while
+        /// Limits RecoverPrinter's recursive retries: a retry happens only while
         /// _countChanizeRetries is below this value. Each retry raises that count by one, and a
         /// pass that completes sets it to 0.
         /// </summary>
@@ -469,10 +469,10 @@ namespace PrintersManager.Printers.NativePrinters {
                     }
                 } catch {
 
-                    // The check comes before the increment, so MadeInChina first runs on the 302nd
+                    // The check comes before the increment, so RecoverPrinter first runs on the 302nd
                     // consecutive failure, when the count is already 301.
                     if (_countChanizeExceptions > MaxCountChanizeExceptions) {
-                        MadeInChina();
+                        RecoverPrinter();
                     }
                     _countChanizeExceptions++;
                 }
@@ -509,7 +509,7 @@ namespace PrintersManager.Printers.NativePrinters {
         /// state was Ready beforehand, so a printer that was in Error stays closed. An exception
         /// anywhere here leads to the bounded recursive retry.
         /// </summary>
-        private void MadeInChina() {
+        private void RecoverPrinter() {
             // Captured before RefreshPrinterState overwrites the state with NotReady, so the
             // reopen decision uses the earlier value; a retry keeps the value of the first pass.
             var state = _recoveryState ?? PrinterState;
@@ -531,7 +531,7 @@ namespace PrintersManager.Printers.NativePrinters {
                 if (_countChanizeRetries < _maxCountChanizeUnExceptions) {
                     _countChanizeRetries++;
                     _recoveryState = state;
-                    MadeInChina();
+                    RecoverPrinter();
                 } else {
                     _recoveryState = null;
                 }

@@ -19,7 +19,7 @@ public class Star : Printers.BasePrinter
 {
     #region Fields
     /// <summary>
-    /// Counts consecutive recovery attempts that threw inside MadeInChina. It is reset to 0 after a
+    /// Counts consecutive recovery attempts that threw inside RecoverPrinter. It is reset to 0 after a
     /// pass that completes, and _maxCountChanizeUnExceptions caps it at 5.
     /// </summary>
     private int _countChanizeExceptions;
@@ -275,7 +275,7 @@ public class Star : Printers.BasePrinter
     {
         if (errorInRowCounter > MaxCountChanizeExceptionsInRow)
         {
-            MadeInChina();
+            RecoverPrinter();
         }
 
         return true;
@@ -285,7 +285,7 @@ public class Star : Printers.BasePrinter
     /// The state is forced to NotReady and the port is closed. Only a printer that was Ready
     /// beforehand is reopened and re-initialised, so one that was already NotReady stays closed.
     /// </summary>
-    private void MadeInChina()
+    private void RecoverPrinter()
     {
         PrinterState curState = _recoveryState ?? PrinterState;
         try
@@ -313,7 +313,7 @@ public class Star : Printers.BasePrinter
             {
                 _countChanizeExceptions++;
                 _recoveryState = curState;
-                MadeInChina();
+                RecoverPrinter();
             }
             else
             {
