@@ -1162,8 +1162,8 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                 Int32 dataLength = Marshal.SizeOf(typeof(CC_RSPHDR));
 
                 ReadFromSerialPort(m_RspBuf, 0, dataLength);
-                object ooo = RawDeserializeEx(m_RspBuf, 0, typeof(CC_RSPHDR));
-                var rspHdr = (CC_RSPHDR)ooo;
+                object rsp = RawDeserializeEx(m_RspBuf, 0, typeof(CC_RSPHDR));
+                var rspHdr = (CC_RSPHDR)rsp;
 
                 UInt16 rspLength = (UInt16)rspHdr.len;
                 // Rejects a length larger than the buffer, or too short to hold a header and CRC,
