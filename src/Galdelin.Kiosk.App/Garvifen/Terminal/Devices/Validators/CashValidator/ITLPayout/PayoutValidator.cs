@@ -986,7 +986,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
             // Single protocol byte at 16+2n. Poll uses it to choose between the one-byte channel
             // form (8 or lower) and the counted 7-byte entry form (above 8) for note-read and
             // credit events.
-            protocol = (byte)(cmd.ResponseData[index++]);
+            protocol = cmd.ResponseData[index++];
 
             index = 17 + this.m_NumberOfChannels * 2;
             int end = 17 + this.m_NumberOfChannels * 5;
@@ -994,9 +994,9 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
             byte[] nRealVal = new byte[3 * this.m_NumberOfChannels];
             while (index < end)
             {
-                nRealVal[counter] = (byte)(cmd.ResponseData[index++]);
-                nRealVal[counter] = (byte)(cmd.ResponseData[index++]);
-                nRealVal[counter] = (byte)(cmd.ResponseData[index++]);
+                nRealVal[counter] = cmd.ResponseData[index++];
+                nRealVal[counter] = cmd.ResponseData[index++];
+                nRealVal[counter] = cmd.ResponseData[index++];
             }
 
             // Channel values are four bytes each, from 17+5n up to but not including 17+9n, and
@@ -2970,7 +2970,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                                     // no table entry falls back to an empty BillInfo with default
                                     // denomination and currency.
                                     var bi = GetBillInfo(Convert.ToInt32(item.Data)) ?? new BillInfo();
-                                    var escrowArgs = new EscrowBillEventArgs(bi.UlDenomination, (ValidatorCurrency)bi.ValidatorCurrency);
+                                    var escrowArgs = new EscrowBillEventArgs(bi.UlDenomination, bi.ValidatorCurrency);
                                     if (m_CallEventsAsync)
                                     {
                                         m_AsyncOperation.Post(m_OnEscrowBillCallback, escrowArgs);
@@ -2986,7 +2986,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                                     // event, later misses get a fresh BillInfo. The currency comes
                                     // straight from the table entry.
                                     var b = (GetBillInfo(Convert.ToInt32(item.Data)) ?? outBillInfo) ?? new BillInfo();
-                                    var args = new BillStackedEventArgs(b.UlDenomination, (ValidatorCurrency)b.ValidatorCurrency, BillType.Normal, false);
+                                    var args = new BillStackedEventArgs(b.UlDenomination, b.ValidatorCurrency, BillType.Normal, false);
                                     if (m_CallEventsAsync)
                                     {
                                         m_AsyncOperation.Post(m_OnBillStackedCallback, args);
