@@ -584,7 +584,7 @@ namespace Galdelin.Kiosk.Devices.CardReaders.NfcBankCardReader
                     // Le is reset to 0 for each record because a 6C retry leaves the exact length
                     // in the shared buffer.
                     readRecord[4] = 0;
-                    readRecord[2] = (byte)record;
+                    readRecord[2] = record;
                     var sfiByte = (byte)(location.Sfi << 3 | 4);
                     readRecord[3] = sfiByte;
 
