@@ -986,7 +986,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                             // UpdateBillTable then fills in the device's flags.
                             BillInfo billInfo = new BillInfo()
                             {
-                                UlDenomination = (UInt64)denom,
+                                UlDenomination = denom,
                                 ValidatorCurrency = GetCurrency(billTableRec.szCountryCode),
                                 BEnabled = false,
                                 BEscrow = false,
