@@ -104,7 +104,7 @@ namespace PrintersManager.Printers.NativePrinters {
             byte HVerticalSize = 0x0A; //10 normal
             byte HHorizontalSize = 0X0A; //10 normal
             byte RasterVeticalSize = (byte)imageSize.Y; //height in pixels
-            byte RasterHorizontalSize = (byte)((int)imageSize.X); //width in pixels
+            byte RasterHorizontalSize = (byte)imageSize.X; //width in pixels
             // Example: a width of 200 (0xC8) gives RL = 1 from bit 7 and HL = 0 from bit 0.
             byte RL = (byte)((RasterHorizontalSize & 128) >> 7);
             byte HL = (byte)(RasterHorizontalSize & 1);
