@@ -4,7 +4,7 @@
  * querying the printer over COM or from the USB id already held. ProductId selects the image
  * method, the status request and the character code. StatusThreadProc loops reading six-byte
  * status frames into ParseAsbResponce, which updates the shared state under Locker and sets the
- * Call...Event flags. After a long run of failed reads, MadeInChina closes and reopens the
+ * Call...Event flags. After a long run of failed reads, RecoverPrinter closes and reopens the
  * printer.
  */
 using PrintersManager.PrinterTypes;
@@ -24,13 +24,13 @@ namespace PrintersManager.Printers.NativePrinters {
         /// </summary>
         private int _countChanizeExceptions = 0;
         /// <summary>
-        /// Once the count is above 300, every further failure in the status loop calls MadeInChina,
+        /// Once the count is above 300, every further failure in the status loop calls RecoverPrinter,
         /// because nothing but a good read resets the count.
         /// </summary>
         private const int MaxCountChanizeExceptions = 300;
 
         /// <summary>
-        /// Limits MadeInChina's recursive retries: a retry happens only while
+        /// Limits RecoverPrinter's recursive retries: a retry happens only while
         /// _countChanizeRetries is below this value. Each retry raises that count by one, and a
         /// pass that completes sets it to 0.
         /// </summary>
@@ -38,8 +38,7 @@ namespace PrintersManager.Printers.NativePrinters {
         private int _countChanizeRetries = 0;
         private PrinterState? _recoveryState;
         /// <summary>
-        /// Product ids the printers report. Tpl82_5 is written in decimal: 370 is 0x0172, the
-        /// literal used elsewhere in this class.
+        /// Product ids the printers report. Tpl82_5 is written in decimal: 370 is 0x0172.
         /// </summary>
         private enum CustomTypes {
             Vkp80_II = 0x0000015D,
@@ -49,11 +48,11 @@ namespace PrintersManager.Printers.NativePrinters {
 
         }
         public Custom(string port) {
-            VendorId = 0x00000DD4;
+            VendorId = (int)VendorTypes.Custom;
 
             PrintAsRasterImage = PrinterHelpers.PrintersSettings.PrintAsRasterImage;
             // 0x015D and 0x0205 are the Vkp80_II and Vkp80_III values, and 0x0172 is Tpl82_5.
-            ProductIds = new List<int> { 0x0000, 0x015D, 0x0205, (int)CustomTypes.Tg2480, 0x0172 };
+            ProductIds = new List<int> { 0x0000, (int)CustomTypes.Vkp80_II, (int)CustomTypes.Vkp80_III, (int)CustomTypes.Tg2480, (int)CustomTypes.Tpl82_5 };
             PrinterBoundRates = new List<int> { 19200, 38400, 57600, 115200 };
             Port = port;
             // On .NET, code page 866 is available only after the code-pages encoding provider has
@@ -62,7 +61,7 @@ namespace PrintersManager.Printers.NativePrinters {
             Encoding = Encoding.GetEncoding(866);
             // Only product 0x0172 (Tpl82_5) gets a bottom padding of 6, based on the ProductId
             // held when the constructor runs.
-            if (ProductId == 0x0172)
+            if (ProductId == (int)CustomTypes.Tpl82_5)
                 BottomPadding = 6;
             // FontSettings takes the command used for each font attribute; attributes not assigned
             // here keep whatever FontSettings already holds.
@@ -104,7 +103,7 @@ namespace PrintersManager.Printers.NativePrinters {
                 } else {
                     PrintBitImage(image);
                 }
-            } else if (ProductId == 0x000001A8) {
+            } else if (ProductId == (int)CustomTypes.Tg2480) {
                 PrintBitImage(image);
             }
         }
@@ -307,11 +306,11 @@ namespace PrintersManager.Printers.NativePrinters {
                 // 0x72 maps to 0x0172 (Tpl82_5); 0x5D, 0x5E and 0x10 all reach the last branch and
                 // map to 0x015D (Vkp80_II).
                 if (buffer[0] == 0x72)
-                    ProductId = 0x0172;
+                    ProductId = (int)CustomTypes.Tpl82_5;
                 else if (buffer[0] == 0xFF)
-                    ProductId = 0x0205;
+                    ProductId = (int)CustomTypes.Vkp80_III;
                 else
-                    ProductId = 0x015D;
+                    ProductId = (int)CustomTypes.Vkp80_II;
 
                 buffer = new byte[4];
                 Printer.SendCommand(PrinterCommands.GS_I_n, new byte[] { 0x03 });
@@ -331,13 +330,13 @@ namespace PrintersManager.Printers.NativePrinters {
             {
                 // An id not listed here leaves ModelName as it was, yet the method still returns
                 // true.
-                if (ProductId == 0x015D)
+                if (ProductId == (int)CustomTypes.Vkp80_II)
                     ModelName = "VKP80II-U";
-                else if (ProductId == 0x0205)
+                else if (ProductId == (int)CustomTypes.Vkp80_III)
                     ModelName = "VKP80III-U";
-                else if (ProductId == 0x1A8)
+                else if (ProductId == (int)CustomTypes.Tg2480)
                     ModelName = "TG2480";
-                else if (ProductId == 0x172)
+                else if (ProductId == (int)CustomTypes.Tpl82_5)
                     ModelName = "TPL82.5-U";
                 FirmwareVersion = "unknown";
                 SerialNumber = "unknown";
@@ -470,10 +469,10 @@ namespace PrintersManager.Printers.NativePrinters {
                     }
                 } catch {
 
-                    // The check comes before the increment, so MadeInChina first runs on the 302nd
+                    // The check comes before the increment, so RecoverPrinter first runs on the 302nd
                     // consecutive failure, when the count is already 301.
                     if (_countChanizeExceptions > MaxCountChanizeExceptions) {
-                        MadeInChina();
+                        RecoverPrinter();
                     }
                     _countChanizeExceptions++;
                 }
@@ -510,7 +509,7 @@ namespace PrintersManager.Printers.NativePrinters {
         /// state was Ready beforehand, so a printer that was in Error stays closed. An exception
         /// anywhere here leads to the bounded recursive retry.
         /// </summary>
-        private void MadeInChina() {
+        private void RecoverPrinter() {
             // Captured before RefreshPrinterState overwrites the state with NotReady, so the
             // reopen decision uses the earlier value; a retry keeps the value of the first pass.
             var state = _recoveryState ?? PrinterState;
@@ -532,7 +531,7 @@ namespace PrintersManager.Printers.NativePrinters {
                 if (_countChanizeRetries < _maxCountChanizeUnExceptions) {
                     _countChanizeRetries++;
                     _recoveryState = state;
-                    MadeInChina();
+                    RecoverPrinter();
                 } else {
                     _recoveryState = null;
                 }

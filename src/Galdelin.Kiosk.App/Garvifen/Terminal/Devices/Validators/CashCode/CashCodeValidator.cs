@@ -463,8 +463,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
             lock (m_ComPort)
             {
                 Int32 index = GetBillIndex(ulDenom, validatorCurrency);
-                BillInfo retVal = GetBillInfo(index);
-                return retVal;
+                return GetBillInfo(index);
             }
         }
         /// <summary>
@@ -987,7 +986,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                             // UpdateBillTable then fills in the device's flags.
                             BillInfo billInfo = new BillInfo()
                             {
-                                UlDenomination = (UInt64)denom,
+                                UlDenomination = denom,
                                 ValidatorCurrency = GetCurrency(billTableRec.szCountryCode),
                                 BEnabled = false,
                                 BEscrow = false,
@@ -1163,8 +1162,8 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                 Int32 dataLength = Marshal.SizeOf(typeof(CC_RSPHDR));
 
                 ReadFromSerialPort(m_RspBuf, 0, dataLength);
-                object ooo = RawDeserializeEx(m_RspBuf, 0, typeof(CC_RSPHDR));
-                var rspHdr = (CC_RSPHDR)ooo;
+                object rsp = RawDeserializeEx(m_RspBuf, 0, typeof(CC_RSPHDR));
+                var rspHdr = (CC_RSPHDR)rsp;
 
                 UInt16 rspLength = (UInt16)rspHdr.len;
                 // Rejects a length larger than the buffer, or too short to hold a header and CRC,
