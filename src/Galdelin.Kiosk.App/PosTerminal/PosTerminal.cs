@@ -39,7 +39,7 @@ public class PosTerminal(IServiceProvider provider, ILogger<PosTerminal> logger)
 
     public bool IsInitialized => Device.IsOpen;
 
-    public bool? ІsFound { get; set; }
+    public bool? IsFound { get; set; }
 
     public bool IsBusy => _paymentOperation || _running > 0;
 

@@ -45,8 +45,8 @@ public class NfcReaderTests
         {
             var reader = app.Services.GetRequiredService<IDeviceSearchManager<INfcReader>>();
             // The start has searched already, unless another process's settings write came first.
-            Assert.True(reader.Device.ІsFound == true || reader.Search());
-            Assert.True(reader.Device.ІsFound);
+            Assert.True(reader.Device.IsFound == true || reader.Search());
+            Assert.True(reader.Device.IsFound);
             Assert.StartsWith("Virtual PCD", reader.Device.GetModel());
             Assert.True(reader.Open());
 

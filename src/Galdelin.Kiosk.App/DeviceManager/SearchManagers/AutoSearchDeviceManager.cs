@@ -72,7 +72,7 @@ namespace DeviceManager.SearchManagers
                 _dbKioskDeviceManager.AddToKioskDevices(_deviceBuilder.DeviceType, model, serial, _deviceBuilder.DeviceType.ToString());
 
                 // isOpened is always true here, because the false case has already returned.
-                _deviceBuilder.Device.ІsFound = isOpened;
+                _deviceBuilder.Device.IsFound = isOpened;
 
                 return true;
             }
@@ -113,7 +113,7 @@ namespace DeviceManager.SearchManagers
 
                 await _dbKioskDeviceManager.AddToKioskDevicesAsync(_deviceBuilder.DeviceType, model, serial, _deviceBuilder.DeviceType.ToString());
 
-                _deviceBuilder.Device.ІsFound = isOpened;
+                _deviceBuilder.Device.IsFound = isOpened;
 
                 return true;
             }

@@ -55,7 +55,7 @@ public abstract class DeviceSearchManager<T> : IHostedService, IDeviceSearchMana
 
             // If CheckDevice throws, this assignment is skipped and IsFound keeps its previous
             // value, while Close still runs.
-            Device.ІsFound = found;
+            Device.IsFound = found;
             return found;
         }
         finally
@@ -107,7 +107,7 @@ public abstract class DeviceSearchManager<T> : IHostedService, IDeviceSearchMana
             if (opened)
                 await CheckDeviceAsync(cancellationToken);
 
-            Device.ІsFound = opened;
+            Device.IsFound = opened;
         }
         finally
         {

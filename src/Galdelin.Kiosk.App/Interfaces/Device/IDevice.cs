@@ -11,7 +11,7 @@ namespace Interfaces.Device
         /// <summary>
         /// Null until a search has run; the search managers write the result here.
         /// </summary>
-        bool? ІsFound { get; set; }
+        bool? IsFound { get; set; }
 
         string GetModel();
 

@@ -27,7 +27,7 @@ public sealed class NfcReader(ILogger<NfcReader> logger) : INfcReader
 
     public bool IsInitialized => _watch is { IsCompleted: false };
 
-    public bool? ІsFound { get; set; }
+    public bool? IsFound { get; set; }
 
     public event EventHandler<CommandResult<CardData>> CardInserted;
 

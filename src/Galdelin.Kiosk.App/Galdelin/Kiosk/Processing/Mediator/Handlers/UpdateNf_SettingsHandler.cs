@@ -69,7 +69,7 @@ public class UpdateNfсSettingsHandler(IServiceProvider serviceProvider, ILogger
                 Logger.LogInformation("Вимикаємо викорисання NFC Reader.");
             }
             // Assigned on both paths, so disabling the reader always clears the found flag.
-            nfcReader.Device.ІsFound = foundNfcReader;
+            nfcReader.Device.IsFound = foundNfcReader;
 
             command.ExecutedSuccess = true;
             // When disabling, no message is set. When enabling, a found reader with model "X"

@@ -78,7 +78,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Base
             {
                 if (Settings.DeviceSettings.UseNfcReader)
                 {
-                    return CardReader?.Device?.ІsFound ?? false;
+                    return CardReader?.Device?.IsFound ?? false;
                 }
 
                 return false;

@@ -31,10 +31,10 @@ public class UseNfcPageBanner : ComponentBase
     public SettingsConfig.Settings Settings => SettingsManager.Settings;
 
     /// <summary>
-    /// CardReader, Device and ІsFound may each be null, and any null counts as not found, so a
+    /// CardReader, Device and IsFound may each be null, and any null counts as not found, so a
     /// missing reader hides the banner instead of throwing.
     /// </summary>
-    protected bool IsVisibleNfcBanner => Settings.DeviceSettings.UseNfcReader && (CardReader?.Device?.ІsFound.GetValueOrDefault() ?? false);
+    protected bool IsVisibleNfcBanner => Settings.DeviceSettings.UseNfcReader && (CardReader?.Device?.IsFound.GetValueOrDefault() ?? false);
 
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {

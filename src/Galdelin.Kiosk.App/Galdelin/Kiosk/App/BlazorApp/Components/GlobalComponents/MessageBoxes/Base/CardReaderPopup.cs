@@ -38,7 +38,7 @@ public class CardReaderPopup<TModel> : PopupBase<TModel> where TModel : BasePopu
     /// True only when NFC use is enabled in settings and the reader's device reports that it was
     /// found.
     /// </summary>
-    protected bool IsVisibleNfcBanner => Settings.DeviceSettings.UseNfcReader && CardReader?.Device?.ІsFound == true;
+    protected bool IsVisibleNfcBanner => Settings.DeviceSettings.UseNfcReader && CardReader?.Device?.IsFound == true;
     public bool SendCardExpirationDateViaNfcReader => KioskPropertyProvider.GetBool(KioskPropertyKeys.SendCardExpirationDateViaNfcReader, false);
     public bool NeedSkipCardPage { get; set; }
 

@@ -61,7 +61,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Change.Base
             get
             {
                 if (Settings.DeviceSettings.UseNfcReader)
-                    return CardReader?.Device?.ІsFound ?? false;
+                    return CardReader?.Device?.IsFound ?? false;
 
                 return false;
             }

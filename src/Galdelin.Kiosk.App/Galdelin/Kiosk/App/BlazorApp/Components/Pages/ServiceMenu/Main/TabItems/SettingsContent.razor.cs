@@ -185,7 +185,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
         /// False when the reader has no device or the device is not found. Otherwise it is true
         /// unless the ServiceCardUids property equals the string "1".
         /// </summary>
-        public bool ServiceCardLoginEnabled => (NfcReader.Device?.ІsFound ?? false) && KioskPropertyProvider.GetString(KioskPropertyKeys.ServiceCardUids) != "1";
+        public bool ServiceCardLoginEnabled => (NfcReader.Device?.IsFound ?? false) && KioskPropertyProvider.GetString(KioskPropertyKeys.ServiceCardUids) != "1";
 
         public Task OnServiceCardClickAsync()
         {
