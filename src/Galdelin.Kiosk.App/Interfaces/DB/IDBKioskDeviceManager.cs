@@ -11,9 +11,9 @@ namespace Interfaces.DB
 {
     public interface IDBKioskDeviceManager
     {
-        Task<bool> AddToKioskDevicesAsync(DeviceType deviceType, string? deviceModel, string? deviceSerial, string? deviceDescription, bool сheckLastNonEmptySerialNumber = false, string? extraParams = null, CancellationToken cancellationToken = default);
-        Task<(bool isAdded, int id)> AddToKioskDevicesAsync(DeviceType deviceType, string? deviceModel, string? deviceSerial, string? deviceDescription, bool сheckLastNonEmptySerialNumber = false, string? extraParams = null, CancellationToken token = default, params DeviceType[] filterType);
-        bool AddToKioskDevices(DeviceType deviceType, string? deviceModel, string? deviceSerial, string? deviceDescription, bool сheckLastNonEmptySerialNumber = false, string? extraParams = null);
+        Task<bool> AddToKioskDevicesAsync(DeviceType deviceType, string? deviceModel, string? deviceSerial, string? deviceDescription, bool checkLastNonEmptySerialNumber = false, string? extraParams = null, CancellationToken cancellationToken = default);
+        Task<(bool isAdded, int id)> AddToKioskDevicesAsync(DeviceType deviceType, string? deviceModel, string? deviceSerial, string? deviceDescription, bool checkLastNonEmptySerialNumber = false, string? extraParams = null, CancellationToken token = default, params DeviceType[] filterType);
+        bool AddToKioskDevices(DeviceType deviceType, string? deviceModel, string? deviceSerial, string? deviceDescription, bool checkLastNonEmptySerialNumber = false, string? extraParams = null);
         KioskDevice? GetKioskDevicesBySerial(DeviceType kioskDev, string serial);
         Task<KioskDevice?> GetKioskDevicesBySerialAsync(DeviceType kioskDev, string serial, CancellationToken token = default);
         string GetLastSerial(DeviceType deviceType, bool getLastNonEmptySerialNumber = false);

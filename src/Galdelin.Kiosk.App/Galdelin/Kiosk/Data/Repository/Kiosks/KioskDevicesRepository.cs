@@ -130,7 +130,7 @@ public class KioskDevicesRepository : BaseRepository, IDBKioskDeviceManager
                                                  , string? deviceModel
                                                  , string? deviceSerial
                                                  , string? deviceDescription
-                                                 , bool сheckLastNonEmptySerialNumber = false
+                                                 , bool checkLastNonEmptySerialNumber = false
                                                  , string? extraParams = null
                                                  , CancellationToken cancellationToken = default)
     {
@@ -148,7 +148,7 @@ public class KioskDevicesRepository : BaseRepository, IDBKioskDeviceManager
 
         // With the flag set, rows whose serial is null or empty are skipped, so the comparison is
         // made against the last device that reported a serial number.
-        if (сheckLastNonEmptySerialNumber)
+        if (checkLastNonEmptySerialNumber)
             devices = devices.Where(d => !String.IsNullOrEmpty(d.Serial));
 
         // The latest row is taken by Id, which is the insertion order, unlike AddAsync, which
@@ -174,7 +174,7 @@ public class KioskDevicesRepository : BaseRepository, IDBKioskDeviceManager
             && lastDevice!.Model == deviceModel
             && lastDevice.Serial == deviceSerial
             && lastDevice.Description == deviceDescription
-            && (!(lastDevice?.TimeRemoved.HasValue ?? false) || сheckLastNonEmptySerialNumber));
+            && (!(lastDevice?.TimeRemoved.HasValue ?? false) || checkLastNonEmptySerialNumber));
 
         if (isAdded)
         {
@@ -207,7 +207,7 @@ public class KioskDevicesRepository : BaseRepository, IDBKioskDeviceManager
                                 , string? deviceModel
                                 , string? deviceSerial
                                 , string? deviceDescription
-                                , bool сheckLastNonEmptySerialNumber = false
+                                , bool checkLastNonEmptySerialNumber = false
                                 , string? extraParams = null)
     {
         // Same decision rules as the async form above; here the nulls are replaced before the
@@ -222,7 +222,7 @@ public class KioskDevicesRepository : BaseRepository, IDBKioskDeviceManager
             .AsNoTracking()
             .Where(d => d.Type == deviceType);
 
-        if (сheckLastNonEmptySerialNumber)
+        if (checkLastNonEmptySerialNumber)
             devices = devices.Where(d => !String.IsNullOrEmpty(d.Serial));
 
         var lastDevice = devices
@@ -243,7 +243,7 @@ public class KioskDevicesRepository : BaseRepository, IDBKioskDeviceManager
             && lastDevice!.Model == deviceModel
             && lastDevice.Serial == deviceSerial
             && lastDevice.Description == deviceDescription
-            && (!(lastDevice?.TimeRemoved.HasValue ?? false) || сheckLastNonEmptySerialNumber));
+            && (!(lastDevice?.TimeRemoved.HasValue ?? false) || checkLastNonEmptySerialNumber));
 
         if (isAdded)
         {
@@ -270,7 +270,7 @@ public class KioskDevicesRepository : BaseRepository, IDBKioskDeviceManager
                                                  , string? deviceModel
                                                  , string? deviceSerial
                                                  , string? deviceDescription
-                                                 , bool сheckLastNonEmptySerialNumber = false
+                                                 , bool checkLastNonEmptySerialNumber = false
                                                  , string? extraParams = null
                                                  , CancellationToken token = default
                                                  , params DeviceType[] filterType)
@@ -288,7 +288,7 @@ public class KioskDevicesRepository : BaseRepository, IDBKioskDeviceManager
             .AsNoTracking()
             .Where(d => d.Type == deviceType && d.Model == deviceModel && d.Serial == deviceSerial);
 
-        if (сheckLastNonEmptySerialNumber)
+        if (checkLastNonEmptySerialNumber)
             devices = devices.Where(d => !String.IsNullOrEmpty(d.Serial));
 
         var lastDevice = await devices
@@ -309,7 +309,7 @@ public class KioskDevicesRepository : BaseRepository, IDBKioskDeviceManager
             && lastDevice.Model == deviceModel
             && lastDevice.Serial == deviceSerial
             && lastDevice.Description == deviceDescription
-            && (!lastDevice?.TimeRemoved.HasValue ?? false || сheckLastNonEmptySerialNumber);
+            && (!lastDevice?.TimeRemoved.HasValue ?? false || checkLastNonEmptySerialNumber);
 
         // When no matching row is found, a new row is inserted; otherwise only a changed
         // ExtraParams is written back, which also clears SendDate.

@@ -21,13 +21,13 @@ public class AddKioskDevice : IRequest<bool>
     public bool CheckLastNonEmptySerialNumber { get; }
     public string ExtraParams { get; }
 
-    public AddKioskDevice(DeviceType deviceType, string deviceModel, string deviceSerial = null, string deviceDescription = null, bool сheckLastNonEmptySerialNumber = false, string extraParams = null)
+    public AddKioskDevice(DeviceType deviceType, string deviceModel, string deviceSerial = null, string deviceDescription = null, bool checkLastNonEmptySerialNumber = false, string extraParams = null)
     {
         DeviceType = deviceType;
         DeviceModel = deviceModel;
         DeviceSerial = deviceSerial;
         DeviceDescription = deviceDescription;
-        CheckLastNonEmptySerialNumber = сheckLastNonEmptySerialNumber;
+        CheckLastNonEmptySerialNumber = checkLastNonEmptySerialNumber;
         ExtraParams = extraParams;
     }
 }
