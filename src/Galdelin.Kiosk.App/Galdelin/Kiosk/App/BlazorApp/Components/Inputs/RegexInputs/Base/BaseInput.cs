@@ -157,13 +157,13 @@ public class BaseInput : BaseComponent, IInput, IKeyboardParams
     {
         get
         {
-            return _сapsLocked;
+            return _capsLocked;
         }
         set
         {
-            if (_сapsLocked != value)
+            if (_capsLocked != value)
             {
-                _сapsLocked = value;
+                _capsLocked = value;
 
                 if (InputMediator is not null)
                 {
@@ -189,7 +189,7 @@ public class BaseInput : BaseComponent, IInput, IKeyboardParams
     protected char? _patternTokenValue;
     private BaseInput? _attachedInput;
     private bool _autoShift;
-    private bool _сapsLocked;
+    private bool _capsLocked;
 
     protected bool IsPatternFull { get; set; }
 
