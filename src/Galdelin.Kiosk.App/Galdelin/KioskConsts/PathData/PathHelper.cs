@@ -143,12 +143,12 @@ namespace Galdelin.KioskConsts.PathData
         private static string _startScriptPath;
         public static string StartScriptPath => _startScriptPath ?? (_startScriptPath = GetConfigPath("KioskApplication:StartScriptPath", DefaultStartScriptPath));
         
-        private static string _сontentPath;
+        private static string _contentPath;
         /// <summary>
         /// MultimediaPath is built from this value, so overriding KioskApplication:ContentPath also
         /// moves the Multimedia folder.
         /// </summary>
-        public static string ContentPath => _сontentPath ?? (_сontentPath = GetConfigPath("KioskApplication:ContentPath", DefaultContentPath));
+        public static string ContentPath => _contentPath ?? (_contentPath = GetConfigPath("KioskApplication:ContentPath", DefaultContentPath));
 
         private static string _multimediaPath;
         public static string MultimediaPath => _multimediaPath ?? (_multimediaPath = Path.Combine(ContentPath, "Multimedia"));
