@@ -65,9 +65,9 @@ public static class SystemEnvironmentConfigurator
                 // script at StartScriptPath and a file with the same name directly under
                 // KioskRootFolder.
                 await EnsureLinuxVariablesConfiguredAsync(LinuxRequiredEnvironmentVariables, token);
-                await UpdatеEnvironmentVariablesScriptAsync(PathHelper.StartScriptPath, LinuxRequiredEnvironmentVariables, token);
+                await UpdateEnvironmentVariablesScriptAsync(PathHelper.StartScriptPath, LinuxRequiredEnvironmentVariables, token);
                 var kioskStartScriptPathRoot = Path.Combine(PathHelper.KioskRootFolder, Path.GetFileName(PathHelper.StartScriptPath));
-                await UpdatеEnvironmentVariablesScriptAsync(kioskStartScriptPathRoot, LinuxRequiredEnvironmentVariables, token);
+                await UpdateEnvironmentVariablesScriptAsync(kioskStartScriptPathRoot, LinuxRequiredEnvironmentVariables, token);
             }
         }
         catch (Exception ex)
@@ -164,7 +164,7 @@ public static class SystemEnvironmentConfigurator
     /// This works like the profile update, but on a given script. Unlike
     /// EnsureLinuxVariablesConfiguredAsync, it does not set the process environment.
     /// </summary>
-    public static async Task UpdatеEnvironmentVariablesScriptAsync(
+    public static async Task UpdateEnvironmentVariablesScriptAsync(
         string scriptPath,
         Dictionary<string, string> variables,
         CancellationToken token = default)
