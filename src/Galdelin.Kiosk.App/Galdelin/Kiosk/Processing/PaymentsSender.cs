@@ -52,7 +52,7 @@ namespace Galdelin.Kiosk.Processing
         private readonly EncashmentSender _encashmentSender;
         private readonly CassetteSender _cassetteSender;
 
-        private const int PaymentСlosingInterval = 2;           // Время в минутах, в течении которого закрываем платежки после последнего добавления. 
+        private const int PaymentClosingInterval = 2;           // Время в минутах, в течении которого закрываем платежки после последнего добавления. 
         private const int TimeSincePaymentOpening = 2;          // Время в минутах: сколько платежка должна быть открыта, прежде чем она закроется
 
         private readonly ICollection<INotSentItemsCounter> _notSentItemsCounter;
@@ -195,9 +195,9 @@ namespace Galdelin.Kiosk.Processing
                     // following interval.
                     if (!IsBusy && _clienveldeNixsContext.IsDefaultState && nextClosePayments <= DateTime.Now)
                     {
-                        nextClosePayments = DateTime.Now.AddMinutes(PaymentСlosingInterval);
+                        nextClosePayments = DateTime.Now.AddMinutes(PaymentClosingInterval);
                         await _mediator.Send(
-                            new CloseAllPayments(DateTime.Now.AddMinutes(PaymentСlosingInterval
+                            new CloseAllPayments(DateTime.Now.AddMinutes(PaymentClosingInterval
                                 .ToNegative())),
                             cancellationToken);
                     }
