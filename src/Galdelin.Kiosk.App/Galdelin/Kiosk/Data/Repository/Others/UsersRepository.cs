@@ -72,7 +72,7 @@ namespace Galdelin.Kiosk.Data.Repository.Others
         }
 
         public async Task UpdateNeedTоSendEncashmentCheckToEmailByUserId(int userId, 
-            bool needTоSendEncashmentCheckToEmail, CancellationToken cancellationToken = default)
+            bool needToSendEncashmentCheckToEmail, CancellationToken cancellationToken = default)
         {
             await using KioskDbContext? context = await KioskDbContextFactory.CreateDbContextAsync(cancellationToken);
 
@@ -85,7 +85,7 @@ namespace Galdelin.Kiosk.Data.Repository.Others
             // An unknown id is ignored and nothing is saved.
             if (user != null)
             {
-                user.NeedToSendEncashmentCheckToEmail = needTоSendEncashmentCheckToEmail;
+                user.NeedToSendEncashmentCheckToEmail = needToSendEncashmentCheckToEmail;
 
                 await context.SaveChangesAsync(cancellationToken);
             }
