@@ -46,7 +46,7 @@ public class UsersHandler(UsersRepository usersRepository)
         CancellationToken cancellationToken)
     {
         // The id and the new flag value are passed unchanged to a single repository update.
-        await usersRepository.UpdateNeedTоSendEncashmentCheckToEmailByUserId(request.UserId,
+        await usersRepository.UpdateNeedToSendEncashmentCheckToEmailByUserId(request.UserId,
             request.NeedToSendEncashmentCheckToEmail, cancellationToken);
         return Unit.Value;
     }

@@ -71,7 +71,7 @@ namespace Galdelin.Kiosk.Data.Repository.Others
                 .CountAsync(cancellationToken);
         }
 
-        public async Task UpdateNeedTоSendEncashmentCheckToEmailByUserId(int userId, 
+        public async Task UpdateNeedToSendEncashmentCheckToEmailByUserId(int userId, 
             bool needToSendEncashmentCheckToEmail, CancellationToken cancellationToken = default)
         {
             await using KioskDbContext? context = await KioskDbContextFactory.CreateDbContextAsync(cancellationToken);
