@@ -63,5 +63,5 @@ public static class CommandTypeExtensions
     public const int CheckDiskCommand = 53;
     public const int MoveBillsFromPayoutToStacker = 54;
     public const int RunAtCommand = 55;
-    public const int RegenerateKioskСertificate = 56;
+    public const int RegenerateKioskCertificate = 56;
 }

@@ -747,7 +747,7 @@ public class RemoteController(IMediator mediator,
                     CommandTypeExtensions.CheckDiskCommand => new CheckDiskCommand(command),
                     CommandTypeExtensions.MoveBillsFromPayoutToStacker => new MoveBillsFromPayoutToStacker(command),
                     CommandTypeExtensions.RunAtCommand => new RunATCommand(command),
-                    CommandTypeExtensions.RegenerateKioskСertificate => new RegenerateKioskCertificateRequest(command),
+                    CommandTypeExtensions.RegenerateKioskCertificate => new RegenerateKioskCertificateRequest(command),
 
                     _ => throw new NotImplementedException("Невідома команда")
                 };
