@@ -472,7 +472,7 @@ namespace Garvifen.BusinessObjects
 		public const string ClientCnsId = "client_cns_id";
 
 		public const string IsBatch = "is_batch";
-		public const string СlientСhoiceToPayMax = "client_choice_to_pay_max";
+		public const string ClientChoiceToPayMax = "client_choice_to_pay_max";
 		
 		public static string FlashpayPayId => "flashpay_pay_id";
 		public const string DetailsOfPayment = "detailsOfPayment";
