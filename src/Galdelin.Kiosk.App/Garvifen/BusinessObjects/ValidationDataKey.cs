@@ -433,7 +433,7 @@ namespace Garvifen.BusinessObjects
 		
 		public const string UseIvrCodeEnter = "use_ivr_code_enter";
 		public const string UseTelegramCodeEnter = "use_telegram_code_enter";
-		public const string UseLastDigitsOfСallingNumberEnter = "use_last_digits_of_сalling_number_enter";
+		public const string UseLastDigitsOfCallingNumberEnter = "use_last_digits_of_сalling_number_enter";
 		public const string UsedIvrCodeEnter = "used_ivr_code_enter";
 		public const string UseTelegramPopupQr = "use_telegram_popup_qr";
 
