@@ -45,7 +45,7 @@ namespace Galdelin.Kiosk.App.PageRouter.PreValidaotors
         /// <summary>
         /// Read from the kiosk properties on each access, with false passed as the fallback value.
         /// </summary>
-        public bool AllowClientConfirmationViaNfс => KioskPropertyProvider.GetBool(KioskPropertyKeys.AllowClientConfirmationViaNfс, false);
+        public bool AllowClientConfirmationViaNfc => KioskPropertyProvider.GetBool(KioskPropertyKeys.AllowClientConfirmationViaNfс, false);
 
 
         public PageRouterPreValidator(IRequisitesValidator requisitesValidator, 
