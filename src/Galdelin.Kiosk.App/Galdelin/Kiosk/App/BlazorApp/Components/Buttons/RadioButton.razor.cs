@@ -16,11 +16,11 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Buttons
             __builder.OpenComponent<MainButton>(0);
             // The class list is a fixed literal, so the CssClass parameter inherited from
             // BaseButton has no effect on this button.
-            __builder.AddComponentParameter(1, "CssClass", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("btn-base btn-page-size btn-select-light")));
-            __builder.AddComponentParameter(2, "Disabled", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Disabled)));
-            __builder.AddComponentParameter(3, "DisabledChanged", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<bool>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, DisabledChanged))));
-            __builder.AddComponentParameter(4, "OnClickAction", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnClickAction))));
-            __builder.AddComponentParameter(5, "Command", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Galdelin.Kiosk.Controls.Commands.IButtonCommand>(Command)));
+            __builder.AddComponentParameter(1, "CssClass", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("btn-base btn-page-size btn-select-light"));
+            __builder.AddComponentParameter(2, "Disabled", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Disabled));
+            __builder.AddComponentParameter(3, "DisabledChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<bool>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, DisabledChanged)));
+            __builder.AddComponentParameter(4, "OnClickAction", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnClickAction)));
+            __builder.AddComponentParameter(5, "Command", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Galdelin.Kiosk.Controls.Commands.IButtonCommand>(Command));
             __builder.AddAttribute(6, "ChildContent", (RenderFragment)((__builder2) =>
             {
                 __builder2.OpenElement(7, "div");

@@ -61,8 +61,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Buttons
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Buttons.MainButton>(0);
-            __builder.AddComponentParameter(1, "CssClass", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(global::Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.Combine("btn-base btn-page-size btn-communal-amount-enter", CssClass, Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.IfTrue(IsEmpty, "empty"), Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.IfTrue(IsHilighted, "error")))));
-            __builder.AddComponentParameter(2, "OnClickAction", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnClickAction))));
+            __builder.AddComponentParameter(1, "CssClass", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(global::Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.Combine("btn-base btn-page-size btn-communal-amount-enter", CssClass, Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.IfTrue(IsEmpty, "empty"), Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.IfTrue(IsHilighted, "error"))));
+            __builder.AddComponentParameter(2, "OnClickAction", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnClickAction)));
             __builder.AddAttribute(3, "ChildContent", (RenderFragment)((__builder2) =>
             {
                 __builder2.AddContent(4, Galdelin.Kiosk.CommonExtentions.Format.ToStringHelper.ToMoneyString(UserMoneyInput, "C2"));

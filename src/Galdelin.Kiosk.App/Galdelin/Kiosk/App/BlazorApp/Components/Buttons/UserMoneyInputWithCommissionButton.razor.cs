@@ -24,9 +24,9 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Buttons
             // The base class's "empty" class is not used here; only "error" and "rest" can be
             // added. IsRest makes IsAmountEntered true, so a rest button never carries the error
             // class: EnterSumRequired true with IsRest true gives IsHilighted false.
-            __builder.AddComponentParameter(3, "CssClass", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(global::Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.Combine("btn-base btn-page-size btn-user-money-input-with-commission", CssClass, Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.IfTrue(IsHilighted, "error"), Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.IfTrue(IsRest, "rest")))));
-            __builder.AddComponentParameter(4, "Disabled", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Disabled)));
-            __builder.AddComponentParameter(5, "OnClickAction", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnClickAction))));
+            __builder.AddComponentParameter(3, "CssClass", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(global::Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.Combine("btn-base btn-page-size btn-user-money-input-with-commission", CssClass, Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.IfTrue(IsHilighted, "error"), Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.IfTrue(IsRest, "rest"))));
+            __builder.AddComponentParameter(4, "Disabled", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Disabled));
+            __builder.AddComponentParameter(5, "OnClickAction", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnClickAction)));
             __builder.AddAttribute(6, "ChildContent", (RenderFragment)((__builder2) =>
             {
                 __builder2.OpenElement(7, "div");
@@ -37,8 +37,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Buttons
                 if (IsRest)
                 {
                     __builder2.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(10);
-                    __builder2.AddComponentParameter(11, "CssClass", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("pay-sum")));
-                    __builder2.AddComponentParameter(12, "Uid", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(2424)));
+                    __builder2.AddComponentParameter(11, "CssClass", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("pay-sum"));
+                    __builder2.AddComponentParameter(12, "Uid", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(2424));
                     __builder2.CloseComponent();
                 }
                 else

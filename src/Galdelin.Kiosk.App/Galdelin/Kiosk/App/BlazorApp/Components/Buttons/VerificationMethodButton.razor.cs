@@ -20,12 +20,12 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Buttons
             __builder.OpenElement(0, "div");
             __builder.AddAttribute(1, "b-v335gtnn06");
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Buttons.MainButton>(2);
-            __builder.AddComponentParameter(3, "OnClickAction", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnClickAction))));
+            __builder.AddComponentParameter(3, "OnClickAction", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnClickAction)));
             // Plain string concatenation is used here rather than CssHelper.Combine, so a null
             // CssClass only leaves a trailing space in the class list.
-            __builder.AddComponentParameter(4, "CssClass", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("btn-base btn-page-size verification-method btn-primaty-1 " + CssClass)));
-            __builder.AddComponentParameter(5, "Disabled", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Disabled)));
-            __builder.AddComponentParameter(6, "Command", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Galdelin.Kiosk.Controls.Commands.IButtonCommand>(Command)));
+            __builder.AddComponentParameter(4, "CssClass", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("btn-base btn-page-size verification-method btn-primaty-1 " + CssClass));
+            __builder.AddComponentParameter(5, "Disabled", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Disabled));
+            __builder.AddComponentParameter(6, "Command", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Galdelin.Kiosk.Controls.Commands.IButtonCommand>(Command));
             __builder.AddAttribute(7, "ChildContent", (RenderFragment)((__builder2) =>
             {
                 __builder2.OpenElement(8, "div");
@@ -44,7 +44,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Buttons
                 __builder2.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(15);
                 // TextHeader selects the translated header. When it is null, int.MinValue is
                 // passed to Translate as the Uid.
-                __builder2.AddComponentParameter(16, "Uid", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(MethodModel?.TextHeader ?? int.MinValue)));
+                __builder2.AddComponentParameter(16, "Uid", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(MethodModel?.TextHeader ?? int.MinValue));
                 __builder2.CloseComponent();
                 __builder2.CloseElement();
             }

@@ -170,16 +170,16 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Buttons.LanguageSelector
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {
             __builder.OpenComponent<MainButton>(0);
-            __builder.AddComponentParameter(1, "OnClickAction", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnClick))));
-            __builder.AddComponentParameter(2, "CssClass", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(global::Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.Combine("btn-base btn-right-image header-button-height btn-primary-5-solid header-small-btn ", BtnLabel, CssClass))));
-            __builder.AddComponentParameter(3, "Disabled", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Disabled)));
+            __builder.AddComponentParameter(1, "OnClickAction", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnClick)));
+            __builder.AddComponentParameter(2, "CssClass", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(global::Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.Combine("btn-base btn-right-image header-button-height btn-primary-5-solid header-small-btn ", BtnLabel, CssClass)));
+            __builder.AddComponentParameter(3, "Disabled", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Disabled));
             __builder.AddAttribute(4, "ChildContent", (RenderFragment)((__builder2) =>
             {
                 if (CurrentVisibleItem != null)
                 {
                     __builder2.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(5);
-                    __builder2.AddComponentParameter(6, "Uid", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(CurrentVisibleItem.Uid)));
-                    __builder2.AddComponentParameter(7, "DefaultValue", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(CurrentVisibleItem.DefaultValue)));
+                    __builder2.AddComponentParameter(6, "Uid", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(CurrentVisibleItem.Uid));
+                    __builder2.AddComponentParameter(7, "DefaultValue", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(CurrentVisibleItem.DefaultValue));
                     __builder2.CloseComponent();
                 }
             }

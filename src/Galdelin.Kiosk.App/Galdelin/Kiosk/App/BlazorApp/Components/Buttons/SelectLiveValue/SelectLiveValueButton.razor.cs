@@ -18,12 +18,12 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Buttons.SelectLiveValue
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Buttons.MainButton>(0);
-            __builder.AddComponentParameter(1, "OnClickAction", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnClickAction))));
+            __builder.AddComponentParameter(1, "OnClickAction", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnClickAction)));
             // GetIconClass receives "number-inp" together with the icon. When Data is null, the
             // null-conditional skips the call and null is passed to Combine in that position.
-            __builder.AddComponentParameter(2, "CssClass", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(global::Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.Combine("btn-base truncate btn-select-value",Data?.InputIcon.GetIconClass("number-inp"), CssClass))));
-            __builder.AddComponentParameter(3, "Disabled", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Disabled)));
-            __builder.AddComponentParameter(4, "Command", (object)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Galdelin.Kiosk.Controls.Commands.IButtonCommand>(Command)));
+            __builder.AddComponentParameter(2, "CssClass", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(global::Galdelin.Kiosk.App.BlazorApp.Helpers.CssHelper.Combine("btn-base truncate btn-select-value",Data?.InputIcon.GetIconClass("number-inp"), CssClass)));
+            __builder.AddComponentParameter(3, "Disabled", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Disabled));
+            __builder.AddComponentParameter(4, "Command", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Galdelin.Kiosk.Controls.Commands.IButtonCommand>(Command));
             __builder.AddAttribute(5, "ChildContent", (RenderFragment)((__builder2) =>
             {
                 // A null Data or a null Value gives null content here, so the button has no
