@@ -183,12 +183,12 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.SaveReceipt
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
             __builder.OpenComponent<Microsoft.AspNetCore.Components.CascadingValue<Galdelin.Kiosk.App.BlazorApp.Components.Base.CascadingParameters.ComponentParams>>(0);
-            __builder.AddComponentParameter(1, "Value", (object)ComponentParams);
-            __builder.AddComponentParameter(2, "Name", (object)"ComponentParams");
+            __builder.AddComponentParameter(1, "Value", ComponentParams);
+            __builder.AddComponentParameter(2, "Name", "ComponentParams");
             __builder.AddAttribute(3, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
             {
                 __builder2.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Layout.Popup.PopupServicePageLayout>(4);
-                __builder2.AddComponentParameter(5, "OnCloseAction", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.OnClose)));
+                __builder2.AddComponentParameter(5, "OnCloseAction", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new System.Func<System.Threading.Tasks.Task>(this.OnClose)));
                 __builder2.AddAttribute(6, "Body", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
                 {
                     __builder3.OpenComponent<Microsoft.AspNetCore.Components.Sections.SectionContent>(7);
@@ -196,20 +196,20 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.SaveReceipt
                     __builder3.AddAttribute(9, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
                     {
                         __builder4.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Buttons.BackButton>(10);
-                        __builder4.AddComponentParameter(11, "OnClickAction", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.OnClose)));
+                        __builder4.AddComponentParameter(11, "OnClickAction", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new System.Func<System.Threading.Tasks.Task>(this.OnClose)));
                         __builder4.CloseComponent();
                         __builder4.AddMarkupContent(12, "\n                ");
                         __builder4.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Buttons.NextButton>(13);
                         // Recomputed on every render, so each StateHasChanged refreshes the button
                         // from InputComplete and _nextButtonDisabled.
-                        __builder4.AddComponentParameter(14, "Disabled", (object)IsNextButtonDisabled);
-                        __builder4.AddComponentParameter(15, "CssClass", (object)"width-470");
-                        __builder4.AddComponentParameter(16, "OnClickAction", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.OnNext)));
+                        __builder4.AddComponentParameter(14, "Disabled", IsNextButtonDisabled);
+                        __builder4.AddComponentParameter(15, "CssClass", "width-470");
+                        __builder4.AddComponentParameter(16, "OnClickAction", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new System.Func<System.Threading.Tasks.Task>(this.OnNext)));
                         __builder4.AddAttribute(17, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) =>
                         {
                             __builder5.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(18);
-                            __builder5.AddComponentParameter(19, "Uid", (object)2495);
-                            __builder5.AddComponentParameter(20, "DefaultValue", (object)"Зберегти");
+                            __builder5.AddComponentParameter(19, "Uid", 2495);
+                            __builder5.AddComponentParameter(20, "DefaultValue", "Зберегти");
                             __builder5.CloseComponent();
                         }));
                         __builder4.CloseComponent();
@@ -229,8 +229,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.SaveReceipt
                     __builder3.AddAttribute(29, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
                     {
                         __builder4.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(30);
-                        __builder4.AddComponentParameter(31, "Uid", (object)2391);
-                        __builder4.AddComponentParameter(32, "DefaultValue", (object)"ЗБЕРЕГТИ ЧЕК");
+                        __builder4.AddComponentParameter(31, "Uid", 2391);
+                        __builder4.AddComponentParameter(32, "DefaultValue", "ЗБЕРЕГТИ ЧЕК");
                         __builder4.CloseComponent();
                     }));
                     __builder3.CloseComponent();
@@ -242,21 +242,21 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.SaveReceipt
                     __builder3.AddAttribute(38, "class", "input-label");
                     __builder3.AddAttribute(39, "b-i18h2pvyss");
                     __builder3.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(40);
-                    __builder3.AddComponentParameter(41, "Uid", (object)1);
-                    __builder3.AddComponentParameter(42, "DefaultValue", (object)"Введіть номер телефону:");
+                    __builder3.AddComponentParameter(41, "Uid", 1);
+                    __builder3.AddComponentParameter(42, "DefaultValue", "Введіть номер телефону:");
                     __builder3.CloseComponent();
                     __builder3.CloseElement();
                     __builder3.AddMarkupContent(43, "\n                ");
                     __builder3.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Phone.PhoneInput>(44);
-                    __builder3.AddComponentParameter(45, "InputMediator", (object)InputMediator);
+                    __builder3.AddComponentParameter(45, "InputMediator", InputMediator);
                     // An empty or missing mask property falls back to this pattern.
-                    __builder3.AddComponentParameter(46, "DisplayPattern", (object)Galdelin.Kiosk.Utilities.ExtensionHelpers.ValueOrDefault.GetValueOrDefault<string>(PhoneNumberVeificationMask, "+38 (000) 000 00 00"));
-                    __builder3.AddComponentParameter(47, "Codes", (object)PhoneNumberVeificationCodes);
-                    __builder3.AddComponentParameter(48, "PatternToken", (object)new char?('0'));
-                    __builder3.AddComponentParameter(49, "IsComplete", (object)InputComplete);
+                    __builder3.AddComponentParameter(46, "DisplayPattern", Galdelin.Kiosk.Utilities.ExtensionHelpers.ValueOrDefault.GetValueOrDefault<string>(PhoneNumberVeificationMask, "+38 (000) 000 00 00"));
+                    __builder3.AddComponentParameter(47, "Codes", PhoneNumberVeificationCodes);
+                    __builder3.AddComponentParameter(48, "PatternToken", new char?('0'));
+                    __builder3.AddComponentParameter(49, "IsComplete", InputComplete);
                     // The callback writes each new completion value into InputComplete, which
                     // makes this a two-way binding of IsComplete.
-                    __builder3.AddComponentParameter(50, "IsCompleteChanged", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>((object)this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback<bool>((object)this, new System.Action<bool>(__value => InputComplete = __value), InputComplete)));
+                    __builder3.AddComponentParameter(50, "IsCompleteChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback<bool>(this, new System.Action<bool>(__value => InputComplete = __value), InputComplete)));
                     __builder3.AddComponentReferenceCapture(51, (__value) =>
                     {
                         _input = (Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Phone.PhoneInput)__value;
@@ -265,8 +265,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.SaveReceipt
                     __builder3.AddMarkupContent(52, "\n                ");
                     // The keyboard gets the same InputMediator as the phone input above.
                     __builder3.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Keyboards.NumberKeyboard>(53);
-                    __builder3.AddComponentParameter(54, "IsLightTheme", (object)true);
-                    __builder3.AddComponentParameter(55, "InputMediator", (object)InputMediator);
+                    __builder3.AddComponentParameter(54, "IsLightTheme", true);
+                    __builder3.AddComponentParameter(55, "InputMediator", InputMediator);
                     __builder3.CloseComponent();
                     __builder3.CloseElement();
                 }));
