@@ -33,16 +33,16 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.OtpResendLimit
             __builder.AddAttribute(5, "class", "red-header");
             __builder.AddAttribute(6, "b-budy8vewfl");
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(7);
-            __builder.AddComponentParameter(8, "Uid", (object)2648);
-            __builder.AddComponentParameter(9, "DefaultValue", (object)"Ліміти спроб вичерпано!");
+            __builder.AddComponentParameter(8, "Uid", 2648);
+            __builder.AddComponentParameter(9, "DefaultValue", "Ліміти спроб вичерпано!");
             __builder.CloseComponent();
             __builder.CloseElement();
             __builder.AddMarkupContent(10, "\n    ");
             __builder.OpenElement(11, "p");
             __builder.AddAttribute(12, "b-budy8vewfl");
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(13);
-            __builder.AddComponentParameter(14, "Uid", (object)2649);
-            __builder.AddComponentParameter(15, "DefaultValue", (object)"Рекомендуємо перевірити правильність введеного Вами номеру телефону.");
+            __builder.AddComponentParameter(14, "Uid", 2649);
+            __builder.AddComponentParameter(15, "DefaultValue", "Рекомендуємо перевірити правильність введеного Вами номеру телефону.");
             __builder.CloseComponent();
             __builder.CloseElement();
             __builder.AddMarkupContent(16, "\n    ");
@@ -50,20 +50,20 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.OtpResendLimit
             __builder.AddAttribute(18, "class", "normal");
             __builder.AddAttribute(19, "b-budy8vewfl");
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(20);
-            __builder.AddComponentParameter(21, "Uid", (object)2650);
-            __builder.AddComponentParameter(22, "DefaultValue", (object)"Вас буде повернуто до головного меню.");
+            __builder.AddComponentParameter(21, "Uid", 2650);
+            __builder.AddComponentParameter(22, "DefaultValue", "Вас буде повернуто до головного меню.");
             __builder.CloseComponent();
             __builder.CloseElement();
             __builder.AddMarkupContent(23, "\n    ");
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Buttons.GreenSolidButton>(24);
-            __builder.AddComponentParameter(25, "CssClass", (object)"font-size-32");
+            __builder.AddComponentParameter(25, "CssClass", "font-size-32");
             // The only button in this popup, bound to Ok.
-            __builder.AddComponentParameter(26, "OnClickAction", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create((object)this, new System.Action(this.Ok))));
+            __builder.AddComponentParameter(26, "OnClickAction", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new System.Action(this.Ok))));
             __builder.AddAttribute(27, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
             {
                 __builder2.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(28);
-                __builder2.AddComponentParameter(29, "Uid", (object)2651);
-                __builder2.AddComponentParameter(30, "DefaultValue", (object)"ГОЛОВНЕ МЕНЮ");
+                __builder2.AddComponentParameter(29, "Uid", 2651);
+                __builder2.AddComponentParameter(30, "DefaultValue", "ГОЛОВНЕ МЕНЮ");
                 __builder2.CloseComponent();
             }));
             __builder.CloseComponent();

@@ -28,31 +28,31 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.PrintNotImpossibl
             __builder.AddAttribute(1, "class", "message-box-background message-box-typography message-box");
             __builder.AddAttribute(2, "b-6o0sa9ymyb");
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(3);
-            __builder.AddComponentParameter(4, "Uid", (object)2399);
-            __builder.AddComponentParameter(5, "DefaultValue", (object)"НА ЖАЛЬ, НЕ ВДАЛОСЯ ЗАВАНТАЖИТИ ЧЕК");
+            __builder.AddComponentParameter(4, "Uid", 2399);
+            __builder.AddComponentParameter(5, "DefaultValue", "НА ЖАЛЬ, НЕ ВДАЛОСЯ ЗАВАНТАЖИТИ ЧЕК");
             __builder.CloseComponent();
             __builder.AddMarkupContent(6, "\n    <div class=\"print-not-impossible-image\" b-6o0sa9ymyb></div>\n    ");
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Buttons.ClosePopupButton>(7);
-            __builder.AddComponentParameter(8, "CssClass", (object)"message-box-close-btn");
+            __builder.AddComponentParameter(8, "CssClass", "message-box-close-btn");
             // Bound to CloseAsync, which awaits the model callback before closing the dialog.
-            __builder.AddComponentParameter(9, "OnClickAction", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.CloseAsync))));
+            __builder.AddComponentParameter(9, "OnClickAction", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new System.Func<System.Threading.Tasks.Task>(this.CloseAsync))));
             __builder.CloseComponent();
             __builder.AddMarkupContent(10, "\n    ");
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(11);
-            __builder.AddComponentParameter(12, "Uid", (object)4000);
-            __builder.AddComponentParameter(13, "DefaultValue", (object)"Ви можете отримати всі чеки на електронну пошту або спробувати завантажити ще раз:");
+            __builder.AddComponentParameter(12, "Uid", 4000);
+            __builder.AddComponentParameter(13, "DefaultValue", "Ви можете отримати всі чеки на електронну пошту або спробувати завантажити ще раз:");
             __builder.CloseComponent();
             __builder.AddMarkupContent(14, "\n    ");
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Buttons.GreenSolidButton>(15);
-            __builder.AddComponentParameter(16, "CssClass", (object)"font-size-32 btn-next-big-size");
+            __builder.AddComponentParameter(16, "CssClass", "font-size-32 btn-next-big-size");
             // Bound to OnSendSendEmailReceiptClick, which opens the send-email popup on top of
             // this one.
-            __builder.AddComponentParameter(17, "OnClickAction", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.OnSendSendEmailReceiptClick))));
+            __builder.AddComponentParameter(17, "OnClickAction", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new System.Func<System.Threading.Tasks.Task>(this.OnSendSendEmailReceiptClick))));
             __builder.AddAttribute(18, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
             {
                 __builder2.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(19);
-                __builder2.AddComponentParameter(20, "Uid", (object)1790);
-                __builder2.AddComponentParameter(21, "DefaultValue", (object)"ЧЕК/ПРРО НА EMAIL");
+                __builder2.AddComponentParameter(20, "Uid", 1790);
+                __builder2.AddComponentParameter(21, "DefaultValue", "ЧЕК/ПРРО НА EMAIL");
                 __builder2.CloseComponent();
             }));
             __builder.CloseComponent();

@@ -75,8 +75,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.RequisitesBox
             __builder.AddAttribute(7, "class", "header-text");
             __builder.AddAttribute(8, "b-adugujyg1m");
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.GlobalComponents.Translator.Translate>(9);
-            __builder.AddComponentParameter(10, "Uid", (object)2576);
-            __builder.AddComponentParameter(11, "DefaultValue", (object)"ДЕТАЛЬНА ІНФОРМАЦІЯ ПО ПЛАТЕЖУ:");
+            __builder.AddComponentParameter(10, "Uid", 2576);
+            __builder.AddComponentParameter(11, "DefaultValue", "ДЕТАЛЬНА ІНФОРМАЦІЯ ПО ПЛАТЕЖУ:");
             __builder.CloseComponent();
             __builder.CloseElement();
             __builder.AddMarkupContent(12, "\n        ");
@@ -114,8 +114,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.RequisitesBox
             __builder.AddMarkupContent(33, "\n    ");
             // The close button is bound to OnClose inherited from PopupBase.
             __builder.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Buttons.ClosePopupButton>(34);
-            __builder.AddComponentParameter(35, "CssClass", (object)"message-box-close-btn");
-            __builder.AddComponentParameter(36, "OnClickAction", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.OnClose)));
+            __builder.AddComponentParameter(35, "CssClass", "message-box-close-btn");
+            __builder.AddComponentParameter(36, "OnClickAction", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new System.Func<System.Threading.Tasks.Task>(this.OnClose)));
             __builder.CloseComponent();
             __builder.CloseElement();
         }
