@@ -145,7 +145,7 @@ public class CountDownTimer : BaseComponent
         builder.AddAttribute(18, "width", "200%");
         builder.AddAttribute(19, "height", "200%");
         builder.OpenElement(20, "feGaussianBlur");
-        builder.AddAttribute(21, "stdDeviation", (object)ShadowBlur);
+        builder.AddAttribute(21, "stdDeviation", ShadowBlur);
         builder.AddAttribute(22, "result", "blur");
         builder.CloseElement();
         // Merges the blurred copy under the original stroke, which produces the glow referenced by
@@ -156,18 +156,18 @@ public class CountDownTimer : BaseComponent
 
         builder.OpenElement(24, "circle");
         builder.AddAttribute(25, "class", "countdown-path-elapsed");
-        builder.AddAttribute(26, "r", (object)Radius);
-        builder.AddAttribute(27, "cx", (object)Center);
-        builder.AddAttribute(28, "cy", (object)Center);
-        builder.AddAttribute(29, "stroke-width", (object)StrokeWidth);
+        builder.AddAttribute(26, "r", Radius);
+        builder.AddAttribute(27, "cx", Center);
+        builder.AddAttribute(28, "cy", Center);
+        builder.AddAttribute(29, "stroke-width", StrokeWidth);
         builder.CloseElement();
 
         builder.OpenElement(30, "circle");
         builder.AddAttribute(31, "class", "countdown-path-remaining");
-        builder.AddAttribute(32, "r", (object)Radius);
-        builder.AddAttribute(33, "cx", (object)Center);
-        builder.AddAttribute(34, "cy", (object)Center);
-        builder.AddAttribute(35, "stroke-width", (object)StrokeWidth);
+        builder.AddAttribute(32, "r", Radius);
+        builder.AddAttribute(33, "cx", Center);
+        builder.AddAttribute(34, "cy", Center);
+        builder.AddAttribute(35, "stroke-width", StrokeWidth);
         // A dash array equal to the circumference makes one dash cover the whole ring, and the
         // offset slides it so that only the remaining share is visible.
         builder.AddAttribute(36, "style", $"stroke-dasharray:{CircleLengthStr}; stroke-dashoffset:{StrokeOffsetStr}; filter:url(#{FilterId});");

@@ -57,11 +57,11 @@ public class PopupKeyboardWindow : BaseComponent
                 // Keying on the envelope makes Blazor rebuild the overlay when a different
                 // envelope is set. Components and state from the previous popup are therefore not
                 // reused.
-                __builder2.SetKey((object)PopupKeyboardService.Envelope);
-                __builder2.AddContent(6, ((RenderFragment)(PopupKeyboardService.Envelope.Render())));
+                __builder2.SetKey(PopupKeyboardService.Envelope);
+                __builder2.AddContent(6, PopupKeyboardService.Envelope.Render());
                 __builder2.AddMarkupContent(7, "\n            ");
                 __builder2.OpenComponent<Galdelin.Kiosk.App.BlazorApp.Components.Primitives.FooterClock>(8);
-                __builder2.AddComponentParameter(9, "CssClass", (object)"foter-clock-popup");
+                __builder2.AddComponentParameter(9, "CssClass", "foter-clock-popup");
                 __builder2.CloseComponent();
                 __builder2.CloseElement();
             }));

@@ -28,7 +28,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Primitives.AutoFitTextComonent
             __builder.AddAttribute(6, "class", "auto-fit-text");
             // Invariant culture keeps the decimal point, so 1.1 is written as "1.1" even where the
             // UI culture uses a comma, which CSS would not accept.
-            __builder.AddAttribute(7, "style", "line-height:" + LineHeight.ToString((IFormatProvider)System.Globalization.CultureInfo.InvariantCulture));
+            __builder.AddAttribute(7, "style", "line-height:" + LineHeight.ToString(System.Globalization.CultureInfo.InvariantCulture));
             __builder.AddAttribute(8, "b-2s80k84w38");
             __builder.AddElementReferenceCapture(9, __value => this._text = __value);
             __builder.AddContent(10, ChildContent);

@@ -97,7 +97,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Primitives.SumDetails {
             // The boxed TotalSum goes in as FormatParam, which the {0:C} placeholder of the
             // fallback pattern refers to. Amount and unit therefore form one translated string
             // here, unlike the first two columns.
-            builder.AddComponentParameter(52, "FormatParam", (object)TotalSum);
+            builder.AddComponentParameter(52, "FormatParam", TotalSum);
             builder.CloseComponent();
             builder.CloseElement();
             builder.CloseElement();

@@ -77,7 +77,7 @@ public class TextKeyboardPopup : PopupKeyboardBase<TextKeyboardPopupModel>
                 var bindedValueKey = AttachedInput.BindToProperty;
                 if (!string.IsNullOrEmpty(bindedValueKey))
                 {
-                    Payment?.Variables.Update(bindedValueKey, (object)Input.Text, Data.Enums.VariableType.String);
+                    Payment?.Variables.Update(bindedValueKey, Input.Text, Data.Enums.VariableType.String);
                 }
             }
             else

@@ -26,7 +26,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Primitives.Timers.Base
 
         [Parameter] public string ContainerCssClass { get; set; }
 
-        public TimeSpan TimespanValue => TimeSpan.FromSeconds((long)Value);
+        public TimeSpan TimespanValue => TimeSpan.FromSeconds(Value);
 
         /// <summary>
         /// This is also true at zero, so the ending state stays on after expiry.

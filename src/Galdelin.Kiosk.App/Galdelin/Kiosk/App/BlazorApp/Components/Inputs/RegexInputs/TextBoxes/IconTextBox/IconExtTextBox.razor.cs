@@ -22,11 +22,11 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.TextBoxes.I
             __builder.AddComponentParameter(1, "EnableHorizontalAutoscroll", EnableHorizontalAutoscroll);
             __builder.AddComponentParameter(2, "Pattern", DisplayPattern);
             __builder.AddComponentParameter(3, "PatternToken", PatternTokenValue);
-            __builder.AddComponentParameter(4, "IsPatternFullChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>((object)this, OnPatternFullChanged));
+            __builder.AddComponentParameter(4, "IsPatternFullChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, OnPatternFullChanged));
             __builder.AddComponentParameter(5, "MaskChar", MaskChar);
             __builder.AddComponentParameter(6, "PlaceholderText", CueText);
-            __builder.AddComponentParameter(7, "TextChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>((object)this, OnTextChanged));
-            __builder.AddComponentParameter(8, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create((object)this, OnClickHandler));
+            __builder.AddComponentParameter(7, "TextChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, OnTextChanged));
+            __builder.AddComponentParameter(8, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnClickHandler));
             __builder.AddComponentParameter(9, "ContainerClass", ContainerClass);
             // The class list always carries "w-64" and the icon class from InputIcon. It gets
             // "is-active" only while IsKeyboardTarget is set, and "error-input" only when
