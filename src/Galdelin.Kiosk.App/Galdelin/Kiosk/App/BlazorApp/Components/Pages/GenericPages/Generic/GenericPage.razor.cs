@@ -211,9 +211,9 @@ public class GenericPage : BaseGenericPage
             };
 
             builder.OpenComponent<Virtualize<Inputs.BaseInput>>(36);
-            // Virtualize's Items parameter takes an ICollection, so Inputs is cast to one. Only
+            // Virtualize's Items parameter takes an ICollection, which Inputs, a BindingList, is. Only
             // the items in view are rendered.
-            builder.AddComponentParameter(37, "Items", (ICollection<Inputs.BaseInput>)ServiceGenericPageViewModel.Inputs);
+            builder.AddComponentParameter(37, "Items", ServiceGenericPageViewModel.Inputs);
             builder.AddAttribute(38, "ChildContent", inputTemplate);
             builder.CloseComponent();
         }

@@ -86,7 +86,7 @@ public class CountersInputComponent : BaseComponent
         builder.OpenComponent<Virtualize<CounterInput>>(11);
         // Virtualize renders only the items in view; the List is passed through the ICollection
         // interface it implements.
-        builder.AddComponentParameter(12, "Items", (ICollection<CounterInput>)Input.Counters);
+        builder.AddComponentParameter(12, "Items", Input.Counters);
         builder.AddComponentParameter(13, "ChildContent", (RenderFragment<CounterInput>)RenderCounter);
         builder.CloseComponent();
         builder.CloseElement();

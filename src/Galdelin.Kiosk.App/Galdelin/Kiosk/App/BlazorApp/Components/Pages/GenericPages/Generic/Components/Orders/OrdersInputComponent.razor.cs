@@ -126,9 +126,9 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Generic.Com
             builder.AddAttribute(4, "class", "order-products-container");
             builder.AddAttribute(5, CssScope);
             // Virtualize renders only the rows in view; its Items parameter takes an ICollection,
-            // so Input.Value must implement one or the cast throws.
+            // which Input.Value, a BindingList, implements.
             builder.OpenComponent<Virtualize<OrderProductsViewModel>>(6);
-            builder.AddComponentParameter(7, "Items", (ICollection<OrderProductsViewModel>)Input.Value);
+            builder.AddComponentParameter(7, "Items", Input.Value);
             builder.AddComponentParameter(8, "ChildContent", (RenderFragment<OrderProductsViewModel>)(order => productBuilder =>
             {
                 productBuilder.OpenComponent<ProductComponent>(9);
