@@ -106,7 +106,7 @@ public class CallYourselfEnterCodePage : ClientIdentificationCodeEnterPage
         builder.AddComponentParameter(32, "IsComplete", InputComplete);
         // Completion state flows back into InputComplete; because the callback is created with
         // this page as receiver, the page re-renders and the Next button's Disabled value updates.
-        builder.AddComponentParameter(33, "IsCompleteChanged", EventCallback.Factory.Create<bool>(this, (Action<bool>)(value => InputComplete = value)));
+        builder.AddComponentParameter(33, "IsCompleteChanged", EventCallback.Factory.Create<bool>(this, value => InputComplete = value));
         // Captures the instance as Code. The base page reads its Text in OnNext and
         // OnInputComplete, and calls ClearAll on it after a failed validation when auto-complete
         // is on.

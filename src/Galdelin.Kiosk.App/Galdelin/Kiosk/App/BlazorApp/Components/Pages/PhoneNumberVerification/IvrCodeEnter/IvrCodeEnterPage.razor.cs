@@ -138,7 +138,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
             // The input writes its value to the "otp_code_ft" property through the shared
             // InputMediator. When every digit is in, it calls OnInputComplete.
             builder.OpenComponent<CodeInput>(38);
-            builder.AddComponentParameter(39, "InputMediator", (IInputMediator)InputMediator);
+            builder.AddComponentParameter(39, "InputMediator", InputMediator);
             builder.AddComponentParameter(40, "CssClass", "width-660");
             builder.AddComponentParameter(41, "BindToProperty", "otp_code_ft");
             builder.AddComponentParameter(42, "InputComplete", EventCallback.Factory.Create(this, OnInputComplete));
@@ -165,7 +165,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
             builder.AddComponentParameter(57, "DefaultValue", "Прийміть дзвінок та прослухайте код або введіть останні 4 цифри номеру, з якого ми телефонуємо, наприклад: +38X (XX) XXX 00 00&#x0a;&#x0a;Не отримали дзвінок?&#x0a;Запит на отримання коду в смс буде доступний&#x0a;через 70 секунд");
             // Passes the stored "fin_tel_number" to Translate as its format parameter, or an empty
             // string when that value is missing.
-            builder.AddComponentParameter(58, "FormatParam", (object)ClienveldeNix.GetValueFor<string>("fin_tel_number", string.Empty));
+            builder.AddComponentParameter(58, "FormatParam", ClienveldeNix.GetValueFor<string>("fin_tel_number", string.Empty));
             builder.CloseComponent();
             builder.CloseElement();
             builder.CloseElement();
@@ -197,7 +197,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.PhoneNumberVerification.
             builder.OpenComponent<NumberKeyboard>(74);
             // Uses the same mediator as CodeInput, so key presses on the on-screen pad go into the
             // code field.
-            builder.AddComponentParameter(75, "InputMediator", (IInputMediator)InputMediator);
+            builder.AddComponentParameter(75, "InputMediator", InputMediator);
             builder.CloseComponent();
             builder.AddMarkupContent(76, "\n        ");
 

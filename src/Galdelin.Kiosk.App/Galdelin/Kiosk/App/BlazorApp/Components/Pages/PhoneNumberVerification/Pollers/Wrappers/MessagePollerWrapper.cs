@@ -45,7 +45,7 @@ public class MessagePollerWrapper : IAsyncDisposable
 	public Task StopAsync() => Poller.StopAsync();
 
 	/// <summary>
-	/// Throws InvalidCastException if the poller does not implement IAsyncDisposable.
+	/// Disposes the poller, which IBasePoller makes IAsyncDisposable.
 	/// </summary>
-	public ValueTask DisposeAsync() => ((IAsyncDisposable)Poller).DisposeAsync();
+	public ValueTask DisposeAsync() => Poller.DisposeAsync();
 }
