@@ -321,7 +321,7 @@ public class CreditCardVM : CardNumberEnterVM
         await base.OnAfterRenderAsync(firstRender);
 
         var target = !IsIbanMode
-            ? (BaseInput)CreditCardInput
+            ? CreditCardInput
             : _ibanTabField ?? IbanInput;
 
         if (_needActivateField && target is not null)

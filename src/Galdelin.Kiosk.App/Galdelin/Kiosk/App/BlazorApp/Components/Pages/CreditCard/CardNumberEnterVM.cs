@@ -99,8 +99,8 @@ public class CardNumberEnterVM : CardReaderPage
         // Чистимо всю інформацію, котра могла призвести до потраплянню на цю сторінку
         ClienveldeNix!.IsClientConfirmed = false;
         ClienveldeNix.Remove("DoNotCloseKioskLock");
-        ClienveldeNix.Remove((IEnumerable<string>)ValidationDataKey.ClientIdentificationVariables);
-        ClienveldeNix.Remove((IEnumerable<string>)ValidationDataKey.CardReaderVariables);
+        ClienveldeNix.Remove(ValidationDataKey.ClientIdentificationVariables);
+        ClienveldeNix.Remove(ValidationDataKey.CardReaderVariables);
         ClienveldeNixsContext.GlobalVariables.RemoveVariables(GlobalConstants.ClientIdentificationVariables);
         await Mediator!.Send(new CloseAllKioskLocks(), Token);
 

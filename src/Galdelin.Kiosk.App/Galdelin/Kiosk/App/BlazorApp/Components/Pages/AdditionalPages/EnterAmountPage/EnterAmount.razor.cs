@@ -325,7 +325,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.AdditionalPages.EnterAmo
                 content.OpenComponent<Translate>(14);
                 content.AddComponentParameter(15, "Uid", 2350);
                 content.AddComponentParameter(16, "DefaultValue", "СПЛАТИТИ {0:C} ₴");
-                content.AddComponentParameter(17, "FormatParam", (object)CashSum);
+                content.AddComponentParameter(17, "FormatParam", CashSum);
                 content.CloseComponent();
             }));
             builder.CloseComponent();
@@ -424,14 +424,14 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.AdditionalPages.EnterAmo
                 builder.OpenComponent<Translate>(73);
                 builder.AddComponentParameter(74, "Uid", 2547);
                 builder.AddComponentParameter(75, "DefaultValue", "від {0:C0}₴");
-                builder.AddComponentParameter(76, "FormatParam", (object?)Payment.ServiceData.PayMax);
+                builder.AddComponentParameter(76, "FormatParam", Payment.ServiceData.PayMax);
                 builder.AddComponentParameter(77, "CssClass", "amount-testimonial-color");
                 builder.CloseComponent();
 
                 builder.OpenComponent<Translate>(79);
                 builder.AddComponentParameter(80, "Uid", 2548);
                 builder.AddComponentParameter(81, "DefaultValue", "до {0:C0}₴");
-                builder.AddComponentParameter(82, "FormatParam", (object?)Payment.ServiceData.PayMaxVerified);
+                builder.AddComponentParameter(82, "FormatParam", Payment.ServiceData.PayMaxVerified);
                 builder.AddComponentParameter(83, "CssClass", "amount-testimonial-color");
                 builder.CloseComponent();
 

@@ -434,7 +434,7 @@ public class ChangeServiceSelectionPopup : PopupBase<ChangeServiceSelectionModel
             builder.AddComponentParameter(7, "Uid", 2283);
             // Passes TotalSeconds as a double, so a fractional remaining time is formatted as such
             // by Translate.
-            builder.AddComponentParameter(8, "FormatParam", (object)CurrentTimeSpanValue.TotalSeconds);
+            builder.AddComponentParameter(8, "FormatParam", CurrentTimeSpanValue.TotalSeconds);
             builder.CloseComponent();
         }
         else
@@ -442,7 +442,7 @@ public class ChangeServiceSelectionPopup : PopupBase<ChangeServiceSelectionModel
             builder.OpenComponent<Translate>(9);
             builder.AddComponentParameter(10, "CssClass", "content-txt");
             builder.AddComponentParameter(11, "Uid", 2284);
-            builder.AddComponentParameter(12, "FormatParam", (object)CurrentTimeSpanValue.TotalSeconds);
+            builder.AddComponentParameter(12, "FormatParam", CurrentTimeSpanValue.TotalSeconds);
             builder.CloseComponent();
             builder.OpenComponent<Translate>(13);
             builder.AddComponentParameter(14, "CssClass", "content-footer-text");

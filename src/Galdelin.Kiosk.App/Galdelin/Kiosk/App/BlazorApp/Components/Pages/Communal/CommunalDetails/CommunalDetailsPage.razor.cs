@@ -165,7 +165,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.CommunalDetails
 			builder.AddComponentParameter(44, "CssClass", "width-660");
 			// The payer data is handed over as a dictionary of label and value pairs for the
 			// details list.
-			builder.AddComponentParameter(45, "Details", (IDictionary<string, string>)CommunalUtility.PayerInfo);
+			builder.AddComponentParameter(45, "Details", CommunalUtility.PayerInfo);
 			builder.CloseComponent();
 			builder.AddMarkupContent(46, "\n        ");
 			builder.OpenComponent<ProviderInfoDisplayer>(47);

@@ -451,7 +451,7 @@ public class CommunalItemsListPage : BaseCommunal
                 content.OpenComponent<Translate>(12);
                 content.AddComponentParameter(13, "Uid", 2715);
                 content.AddComponentParameter(14, "DefaultValue", "КОМІСІЯ {0:C} ₴");
-                content.AddComponentParameter(15, "FormatParam", (object)TotalCommissionSum);
+                content.AddComponentParameter(15, "FormatParam", TotalCommissionSum);
                 content.CloseComponent();
             }));
             footer.CloseComponent();
@@ -467,7 +467,7 @@ public class CommunalItemsListPage : BaseCommunal
                 content.OpenComponent<Translate>(22);
                 content.AddComponentParameter(23, "Uid", 2714);
                 content.AddComponentParameter(24, "DefaultValue", "СПЛАТИТИ {0:C} ₴");
-                content.AddComponentParameter(25, "FormatParam", (object)TotalPaySum);
+                content.AddComponentParameter(25, "FormatParam", TotalPaySum);
                 content.CloseComponent();
             }));
             footer.CloseComponent();
@@ -493,7 +493,7 @@ public class CommunalItemsListPage : BaseCommunal
         {
             info.OpenComponent<CommunalHeaderAccountInfoDisplayer>(37);
             info.AddComponentParameter(38, "PayerInfos",
-                (ICollection<PayerInfo>)_communalInfo.PayerInfos?.Take(3).ToList());
+                _communalInfo.PayerInfos?.Take(3).ToList());
             info.CloseComponent();
         }));
         builder.CloseComponent();
@@ -615,13 +615,13 @@ public class CommunalItemsListPage : BaseCommunal
         builder.AddComponentParameter(109, "CssClass", "btn-base paging-communal-button paging-up-communal-button btn-paging-communal-up-image");
         // Paging moves through commands on PagingUtilities, and each button is disabled at its end
         // of the list.
-        builder.AddComponentParameter(110, "Command", (IButtonCommand)PagingUtilities.PreviousCommand);
+        builder.AddComponentParameter(110, "Command", PagingUtilities.PreviousCommand);
         builder.AddComponentParameter(111, "Disabled", !PagingUtilities.CanPrevious);
         builder.CloseComponent();
         builder.AddMarkupContent(112, "\n            ");
         builder.OpenComponent<MainButton>(113);
         builder.AddComponentParameter(114, "CssClass", "btn-base paging-communal-button paging-down-communal-button btn-paging-communal-down-image");
-        builder.AddComponentParameter(115, "Command", (IButtonCommand)PagingUtilities.NextCommand);
+        builder.AddComponentParameter(115, "Command", PagingUtilities.NextCommand);
         builder.AddComponentParameter(116, "Disabled", !PagingUtilities.CanNext);
         builder.CloseComponent();
         builder.CloseElement();
@@ -646,7 +646,7 @@ public class CommunalItemsListPage : BaseCommunal
             builder.OpenComponent<Translate>(127);
             builder.AddComponentParameter(128, "Uid", 2547);
             builder.AddComponentParameter(129, "DefaultValue", "від {0:C0}₴");
-            builder.AddComponentParameter(130, "FormatParam", (object)ClienveldeNix.ServiceData.PayMax);
+            builder.AddComponentParameter(130, "FormatParam", ClienveldeNix.ServiceData.PayMax);
             builder.AddComponentParameter(131, "CssClass", "amount-testimonial-color");
             builder.CloseComponent();
             builder.AddMarkupContent(132, "\n                    ");
@@ -654,7 +654,7 @@ public class CommunalItemsListPage : BaseCommunal
             builder.OpenComponent<Translate>(133);
             builder.AddComponentParameter(134, "Uid", 2548);
             builder.AddComponentParameter(135, "DefaultValue", "до {0:C0}₴");
-            builder.AddComponentParameter(136, "FormatParam", (object)ClienveldeNix.ServiceData.PayMaxVerified);
+            builder.AddComponentParameter(136, "FormatParam", ClienveldeNix.ServiceData.PayMaxVerified);
             builder.AddComponentParameter(137, "CssClass", "amount-testimonial-color");
             builder.CloseComponent();
             builder.AddMarkupContent(138, "\n                    ");
@@ -724,7 +724,7 @@ public class CommunalItemsListPage : BaseCommunal
                 Id = 3,
                 CounterType = CounterType.None,
                 Name = "2 Зона",
-                PreviousIndicators = (decimal)5,
+                PreviousIndicators = 5,
                 PaySum = 125,
             },
             new Counter()
@@ -732,7 +732,7 @@ public class CommunalItemsListPage : BaseCommunal
                 Id = 4,
                 CounterType = CounterType.None,
                 Name = "2 Зона",
-                PreviousIndicators = (decimal)5,
+                PreviousIndicators = 5,
                 PaySum = 125,
             }
         },
@@ -785,7 +785,7 @@ public class CommunalItemsListPage : BaseCommunal
                 Id = 3,
                 CounterType = CounterType.None,
                 Name = "Загальний",
-                PreviousIndicators = (decimal)5,
+                PreviousIndicators = 5,
                 PaySum = 125,
             }
         },
@@ -827,7 +827,7 @@ public class CommunalItemsListPage : BaseCommunal
 		ServiceName = "ТОВ \"ДЕМО ОБСЛУГОВУВАННЯ\" ПОСЛУГИ КОМУНАЛЬНОГО ПІДПРИЄМСТВА",
 		PersonalAccountNumber = "123456",
 		Debt = (decimal)000.00,
-		PayAmount = (decimal)150,
+		PayAmount = 150,
 		Message = "Інформація від постачальника ТОВ \"ТЕСТОВИЙ ПЕРЕВІЗНИК\"",
 		ServiceType = ServiceTypeIcon.CommunalServices,
 		PayerInfo = new()

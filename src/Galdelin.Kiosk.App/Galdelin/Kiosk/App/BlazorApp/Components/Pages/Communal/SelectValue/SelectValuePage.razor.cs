@@ -42,7 +42,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.Communal.SelectValue
         /// </summary>
         protected Task OnSearchClick()
         {
-            ((global::Interfaces.UI.IUIManager)UIManager).LoadCommunalSelectValueSearchPage(_selectValuePageData, true);
+            UIManager.LoadCommunalSelectValueSearchPage(_selectValuePageData, true);
             return Task.CompletedTask;
         }
 

@@ -59,7 +59,7 @@ public partial class DateOfBirthEnterPage
             return OnBackAction?.Invoke();
         }
 
-        ((global::Interfaces.UI.IUIManager)UIManager).NavigateBack();
+        UIManager.NavigateBack();
 
         return Task.CompletedTask;
     }

@@ -72,9 +72,9 @@ public partial class OrdersProductsListPage : PageBase
     /// Sums product quantities over the selected orders, counting a product with no Quantity as 1.
     /// For example, products with quantities 2 and null count as 3.
     /// </summary>
-    public decimal? TotalProductsCount => (decimal?)SourceList?.Where(o => o.IsSelected).Sum(x => x.Products.Sum(p => p.Quantity ?? 1));
+    public decimal? TotalProductsCount => SourceList?.Where(o => o.IsSelected).Sum(x => x.Products.Sum(p => p.Quantity ?? 1));
 
-    public decimal? TotalOrdersCount => (decimal?)SourceList?.Count(o => o.IsSelected);
+    public decimal? TotalOrdersCount => SourceList?.Count(o => o.IsSelected);
 
     /// <summary>
     /// Set in InitializeAsync if any order asks for it; in RenderTotals it controls the

@@ -155,7 +155,7 @@ public class ChoosePaymentMethodPage : InputPage
         // The footer holds Back, Home and Next. Next is disabled whenever IsNextButtonDisabled is
         // true and calls OnNext when clicked.
         __builder.OpenComponent<SectionContent>(0);
-        __builder.AddComponentParameter(1, "SectionId", (object)ServicePageLayout.FooterButtonsSection);
+        __builder.AddComponentParameter(1, "SectionId", ServicePageLayout.FooterButtonsSection);
         __builder.AddAttribute(2, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder2) =>
         {
             __builder2.OpenComponent<BackButton>(3);
@@ -165,14 +165,14 @@ public class ChoosePaymentMethodPage : InputPage
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(6, "\n    ");
             __builder2.OpenComponent<NextButton>(7);
-            __builder2.AddComponentParameter(8, "Disabled", (object)IsNextButtonDisabled);
-            __builder2.AddComponentParameter(9, "OnClickAction", (object)EventCallback.Factory.Create(this, OnNext));
+            __builder2.AddComponentParameter(8, "Disabled", IsNextButtonDisabled);
+            __builder2.AddComponentParameter(9, "OnClickAction", EventCallback.Factory.Create(this, OnNext));
             __builder2.CloseComponent();
         }));
         __builder.CloseComponent();
         __builder.AddMarkupContent(10, "\n\n");
         __builder.OpenComponent<SectionContent>(11);
-        __builder.AddComponentParameter(12, "SectionId", (object)ServiceHeader.HeaderTextBlockSection);
+        __builder.AddComponentParameter(12, "SectionId", ServiceHeader.HeaderTextBlockSection);
         __builder.AddAttribute(13, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder2) =>
         {
             // The header text is resolved through Translate, with the Ukrainian default shown if

@@ -526,7 +526,7 @@ public class MultiplyServices : PageBase
                 payText.AddComponentParameter(14, "Uid", 2714);
                 payText.AddComponentParameter(15, "DefaultValue", "СПЛАТИТИ {0:C} ₴");
                 // The pay button's text formats TotalPaySum, which is recomputed on every render.
-                payText.AddComponentParameter(16, "FormatParam", (object)TotalPaySum);
+                payText.AddComponentParameter(16, "FormatParam", TotalPaySum);
                 payText.CloseComponent();
             }));
             footer.CloseComponent();
@@ -569,7 +569,7 @@ public class MultiplyServices : PageBase
                 subHeader.OpenComponent<Translate>(35);
                 subHeader.AddComponentParameter(36, "Uid", -1);
                 subHeader.AddComponentParameter(37, "DefaultValue", "{0} платіж у кошику");
-                subHeader.AddComponentParameter(38, "FormatParam", (object)SelectedCount);
+                subHeader.AddComponentParameter(38, "FormatParam", SelectedCount);
                 subHeader.CloseComponent();
             }
             else
@@ -577,7 +577,7 @@ public class MultiplyServices : PageBase
                 subHeader.OpenComponent<Translate>(39);
                 subHeader.AddComponentParameter(40, "Uid", -1);
                 subHeader.AddComponentParameter(41, "DefaultValue", "{0} платежів у кошику");
-                subHeader.AddComponentParameter(42, "FormatParam", (object)SelectedCount);
+                subHeader.AddComponentParameter(42, "FormatParam", SelectedCount);
                 subHeader.CloseComponent();
             }
         }));

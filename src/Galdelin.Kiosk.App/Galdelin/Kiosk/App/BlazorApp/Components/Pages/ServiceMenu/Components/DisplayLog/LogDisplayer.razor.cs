@@ -221,7 +221,7 @@ public class LogDisplayer : BaseComponent
         __builder.OpenElement(11, "div");
         __builder.AddAttribute(12, "class", "log-items");
         __builder.AddAttribute(13, "b-hf3mycoci1");
-        __builder.AddElementReferenceCapture(14, __value => _logItemsRef = (ElementReference)__value);
+        __builder.AddElementReferenceCapture(14, __value => _logItemsRef = __value);
         __builder.OpenComponent<Virtualize<LogEntry>>(15);
         // ToList takes a fresh snapshot of the filtered queue on every render, giving Virtualize a
         // fixed collection while entries keep arriving.
@@ -229,7 +229,7 @@ public class LogDisplayer : BaseComponent
         __builder.AddAttribute(17, "ChildContent", (RenderFragment<LogEntry>)(entry => __builder2 =>
         {
             __builder2.OpenComponent<LogItem>(18);
-            __builder2.AddComponentParameter(19, "Log", (object?)(LogEntry)entry);
+            __builder2.AddComponentParameter(19, "Log", (object?)entry);
             // Keyed by the entry instance, so existing LogItem components are reused when new
             // entries shift their positions.
             __builder2.SetKey(entry);

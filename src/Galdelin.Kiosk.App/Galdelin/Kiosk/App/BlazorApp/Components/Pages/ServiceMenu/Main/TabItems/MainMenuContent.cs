@@ -968,7 +968,7 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.ServiceMenu.Main.TabItem
                 }
 
                 SendGenKioskCommandsArgs args = new SendGenKioskCommandsArgs();
-                args.UserId = UserId != 0 ? UserId : (int?)null;
+                args.UserId = UserId != 0 ? UserId : null;
                 args.Command = new List<KioskCommandArgs>();
 
                 var commandskeys = await Mediator.Send(new GetKioskProperty(KioskPropertyKeys.SoftCommands, "4,12,36,6"));
