@@ -1165,7 +1165,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                 object rsp = RawDeserializeEx(m_RspBuf, 0, typeof(CC_RSPHDR));
                 var rspHdr = (CC_RSPHDR)rsp;
 
-                UInt16 rspLength = (UInt16)rspHdr.len;
+                UInt16 rspLength = rspHdr.len;
                 // Rejects a length larger than the buffer, or too short to hold a header and CRC,
                 // before reading the body.
                 if (rspLength > m_RspBuf.Length || rspLength < Marshal.SizeOf(typeof(CC_RSPHDR)) + 2)
@@ -1618,7 +1618,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
 
                             // Here the data byte is the slot index. GetBillInfo applies the
                             // divide-by-1000 rule and throws for a slot that is not in the table.
-                            BillInfo billInfo = GetBillInfo((int)data);
+                            BillInfo billInfo = GetBillInfo(data);
                             var eventArg = new EscrowBillEventArgs(billInfo.UlDenomination, billInfo.ValidatorCurrency);
                             if (m_CallEventsAsync)
                                 m_AsyncOperation.Post(m_OnEscrowBillCallback, eventArg);
@@ -1628,10 +1628,10 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                         break;
                     case ValidatorState.BillStacked:
                         {
-                            BillInfo billInfo = GetBillInfo((int)data);
+                            BillInfo billInfo = GetBillInfo(data);
                             // The BFake flag from GetBillInfo is passed on. A stored denomination
                             // above 1000 is reported divided by 1000 and flagged.
-                            var eventArg = new BillStackedEventArgs((Decimal)billInfo.UlDenomination, billInfo.ValidatorCurrency, BillType.Undefined, billInfo.BFake);
+                            var eventArg = new BillStackedEventArgs(billInfo.UlDenomination, billInfo.ValidatorCurrency, BillType.Undefined, billInfo.BFake);
                             if (m_CallEventsAsync)
                                 m_AsyncOperation.Post(m_OnBillStackedCallback, eventArg);
                             else

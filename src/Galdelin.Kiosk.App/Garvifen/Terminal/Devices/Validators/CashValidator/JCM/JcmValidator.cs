@@ -1583,7 +1583,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.JCM
                                 // CallEventsAsync is true.
                                 Logger.Debug("Укладываем купюру номиналом {0}. Валюта: {1}", escrowBill.UlDenomination, escrowBill.ValidatorCurrency);
 
-                                BillStackedEventArgs be = new BillStackedEventArgs((decimal)escrowBill.UlDenomination, escrowBill.ValidatorCurrency, default(Galdelin.Kiosk.Data.Enums.BillType), false);
+                                BillStackedEventArgs be = new BillStackedEventArgs(escrowBill.UlDenomination, escrowBill.ValidatorCurrency, default(Galdelin.Kiosk.Data.Enums.BillType), false);
                                 // escrowBill is cleared before the event so a later Stacked state
                                 // does not report the same note again.
                                 escrowBill = null;
@@ -1891,7 +1891,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.JCM
                             // the note is cleared so it is reported once.
                             if (escrowBill != null)
                             {
-                                BillStackedEventArgs be1 = new BillStackedEventArgs((decimal)escrowBill.UlDenomination, escrowBill.ValidatorCurrency, default(Galdelin.Kiosk.Data.Enums.BillType), false);
+                                BillStackedEventArgs be1 = new BillStackedEventArgs(escrowBill.UlDenomination, escrowBill.ValidatorCurrency, default(Galdelin.Kiosk.Data.Enums.BillType), false);
                                 escrowBill = null;
 
                                 if (m_CallEventsAsync)
