@@ -229,7 +229,7 @@ namespace PrintersManager.Printers.NativePrinters
         {
             // Character code 7 and a one-byte zero character set are set before the base applies
             // its own defaults.
-            FontSettings.CharacterCode = (byte)7;
+            FontSettings.CharacterCode = 7;
             FontSettings.CharSet = new byte[1];
             base.SetDefaultPrintParams();
         }

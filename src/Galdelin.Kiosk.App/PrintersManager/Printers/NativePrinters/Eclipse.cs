@@ -196,7 +196,7 @@ namespace PrintersManager.Printers.NativePrinters {
         /// them.
         /// </summary>
         protected override void SendPrintParams() {
-            FontSettings.CharacterCode = (byte)(0x11);
+            FontSettings.CharacterCode = 0x11;
             base.SendPrintParams();
         }
 

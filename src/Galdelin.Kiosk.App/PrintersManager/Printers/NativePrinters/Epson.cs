@@ -209,7 +209,7 @@ namespace PrintersManager.Printers.NativePrinters {
             // Assigning the property to itself runs the setter, so GS_L with the held value is
             // resent every time parameters are sent.
             LeftAlign = LeftAlign;
-            FontSettings.CharacterCode = (byte)(0x11);
+            FontSettings.CharacterCode = 0x11;
             base.SendPrintParams();
         }
 

@@ -825,7 +825,7 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                     else
                     {
                         // fallback: текст или строковое представление
-                        using (var font = new Font(@"Tahoma", (float)FontSettings.CharSize))
+                        using (var font = new Font(@"Tahoma", FontSettings.CharSize))
                         {
                             var s = data?.ToString() ?? string.Empty;
                             // The 2000-unit height bounds the layout rectangle, and DrawString
@@ -923,7 +923,7 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
             PrintViaPrintDocument((g) =>
             {
                 var lineHeight = 0f;
-                using (var font = new Font(@"Tahoma", (float)FontSettings.CharSize))
+                using (var font = new Font(@"Tahoma", FontSettings.CharSize))
                 {
                     while (AccumulatingStringBuffer.Count > 0)
                     {
@@ -1143,7 +1143,7 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
         /// </summary>
         private void PrintPage(object sender, PrintPageEventArgs e)
         {
-            var font = new Font(@"Tahoma", (float)FontSettings.CharSize);
+            var font = new Font(@"Tahoma", FontSettings.CharSize);
 
             var lineHeight = 0f;
             float lineOffsetX = _defautOffsetX;
