@@ -25,7 +25,7 @@ namespace Utilities.DataStructures
             // default(T) element in the array. For items A, B, C, D with stopItem C, the position
             // starts at 2 and the end at 1, so MoveNext yields D, A, B.
             _position = Array.IndexOf(_items, stopItem);
-            _endPosition = (_position == -1) ? (int?)null : _position - 1;
+            _endPosition = (_position == -1) ? null : _position - 1;
         }
 
         public T Current

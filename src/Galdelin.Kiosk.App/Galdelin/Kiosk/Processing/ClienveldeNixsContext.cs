@@ -170,7 +170,7 @@ public class ClienveldeNixsContext : IClienveldeNixsContext, INotifyPropertyChan
             //Сума мінімуму категорії (комунальні тощо)
             var sum = limitGroups.Sum(x =>
             {
-                var groupSum = x.PaymentsLimitGroup.Sum(s => s.ServiceData.PayMax ?? (decimal)4999);
+                var groupSum = x.PaymentsLimitGroup.Sum(s => s.ServiceData.PayMax ?? 4999);
                 return Math.Min(x.PayMaxOverride, groupSum);
             });
 

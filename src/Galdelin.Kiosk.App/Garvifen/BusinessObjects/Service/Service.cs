@@ -342,7 +342,7 @@ private bool _useMaxNonIdentifiedSum = true;
                     if (srcPayMax == null) return MaxNonIdentifiedSum;
                     // MaxNonIdentifiedSum has a value here, because UseMaxNonIdentifiedSum
                     // requires one.
-                    return (decimal?)Math.Min(MaxNonIdentifiedSum.Value, srcPayMax.Value);
+                    return Math.Min(MaxNonIdentifiedSum.Value, srcPayMax.Value);
                 }
 
                 return srcPayMax;

@@ -75,7 +75,7 @@ public class LinuxHardwareInformation : IHardwareInformation {
                 // Without units nvidia-smi reports MiB, so 4096 becomes 4096 * 1024 * 1024 =
                 // 4294967296 bytes. If the output has more than one line, TryParse fails on the
                 // whole text and the method returns null.
-                var ram = (ulong)(nvideaVram * 1024 * 1024); // Megabytes to bytes
+                var ram = nvideaVram * 1024 * 1024; // Megabytes to bytes
                 return ram;
             }
 

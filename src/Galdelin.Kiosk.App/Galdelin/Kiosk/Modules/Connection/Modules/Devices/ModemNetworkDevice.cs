@@ -231,7 +231,7 @@ internal class ModemNetworkDevice : NetworkDevice, IModemNetworkDevice
         {
             // Ticks every BalanceCheckInterval minutes, with an immediate first tick from
             // StartWith(0), and stops once Disposed emits.
-            var timer = Observable.Interval(TimeSpan.FromMinutes((long)NetworkSettings.BalanceCheckInterval))
+            var timer = Observable.Interval(TimeSpan.FromMinutes(NetworkSettings.BalanceCheckInterval))
                 .StartWith(0L)
                 .TakeUntil(Disposed)
                 .Select(l => Unit.Default);
