@@ -46,7 +46,7 @@ public class WindowStartTests
             Process.Start("pkill", ["-TERM", "-f", $"user-data-dir={root}/.*app={url}/"]).WaitForExit();
             Assert.True(kiosk.WaitForExit(60000), output.ToString());
 
-            string pages = $"file://{Repo}/039_GaldelinKioskApp/src/wwwroot/Static/";
+            string pages = $"file://{Repo}/src/Galdelin.Kiosk.App/wwwroot/Static/";
             Assert.Equal([pages + "initialize.html?gifDir=", url + "/", Player, pages + "deinitialize.html?gifDir="], Pages(browserLog));
             // The app and the player each fill one of the two monitors.
             string[] places = File.ReadAllLines(browserLog).Skip(1).Take(2).Select(line => line.Split(' ')[1]).Order().ToArray();
