@@ -98,9 +98,12 @@ public class TimeoutService : ITimeoutService, IDisposable, Galdelin.Kiosk.Contr
         _halfTriggered = false;
         _isPaused = false;
 
-        _cts.Cancel();
+        // The new run's source is current before the old run is cancelled, so the old loop, which
+        // may wake at once, never takes itself for the current one and raises no OnStop.
+        var previous = _cts;
         var cts = new CancellationTokenSource();
         _cts = cts;
+        previous.Cancel();
         _monitorTask = Task.Run(async () =>
         {
             try
