@@ -135,13 +135,16 @@ public class PaymentsStartTests
         var server = await ProcessingStandIn.StartAsync();
         var (kiosk, _) = await DeviceStandIns.StartKioskAsync(server: server, kioskId: KioskId, prepare: CheckingInEvery2sAsync);
         var settings = kiosk.Services.GetRequiredService<SettingsConfig.SettingsManager>();
+        (uint height, int keySize) = (settings.Settings.UISettings.MainDisplayResolutionHeight, settings.Settings.PaymentsSettings.PaymentSignKeySize);
         try
         {
             // The server's AT commands and a startup scripts' member, as the command's model holds them:
             // arguments that are not name=value pairs, which the status sent back must not parse.
+            // The UI and payments sections leave the display height and the sign key size unsent.
             var configuration = new Galdelin.Kiosk.Processing.Model.UpdateConfigurationCommand
             {
                 UiConfiguration = new(),
+                PaymentsSettings = new() { NeedToSendUndeliveredPaymentsBeforeValidation = true },
                 NetworkConfiguration = new() { RetryCount = 4, ATCommands = [new() { CommandName = "Balance", Command = "AT+CUSD=1,\"*111#\"" }, new() { CommandName = "Number", Command = "AT+CUSD=1,\"*161#\"" }] },
                 StartupScriptsSettings = new() { AlwaysSyncStartxService = true },
             };
@@ -155,6 +158,8 @@ public class PaymentsStartTests
             Assert.Equal(4, saved.Settings.NetworkSettings.RetryCount);
             Assert.Equal(["Balance", "Number"], saved.Settings.NetworkSettings.ATCommands.Select(c => c.CommandName));
             Assert.True(saved.Settings.StartupScriptsSettings.AlwaysSyncStartxService);
+            Assert.Equal(height, saved.Settings.UISettings.MainDisplayResolutionHeight);
+            Assert.Equal(keySize, saved.Settings.PaymentsSettings.PaymentSignKeySize);
         }
         finally
         {
@@ -163,6 +168,8 @@ public class PaymentsStartTests
             settings.Settings.NetworkSettings.RetryCount = 3;
             settings.Settings.NetworkSettings.ATCommands = [];
             settings.Settings.StartupScriptsSettings.AlwaysSyncStartxService = false;
+            settings.Settings.UISettings.MainDisplayResolutionHeight = height;
+            settings.Settings.PaymentsSettings.PaymentSignKeySize = keySize;
             settings.Save();
         }
     }

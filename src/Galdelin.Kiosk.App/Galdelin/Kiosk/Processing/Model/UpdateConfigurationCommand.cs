@@ -3,7 +3,7 @@
  * holds an optional user id and one optional section for each area: network, screen, logging,
  * printers, validator, devices, shutdown schedule, payments, statistics, barcode scanner, service
  * menu, health monitors, startup scripts and cash desk. No type here has behaviour or validation,
- * so every range or pairing rule lies with the code that reads the object. Almost every value is a
+ * so every range or pairing rule lies with the code that reads the object. Every value is a
  * nullable value type or a reference, so a sender can fill only the fields it means to send and
  * leave the rest null. The two using aliases fix which EncashmentCheckType and RestartType enums
  * the short names bind to below.
@@ -100,7 +100,7 @@ namespace Galdelin.Kiosk.Processing.Model
         /// colour depth cannot be represented.
         /// </summary>
         public uint? MainDisplayResolutionWidth { get; set; }
-        public uint MainDisplayResolutionHeight { get; set; }
+        public uint? MainDisplayResolutionHeight { get; set; }
         public uint? MainDisplayResolutionBitsPerPel { get; set; }
         public ClickHandlerType? KeyboardClickHandlerType { get; set; }
         public bool? AutoUiScale { get; set; }
@@ -210,7 +210,7 @@ namespace Galdelin.Kiosk.Processing.Model
     public class PaymentsSettings
     {
         public bool? NeedToSendUndeliveredPaymentsBeforeValidation { get; set; }
-        public int PaymentSignKeySize { get; set; }
+        public int? PaymentSignKeySize { get; set; }
     }
 
     /// <summary>
