@@ -74,6 +74,24 @@ public class ApiClientsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task A_plain_payout_goes_to_the_delivery_route_not_to_its_archives_route()
+    {
+        await ImportCertificateAsync();
+        await using var kiosk = Kiosk(_server.ApiUrl);
+        try
+        {
+            await kiosk.Services.GetRequiredService<IPayoutsApiClient>().SendPayoutAsync(
+                new Garvifen.BusinessObjects.Payouts.Payout { PayoutId = 9401, ServiceId = 7, PayoutAmount = 50m }, default);
+
+            Assert.Equal(9401, (long)Assert.Single(await _server.ReceivedAsync("Payout/PayoutDelivery"))["PayoutId"]);
+        }
+        finally
+        {
+            CertificateStoreCollection.Clear(kiosk.Services.GetRequiredService<ICertificateAccessor>());
+        }
+    }
+
+    [Fact]
     public async Task Without_a_certificate_nothing_is_sent_and_the_address_stays()
     {
         await using var kiosk = Kiosk(_server.ApiUrl, "http://127.0.0.1:9/api/");

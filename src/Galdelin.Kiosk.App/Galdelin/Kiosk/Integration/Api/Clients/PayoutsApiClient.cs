@@ -1,7 +1,7 @@
 /*
- * Delivers a payout to the back office. Both methods post to the same v1.0 PayoutDelivery/Zip
- * route through the base PostAsJsonAsync. One sends the Payout object itself, and the other sends
- * the byte array that ArchiverSerializer.ArchiveObject makes from it. Neither returns a value.
+ * Delivers a payout to the back office through the base PostAsJsonAsync. One method sends the
+ * Payout object itself to the v1.0 PayoutDelivery route, and the other sends the byte array that
+ * ArchiverSerializer.ArchiveObject makes from it to PayoutDelivery/Zip. Neither returns a value.
  */
 using Galdelin.Kiosk.Integration.Api.Clients.Base;
 using Galdelin.Kiosk.Integration.Api.Extensions;
@@ -22,7 +22,7 @@ internal class PayoutsApiClient(IServiceProvider serviceProvider, IHttpClientFac
        Payout payout,
        CancellationToken token)
     {
-        var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Payout/PayoutDelivery/Zip");
+        var url = UriBuilderExtensions.GetUrl("v1.0/Kiosk/Payout/PayoutDelivery");
 
         await PostAsJsonAsync(url, payout, token);
     }
