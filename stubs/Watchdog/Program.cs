@@ -1,10 +1,11 @@
 /*
  * Stand-in for the kiosk's watchdog, a separate program that is not in this repository. It is the
  * smallest host of the watchdog's side of the pipe link (part 038, AddWatchdogPipes): the server on
- * the pipe "Watchdog.Next.Pipe" answers the kiosk's GetVersion, PauseWatchdog and GetStatus, and
- * anything else (the kiosk's Shutdown too) with Unknown, as 038's server does. It holds the named
- * mutex by which the kiosk (RestartHelper) sees that a watchdog runs. It watches nothing: a pause
- * only moves the time until which it says it is paused (30 minutes on).
+ * the pipe "Watchdog.Next.Pipe" answers the kiosk's GetVersion, PauseWatchdog, GetStatus and
+ * Shutdown, and anything else with Unknown, as 038's server does. It holds the named mutex by which
+ * the kiosk (RestartHelper) sees that a watchdog runs. It watches nothing: a pause only moves the
+ * time until which it says it is paused (30 minutes on), and a shutdown ends it a second after its
+ * answer.
  * With the arguments "kiosk GetVersion|Restart|Shutdown [reason]" it sends that one request to the
  * kiosk's pipe "Dispatcher.Next.Kiosk.Pipe" through 038's KioskClient, prints the answer and ends.
  * Start it beside the kiosk, as the same user with the same TMPDIR (the pipes are sockets in the
@@ -43,7 +44,7 @@ if (!first)
 await host.RunAsync();
 return 0;
 
-internal class WatchdogCommands : IWatchdogCommands
+internal class WatchdogCommands(IHostApplicationLifetime lifetime) : IWatchdogCommands
 {
     private static readonly TimeSpan PauseLength = TimeSpan.FromMinutes(30);
     private DateTime _pausedUntil = DateTime.MinValue;
@@ -59,4 +60,11 @@ internal class WatchdogCommands : IWatchdogCommands
 
     public Task<string> GetStatusAsync() =>
         Task.FromResult(DateTime.Now < _pausedUntil ? $"paused until {_pausedUntil:HH:mm:ss}" : "running");
+
+    public Task<string> ShutdownAsync()
+    {
+        // The server sends the answer after this returns, so the host stops a moment later.
+        _ = Task.Delay(TimeSpan.FromSeconds(1)).ContinueWith(_ => lifetime.StopApplication());
+        return Task.FromResult("shutdown_ok");
+    }
 }

@@ -56,9 +56,9 @@ public class IpcTests
                     Assert.Equal("1.0.0.0", await client.GetVersionAsync());
                     string paused = await client.PauseWatchdogAsync();
                     Assert.StartsWith("paused until ", paused);
-                    // The watchdog's server has no Shutdown case: it answers Unknown with no data.
-                    Assert.Null(await client.ShutdownAsync());
-                    Assert.Equal("1.0.0.0", await client.GetVersionAsync());
+                    // The watchdog's server carries out the kiosk's Shutdown: the stand-in answers, then ends.
+                    Assert.Equal("shutdown_ok", await client.ShutdownAsync());
+                    await watchdog.WaitForExitAsync().WaitAsync(TimeSpan.FromSeconds(30));
                 }
                 finally
                 {

@@ -42,6 +42,10 @@ public class WatchdogIpcHostedService(
                         "Response", IpcCommands.GetStatus,
                         await commands.GetStatusAsync()),
 
+                    IpcCommands.Shutdown => new IpcMessage(
+                        "Response", IpcCommands.Shutdown,
+                        await commands.ShutdownAsync()),
+
                     _ => new IpcMessage("Response", IpcCommands.Unknown, null!)
                 };
 

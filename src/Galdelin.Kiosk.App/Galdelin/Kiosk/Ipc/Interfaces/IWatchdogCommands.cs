@@ -24,4 +24,10 @@ public interface IWatchdogCommands
     /// </summary>
     /// <returns>A task that represents the asynchronous operation, containing the status string.</returns>
     Task<string> GetStatusAsync();
+
+    /// <summary>
+    /// Shuts down the watchdog asynchronously.
+    /// </summary>
+    /// <returns>A task that represents the asynchronous operation, containing the shutdown result.</returns>
+    Task<string> ShutdownAsync();
 }
