@@ -27,10 +27,10 @@ namespace Galdelin.Kiosk.Data.Model.Services
         public DateTime StartOfStatisticCollection { get; set; }
 
         [Required]
-        public int SerivceId { get; set; }
+        public int ServiceId { get; set; }
 
         /// <summary>
-        /// Nullable, unlike SerivceId, so a row may carry no group or button.
+        /// Nullable, unlike ServiceId, so a row may carry no group or button.
         /// </summary>
         public int? ServGroupId { get; set; }
 
@@ -42,7 +42,7 @@ namespace Galdelin.Kiosk.Data.Model.Services
         [Required]
         public int NumberOfTransitions { get; set; }
 
-        public DateTime? LastDendDate { get; set; }
+        public DateTime? LastSendDate { get; set; }
 
         [Required]
         public bool NeedToSend { get; set; }
