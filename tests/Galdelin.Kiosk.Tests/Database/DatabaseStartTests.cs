@@ -79,6 +79,28 @@ public class DatabaseStartTests(DatabaseHost host) : IClassFixture<DatabaseHost>
         Assert.Equal(oldKey, host.ConnectionString);
         Assert.Equal(3L, Scalar(oldKey, "SELECT count(*) FROM Languages"));
     }
+
+    [Fact]
+    public void A_plain_database_takes_its_first_key_and_opens_with_it_afterwards()
+    {
+        string path = Path.Combine(Path.GetTempPath(), $"kiosk-plain-{Guid.NewGuid():N}.db");
+        string plain = new Galdelin.Kiosk.Data.Repository.DatabaseOptions { DbPath = path }.DefaultConnectionString;
+        try
+        {
+            Assert.Equal(1L, Scalar(plain, "CREATE TABLE Notes (Id INTEGER); INSERT INTO Notes VALUES (1); SELECT count(*) FROM Notes"));
+
+            host.App.Services.GetRequiredService<IDbCryptoService>().SetDbPassword("first-key", plain);
+
+            string keyed = new SqliteConnectionStringBuilder(plain) { Password = "first-key" }.ToString();
+            Assert.Equal(1L, Scalar(keyed, "SELECT count(*) FROM Notes"));
+            Assert.Throws<SqliteException>(() => Scalar(plain, "SELECT count(*) FROM Notes"));
+        }
+        finally
+        {
+            SqliteConnection.ClearAllPools();
+            File.Delete(path);
+        }
+    }
 }
 
 /// <summary>

@@ -1,10 +1,10 @@
 /*
  * Changes the SQLCipher key of the local database. SetDbPassword opens a connection with the given
  * connection string and skips the work when the requested password matches the current one and the
- * file reads with it. Otherwise it rekeys inside an exclusive transaction and then tells the
- * connection string provider to update its password. The parameterless ResetDbPassword fetches the
- * password and connection string and delegates to SetDbPassword. The DatabaseFacade overload
- * rekeys the context's own connection directly. Both paths first ask the lazily resolved
+ * file reads with it. Otherwise it rekeys, a keyed file inside an exclusive transaction, and then
+ * tells the connection string provider to update its password. The parameterless ResetDbPassword
+ * fetches the password and connection string and delegates to SetDbPassword. The DatabaseFacade
+ * overload rekeys the context's own connection directly. Both paths first ask the lazily resolved
  * IDbService to close its connections.
  */
 using Galdelin.Kiosk.Common.Interfaces.Events;
@@ -77,7 +77,7 @@ namespace Galdelin.Kiosk.Data.Repository.DbServices
                     return;
                 }
 
-                ExecuteRekey(connection, password);
+                ExecuteRekey(connection, password, !string.IsNullOrEmpty(currentPassword));
             }
 
             // Оновлюємо пароль лише якщо rekey реально виконувався
@@ -103,7 +103,7 @@ namespace Galdelin.Kiosk.Data.Repository.DbServices
             }
         }
 
-        private void ExecuteRekey(SqliteConnection connection, string password)
+        private void ExecuteRekey(SqliteConnection connection, string password, bool keyed)
         {
             Logger.Information("Виконуємо rekey/встановлення нового пароля...");
 
@@ -118,11 +118,13 @@ namespace Galdelin.Kiosk.Data.Repository.DbServices
             command.Parameters.Clear();
 
             // 3. Налаштування для сучасних версій SQLCipher
+            // A plain file (no key in the connection string) takes its first key through a VACUUM,
+            // which SQLite3 Multiple Ciphers runs to make room for the cipher in each page and which
+            // no transaction may enclose, so only a keyed file is rekeyed inside one.
             command.CommandText = @"
                 PRAGMA cipher_memory_security = OFF;
                 PRAGMA synchronous = OFF; 
-                BEGIN EXCLUSIVE;
-            ";
+            " + (keyed ? "BEGIN EXCLUSIVE;" : "");
             // The exclusive lock is taken before any page is re-encrypted.
             command.ExecuteNonQuery();
 
@@ -132,15 +134,21 @@ namespace Galdelin.Kiosk.Data.Repository.DbServices
                 command.CommandText = "PRAGMA rekey = " + safePassword;
                 command.ExecuteNonQuery();
 
-                command.CommandText = "COMMIT;";
-                command.ExecuteNonQuery();
+                if (keyed)
+                {
+                    command.CommandText = "COMMIT;";
+                    command.ExecuteNonQuery();
+                }
             }
             catch
             {
-                // A failed rekey is rolled back and the original exception is rethrown, so
-                // SetDbPassword never reaches UpdatePassword.
-                command.CommandText = "ROLLBACK;";
-                command.ExecuteNonQuery();
+                // A failed rekey of a keyed file is rolled back; either way the original exception
+                // is rethrown, so SetDbPassword never reaches UpdatePassword.
+                if (keyed)
+                {
+                    command.CommandText = "ROLLBACK;";
+                    command.ExecuteNonQuery();
+                }
                 throw;
             }
             finally
