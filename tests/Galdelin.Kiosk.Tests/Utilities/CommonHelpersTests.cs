@@ -6,6 +6,7 @@ using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.CommonExtentions.FileSystemHelpers;
 using Galdelin.Kiosk.CommonExtentions.TimerHelpers;
 using Utilities;
+using Utilities.DataStructures;
 using Utilities.ExtensionHelpers;
 
 namespace Galdelin.Kiosk.Tests.Utilities;
@@ -115,5 +116,15 @@ public class CommonHelpersTests
         Assert.True(SerialPortManager.ReleasePort(port));
         Assert.False(SerialPortManager.ReleasePort(port));
         Assert.True(SerialPortManager.IsPortAvailable(port));
+    }
+
+    [Fact]
+    public async Task Expiring_list_drops_a_value_once_the_minutes_it_was_added_for_are_over()
+    {
+        // As the senders mark an id in process for the minutes they give; none here, so it lapses at once.
+        var inProcess = new ExpirationList<long>();
+        inProcess.Add(7, 0);
+        await Task.Delay(50);
+        Assert.False(inProcess.Contains(7));
     }
 }

@@ -29,9 +29,9 @@ namespace Utilities.DataStructures
             return _expirationTime >= DateTime.Now;
         }
 
-        public void RefreshExpirationTime()
+        public void RefreshExpirationTime(int expirationTimeMinutes = PersonalAreaConstants.CacheExpirationTimeMinutes)
         {
-            _expirationTime = DateTime.Now.AddMinutes(PersonalAreaConstants.CacheExpirationTimeMinutes);
+            _expirationTime = DateTime.Now.AddMinutes(expirationTimeMinutes);
         }
     }
 }

@@ -1,5 +1,6 @@
 /*
- * Holds a list of values that each expire CacheExpirationTimeMinutes after they are added. Every
+ * Holds a list of values that each expire the minutes given to Add (CacheExpirationTimeMinutes
+ * unless told) after they are added. Every
  * accessor except GetAll and Clear first drops expired items, so GetValues, Any, Contains and
  * Remove see only live values. Contains and Remove match by Equals on the stored value, and Remove
  * deletes every match.
@@ -32,7 +33,9 @@ namespace Utilities.DataStructures
         public void Add(T value, int expirationTimeMinutes = PersonalAreaConstants.CacheExpirationTimeMinutes)
         {
             RemoveExpired();
-            _storage.Add(new ExpirationItem<T> { Value = value });
+            var item = new ExpirationItem<T> { Value = value };
+            item.RefreshExpirationTime(expirationTimeMinutes);
+            _storage.Add(item);
         }
 
         public bool Any()
