@@ -5,6 +5,8 @@ using Galdelin.Kiosk.CommonExtentions.ExtensionHelpers;
 using Galdelin.Kiosk.Data.Enums;
 using Galdelin.Kiosk.Data.Model.Services;
 using Galdelin.Kiosk.Data.Repository.Context.Factory;
+using Galdelin.Kiosk.Processing.ClientServices;
+using Galdelin.Kiosk.Statistic;
 using Galdelin.Kiosk.Tests.Payments;
 using Galdelin.Kiosk.Tests.ServiceMenuAndCashDeskScreens;
 using Galdelin.Kiosk.Tests.Services;
@@ -186,6 +188,18 @@ public class CatalogueAndCashFlowTests
         var checkedNumbers = (await kiosk.Server.ReceivedAsync("Payment/Validate")).Select(b => (string)b["Props"]["tel_number"]);
         Assert.Equal(["+38 (050) 123 45 67", "+38 (067) 123 45 67"], checkedNumbers);
     });
+
+    [Fact]
+    public void Main_menus_more_groups_entry_moves_the_group_window_at_each_tap()
+    {
+        // 25 groups, 10 shown: each tap on the "more" entry (group 0) moves the window and signals it.
+        var display = new ClientServicesDisplayContext(null, new StatisticsManager(null, null, null)) { GroupCount = 25 };
+        var offsets = new List<int>();
+        using var watching = display.AsObservable().Subscribe(d => offsets.Add(d.GroupOffset));
+        display.ChangeGroupId(0);
+        display.ChangeGroupId(0);
+        Assert.Equal([0, 9, 18], offsets);
+    }
 
     [Fact]
     public Task Cash_payment_goes_from_the_service_through_the_full_name_the_amount_and_the_notes_to_the_printed_receipt() => Task.Run(async () =>

@@ -3,7 +3,7 @@
  * signal through `_updates` after each navigation step. Drilling into a button saves the previous
  * button and page on a stack, so `PreviousPage` can step back the same way. When the button
  * becomes null, the statistic variables are cleared. `AsObservable` passes a signal on only when
- * the group, button and page combination actually changes.
+ * the group offset, group, button and page combination actually changes.
  */
 using System;
 using System.Collections.Generic;
@@ -177,13 +177,13 @@ internal class ClientServicesDisplayContext : IClientServicesDisplayContext
     }
 
     /// <summary>
-    /// The key is the group, button and page joined in a string, so `UpdateState` with an unchanged
-    /// position emits nothing.
+    /// The key is the group offset, group, button and page joined in a string, so `UpdateState` with
+    /// an unchanged position emits nothing.
     /// </summary>
     public IObservable<IClientServicesDisplayContext?> AsObservable()
         => _updates
             .Select(_ => (ClientServicesDisplayContext?)this)
-            .DistinctUntilChanged(context => $"{context?.GroupId}|{context?.ButtonId}|{context?.Page}");
+            .DistinctUntilChanged(context => $"{context?.GroupOffset}|{context?.GroupId}|{context?.ButtonId}|{context?.Page}");
 
     public void Dispose()
     {
