@@ -42,6 +42,23 @@ public class MappingTests
     }
 
     [Fact]
+    public void A_cassette_of_per_denomination_summaries_sums_each_denomination_times_its_count()
+    {
+        // As the repository's GetById gives it, for the encashment's report: one entry per
+        // denomination, its notes in BillsCount.
+        var cassette = new Model.Payments.Cassette
+        {
+            Id = 7,
+            Bills = [new() { Denomination = 100, BillsCount = 2 }, new() { Denomination = 500, BillsCount = 1 }],
+            PayoutBills = [new() { Denomination = 50, BillsCount = 3 }],
+        };
+
+        var sent = ProgramMapper().Map<Garvifen.BusinessObjects.Cassette>(cassette);
+
+        Assert.Equal((700m, 150m), (sent.Amount, sent.PayoutBillsSum));
+    }
+
+    [Fact]
     public void A_payout_carries_its_paid_out_bills_and_a_cassette_without_payout_bills_sums_to_nothing()
     {
         var payout = new Model.Payouts.Payout
