@@ -79,4 +79,16 @@ public class ToDoTests
         await sender.ForceSendToDosToServerAsync();
         Assert.Equal(5, Assert.Single(await toDos.GetKioskToDosAsync()).ToDoId);
     }
+
+    [Fact]
+    public async Task A_task_the_server_sends_again_with_its_own_status_is_not_reported_as_done_by_the_kiosk()
+    {
+        await using var provider = await BuildAsync();
+        var toDos = provider.GetRequiredService<IDBToDos>();
+
+        await toDos.UpsertKioskToDoAsync(new KioskToDoItem { KioskTaskId = 6, Message = "Почистити купюроприймач", StatusId = 0 });
+        await toDos.UpsertKioskToDoAsync(new KioskToDoItem { KioskTaskId = 6, Message = "Почистити купюроприймач", StatusId = 2 });
+
+        Assert.Empty(await toDos.GetToDosToSendAsync());
+    }
 }

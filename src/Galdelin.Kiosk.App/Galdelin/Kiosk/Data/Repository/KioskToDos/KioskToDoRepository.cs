@@ -296,9 +296,6 @@ namespace Galdelin.Kiosk.Data.Repository.KioskToDos
                 entity.DateTo = toDo.DateTo;
                 entity.StatusId = toDo.StatusId;
                 entity.UserId = toDo.UserId;
-                // An update here also stamps UpdatedAt, so an existing task with a non-zero server
-                // status and a null TimeSent becomes ready to report.
-                entity.UpdatedAt = DateTime.Now;
             }
 
             await context.SaveChangesAsync(token);
