@@ -44,6 +44,24 @@ public class CupsPrinterTests
         }
     }
 
+    [Fact]
+    public async Task An_lpstat_error_lists_no_job()
+    {
+        WebApplication app = Program.BuildApp(TestPaths.Args(TestPaths.NewRoot(), TestPaths.FreeUrl()));
+        var cleaner = app.Services.GetRequiredService<IPrintQueueCleaner>();
+        string server = Environment.GetEnvironmentVariable("CUPS_SERVER");
+        // No scheduler answers there, so lpstat writes only its error, to stderr.
+        Environment.SetEnvironmentVariable("CUPS_SERVER", Path.Combine(TestPaths.NewRoot(), "cups.sock"));
+        try
+        {
+            Assert.Empty(await cleaner.ListJobsAsync());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("CUPS_SERVER", server);
+        }
+    }
+
     private static async Task<T> WaitFor<T>(Func<Task<T>> read, Func<T, bool> done)
     {
         T value = await read();

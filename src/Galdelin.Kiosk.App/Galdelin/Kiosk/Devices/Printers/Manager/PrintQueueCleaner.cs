@@ -972,6 +972,10 @@ public class PrintQueueCleaner : IPrintQueueCleaner
         try
         {
             var output = await RunProcessAsync("lpstat", "-o", ExternalCommandTimeoutMs);
+            // Stderr text, such as lpstat's error when the scheduler cannot be reached, follows the
+            // ERR: marker and holds no jobs, so only the text before the marker is read.
+            var err = output.IndexOf("\nERR:", StringComparison.Ordinal);
+            if (err >= 0) output = output.Substring(0, err);
             if (string.IsNullOrWhiteSpace(output)) return System.Array.Empty<string>();
             // Splitting on both CR and LF with empty entries removed handles either line ending.
             var lines = output.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
