@@ -874,10 +874,11 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
         /// Prints one page on the printer named PrinterName through StandardPrintController, which
         /// shows no progress dialog, and calls paintAction with that page's Graphics. If the
         /// spooler does not accept the printer settings, paintAction is skipped and
-        /// PrintOtherCommand runs instead. Failures are logged and rethrown as
+        /// PrintOtherCommand runs instead, unless the call comes from PrintOtherCommand itself
+        /// (otherCommand false), which then prints nothing. Failures are logged and rethrown as
         /// PrinterException(NoPaper), and the document is disposed in finally.
         /// </summary>
-        private void PrintViaPrintDocument(Action<Graphics> paintAction)
+        private void PrintViaPrintDocument(Action<Graphics> paintAction, bool otherCommand = true)
         {
             try
             {
@@ -894,7 +895,7 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
 
                 if (!_printDocument.PrinterSettings.IsValid)
                 {
-                    PrintOtherCommand();
+                    if (otherCommand) PrintOtherCommand();
                     return;
                 }
 
@@ -961,7 +962,7 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                     }
                 }
 
-            });
+            }, otherCommand: false);
 
         }
 
