@@ -20,4 +20,13 @@ public class OsUtilitiesTests
         await Assert.ThrowsAsync<InvalidOperationException>(() => swap.EnsureSwapFileSizeAsync(int.MaxValue / 2));
         Assert.Contains(StandIns.Lines(), line => line.StartsWith("sudo -S -p  bash -c rm -f /swapfile"));
     }
+
+    [Fact]
+    public async Task Swap_manager_reports_a_swap_file_that_swapon_did_not_switch_on_as_a_failure()
+    {
+        var swap = new LinuxSwapFileManager(NullLogger<LinuxSwapFileManager>.Instance);
+        // The sudo stand-in runs none of fallocate, mkswap and swapon, so no /swapfile is active.
+        await Assert.ThrowsAsync<InvalidOperationException>(() => swap.EnsureSwapFileSizeAsync(1, persist: false, forceReplace: true));
+        Assert.Contains(StandIns.Lines(), line => line.StartsWith("sudo -S -p  bash -c swapon /swapfile"));
+    }
 }

@@ -68,7 +68,8 @@ namespace Galdelin.Kiosk.Utilities.Managers.Implementations
 
         /// <summary>
         /// Returns false when /swapfile already has exactly sizeMb MB, is active and forceReplace is
-        /// off, and true once the file has been switched on at that size. A lack of disk space or a failed creation throws
+        /// off, and true once the file has been switched on at that size. A lack of disk space, a
+        /// failed creation or a file that is not active after swapon throws
         /// InvalidOperationException. The comparison uses only the file's size from stat, not the
         /// kernel's total swap, so a partition never counts towards sizeMb. Both branches delete
         /// the old file before measuring free space, because its blocks would otherwise count
@@ -119,6 +120,7 @@ namespace Galdelin.Kiosk.Utilities.Managers.Implementations
                     _logger.LogInformation("/swapfile вже має потрібний розмір {SizeMb} MB. Встановлюю пріоритет {Prio} і вмикаю файл.", sizeMb, filePrio);
                     await RunSudoAsync($"swapon --priority {filePrio} {SwapFilePath}", token).ConfigureAwait(false);
                     if (persist) await EnsureFstabHasSwapEntryWithPriorityAsync(filePrio, token).ConfigureAwait(false);
+                    if (!await IsSwapFileActiveAsync(token).ConfigureAwait(false)) throw new InvalidOperationException("Не вдалося увімкнути swap-файл.");
                     return true;
                 }
 
@@ -145,9 +147,9 @@ namespace Galdelin.Kiosk.Utilities.Managers.Implementations
 
                 // Тепер створюємо файл: fallocate -> dd
                 var created = await CreateAndEnableSwapFileWithPriorityAsync(sizeMb, filePrio, persist, token).ConfigureAwait(false);
-                // CreateAndEnableSwapFileWithPriorityAsync returns false only when the file could
-                // not be created; chmod, mkswap and swapon results are only logged by RunSudoAsync
-                // and never reach this check.
+                // CreateAndEnableSwapFileWithPriorityAsync returns false when the file could not be
+                // created or is not active after swapon; chmod, mkswap and swapon results are only
+                // logged by RunSudoAsync, so a failure of any of them shows only in that last check.
                 if (!created) throw new InvalidOperationException("Не вдалося створити/увімкнути swap-файл.");
                 _logger.LogInformation("Swap-файл створено і увімкнено з пріоритетом {Prio}.", filePrio);
                 return true;
@@ -221,6 +223,7 @@ namespace Galdelin.Kiosk.Utilities.Managers.Implementations
                     if (persist) await EnsureFstabHasSwapEntryAsync(token).ConfigureAwait(false);
                 }
 
+                if (!await IsSwapFileActiveAsync(token).ConfigureAwait(false)) throw new InvalidOperationException("Не вдалося увімкнути swap-файл.");
                 _logger.LogInformation("Swap-файл створено/оновлено до {DesiredMb} MB.", sizeMb);
                 return true;
             }
@@ -444,7 +447,8 @@ namespace Galdelin.Kiosk.Utilities.Managers.Implementations
         /// <summary>
         /// Runs the steps for the partition branch in order: create the file, restrict it to mode
         /// 600, format it with mkswap and enable it at the given priority. With persist set, it
-        /// also adds the fstab line carrying that priority. Only a failed creation returns false.
+        /// also adds the fstab line carrying that priority. A failed creation, or a file that is
+        /// not active after swapon, returns false.
         /// </summary>
         private async Task<bool> CreateAndEnableSwapFileWithPriorityAsync(int sizeMb, int priority, bool persist, CancellationToken token)
         {
@@ -462,7 +466,7 @@ namespace Galdelin.Kiosk.Utilities.Managers.Implementations
                 await EnsureFstabHasSwapEntryWithPriorityAsync(priority, token).ConfigureAwait(false);
             }
 
-            return true;
+            return await IsSwapFileActiveAsync(token).ConfigureAwait(false);
         }
 
         /// <summary>
