@@ -1319,8 +1319,16 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
             ValidatorState lastValidatorState = ValidatorState.None;
             Byte lastData = 0;
 
-            // Runs on this thread before the first poll, and is skipped while blocked.
-            Reset();
+            // Runs on this thread before the first poll, and is skipped while blocked. A failure
+            // raises the error flag, as a failed reopen does below, and polling starts anyway.
+            try
+            {
+                Reset();
+            }
+            catch (Exception)
+            {
+                curCommErr = true;
+            }
             Stopwatch pollingTimer = new Stopwatch();
             while (true)
             {
