@@ -1385,12 +1385,13 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                     }
                     // Example: on the eleventh failure in a row the port is reopened and reset. If
                     // that throws, the error flag is raised and the count keeps growing, so each
-                    // further failure retries the reopen.
+                    // further failure retries the reopen. The name is the one Detect found, since a
+                    // failed reopen leaves m_ComPort a new port object without it.
                     if (commErrCnt > 10)
                     {
                         try
                         {
-                            OpenSerialPort(m_ComPort.PortName);
+                            OpenSerialPort(m_PortName);
                             Reset();
                             commErrCnt = 0;
                         }
