@@ -1488,9 +1488,16 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
 
                             // Applies the configured security mode to every slot, then reads both
                             // masks back so local flags match the device before listeners hear of
-                            // initialization.
-                            SetSecurity(settings.ValidatorSettings.SecureMode);
-                            UpdateBillTable();
+                            // initialization. A failure is logged as the table's read is.
+                            try
+                            {
+                                SetSecurity(settings.ValidatorSettings.SecureMode);
+                                UpdateBillTable();
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.Error("Не вдалось оновити таблицю купюр: " + ex.Message, ex);
+                            }
 
                             if (m_CallEventsAsync)
                                 m_AsyncOperation.Post(m_OnInitializingCallback, null);
@@ -1626,8 +1633,18 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                         {
 
                             // Here the data byte is the slot index. GetBillInfo applies the
-                            // divide-by-1000 rule and throws for a slot that is not in the table.
-                            BillInfo billInfo = GetBillInfo(data);
+                            // divide-by-1000 rule and throws for a slot that is not in the table;
+                            // that is logged and no event is raised.
+                            BillInfo billInfo;
+                            try
+                            {
+                                billInfo = GetBillInfo(data);
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.Error("Невідомий номінал у слоті " + data + ": " + ex.Message, ex);
+                                break;
+                            }
                             var eventArg = new EscrowBillEventArgs(billInfo.UlDenomination, billInfo.ValidatorCurrency);
                             if (m_CallEventsAsync)
                                 m_AsyncOperation.Post(m_OnEscrowBillCallback, eventArg);
@@ -1637,7 +1654,16 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                         break;
                     case ValidatorState.BillStacked:
                         {
-                            BillInfo billInfo = GetBillInfo(data);
+                            BillInfo billInfo;
+                            try
+                            {
+                                billInfo = GetBillInfo(data);
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.Error("Невідомий номінал у слоті " + data + ": " + ex.Message, ex);
+                                break;
+                            }
                             // The BFake flag from GetBillInfo is passed on. A stored denomination
                             // above 1000 is reported divided by 1000 and flagged.
                             var eventArg = new BillStackedEventArgs(billInfo.UlDenomination, billInfo.ValidatorCurrency, BillType.Undefined, billInfo.BFake);
