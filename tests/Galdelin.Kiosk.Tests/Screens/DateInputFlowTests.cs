@@ -30,7 +30,7 @@ public class DateInputFlowTests
     [Fact]
     public Task Server_asks_for_the_date_of_birth_the_page_refuses_a_future_date_and_sends_a_past_one() => Task.Run(async () =>
     {
-        // The kiosk's locale, Ukrainian, in which the page reads the date typed.
+        // The kiosk's locale, Ukrainian.
         var culture = CultureInfo.DefaultThreadCurrentCulture;
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("uk-UA");
         try
@@ -71,6 +71,40 @@ public class DateInputFlowTests
             await browser.WaitForTextAsync("Введіть ваше П.І.Б.");
             var sent = (await kiosk.Server.ReceivedAsync("Payment/Validate")).Select(b => (string)b["Props"]["date_of_birth"]);
             Assert.Equal([null, "25.05.1990"], sent);
+        }
+        finally
+        {
+            CultureInfo.DefaultThreadCurrentCulture = culture;
+        }
+    });
+
+    [Fact]
+    public Task Under_a_month_first_locale_the_page_still_reads_the_date_as_day_month_year() => Task.Run(async () =>
+    {
+        var culture = CultureInfo.DefaultThreadCurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("en-US");
+        try
+        {
+            await using var kiosk = await CatalogueAndCashFlowTests.StartAsync(validatorPort: null);
+            (await kiosk.Server.Http.PostAsJsonAsync("/stub/accounts", new
+            {
+                ServiceID = 27, Props = new Dictionary<string, string> { ["tel_number"] = "+38 (050) 765 43 21" },
+                Vars = new Dictionary<string, string> { ["date_of_birth_enter_required"] = "1" },
+            })).EnsureSuccessStatusCode();
+
+            await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+            await browser.WaitForTextAsync("Communal", 120);
+            await browser.TapUntilShownAsync("ПОШУК ПОСЛУГ", "СТАТУС ПЛАТЕЖУ");
+            await browser.TypeAsync("27");
+            await browser.WaitForTextAsync("Service 27");
+            await browser.TapUntilShownAsync("Service 27", "ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ");
+            await browser.TypeAsync("0507654321");
+            await browser.WaitForTextAsync("+38 (050) 765 43 21");
+            await browser.TapUntilShownAsync("ДАЛІ", "ВВЕДІТЬ ДАТУ НАРОДЖЕННЯ");
+
+            // The 25th of May, typed day first as the segments ask.
+            await TypeDateAsync(browser, "", "25051990");
+            await browser.WaitForAsync($"!document.querySelector('.mig-root .error-input') && !{NextDisabled}", "the date accepted", 10);
         }
         finally
         {

@@ -16,6 +16,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Galdelin.Kiosk.Utilities.ExtensionHelpers;
 using Microsoft.Extensions.Hosting;
 using System.ComponentModel;
+using System.Globalization;
 using Utilities.ExtensionHelpers;
 using ValueOrDefault = Galdelin.Kiosk.Utilities.ExtensionHelpers.ValueOrDefault;
 
@@ -366,10 +367,11 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Inputs.RegexInputs.Date
 
     private bool ValidateDate()
     {
-      // TryParse uses the current culture, so TextSeparator and segment order must suit that
-      // culture for parsing to succeed. The year must be at least Minuses(100) applied to the
-      // current year, and future dates pass only when AllowFutureDates is set.
-      bool isValid = DateTime.TryParse(Content, out var date) &&
+      // The joined text is read in the segments' order, day, month and year, with TextSeparator
+      // between them, whatever the current culture. The year must be at least Minuses(100)
+      // applied to the current year, and future dates pass only when AllowFutureDates is set.
+      bool isValid = DateTime.TryParseExact(Content, $"d{TextSeparator}M{TextSeparator}yyyy",
+        CultureInfo.InvariantCulture, DateTimeStyles.None, out var date) &&
         date.Year >= DateTime.Today.Year.Minuses(100) &&
         (AllowFutureDates ? true : date <= DateTime.Today);
 
