@@ -2,10 +2,11 @@
  * Shows the service agreement popup. On initialization it loads the agreement fragments and the
  * payment-system text from IUserAgreementProvider, then builds its render tree by hand.
  * BuildRenderTree cascades ComponentParams into PopupServicePageLayout, and the layout's body
- * fills named header, sub-header, info and footer sections. The body also lists each fragment
- * inside a ScrollablePages pager through Virtualize. The pager reports through UpdatePrev and
- * UpdateNext whether it can scroll back or forward, and those flags decide whether the footer's
- * back and next buttons are hidden. Link fragments open a QR popup through UIManager.
+ * fills named header, sub-header, info and footer sections. The body also shows the fragments,
+ * joined under one #text element, inside a ScrollablePages pager through Virtualize. The pager
+ * reports through UpdatePrev and UpdateNext whether it can scroll back or forward, and those flags
+ * decide whether the footer's back and next buttons are hidden. Link fragments open a QR popup
+ * through UIManager.
  */
 using Interfaces.Certificates;
 using MediatR;
@@ -97,8 +98,11 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.OfferBox
 
 			OfferText = AgreementProvider.GetAgreementHtml();
 
-			// A null list from the provider becomes an empty one, so the body renders no pages.
-			Fragments = AgreementProvider.GetFragments() ?? new List<Fragment>();
+			// The provider's fragments are joined under one #text element, so the body renders one
+			// pager that pages through the whole text, also when it has several top-level nodes, as
+			// terms that are not XML have (their lines split by <br/>). A null list from the provider
+			// becomes an empty one, so that pager is empty.
+			Fragments = [new ElementFragment("#text", new Dictionary<string, string>(), AgreementProvider.GetFragments() ?? new List<Fragment>())];
 
 			PaySystems = AgreementProvider.GetPaySystems();
 
@@ -320,8 +324,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.OfferBox
 			builder.OpenElement(92, "div");
 			builder.AddAttribute(93, "class", "stack-panel-vertical column-block");
 			builder.AddAttribute(94, ScopeAttribute);
-			// Virtualize renders only the fragments near the visible area. Each top-level fragment
-			// becomes its own ScrollablePages pager, 704px high.
+			// Virtualize renders only the items near the visible area. Each item becomes its own
+			// ScrollablePages pager, 704px high; Fragments holds a single one.
 			builder.OpenComponent<Virtualize<Fragment>>(95);
 			builder.AddComponentParameter(96, "Items", Fragments);
 			builder.AddComponentParameter(97, "ChildContent", new RenderFragment<Fragment>(frag => page =>
