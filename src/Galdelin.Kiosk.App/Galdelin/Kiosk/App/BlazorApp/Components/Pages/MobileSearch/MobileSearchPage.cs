@@ -103,15 +103,17 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MobileSearch
         {
             get
             {
-                // Built lazily on first read and never rebuilt, so a read made while Services is
-                // still null caches an empty map for the page's lifetime.
+                // Built lazily on the first read once Services is loaded and never rebuilt. A read
+                // made while Services is still null, such as the render Blazor makes while
+                // OnInitializedAsync awaits the list, gets an empty map that is not kept.
                 if (servicesCodeDictionary == null)
                 {
-                    servicesCodeDictionary = new Dictionary<string, int>();
                     if (Services == null)
                     {
-                        return servicesCodeDictionary;
+                        return new Dictionary<string, int>();
                     }
+
+                    servicesCodeDictionary = new Dictionary<string, int>();
 
                     // Inactive services contribute no codes.
                     foreach (var service in Services.Where(o => o.Activated))
