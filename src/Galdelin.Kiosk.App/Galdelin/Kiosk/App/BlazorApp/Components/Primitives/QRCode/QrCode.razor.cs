@@ -1,7 +1,7 @@
 /*
- * Renders Value as an SVG QR code that the markup inserts as raw HTML. Each parameter set rebuilds
- * the code only when Value or Uid changed since the last build. When Uid is non-zero, Value is
- * first replaced by its translation.
+ * Renders Value as an SVG QR code that the markup inserts as raw HTML. When Uid is non-zero, the
+ * code holds Uid's translation, with Value as its default; Value itself stays as the parent passed
+ * it. Each parameter set rebuilds the code only when that text or Uid changed since the last build.
  */
 using Galdelin.Kiosk.App.BlazorApp.Components.Base;
 using Interfaces.Languages;
@@ -59,17 +59,19 @@ public partial class QrCode : BaseComponent
             return;
         }
 
-        if (_prevValue != Value || _prevUid != Uid)
+        var value = Value;
+        if (Uid != 0)
+        {
+            value = LanguageContext.TranslateWithDefault(Uid, Value);
+        }
+
+        if (_prevValue != value || _prevUid != Uid)
         {
             _prevUid = Uid;
-            if (Uid != 0)
-            {
-                Value = LanguageContext.TranslateWithDefault(Uid, Value);
-            }
-            _prevValue = Value;
+            _prevValue = value;
 
             var qrGenerator = new QRCodeGenerator();
-            var qrCodeData = qrGenerator.CreateQrCode(Value, EccLevel);
+            var qrCodeData = qrGenerator.CreateQrCode(value, EccLevel);
            
             
             var svgQRCode = new SvgQRCode(qrCodeData);
@@ -83,7 +85,7 @@ public partial class QrCode : BaseComponent
 
             SvgContent = svgString;
             // Only a non-empty final text makes the markup show the container.
-            HasQRCode = !string.IsNullOrEmpty(Value);
+            HasQRCode = !string.IsNullOrEmpty(value);
         }
     }
 }
