@@ -1,8 +1,7 @@
 /*
  * Handles the three exits from the NFC card-number prompt: try, enter by hand and close each log
- * the choice, await the model's OnClose, then either load the default page or close this dialog
- * through UIManager. The model has no separate callback per button, so both choices reach the
- * caller the same way.
+ * the choice, await the model's callback (OnOk for try, OnClose for the other two), then either
+ * load the default page or close this dialog through UIManager.
  */
 using Microsoft.AspNetCore.Components.Web;
 using Galdelin.Kiosk.App.BlazorApp.Components.MessageBoxes.Base;
@@ -23,7 +22,7 @@ public partial class FillInYourCardNumberQuicklyMessageBox : PopupBase<FillInYou
 
         // Awaited before any navigation, so the callback's work finishes while this dialog is
         // still the open window.
-        await Model.OnClose.SafeInvokeAsync();
+        await Model.OnOk.SafeInvokeAsync();
 
         if (Model.ReturnToDefaultPage)
         {
