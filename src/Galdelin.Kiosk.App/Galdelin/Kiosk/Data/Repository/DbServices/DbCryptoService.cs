@@ -125,7 +125,7 @@ namespace Galdelin.Kiosk.Data.Repository.DbServices
                 PRAGMA cipher_memory_security = OFF;
                 PRAGMA synchronous = OFF; 
             " + (keyed ? "BEGIN EXCLUSIVE;" : "");
-            // The exclusive lock is taken before any page is re-encrypted.
+            // For a keyed file, the exclusive lock is taken before any page is re-encrypted.
             command.ExecuteNonQuery();
 
             try
