@@ -276,6 +276,16 @@ public class CatalogueAndCashFlowTests
         await browser.TapUntilShownAsync("ДАЛІ", "ВНЕСІТЬ ГОТІВКУ");
     }
 
+    /// <summary>From the start page: the search, by the service's number, to service 27's phone page.</summary>
+    internal static async Task ToSearchedServicePageAsync(Browser browser)
+    {
+        await browser.WaitForTextAsync("Communal", 120);
+        await browser.TapUntilShownAsync("ПОШУК ПОСЛУГ", "СТАТУС ПЛАТЕЖУ");
+        await browser.TypeAsync("27");
+        await browser.WaitForTextAsync("Service 27");
+        await browser.TapUntilShownAsync("Service 27", "ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ");
+    }
+
     internal static async Task ReceivingAsync(Galdelin.Kiosk.Common.IPaymentsReceiver receiver)
     {
         for (int i = 0; i < 300 && receiver.State != Garvifen.BusinessObjects.PR.PrState.PR_BUSY; i++)

@@ -48,11 +48,7 @@ public class DateInputFlowTests
                 (await kiosk.Server.Http.PostAsJsonAsync("/stub/accounts", account)).EnsureSuccessStatusCode();
 
             await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
-            await browser.WaitForTextAsync("Communal", 120);
-            await browser.TapUntilShownAsync("ПОШУК ПОСЛУГ", "СТАТУС ПЛАТЕЖУ");
-            await browser.TypeAsync("27");
-            await browser.WaitForTextAsync("Service 27");
-            await browser.TapUntilShownAsync("Service 27", "ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ");
+            await CatalogueAndCashFlowTests.ToSearchedServicePageAsync(browser);
             await browser.TypeAsync("0507654321");
             await browser.WaitForTextAsync(number);
             await browser.TapUntilShownAsync("ДАЛІ", "ВВЕДІТЬ ДАТУ НАРОДЖЕННЯ");
@@ -93,11 +89,7 @@ public class DateInputFlowTests
             })).EnsureSuccessStatusCode();
 
             await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
-            await browser.WaitForTextAsync("Communal", 120);
-            await browser.TapUntilShownAsync("ПОШУК ПОСЛУГ", "СТАТУС ПЛАТЕЖУ");
-            await browser.TypeAsync("27");
-            await browser.WaitForTextAsync("Service 27");
-            await browser.TapUntilShownAsync("Service 27", "ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ");
+            await CatalogueAndCashFlowTests.ToSearchedServicePageAsync(browser);
             await browser.TypeAsync("0507654321");
             await browser.WaitForTextAsync("+38 (050) 765 43 21");
             await browser.TapUntilShownAsync("ДАЛІ", "ВВЕДІТЬ ДАТУ НАРОДЖЕННЯ");

@@ -33,11 +33,7 @@ public class OfferFlowTests
         await kiosk.App.Services.GetRequiredService<IUserAgreementProvider>().UnloadAsync();
 
         await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
-        await browser.WaitForTextAsync("Communal", 120);
-        await browser.TapUntilShownAsync("ПОШУК ПОСЛУГ", "СТАТУС ПЛАТЕЖУ");
-        await browser.TypeAsync("27");
-        await browser.WaitForTextAsync("Service 27");
-        await browser.TapUntilShownAsync("Service 27", "ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ");
+        await CatalogueAndCashFlowTests.ToSearchedServicePageAsync(browser);
         await browser.TapButtonAsync("ОФЕРТА");
         await browser.WaitForTextAsync("Пункт 1. Умови договору.");
 
