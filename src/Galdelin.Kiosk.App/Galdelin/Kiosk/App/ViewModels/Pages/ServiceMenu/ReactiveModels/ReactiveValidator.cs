@@ -163,10 +163,10 @@ public class ReactiveValidator : BaseReactiveModel
                 strAnswer = "Стекер заповнений";
                 break;
             case ValidatorState.STACK_JAM:
-                strAnswer = "Стекер заповнений";
+                strAnswer = "Купюра зажована";
                 break;
             case ValidatorState.STACK_REMOVED:
-                strAnswer = "Купюра зажована";
+                strAnswer = "Стекер знятий";
                 break;
 
         }
