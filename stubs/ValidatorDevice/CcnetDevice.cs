@@ -3,8 +3,10 @@
  * data and CRC-16. Each poll reports the device's state (with the note's slot or the reject
  * reason as a data byte) and then moves a passing state on: power up until a reset, initialize,
  * disabled or idling by the enable mask, accepting, escrow (kept until stack, return or hold),
- * stacking then stacked, returning then returned, rejecting.
+ * stacking then stacked, returning then returned, rejecting. A test can make the device reset
+ * itself (Reinitialize).
  */
+using System.Collections.Concurrent;
 using System.IO.Ports;
 using System.Text;
 
@@ -24,6 +26,13 @@ public sealed class CcnetDevice : Device
     private int enabledMask;
     private int escrowMask;
     private int securityMask;
+    private readonly ConcurrentQueue<Action> changes = new ConcurrentQueue<Action>();
+
+    /// <summary>
+    /// The device resets itself, as after a power dip: it initializes again with every note
+    /// disabled.
+    /// </summary>
+    public void Reinitialize() => changes.Enqueue(() => Reset());
 
     protected override void Serve(SerialPort port)
     {
@@ -46,6 +55,10 @@ public sealed class CcnetDevice : Device
         }
 
         byte[] data = frame.AsSpan(4, length - 6).ToArray();
+        while (changes.TryDequeue(out Action change))
+        {
+            change();
+        }
         byte[] reply = frame[3] switch
         {
             0x00 or 0xFF => null,

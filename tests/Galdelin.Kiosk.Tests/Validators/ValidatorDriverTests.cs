@@ -5,6 +5,7 @@ using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;
 using SettingsConfig;
 using ValidatorDevice;
+using CashCodeValidator = Garvifen.Terminal.Devices.Validators.CashCode.CashCodeValidator;
 using Factory = Garvifen.Terminal.Devices.Validators.CashValidator.CashValidator;
 
 namespace Galdelin.Kiosk.Tests.Validators;
@@ -64,6 +65,52 @@ public class ValidatorDriverTests
         }
         finally
         {
+            validator.Close();
+        }
+    }
+
+    [Fact]
+    public void CashCode_enables_a_note_again_after_the_device_reset_itself_with_all_notes_disabled()
+    {
+        var settings = ValidatorHost.Settings.ValidatorSettings;
+        settings.AllowWorkWithOutValidator = false;
+        bool secureMode = settings.SecureMode;
+        settings.SecureMode = false;
+        using var device = (CcnetDevice)Device.Create("cashcode");
+        device.Start("/dev/ttyS97");
+        var events = new BlockingCollection<string>();
+        var validator = (CashCodeValidator)ValidatorHost.Create(Validators.CashCode, "/dev/ttyS97", events);
+        try
+        {
+            var until = DateTime.UtcNow + Wait;
+            TimeSpan Left() => until > DateTime.UtcNow ? until - DateTime.UtcNow : TimeSpan.Zero;
+            while (events.TryTake(out string e, Left()) && e != "initializing" && e != "disabled")
+            {
+            }
+            validator.Enable(true);
+            while (events.TryTake(out string e, Left()) && e != "idling")
+            {
+            }
+
+            // The device initializes again with every note disabled; the 50 is then enabled alone.
+            device.Reinitialize();
+            while (events.TryTake(out string e, Left()) && e != "initializing")
+            {
+            }
+            validator.EnableBill(50UL, ValidatorCurrency.UAH, true, true);
+            device.Insert(50);
+
+            bool stacked = false;
+            while (!stacked && events.TryTake(out string e, Left()))
+            {
+                stacked = e == "stacked 50";
+            }
+            Assert.True(stacked, "the 50 enabled after the device's reset was not taken");
+            Assert.Equal(new[] { 50 }, device.Stacked);
+        }
+        finally
+        {
+            settings.SecureMode = secureMode;
             validator.Close();
         }
     }

@@ -1033,24 +1033,20 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                     int index2 = m_RspBuf[Marshal.SizeOf(typeof(CC_RSPHDR)) + 3]<< 16 |
                         m_RspBuf[Marshal.SizeOf(typeof(CC_RSPHDR)) + 4] << 8 |
                         m_RspBuf[Marshal.SizeOf(typeof(CC_RSPHDR)) + 5];
-                    // When both masks are zero, nothing changes. Otherwise both masks shift right
-                    // on each pass, so bit i of each applies to slot i.
-                    if (index1 != 0x00 || index2 != 0x00)
+                    // Both masks shift right on each pass, so bit i of each applies to slot i.
+                    for (int i = 0; i < 24; i++)
                     {
-                        for (int i = 0; i < 24; i++)
+                        Boolean bEnable = (index1 & 0x0001) != 0;
+                        Boolean bSecurity = (index2 & 0x0001) != 0;
+                        // Every slot in the table takes both bits, so a slot with both bits clear,
+                        // as after the device reinitialized itself, is cleared locally too.
+                        if (m_MapBillTab.TryGetValue(i, out BillInfo billInfo))
                         {
-                            Boolean bEnable = (index1 & 0x0001) != 0;
-                            Boolean bSecurity = (index2 & 0x0001) != 0;
-                            // A slot is updated only when at least one of its two bits is set, so
-                            // a slot with both bits clear keeps its previous local flags.
-                            if ((bEnable || bSecurity) && m_MapBillTab.TryGetValue(i, out BillInfo billInfo))
-                            {
-                                billInfo.BEnabled = bEnable;
-                                billInfo.BHighSecurity = bSecurity;
-                            }
-                            index1 >>= 0x01;
-                            index2 >>= 0x01;
+                            billInfo.BEnabled = bEnable;
+                            billInfo.BHighSecurity = bSecurity;
                         }
+                        index1 >>= 0x01;
+                        index2 >>= 0x01;
                     }
                 }
                 else
