@@ -4,7 +4,7 @@
  * reason as a data byte) and then moves a passing state on: power up until a reset, initialize,
  * disabled or idling by the enable mask, accepting, escrow (kept until stack, return or hold),
  * stacking then stacked, returning then returned, rejecting. A test can make the device reset
- * itself (Reinitialize).
+ * itself (Reinitialize) or jam until it is cleared (Jam).
  */
 using System.Collections.Concurrent;
 using System.IO.Ports;
@@ -14,7 +14,7 @@ namespace ValidatorDevice;
 
 public sealed class CcnetDevice : Device
 {
-    private enum Phase { PowerUp, Initializing, Disabled, Idling, Accepting, Escrow, Holding, Stacking, Stacked, Returning, Returned, Rejecting }
+    private enum Phase { PowerUp, Initializing, Disabled, Idling, Accepting, Escrow, Holding, Stacking, Stacked, Returning, Returned, Rejecting, Jammed }
 
     private const byte Sync = 0x02;
     private const byte Address = 0x03;
@@ -33,6 +33,12 @@ public sealed class CcnetDevice : Device
     /// disabled.
     /// </summary>
     public void Reinitialize() => changes.Enqueue(() => Reset());
+
+    /// <summary>
+    /// A note jams in the device, which reports the jam until it is cleared; once cleared it
+    /// initializes again.
+    /// </summary>
+    public void Jam(bool jammed) => changes.Enqueue(() => phase = jammed ? Phase.Jammed : Phase.Initializing);
 
     protected override void Serve(SerialPort port)
     {
@@ -170,6 +176,7 @@ public sealed class CcnetDevice : Device
             Phase.Stacked => new byte[] { 0x81, (byte)slot },
             Phase.Returning => new byte[] { 0x18 },
             Phase.Returned => new byte[] { 0x82, (byte)slot },
+            Phase.Jammed => new byte[] { 0x43 },
             _ => new byte[] { 0x1C, 0x65 }
         };
 

@@ -114,6 +114,43 @@ public class ValidatorDriverTests
             validator.Close();
         }
     }
+
+    [Fact]
+    public void CashCode_with_blocking_on_error_blocks_on_a_jam_and_unlocks_when_the_device_initializes_again()
+    {
+        var settings = ValidatorHost.Settings.ValidatorSettings;
+        settings.AllowWorkWithOutValidator = false;
+        settings.BlockValidatorOnError = true;
+        using var device = (CcnetDevice)Device.Create("cashcode");
+        device.Start("/dev/ttyS98");
+        var events = new BlockingCollection<string>();
+        var blocked = new BlockingCollection<ValidatorState?>();
+        ICashValidator validator = ValidatorHost.Create(Validators.CashCode, "/dev/ttyS98", events);
+        try
+        {
+            validator.VlaidatorBlocked += (_, e) => blocked.Add(e.State);
+            var until = DateTime.UtcNow + Wait;
+            TimeSpan Left() => until > DateTime.UtcNow ? until - DateTime.UtcNow : TimeSpan.Zero;
+            while (events.TryTake(out string e, Left()) && e != "initializing" && e != "disabled")
+            {
+            }
+
+            device.Jam(true);
+            Assert.True(blocked.TryTake(out ValidatorState? state, Left()), "no VlaidatorBlocked event on the jam");
+            Assert.Equal(ValidatorState.Jammed, state);
+            Assert.True(validator.IsBlocked);
+
+            device.Jam(false);
+            Assert.True(blocked.TryTake(out state, Left()), "no VlaidatorBlocked event when the device initialized again");
+            Assert.Null(state);
+            Assert.False(validator.IsBlocked);
+        }
+        finally
+        {
+            settings.BlockValidatorOnError = false;
+            validator.Close();
+        }
+    }
 }
 
 /// <summary>

@@ -1338,23 +1338,23 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                 ValidatorState curValidatorState = ValidatorState.None;
                 Byte data = 0x00;
 
-                // This reads curValidatorState as it stands before this pass's poll. If
-                // BlockedState is already set, or the state is in BlockValidatorOnStates, an unset
-                // BlockedState takes that state. A state in UnlockValidatorOnStates calls
-                // UnlockValidator.
+                // This runs before this pass's poll, so it reads lastValidatorState, the state the
+                // previous pass polled. If BlockedState is already set, or that state is in
+                // BlockValidatorOnStates, an unset BlockedState takes that state. A state in
+                // UnlockValidatorOnStates calls UnlockValidator.
                 if (settings.ValidatorSettings.BlockValidatorOnError)
                 {
-                    if (BlockedState != null || BlockValidatorOnStates.Contains(curValidatorState))
+                    if (BlockedState != null || BlockValidatorOnStates.Contains(lastValidatorState))
                     {
                         if (BlockedState is null)
                         {
-                            BlockedState = curValidatorState;
-                            Logger.Warning($"Блокуємо валідатор на статусі {curValidatorState}.");
+                            BlockedState = lastValidatorState;
+                            Logger.Warning($"Блокуємо валідатор на статусі {lastValidatorState}.");
                         }
 
-                        if (UnlockValidatorOnStates.Contains(curValidatorState))
+                        if (UnlockValidatorOnStates.Contains(lastValidatorState))
                         {
-                            Logger.Warning($"Розблоковуємо валідатор на статусі {curValidatorState}.");
+                            Logger.Warning($"Розблоковуємо валідатор на статусі {lastValidatorState}.");
                             UnlockValidator();
                         }
                     }
