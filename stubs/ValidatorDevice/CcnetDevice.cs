@@ -4,7 +4,8 @@
  * reason as a data byte) and then moves a passing state on: power up until a reset, initialize,
  * disabled or idling by the enable mask, accepting, escrow (kept until stack, return or hold),
  * stacking then stacked, returning then returned, rejecting. A test can make the device reset
- * itself (Reinitialize) or jam until it is cleared (Jam).
+ * itself (Reinitialize), jam until it is cleared (Jam), or refuse its next bill table reads
+ * (FailBillTableReads).
  */
 using System.Collections.Concurrent;
 using System.IO.Ports;
@@ -27,6 +28,11 @@ public sealed class CcnetDevice : Device
     private int escrowMask;
     private int securityMask;
     private readonly ConcurrentQueue<Action> changes = new ConcurrentQueue<Action>();
+
+    /// <summary>
+    /// How many of the next bill table requests are answered with "illegal command".
+    /// </summary>
+    public int FailBillTableReads { get; set; }
 
     /// <summary>
     /// The device resets itself, as after a power dip: it initializes again with every note
@@ -142,8 +148,13 @@ public sealed class CcnetDevice : Device
     /// <summary>
     /// 24 records of first digits, country code and power of ten; unused records stay zero.
     /// </summary>
-    private static byte[] BillTable()
+    private byte[] BillTable()
     {
+        if (FailBillTableReads > 0)
+        {
+            FailBillTableReads--;
+            return IllegalCommand;
+        }
         var table = new byte[120];
         for (int i = 0; i < Denominations.Length; i++)
         {

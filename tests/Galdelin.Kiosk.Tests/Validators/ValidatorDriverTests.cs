@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using Galdelin.Kiosk.App;
+using Galdelin.Kiosk.Interfaces.Exceptions;
 using Galdelin.Kiosk.Utilities.Common.DI;
 using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;
@@ -148,6 +149,31 @@ public class ValidatorDriverTests
         finally
         {
             settings.BlockValidatorOnError = false;
+            validator.Close();
+        }
+    }
+
+    [Fact]
+    public void CashCode_whose_bill_table_read_failed_at_open_opens_at_the_next_attempt()
+    {
+        ValidatorHost.Settings.ValidatorSettings.AllowWorkWithOutValidator = false;
+        using var device = (CcnetDevice)Device.Create("cashcode");
+        device.FailBillTableReads = 1;
+        device.Start("/dev/ttyS99");
+        var events = new BlockingCollection<string>();
+
+        var error = Assert.Throws<ValidatorException>(() => ValidatorHost.Create(Validators.CashCode, "/dev/ttyS99", events));
+        Assert.Equal(ValidatorStatusCode.NotFound, error.ValidatorStatusCode);
+
+        // The next attempt, as PaymentsReceiver makes it, finds the device and polls it.
+        ICashValidator validator = ValidatorHost.Create(Validators.CashCode, "/dev/ttyS99", events);
+        try
+        {
+            Assert.True(events.TryTake(out string e, Wait), "no event from the reopened device");
+            Assert.Contains(e, new[] { "initializing", "disabled" });
+        }
+        finally
+        {
             validator.Close();
         }
     }

@@ -199,8 +199,8 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                 // started.
                 Detect();
                 // On a blocked device, table failures are logged and the poll thread still starts
-                // so status keeps being read. On a normal device any failure propagates out of
-                // Open.
+                // so status keeps being read. On a normal device the port is closed and released
+                // and any failure propagates out of Open, so a later Open detects the device again.
                 if (IsBlocked)
                 {
                     Logger.Warning($"Пристрій заблоковано BlockedState:{BlockedState}. Запускаємо лише опитування статусу.");
@@ -218,8 +218,16 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                 {
                     // The table must be loaded before the masks, because UpdateBillTable only sets
                     // flags on slots that are already in m_MapBillTab.
-                    InitializeBillTable();
-                    UpdateBillTable();
+                    try
+                    {
+                        InitializeBillTable();
+                        UpdateBillTable();
+                    }
+                    catch
+                    {
+                        Close();
+                        throw;
+                    }
                 }
                 // The apartment state can only be set on Windows and before Start.
                 m_PollThread = new Thread(PollThreadProc) { Name = "CashCode" };
