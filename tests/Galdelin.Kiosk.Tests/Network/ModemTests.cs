@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using Galdelin.Kiosk.Integration.Api;
 using Galdelin.Kiosk.Modules.Connection.Modules;
+using Galdelin.Kiosk.Modules.Connection.Modules.Devices;
 using Galdelin.Kiosk.Processing.Mediator.Handlers;
 using Galdelin.Kiosk.Processing.Mediator.Requests;
 using Galdelin.Kiosk.Tests.Payments;
@@ -114,6 +115,10 @@ public class ModemTests : IClassFixture<NetworkHostFixture>
             // (The start's own check and the timer's first one run side by side, and either may
             // cancel the other's USSD session: the values are awaited together.)
             await PaymentsStartTests.Until(() => device.PhoneNumber == "+380671234567" && device.Balance == "Balance 42.50 UAH", "the number and balance are asked", 60);
+
+            // A USSD reply of the AT path (+CUSD: <status>,"<text>",<coding scheme>): the text is
+            // decoded by its coding scheme, 72 (UCS2), not by the status 0.
+            Assert.Equal("OK", ((ModemNetworkDevice)device).DecodeUssdResponse("+CUSD: 0,\"004F004B\",72"));
 
             // The server's command: three AT commands, the second one refused by the modem.
             var commands = new RunATCommands

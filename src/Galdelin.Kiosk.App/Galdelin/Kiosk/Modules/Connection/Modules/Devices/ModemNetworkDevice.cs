@@ -427,24 +427,26 @@ internal class ModemNetworkDevice : NetworkDevice, IModemNetworkDevice
     
     public string DecodeUssdResponse(string response)
     {
-        // Captures the first number after "+CUSD:" and the quoted text; without a match the raw
-        // response is returned unchanged.
-        var match = Regex.Match(response, @"\+CUSD:\s*(\d+),\""(.*?)\""");
+        // Captures the quoted text and the data coding scheme after it in
+        // "+CUSD: <status>,"<text>",<scheme>"; without a match the raw response is returned
+        // unchanged.
+        var match = Regex.Match(response, @"\+CUSD:\s*\d+,\""(.*?)\"",\s*(\d+)");
         if (!match.Success)
         {
             Logger.LogWarning("Не вдалося визначити тип кодування USSD-відповіді.");
             return response;
         }
 
-        int encoding = int.Parse(match.Groups[1].Value);
-        string encodedText = match.Groups[2].Value;
+        int encoding = int.Parse(match.Groups[2].Value);
+        string encodedText = match.Groups[1].Value;
 
-        // 0 decodes with DecodeGsm7Bit and 1 with DecodeUcs2; any other number returns the raw
-        // response, and a number too large for int makes int.Parse throw.
+        // Scheme 15 (0x0F, GSM 7-bit default alphabet) decodes with DecodeGsm7Bit and 72 (0x48,
+        // UCS2) with DecodeUcs2; any other number returns the raw response, and a number too large
+        // for int makes int.Parse throw.
         return encoding switch
         {
-            0 => DecodeGsm7Bit(encodedText),
-            1 => DecodeUcs2(encodedText),
+            15 => DecodeGsm7Bit(encodedText),
+            72 => DecodeUcs2(encodedText),
             _ => response
         };
     }
