@@ -55,6 +55,10 @@ public class RemoteCommandsTests
         services.AddDbContextFactory<KioskDbContext>((_, _) => { }, ServiceLifetime.Singleton);
         services.AddScoped<IExecuteQuery, ExecuteUniversalQuery>();
         services.AddScoped<PlayListRepository>();
+        // The services' store, groups and images of the services update, which fails before them.
+        services.AddSingleton(DispatchProxy.Create<Galdelin.Kiosk.Interfaces.DB.IDBServices, Server>());
+        services.AddSingleton(DispatchProxy.Create<Galdelin.Kiosk.Data.Repository.Interfaces.IServiceGroupsRepository, Server>());
+        services.AddSingleton(DispatchProxy.Create<Galdelin.Kiosk.Modules.Downloaders.Interfaces.IContentDownloader, Server>());
         MediatorExtensions.AddMediatR(services);
         _provider = services.BuildServiceProvider();
         return _provider.GetRequiredService<IMediator>();
@@ -176,6 +180,23 @@ public class RemoteCommandsTests
         File.Delete(Path.Combine(DispatcherPathProvider.MediaFolder, name));
     }
 
+    [Fact]
+    public async Task Services_update_whose_hashes_the_server_does_not_send_reports_the_failure()
+    {
+        var mediator = Mediator();
+        _server.Fail = true;
+
+        // The update's notification then goes to the kiosk's service lists, which this provider
+        // leaves out (the cash desk's list needs the payments receiver): resolving them fails last.
+        await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            mediator.Send(new UpdateService(Command(CommandTypeExtensions.UpdateService, "services_to_update=12,15"))));
+
+        Assert.Contains(_server.Calls, c => c.Name == nameof(IUpdatesApiClient.GetServicesInfoHashZipAsync));
+        var status = Assert.Single(Statuses());
+        Assert.False(status.ExecutedSuccess);
+        Assert.Equal("server unreachable", status.ErrorMessage);
+    }
+
     /// <summary>The names of the files in a 7z archive, as 7-Zip itself lists them.</summary>
     private static string SevenZipEntries(byte[] archive)
     {
@@ -206,6 +227,9 @@ public class RemoteCommandsTests
                 return true;
             if (method.ReturnType == typeof(Task))
                 return Fail ? Task.FromException(new HttpRequestException("server unreachable")) : Task.CompletedTask;
+            if (Fail && method.ReturnType.IsGenericType && method.ReturnType.GetGenericTypeDefinition() == typeof(Task<>))
+                return typeof(Task).GetMethods().Single(m => m.Name == nameof(Task.FromException) && m.IsGenericMethod)
+                    .MakeGenericMethod(method.ReturnType.GetGenericArguments()).Invoke(null, [new HttpRequestException("server unreachable")]);
             return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
         }
     }

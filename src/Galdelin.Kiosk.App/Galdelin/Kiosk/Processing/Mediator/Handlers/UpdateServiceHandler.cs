@@ -155,9 +155,11 @@ public class UpdateServiceHandler : BaseCommandHandler, IRequestHandler<UpdateSe
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
-            // Errors outside the per-service handling are only logged. The dictionary reload and
-            // the ServicesUpdated notification below still run.
+            // Errors outside the per-service handling are logged and sent as the command's failed
+            // result. The dictionary reload and the ServicesUpdated notification below still run.
             Logger.LogError("Помилка під час оновлення сервісів. " + ex.Message, ex);
+
+            await SendCommandResult(command, false, ex.Message, cancellationToken);
         }
 
         ReloadLanguageDictionary();
