@@ -1,5 +1,14 @@
+using System.Collections.Specialized;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using Galdelin.Kiosk.Data.Handlers.Requests.Payments;
+using Galdelin.Kiosk.Data.Model.Payments;
+using Galdelin.Kiosk.Interfaces.Providers;
 using Galdelin.Kiosk.Processing.Encashment;
+using Interfaces.Certificates;
+using MediatR;
+using PaymentModules.Encashment.Providers;
+using PrintersManager;
 using SkiaSharp;
 using ZXing;
 
@@ -39,5 +48,32 @@ public class EncashmentCheckTests
         string linked = EncashmentCheckToHtmlConverter.ToHtml(Check);
         Assert.Contains("barcode.ashx?code=Code128&data=16", linked);
         Assert.DoesNotContain("data:image", linked);
+    }
+
+    /// <summary>
+    /// The kiosk as the default check provider asks it: the mediator answers the cassette asked
+    /// for, without notes; no terminal id and no kiosk properties.
+    /// </summary>
+    public class CassetteKiosk : DispatchProxy
+    {
+        protected override object Invoke(MethodInfo method, object[] args) =>
+            args.FirstOrDefault() is GetCassetteById get ? Task.FromResult(new Cassette { Id = get.Id, Bills = [] }) : null;
+    }
+
+    [Fact]
+    public void Check_of_cassette_100_carries_its_id_in_base_36_in_its_barcode()
+    {
+        // The default provider's check rendered as the mail's (GetEncashmentCheckForEmail): 100 is
+        // 2×36 + 28, "2S" in base 36.
+        var provider = new DefaultEncashmentCheckProvider(DispatchProxy.Create<ITerminalIdAccessor, CassetteKiosk>(),
+            DispatchProxy.Create<IMediator, CassetteKiosk>(), DispatchProxy.Create<IKioskPropertyProvider, CassetteKiosk>());
+        var check = provider.Create(new StringDictionary { { "cassette_id", "100" }, { "user_name", "Іван" }, { "user_login", "ivan" } });
+        var print = new XmlCheckPrint();
+        print.PrintCheck(null, check.Template, check.Parameters, true);
+
+        string html = EncashmentCheckToHtmlConverter.ToHtml(print.Text, embedImages: true);
+
+        var barcode = Regex.Match(html, "<img src=\"(data:image/png;base64,[^\"]+)\"").Groups[1].Value;
+        Assert.Equal("2S", Decode(barcode));
     }
 }

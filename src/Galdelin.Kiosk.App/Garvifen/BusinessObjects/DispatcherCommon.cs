@@ -30,10 +30,9 @@ namespace Garvifen.BusinessObjects
         }
 
         /// <summary>
-        /// Zero gives an empty string because the loop never runs. Digits are prepended most
-        /// significant first and the whole string is then reversed, so 100 (2×36 + 28) builds "2S"
-        /// and returns "S2". A negative number gives a negative remainder and the character lookup
-        /// throws.
+        /// Zero gives an empty string because the loop never runs. Digits are prepended, so the
+        /// string reads most significant first: 100 (2×36 + 28) gives "2S". A negative number gives
+        /// a negative remainder and the character lookup throws.
         /// </summary>
         public static string EncodeToBase36(long number)
         {
@@ -43,7 +42,7 @@ namespace Garvifen.BusinessObjects
             for (var i = number; i != 0; i = i / 36)
                 _base36 = chars[Convert.ToInt32(i % 36)] + _base36;
 
-            return new string(_base36.Reverse().ToArray());
+            return _base36;
         }
 
         /// <summary>
