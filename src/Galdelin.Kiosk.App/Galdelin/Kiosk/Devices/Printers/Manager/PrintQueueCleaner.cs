@@ -48,7 +48,7 @@ public class PrintQueueCleaner : IPrintQueueCleaner
     /// bytes required, then with a buffer of that size to receive pcReturned packed records at the
     /// requested level.
     /// </summary>
-    [DllImport("winspool.drv", EntryPoint = "EnumJobs", SetLastError = true)]
+    [DllImport("winspool.drv", EntryPoint = "EnumJobs", CharSet = CharSet.Unicode, SetLastError = true)]
     private static extern bool EnumJobs(IntPtr hPrinter, uint FirstJob, uint NoJobs, uint Level, IntPtr pJob, uint cbBuf, out uint pcbNeeded, out uint pcReturned);
 
     /// <summary>
@@ -461,7 +461,7 @@ public class PrintQueueCleaner : IPrintQueueCleaner
 
     /// <summary>
     /// Finds and cancels the first job matching jobId across all queues. A value with a hyphen is
-    /// split once at its first hyphen into printer name and number, so Office-17 gives Office and
+    /// split once at its last hyphen into printer name and number, so Office-17 gives Office and
     /// 17, and both must match; a value without a hyphen matches the job number on whichever queue
     /// has it first.
     /// </summary>
@@ -519,7 +519,7 @@ public class PrintQueueCleaner : IPrintQueueCleaner
                         {
                             if (jobId.Contains("-"))
                             {
-                                var parts = jobId.Split(new[] { '-' }, 2);
+                                var parts = new[] { jobId[..jobId.LastIndexOf('-')], jobId[(jobId.LastIndexOf('-') + 1)..] };
                                 if (parts.Length == 2)
                                 {
                                     var printerName = q.GetType().GetProperty("Name")?.GetValue(q)?.ToString();
@@ -776,7 +776,7 @@ public class PrintQueueCleaner : IPrintQueueCleaner
 
     /// <summary>
     /// Searches every local printer and cancels the first matching job, with the same id rules as
-    /// the System.Printing version: printer and number split at the first hyphen, or a bare number
+    /// the System.Printing version: printer and number split at the last hyphen, or a bare number
     /// matched on any printer.
     /// </summary>
     private void CancelJobWindowsViaPInvoke(string jobId)
@@ -808,7 +808,7 @@ public class PrintQueueCleaner : IPrintQueueCleaner
                             var info = Marshal.PtrToStructure<JOB_INFO_1>(ptr);
                             if (jobId.Contains("-"))
                             {
-                                var parts = jobId.Split(new[] { '-' }, 2);
+                                var parts = new[] { jobId[..jobId.LastIndexOf('-')], jobId[(jobId.LastIndexOf('-') + 1)..] };
                                 if (parts.Length != 2) continue;
                                 if (!parts[0].Equals(printerName, StringComparison.OrdinalIgnoreCase)) continue;
                                 if (parts[1] != info.JobId.ToString()) continue;
