@@ -446,7 +446,7 @@ namespace Galdelin.Kiosk.Devices.Printers.Printers.CrossPlatform.Windows
                 SendCommand(converted, sendToBuffer: true);
                 if (lineFeed)
                 {
-                    SendString(Environment.NewLine, sendToBuffer: true, cuttPaper: true);
+                    SendCommand(Encoding.GetBytes(Environment.NewLine), sendToBuffer: true);
                 }
 
                 return;
