@@ -33,7 +33,7 @@ internal class StatisticsManager: IStatisticAccounter
 
     protected StatisticsSettings StatisticsSettings => Settings.StatisticsSettings;
     /// <summary>
-    /// Only AddVariable and ClearVariables take this lock.
+    /// AddVariable, RemoveVariable and ClearVariables take this lock.
     /// </summary>
     private readonly object _lock = new();
     /// <summary>
@@ -200,7 +200,10 @@ internal class StatisticsManager: IStatisticAccounter
 
     public void RemoveVariable(string name)
     {
-        Variables.Remove(name);
+        lock (_lock)
+        {
+            Variables.Remove(name);
+        }
     }
 
     /// <summary>
