@@ -67,4 +67,31 @@ public class GenericInputsFlowTests
         await browser.WaitForTextAsync("Шевченко Тарас");
         await browser.TapUntilShownAsync("ДАЛІ", "ВНЕСІТЬ ГОТІВКУ");
     });
+    [Fact]
+    public Task Yes_no_field_shows_its_caption_and_its_ticked_box_goes_to_the_check() => Task.Run(async () =>
+    {
+        await using var kiosk = await CatalogueAndCashFlowTests.StartAsync(validatorPort: null);
+        var inputs = JsonNode.Parse("""
+            {"ServiceID":28,
+             "Properties":[{"Type":"LogicalProperty","Key":"agree","DisplayValue":"Згода з умовами","IsRequired":true}]}
+            """);
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/generic-inputs", inputs)).EnsureSuccessStatusCode();
+        (await kiosk.Server.Http.PostAsJsonAsync("/stub/accounts",
+            new { ServiceID = 28, Props = new Dictionary<string, string> { ["agree"] = "True" } })).EnsureSuccessStatusCode();
+
+        await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+        await browser.WaitForTextAsync("Communal", 120);
+        await browser.TapUntilShownAsync("ПОШУК ПОСЛУГ", "СТАТУС ПЛАТЕЖУ");
+        await browser.TypeAsync("28");
+        await browser.WaitForTextAsync("Service 28");
+        await browser.TapUntilShownAsync("Service 28", "Згода з умовами");
+        Assert.True((bool)await browser.EvalAsync(NextDisabled));
+
+        // The box ticked, the answer goes to the server's check; the payer's name next.
+        await browser.TapSelectorAsync(".input-item-block .green-checkbox label");
+        await browser.WaitForAsync($"!({NextDisabled})", "Next, enabled once the box is ticked");
+        await browser.TapUntilShownAsync("ДАЛІ", "Введіть ваше П.І.Б.");
+        var check = Assert.Single(await kiosk.Server.ReceivedAsync("Payment/Validate"), b => (string)b["RequestType"] == "generic_properties_validation");
+        Assert.Equal("True", (string)check["Props"]["agree"]);
+    });
 }

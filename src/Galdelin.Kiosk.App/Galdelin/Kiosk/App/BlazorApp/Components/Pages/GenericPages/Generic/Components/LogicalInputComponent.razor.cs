@@ -20,8 +20,9 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.GenericPages.Generic.Com
     {
         [Inject]
         public ILanguageContext LanguageContext { get; set; }
-        [Parameter]
-        public LogicalInput Input { get; set; }
+        // The field is the base's Input parameter; a second [Parameter] of the same name would
+        // stop Blazor from setting either.
+        public new LogicalInput Input => base.Input;
         protected override void OnInitialized()
         {
             base.OnInitialized();
