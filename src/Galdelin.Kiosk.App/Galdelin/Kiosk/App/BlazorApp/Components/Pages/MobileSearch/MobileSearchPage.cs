@@ -245,8 +245,8 @@ namespace Galdelin.Kiosk.App.BlazorApp.Components.Pages.MobileSearch
             // updates as soon as completeness changes.
             builder.AddComponentParameter(33, "IsCompleteChanged", EventCallback.Factory.Create<bool>(this, value => InputComplete = value));
             // DefaultPhoneMask is supplied as the fallback to GetValueOrDefault when
-            // InputParamData gives no mask.
-            builder.AddComponentParameter(34, "DisplayPattern", InputParamData?.Mask.GetValueOrDefault(DefaultPhoneMask));
+            // there is no InputParamData or it gives no mask.
+            builder.AddComponentParameter(34, "DisplayPattern", (InputParamData?.Mask).GetValueOrDefault(DefaultPhoneMask));
             // Reading AvailableCodes here is what first builds the code map if nothing has read it
             // yet.
             builder.AddComponentParameter(35, "Codes", AvailableCodes);
