@@ -190,6 +190,51 @@ public class CatalogueAndCashFlowTests
     });
 
     [Fact]
+    public Task Service_chosen_in_a_group_after_stepping_back_out_of_a_button_there_is_counted_with_the_group() => Task.Run(async () =>
+    {
+        await using var kiosk = await StartAsync(validatorPort: null);
+        bool enabled = kiosk.Settings.StatisticsSettings.EnableServicesStatistic;
+        kiosk.Settings.StatisticsSettings.EnableServicesStatistic = true;
+        try
+        {
+            // The back office adds a button to the Mobile group that holds services 2 and 3; its
+            // command has the kiosk update its services.
+            string image = Path.Combine(kiosk.ServerFiles, "content", "logos", "100.png");
+            File.WriteAllText(image, "Bundle");
+            (await kiosk.Server.Http.PostAsJsonAsync("/stub/back-office", new
+            {
+                ButtonsInfo = new[] { new { ID = 100, GroupId = 1, Name = "Bundle", Activated = true, ServiceIds = new[] { 2, 3 },
+                    UniversalImage = new { MultimediaId = 100, MultimediaCatalog = "logos", MultimediaName = "100.png" } } },
+            }, JsonSerializerOptions.Default)).EnsureSuccessStatusCode();
+            (await kiosk.Server.Http.PostAsJsonAsync("/stub/commands", new { CommandID = 4, _args = "" })).EnsureSuccessStatusCode();
+            await PaymentsStartTests.Until(async () => (await kiosk.Server.Http.GetStringAsync("/stub/commands/status")).Contains("Оновлено кнопок: 1"), "the update's status", 60);
+
+            // In the group, into the button and back out of it, then service 1 of the group.
+            await using Browser browser = await Browser.OpenAsync(kiosk.Url + "/");
+            await browser.WaitForTextAsync("Communal", 120);
+            await browser.TapUntilShownAsync("Mobile", "Bundle");
+            await browser.TapAsync("Bundle");
+            await browser.WaitForAsync("!document.body.innerText.includes('Service 24')", "the button's services");
+            Assert.Contains("Service 3", await browser.TextAsync());
+            await browser.TapUntilShownAsync("НАЗАД", "Service 24");
+            await browser.TapUntilShownAsync("Service 1", "ВВЕДІТЬ НОМЕР ТЕЛЕФОНУ");
+
+            var rows = new List<Galdelin.Kiosk.Data.Model.Statistic.ServiceStatistic>();
+            for (int i = 0; i < 50 && rows.Count == 0; i++, await Task.Delay(100))
+            {
+                await using var context = kiosk.App.Services.GetRequiredService<IKioskDbContextFactory>().CreateDbContext();
+                rows = await context.ServicesStatistic.AsNoTracking().Where(r => r.ServiceId == 1).ToListAsync();
+            }
+            var row = Assert.Single(rows);
+            Assert.Equal(((int?)1, (int?)null), (row.ServGroupId, row.ButtonId));
+        }
+        finally
+        {
+            kiosk.Settings.StatisticsSettings.EnableServicesStatistic = enabled;
+        }
+    });
+
+    [Fact]
     public void Main_menus_more_groups_entry_moves_the_group_window_at_each_tap()
     {
         // 25 groups, 10 shown: each tap on the "more" entry (group 0) moves the window and signals it.

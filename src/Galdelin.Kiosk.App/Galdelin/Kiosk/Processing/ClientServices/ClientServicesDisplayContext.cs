@@ -141,6 +141,13 @@ internal class ClientServicesDisplayContext : IClientServicesDisplayContext
             {
                 ButtonId = null;
             }
+
+            // Back at the group root, the button's setter has cleared all statistic variables;
+            // the group stays shown, so its variable is added again, as ChangeGroupId does.
+            if (ButtonId == null)
+            {
+                _statisticAccounter.AddVariable("ServiceSourceStatisticGroupId", GroupId);
+            }
         }
         else if (Page == 0)
         {
