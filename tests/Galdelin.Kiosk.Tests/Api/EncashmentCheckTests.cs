@@ -5,6 +5,7 @@ using Galdelin.Kiosk.Data.Handlers.Requests.Payments;
 using Galdelin.Kiosk.Data.Model.Payments;
 using Galdelin.Kiosk.Interfaces.Providers;
 using Galdelin.Kiosk.Processing.Encashment;
+using Galdelin.Kiosk.Utilities.Common.DI;
 using Interfaces.Certificates;
 using MediatR;
 using PaymentModules.Encashment.Providers;
@@ -68,7 +69,19 @@ public class EncashmentCheckTests
         var provider = new DefaultEncashmentCheckProvider(DispatchProxy.Create<ITerminalIdAccessor, CassetteKiosk>(),
             DispatchProxy.Create<IMediator, CassetteKiosk>(), DispatchProxy.Create<IKioskPropertyProvider, CassetteKiosk>());
         var check = provider.Create(new StringDictionary { { "cassette_id", "100" }, { "user_name", "Іван" }, { "user_login", "ivan" } });
-        var print = new XmlCheckPrint();
+        // The check printer reads the program's settings through DependencyManager, where an earlier
+        // test's host may have left its disposed provider: the printer is made without one.
+        var programs = DependencyManager.ServiceProvider;
+        DependencyManager.ServiceProvider = null;
+        XmlCheckPrint print;
+        try
+        {
+            print = new XmlCheckPrint();
+        }
+        finally
+        {
+            DependencyManager.ServiceProvider = programs;
+        }
         print.PrintCheck(null, check.Template, check.Parameters, true);
 
         string html = EncashmentCheckToHtmlConverter.ToHtml(print.Text, embedImages: true);
